@@ -1,0 +1,13 @@
+namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+{
+    /// <summary>
+    /// Values are stored as explicit ints, so renumbering any member changes what callers receive.
+    /// </summary>
+    public enum EReturnCode
+    {
+        Unknown = -1,
+        SignFailed = 1,
+        AccessDenied = 5,
+        Success = 0
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torritix.Obviria.Configuration.Transform
+{
+	/// <summary>
+	/// Marks whether a properties scope is being entered or left.
+	/// </summary>
+	internal enum ScopeOccurence
+	{
+		Beginning,
+		Ending
+	}
+}

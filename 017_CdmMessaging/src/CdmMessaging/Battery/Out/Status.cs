@@ -1,0 +1,71 @@
+namespace CdmMessaging.Battery.Out
+{
+    using System.Diagnostics.CodeAnalysis;
+    using System.Text;
+    using CdmMessages;
+
+    /// <summary>
+    /// Outgoing battery report; its Sender is "Status" and its Action is "Battery".
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    public class Status : MessageBase
+    {
+        private string a_Details;
+
+        private int a_FailureCode;
+
+        /// <summary>
+        /// Defaults to false, so a report that never sets it reads the same as a reported false.
+        /// </summary>
+        private bool a_BatteryStatus;
+
+        public Status()
+            : base()
+        {
+        }
+
+        public override System.String Sender { get { return "Status"; } }
+
+        public override System.String Action { get { return "Battery"; } }
+
+        /// <summary>
+        /// Free text; a null value appends as an empty string in ToString.
+        /// </summary>
+        public string Details
+        {
+            get { return this.a_Details; }
+            set { this.a_Details = value; }
+        }
+
+        public int FailureCode
+        {
+            get { return this.a_FailureCode; }
+            set { this.a_FailureCode = value; }
+        }
+
+        public bool BatteryStatus
+        {
+            get { return this.a_BatteryStatus; }
+            set { this.a_BatteryStatus = value; }
+        }
+
+        /// <summary>
+        /// The output ends with a trailing ", " after JobID.
+        /// </summary>
+        public override System.String ToString()
+        {
+            var buf = new StringBuilder();
+
+            buf.Append("Command: ").Append(this.Sender).Append(", ");
+            buf.Append("MessageID: ").Append(this.Action).Append(", ");
+            buf.Append("Details: ").Append(this.Details).Append(", ");
+            buf.Append(string.Format("FailureCode: {0}, ", this.FailureCode.ToString()));
+            buf.Append(string.Format("BatteryStatus: {0}, ", this.BatteryStatus.ToString()));
+            buf.Append("Component: ").Append(this.Component).Append(", ");
+            buf.Append(string.Format("NewPC: {0}, ", this.NewPC.ToString()));
+            buf.Append("JobID: ").Append(this.JobId).Append(", ");
+
+            return buf.ToString();
+        }
+    }
+}

@@ -1,0 +1,246 @@
+using System;
+using IxviDex.Events;
+using System.Collections.Generic;
+using CdmMessaging.Network.Out;
+
+namespace MessageRouting
+{
+    /// <summary>
+    /// Process-wide singleton that tells the companion client when the link between source and
+    /// target drops or returns, guarding each notice with one semaphore.
+    /// </summary>
+    public sealed class ConnectionStatusNotifier : MessageSenderBase
+    {
+        // Save the client socket in this instance
+        private IWebSocketClient _client;
+
+        private readonly ILogger Logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+        /// <summary>
+        /// Set only by a non-forced lost notice; a forced re-established notice is acted on only
+        /// while this is false.
+        /// </summary>
+        private bool _communicationWasBroken;
+
+        /// <summary>
+        /// Initial and maximum count of one, so lost and re-established notices run one at a time.
+        /// </summary>
+        private readonly System.Threading.SemaphoreSlim _semaphoreSlim =
+            new System.Threading.SemaphoreSlim(1, 1);
+
+        private ConnectionStatusNotifier()
+        {
+        }
+
+        private static readonly Type LoggerType = typeof(ConnectionStatusNotifier);
+
+        private static readonly Lazy<ConnectionStatusNotifier> LazyCdmDllCaller =
+            new Lazy<ConnectionStatusNotifier>(() => new ConnectionStatusNotifier());
+
+        public static ConnectionStatusNotifier Instance => LazyCdmDllCaller.Value;
+
+        /// <summary>
+        /// Saves the client instance. This will be used when sending a message to CET
+        /// </summary>
+        /// <param name="Client"></param>
+        public void SetClientSocket(IWebSocketClient Client)
+        {
+            _client = Client;
+        }
+
+        protected override ISocketOperations GetTransport()
+        {
+            return _client;
+        }
+
+        /// <summary>
+        /// Send a general message indicating the current status to CET
+        /// </summary>
+        /// <param name="message"></param>
+        /// <param name="errorInfo"></param>
+        /// <param name="context"></param>
+        /// <param name="jobinformation"></param>
+        public void SendMessage(
+            CdmMessage message,
+            ErrorInfo errorInfo, RoutingContext context = null,
+            List<ErrorDetail> jobinformation = null)
+        {
+            // The jobinformation argument is not passed on; the shared entry list is sent instead.
+            SendMessage(message, errorInfo, ComponentType.None, context, EntryListHolder.Entries);
+        }
+
+        public void SendMessage(CdmMessage message, int pCounter, string pString, bool pchangedReadConfig)
+        {
+            SendWithHeader(message, pCounter, pString, pchangedReadConfig, ComponentType.None);
+        }
+
+
+        public void CloseClientSocket()
+        {
+            try
+            {
+                _client?.Disconnect();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(LoggerType, "Error while closing client socket: ", ex);
+            }
+
+        }
+
+        /// <summary>
+        /// Subscribe to network and battery events and other relevant events if any
+        /// </summary>
+        public void SubscribeEvents()
+        {
+            // Throws if SetClientSocket has not been called yet; the IsSubscribed flag keeps Open
+            // from running twice.
+            if (!_client.IsSubscribed)
+            {
+                // Subscribe to network and battery events
+                _client.Open();
+                _client.IsSubscribed = true;
+                Logger.Trace(LoggerType, "Subscribed the network and battery events");
+            }
+        }
+
+        /// <summary>
+        /// Unsubscribe to network and battery events
+        /// </summary>
+        public void UnsubscribeEvents()
+        {
+            if (_client.IsSubscribed)
+            {
+                // Unsubscribe to network and battery events
+                _client.Reconnect();
+                _client.IsSubscribed = false;
+                Logger.Trace(LoggerType, "Unsubscribed the network and battery events");
+            }
+        }
+
+        public void Stop()
+        {
+            if (_client.IsSubscribed)
+            {
+                _client.Close();
+            }
+        }
+
+        public void SendNetworkLostMessage(NetworkStateEventArgs networkState, bool force = false)
+        {
+            Logger.Trace(LoggerType, "Start Implementation: SendNetworkLostMessage");
+            // Release is not in a finally block, so an exception between Wait and Release leaves
+            // the semaphore held and later notices block.
+            _semaphoreSlim.Wait();
+            Logger.Trace(LoggerType, string.Format("isWindowsEvent: {0}", force));
+            // A forced call leaves the broken flag alone, so a later forced re-established notice
+            // still gets through.
+            if (!force)
+            {
+                Logger.Trace(LoggerType, "Setting flag CommunicationBroken = true");
+                _communicationWasBroken = true;
+            }
+            // The message is built from the current provider state, not from the networkState
+            // argument.
+            var lastCommunication = NetworkStateProvider.GetCurrentState();
+            var messageToCdm = CreateMessage(lastCommunication);
+      
+                Logger.Trace(LoggerType, "Connection Lost, is Stop sent: " + StopSent);
+
+            // When DontSendFurtherMsg is set or a stop was already sent, no message goes out, but
+            // the flags below are still updated.
+            if (!MigrationState.Instance.DontSendFurtherMsg)
+            {
+                if (!StopSent)
+                {
+                    // Matching source and target names against the last sent status (ignoring
+                    // case) means this machine's view is unchanged, so the drop is reported as the
+                    // other PC's. Two null names also count as a match.
+                    if (string.Equals(lastCommunication?.Source?.PcName, LastSentStatus?.Source?.PcName, StringComparison.InvariantCultureIgnoreCase)
+                        && string.Equals(lastCommunication?.Target?.PcName, LastSentStatus?.Target?.PcName, StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        Logger.Trace(LoggerType, "Other PC Disconnected, connection broke. code:2506");
+                        messageToCdm.SetErrorCode(2506);
+                        messageToCdm.writable = false;
+                        messageToCdm.infoForExternalApp = "Network on other pc disconnected";
+                        Instance.SendMessage(messageToCdm, null, ComponentType.Network, null, EntryListHolder.Entries);
+                    }
+                    else
+                    {
+                        Logger.Trace(LoggerType, "Sending network lost message code:2505");
+                        messageToCdm.SetErrorCode(2505);
+                        messageToCdm.writable = false;
+                        messageToCdm.infoForExternalApp = "Network on this PC disconnected";
+                        Instance.SendMessage(messageToCdm, null, ComponentType.Network, null, EntryListHolder.Entries);
+                    }
+                }
+            }
+
+            // Runs on every call, whether or not a message was sent, marking the connection as
+            // stopped.
+            MigrationState.Instance.PortPoolingIsActive = false;
+            MigrationState.Instance.ConnectStopSent = true;
+            var temp = _semaphoreSlim.Release();
+            Logger.Trace(LoggerType, "End Implementation: SendNetworkLostMessage");
+        }
+
+
+        public void SendNetworkReEstablishedMessage(NetworkStateEventArgs networkState, bool force = false)
+        {
+            Logger.Trace(LoggerType, "Start Implementation: SendNetworkReEstablishedMessage");
+            _semaphoreSlim.Wait();
+            Logger.Trace(LoggerType, string.Format("CommunicationBroken: {0} , isWindowsEvent: {1}", _communicationWasBroken, force));
+            // Reads as: always when not forced; when forced, only if no non-forced drop is still
+            // pending. A forced call after a non-forced drop does nothing but release the
+            // semaphore.
+            if (!_communicationWasBroken && force || (!force))
+            {
+                Status messageToCdm = CreateMessage(networkState);
+                Logger.Trace(LoggerType, "Connection Re-Established, is Stop sent: " + StopSent);
+                // Uses its own DontSendReEstablishedMsg switch, separate from the lost notice's
+                // DontSendFurtherMsg.
+                if (!MigrationState.Instance.DontSendReEstablishedMsg)
+                {
+                    if (!StopSent)
+                    {
+                        Logger.Trace(LoggerType, "Sending network Re-Established message code:2507");
+                        messageToCdm.SetErrorCode(2507);
+                        messageToCdm.writable = true;
+                        messageToCdm.infoForExternalApp = "Source and target Reconnected";
+                        Instance.SendMessage(messageToCdm, null, ComponentType.Network, null, EntryListHolder.Entries);
+                    }
+                }
+                // These state resets and clearing the broken flag happen even when the message
+                // itself is suppressed.
+                MigrationState.Instance.PortPoolingIsActive = true;
+                MigrationState.Instance.ConnectStopSent = false;
+                Logger.Trace(LoggerType, "Resetting counter value for Re-established message sent");
+
+                _communicationWasBroken = false;
+            }
+
+            var temp = _semaphoreSlim.Release();
+            Logger.Trace(LoggerType, "End Implementation: SendNetworkReEstablishedMessage");
+        }
+
+        #region Notify
+
+        private Status CreateMessage(NetworkStateEventArgs networkState)
+        {
+            Status _CdmMessage = new Status();
+
+            _CdmMessage.Source = new SourceInfo();
+
+            _CdmMessage.Target = new TargetInfo();
+
+            // Each missing side falls back to the shared label for both name and address, so a
+            // null argument yields a message with every field set to that label.
+            _CdmMessage.Source.PcName = networkState?.Source != null ? networkState.Source.PcName : InstanceHolder101.Label;
+            _CdmMessage.Source.IpAddress = networkState?.Source != null ? networkState.Source.IpAddress : InstanceHolder101.Label;
+            _CdmMessage.Target.PcName = networkState?.Target != null ? networkState.Target.PcName : InstanceHolder101.Label;
+            _CdmMessage.Target.IpAddress = networkState?.Target != null ? networkState.Target.IpAddress : InstanceHolder101.Label;
+            return _CdmMessage;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+using CdmMessaging.Message;
+using CdmMessaging.Message.DataMessage;
+
+namespace MessageRouting
+{
+    /// <summary>
+    /// Takes no arguments, so subscribers learn only that a connection was made.
+    /// </summary>
+    public delegate void ConnectedHandler();
+}

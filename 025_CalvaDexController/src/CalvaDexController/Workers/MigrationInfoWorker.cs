@@ -1,0 +1,640 @@
+using App.Registries;
+using MimeLio.Common;
+using MimeLio.MigrationInfo.In;
+using MimeLio.MigrationInfo.Out;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CalvaDexController.Workers
+{
+    public class MigrationInfoWorker : WorkerBase
+    {
+        private EverythingUtility everythingUtility;
+        private static bool stopStatusMessages;
+        /// <summary>
+        /// Static, so it is shared by every instance; it holds the most recent response from a
+        /// recalculation.
+        /// </summary>
+        private static RecalculateSpaceInformationResponse lastSpaceInformationResponse;
+        /// <summary>
+        /// Recalculation lock held for a whole RunRecalculateSpaceInformation call; both semaphores
+        /// allow one holder at a time.
+        /// </summary>
+        private SemaphoreSlim recalculateSemaphore = new SemaphoreSlim(1, 1);
+        /// <summary>
+        /// Entry gate that makes testing the recalculation lock and taking it one step.
+        /// </summary>
+        private SemaphoreSlim entrySemaphore = new SemaphoreSlim(1, 1);
+        public MigrationInfoWorker()
+        {
+            everythingUtility = EverythingUtilityFactory.Instance;
+            LifecycleEvents.Initialized += OnCdmInitialized;
+            LifecycleEvents.Stopping += OnCdmStopping;
+            AppEvents.DevicePaired += OnDevicePaired;
+            MigrationInfoEvents.SourcePrepared += OnPreparedOnSource;
+            AppEvents.NewPcChanged += OnNewPcChanged;
+        }
+
+        private static readonly ILogger log = LogManager.Instance.GetLogger(TextHolder.Text);
+        private static readonly Type loggingType = typeof(MigrationInfoWorker);
+        private void OnNewPcChanged(bool isNewPc)
+        {
+            MigrationInfoEvents.SetNewPc(isNewPc);
+        }
+
+        private void OnPreparedOnSource(PreparedOnSource preparedOnSource)
+        {
+            log.Info(loggingType, "Received Migration Info Prepared event.Sending PreparedOnSource");
+            ResponseSender.Instance.Send(preparedOnSource, null, null, MigrationItemHolder.Items);
+        }
+
+        private void OnDevicePaired(bool isNewPc)
+        {
+            log.Info(loggingType, "MigrationInfoWorker Start: CalvaDexLifecycleEvents_DevicePaired");
+            log.Info(loggingType, "Received device paired event. New PC: " + MigrationStep46.Invoke(ref isNewPc, ServiceHolder134.Invoke()));
+
+            MigrationInfoEvents.ResetPairing();
+            DevicePairedUtil.UpdatePairing(isNewPc);
+            // Only when ServiceHolder3 holds; in that case the Everything utility is acquired here
+            // and later released by RunInit.
+            if (ServiceHolder3.Call(ConfigKeys.Instance))
+            {
+                log.InfoFormat(loggingType, "Sending DriveNameRequestPacket.", ObjectArrayFactory.CreateObjectArray(0));
+                EverythingUtilityFactory.Instance.Acquire();
+                ServiceHolder118.Invoke().SendPacket(MigrationStep51.Invoke(), false);
+
+                log.InfoFormat(loggingType, "Sending DriveInfoRequestPacket for MigrationInfo.", ObjectArrayFactory.CreateObjectArray(0));
+                MigrationInfoEvents.RequestDriveInfo(true, "MigrationInfo");
+            }
+
+            log.Info(loggingType, "MigrationInfoWorker Complete: CalvaDexLifecycleEvents_DevicePaired");
+        }
+
+        private void OnCdmStopping()
+        {
+            // The Everything utility is stopped only where ServiceHolder3 is false, the same case
+            // in which OnCdmInitialized starts it.
+            if (!ServiceHolder3.Call(ConfigKeys.Instance))
+            {
+                try
+                {
+                    everythingUtility.StopEverything();
+                }
+                catch (Exception ex)
+                {
+                    log.Error(loggingType, "Error occured while stopping everything utility ", ex);
+                }
+            }
+        }
+
+        private void OnCdmInitialized()
+        {
+            log.Info(loggingType, "Received CDM Initialized event.");
+
+            try
+            {
+                EverythingUtilityFactory.Instance.Initialize();
+            }
+            catch (CdmException uncaught)
+            {
+                // An initialization failure is forwarded to the new PC as an error message, and
+                // setup carries on afterwards.
+                CdmMessaging.Error.Details details = QueueRegistry.Invoke();
+                ConfigRegistry.Call(details, ContractRegistry.Call(uncaught));
+                MigrationStep17.Call(details, MigrationStep33.Call(uncaught));
+                MessageSender.Instance.Send(details, null, null, MigrationItemHolder.Items);
+            }
+
+            if (!ServiceHolder3.Call(ConfigKeys.Instance))
+            {
+                log.Info(loggingType, "Trying to update the Everything.ini file for non ntfs/refs volumes on Old PC");
+                try
+                {
+                    everythingUtility.UpdateIniFile();
+                }
+                catch (Exception ex)
+                {
+                    // A failed ini update is logged and Everything is still started.
+                    log.InfoFormat(loggingType, "Updation of Initialization file failed on Old PC due to exception={0}", ex);
+                }
+
+                log.Info(loggingType, "Starting Everything utility on Old PC");
+                Process everythingProcess = everythingUtility.StartEverything();
+            }
+
+            log.Info(loggingType, "Checking if Another TorritixDataManager is running");
+
+            // An orphan instance only sends error 2961 to the new PC; initialization goes on
+            // afterwards.
+            if (ProcessChecker.IsOrphanInstanceRunning())
+            {
+                log.Error(loggingType, "Found Another TorritixDataManager running");
+
+                CdmMessaging.Error.Details details = QueueRegistry.Invoke();
+                ConfigRegistry.Call(details, 2961);
+                MigrationStep17.Call(details, "TorritixDataManager process Running without a parent, please kill it to proceed");
+
+                MessageSender.Instance.Send(details, null, null, MigrationItemHolder.Items);
+            }
+
+            log.Info(loggingType, "Valid OS Check");
+            if (!SourceOsVersion.IsSupported())
+            {
+                log.Info(loggingType, "Found Unssupported OS version, sending message to CORE");
+                PreCheckWorker.SendPreCheckResponse();
+            }
+
+            if (!ServiceHolder3.Call(ConfigKeys.Instance))
+            {
+                StatusPublisher.Reset();
+                try
+                {
+                    // The gathering task is not awaited, so the catches here only see exceptions
+                    // thrown before it first yields; RunInit and RunRecalculateSpaceInformation
+                    // poll for its results.
+                    Task gatherTask = DriveInformationUtils.GatherDriveDataAsync(true);
+                }
+                catch (CdmException e)
+                {
+                    log.Error(loggingType, "Gathering drive data on old PC due exception = " + MigrationStep33.Call(e));
+                    ServiceHolder118.Invoke()?.ReportError(e);
+                }
+                catch (Exception e)
+                {
+                    log.Error(loggingType, "Gathering drive data on old PC due exception = " + MigrationStep33.Call(e));
+                    // Errors that are not CdmException are reported to the new PC as code 2604.
+                    ServiceHolder118.Invoke()?.ReportError(new CdmException(2604, false, StringArrayFactory.CreateArray(0)));
+                }
+
+            }
+        }
+
+        /// <summary>
+        /// Always returns null.
+        /// </summary>
+        public MigrationMessage RunStatus(MigrationMessage message)
+        {
+            return null;
+        }
+
+        public Details RunInit(MigrationMessage message)
+        {
+            try
+            {
+                Details retValue = TemplateRegistry.Invoke();
+                if (null != message)
+                {
+                    Init init = InitCaster.CastToInit(message);
+
+                    MigrationLogger.SetUpgradingState(MigrationCommon.StepStatus.Ready.ToString());
+                    MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.InProgress.ToString());
+
+                    log.Info(loggingType, "Execution of RunDetails started");
+                    stopStatusMessages = false;
+                    DriveInformationUtils.Progress = 0;
+                    // Progress is reset to 0 before the status task starts so the first status
+                    // reported is not left over from an earlier run; each fetched section adds 10.
+                    Task statusTask = MigrationStep15.Invoke(new Action(SendStatusMessageSafely));
+                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "UserAccounts"))
+                    {
+                        ServiceHolder65.Call(retValue, MapperRegistry.Invoke());
+                        ServiceHolder65.Call(retValue, ServiceHolder68.Invoke().Where(item => MigrationStep47.Call(item)).Select(item =>
+                        {
+                            UserAccountDetails account = new UserAccountDetails();
+                            BuildRegistry.Call(account, MigrationStep22.Call(item));
+                            CartRegistry.Call(account, MigrationStep32.Call(item));
+                            MigrationStep26.Call(account, MigrationStep47.Call(item));
+                            ServiceHolder43.Call(account, VoteRegistry.Call(item));
+                            TableRegistry.Call(account, ServiceHolder4.Call(item));
+                            ServiceHolder140.Call(account, true);
+                            return account;
+                        }).ToList());
+                        log.Info(loggingType, "Fetched UserAccounts");
+                    }
+                    DriveInformationUtils.Progress += 10;
+
+                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "UserSettings"))
+                    {
+                        List<UserSettingDetails> userSettings = ServiceHolder97.Invoke();
+                        UserSettingDetails userSetting = new UserSettingDetails();
+                        // First throws if no account passes the MigrationStep47 filter, so
+                        // UserSettings needs at least one such account.
+                        ServiceHolder64.Call(userSetting, SurveyRegistry.Call(ServiceHolder68.Invoke().Where(item => MigrationStep47.Call(item)).Select(item => VoteRegistry.Call(item)).First(), ServiceHolder134.Invoke()));
+                        ServiceHolder8.Call(userSetting, SettingsLocation.GetPath());
+                        ServiceHolder119.Call(userSettings, userSetting);
+                        ServiceHolder100.Call(retValue, userSettings);
+                        log.Info(loggingType, "Fetched UserSettings");
+                    }
+                    DriveInformationUtils.Progress += 10;
+
+                    int tryCount = 0;
+                    // Waits for drive gathering started in OnCdmInitialized; all four checks must
+                    // pass, one per second, before the details below can be filled in.
+                    while (!MilestoneRegistry.Invoke())
+                    {
+                        bool validDrives = true;
+                        if (DriveInformationUtils.DriveSpaceInfo == null)
+                        {
+                            if (tryCount % 10 == 0)
+                                log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo is null");
+                            validDrives = false;
+                        }
+                        else if (DriveInformationUtils.DriveMappingInfo == null)
+                        {
+                            if (tryCount % 10 == 0)
+                                log.Info(loggingType, "Waiting for MigrationInfo: DriveMappingInfo is null");
+                            validDrives = false;
+                        }
+                        else if (ServiceHolder91.Call(DriveInformationUtils.DriveSpaceInfo) == null)
+                        {
+                            if (tryCount % 10 == 0)
+                                log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
+                            validDrives = false;
+                        }
+                        else if (ColumnRegistry.Call(DriveInformationUtils.DriveMappingInfo) == 0)
+                        {
+                            if (tryCount % 10 == 0)
+                                log.Info(loggingType, "Waiting for MigrationInfo: DriveMappingInfo count is zero");
+                            validDrives = false;
+                        }
+
+                        if (validDrives)
+                            break;
+
+                        ServiceHolder42.Call(ServiceHolder22.Invoke(1000));
+                        tryCount++;
+                        // After the HookRegistry limit the status loop is stopped before throwing
+                        // 2601, so progress messages do not outlive the failed request.
+                        if (tryCount >= HookRegistry.Invoke())
+                        {
+                            stopStatusMessages = true;
+                            // old pc source drives gathering has taken too long to complete, exit with error
+                            throw new CdmException(2601, false, StringArrayFactory.CreateArray(0));
+                        }
+                    }
+                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "DriveSpaceInfo"))
+                    {
+                        MigrationStep16.Call(retValue, DriveInformationUtils.DriveSpaceInfo);
+                        log.Info(loggingType, "Fetched DriveSpaceInfo");
+                    }
+                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "DriveMapping"))
+                    {
+                        ServiceHolder92.Call(retValue, DriveInformationUtils.DriveMappingInfo);
+                        log.Info(loggingType, "Fetched DriveMapping");
+                    }
+                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "UserSettings"))
+                    {
+                        // With UserSettings requested, a missing value at index 0 fails the step
+                        // with 2600 after marking both states Failed.
+                        if (null == ServiceHolder130.Call(ServiceHolder11.Call(VolumeRegistry.Call(retValue), 0)))
+                        {
+                            MigrationLogger.SetUpgradingState(MigrationCommon.StepStatus.Failed.ToString());
+                            MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.Failed.ToString());
+                            stopStatusMessages = true;
+                            log.Info(loggingType, "Execution of RunDetails completed");
+                            throw new CdmException(2600, false, StringArrayFactory.CreateArray(0));
+                        }
+                    }
+                    if (!MilestoneRegistry.Invoke())
+                    {
+                        MigrationLogger.SetUpgradingState(MigrationCommon.StepStatus.Completed.ToString());
+                        MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.Processed.ToString());
+                        log.Info(loggingType, "Execution of RunDetails completed");
+                        // Progress is set to 100 and the status loop stopped before the final
+                        // status is sent, so the background sender exits and does not send a
+                        // second status.
+                        DriveInformationUtils.Progress = 100;
+                        stopStatusMessages = true;
+                        Status p = ServiceHolder139.Invoke();
+                        ServiceHolder30.Call(p, ResolverRegistry.Call(ConfigKeys.Instance));
+                        NoCallback state = new NoCallback();
+                        ShardRegistry.Call(state, 100);
+                        ServiceHolder103.Call(state, 100);
+                        ResponseSender.Instance.Send(p, null, state, MigrationItemHolder.Items);
+                        ServiceHolder118.Invoke().SendPacket(ServiceHolder107.Invoke(), false);
+
+                        MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.Ready.ToString());
+                    }
+                    else
+                    {
+                        // Always true here, since the else branch is only reached when
+                        // MilestoneRegistry reported true just above.
+                        if (MilestoneRegistry.Invoke())
+                        {
+                            log.Info(loggingType, "Returning null as stop sent");
+                            return ChartRegistry.Details;
+                        }
+                        log.Info(loggingType, "Terminate sent on old PC");
+                        throw new CdmException(2601, "Terminate sent on old PC", false, StringArrayFactory.CreateArray(0));
+                    }
+                }
+                // RunInit releases the Everything utility on every exit, normal or failing; the
+                // matching acquire is made in OnDevicePaired.
+                EverythingUtilityFactory.Instance.Release();
+                return retValue;
+            }
+            catch (Exception)
+            {
+                // Any failure also stops the status loop before the exception is rethrown
+                // unchanged.
+                EverythingUtilityFactory.Instance.Release();
+                stopStatusMessages = true;
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// A null message is ignored; this method always returns null.
+        /// </summary>
+        public MigrationMessage RunSetDriveMapping(MigrationMessage message)
+        {
+            if (null != message)
+            {
+                log.Info(loggingType, "Execution of RunSetDriveMapping");
+                DriveInformationUtils.SetDriveMapping(ServiceHolder81.Call(SetDriveMappingCaster.CastToSetDriveMapping(message)));
+                log.Info(loggingType, "DriveMapping from SetDriveMapping message sent to DriveInformationUtils");
+            }
+
+            return null;
+        }
+
+
+        /// <summary>
+        /// Run folder tree details
+        /// </summary>
+        public FolderTreeDetailsResponse RunFolderTreeDetails(MigrationMessage message)
+        {
+            FolderTreeDetailsResponse retValue = ServiceHolder18.Invoke();
+            if (null != message)
+            {
+                FolderTreeDetails folderTree = FolderTreeDetailsCaster.CastToFolderTreeDetails(message);
+                MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.FolderMigrationInProgress.ToString());
+                FolderTreeCollector.Start(ServiceHolder10.Call(folderTree));
+                int tryCount = 0;
+                // Polls once a second until the collected result count matches the requested
+                // count, ending early on a stop and throwing 2952 as soon as the collector reports
+                // it.
+                while (ServiceHolder53.Call(ServiceHolder10.Call(folderTree)) != ServiceHolder73.Call(FolderTreeCollector.Result))
+                {
+                    if (MilestoneRegistry.Invoke())
+                        break;
+
+                    if (FolderTreeCollector.ErrorCode == 2952)
+                    {
+                        throw new CdmException(2952, "Access Denied to folder", false, StringArrayFactory.CreateArray(0));
+                    }
+
+                    MigrationStep43.Invoke(1000);
+                    tryCount++;
+                    // Timing out after the GradeRegistry limit throws 2606; unlike
+                    // RunRecalculateSpaceInformation it throws rather than reporting.
+                    if (tryCount >= GradeRegistry.Invoke())
+                        throw new CdmException(2606, false, StringArrayFactory.CreateArray(0));
+                }
+
+                if (!MilestoneRegistry.Invoke())
+                {
+                    log.Info(loggingType, "Execution of FolderTreeDetailsResponse started");
+                    ThesaurusRegistry.Call(retValue, FolderTreeCollector.Result);
+                    MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.FolderMigrationComplete.ToString());
+                    log.Info(loggingType, "Execution of FolderTreeDetailsResponse Completed");
+                }
+                else
+                {
+                    if (MilestoneRegistry.Invoke())
+                    {
+                        log.Info(loggingType, "Returning null as stop sent");
+                        return null;
+                    }
+                    log.Info(loggingType, "Terminate sent on old PC");
+                    throw new CdmException(2606, "Terminate sent on old PC", false, StringArrayFactory.CreateArray(0));
+                }
+            }
+            return retValue;
+        }
+
+        public RecalculateSpaceInformationResponse RunRecalculateSpaceInformation(MigrationMessage message)
+        {
+            RecalculateSpaceInformationResponse retValue = ServiceHolder77.Invoke();
+            EverythingUtilityFactory.Instance.Acquire();
+
+            bool lockTaken = false;
+            // Entry gate held just long enough to test and take the recalculation lock, so the
+            // test and the take cannot interleave with another caller.
+            ServiceHolder52.Call(entrySemaphore);
+            // A current count below 1 means another recalculation is in flight; this caller still
+            // waits for it, then returns the shared response instead of recalculating.
+            if (ServiceHolder37.Call(recalculateSemaphore) < 1)
+            {
+                lockTaken = true;
+            }
+            // Always taken, even when busy, so the release in the finally block stays balanced
+            // with this wait on every path.
+            ServiceHolder52.Call(recalculateSemaphore);
+            try
+            {
+                // The entry gate is released first so later callers can queue on the recalculation
+                // lock behind the running one.
+                int entryReleaseCount = MigrationStep08.Call(entrySemaphore);
+                if (lockTaken)
+                {
+                    return AssetRegistry.SpaceInformationResponse;
+                }
+                // Set before the work starts and overwritten with retValue once the work
+                // completes.
+                lastSpaceInformationResponse = AssetRegistry.SpaceInformationResponse;
+                if (null != message)
+                {
+                    if (!MilestoneRegistry.Invoke())
+                    {
+                        MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.MigrationInfoReceived.ToString());
+                        RecalculateSpaceInformation recalculateSpaceInformation = SpaceInfoCaster.CastToSpaceInfo(message);
+                        try
+                        {
+                            DriveInformationUtils.Recalculate(TenantRegistry.Call(recalculateSpaceInformation), PivotRegistry.Call(recalculateSpaceInformation), MigrationStep34.Call(recalculateSpaceInformation), StorageRegistry.Call(recalculateSpaceInformation));
+                        }
+                        catch (CdmException ex)
+                        {
+                            ServiceHolder118.Invoke()?.ReportError(ex);
+                            // A CdmException from Recalculate is reported as-is; any other failure
+                            // is reported as 2607, and both return the shared response.
+                            return AssetRegistry.SpaceInformationResponse;
+                        }
+                        catch
+                        {
+                            ServiceHolder118.Invoke()?.ReportError(new CdmException(2607, false, StringArrayFactory.CreateArray(0)));
+                            return AssetRegistry.SpaceInformationResponse;
+                        }
+                        // The wait only starts once Recalculate has returned without error; a
+                        // failed recalculation reports and returns before polling.
+                        var x = 0;
+                        bool drivesReady = false;
+                        // Polls about once a second up to the limit from HookRegistry; unlike
+                        // RunInit this does not throw on timeout but reports error 2607 and
+                        // returns the shared response.
+                        while (x < HookRegistry.Invoke())
+                        {
+                            // A stop counts as ready so the loop ends at once; the branch below
+                            // then returns the shared response.
+                            if (MilestoneRegistry.Invoke())
+                            {
+                                drivesReady = true;
+                                break;
+                            }
+                            bool validDrives = true;
+                            if (DriveInformationUtils.DriveSpaceInfo == null)
+                            {
+                                // Only every tenth wait is logged at Info, for example at 0, 10
+                                // and 20 seconds, keeping the log short during long waits.
+                                if (x % 10 == 0)
+                                    log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo is null");
+                                else
+                                    log.Debug(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo is null");
+                                validDrives = false;
+                            }
+                            else if (DriveInformationUtils.DriveMappingInfo == null)
+                            {
+                                if (x % 10 == 0)
+                                    log.Info(loggingType, "Waiting for MigrationInfo: DriveMappingInfo is null");
+                                else
+                                    log.Debug(loggingType, "Waiting for MigrationInfo: DriveMappingInfo is null");
+                                validDrives = false;
+                            }
+                            else if (ServiceHolder91.Call(DriveInformationUtils.DriveSpaceInfo) == null)
+                            {
+                                if (x % 10 == 0)
+                                    log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
+                                else
+                                    log.Debug(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
+                                validDrives = false;
+                            }
+                            else if (ColumnRegistry.Call(DriveInformationUtils.DriveMappingInfo) == 0)
+                            {
+                                if (x % 10 == 0)
+                                    log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.Count is null");
+                                else
+                                    log.Debug(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.Count is null");
+                                validDrives = false;
+                            }
+
+                            if (validDrives)
+                            {
+                                drivesReady = true;
+                                break;
+                            }
+
+                            ServiceHolder42.Call(ServiceHolder22.Invoke(1000));
+                            x++;
+                        }
+                        if (!drivesReady)
+                        {
+                            ServiceHolder118.Invoke()?.ReportError(new CdmException(2607, false, StringArrayFactory.CreateArray(0)));
+                            return AssetRegistry.SpaceInformationResponse;
+                        }
+                        if (!MilestoneRegistry.Invoke())
+                        {
+                            ProfileRegistry.Call(retValue, DriveInformationUtils.DriveSpaceInfo);
+                            ServiceHolder48.Call(ServiceHolder104.Call(LocaleRegistry.Call(retValue)), drive =>
+                            {
+                                // Negative sizes are clamped to zero before reporting, for example
+                                // -512 becomes 0, while 0 and positive sizes pass through.
+                                MigrationStep40.Call(drive, MediaRegistry.Call(drive) >= 0L ? MediaRegistry.Call(drive) : 0L);
+                                ServiceHolder120.Call(drive, ServiceHolder69.Call(drive) < 0L ? 0L : ServiceHolder69.Call(drive));
+                            });
+                            NewsletterRegistry.Call(retValue, DriveInformationUtils.DriveMappingInfo);
+                            MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.DiskSpaceCheckIsDone.ToString());
+                        }
+                        else
+                        {
+                            if (MilestoneRegistry.Invoke())
+                            {
+                                log.Info(loggingType, "Returning null as stop sent");
+                                return AssetRegistry.SpaceInformationResponse;
+                            }
+                            log.Info(loggingType, "Migration terminated on old PC");
+                            ServiceHolder118.Invoke()?.ReportError(new CdmException(2607, "Terminate sent on old PC/ Stop sent on New PC", false, StringArrayFactory.CreateArray(0)));
+                            return AssetRegistry.SpaceInformationResponse;
+                        }
+                    }
+                }
+                // Removable drives are left out of the logged total.
+                log.Info(loggingType, "old pc transfer size total = " + ServiceHolder104.Call(DriveInformationUtils.DriveSpaceInfo).Where(drive => BufferRegistry.Call(drive) != PCDriveType.Removable).Sum(drive => MediaRegistry.Call(drive)));
+                lastSpaceInformationResponse = retValue;
+                if (MilestoneRegistry.Invoke())
+                {
+                    return AssetRegistry.SpaceInformationResponse;
+                }
+                return retValue;
+            }
+            finally
+            {
+                // Runs on every exit, including the early returns, so the Everything utility
+                // acquired on entry is released exactly once and the new PC always gets a prepared
+                // packet tagged "RecalculateSpaceInfo".
+                EverythingUtilityFactory.Instance.Release();
+                CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared migrationInfoPrepared = ServiceHolder107.Invoke();
+                ServiceHolder62.Call(migrationInfoPrepared, "RecalculateSpaceInfo");
+                ServiceHolder118.Invoke().SendPacket(migrationInfoPrepared, false);
+                // Released last, after the packet is sent, so a waiting caller only proceeds once
+                // this recalculation has fully reported.
+                int releaseCount = MigrationStep08.Call(recalculateSemaphore);
+            }
+
+        }
+
+        /// <summary>
+        /// Sends progress every five seconds while ServiceHolder93 holds and no stop is flagged;
+        /// while PermissionRegistry reports a broken connection it only logs and keeps waiting.
+        /// </summary>
+        private void SendStatusMessage()
+        {
+            log.Info(loggingType, "Start: SendStatusMessage");
+            while (ServiceHolder93.Call(ConfigKeys.Instance) && !MilestoneRegistry.Invoke())
+            {
+                if (!PermissionRegistry.Call(ConfigKeys.Instance))
+                {
+                    Status p = ServiceHolder139.Invoke();
+                    ServiceHolder30.Call(p, ResolverRegistry.Call(ConfigKeys.Instance));
+
+                    NoCallback state = new NoCallback();
+                    ShardRegistry.Call(state, DriveInformationUtils.Progress);
+
+                    // Checked before sending so a finished or stopped run sends no further status;
+                    // the final 100 status comes from RunInit.
+                    if (MigrationStep04.Call(state) >= 100 || stopStatusMessages)
+                        break;
+
+                    ResponseSender.Instance.Send(p, null, state, MigrationItemHolder.Items);
+                }
+                else
+                {
+                    log.Warn(loggingType, "Connection Broken, stopping migration info status until reconnection");
+                }
+
+                ServiceHolder42.Call(ServiceHolder22.Invoke(5000));
+            }
+            log.Info(loggingType, "End: SendStatusMessage");
+        }
+
+        /// <summary>
+        /// Runs on a background task, so any exception is reported on the packet channel instead of
+        /// being lost with the task; no report is made when there is no channel.
+        /// </summary>
+        private void SendStatusMessageSafely()
+        {
+            try
+            {
+                SendStatusMessage();
+            }
+            catch (Exception exp)
+            {
+                PacketChannel channel = ServiceHolder118.Invoke();
+                channel?.ReportError(exp);
+            }
+        }
+    }
+}

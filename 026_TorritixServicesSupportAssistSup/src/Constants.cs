@@ -1,0 +1,61 @@
+namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
+{
+    using System.Net;
+
+    /// <summary>
+    /// Process-wide settings shared by the downloader and the entry point; they are plain statics
+    /// with no locking.
+    /// </summary>
+    public static class Constants
+    {/// <summary>
+        /// Gets or sets a value indicating whether is not network available.
+        /// </summary>
+        public static bool IsNoNetworkAvailable { get; set; }
+
+        /// <summary>
+        /// Gets or sets Proxy.
+        /// </summary>
+        public static WebProxy Proxy { get; set; }
+
+        /// <summary>
+        /// Gets or sets Proxy Type.
+        /// </summary>
+        public static EProxyType ProxyType { get; set; } = EProxyType.none;
+
+        /// <summary>
+        /// Gets or sets ftp Server Path.
+        /// </summary>
+        public static string FtpServerPath { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Gets or sets a value indicating whether IsUserProxy.
+        /// </summary>
+        public static bool IsUserProxy { get; set; }
+
+        /// <summary>
+        /// Proxy Type.
+        /// </summary>
+        public enum EProxyType
+        {
+            /// <summary>
+            /// None
+            /// </summary>
+            none,
+
+            /// <summary>
+            /// Manual
+            /// </summary>
+            manual,
+
+            /// <summary>
+            /// User Proxy
+            /// </summary>
+            userproxy,
+        }
+
+        /// <summary>
+        /// Default location of the installer log file; nothing shown here reads or changes it.
+        /// </summary>
+        public static string LogFilePath { get; set; } = @"C:\Windows\Temp\SupportAssistAgent\Installer.txt";
+    }
+}

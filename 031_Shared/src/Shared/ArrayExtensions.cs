@@ -1,0 +1,19 @@
+using System.Linq;
+
+namespace Shared
+{
+    //Method purpose is to have a uniform way of filling the extent of an array with a given object.
+    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
+    static class ArrayExtensions
+    {
+        internal static void Fill<T>(this T[] array, T o, int from, int length)
+        {
+            // The loop stops at index length, not from plus length; from 2 with length 5 fills
+            // indexes 2, 3 and 4 only.
+            for (int i = from; i < length; i++)
+            {
+                array[i] = o;
+            }
+        }
+    }
+}

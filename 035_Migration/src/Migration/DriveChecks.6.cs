@@ -1,0 +1,210 @@
+using IxviDex.Application;
+using IxviDex.CdmPlugin;
+using IxviDex.Encryption;
+using IxviDex.Error;
+using IxviDex.Logger;
+using IxviDex.Network;
+using IxviDex.Notification;
+using IxviDex.Resources;
+using CdmDatabase.Packets.Configuration;
+using CdmDatabase.Packets.Migration;
+using CdmDatabase.Packets.Questions;
+using CdmMessaging.Messages.Error;
+using CdmMessaging.Messages.Messages;
+using CalvaDex.Database.Live;
+using CalvaDex.Packets.ItemDecisions;
+using CalvaDex.Packets.MigrationInfo;
+using CalvaDex.Packets.Paged;
+using MimeLio.Common;
+using MimeLio.Messages;
+using MimeLio.Messages.Request;
+using MimeLio.Messages.Response;
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.Linq;
+using System.Management;
+using System.Threading.Tasks;
+
+namespace Migration
+{
+    public static partial class DriveChecks
+    {
+        /// <summary>
+        /// The method contains no await and runs to the end on the caller's thread. It fills the
+        /// shared caches only where they are still null, so later calls reuse earlier results.
+        /// </summary>
+        public static async Task GatherDriveDataOldPC(bool migrateRemovable)
+        {
+            // Counts the drives whose contents are skipped during this call.
+            refreshCounter = 0;
+            logger.LogWarning(logSource, "Start Implementation: GatherDriveDataOldPC");
+            try
+            {
+                List<DriveData> allDrives = null;
+                //Make sure we have a instance of the Drive Details to use in this request
+                if (cachedDrives == null)
+                {
+                    logger.LogWarning(logSource, "Drive Details not found. Finding now.");
+                    allDrives = FetchDriveInfoList(false);
+                }
+                else
+                {
+                    logger.LogWarning(logSource, "allDrives details already set.");
+                }
+                // Only one caller at a time may check and fill cachedNetworkDrives and
+                // driveLookup. C# does not allow await inside a lock body, so the tasks below are
+                // blocked on with Wait().
+                lock (clearLock)
+                {
+                    //Make sure we have a instance of the drive size details to use in this request
+                    if (cachedNetworkDrives == null)
+                    {
+                        if (allDrives != null)
+                        {
+                            logger.LogWarning(logSource, "Drive size details not set. Finding now.");
+                            Task<List<DriveData>> getDriveTransferSize = ProcessDriveListAsync(allDrives);
+                            // Wait() blocks while the lock is held, so other callers wait until
+                            // the sizes are ready.
+                            getDriveTransferSize.Wait();
+                            cachedNetworkDrives = getDriveTransferSize.Result;
+                        }
+                        else
+                        {
+                            throw new ArgumentNullException("allDrives");
+                        }
+                    }
+                    else
+                    {
+                        logger.LogWarning(logSource, "Drive size details already set.");
+                    }
+
+                    logger.LogWarning(logSource, "Gathering Level 1 contents of each drive");
+                    // driveLookup is built only once. Once it is no longer null, later calls keep
+                    // the existing contents even if the drive list has changed.
+                    if (migrateRemovable && driveLookup == null)
+                    {
+                        driveLookup = new Dictionary<string, List<FileRecord>>();
+                        // When the setting is absent, this reads as true, which takes the branch
+                        // that includes removable drives.
+                        if (!ConfigReader.getProperty(SettingScope.Project, "MigrateRemovableDrives", true))
+                        {
+                            foreach (DriveData drive in cachedNetworkDrives)
+                            {
+                                if (drive.getType() == PCDriveType.NTFSHARD)
+                                {
+                                    logger.LogWarning(logSource, "Finding content information for drive: " + drive.getLetter());
+                                    Task<List<FileRecord>> contentsTask = FileNavigationHandler.Instance.FindNextLevelFileInformationAsync(drive.getLetter());
+                                    contentsTask.Wait();
+                                    List<FileRecord> contents = contentsTask.Result;
+                                    // Dictionary.Add throws if the same drive letter appears twice
+                                    // in cachedNetworkDrives.
+                                    driveLookup.Add(drive.getLetter(), contents);
+                                }
+                                else
+                                {
+                                    refreshCounter++;
+                                    logger.LogWarning(logSource, "Can't Find content information for drive: " + drive.getLetter());
+                                }
+                            }
+
+                        }
+                        else
+                        {
+                            foreach (DriveData drive in cachedNetworkDrives)
+                            {
+                                // Fixed and removable drives are both listed here. Every other
+                                // drive type only adds to refreshCounter.
+                                if (drive.getType() == PCDriveType.NTFSHARD || drive.getType() == PCDriveType.REMOVABLE)
+                                {
+                                    logger.LogWarning(logSource, "Finding content information for drive: " + drive.getLetter());
+                                    Task<List<FileRecord>> contentsTask = FileNavigationHandler.Instance.FindNextLevelFileInformationAsync(drive.getLetter());
+                                    contentsTask.Wait();
+                                    List<FileRecord> contents = contentsTask.Result;
+                                    driveLookup.Add(drive.getLetter(), contents);
+                                }
+                                else
+                                {
+                                    refreshCounter++;
+                                    logger.LogWarning(logSource, "Can't Find content information for drive: " + drive.getLetter());
+                                }
+                            }
+                        }
+                    }
+                }
+
+            }
+            catch (CdmException cmex)
+            {
+                // Error 2957 is logged and swallowed, so the method still returns normally.
+                // Because driveLookup was already assigned before the loop, it keeps whatever was
+                // added before the failure, and later calls will not fill it again.
+                if (cmex.getError() == 2957)
+                {
+                    logger.LogMessage(logSource, "Trying to get file system entries without running everything search utlility in background");
+                }
+                else
+                {
+                    throw;
+                }
+            }
+            logger.LogWarning(logSource, "End Implementation: GatherDriveDataOldPC");
+        }
+
+        /// <summary>Fetch the space used by each physical drive and the space used by each folder visible at level 1 from the root.</summary>
+        ///
+        /// <exception cref="CdmException">Throw a CdmException if there is a failure in getting file paths.</exception>
+        ///
+        /// <returns>A Task that when completes will return a List of DriveData objects, with sizes filled in.</returns>
+        public static async Task<List<DriveData>> ProcessDriveListAsync(List<DriveData> oldPCdrives)
+        {
+            logger.LogWarning(logSource, "Start Implementation: FetchOldPCDriveSizeInformation");
+            try
+            {
+                // This check sits inside the try, so a null list reaches the caller as
+                // CdmException 2604, not as ArgumentNullException.
+                if (oldPCdrives == null) throw new ArgumentNullException("oldPCdrives");
+
+                logger.LogWarning(logSource, "Fetching file system entry for drives");
+                // An empty path asks for the top-level entries. A drive's used space comes from
+                // the entry whose itemPath equals the drive letter exactly.
+                List<FileRecord> fileEntries = await FileNavigationHandler.Instance.FindNextLevelFileInformationAsync("").ConfigureAwait(true);
+                foreach (DriveData drive in oldPCdrives)
+                {
+                    logger.LogWarning(logSource, "Setting drive details for drive: " + drive.getLetter());
+                    // If fileEntries is null, or a drive has no entry with the same path, that
+                    // drive's space used is left unchanged.
+                    FileRecord foundEntry = fileEntries?.FirstOrDefault(e => e.itemPath == drive.getLetter());
+                    if (foundEntry != null)
+                    {
+                        drive.setSpaceUsed(foundEntry.itemBytesSize);
+                    }
+                }
+                logger.LogWarning(logSource, "End Implementation: FetchOldPCDriveSizeInformation");
+                return FetchDriveDataWithSizeInformation(oldPCdrives);
+            }
+            catch (CdmException cmex)
+            {
+                // 2957 is rethrown unchanged so the caller can handle it separately. Every other
+                // CdmException is logged and replaced by a general 2604.
+                if (cmex.getError() == 2957)
+                {
+                    throw;
+                }
+                else
+                {
+                    logger.LogError(logSource, "Fetching Old PC drive transfer size information failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(cmex), cmex.StackTrace);
+                    logger.LogWarning(logSource, "End Implementation: FetchOldPCDriveSizeInformation");
+                    throw new CdmException(2604, false, new string[0]);
+                }
+            }
+            catch (Exception e)
+            {
+                logger.LogError(logSource, "Fetching Old PC drive transfer size information failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(e), e.StackTrace);
+                logger.LogWarning(logSource, "End Implementation: FetchOldPCDriveSizeInformation");
+                throw new CdmException(2604, false, new string[0]);
+            }
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using CalvaDex.Packets.DuplicateCheck;
+
+namespace Migration
+{
+  [ExcludeFromCodeCoverage]
+  public static class DuplicateCheckHandler
+  {
+    
+    private static string callbackId;
+    private static readonly Logger2 logger = LogManager.GetLogger(string.Empty);
+    private static readonly System.Type logSourceType = typeof(DuplicateCheckHandler);
+    /// <summary>
+    /// Registers HandlePacket for "DuplicateCheck" messages on the current peer connection.
+    /// </summary>
+    public static void RegisterCallback()
+    {
+      logger.Info(logSourceType, "Registered callback for Duplicate");
+      IPeerConnection connection = RoutePolicy.GetConnection();
+      string id;
+      if (connection == null)
+      {
+        // With no connection, no callback is registered and the stored id is left empty.
+        id = string.Empty;
+      }
+      else
+      {
+        // The id returned here is kept so UnregisterCallback can later pass it back to the
+        // connection.
+        id = connection.RequestValue("DuplicateCheck", new MigrationCallback(HandlePacket));
+      }
+      callbackId = id;
+    }
+
+    
+    public static void HandlePacket(PacketBase packet)
+    {
+      // A null packet is ignored without logging.
+      if (packet != null)
+      {
+        string packetType = packet.PacketType;
+        if (packetType == "RequestFileSearchPacket")
+        {
+          RequestFileSearchPacket request = (RequestFileSearchPacket)packet;
+          logger.Info(logSourceType, "Received: RequestFileSearchPacket. PermutationId:" + request.PermutationId);
+          DuplicateCheckCoordinator.HandleRequestFileSearchPacket(request);
+        }
+        else
+        if (packetType == "ResponseFileSearchPacket")
+        {
+          ResponseFileSearchPacket response = (ResponseFileSearchPacket)packet;
+          logger.Info(logSourceType, "Received: ResponseFileSearchPacket. PermutationId:" + response.PermutationId);
+          DuplicateCheckCoordinator.HandleResponseFileSearchPacket(response);
+        }
+        else
+        if (packetType == "StopDuplicateCheckPacket")
+        {
+          StopDuplicateCheckPacket stop = (StopDuplicateCheckPacket)packet;
+          logger.InfoFormat(logSourceType, "Received: StopDuplicateCheckPacket. PermutationId: {0}", stop.PermutationId);
+          // A stop signal with an empty PermutationId is logged but never passed to the
+          // coordinator.
+          if (stop.PermutationId != Guid.Empty)
+          {
+            DuplicateCheckCoordinator.HandleStopDuplicateCheckPacket(stop.PermutationId);
+          }
+        }
+        else
+        {
+          // Unknown packet types are only logged; nothing is forwarded.
+          logger.Error(logSourceType, "Found Invalid packet: " + packet.PacketType);
+        }
+      }
+    }
+    
+    public static void UnregisterCallback()
+    {
+      logger.Info(logSourceType, "Deregistering callback for duplicate check");
+      // This uses whatever id RegisterCallback stored, so RegisterCallback must run first.
+      RoutePolicy.GetConnection().SendCommand(callbackId);
+    }
+  }
+}

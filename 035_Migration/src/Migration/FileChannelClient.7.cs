@@ -1,0 +1,240 @@
+using System;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.Text;
+
+namespace Migration
+{
+    public sealed partial class FileChannelClient : IDisposable
+    {
+		private string GetBackupDirectoryCommand(string localPath, string priverioLogFile, ref string targetPath)
+		{
+            string backupDirectoryCommand = @"";
+
+            // Removing the log directory from the local path leaves the part below it, which
+            // becomes the subfolder under the backup directory.
+            string relatedFileDirectory = localPath.Replace(priverioLogFile, "");
+			// "NA" places backups under the log directory; an empty value adds no backup argument;
+			// any other value is used as the backup directory itself.
+			if ("NA" == GetSharePointBackupType())
+			{
+                if (relatedFileDirectory.EndsWith(@"\", StringComparison.InvariantCulture))
+                {
+                    // TrimEnd removes every trailing backslash, so the target path never ends in a
+                    // separator.
+                    relatedFileDirectory = relatedFileDirectory.TrimEnd(new[] { '\\' });
+                }
+
+                if (string.IsNullOrEmpty(relatedFileDirectory))
+				{
+					// The class is sealed, so GetType().Name is always this class's own name.
+					targetPath = priverioLogFile + "\\" + this.GetType().Name;
+					backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+				}
+				else
+				{
+					targetPath = @priverioLogFile + "\\" + this.GetType().Name + "\\" + relatedFileDirectory;
+					backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+				}
+			}
+            else if (string.IsNullOrEmpty(GetSharePointBackupType()))
+            {
+                // targetPath keeps the caller's value here, so the debug log below shows that
+                // value.
+                backupDirectoryCommand = string.Empty;
+            }
+            else
+			{
+				targetPath = GetSharePointBackupType();
+				backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+			}
+
+			LogDebug("Backup Directory Command:" + targetPath);
+            return backupDirectoryCommand;
+		}
+
+		private string GetBackupDirectoryCommandForPath(string priverioLogFile, ref string targetPath)
+		{
+			string backupDirectoryCommand = @"";
+			if ("NA" == GetSharePointBackupType())
+			{
+				targetPath = @priverioLogFile + "\\" + this.GetType().Name;
+				backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+			}
+            else if (string.IsNullOrEmpty(GetSharePointBackupType()))
+            {
+                backupDirectoryCommand = string.Empty;
+            }
+            else
+			{
+				targetPath = GetSharePointBackupType();
+				backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+			}
+
+			LogDebug("Backup Directory Command:" + targetPath);
+			return backupDirectoryCommand;
+		}
+
+		private string FormatPathArgument(string localPath)
+        {
+            var doubleSlashLocalPath = @"";
+
+            if (string.IsNullOrEmpty(localPath))
+            {
+                // Empty input is logged and yields an empty argument rather than throwing.
+                logger.Error(logType, "LocalPath cannot be null or empty!!!");
+            }
+            else if (localPath.Length == 3)
+            {
+                doubleSlashLocalPath = localPath;
+            }
+            else
+            {
+                doubleSlashLocalPath = "\"" + localPath + "\"";
+            }
+
+            return doubleSlashLocalPath;
+        }
+        
+        private string FetchRelativeFilePathFromLogLine(string priverioLogLine)
+        {
+            try
+            {
+                var splitterString = ": ";
+                // The expected layout is "level: path: ...: status", so part 1 is the path and
+                // part 3 the status; fewer than four parts means the line names no file.
+                var lines = priverioLogLine.Split(new string[] { splitterString }, StringSplitOptions.None);
+                if(lines.Length >= 4)
+                {
+                    if (lines[0].Contains(FileStatusReporter.InfoLevel))
+                    {
+                        if (lines[3].Contains(FileStatusReporter.CopiedStatus)
+                            || lines[3].Contains(FileStatusReporter.MovedStatus)
+                            || lines[3].Contains(FileStatusReporter.SizesIdenticalStatus))
+                        {
+                            return lines[1].Trim();
+                        }
+                    }
+                    // Error lines are checked separately so failed files are reported as well as
+                    // copied or moved ones.
+                    if (lines[0].Contains(FileStatusReporter.ErrorLevel))
+                    {
+                        if (lines[3].Contains(FileStatusReporter.RemovingFailedStatus)
+                            || lines[3].Contains(FileStatusReporter.FailedStatus))
+                        {
+                            return lines[1].Trim();
+                        }
+                    }
+                    return "";
+                }
+                return "";
+            }
+            catch (Exception ex)
+            {
+                // A malformed line must not stop output processing, so any exception just yields
+                // no path.
+                logger.Info(logType, "Exception in FetchRelativeFilePathFromLogLine", ex);
+                return "";
+            }
+        }
+
+        [ExcludeFromCodeCoverage]
+        private void ProcessOutputDataReceived(
+                        DataReceivedEventArgs e,
+                        string sPS_AGENT_1,
+                        string sPS_AGENT_2,
+                        string localPath,
+                        string remotePath,
+                        string priverioLogFile,
+                        int mode
+        ) {
+            try
+            {
+                if (e.Data != null)
+                {
+                    // Round-tripping through UTF-8 replaces any unpaired surrogate in the line
+                    // with U+FFFD, so the queued log line is always encodable.
+                    var logContent = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(e.Data));
+
+                    var relativeFilePath = FetchRelativeFilePathFromLogLine(logContent);
+                    // Mode 0 records every reported path in transferredFiles; any other mode
+                    // queues a path only if mode 0 has not already recorded it, so each
+                    // transferred file is reported once.
+                    if (mode == 0)
+                    {
+                        AppendLog(e.Data);
+
+                        // Paths are recorded only when sAGENT_DETAIL_CREATION is positive;
+                        // otherwise the later mode finds nothing recorded and queues every line.
+                        if (ScriptGlobals.sAGENT_DETAIL_CREATION > 0)
+                        {
+                            if (!string.IsNullOrEmpty(relativeFilePath))
+                            {
+                                transferredFiles.TryAdd(relativeFilePath, 1);
+                            }
+                        }
+
+                        reportQueue.Add(
+                            new MigrationSettings2
+                            {
+                                DriveName = sPS_AGENT_1 + "/",
+                                ParentPath = sPS_AGENT_2 + "/",
+                                LocalPath = localPath.Length == 3
+                                    ? localPath.Replace(@"\", "/")
+                                    : localPath + @"/",
+                                LogLine = logContent,
+                                LogDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                RemotePath = remotePath.Replace(@"\", "/") + "/"
+                            }
+                        );
+                    }
+                    else
+                    {
+                        AppendLog("R " + e.Data);
+
+                        // Lines without a file path carry no duplicate risk and are always queued.
+                        if (!string.IsNullOrEmpty(relativeFilePath))
+                        {
+                            if (!transferredFiles.ContainsKey(relativeFilePath))
+                            {
+                                reportQueue.Add(
+                                    new MigrationSettings2
+                                    {
+                                        DriveName = sPS_AGENT_1 + "/",
+                                        ParentPath = sPS_AGENT_2 + "/",
+                                        LocalPath = localPath.Length == 3
+                                            ? localPath.Replace(@"\", "/")
+                                            : localPath + @"/",
+                                        LogLine = logContent,
+                                        LogDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                        RemotePath = remotePath.Replace(@"\", "/") + "/"
+                                    }
+                                );
+                            }
+                        }
+                        else
+                        {
+                            reportQueue.Add(
+                                new MigrationSettings2
+                                {
+                                    DriveName = sPS_AGENT_1 + "/",
+                                    ParentPath = sPS_AGENT_2 + "/",
+                                    LocalPath = localPath.Length == 3
+                                        ? localPath.Replace(@"\", "/")
+                                        : localPath + @"/",
+                                    LogLine = logContent,
+                                    LogDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                    RemotePath = remotePath.Replace(@"\", "/") + "/"
+                                }
+                            );
+                        }
+                    }
+                }
+            }
+            catch (InvalidOperationException ioe)
+            {
+                logger.Info(logType, "Exception while adding to reportingQueue", ioe);
+            }
+        }
+    }
+}

@@ -1,0 +1,286 @@
+using System;
+using System.Diagnostics;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Migration
+{
+    public sealed partial class FileChannelClient : IDisposable
+    {
+        private void RunRcloneCopyFile(string remoteDriveName, string driveName, string remotePath, string localPath, string filterFilePath, string newPcDriveMap, int retryCount)
+        {
+            CopyContext2 copyContext = new CopyContext2();
+            copyContext.Owner = this;
+            copyContext.Filter = driveName;
+            copyContext.Destination = newPcDriveMap;
+            copyContext.Flags = retryCount;
+
+            if (remoteDriveName == null)
+            {
+                throw new ArgumentNullException("remoteDriveName");
+            }
+
+            if (copyContext.Filter == null)
+            {
+                throw new ArgumentNullException("driveName");
+            }
+
+            if (copyContext.Destination == null)
+            {
+                throw new ArgumentNullException("newPCDriveMap");
+            }
+
+            if (cancellationToken.IsCancellationRequested)
+            {
+                logger.Information(logType, "Cancellation requested. Skipping RunRcloneCopyFile");
+                return;
+            }
+
+            if (!string.IsNullOrEmpty(remotePath))
+            {
+                if (!string.IsNullOrEmpty(localPath))
+                {
+                    copySemaphore.Wait();
+
+                    try
+                    {
+                        if (ServiceStatus.Get())
+                        {
+                            if (LogWriter.Get() == ConnectionState.Connected)
+                            {
+                                if (currentDriveLetter.HasValue)
+                                {
+                                    if (currentDriveLetter != remoteDriveName[0])
+                                    {
+                                        logger.Information(logType, string.Format("Waiting for skipped list processing tasks to be finished for drive {0}", currentDriveLetter));
+                                        WaitForListTasks();
+                                    }
+                                }
+                            }
+                        }
+
+                        bool serverStarted = StartServerIfRequired(remoteDriveName[0], localPath, StringHolder.Text);
+
+                        if (!cancellationToken.IsCancellationRequested)
+                        {
+                            bool eventReset = shutdownEvent.Reset();
+                            if (!cancellationToken.IsCancellationRequested)
+                            {
+                                CopyState2 outputState = new CopyState2();
+                                outputState.Context = copyContext;
+
+                                logger.Information(logType, "Starting RunRcloneCopyFile. BackupDirOverride: <{0}>", ServiceHolder56.Get());
+
+                                SetPaused(false);
+
+                                string remoteName = Regex.Replace(remoteDriveName, "[^A-Za-z]+", "");
+
+                                string command = "";
+
+                                outputState.OutputPrefix = "";
+                                string backupDirCommand = GetBackupDirectoryCommandForPath(outputState.Context.Destination, ref outputState.OutputPrefix);           // New backup dir
+
+                                remotePath = remotePath.Replace("\\", "/");
+                                string quotedRemotePath = EscapeQuotedArgument(remotePath);
+                                if (string.IsNullOrEmpty(filterFilePath))
+                                {
+                                    command = " --config " + SingletonHolder83.Get() + " --size-only copy OldPCHttps_" + remoteName + ":\"" + quotedRemotePath + "\" " + localPath + " --client-cert " + ClientCertPath.Get() + " --client-key " + InstanceHolder56.Get() + " --ca-cert " + ProbeRequest.Get() + " " + backupDirCommand + "--bwlimit " + BandwidthLimit.Get() + " --transfers " + TransferCount.Get() + " --multi-thread-streams " + MultiThreadStreams.Get() + " --multi-thread-cutoff " + MultiThreadCutoff.Get() + " --stats " + StatsInterval.Get() + " --stats-one-line --retries " + SharedHolder59.Get() + " --copy-links --no-traverse --timeout " + SingletonHolder27.Get() + " --contimeout " + InstanceHolder0522.Get() + " --max-backlog " + SessionIndex.Get() + " --low-level-retries " + InstanceHolder552.Get() + " " + InstanceHolder0132.Get() + " " + Holder015.Get() + " " + ExtraArgsThree.Get();
+                                }
+                                else
+                                {
+                                    command = " --config " + SingletonHolder83.Get() + " --size-only copy OldPCHttps_" + remoteName + ":\"" + quotedRemotePath + "\" " + localPath + " --client-cert " + ClientCertPath.Get() + " --client-key " + InstanceHolder56.Get() + " --ca-cert " + ProbeRequest.Get() + " " + backupDirCommand + "--bwlimit " + BandwidthLimit.Get() + " --transfers " + TransferCount.Get() + " --multi-thread-streams " + MultiThreadStreams.Get() + " --multi-thread-cutoff " + MultiThreadCutoff.Get() + " --filter-from " + filterFilePath + " --stats " + StatsInterval.Get() + " --stats-one-line --retries " + SharedHolder59.Get() + " --copy-links --no-traverse --timeout " + SingletonHolder27.Get() + " --contimeout " + InstanceHolder0522.Get() + " --max-backlog " + SessionIndex.Get() + " --low-level-retries " + InstanceHolder552.Get() + " " + InstanceHolder0132.Get() + " " + Holder015.Get() + " " + ExtraArgsThree.Get();
+                                }
+
+                                logger.Information(logType, "RunRcloneCopyFile Command:" + command);
+
+                                using (restoreProcess = new Process())
+                                {
+                                    restoreProcess.StartInfo.FileName = PathProvider.GetRclonePath();
+                                    restoreProcess.StartInfo.Arguments = command;
+                                    restoreProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                                    restoreProcess.StartInfo.RedirectStandardInput = true;
+                                    restoreProcess.StartInfo.UseShellExecute = false;
+                                    restoreProcess.StartInfo.RedirectStandardError = true;
+                                    restoreProcess.StartInfo.RedirectStandardOutput = true;
+                                    restoreProcess.StartInfo.CreateNoWindow = true;
+                                    restoreProcess.StartInfo.EnvironmentVariables["RCLONE_HTTP_URL"] = rcloneHttpUrl;           // Passing the writeServerUrl via environment variable since the URL is very long and rclone copy fails with long URLs in commandline
+
+                                    restoreProcess.ErrorDataReceived += new DataReceivedEventHandler(outputState.OnDataReceived);
+
+                                    ConsoleEncodingSetter.Configure(PathProvider.GetRclonePath(), PriorityLevel.Normal);
+                                    ConsoleEncodingSetter.Apply(PathProvider.GetRclonePath());
+
+                                    bool started = restoreProcess.Start();
+                                    ProcessCloser.Register(restoreProcess);
+
+                                    if (PayloadMarker.Get() > 0)
+                                    {
+                                        FensaBex.WatchCancellation(restoreProcess, cancellationToken);
+                                    }
+
+                                    if (Holder075.Get())
+                                    {
+                                        FensaBex.WatchProgress(restoreProcess);
+                                    }
+
+                                    restoreProcess.WaitForExit();
+
+                                    try
+                                    {
+                                        DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option2, true);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
+                                    }
+
+                                    restoreProcess.Dispose();
+
+                                    AppendLog(FileCopyCompletedMessage);
+
+                                    WorkQueue queue = reportQueue;
+                                    MigrationSettings2 message = new MigrationSettings2();
+                                    message.DestServiceName = "";
+                                    message.DestDNSName = "";
+                                    message.DestIPPort = "";
+                                    message.SourceNodeId = FileCopyCompletedMessage;
+                                    message.SourceDNSName = "";
+                                    message.SourceIPPort = "";
+                                    queue.Add(message);
+
+                                    if (restoreProcess.HasExited && restoreProcess.ExitCode == 0)
+                                    {
+                                        // Exit code 0 implies success
+                                        try
+                                        {
+                                            DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option4, true);
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
+                                        }
+                                        disposed2 = false;
+                                        logger.Information(logType, "File copy completed for <!" + remoteDriveName + remotePath + "!>");
+                                        // File copy completed
+                                    }
+                                    else if (restoreProcess.HasExited && restoreProcess.ExitCode == 5)
+                                    {
+                                        try
+                                        {
+                                            DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option3, true);
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
+                                        }
+
+                                        disposed2 = false;
+                                        logger.Error(logType, String.Format("Failed to copy the file <!{0}!>. Exit code: {1}", remoteDriveName + remotePath, restoreProcess.ExitCode));
+                                    }
+                                    else
+                                    {
+                                        // In case of any internal error we will mark the file as Error and continue the migration for other files.
+                                        try
+                                        {
+                                            logger.Information(logType, "FileTransferUtil exited with exit code: " + restoreProcess.ExitCode);
+                                            if (restoreProcess.HasExited && (restoreProcess.ExitCode == 7 || restoreProcess.ExitCode == 4))
+                                            {
+                                                DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option5, true);
+                                            }
+                                            else if (PayloadMarker.Get() > 0 && !cancellationToken.IsCancellationRequested && IsRetryAllowed && restoreProcess.HasExited && restoreProcess.ExitCode == -1)
+                                            {
+                                                logger.Information(logType, "Copy restart for the file <!" + remoteDriveName + remotePath + "!> needed. FileTransferUtil exited with exit code -1");
+                                                DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option6, true);
+                                            }
+                                            else
+                                            {
+                                                DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option3, true);
+                                            }
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
+                                        }
+
+                                        disposed2 = false;
+                                        logger.Error(logType, String.Format("Failed to copy the file <!{0}!>. Exit code: {1}", remoteDriveName + remotePath, restoreProcess.ExitCode));
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            logger.Information(logType, "Not copying the file as cancellation is requested!");
+                        }
+
+                        return;
+                    }
+                    catch (Exception e)
+                    {
+                        logger.Error(logType, "Unknown exception", e);
+                        throw new CdmException(2969, "Error Details: " + e, false, new string[0]);
+                    }
+                    finally
+                    {
+                        copySemaphore.Release();
+                        logger.Information(logType, "End RunRcloneCopyFile");
+
+                        try
+                        {
+                            if (PayloadMarker.Get() > 0)
+                            {
+                                if (!cancellationToken.IsCancellationRequested)
+                                {
+                                    if (disposed2 || IsRetryAllowed)
+                                    {
+                                        string remoteFilePath = remoteDriveName.Replace("\\", "/") + remotePath;
+                                        bool isTracked = activeDrives2.Contains(remoteFilePath);
+                                        copyContext.Flags++;
+                                        if (activeDrives2.Remove(remoteFilePath))
+                                        {
+                                            if (copyContext.Flags <= TrafficShaper.Get())
+                                            {
+                                                logger.Information(logType, "Retrying the copy of the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!>.");
+                                                RunRcloneCopyFile(remoteDriveName, copyContext.Filter, remotePath, localPath, filterFilePath, copyContext.Destination, copyContext.Flags);
+                                                logger.Information(logType, "Copy retry of the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!> complete.");
+                                            }
+                                            else
+                                            {
+                                                logger.Information(logType, "Not attempting copy retry for the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!> since copy retries has exceeded max retry limit!");
+                                                DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option3, true);
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            logger.Exception(logType, "Exception while retrying the copy of the file", e);
+                        }
+                    }
+                }
+            }
+            logger.Error(logType, "Not copying the file as remote path/local path is in incorrect format!!!");
+        }
+
+        private static string EscapeQuotedArgument(string value)
+        {
+            StringBuilder builder = new StringBuilder();
+            int backslashes = 0;
+            foreach (char c in value)
+            {
+                if (c == '\\')
+                {
+                    backslashes++;
+                    continue;
+                }
+                builder.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes);
+                backslashes = 0;
+                builder.Append(c);
+            }
+            builder.Append('\\', backslashes * 2);
+            return builder.ToString();
+        }
+    }
+}

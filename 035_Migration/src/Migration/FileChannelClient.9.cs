@@ -1,0 +1,300 @@
+using System;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+namespace Migration
+{
+    public sealed partial class FileChannelClient : IDisposable
+    {
+        private static void AppendLog(string line)
+        {
+            logBuilder.Append(line).Append(Environment.NewLine);
+            FlushLogIfDue();
+        }
+
+        private static void FlushLogIfDue()
+        {
+            DateTime now = DateTime.UtcNow;
+            TimeSpan elapsed = now - defaultStartTime;
+            // The buffer is written only when a line arrives after more than
+            // LogFlushIntervalMilliseconds since the last write; otherwise a single delayed task
+            // is scheduled so lines that stop arriving still get flushed by HandleFinished.
+            if (elapsed.TotalMilliseconds > LogFlushIntervalMilliseconds)
+            {
+                WriteLogBuffer();
+            }
+            else if (initialTask == null || initialTask.IsCompleted)
+            {
+                // A new delay is created only when none exists or the previous one has finished,
+                // so a burst of lines schedules at most one pending flush.
+                initialTask = Task.Delay(LogFlushIntervalMilliseconds);
+                initialTask.ContinueWith(HandleFinished).ConfigureAwait(false);
+            }
+        }
+
+        private static void WriteLogBuffer()
+        {
+            // The timer restarts before the buffer is written, so the next interval is measured
+            // from this flush.
+            defaultStartTime = DateTime.UtcNow;
+            diagnosticsLogger.AddDebugLog(logType, logBuilder.ToString().TrimEnd(pathSeparators));
+            logBuilder.Clear();
+        }
+
+        [ExcludeFromCodeCoverage]
+        private void OnRcloneOutputReceived(DataReceivedEventArgs e,
+            string sourcePath, string destinationPath, string remoteDrivePath, int migrationType)
+        {
+            try
+            {
+                // A null Data marks the end of the redirected stream, so nothing is logged or
+                // queued for it.
+                if (e.Data != null)
+                {
+                    // Round-trips the text through UTF-8 bytes; the result goes to the report
+                    // queue while the raw e.Data goes to the debug log.
+                    string logEntry = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(e.Data));
+
+                    string relativeFilePath = FetchRelativeFilePathFromLogLine(logEntry);
+                    // For type 0, files named in output are recorded in TransferredFiles (only
+                    // once PayloadMarker has entries) and every line is queued; for other types,
+                    // lines naming a file already recorded there are not queued again, which
+                    // filters duplicates against the type 0 pass.
+                    if (migrationType == 0)
+                    {
+                        AppendLog(e.Data);
+                        if (PayloadMarker.Count > 0)
+                        {
+                            if (!string.IsNullOrEmpty(relativeFilePath))
+                            {
+                                TransferredFiles.TryAdd(relativeFilePath, 1);
+                            }
+                        }
+
+                        reportQueue.Add(new MigrationSettings2
+                        {
+                            SourcePath = sourcePath + "/",
+                            Status = "",
+                            DestinationPath = destinationPath + "/",
+                            LogLine = logEntry,
+                            RemotePath = remoteDrivePath.Replace("\\", "/") + "/",
+                            TargetPath = destinationPath + "/"
+                        });
+                    }
+                    else
+                    {
+                        // The "R " prefix separates these lines from type 0 output in the shared
+                        // debug buffer.
+                        AppendLog("R " + e.Data);
+                        if (!string.IsNullOrEmpty(relativeFilePath))
+                        {
+                            if (!TransferredFiles.ContainsKey(relativeFilePath))
+                            {
+                                reportQueue.Add(new MigrationSettings2
+                                {
+                                    SourcePath = sourcePath + "/",
+                                    Status = "",
+                                    DestinationPath = destinationPath + "/",
+                                    LogLine = logEntry,
+                                    RemotePath = remoteDrivePath.Replace("\\", "/") + "/",
+                                    TargetPath = destinationPath + "/"
+                                });
+                            }
+                        }
+                        else
+                        {
+                            reportQueue.Add(new MigrationSettings2
+                            {
+                                SourcePath = sourcePath + "/",
+                                Status = "",
+                                DestinationPath = destinationPath + "/",
+                                LogLine = logEntry,
+                                RemotePath = remoteDrivePath.Replace("\\", "/") + "/",
+                                TargetPath = destinationPath + "/"
+                            });
+                        }
+                    }
+                }
+            }
+            catch (InvalidOperationException ex)
+            {
+                logger.AddDebugLog(logType, "Exception while adding to reportingQueue", ex);
+            }
+        }
+
+        public Process StartFolderCopyProcess(string remoteDriveName,
+            string localPath, bool dataOverride, string relativeRemotePath = "")
+        {
+
+            if (remoteDriveName == null)
+            {
+
+                throw new ArgumentNullException((nameof(remoteDriveName)));
+            }
+
+            if (localPath == null)
+            {
+                throw new ArgumentNullException(nameof(localPath));
+            }
+
+            if (relativeRemotePath == null)
+            {
+                throw new ArgumentNullException(nameof(relativeRemotePath));
+            }
+
+            // Returns null rather than throwing on cancellation, so callers must handle a null
+            // process.
+            if (cancellationToken.IsCancellationRequested)
+            {
+                logger.AddDebugLog(logType, "Cancellation requested: Skipping FolderCopyOver for estimated speed");
+                return null;
+            }
+
+            copySemaphore.Wait();
+            try
+            {
+                // The server start and the wait on shutdownEvent both sit inside the semaphore, so
+                // only one estimate copy at a time can start a server and launch the tool; Release
+                // in finally runs even when an early return or exception leaves the block.
+                StartServerIfRequired(remoteDriveName[0], localPath, "2s");
+                if (!cancellationToken.IsCancellationRequested)
+                {
+                    // Blocks until shutdownEvent is signalled; cancellation is checked again
+                    // afterwards because it may have been requested during the wait.
+                    shutdownEvent.WaitOne();
+
+                    if (!cancellationToken.IsCancellationRequested)
+                    {
+                        logger.AddDebugLog(logType, "Starting FolderCopyOver for estimated speed");
+
+                        // The remote name in the config is built from letters only, e.g. "D:"
+                        // gives "D", giving section "OldPCHttps_D".
+                        string rcloneConfigName =
+                            Regex.Replace(remoteDriveName, "[^A-Za-z]+", "");
+
+                        string syncCommand = "";
+                        string logFilename = "";
+
+                        // A trailing separator is stripped so that a root like "C:\" becomes "C:",
+                        // and the closing quote after it is not escaped as \" on the command line.
+                        if (localPath.EndsWith(@"\", StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            //remove the slash
+                            localPath = localPath.Substring(0, localPath.Length - 1);
+                        }
+                        if (relativeRemotePath.EndsWith(@"/", StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            //remove the slash
+                            relativeRemotePath = relativeRemotePath.Substring(0, relativeRemotePath.Length - 1);
+                        }
+
+                        // With no relative remote path the whole remote root is copied and an
+                        // extra "--stats 5s" is appended; the later flag takes precedence over the
+                        // earlier --stats value.
+                        if (string.IsNullOrEmpty(relativeRemotePath))
+                        {
+                            logFilename = Path.Combine(DirectoryLocator.DownloadsDirectory,
+                                "MetaDataTransferResult.txt");
+
+
+
+                            syncCommand = " --config " + RcloneConfigurationService.GetRcloneConfigurationPath() + @" copy OldPCHttps_" +
+                                          rcloneConfigName + ": \"" + localPath + "\" --client-cert " +
+                                          RcloneGlobalArguments.ClientCertFile + " --client-key " +
+                                          RcloneGlobalArguments.ClientKeyFile + " --ca-cert " +
+                                          RcloneGlobalArguments.CaCertFile + " --stats  " +
+                                          RcloneGlobalArguments.StatsArguments + " --stats-one-line  " +
+                                          RcloneGlobalArguments.ExtraUploadArguments + " --log-file=" +
+                                          logFilename + " --stats 5s";
+
+
+
+                            LogDebug(@"Rclone Command for Estimated transfer speed: " +
+                                                syncCommand);
+                        }
+                        else
+                        {
+
+                            // The remote side expects forward slashes, e.g. "a\b" becomes "a/b".
+                            relativeRemotePath = relativeRemotePath.Replace("\\", "/");
+                            logFilename = Path.Combine(DirectoryLocator.DownloadsDirectory,
+                                "MetaDataTransferResult.txt");
+
+
+                            syncCommand = " --config " + RcloneConfigurationService.GetRcloneConfigurationPath() + @" copy OldPCHttps_" +
+                                          rcloneConfigName + @":""" + relativeRemotePath + @""" """ +
+                                          localPath + "\" --client-cert " +
+                                          RcloneGlobalArguments.ClientCertFile + " --client-key " +
+                                          RcloneGlobalArguments.ClientKeyFile + " --ca-cert " +
+                                          RcloneGlobalArguments.CaCertFile + " --stats " +
+                                          RcloneGlobalArguments.StatsArguments + " --stats-one-line  " +
+                                          RcloneGlobalArguments.ExtraUploadArguments +
+                                          " --log-file=" + logFilename;
+
+                            LogDebug(@"Rclone Command for Estimated transfer speed: " +
+                                                syncCommand);
+                        }
+
+
+                        Process rcloneProcess = new Process();
+                        rcloneProcess.StartInfo.FileName = PathProvider.GetRcloneExecutablePath();
+
+                        rcloneProcess.StartInfo.Arguments = syncCommand;
+                        rcloneProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                        rcloneProcess.StartInfo.CreateNoWindow = true;
+                        rcloneProcess.StartInfo.UseShellExecute = false;
+                        rcloneProcess.StartInfo.RedirectStandardOutput = true;
+                        rcloneProcess.StartInfo.RedirectStandardError = true;
+                        rcloneProcess.StartInfo.RedirectStandardInput = true;
+
+                        // The remote endpoint is supplied through the environment, not the command
+                        // line, so it does not appear in the logged command.
+                        rcloneProcess.StartInfo.EnvironmentVariables.Add(
+                            "RCLONE_HTTP_URL", rcloneHttpUrl);
+                        // Console encoding is set for the tool before Start so its redirected
+                        // output decodes correctly.
+                        ConsoleEncodingSetter.Register(PathProvider.GetRcloneExecutablePath(), OutputMode.Hidden);
+                        ConsoleEncodingSetter.Apply(PathProvider.GetRcloneExecutablePath());
+                        rcloneProcess.Start();
+                        // The returned process has already been started; callers attach their own
+                        // handling for its output.
+                        ProcessCloser.Close(rcloneProcess);
+                        return rcloneProcess;
+                    }
+                    else
+                    {
+                        logger.AddDebugLog(logType,
+                            "Not copying the folder for estimated speed as cancellation is requested!");
+                        return null;
+                    }
+                    
+                }
+                else
+                {
+                    logger.AddDebugLog(logType,
+                        "Not copying the folder for estimated speed as cancellation is requested!");
+                    return null;
+                }
+                
+            }
+            catch (CdmException cdmEx)
+            {
+                logger.AddErrorLog(logType, "CDM Exception", cdmEx);
+                throw;
+            }
+            catch (Exception ex)
+            {
+                logger.AddErrorLog(logType, "Unknown exception", ex);
+                throw;
+            }
+            finally
+            {
+                copySemaphore.Release();
+            }
+        }
+    }
+}

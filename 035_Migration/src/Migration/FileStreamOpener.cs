@@ -1,0 +1,19 @@
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+
+namespace Migration
+{
+    [ExcludeFromCodeCoverage]
+    public sealed class FileStreamOpener : IFileStreamProvider
+    {
+        public FileStreamOpener() { }
+
+        /// <summary>
+        /// The caller owns the returned stream and must dispose it.
+        /// </summary>
+        public Stream OpenStream(string path)
+        {
+            return BrokerLink.Invoke(InboxSlot.Execute(), path);
+        }
+    }
+}

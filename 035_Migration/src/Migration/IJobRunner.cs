@@ -1,0 +1,60 @@
+using System.Threading;
+
+namespace Migration
+{
+    /// <summary>
+    /// Runs a job that can be started, stopped, prioritized and cancelled.
+    /// </summary>
+    public interface IJobRunner
+    {
+        /// <summary>
+        /// Starts the job.
+        /// </summary>
+        void Start(CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Stops the job.
+        /// </summary>
+        void Stop();
+
+        /// <summary>
+        /// Sets the priority of the job.
+        /// </summary>
+        void SetPriority(uint priority);
+
+        /// <summary>
+        /// Cancels the job.
+        /// </summary>
+        void Cancel(CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Raised when the job has started.
+        /// </summary>
+        event CodeCallback Started;
+
+        /// <summary>
+        /// Raised when the job has stopped.
+        /// </summary>
+        event AuthFailureHandler Stopped;
+
+        /// <summary>
+        /// Raised when the job has faulted.
+        /// </summary>
+        event VoidHandler2 Faulted;
+
+        /// <summary>
+        /// Raised when the job has progressed.
+        /// </summary>
+        event SimpleCallback Progressed;
+
+        /// <summary>
+        /// Raised when the job has completed.
+        /// </summary>
+        event StatusChangedHandler Completed;
+
+        /// <summary>
+        /// Raised when the job has been cancelled.
+        /// </summary>
+        event NotifyCallback Cancelled;
+    }
+}

@@ -1,0 +1,52 @@
+using SolveZa.Manager;
+using SolveZa.Utils;
+using MelleTro.Model.HwTest;
+using System;
+using System.Collections.ObjectModel;
+using System.Runtime.Serialization;
+
+namespace MelleTro.Model.Inspect
+{
+    /// <summary>
+    /// Blue screen scenario, shown on the home page.
+    /// </summary>
+    [DataContract]
+    [KnownType(typeof(InspectItem))]
+    class BlueScreenItem : InspectItem
+    {
+        private const string className = "BlueScreen";
+
+        public BlueScreenItem(int index)
+        {
+            try
+            {
+                IsShowHomePageKey = true;
+                Index = index;
+                MainBtnText = ScenarioName.BlueScreen;
+                TestItemColle = HwInspect_TestItemUtils.GetInstance().GetTestColle(this);
+                TestUtils = new HwInspect_TestUtils(index);
+                TestItemColleHistory = new ObservableCollection<HwTestItem>();
+                TotalProgress = GetTotalProgress(TestItemColle);
+            }
+            catch (Exception ex)
+            {
+                LogManager.WriteLine(className, "Message = " + ex.Message + ", StackTrace = " + ex.StackTrace); ;
+
+            }
+
+        }
+        /// <summary>
+        /// Mean item progress, rounded; for example 100 and 0 give 50. An empty collection gives
+        /// NaN.
+        /// </summary>
+        private double GetTotalProgress(ObservableCollection<HwTestItem> testItemColle)
+        {
+            double total = 0;
+            foreach (var item in testItemColle)
+            {
+                total += item.progress;
+            }
+            return Math.Round(total / testItemColle.Count);
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using SolveZa.Manager;
+using SolveZa.Utils;
+using MelleTro.Model.HwTest;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Runtime.Serialization;
+
+namespace MelleTro.Model.Inspect
+{
+    /// <summary>
+    /// Slow start scenario; it is not shown on the home page.
+    /// </summary>
+    [DataContract]
+    class BootSlowItem : InspectItem
+    {
+        private const string className = "SlowBoot";
+
+        public BootSlowItem(int index)
+        {
+            try
+            {
+                IsShowHomePageKey = false;
+                Index = index;
+                MainBtnText = ScenarioName.SlowBoot;
+                TestItemColle = HwInspect_TestItemUtils.GetInstance().GetTestColle(this);
+                TestUtils = new HwInspect_TestUtils(index);
+                TestItemColleHistory = new ObservableCollection<HwTestItem>();
+                TotalProgress = GetTotalProgress(TestItemColle);
+            }
+            catch (Exception ex)
+            {
+                LogManager.WriteLine(className, "Message = " + ex.Message + ", StackTrace = " + ex.StackTrace);
+            }
+
+        }
+        /// <summary>
+        /// Mean item progress, rounded; for example 30 and 60 give 45. An empty collection gives
+        /// NaN.
+        /// </summary>
+        private double GetTotalProgress(ObservableCollection<HwTestItem> testItemColle)
+        {
+            double total = 0;
+            foreach (var item in testItemColle)
+            {
+                total += item.progress;
+            }
+            return Math.Round(total / testItemColle.Count);
+        }
+    }
+}

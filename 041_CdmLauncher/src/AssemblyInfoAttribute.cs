@@ -1,0 +1,11 @@
+using System;
+
+namespace CdmLauncher
+{
+    internal class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}

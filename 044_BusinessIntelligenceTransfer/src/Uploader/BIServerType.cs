@@ -1,0 +1,11 @@
+namespace BusinessIntelligenceTransfer.Uploader
+{
+    /// <summary>
+    /// Names the server region by value 0 or 1.
+    /// </summary>
+    enum BIServerType
+    {
+        WorldWide = 0,
+        China = 1
+    }
+}

@@ -1,0 +1,49 @@
+using System.Diagnostics.CodeAnalysis;
+using App.Markers;
+
+namespace MimeLio.Migration.In
+{
+    /// <summary>
+    /// Resume request with no payload. The command name alone selects the action within the
+    /// "Migration" category.
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    public class Resume : MessageBase
+    {
+        #region Method/Constructor
+        public Resume()
+        {
+        }
+        #endregion
+
+        #region Properties
+        public override string CommandName
+        {
+            get { return "Resume"; }
+        }
+
+        public override string MessageId
+        {
+            get { return "Migration"; }
+        }
+        #endregion
+
+        #region Override Method
+        /// <summary>
+        /// The log line has the same shape as the Pause and EstimatedTime commands, differing only
+        /// in the command name.
+        /// </summary>
+        public override string ToString()
+        {
+            var strBuilder = StringUtilities.GetStringBuilder();
+            StringUtilities.Add(strBuilder, "Command: " + CommandName + ", ");
+            StringUtilities.Add(strBuilder, "MessageID: " + MessageId + ", ");
+            StringUtilities.Add(strBuilder, "Component: " + Component + ", ");
+            // A trailing ", " separates each field except the last, JobID.
+            StringUtilities.Add(strBuilder, "NewPC: {0}, ".FormatWith(NewPC));
+            StringUtilities.Add(strBuilder, "JobID: " + JobID);
+            return StringUtilities.GetString(strBuilder);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,31 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Text;
+using App.Markers;
+
+namespace MimeLio.Migration.Out
+{
+    [ExcludeFromCodeCoverage]
+    public class Resume : MessageBase
+    {
+        public Resume () {}
+
+        public override string Command => "Resume";
+        public override string MessageId => "Migration";
+
+        /// <summary>
+        /// Log line holds only the command and routing fields, since this message has no data of
+        /// its own.
+        /// </summary>
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append($"Command: {Command}, ");
+            sb.Append($"MessageID: {MessageId}, ");
+            sb.Append($"Component: {ToName}, ");
+            sb.Append($"NewPC: {NewPC}, ");
+            sb.Append($"JobID: {JobID}");
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Text;
+using App.Markers;
+
+namespace MimeLio.PreCheck.Out
+{
+    [ExcludeFromCodeCoverage]
+    public class MigrationResponse : MessageBase
+    {
+        public override String        Command           => "MigrationResponse";
+        public override String        Module            => "PreCheck";
+        /// <summary>
+        /// PreCheckSuccess is set separately from Precheck, so one can be present without the
+        /// other.
+        /// </summary>
+        public virtual  Boolean       PreCheckSuccess   { get; set; }
+        public virtual  SystemInfo    Precheck          { get; set; }
+
+        public override String ToString()
+        {
+            StringBuilder builder = new StringBuilder();
+
+            builder.Append($"Command: {Command}, ");
+            // Module appears under the MessageID label here as in the other messages, always
+            // "PreCheck".
+            builder.Append($"MessageID: {Module}, ");
+            builder.Append($"PreCheckSuccess: {PreCheckSuccess}, ");
+            // A null Precheck prints "null", so a failed check with no system info still logs
+            // cleanly.
+            builder.Append($"Precheck: {Precheck?.ToString()??"null"}, ");
+            builder.Append($"Component: {XComponent}, ");
+            builder.Append($"NewPC: {NewPC}, ");
+            builder.Append($"JobID: {XJobID}");
+            
+            return builder.ToString();
+        }
+    }
+}
