@@ -1,4 +1,4 @@
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     /// <summary>
     /// Values are stored as explicit ints, so renumbering any member changes what callers receive.

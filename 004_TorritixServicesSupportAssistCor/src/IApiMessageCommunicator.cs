@@ -1,4 +1,4 @@
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     /// <summary>
     /// Executes a request message and can reply through the given pipe server.

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     /// <summary>
     /// Common surface of both pipe ends; received messages arrive through OnMessageReceived.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     /// <summary>
     /// ICommunicationPipeClient interface defines the methods that can be invoked by Client Application to interact with Pipe Server.

@@ -1,4 +1,4 @@
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     /// <summary>
     /// Request and response helper over a client pipe; GetRecentResponse holds the last reply.

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     public interface ICommunicationPipeServer : ICommunicationPipe
     {

@@ -1,6 +1,6 @@
 using System.IO.Pipes;
 
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     public interface ICommunicationPipeSignatureVerifier
     {

@@ -1,4 +1,4 @@
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     /// <summary>
     /// Message stays settable so handlers can replace it.

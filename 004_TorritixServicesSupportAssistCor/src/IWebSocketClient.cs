@@ -1,6 +1,6 @@
 using System;
 
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.SupportAssistInfrastructure
 {
     public interface IWebSocketClient
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     /// <summary>
     /// Message is settable after construction, so handlers sharing one instance can see each

@@ -1,4 +1,4 @@
-namespace Torritix.Services.SupportAssist.CorelibInfrastructure
+namespace Torritix.Services.SupportAssist.SupportAssistInfrastructure
 {
     /// <summary>
     /// None (-1) means no state yet; the other members count up from 0, so their order fixes their
@@ -10,6 +10,7 @@ namespace Torritix.Services.SupportAssist.CorelibInfrastructure
         Connecting,
         Open,
         Closing,
-        Closed
+        Closed,
+        CONNECTED = Open
     }
 }

@@ -26,6 +26,11 @@ namespace Torritix.Services.SupportAssist.Repository
         /// SupportAssist agent auto update reg key
         /// </summary>
         SupportAssistAgentPolicy,
+
+        /// <summary>
+        /// SupportAssist agent secure (profile) key
+        /// </summary>
+        RegistrySchemaSAAClientSecureKeys,
     }
 
     /// <summary>

@@ -619,6 +619,9 @@ namespace Torritix.Services.SupportAssist.Repository
                 case RegistryEnum.SupportAssistAgentPolicy:
                     fullPath = RegistryConstants.SupportAssitAgentPolicyKey;
                     break;
+                case RegistryEnum.RegistrySchemaSAAClientSecureKeys:
+                    fullPath = FactoryHelper.FactoryConstant.RegistrySAASecureKey;
+                    break;
             }
 
             Microsoft.Win32.RegistryKey key = null;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.Repository;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
 using Torritix.Services.SupportAssist.UtilityFiles;

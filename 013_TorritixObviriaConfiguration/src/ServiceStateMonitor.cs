@@ -34,7 +34,7 @@ namespace Torritix.Obviria.Configuration
     ///         Clients are notified by way of events
     ///     </para>
     /// </summary>
-    public class ServiceStateMonitor : IDisposable
+    public partial class ServiceStateMonitor : IDisposable
     {
         /// <summary>
         ///     Possible states of the Driver Service
@@ -907,6 +907,7 @@ namespace Torritix.Obviria.Configuration
                 {
                     // ReleaseMutex throws if this thread does not own the mutex, for example after
                     // the wait failed; that is logged at debug level only.
+                    UnlockBackingFile();
                     _AccessLock?.ReleaseMutex();
                 }
                 catch (Exception exc)
@@ -971,6 +972,7 @@ namespace Torritix.Obviria.Configuration
 
                 try
                 {
+                    LockBackingFile();
                     // Create a new local reference to the memory mapped file
                     _View = _MemoryMap.CreateViewStream(0, 0,
                         _IsServiceSide ? MemoryMappedFileAccess.ReadWrite : MemoryMappedFileAccess.Read);
@@ -1039,6 +1041,11 @@ namespace Torritix.Obviria.Configuration
         {
             try
             {
+                if (IsFileBacked)
+                {
+                    return CreateFileBackedMap();
+                }
+
                 // Define the access rights on the resulting memory-mapped file as viewed from the client end
                 var mapSecurity = new MemoryMappedFileSecurity();
                 var userAccount =
@@ -1092,7 +1099,7 @@ namespace Torritix.Obviria.Configuration
 
             try
             {
-                _MemoryMap = MemoryMappedFile.OpenExisting(MAP_NAME, MemoryMappedFileRights.Read);
+                _MemoryMap = IsFileBacked ? OpenFileBackedMap() : MemoryMappedFile.OpenExisting(MAP_NAME, MemoryMappedFileRights.Read);
                 // Once the map exists, polling moves from 1000 ms to 250 ms.
                 _ReadTimer.Interval = CLIENT_POLL_INTERVAL;
                 return _MemoryMap != null;
@@ -1663,6 +1670,8 @@ namespace Torritix.Obviria.Configuration
             _ViewReferenceCount.Dispose();
 
             _MemoryMap?.Dispose();
+
+            _BackingFile?.Dispose();
 
             _Logger.Debug(String.Format("State monitoring disposed for application domain {0}",
                 AppDomain.CurrentDomain.FriendlyName));

@@ -1,4 +1,4 @@
-using Torritix.Obviria.Logging;
+using Torritix.Obviria.Logger;
 using System;
 using System.Runtime.Remoting;
 

@@ -1,7 +1,5 @@
 using Common;
-using ComboInstall;
-using ComboInstall.Properties;
-using Brotli;
+using BrotliSharpLib;
 using deltaq;
 using ICSharpCode.SharpZipLib.Tar;
 using System;

@@ -15,7 +15,6 @@ using Torritix.Obviria.FrameworkCore.Xml;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Logger;
-using Torritix.Obviria.ServiceShell.Notifications;
 using Torritix.Obviria.ServiceShell.Proxy;
 using Torritix.Obviria.Update.Operations;
 using Torritix.Obviria.Update.Operations.Domain;
@@ -51,7 +50,7 @@ namespace Torritix.Obviria.Update
         {
             var monitor = StateMonitorFactory.CreateServiceInstance();
             monitor.ServiceVersion = typeof (Update).Assembly.GetName().Version;
-            monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Unknown;
+            monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Starting;
 
             // A plugin load failure is only logged, so the service still starts;
             // _GlobalPluginManager and _GlobalPluginLoadTask can then stay null, and operations
@@ -100,7 +99,7 @@ namespace Torritix.Obviria.Update
         /// <param name="packageType"></param>
         /// <returns></returns>
         public Stream GetActivityLog(ApplicationInfo applicationInfo, TimeRange timeRange, Language language,
-            LogFormat logFormat = LogFormat.Default, PackageType packageType = default(PackageType))
+            LogFormat logFormat = LogFormat.Torritix, PackageType packageType = default(PackageType))
         {
             // Passing true lets the log be read while the service state is blocked, but it still
             // throws while an operation in the container is unfinished.

@@ -62,7 +62,7 @@ namespace pelveRex.Common.Client.Drivers.Updates
 
                 if (package.Type == InventoryObject.TYPE.MSI)
                 {
-                    package.MatchType = InventoryObject.MATCH_TYPE.UPGRADE_CODE;
+                    package.MatchType = InventoryObject.MATCH_TYPE.MATCH_PKG_MSIU;
 
                     /*Attempt to match by upgrade code*/
                     if (!String.IsNullOrEmpty(package.UpgradeID))
@@ -76,7 +76,7 @@ namespace pelveRex.Common.Client.Drivers.Updates
                     /*If we don't have a match try to match by product ID*/
                     if (matchedProductCatalogNode == null)
                     {
-                        package.MatchType = InventoryObject.MATCH_TYPE.PRODUCT_ID;
+                        package.MatchType = InventoryObject.MATCH_TYPE.MATCH_PKG_MSII;
 
                         if (!string.IsNullOrEmpty(package.ID))
                         {
@@ -234,7 +234,7 @@ namespace pelveRex.Common.Client.Drivers.Updates
                 // no device node yielded a driver.
                 if (newestDriverFound != null)
                 {
-                    device.MatchType = InventoryObject.MATCH_TYPE.DEVICE_ID;
+                    device.MatchType = InventoryObject.MATCH_TYPE.MATCH_INF_PNP;
                     device.Newest = newestDriverFound;
                 }
                 else
@@ -260,7 +260,7 @@ namespace pelveRex.Common.Client.Drivers.Updates
 
                     if (newestDriverFound != null)
                     {
-                        device.MatchType = InventoryObject.MATCH_TYPE.HARDWARE_ID;
+                        device.MatchType = InventoryObject.MATCH_TYPE.MATCH_PKG_PNP;
                         device.Newest = newestDriverFound;
 
                     }
@@ -342,8 +342,8 @@ namespace pelveRex.Common.Client.Drivers.Updates
                         }
                         else
                         {
-                            var argName = System.IO.Path.GetFileName(upgradeCode);
-                            upgradeCode = System.IO.Path.GetDirectoryName(upgradeCode);
+                            var argName = upgradeCode.Substring(upgradeCode.LastIndexOf('\\') + 1);
+                            upgradeCode = upgradeCode.Substring(0, upgradeCode.LastIndexOf('\\'));
 
                             existingValStr = Registry.GetValue(upgradeCode, argName, "") as string;
                             if (string.IsNullOrEmpty(existingValStr))
@@ -442,9 +442,9 @@ namespace pelveRex.Common.Client.Drivers.Updates
                         productUpdate.DriverFiles = new List<DriverFile>();
                         // Files are flagged IsMup for product-ID, hardware-ID and upgrade-code
                         // matches; device-ID and unset match types are not.
-                        bool isMup = item.MatchType == InventoryObject.MATCH_TYPE.PRODUCT_ID
-                                     || item.MatchType == InventoryObject.MATCH_TYPE.HARDWARE_ID
-                                     || item.MatchType == InventoryObject.MATCH_TYPE.UPGRADE_CODE;
+                        bool isMup = item.MatchType == InventoryObject.MATCH_TYPE.MATCH_PKG_MSII
+                                     || item.MatchType == InventoryObject.MATCH_TYPE.MATCH_PKG_PNP
+                                     || item.MatchType == InventoryObject.MATCH_TYPE.MATCH_PKG_MSIU;
 
                         foreach (var driverFile in update.Files)
                         {
@@ -472,7 +472,7 @@ namespace pelveRex.Common.Client.Drivers.Updates
 
             #endregion
 
-            results.TorritixUpdate = new TorritixUpdate
+            results.TorritixUpdate = new Models.TorritixUpdate
             {
                 HasTorritixUpdate = oScanResult.TorritixUpdate.HasTorritixUpdate,
                 Version = oScanResult.TorritixUpdate.Version

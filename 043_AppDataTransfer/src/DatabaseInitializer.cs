@@ -91,10 +91,6 @@ namespace App.DataTransfer
 
             StorageHelper.CreateDirectoryIfNotExists(pathStart);
 
-            // The file exists after this point even on first run, so creation below is decided by
-            // the CdmDB.NAME check, not by this path.
-            StorageHelper.CreateFileIfNotExists(pathFinish);
-
             // Both connection strings are set to the same value.
             CdmDB.stringCdmDB = @"Data Source=" + pathFinish + @";provider=System.Data.SQLite;";
             CdmDB.stringCdmDBWithoutRefCount = @"Data Source=" + pathFinish + @";provider=System.Data.SQLite;";

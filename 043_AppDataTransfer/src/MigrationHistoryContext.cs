@@ -20,7 +20,7 @@ namespace App.DataTransfer {
         public long FindIdByPath(
             string path
         ) {
-            long scopeId = MigrationInfo.Current.Id;
+            long scopeId = MigrationInfo.Current.MigrationId;
             return Context.Set<FileTransferResult>()
                 .Where(ftr => ftr.Path.Equals(path, StringComparison.InvariantCulture)
                     && ftr.MigrationId == scopeId)
@@ -51,7 +51,7 @@ namespace App.DataTransfer {
         public FileTransferResult FindByPath(
             string path
         ) {
-            long scopeId = MigrationInfo.Current.Id;
+            long scopeId = MigrationInfo.Current.MigrationId;
             return Context.Set<FileTransferResult>()
                 .FirstOrDefault(ftr => ftr.Path.Equals(path, StringComparison.InvariantCulture)
                     && ftr.MigrationId == scopeId);

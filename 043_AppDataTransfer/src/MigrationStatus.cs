@@ -69,6 +69,18 @@ namespace App.DataTransfer
          get; set;
       }
 
+      [Column("auditStatus")]
+      public string AuditStatus
+      {
+         get; set;
+      }
+
+      [Column("auditSource")]
+      public string AuditSource
+      {
+         get; set;
+      }
+
       /// <summary>
       /// TimeUpdated is not database-generated, so it changes only when code sets it.
       /// </summary>

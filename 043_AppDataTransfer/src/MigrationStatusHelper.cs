@@ -148,14 +148,14 @@ namespace App.DataTransfer
                     //Add Migration entry
                     MigrationStatus _mse = new MigrationStatus();
                     _mse.Role = role;
-                    _mse.Status = MigrationState.Init.ToString();
+                    _mse.MigrationState = MigrationState.Init.ToString();
                     _mse.SessionId = sessionId;
                     // Insert returns the stored entity, which carries the generated MigrationId
                     // read below.
                     _mse = _mda.Insert(_mse);
-                    Logger.Info(LogType, string.Format("Migration Id : {0}", _mse.MigrationId));
+                    Logger.Info(LogType, string.Format("Migration Id : {0}", _mse.Id));
                     //save to current context
-                    MigrationInfo.Current.MigrationId = _mse.MigrationId;
+                    MigrationInfo.Current.MigrationId = _mse.Id;
                     MigrationInfo.Current.SessionId = sessionId;
                     Logger.Info(LogType, string.Format("Migration Id from Context: {0}", MigrationInfo.Current.MigrationId));
                 }
@@ -245,7 +245,7 @@ namespace App.DataTransfer
                     // does nothing.
                     if (entry != null)
                     {
-                        entry.Status = status;
+                        entry.MigrationState = status;
                         _mda.Update(entry);
                     }
                 }//end using

@@ -14,7 +14,7 @@ namespace App.DataTransfer
         public TransferSizeCalculator()
         {
             Context = new MigrationContext();
-            Set = Context.StorageMigrations;
+            Set = Context.RealTimeTransferStatistics;
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace App.DataTransfer
             // of returning 0. An unknown session yields the default id, and the sum below then
             // covers only rows carrying that default.
             var migrationId =
-                    Context.DbMigrations.Where(x => x.SessionId == sessionId).Select(status => status.Id).FirstOrDefault();
+                    Context.MigrationStatus.Where(x => x.SessionId == sessionId).Select(status => status.Id).FirstOrDefault();
 
             _logger.LogTrace(LoggingType, "MigrationId={0}", migrationId);
             try
@@ -38,7 +38,7 @@ namespace App.DataTransfer
                 // Sums every drive row of the migration; with drives of 40 and 60 the result is
                 // 100. With no rows, Entity Framework cannot turn the SQL SUM of nothing into a
                 // long and throws, so the catch returns 0.
-                var dataTransferedSize = Context.StorageMigrations
+                var dataTransferedSize = Context.RealTimeTransferStatistics
                                       .Where(rtts => rtts.MigrationId == migrationId)
                                       .Sum(rtts => rtts.CompletedTransferSizePerDrive);
 
@@ -68,12 +68,12 @@ namespace App.DataTransfer
 
             // This lookup is also outside the try, so its errors are not turned into 0.
             var migrationId =
-                    Context.DbMigrations.Where(x => x.SessionId == sessionId).Select(status => status.Id).FirstOrDefault();
+                    Context.MigrationStatus.Where(x => x.SessionId == sessionId).Select(status => status.Id).FirstOrDefault();
 
             _logger.LogTrace(LoggingType, "MigrationId={0}", migrationId);
             try
             {
-                var alreadyExistingDataSize = Context.StorageMigrations
+                var alreadyExistingDataSize = Context.RealTimeTransferStatistics
                                       .Where(rtts => rtts.MigrationId == migrationId)
                                       .Sum(rtts => rtts.AlreadyExistingSizePerDrive);
                 _logger.LogTrace(LoggingType, "alreadyExistingDataSize={0}", alreadyExistingDataSize);

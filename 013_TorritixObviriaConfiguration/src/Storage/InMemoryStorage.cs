@@ -22,7 +22,9 @@ namespace Torritix.Obviria.Configuration.Storage
 			{
 				// A value stored under a different type than T makes the out-parameter call fail
 				// at run time rather than return false.
-				return _Map.TryGetValue(fullKey, out value);
+				bool found = _Map.TryGetValue(fullKey, out object stored);
+				value = found ? (T) stored : default(T);
+				return found;
 			}
 		}
 

@@ -11,7 +11,7 @@ namespace CdmMessages
 
         public MetaDataHeader MetaData { get; set; }
         public ResponseEnvelope MessageHeader { get; set; }
-        public List<MessageDetail> MessageDetails { get; set; }
+        public List<LogRecord> MessageDetails { get; set; }
 
 
         /// <summary>

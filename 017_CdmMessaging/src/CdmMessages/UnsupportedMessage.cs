@@ -3,9 +3,10 @@ namespace CdmMessages
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Text;
+    using CdmMessaging;
 
     /// <summary>
-    /// Stands for a message type with no known mapping. Sender and Action throw, so code that
+    /// Stands for a message type with no known mapping. Command and MessageID throw, so code that
     /// routes by them must check for this type first.
     /// </summary>
     [ExcludeFromCodeCoverage]
@@ -16,13 +17,13 @@ namespace CdmMessages
         {
         }
 
-        public override System.String Sender
+        public override System.String Command
         {
             // Throws on every read; ToString deliberately avoids these members.
             get { throw new MissingMemberException(); }
         }
 
-        public override System.String Action
+        public override System.String MessageID
         {
             get { throw new MissingMemberException(); }
         }
@@ -35,7 +36,7 @@ namespace CdmMessages
         {
             var buf = new StringBuilder();
 
-            buf.Append("JobID: ").Append(this.JobId).Append(", ");
+            buf.Append("JobID: ").Append(this.JobID).Append(", ");
             buf.Append(string.Format("NewPC: {0}, ", this.NewPC.ToString()));
             buf.Append("Component: ").Append(this.Component).Append(" ");
 

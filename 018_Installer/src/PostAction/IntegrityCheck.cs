@@ -1,4 +1,4 @@
-using Logging;
+using static Installer.Logging;
 using System;
 using System.IO;
 using Common.IntegrityCheck.CSharp;

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using NLog;
 
 using Common;
-using ConnUtilities;
 
 namespace Installer.PostAction
 {

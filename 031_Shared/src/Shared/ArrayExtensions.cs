@@ -8,9 +8,8 @@ namespace Shared
     {
         internal static void Fill<T>(this T[] array, T o, int from, int length)
         {
-            // The loop stops at index length, not from plus length; from 2 with length 5 fills
-            // indexes 2, 3 and 4 only.
-            for (int i = from; i < length; i++)
+            // Fills length items from index from; from 2 with length 5 fills indexes 2 to 6.
+            for (int i = from; i < from + length; i++)
             {
                 array[i] = o;
             }

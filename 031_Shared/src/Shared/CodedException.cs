@@ -7,7 +7,7 @@ namespace Shared
     /// Exception class domain specific exceptions
     /// </summary>
     [ExcludeFromCodeCoverage]
-    public sealed class CodedException : Exception
+    public sealed class CdmException : Exception
     {
         /// <summary>
         /// Error Code for this exception
@@ -21,12 +21,12 @@ namespace Shared
         private bool recovery;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="CodedException" /> class
+        /// Initializes a new instance of the <see cref="CdmException" /> class
         /// </summary>
         /// <param name="error">Error code</param>
         /// <param name="recovery">Recovery associated with this exception</param>
         /// <param name="args">Arguments for the error message</param>
-        public CodedException(int error, bool recovery = false, params string[] args)
+        public CdmException(int error, bool recovery = false, params string[] args)
             : base(LocalizedMessages.FormatMessage(error, args))
         {
             // The base constructor has already formatted the message from this code, so a code
@@ -36,13 +36,13 @@ namespace Shared
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="CodedException" /> class
+        /// Initializes a new instance of the <see cref="CdmException" /> class
         /// </summary>
         /// <param name="error">Error code</param>
         /// <param name="info">Additional info attached to the exception</param>
         /// <param name="recovery">Recovery associated with this exception</param>
         /// <param name="args">Arguments for the error message</param>
-        public CodedException(int error, string info, bool recovery = false, params string[] args)
+        public CdmException(int error, string info, bool recovery = false, params string[] args)
             : base(string.Concat(LocalizedMessages.FormatMessage(error, args), " Misc Info = [", info, "]"))
         {
             // The info text is appended after the formatted message inside " Misc Info = [...]",
@@ -52,13 +52,13 @@ namespace Shared
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="CodedException" /> class
+        /// Initializes a new instance of the <see cref="CdmException" /> class
         /// </summary>
         /// <param name="error">Error code</param>
         /// <param name="inner">Inner exception</param>
         /// <param name="recovery">Recovery associated with this exception</param>
         /// <param name="args">Arguments for the error message</param>
-        public CodedException(int error, Exception inner, bool recovery = false, params string[] args)
+        public CdmException(int error, Exception inner, bool recovery = false, params string[] args)
             : base(LocalizedMessages.FormatMessage(error, args), inner)
         {
             // Code and recovery flag are stored apart from the message so callers can branch on
@@ -68,14 +68,14 @@ namespace Shared
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="CodedException" /> class
+        /// Initializes a new instance of the <see cref="CdmException" /> class
         /// </summary>
         /// <param name="error">Error code</param>
         /// <param name="info">Additional info attached to the exception</param>
         /// <param name="inner">Inner exception</param>
         /// <param name="recovery">Recovery associated with this exception</param>
         /// <param name="args">Arguments for the error message</param>
-        public CodedException(int error, string info, Exception inner, bool recovery = false, params string[] args) : base(string.Concat(LocalizedMessages.FormatMessage(error, args), " Misc Info = [", info, "]"), inner)
+        public CdmException(int error, string info, Exception inner, bool recovery = false, params string[] args) : base(string.Concat(LocalizedMessages.FormatMessage(error, args), " Misc Info = [", info, "]"), inner)
         {
             // This overload combines the info suffix and the inner exception; the message is built
             // the same way as the info-only overload.

@@ -4,7 +4,7 @@ using System.Reflection;
 using log4net.Config;
 
 namespace Shared {
-    public sealed class ConfiguredLogger : ILogProvider {
+    public sealed partial class ConfiguredLogger : ILogger {
         private readonly log4net.ILog logger;
         private readonly LoggerSettings configuration;
 
@@ -18,25 +18,25 @@ namespace Shared {
             }
             this.configuration = configuration;
 	        
-	        String logPath = GetLogPath(this.configuration.LogFileName, this.configuration.LogDirectory, this.configuration.LogFolder);
+	        String logPath = GetLogPath(this.configuration.FileName, this.configuration.LogDirectory, this.configuration.FolderName);
 	        // LoggerName falls back to the raw LogFileName, not to the "Cdm" default that
 	        // GetLogPath applies, so a blank file name leaves the logger name blank too.
-	        if (string.IsNullOrWhiteSpace(this.configuration.LoggerName)) {
-	        	this.configuration.LoggerName = this.configuration.LogFileName;
+	        if (string.IsNullOrWhiteSpace(this.configuration.LogName)) {
+	        	this.configuration.LogName = this.configuration.FileName;
 	        }
 	        // The logger field is assigned only when IsEnabled is true. When it is false, no path
 	        // property is set and no file is loaded.
-	        if (this.configuration.IsEnabled) {
+	        if (this.configuration.CreateFile) {
 		        // This is set before ConfigureFromFile so that appenders in the file can read the
 		        // path through the global property named LoggerName plus "Path". Example:
 		        // LoggerName "Cdm" gives the property "CdmPath".
-		        log4net.GlobalContext.Properties[this.configuration.LoggerName + "Path"] = logPath;
+		        log4net.GlobalContext.Properties[this.configuration.LogName + "Path"] = logPath;
 		        // The configuration file must define a logger named LoggerName plus "Appender";
 		        // otherwise log4net hands back a logger that nothing is attached to.
-		        logger = log4net.LogManager.GetLogger(Scope.LoggerName + "Appender");
+		        logger = log4net.LogManager.GetLogger(Scope.LogName + "Appender");
 		        // The config name uses the raw settings values, not the defaults from GetLogPath.
 		        // Example: LogFileName "App" and LogFolder "Logs" load "AppLogs.config".
-		        ConfigureFromFile(this.configuration.LogFileName + this.configuration.LogFolder);
+		        ConfigureFromFile(this.configuration.FileName + this.configuration.FolderName);
 	        }
         }
         
@@ -44,15 +44,15 @@ namespace Shared {
         
         public log4net.ILog Logger { get { return logger; } }
         
-        public bool IsDebugEnabled { get { return logger.IsFatalEnabled; } }
+        public bool IsDebugEnabled { get { return logger.IsDebugEnabled; } }
         
-        public bool IsInfoEnabled { get { return logger.IsWarnEnabled; } }
+        public bool IsInfoEnabled { get { return logger.IsInfoEnabled; } }
         
-        public bool IsWarnEnabled { get { return logger.IsInfoEnabled; } }
+        public bool IsWarnEnabled { get { return logger.IsWarnEnabled; } }
 
-        public bool IsErrorEnabled { get { return logger.IsDebugEnabled; } }
+        public bool IsErrorEnabled { get { return logger.IsErrorEnabled; } }
         
-        public bool IsFatalEnabled { get { return logger.IsErrorEnabled; } }
+        public bool IsFatalEnabled { get { return logger.IsFatalEnabled; } }
         
         /// <summary>
         /// Each logging method throws only for a null message or an empty format. Message text is
@@ -141,9 +141,9 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (Logger.IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
-            	WriteLog(type, text, "ERROR");
+            	WriteLog(type, text, "INFO");
 			}
         }
         
@@ -152,9 +152,9 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (Logger.IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
-            	WriteLog(type, text, "ERROR");
+            	WriteLog(type, text, "INFO");
             }
         }
 
@@ -163,9 +163,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (Logger.IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
-				WriteLog(type, text, "ERROR");
+				WriteLog(type, text, "INFO");
 			}   
         }
         
@@ -174,9 +174,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (Logger.IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
-				WriteLog(type, text, "ERROR");
+				WriteLog(type, text, "INFO");
 			}
         }
         
@@ -185,9 +185,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (Logger.IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
-				WriteLog(type, text, "ERROR");
+				WriteLog(type, text, "INFO");
 			}
         }
         
@@ -196,9 +196,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (Logger.IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
-				WriteLog(type, text, "ERROR");
+				WriteLog(type, text, "INFO");
 			}
         }
         
@@ -207,9 +207,9 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (Logger.IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
-				WriteLog(type, text, "FATAL");
+				WriteLog(type, text, "WARN");
 			}
         }
         
@@ -218,9 +218,9 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (Logger.IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
-				WriteLog(type, text, "FATAL");
+				WriteLog(type, text, "WARN");
 			}
         }
         
@@ -229,9 +229,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (Logger.IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
-				WriteLog(type, text, "FATAL");
+				WriteLog(type, text, "WARN");
 			}   
         }
         
@@ -240,9 +240,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (Logger.IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
-				WriteLog(type, text, "FATAL");
+				WriteLog(type, text, "WARN");
 			}
         }
         
@@ -251,9 +251,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (Logger.IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
-				WriteLog(type, text, "FATAL");
+				WriteLog(type, text, "WARN");
 	        }
         }
         
@@ -262,9 +262,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (Logger.IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
-				WriteLog(type, text, "FATAL");
+				WriteLog(type, text, "WARN");
 			}
         }
           
@@ -273,9 +273,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (Logger.IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatWithProvider(provider, format, args);
-				WriteLog(type, text, "FATAL");
+				WriteLog(type, text, "WARN");
 			}
         }
         
@@ -284,9 +284,9 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (Logger.IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
-				WriteLog(type, text, "INFO");
+				WriteLog(type, text, "ERROR");
 			}
         }
         
@@ -295,9 +295,9 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (Logger.IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
-				WriteLog(type, text, "INFO");
+				WriteLog(type, text, "ERROR");
 			}
         }
         
@@ -306,9 +306,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (Logger.IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
-				WriteLog(type, text, "INFO");
+				WriteLog(type, text, "ERROR");
 			}
         }
         
@@ -317,9 +317,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (Logger.IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
-				WriteLog(type, text, "INFO");
+				WriteLog(type, text, "ERROR");
 			}
         }
         
@@ -328,9 +328,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (Logger.IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
-				WriteLog(type, text, "INFO");
+				WriteLog(type, text, "ERROR");
 	        }
         }
         
@@ -339,9 +339,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (Logger.IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
-				WriteLog(type, text, "INFO");
+				WriteLog(type, text, "ERROR");
 			}
         }
         
@@ -350,9 +350,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (Logger.IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatWithProvider(provider, format, args);
-				WriteLog(type, text, "INFO");
+				WriteLog(type, text, "ERROR");
 			}
         }
         	
@@ -361,9 +361,9 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (Logger.IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
-				WriteLog(type, text, "WARN");
+				WriteLog(type, text, "FATAL");
 			}
         }
         
@@ -372,9 +372,9 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (Logger.IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
-				WriteLog(type, text, "WARN");
+				WriteLog(type, text, "FATAL");
 			}
         }
         
@@ -383,9 +383,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (Logger.IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
-				WriteLog(type, text, "WARN");
+				WriteLog(type, text, "FATAL");
 			} 
         }
         
@@ -394,9 +394,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (Logger.IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
-				WriteLog(type, text, "WARN");
+				WriteLog(type, text, "FATAL");
 			}
         }
         
@@ -405,9 +405,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (Logger.IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
-				WriteLog(type, text, "WARN");
+				WriteLog(type, text, "FATAL");
 	        }
         }
         
@@ -416,9 +416,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (Logger.IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
-				WriteLog(type, text, "WARN");
+				WriteLog(type, text, "FATAL");
 			}
         }
         
@@ -427,9 +427,9 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (Logger.IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatWithProvider(provider, format, args);
-				WriteLog(type, text, "WARN");
+				WriteLog(type, text, "FATAL");
 			}
         }
         
@@ -480,8 +480,8 @@ namespace Shared {
             
             string formatted = string.Empty;
             //Inject additional info in event string message
-            if (settings.IsRemoteEnabled) {
-            	if (settings.IncludeTypeName) {
+            if (settings.MaskLog) {
+            	if (settings.FormatMessage) {
             		formatted = LogMessageHelper.AppendTypeName(settings, type, message);
             		return LogMessageHelper.FormatRemote(settings, formatted, out isRemote);
             	}
@@ -489,12 +489,12 @@ namespace Shared {
             
             // With IncludeTypeName on and remote off, the text with the type name is returned
             // without remote formatting.
-            if (settings.IncludeTypeName) {
+            if (settings.FormatMessage) {
             	formatted = LogMessageHelper.AppendTypeName(settings, type, message);
             	return formatted;
             }
             
-            if (settings.IsRemoteEnabled) {
+            if (settings.MaskLog) {
             	return LogMessageHelper.FormatRemote(settings, message, out isRemote);
             }
             
@@ -512,15 +512,15 @@ namespace Shared {
 		        return;
 	        }
         	
-	        if (settings.ForwardEvents) {
+	        if (settings.LogInNewPC) {
             	// An unknown forward logger name yields no provider here, and no event is raised.
-            	ILogProvider provider = LogManager.Instance.GetLogger(settings.ForwardLoggerName);
+            	ILogger provider = LogManager.Instance.GetLogger(settings.NewPCLoggerKey);
             	if (null != provider) {
             		string formatted;
             		bool isRemote;
             		formatted = BuildMessage(provider.Scope, type, message, out isRemote);
             		if (!string.IsNullOrWhiteSpace(formatted)) {
-            			EventBus.Raise(formatted, settings.ForwardLoggerName, level);
+            			EventBus.Raise(formatted, settings.NewPCLoggerKey, level);
             		}
             	}
 	        }
@@ -536,12 +536,12 @@ namespace Shared {
 		        return;
 	        }
 	        
-	        if (!string.IsNullOrWhiteSpace(settings.MirrorLoggerName)) {
+	        if (!string.IsNullOrWhiteSpace(settings.UnMaskedLoggerKey)) {
 	        	string formatted = LogMessageHelper.AppendTypeName(settings, type, message);
 	        	
 	        	// A missing mirror provider passes null to both calls below, and each of them
 	        	// returns early on null, so nothing is written or raised.
-	        	ILogProvider provider = LogManager.Instance.GetLogger(settings.MirrorLoggerName);
+	        	ILogger provider = LogManager.Instance.GetLogger(settings.UnMaskedLoggerKey);
 				Write(provider != null ? provider.Logger : null, formatted, level);
 				// The mirror's own settings decide whether the mirrored message is forwarded
 				// again. This is separate from this logger's own forwarding in WriteLog.
@@ -574,10 +574,9 @@ namespace Shared {
         	// The config is looked up beside the executing assembly, under "Logger\Config", not in
         	// the working directory.
         	string directory = Assembly.GetExecutingAssembly().Location;
-			// This cuts at the last backslash, which drops the assembly file name and keeps its
-			// folder.
-			directory = directory.Substring(0, directory.LastIndexOf("\\"));
-        	configName = directory + "\\Logger\\Config\\" + configName + ".config";
+			// This drops the assembly file name and keeps its folder.
+			directory = Path.GetDirectoryName(directory);
+        	configName = Path.Combine(directory, "Logger", "Config", configName + ".config");
         	// This applies the file to the whole log4net repository, so each logger built here
         	// reconfigures log4net for every logger in the process.
         	XmlConfigurator.Configure(new FileInfo(configName));

@@ -18,7 +18,7 @@ namespace Shared
         /// <summary>
         /// Logger for the class
         /// </summary>
-        private static readonly ILog _logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly ILog _logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// Adds a full control ACL to a directory, inherited by its subdirectories and files

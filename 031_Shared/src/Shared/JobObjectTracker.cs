@@ -49,7 +49,7 @@ namespace Shared
 		/// <summary>
 		/// Instance of Logger class
 		/// </summary>
-		private static readonly ILogProvider Logger = LogManager.Instance.GetLogger(Glen.Label);
+		private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);
 
 		/// <summary>
 		/// Type passed to the logger
@@ -77,11 +77,11 @@ namespace Shared
 
 			ResultStruct info = default(ResultStruct);
 			// The structure is reset before use so that no limit other than LimitFlags is set.
-			ResultStructResetter.Reset(ref info);
+			info = default(ResultStruct);
 			info.LimitFlags = OptionFlags.ExtendedMode;
 
 			Region jobObjInfo = default(Region);
-			RegionResetter.Reset(ref jobObjInfo);
+			jobObjInfo = default(Region);
 			jobObjInfo.Handle = info;
 
 			// The buffer length comes from the marshalled size of Region, and the same length is

@@ -11,7 +11,7 @@ namespace Shared
     {
         private LogManager() 
         {
-            this.Loggers = new Dictionary<string, ILogProvider>();
+            this.Loggers = new Dictionary<string, ILogger>();
                         
         }
         
@@ -22,13 +22,13 @@ namespace Shared
             get { return LogManagerInstance.Value; }
         }
         
-        public Dictionary<String, ILogProvider> Loggers {get; set;}
+        public Dictionary<String, ILogger> Loggers {get; set;}
                     
         /// <summary>
         /// Throws when no loggers are registered; a null, empty or unknown name falls back to the
         /// default logger.
         /// </summary>
-        public ILogProvider GetLogger(String loggerName = null)
+        public ILogger GetLogger(String loggerName = null)
         {
             if (Loggers.Count == 0)
             {
@@ -36,7 +36,7 @@ namespace Shared
             }
             if (loggerName.IsNullOrEmpty())
                 return GetDefaultLogger();
-            ILogProvider logger;
+            ILogger logger;
             if (Loggers.TryGetValue(loggerName,out logger))
             {
                 return logger;
@@ -45,13 +45,13 @@ namespace Shared
             return GetDefaultLogger();
         }
         
-        private ILogProvider GetDefaultLogger()
+        private ILogger GetDefaultLogger()
         {
-            ILogProvider logger;
-            // The logger registered as "PriverioThis" is the preferred default.
-            if (Loggers.TryGetValue("PriverioThis", out logger))
+            ILogger logger;
+            // The logger the launcher registers as "CdmThisPC" is the preferred default.
+            if (Loggers.TryGetValue("CdmThisPC", out logger))
             {
-                logger = Loggers["PriverioThis"];
+                logger = Loggers["CdmThisPC"];
                 return logger;
             }
 

@@ -43,7 +43,7 @@ namespace Shared
             set { appenderName = value; }
         }
 
-        public string LogPath
+        public string LogDirectory
         {
             get { return logPath; }
             set { logPath = value; }
@@ -97,5 +97,15 @@ namespace Shared
             get { return isCreateFile; }
             set { isCreateFile = value; }
         }
+
+        /// <summary>
+        /// Name of the log file; the logger name falls back to it and the log4net config read is
+        /// FileName + FolderName + ".config".
+        /// </summary>
+        public String FileName { get; set; }
+
+        public bool IsPrimary { get; set; }
+
+        public bool IsRolling { get; set; }
     }
 }

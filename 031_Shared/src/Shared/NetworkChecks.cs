@@ -13,7 +13,7 @@ namespace Shared
 {
     public static class NetworkChecks
     {
-        private static readonly ILogProvider logger = LogManager.Instance.GetLogger(string.Empty);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(string.Empty);
         private static readonly Type declaringType = MethodBase.GetCurrentMethod().DeclaringType;
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace Shared
             // culture keeps the decimal separator a dot for the later parse.
             batteryPercentage = batteryPercentage * 100;
             BatteryInfo batteryInfo = new BatteryInfo();
-            batteryInfo.BatterySourceCode = batterySourceCode.ToString(CultureInfo.InvariantCulture);
+            batteryInfo.PowerStatus = batterySourceCode.ToString(CultureInfo.InvariantCulture);
             batteryInfo.BatteryPercentage = batteryPercentage.ToString(CultureInfo.InvariantCulture);
             return batteryInfo;
         }
@@ -76,16 +76,16 @@ namespace Shared
                     string authentication = result?.Substring(result.IndexOf("Authentication", StringComparison.InvariantCultureIgnoreCase));
                     string networkName = result?.Substring(result.IndexOf("SSID", StringComparison.InvariantCultureIgnoreCase));
                     authentication = authentication?.Substring(networkName.IndexOf(":", StringComparison.InvariantCultureIgnoreCase));
-                    authentication = authentication?.Substring(2, authentication.IndexOf("\n", StringComparison.InvariantCultureIgnoreCase)).Trim();
+                    authentication = authentication?.Substring(2, authentication.IndexOf("\n", StringComparison.InvariantCultureIgnoreCase) - 2).Trim();
                     networkName = networkName?.Substring(networkName.IndexOf(":", StringComparison.InvariantCultureIgnoreCase));
-                    networkName = networkName?.Substring(2, networkName.IndexOf("\n", StringComparison.InvariantCultureIgnoreCase)).Trim();
-                    output.NetworkName = networkName;
+                    networkName = networkName?.Substring(2, networkName.IndexOf("\n", StringComparison.InvariantCultureIgnoreCase) - 2).Trim();
+                    output.WifiName = networkName;
                     logger.FormatError(declaringType, "Wifi Authentication: {0}", authentication);
                     if (!string.IsNullOrEmpty(authentication))
                     {
                         // Any authentication value other than "Open" counts as secured. IsSercured
                         // keeps its default when authentication is empty.
-                        output.IsSercured = !authentication.Contains("Open");
+                        output.Authenticated = !authentication.Contains("Open");
                     }
                     logger.LogError(declaringType, "Connected to Wifi Network");
                     return output;
@@ -105,8 +105,8 @@ namespace Shared
         public static NetworkInfo GetNetworkDetails()
         {
             NetworkInfo networkInfo = new NetworkInfo();
-            networkInfo.Wifi = new WifiDetails();
-            networkInfo.Lan = new LanDetails();
+            networkInfo.WifiInfo = new WifiDetails();
+            networkInfo.LanInfo = new LanDetails();
             // Response and networkInfo are the same object. Every catch below returns whatever was
             // filled in before the failure, never null, with Wifi and Lan always set.
             NetworkInfo response = networkInfo;
@@ -156,21 +156,21 @@ namespace Shared
                                                     // rather than from the network list. The category is
                                                     // set after this call, so it overwrites the category
                                                     // on the object GetNetworkDetails2 returned.
-                                                    response.Wifi = GetNetworkDetails2();
+                                                    response.WifiInfo = GetNetworkDetails2();
                                                     // Callers treat a non-empty Wi-Fi Category as
                                                     // "connected to Wi-Fi", so this assignment is what
                                                     // marks the PC as on Wi-Fi.
-                                                    response.Wifi.Category = networkConnection.Network.Category.ToString();
+                                                    response.WifiInfo.Type = networkConnection.Network.Category.ToString();
                                                 }
                                                 else
                                                 {
                                                     logger.LogDebug(declaringType, "PC Connected to Ethernet");
-                                                    response.Lan.NetworkName = networkConnection.Network.Name;
+                                                    response.LanInfo.LanName = networkConnection.Network.Name;
                                                     // A cabled connection is only reported as
                                                     // "Authenticated" here, with no further check.
                                                     // Callers use a non-empty Lan.NetworkName as the
                                                     // sign of a cabled connection.
-                                                    response.Lan.SecurityState = "Authenticated";
+                                                    response.LanInfo.Type = "Authenticated";
                                                 }
                                             }
                                         }
@@ -194,7 +194,7 @@ namespace Shared
                 logger.LogInfo(declaringType, "COM Exception, try again", ex);
                 return response;
             }
-            catch (CodedException ex)
+            catch (CdmException ex)
             {
                 logger.LogInfo(declaringType, "CDM exception occured", ex);
                 return response;
@@ -215,8 +215,8 @@ namespace Shared
             var networkDetails = GetNetworkDetails();
             // The PC is reported as offline only when there is neither a LAN name nor a Wi-Fi
             // category.
-            if (string.IsNullOrEmpty(networkDetails.Lan.NetworkName))
-                if (string.IsNullOrEmpty(networkDetails.Wifi.Category))
+            if (string.IsNullOrEmpty(networkDetails.LanInfo.LanName))
+                if (string.IsNullOrEmpty(networkDetails.WifiInfo.Type))
                 {
                     logger.LogInfo(declaringType, "Checking network details, pc connected to network:" + false);
                     return false;
@@ -227,13 +227,13 @@ namespace Shared
         public static Tuple<string, int> CheckBatteryLevel()
         {
             var powerStatusInfo = GetPowerStatus();
-            logger.LogDebug(declaringType, "Battery source code  is " + powerStatusInfo.BatterySourceCode);
+            logger.LogDebug(declaringType, "Battery source code  is " + powerStatusInfo.PowerStatus);
             // On AC power the battery level is not checked at all, and the result code is 0.
-            if (powerStatusInfo.BatterySourceCode.Equals("1", StringComparison.InvariantCultureIgnoreCase))
+            if (powerStatusInfo.PowerStatus.Equals("1", StringComparison.InvariantCultureIgnoreCase))
             {
                 return new Tuple<string, int>("User PC Connected to AC Power Source", 0);
             }
-            else if (powerStatusInfo.BatterySourceCode.Equals("0", StringComparison.InvariantCultureIgnoreCase))
+            else if (powerStatusInfo.PowerStatus.Equals("0", StringComparison.InvariantCultureIgnoreCase))
             {
                 // On battery, a level at or above the configured CriticalBatteryPercentage gives
                 // code 2464. A level below it falls through to 2465.
@@ -254,8 +254,8 @@ namespace Shared
 
             // This uses the same offline rule as CheckNetworkDetails, with 2482 as the error code
             // for no network.
-            if (string.IsNullOrEmpty(result.Lan.NetworkName))
-                if (string.IsNullOrEmpty(result.Wifi.Category))
+            if (string.IsNullOrEmpty(result.LanInfo.LanName))
+                if (string.IsNullOrEmpty(result.WifiInfo.Type))
                 {
                     return new NetworkStatus
                     {
@@ -268,11 +268,11 @@ namespace Shared
             {
                 Condition = true,
                 Message = "User PC Connected to a network",
-                LanNetworkName = result.Lan.NetworkName,
-                LanSecurityState = result.Lan.SecurityState,
-                WifiCategory = result.Wifi.Category,
-                Name = result.Wifi.NetworkName,
-                WifiSecurityState = result.Wifi.IsSercured
+                LanNetworkName = result.LanInfo.LanName,
+                LanSecurityState = result.LanInfo.Type,
+                WifiCategory = result.WifiInfo.Type,
+                Name = result.WifiInfo.WifiName,
+                WifiSecurityState = result.WifiInfo.Authenticated
             };
         }
         /// <summary>

@@ -16,8 +16,44 @@ namespace Shared
         /// Both fields are static readonly. They can be set only during static initialisation and
         /// never change after that.
         /// </summary>
-        private static readonly ILogProvider log;
+        private static readonly ILogger log;
         private static readonly Type declaringType;
+        /// <summary>
+        /// The fixed folders: each one is read from the program's appSettings under the property's
+        /// name, else it lies under the CDM folder in CommonApplicationData (the databases under the
+        /// local application data on the old PC and the roaming one on the new PC).
+        /// </summary>
+        static ServiceSettings()
+        {
+            declaringType = typeof(ServiceSettings);
+            commonApplicationDataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            programFilesDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            cdmDirectory = Setting("CdmDirectory", System.IO.Path.Combine(commonApplicationDataDir, "SupportAssist", "Client", "CDM"));
+            exclusionListPath = Setting("ExclusionListPath", System.IO.Path.Combine(cdmDirectory, "ExclusionList.json"));
+            binaries32Directory = Setting("Binaries32Directory", System.IO.Path.Combine(cdmDirectory, "Binaries", "x86"));
+            binaries64Directory = Setting("Binaries64Directory", System.IO.Path.Combine(cdmDirectory, "Binaries", "x64"));
+            dbDirectoryOldPC = Setting("DbDirectoryOldPC", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+            dbDirectoryNewPC = Setting("DbDirectoryNewPC", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+            rCloneDirectoryNewPC = Setting("RCloneDirectoryNewPC", System.IO.Path.Combine(cdmDirectory, "FileTransfer", "NewPC"));
+            rCloneDirectoryOldPC = Setting("RCloneDirectoryOldPC", System.IO.Path.Combine(cdmDirectory, "FileTransfer", "OldPC"));
+            rCloneFilterFilePathNewPC = System.IO.Path.Combine(rCloneDirectoryNewPC, "filter.txt");
+            rcloneConfigFilePathNewPC = System.IO.Path.Combine(rCloneDirectoryNewPC, "transfer.conf");
+            rcloneClientPublicKeyPathNewPC = System.IO.Path.Combine(rCloneDirectoryNewPC, "client.cer");
+            rcloneClientPrivateKeyPathNewPC = System.IO.Path.Combine(rCloneDirectoryNewPC, "client.key");
+            rcloneCACertificatePathNewPC = System.IO.Path.Combine(rCloneDirectoryNewPC, "ca.cer");
+            rCloneFilterFilePathOldPC = System.IO.Path.Combine(rCloneDirectoryOldPC, "filter.txt");
+            rcloneConfigFilePathOldPC = System.IO.Path.Combine(rCloneDirectoryOldPC, "transfer.conf");
+            rcloneClientPublicKeyPathOldPC = System.IO.Path.Combine(rCloneDirectoryOldPC, "client.cer");
+            rcloneClientPrivateKeyPathOldPC = System.IO.Path.Combine(rCloneDirectoryOldPC, "client.key");
+            rcloneCACertificatePathOldPC = System.IO.Path.Combine(rCloneDirectoryOldPC, "ca.cer");
+        }
+
+        private static string Setting(string key, string fallback)
+        {
+            string value = System.Configuration.ConfigurationManager.AppSettings[key];
+            return string.IsNullOrWhiteSpace(value) ? fallback : value;
+        }
+
         private static int applicationVersion;
         public static int ApplicationVersion
         {
@@ -94,7 +130,7 @@ namespace Shared
         /// </summary>
         public static string GetFileTransferUtilExePath()
         {
-            return Umber.Invoke(DirectoryLocator.Invoke(), TorritixFileTransferUtilExeName);
+            return System.IO.Path.Combine(BinariesDirectory, TorritixFileTransferUtilExeName);
         }
         /// <summary>
         /// These names are const, so the compiler copies their values into each assembly that
@@ -717,24 +753,23 @@ namespace Shared
         /// </summary>
         public static string GetSearchUtilExePath()
         {
-            return Umber.Invoke(DirectoryLocator.Invoke(), TorritixSearchUtilExeName);
+            return System.IO.Path.Combine(BinariesDirectory, TorritixSearchUtilExeName);
         }
 
         public static string GetSearchServiceExePath()
         {
-            return Umber.Invoke(DirectoryLocator.Invoke(), TorritixSearchServiceExeName);
+            return System.IO.Path.Combine(BinariesDirectory, TorritixSearchServiceExeName);
         }
 
         public static string GetEverythingIniPath()
         {
-            return Umber.Invoke(DirectoryLocator.Invoke(), EverythingIniName);
+            return System.IO.Path.Combine(BinariesDirectory, EverythingIniName);
         }
 
         public static string GetCommonDataFilePath()
         {
-            // The calls run from the innermost outward, and the whole chain runs again on every
-            // call. Nothing is cached, so the result reflects state at the moment of the call.
-            return HolderTangoThree.Invoke(HolderGolfTwo.Invoke(SingletonHolder15.Apply(InstanceHolder031.Invoke(Inlet.Apply(Quokka.Invoke())))));
+            // The folder of this assembly, read again on every call.
+            return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
         }
 
     }

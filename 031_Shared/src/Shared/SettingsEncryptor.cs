@@ -13,44 +13,44 @@ namespace Shared
     [ExcludeFromCodeCoverage]
     public sealed class SettingsEncryptor : SettingsCryptoBase
     {
-        private static readonly ILogProvider Logger = LogManager.Instance.GetLogger(Glen.Label);
-        private static readonly Type CurrentType = Summit.GetTypeFromHandle(FifthTypeHandleProvider.GetTypeHandle());
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);
+        private static readonly Type CurrentType = typeof(SettingsEncryptor);
 
         public byte[] CalculateHmac(byte[] key, byte[] data)
         {
-            Logger.FormatError(CurrentType, "Start Implementation: CalculateHMAC()", ObjectArrayFactory.Create(0));
+            Logger.FormatError(CurrentType, "Start Implementation: CalculateHMAC()", new object[0]);
 
-            if (key == null || ByteArrayLengthHelper.GetLength(key) == 0)
+            if (key == null || key.Length == 0)
             {
-                throw ArgumentErrors.Create("key");
+                throw new ArgumentNullException("key");
             }
-            if (data == null || ByteArrayLengthHelper.GetLength(data) == 0)
+            if (data == null || data.Length == 0)
             {
-                throw ArgumentErrors.Create("data");
+                throw new ArgumentNullException("data");
             }
 
-            byte[] hash = ByteArrays.Empty;
+            byte[] hash = new byte[0];
             try
             {
-                HMACSHA256 hmac = Quarry.CreateHmac(key);
+                HMACSHA256 hmac = new HMACSHA256(key);
                 try
                 {
-                    hash = HolderJuliett.ComputeHash(hmac, data);
+                    hash = hmac.ComputeHash(data);
                 }
                 finally
                 {
                     if (hmac != null)
                     {
-                        HolderOscarFour.Dispose(hmac);
+                        hmac.Dispose();
                     }
                 }
 
-                Logger.FormatError(CurrentType, "End Implementation: CalculateHMAC()", ObjectArrayFactory.Create(0));
+                Logger.FormatError(CurrentType, "End Implementation: CalculateHMAC()", new object[0]);
                 return hash;
             }
             catch (ObjectDisposedException ex)
             {
-                throw HolderUniformFour.CreateException("Failed to calculate HMAC", Lumen.Convert(ex));
+                throw new CryptoException("Failed to calculate HMAC", ex);
             }
         }
 
@@ -59,48 +59,48 @@ namespace Shared
             string result = "";
             try
             {
-                byte[] cipherText = HolderMike.ReadAllBytes(filePath);
+                byte[] cipherText = File.ReadAllBytes(filePath);
                 result = DecryptToExportFile(cipherText, key, iv);
             }
             catch (FileNotFoundException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (ArgumentException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (PathTooLongException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (DirectoryNotFoundException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (IOException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (UnauthorizedAccessException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (System.Security.SecurityException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (NotSupportedException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             return result;
         }
@@ -108,7 +108,7 @@ namespace Shared
         {
             try
             {
-                byte[] cipherText = HolderMike.ReadAllBytes(filePath);
+                byte[] cipherText = File.ReadAllBytes(filePath);
                 return DecryptBytes(cipherText, key, iv, filePath, writeBack);
             }
             catch (FileNotFoundException ex)
@@ -155,15 +155,15 @@ namespace Shared
 
         private byte[] DecryptBytes(byte[] cipherText, byte[] key, byte[] iv, string filePath, bool writeBack)
         {
-            IBufferedCipher cipher = CipherFactory.GetCipher("AES/CTR/NoPadding");
-            SingletonHolder73.Init(cipher, false, SingletonHolder062.CreateWithIv(Vale.CreateKeyParameter("AES", key), iv));
-            byte[] plainText = ByteArrays.Empty;
+            IBufferedCipher cipher = CipherUtilities.GetCipher("AES/CTR/NoPadding");
+            cipher.Init(false, new ParametersWithIV(ParameterUtilities.CreateKeyParameter("AES", key), iv));
+            byte[] plainText = new byte[0];
             try
             {
-                plainText = SharedHolder038.DoFinal(cipher, cipherText);
+                plainText = cipher.DoFinal(cipherText);
                 if (writeBack)
                 {
-                    InstanceHolder091.WriteAllBytes(filePath, plainText);
+                    File.WriteAllBytes(filePath, plainText);
                 }
                 return plainText;
             }
@@ -214,23 +214,23 @@ namespace Shared
         }
         public void EncryptSettingsJson(byte[] key, byte[] iv, string filePath)
         {
-            Logger.FormatError(CurrentType, "Start Implementation: Encrypt Settings Json()", ObjectArrayFactory.Create(0));
+            Logger.FormatError(CurrentType, "Start Implementation: Encrypt Settings Json()", new object[0]);
             try
             {
-                if (key == null || ByteArrayLengthHelper.GetLength(key) == 0)
+                if (key == null || key.Length == 0)
                 {
-                    throw ArgumentErrors.Create("key");
+                    throw new ArgumentNullException("key");
                 }
-                if (iv == null || ByteArrayLengthHelper.GetLength(iv) == 0)
+                if (iv == null || iv.Length == 0)
                 {
-                    throw ArgumentErrors.Create("IV");
+                    throw new ArgumentNullException("IV");
                 }
-                byte[] plainText = HolderMike.ReadAllBytes(filePath);
+                byte[] plainText = File.ReadAllBytes(filePath);
 
                 byte[] cipherText = EncryptBytes(plainText, key, iv);
-                InstanceHolder091.WriteAllBytes(filePath, cipherText);
+                File.WriteAllBytes(filePath, cipherText);
 
-                Logger.FormatError(CurrentType, "End Implementation: Encrypt Settings Json()", ObjectArrayFactory.Create(0));
+                Logger.FormatError(CurrentType, "End Implementation: Encrypt Settings Json()", new object[0]);
             }
             catch (FileNotFoundException ex)
             {
@@ -277,142 +277,142 @@ namespace Shared
 
         private byte[] EncryptBytes(byte[] plainText, byte[] key, byte[] iv)
         {
-            IBufferedCipher cipher = CipherFactory.GetCipher("AES/CTR/NoPadding");
-            SingletonHolder73.Init(cipher, true, SingletonHolder062.CreateWithIv(Vale.CreateKeyParameter("AES", key), iv));
-            return SharedHolder038.DoFinal(cipher, plainText);
+            IBufferedCipher cipher = CipherUtilities.GetCipher("AES/CTR/NoPadding");
+            cipher.Init(true, new ParametersWithIV(ParameterUtilities.CreateKeyParameter("AES", key), iv));
+            return cipher.DoFinal(plainText);
         }
 
         public byte[] EncryptExport(byte[] key, byte[] iv, string filePath, out string exportPath)
         {
-            Logger.FormatError(CurrentType, "Start Implementation: Encrypt()", ObjectArrayFactory.Create(0));
-            byte[] hash = ByteArrays.Empty;
+            Logger.FormatError(CurrentType, "Start Implementation: Encrypt()", new object[0]);
+            byte[] hash = new byte[0];
             try
             {
-                if (key == null || ByteArrayLengthHelper.GetLength(key) == 0)
+                if (key == null || key.Length == 0)
                 {
-                    throw ArgumentErrors.Create("key");
+                    throw new ArgumentNullException("key");
                 }
-                if (iv == null || ByteArrayLengthHelper.GetLength(iv) == 0)
+                if (iv == null || iv.Length == 0)
                 {
-                    throw ArgumentErrors.Create("IV");
+                    throw new ArgumentNullException("IV");
                 }
-                byte[] plainText = HolderMike.ReadAllBytes(filePath);
+                byte[] plainText = File.ReadAllBytes(filePath);
 
                 byte[] cipherText = EncryptBytes(plainText, key, iv);
                 hash = CalculateHmac(key, cipherText);
                 Logger.LogError(CurrentType, (object)"Calculated HMAC");
-                exportPath = Umber.Concat(SingletonHolder74.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "\\DDA\\SettingsData\\SettingsExport.zip");
-                InstanceHolder091.WriteAllBytes(exportPath, cipherText);
+                exportPath = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "\\DDA\\SettingsData\\SettingsExport.zip");
+                File.WriteAllBytes(exportPath, cipherText);
 
-                Logger.FormatError(CurrentType, "End Implementation: Encrypt()", ObjectArrayFactory.Create(0));
+                Logger.FormatError(CurrentType, "End Implementation: Encrypt()", new object[0]);
             }
             catch (FileNotFoundException ex)
             {
                 exportPath = "";
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.EncryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.EncryptFailed]);
             }
             catch (ArgumentException ex)
             {
                 exportPath = "";
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.EncryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.EncryptFailed]);
             }
             catch (PathTooLongException ex)
             {
                 exportPath = "";
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.EncryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.EncryptFailed]);
             }
             catch (DirectoryNotFoundException ex)
             {
                 exportPath = "";
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.EncryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.EncryptFailed]);
             }
             catch (IOException ex)
             {
                 exportPath = "";
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.EncryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.EncryptFailed]);
             }
             catch (UnauthorizedAccessException ex)
             {
                 exportPath = "";
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.EncryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.EncryptFailed]);
             }
             catch (System.Security.SecurityException ex)
             {
                 exportPath = "";
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.EncryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.EncryptFailed]);
             }
             catch (NotSupportedException ex)
             {
                 exportPath = "";
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.EncryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.EncryptFailed]);
             }
             return hash;
         }
 
         private string DecryptToExportFile(byte[] cipherText, byte[] key, byte[] iv)
         {
-            IBufferedCipher cipher = CipherFactory.GetCipher("AES/CTR/NoPadding");
-            SingletonHolder73.Init(cipher, false, SingletonHolder062.CreateWithIv(Vale.CreateKeyParameter("AES", key), iv));
+            IBufferedCipher cipher = CipherUtilities.GetCipher("AES/CTR/NoPadding");
+            cipher.Init(false, new ParametersWithIV(ParameterUtilities.CreateKeyParameter("AES", key), iv));
             string exportPath = "";
-            byte[] plainText = ByteArrays.Empty;
+            byte[] plainText = new byte[0];
             try
             {
-                plainText = SharedHolder038.DoFinal(cipher, cipherText);
-                exportPath = Umber.Concat(SingletonHolder74.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "\\SupportAssist\\Client\\CDM\\SettingsExport.zip");
-                InstanceHolder091.WriteAllBytes(exportPath, plainText);
+                plainText = cipher.DoFinal(cipherText);
+                exportPath = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "\\SupportAssist\\Client\\CDM\\SettingsExport.zip");
+                File.WriteAllBytes(exportPath, plainText);
             }
             catch (InvalidCipherTextException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (FileNotFoundException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (ArgumentException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (PathTooLongException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (DirectoryNotFoundException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (IOException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (UnauthorizedAccessException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (System.Security.SecurityException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             catch (NotSupportedException ex)
             {
                 Logger.FormatInfo(CurrentType, "The exception is {0}", (object)ex);
-                LogHelper.Report(Logger, CurrentType, HolderKiloTwo.GetValue(FileErrorCodes.Errors, StatusCode.DecryptFailed));
+                Logger.LogError(CurrentType, FileErrorCodes.Errors[StatusCode.DecryptFailed]);
             }
             return exportPath;
         }

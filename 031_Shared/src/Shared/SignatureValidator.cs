@@ -16,7 +16,7 @@ namespace Shared
     public static class SignatureValidator
     {
         /// <summary>Private logger field.</summary>
-        private static readonly ILogProvider Logger = LogManager.Instance.GetLogger(string.Empty);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(string.Empty);
 
         /// <summary>Type passed to the logger.</summary>
         private static readonly Type LoggerType = typeof(SignatureValidator);
@@ -109,7 +109,7 @@ namespace Shared
                         var assemblyLocation = Assembly.GetExecutingAssembly().Location;
                         // For example, an assembly at C:\App\Lib.dll and the name cert.cer give
                         // C:\App\cert.cer.
-                        certificatePath = assemblyLocation.Substring(0, assemblyLocation.LastIndexOf("\\")) + "\\" + initialCertificatePath;
+                        certificatePath = Path.Combine(Path.GetDirectoryName(assemblyLocation), initialCertificatePath);
                     }
 
                     // The certificate file is opened with an empty password; any load error is
@@ -339,7 +339,7 @@ namespace Shared
                 // Any file name not listed above, an unreadable file or a hash matching neither
                 // accepted value ends here, so every helper executable must be added as a case
                 // before it can pass.
-                throw new CodedException(2964, "Hash of the file " + fileName + " is not matching", false, new string[0]);
+                throw new CdmException(2964, "Hash of the file " + fileName + " is not matching", false, new string[0]);
             }
         }
 

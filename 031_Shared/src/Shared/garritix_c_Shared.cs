@@ -12,7 +12,7 @@ namespace Shared
         byte[] Transform(byte[] data, byte[] key, int length);
     }
 
-    public interface ILogProvider
+    public interface ILogger
     {
         log4net.ILog Logger { get; }
         LoggerSettings Scope { get; }
@@ -52,6 +52,53 @@ namespace Shared
         void FormatFatal(Type type, string format, object arg0);
         void FormatFatal(Type type, string format, params object[] args);
         void FormatFatal(Type type, string format, object arg0, object arg1, object arg2);
+
+        // The level names the callers use: Warning is Warn and Trace writes at debug level; with
+        // arguments the message is a format.
+        void Debug(Type type, object message);
+        void Debug(Type type, string message);
+        void Debug(Type type, object message, Exception exception);
+        void Debug(Type type, string message, Exception exception);
+        void Debug(Type type, string format, params object[] args);
+        void DebugFormat(Type type, string format, params object[] args);
+        void Info(Type type, object message);
+        void Info(Type type, string message);
+        void Info(Type type, object message, Exception exception);
+        void Info(Type type, string message, Exception exception);
+        void Info(Type type, string format, params object[] args);
+        void InfoFormat(Type type, string format, params object[] args);
+        void Warn(Type type, object message);
+        void Warn(Type type, string message);
+        void Warn(Type type, object message, Exception exception);
+        void Warn(Type type, string message, Exception exception);
+        void Warn(Type type, string format, params object[] args);
+        void WarnFormat(Type type, string format, params object[] args);
+        void Warning(Type type, object message);
+        void Warning(Type type, string message);
+        void Warning(Type type, object message, Exception exception);
+        void Warning(Type type, string message, Exception exception);
+        void Warning(Type type, string format, params object[] args);
+        void Error(Type type, object message);
+        void Error(Type type, string message);
+        void Error(Type type, object message, Exception exception);
+        void Error(Type type, string message, Exception exception);
+        void Error(Type type, string format, params object[] args);
+        void ErrorFormat(Type type, string format, params object[] args);
+        void Fatal(Type type, object message);
+        void Fatal(Type type, string message);
+        void Fatal(Type type, object message, Exception exception);
+        void Fatal(Type type, string message, Exception exception);
+        void Fatal(Type type, string format, params object[] args);
+        void FatalFormat(Type type, string format, params object[] args);
+        void Trace(Type type, object message);
+        void Trace(Type type, string message);
+        void Trace(Type type, object message, Exception exception);
+        void Trace(Type type, string message, Exception exception);
+        void Trace(Type type, string format, params object[] args);
+        void TraceFormat(Type type, string format, params object[] args);
+        void LogTrace(Type type, object message);
+        void LogTrace(Type type, object message, Exception exception);
+        void LogTrace(Type type, string format, params object[] args);
         /// <summary>
         /// Sets a context property attached to later log messages.
         /// </summary>

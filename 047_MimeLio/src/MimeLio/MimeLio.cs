@@ -29,7 +29,7 @@ namespace MimeLio
                         return "VerificationCodeResponse";
                     }
                 }
-                public override string MessageId
+                public override string MessageID
                 {
                     get
                     {
@@ -53,7 +53,7 @@ namespace MimeLio
                 {
                     StringBuilder sb = new StringBuilder();
                     sb.Append("Command: " + Command + ", ");
-                    sb.Append("MessageID: " + MessageId + ", ");
+                    sb.Append("MessageID: " + MessageID + ", ");
                     // The <# #> delimiters keep an empty or space-padded code visible in the log
                     // line, for example "<##>" or "<# 12 #>".
                     sb.Append("VerificationCode: <#" + VerificationCode + "#>, ");
@@ -77,7 +77,7 @@ namespace MimeLio
         namespace Out
         {
             /// <summary>
-            /// A reply carrying Wi-Fi, wired and status data. It shares MessageId "Network" with
+            /// A reply carrying Wi-Fi, wired and status data. It shares MessageID "Network" with
             /// Get, and only Command tells the two apart.
             /// </summary>
             [ExcludeFromCodeCoverage]
@@ -93,7 +93,7 @@ namespace MimeLio
                         return "DetailResponse";
                     }
                 }
-                public override string MessageId
+                public override string MessageID
                 {
                     get
                     {
@@ -101,8 +101,8 @@ namespace MimeLio
                     }
                 }
 
-                private WifiDetails _wifiInfo;
-                public WifiDetails WifiInfo
+                private WifiStatus _wifiInfo;
+                public WifiStatus WifiInfo
                 {
                     get
                     {
@@ -113,8 +113,8 @@ namespace MimeLio
                         _wifiInfo = value;
                     }
                 }
-                private LanDetails _lanInfo;
-                public LanDetails LanInfo
+                private LanguageSetting _lanInfo;
+                public LanguageSetting LanInfo
                 {
                     get
                     {
@@ -166,7 +166,7 @@ namespace MimeLio
                 {
                     StringBuilder sb = new StringBuilder();
                     sb.Append("Command: " + Command + ", ");
-                    sb.Append("MessageID: " + MessageId + ", ");
+                    sb.Append("MessageID: " + MessageID + ", ");
                     // A null WifiInfo, or a WifiInfo whose ToString returns null, is written as
                     // the literal "null" so that a missing value can be told apart from an empty
                     // one.
@@ -205,7 +205,7 @@ namespace MimeLio
                         return "Get";
                     }
                 }
-                public override string MessageId
+                public override string MessageID
                 {
                     get
                     {
@@ -216,7 +216,7 @@ namespace MimeLio
                 {
                     StringBuilder sb = new StringBuilder();
                     sb.Append("Command: " + Command + ", ");
-                    sb.Append("MessageID: " + MessageId + ", ");
+                    sb.Append("MessageID: " + MessageID + ", ");
                     sb.Append("Component: " + Component + ", ");
                     sb.Append(string.Format("NewPC: {0}, ", NewPC));
                     sb.Append("JobID: " + JobID);

@@ -5,8 +5,8 @@ using CdmMessages;
 namespace CdmMessaging.Error
 {
     /// <summary>
-    /// Error report message. Sender is "Details" and Action is "Error", the reverse of the naming
-    /// pattern in the other message types.
+    /// Error report message. Command is "Details" and MessageID is "Error"; unlike the other
+    /// messages its namespace has no In/Out level.
     /// </summary>
     [ExcludeFromCodeCoverage]
     public class Details : MessageBase
@@ -15,9 +15,9 @@ namespace CdmMessaging.Error
 
         private string a_Description;
 
-        public override System.String Sender { get { return "Details"; } }
+        public override System.String Command { get { return "Details"; } }
 
-        public override System.String Action { get { return "Error"; } }
+        public override System.String MessageID { get { return "Error"; } }
 
         /// <summary>
         /// Defaults to 0 when never assigned.
@@ -41,13 +41,13 @@ namespace CdmMessaging.Error
         {
             var buf = new StringBuilder();
 
-            buf.Append("Command: ").Append(this.Sender).Append(", ");
-            buf.Append("MessageID: ").Append(this.Action).Append(", ");
+            buf.Append("Command: ").Append(this.Command).Append(", ");
+            buf.Append("MessageID: ").Append(this.MessageID).Append(", ");
             buf.Append(string.Format("FailureCode: {0}, ", this.FailureCode.ToString()));
             buf.Append("Description: ").Append(this.Description).Append(", ");
             buf.Append("Component: ").Append(this.Component).Append(", ");
             buf.Append(string.Format("NewPC: {0}, ", this.NewPC.ToString()));
-            buf.Append("JobID: ").Append(this.JobId);
+            buf.Append("JobID: ").Append(this.JobID);
 
             return buf.ToString();
         }

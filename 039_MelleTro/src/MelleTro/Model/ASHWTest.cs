@@ -1114,6 +1114,15 @@ namespace MelleTro.Model
         }
 
         /// <summary>
+        /// Return codes of the asynchronous native test calls (StartAsync/Stop).
+        /// </summary>
+        public enum BRIVERIA_HW_TEST_STATUS
+        {
+            HWTEST_STATUS_OK = 0,
+            HWTEST_STATUS_FAIL = 1,
+            HWTEST_STATUS_RUNNING = 2
+        }
+        /// <summary>
         /// The state enums must keep member order, because the native side writes these as 0, 1 and
         /// 2.
         /// </summary>

@@ -1,8 +1,6 @@
 using SolveZa;
 using SolveZa.DiagnosisService;
 using SolveZa.Manager;
-using SolveZa.Model;
-using SolveZa.Utils;
 using MelleTro.Model.HwTest;
 using System;
 using System.Collections.ObjectModel;

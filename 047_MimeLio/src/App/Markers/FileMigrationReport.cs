@@ -61,8 +61,8 @@ namespace App.Markers
 			StringBuilder stringBuilder = new StringBuilder();
 			// Null lists print as nothing between the <! !> markers. SuccessFiles is shown only as
 			// a count, or "null", so a large success list stays out of the text.
-			stringBuilder.Append("RootDirectory: <!" + this.RootDirectory + "!>, ").Append("SkippedFiles: <!" + ((this.SkippedFiles == null) ? null : ListFormatter.Join(this.SkippedFiles)) + "!>, ");
-			stringBuilder.Append("SuccessFiles: " + ((this.SuccessFiles == null) ? "null" : this.SuccessFiles.Count.ToString()) + ", ").Append("BackedUpFiles: <!" + ((this.BackedUpFiles == null) ? null : ListFormatter.Join(this.BackedUpFiles)) + "!>");
+			stringBuilder.Append("RootDirectory: <!" + this.RootDirectory + "!>, ").Append("SkippedFiles: <!" + ((this.SkippedFiles == null) ? null : ListFormatter.JoinRecords(this.SkippedFiles)) + "!>, ");
+			stringBuilder.Append("SuccessFiles: " + ((this.SuccessFiles == null) ? "null" : this.SuccessFiles.Count.ToString()) + ", ").Append("BackedUpFiles: <!" + ((this.BackedUpFiles == null) ? null : ListFormatter.JoinRecords(this.BackedUpFiles)) + "!>");
 			return stringBuilder.ToString();
 		}
 

@@ -28,5 +28,23 @@ namespace App.Markers
             }
             return null;
         }
+
+        /// <summary>
+        /// The same rules for a folder list: null for a null or empty list, a "," after every item.
+        /// </summary>
+        public static string ToJoinedString(this List<FolderInfo> folders)
+        {
+            if (folders == null || folders.Count == 0)
+            {
+                return null;
+            }
+            StringBuilder sb = new StringBuilder();
+            foreach (FolderInfo item in folders)
+            {
+                sb.Append(item.ToString());
+                sb.Append(",");
+            }
+            return sb.ToString();
+        }
     }
 }

@@ -5,7 +5,7 @@ namespace CdmMessaging.Battery.Out
     using CdmMessages;
 
     /// <summary>
-    /// Outgoing battery report; its Sender is "Status" and its Action is "Battery".
+    /// Outgoing battery report; its Command is "Status" and its MessageID is "Battery".
     /// </summary>
     [ExcludeFromCodeCoverage]
     public class Status : MessageBase
@@ -24,9 +24,9 @@ namespace CdmMessaging.Battery.Out
         {
         }
 
-        public override System.String Sender { get { return "Status"; } }
+        public override System.String Command { get { return "Status"; } }
 
-        public override System.String Action { get { return "Battery"; } }
+        public override System.String MessageID { get { return "Battery"; } }
 
         /// <summary>
         /// Free text; a null value appends as an empty string in ToString.
@@ -56,14 +56,14 @@ namespace CdmMessaging.Battery.Out
         {
             var buf = new StringBuilder();
 
-            buf.Append("Command: ").Append(this.Sender).Append(", ");
-            buf.Append("MessageID: ").Append(this.Action).Append(", ");
+            buf.Append("Command: ").Append(this.Command).Append(", ");
+            buf.Append("MessageID: ").Append(this.MessageID).Append(", ");
             buf.Append("Details: ").Append(this.Details).Append(", ");
             buf.Append(string.Format("FailureCode: {0}, ", this.FailureCode.ToString()));
             buf.Append(string.Format("BatteryStatus: {0}, ", this.BatteryStatus.ToString()));
             buf.Append("Component: ").Append(this.Component).Append(", ");
             buf.Append(string.Format("NewPC: {0}, ", this.NewPC.ToString()));
-            buf.Append("JobID: ").Append(this.JobId).Append(", ");
+            buf.Append("JobID: ").Append(this.JobID).Append(", ");
 
             return buf.ToString();
         }

@@ -17,13 +17,18 @@ namespace CdmMessaging.CDMJobStatus.In
         /// These values match those of the GetAck reply, so text output alone identifies the pair
         /// by its extra fields.
         /// </summary>
-        public override string Sender { get => "Get"; }
-        public override string Action { get => "CDMJobStatus"; }
+        public override string Command { get => "Get"; }
+        public override string MessageID { get => "CDMJobStatus"; }
+        /// <summary>
+        /// The job asked about; the GetAck reply echoes it in its own CurrentTask.
+        /// </summary>
+        public string CurrentTask { get; set; }
         public override string ToString()
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("Command: " + Sender + ", ");
-            stringBuilder.Append("MessageID: " + Action + ", ");
+            stringBuilder.Append("Command: " + Command + ", ");
+            stringBuilder.Append("MessageID: " + MessageID + ", ");
+            stringBuilder.Append("CurrentTask: " + CurrentTask + ", ");
             stringBuilder.Append("Component: " + Component + ", ");
             stringBuilder.Append($"NewPC: {NewPC}, ");
             stringBuilder.Append("JobID: " + JobID);

@@ -7,7 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 namespace CdmMessaging.CDMJobStatus.Out
 {
     /// <summary>
-    /// This reply shares its Sender and Action with the incoming Get query; only the added task and
+    /// This reply shares its Command and MessageID with the incoming Get query; only the added task and
     /// status fields tell them apart.
     /// </summary>
     [ExcludeFromCodeCoverage]
@@ -15,16 +15,16 @@ namespace CdmMessaging.CDMJobStatus.Out
     {
         private string _CurrentTask;
         private string _JobStatus;
-        public override string Sender { get => "Get"; }
-        public override string Action { get => "CDMJobStatus"; }
+        public override string Command { get => "Get"; }
+        public override string MessageID { get => "CDMJobStatus"; }
         public string CurrentTask { get => _CurrentTask; set => _CurrentTask = value; }
         public string JobStatus { get => _JobStatus; set => _JobStatus = value; }
 
         public override string ToString()
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("Command: " + Sender + ", ");
-            stringBuilder.Append("MessageID: " + Action + ", ");
+            stringBuilder.Append("Command: " + Command + ", ");
+            stringBuilder.Append("MessageID: " + MessageID + ", ");
             // Null CurrentTask or JobStatus values print as empty text after their labels.
             stringBuilder.Append("CurrentTask: " + CurrentTask + ", ");
             stringBuilder.Append("JobStatus: " + JobStatus + ", ");

@@ -6,7 +6,7 @@ namespace CdmMessaging.Init.In
 {
     /// <summary>
     /// Initialization acknowledgment from the service, carrying context, locale, proxy, transfer
-    /// and entitlement settings. Its Sender is always "CDM" and its Action always "Init".
+    /// and entitlement settings. Its Command is always "CDM" and its MessageID always "Init".
     /// </summary>
     [ExcludeFromCodeCoverage]
     public class CDMAck : MessageBase
@@ -114,12 +114,18 @@ namespace CdmMessaging.Init.In
         }
 
         /// <summary>
+        /// The secret the core signs its messages with (MetaData.SessionSignature). Like the proxy
+        /// password it stays out of ToString.
+        /// </summary>
+        public System.String CDMSecretGuid { get; set; }
+
+        /// <summary>
         /// Fixed per type rather than stored, so every instance reports the same sender whatever
         /// was received.
         /// </summary>
-        public override System.String Sender { get { return "CDM"; } }
+        public override System.String Command { get { return "CDM"; } }
     
-        public override System.String Action { get { return "Init"; } }
+        public override System.String MessageID { get { return "Init"; } }
 
         /// <summary>
         /// Locale, ProxyPort, ProxyUser and ProxyPassword are left out of this text, so the
@@ -130,10 +136,10 @@ namespace CdmMessaging.Init.In
         {
             var buf = new StringBuilder();
 
-            buf.Append("Command: ").Append(this.Sender).Append(", ");
-            // The MessageID label carries Action, not JobId; JobID is written separately at the
+            buf.Append("Command: ").Append(this.Command).Append(", ");
+            // The MessageID label carries MessageID, not JobID; JobID is written separately at the
             // end.
-            buf.Append("MessageID: ").Append(this.Action).Append(", ");
+            buf.Append("MessageID: ").Append(this.MessageID).Append(", ");
             buf.Append("Context: ").Append(this.Context).Append(", ");
             buf.Append("ProxyType: ").Append(this.ProxyType).Append(", ");
             buf.Append("ProxyURL: ").Append(this.ProxyURL).Append(", ");
@@ -144,7 +150,7 @@ namespace CdmMessaging.Init.In
             buf.Append("Component: ").Append(this.Component).Append(", ");
             buf.Append(string.Format("NewPC: {0}, ", this.NewPC.ToString()));
             // The text ends with a trailing ", " after JobID, unlike Details.ToString.
-            buf.Append("JobID: ").Append(this.JobId).Append(", ");
+            buf.Append("JobID: ").Append(this.JobID).Append(", ");
 
             return buf.ToString();
         }

@@ -13,15 +13,15 @@ namespace CdmMessaging.Init.Out
         /// The version is held as a string and is not parsed or validated here.
         /// </summary>
         private string _CDMVersion;
-        public override string Sender { get => "CDM"; }
-        public override string Action { get => "Init"; }
+        public override string Command { get => "CDM"; }
+        public override string MessageID { get => "Init"; }
         public string CDMVersion { get => _CDMVersion; set => _CDMVersion = value; }
 
         public override string ToString()
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("Command: " + Sender + ", ");
-            stringBuilder.Append("MessageID: " + Action + ", ");
+            stringBuilder.Append("Command: " + Command + ", ");
+            stringBuilder.Append("MessageID: " + MessageID + ", ");
             // The version sits between "<#" and "#>" so an empty or space-padded value stays
             // visible in the text.
             stringBuilder.Append("CDMVersion: <#" + CDMVersion + "#>, ");

@@ -38,14 +38,14 @@ namespace CdmMessaging.Network.Out
         private Boolean _NetworkStatus;
 
         /// <summary>
-        /// Gets the Sender
+        /// Gets the Command
         /// </summary>
-        public override String Sender { get => "Status"; }
+        public override String Command { get => "Status"; }
 
         /// <summary>
-        /// Gets the Action
+        /// Gets the MessageID
         /// </summary>
-        public override String Action { get => "Network"; }
+        public override String MessageID { get => "Network"; }
 
         /// <summary>
         /// Gets or sets the Details
@@ -81,8 +81,8 @@ namespace CdmMessaging.Network.Out
             // Each field is written as "Label: value" and separated by ", ", with the last field
             // having no trailing separator.
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("Command: " + Sender + ", ");
-            stringBuilder.Append("MessageID: " + Action + ", ");
+            stringBuilder.Append("Command: " + Command + ", ");
+            stringBuilder.Append("MessageID: " + MessageID + ", ");
             // A null Details concatenates as an empty string rather than throwing, so null and
             // empty print alike.
             stringBuilder.Append("Details: " + Details + ", ");

@@ -17,14 +17,14 @@ namespace CdmMessaging.Terminate.In
         private string _Reason;
 
         /// <summary>
-        /// Gets the Action
+        /// Gets the MessageID
         /// </summary>
-        public override String Action { get => "Terminate"; }
+        public override String MessageID { get => "Terminate"; }
 
         /// <summary>
-        /// Gets the Sender
+        /// Gets the Command
         /// </summary>
-        public override String Sender { get => "CDM"; }
+        public override String Command { get => "CDM"; }
 
         /// <summary>
         /// Gets or sets the Reason
@@ -38,10 +38,10 @@ namespace CdmMessaging.Terminate.In
         public override string ToString()
         {
             // Fields are listed MessageID first here, while the other messages start with Command;
-            // both labels carry the same Action and Sender values, so only the order differs.
+            // both labels carry the same MessageID and Command values, so only the order differs.
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("MessageID: " + Action + ", ");
-            stringBuilder.Append("Command: " + Sender + ", ");
+            stringBuilder.Append("MessageID: " + MessageID + ", ");
+            stringBuilder.Append("Command: " + Command + ", ");
             // Concatenating a null Reason yields an empty value after the label, so a null and an
             // empty Reason print the same.
             stringBuilder.Append("Reason: " + Reason + ", ");

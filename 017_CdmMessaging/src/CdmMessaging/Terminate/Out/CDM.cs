@@ -7,7 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 namespace CdmMessaging.Terminate.Out
 {
     /// <summary>
-    /// The constant Action and Sender identify this message as a Terminate command; Reason carries
+    /// The constant MessageID and Command identify this message as a Terminate command; Reason carries
     /// the explanation to the processor instances.
     /// </summary>
     [ExcludeFromCodeCoverage]
@@ -19,12 +19,12 @@ namespace CdmMessaging.Terminate.Out
         
         #region Properties
 
-        public override string Action
+        public override string MessageID
         {
             get { return "Terminate"; }
         }
         
-        public override string Sender
+        public override string Command
         {
             get { return "CDM"; }
         }
@@ -41,8 +41,8 @@ namespace CdmMessaging.Terminate.Out
         public override string ToString()
         {
             var stringBuilder = new StringBuilder();
-            stringBuilder.Append("MessageID: ").Append(Action).Append(", ");
-            stringBuilder.Append("Command: ").Append(Sender).Append(", ");
+            stringBuilder.Append("MessageID: ").Append(MessageID).Append(", ");
+            stringBuilder.Append("Command: ").Append(Command).Append(", ");
             stringBuilder.Append("Reason: ").Append(Reason).Append(", ");
             stringBuilder.Append("Component: ").Append(Component).Append(", ");
             // A null NewPC formats as an empty string, giving "NewPC: , ".

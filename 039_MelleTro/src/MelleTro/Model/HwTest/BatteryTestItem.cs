@@ -26,7 +26,7 @@ namespace MelleTro.Model.HwTest
         // 設定 Idnex, 初始化屬性
         public BatteryTestItem(int _index = 0)
         {
-            name = HwTestItem.TestItemName.Battery;
+            name = TestItemName.Battery;
             progress = 0;
             index = _index;
             type = HwTestItem.Type.Test;
@@ -101,16 +101,16 @@ namespace MelleTro.Model.HwTest
                 // families, which stay on the original calls.
                 if (DiagnosisRoot.g_serVersion[0] == '2' && DiagnosisRoot.g_serVersionInt > 2014 && (!DiagnosisRoot.g_modelName.Contains("FX505") && !DiagnosisRoot.g_modelName.Contains("FX705")))
                 {
-                    resultData2.batteryInfo2 = new Model.ASRTBatteryInfo2(test.BatteryInfoGet2());
-                    resultData2.batteryStatus = new Model.ASRTBatteryStatus(test.BatteryStatusGet());
-                    resultData2.batteryTest2 = new Model.ASRTBatteryTest2(test.BatteryTestStart2());
+                    resultData2.batteryInfo2 = new ASRTBatteryInfo2(test.BatteryInfoGet2());
+                    resultData2.batteryStatus = new ASRTBatteryStatus(test.BatteryStatusGet());
+                    resultData2.batteryTest2 = new ASRTBatteryTest2(test.BatteryTestStart2());
                     this.symptomCode = resultData2.batteryTest2.SymptomCode;
                 }
                 else
                 {
-                    resultData.batteryInfo = new Model.ASRTBatteryInfo(test.BatteryInfoGet());
-                    resultData.batteryStatus = new Model.ASRTBatteryStatus(test.BatteryStatusGet());
-                    resultData.batteryTest = new Model.ASRTBatteryTest(test.BatteryTestStart());
+                    resultData.batteryInfo = new ASRTBatteryInfo(test.BatteryInfoGet());
+                    resultData.batteryStatus = new ASRTBatteryStatus(test.BatteryStatusGet());
+                    resultData.batteryTest = new ASRTBatteryTest(test.BatteryTestStart());
                     this.symptomCode = resultData.batteryTest.SymptomCode;
                 }
 
@@ -220,22 +220,22 @@ namespace MelleTro.Model.HwTest
         public struct RTBatteryData
         {
             [DataMember]
-            public Model.ASRTBatteryInfo batteryInfo;
+            public ASRTBatteryInfo batteryInfo;
             [DataMember]
-            public Model.ASRTBatteryStatus batteryStatus;
+            public ASRTBatteryStatus batteryStatus;
             [DataMember]
-            public Model.ASRTBatteryTest batteryTest;
+            public ASRTBatteryTest batteryTest;
         }
 
         [DataContract]
         public struct RTBatteryData2
         {
             [DataMember]
-            public Model.ASRTBatteryInfo2 batteryInfo2;
+            public ASRTBatteryInfo2 batteryInfo2;
             [DataMember]
-            public Model.ASRTBatteryStatus batteryStatus;
+            public ASRTBatteryStatus batteryStatus;
             [DataMember]
-            public Model.ASRTBatteryTest2 batteryTest2;
+            public ASRTBatteryTest2 batteryTest2;
         }
     }
 

@@ -25,7 +25,7 @@ namespace MelleTro.Model.HwTest
         // 設定 Idnex, 初始化屬性
         public BootTestItem(int _index = 0)
         {
-            name = HwTestItem.TestItemName.BootTime;
+            name = TestItemName.BootTime;
             progress = 0;
             type = HwTestItem.Type.Test;
             index = _index;

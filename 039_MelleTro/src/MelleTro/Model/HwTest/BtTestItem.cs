@@ -11,11 +11,11 @@ namespace MelleTro.Model.HwTest
     {
         private const string className = "BtTestItem";
         [DataMember]
-        public Model.ASRTBluetoothTest resultData;
+        public ASRTBluetoothTest resultData;
         // 設定 Idnex, 初始化屬性
         public BtTestItem(int _index = 0)
         {
-            name = HwTestItem.TestItemName.BT;
+            name = TestItemName.BT;
             progress = 0;
             index = _index;
             type = HwTestItem.Type.Test;
@@ -68,7 +68,7 @@ namespace MelleTro.Model.HwTest
                 status = HwTestItem.TestStatus.Run;
                 result = HwTestItem.ResultStatus.Normal;
 
-                resultData = new Model.ASRTBluetoothTest(test.BluetoothHWTestStart());
+                resultData = new ASRTBluetoothTest(test.BluetoothHWTestStart());
                 symptomCode = resultData.SymptomCode;
 
                 // directly call Complete()

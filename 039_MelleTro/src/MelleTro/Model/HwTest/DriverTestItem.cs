@@ -17,7 +17,7 @@ namespace MelleTro.Model.HwTest
     {
         private const string className = "DriverTestItem";
         [DataMember]
-        private IList<Model.ASRTProblemDevice> problemDeviceList;
+        private IList<ASRTProblemDevice> problemDeviceList;
         private bool bWuInfo;
         private bool bEssentialInfo;
         private bool bLatestInfo;
@@ -26,14 +26,14 @@ namespace MelleTro.Model.HwTest
         // 設定 Idnex, 初始化屬性
         public DriverTestItem(int _index = 0)
         {
-            name = HwTestItem.TestItemName.Driver;
+            name = TestItemName.Driver;
             progress = 0;
             // Adjusting item, not a pure test: Start applies driver fixes before reporting.
             type = HwTestItem.Type.Adujst;
             index = _index;
             status = HwTestItem.TestStatus.Init;
             result = HwTestItem.ResultStatus.Normal;
-            problemDeviceList = new List<Model.ASRTProblemDevice>();
+            problemDeviceList = new List<ASRTProblemDevice>();
             symptomCode = "HW_N_01";
 
             // Progress is split into 2 or 4 steps, so each received result adds 50 or 25.
@@ -126,7 +126,7 @@ namespace MelleTro.Model.HwTest
 
                 // 連線 WU
                 DiagnosisRoot.Instance.HwRecieveWuInfo += RecieveWuInfo;
-                await DiagnosisRoot.Instance.GetWuInfoWithTimeout();
+                await DiagnosisRoot.Instance.GetWuInfoWithTimeout(60);
 
                 // 連線 Liveupdate
                 DiagnosisRoot.Instance.HwRecieveLatestInfo += RecieveLatestInfo;
@@ -215,7 +215,7 @@ namespace MelleTro.Model.HwTest
             {
                
                 IList<ASHWTest.ClientProblemDevice> driverList = hwTest.DeviceDriverCheck();
-                if (driverList != null || driverList.Count != 0)
+                if (driverList != null && driverList.Count != 0)
                 {
                     foreach (ASHWTest.ClientProblemDevice driver in driverList)
                     {

@@ -1,4 +1,3 @@
-using BriveriaLiveUpdate_RPCClientRT;
 using SolveZa.DiagnosisService;
 using SolveZa.Manager;
 using Newtonsoft.Json;

@@ -115,7 +115,7 @@ namespace MelleTro.Model.HwTest
                     resultData = new ASRTFanTest(test.FanTestResultGet2());
                     // If the service has not reached the end state yet, status stays Run and
                     // result is left unchanged.
-                    if (resultData.State == (int)ASHWTest.CLIENT_FAN_TEST_STATE.CLIENT_FAN_TEST_END)
+                    if (resultData.State == (int)ASHWTest.Client_FAN_TEST_STATE2.Client_FAN_TEST_END)
                     {
                         status = TestStatus.Finish;
                         result = ResultStatus.Stop;
@@ -148,7 +148,7 @@ namespace MelleTro.Model.HwTest
                 resultData = new ASRTFanTest(test.FanTestResultGet2());
                 progress = resultData.Progrsss;
                 symptomCode = resultData.SymptomCode;
-                if (resultData.State == (int)ASHWTest.CLIENT_FAN_TEST_STATE.CLIENT_FAN_TEST_END)
+                if (resultData.State == (int)ASHWTest.Client_FAN_TEST_STATE2.Client_FAN_TEST_END)
                 {
                     Complete();
                 }

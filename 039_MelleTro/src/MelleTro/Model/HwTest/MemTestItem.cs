@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SolveZa.Manager;
-using SolveZa.Model;
 using System.Runtime.Serialization;
 
 namespace MelleTro.Model.HwTest

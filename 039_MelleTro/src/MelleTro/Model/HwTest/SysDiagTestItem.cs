@@ -1,4 +1,3 @@
-using SolveZa.Model;
 using System;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;

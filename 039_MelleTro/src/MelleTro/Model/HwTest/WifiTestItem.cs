@@ -14,6 +14,8 @@ namespace MelleTro.Model.HwTest {
     class WifiTestItem : HwTestItem {
 
         private const string className = "WiFi";
+        /// <summary>Host the Wi-Fi test pings: the setting "WifiPingHost", else the public host below.</summary>
+        private static readonly string PingHost = System.Configuration.ConfigurationManager.AppSettings["WifiPingHost"] ?? "www.baidu.com";
 
         [DataMember]
         private ASRTWifiTest resultData;
@@ -164,8 +166,8 @@ namespace MelleTro.Model.HwTest {
                         double startProgress = 33.0;
                         progress = double.Parse(Math.Round(startProgress, 0).ToString());
                         // A nonzero return from the first ping retries with a 10-count ping.
-                        if (hwTest.PingTestStartAsync2("www.baidu.com") != 0) {
-                            hwTest.PingTestStartAsync2("-n 10 www.baidu.com");
+                        if (hwTest.PingTestStartAsync2(PingHost) != 0) {
+                            hwTest.PingTestStartAsync2("-n 10 " + PingHost);
                         }
                         progress += double.Parse(Math.Round(startProgress, 0).ToString());
 

@@ -1,5 +1,4 @@
 using SolveZa.Manager;
-using SolveZa.Utils;
 using MelleTro.Model.HwTest;
 using System;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using SolveZa.Model;
 using MelleTro.Model.HwTest;
 using System;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using SolveZa.Utils;
 using System.Runtime.Serialization;
 
 namespace MelleTro.Model.Inspect

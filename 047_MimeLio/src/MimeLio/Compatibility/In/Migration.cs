@@ -31,7 +31,7 @@ namespace MimeLio.Compatibility.In
         /// Also a constant: this message always identifies itself as "Compatibility", separate from
         /// the command name.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
             get { return "Compatibility"; }
         }
@@ -44,13 +44,13 @@ namespace MimeLio.Compatibility.In
             StringBuilder sb = new StringBuilder();
 
             sb.Append("Command: " + Command + ", ");
-            sb.Append("MessageID: " + MessageId + ", ");
+            sb.Append("MessageID: " + MessageID + ", ");
             // The base class's own text is embedded as one field, so its format shows up inside
             // this line.
             sb.Append("Component: " + base.ToString() + ", ");
             sb.Append(string.Format("NewPC: {0}, ", this.NewPC));
             // Last field, so it has no trailing separator.
-            sb.Append("JobID: " + this.JobId);
+            sb.Append("JobID: " + this.JobID);
             return sb.ToString();
         }
 

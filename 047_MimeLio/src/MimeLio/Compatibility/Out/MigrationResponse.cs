@@ -35,7 +35,7 @@ namespace MimeLio.Compatibility.Out
         /// <summary>
         /// Gets command's name
         /// </summary>
-        public override string CommandName
+        public override string Command
         {
             get
             {
@@ -48,7 +48,7 @@ namespace MimeLio.Compatibility.Out
         /// <summary>
         /// Gets migration component name.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
             // Uses "Compatibility" instead of "MigrationInfo", so this reply is routed separately
             // from the drive and space requests.
@@ -94,8 +94,8 @@ namespace MimeLio.Compatibility.Out
         {
             var stringBuilder = new StringBuilder();
 
-            stringBuilder.Append("Command: " + this.CommandName + ", ");
-            stringBuilder.Append("MessageID: " + this.MessageId + ", ");
+            stringBuilder.Append("Command: " + this.Command + ", ");
+            stringBuilder.Append("MessageID: " + this.MessageID + ", ");
 
             stringBuilder.Append(string.Format("CompatibilityStatus: {0}, ", this.CompatibilityStatus));
             // Each nested result is inlined through its own ToString, and a missing one prints

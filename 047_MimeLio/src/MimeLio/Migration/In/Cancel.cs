@@ -11,7 +11,7 @@ namespace MimeLio.Migration.In
         public Cancel () {}
 
         public override string Command => "Cancel";
-        public override string MessageId => "Migration";
+        public override string MessageID => "Migration";
 
         /// <summary>
         /// Log line holds only the command and routing fields, since this message has no data of
@@ -21,8 +21,8 @@ namespace MimeLio.Migration.In
         {
             StringBuilder sb = new StringBuilder();
             sb.Append($"Command: {Command}, ");
-            sb.Append($"MessageID: {MessageId}, ");
-            sb.Append($"Component: {ToName}, ");
+            sb.Append($"MessageID: {MessageID}, ");
+            sb.Append($"Component: {Component}, ");
             sb.Append($"NewPC: {NewPC}, ");
             sb.Append($"JobID: {JobID}");
             return sb.ToString();

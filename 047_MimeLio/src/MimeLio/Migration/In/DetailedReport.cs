@@ -16,11 +16,11 @@ namespace MimeLio.Migration.In
 
         #region Properties
         /// <summary>
-        /// CommandName and MessageId are fixed per type. Every migration command shares the
-        /// "Migration" message ID, so only CommandName tells them apart.
+        /// Command and MessageID are fixed per type. Every migration command shares the
+        /// "Migration" message ID, so only Command tells them apart.
         /// </summary>
-        public override string CommandName { get { return "DetailedReport"; } }
-        public override string MessageId { get { return "Migration"; } }
+        public override string Command { get { return "DetailedReport"; } }
+        public override string MessageID { get { return "Migration"; } }
         public string MigrationId { get; set; }
         public List<string> Details { get; set; }
         public ScanOptions ReportFolderTreeDetails { get; set; }
@@ -34,8 +34,8 @@ namespace MimeLio.Migration.In
             // A null Details list logs as an empty value rather than failing. For example,
             // ["a","b"] logs as "a,b".
             var detailstring = Details == null ? string.Empty : string.Join(",", Details);
-            StringUtilities.Add(strBuilder, "Command: " + CommandName + ", ");
-            StringUtilities.Add(strBuilder, "MessageID: " + MessageId + ", ");
+            StringUtilities.Add(strBuilder, "Command: " + Command + ", ");
+            StringUtilities.Add(strBuilder, "MessageID: " + MessageID + ", ");
             StringUtilities.Add(strBuilder, "MigrationId: " + MigrationId + ", ");
             StringUtilities.Add(strBuilder, "Details: " + (detailstring ?? "null") + ", ");
             // A null ReportFolderTreeDetails is logged as the word null.

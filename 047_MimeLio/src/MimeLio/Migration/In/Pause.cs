@@ -17,12 +17,12 @@ namespace MimeLio.Migration.In
         #endregion
 
         #region Properties
-        public override string CommandName
+        public override string Command
         {
             get { return "Pause"; }
         }
 
-        public override string MessageId
+        public override string MessageID
         {
             get { return "Migration"; }
         }
@@ -36,8 +36,8 @@ namespace MimeLio.Migration.In
         public override string ToString()
         {
             var strBuilder = StringUtilities.GetStringBuilder();
-            StringUtilities.Add(strBuilder, "Command: " + CommandName + ", ");
-            StringUtilities.Add(strBuilder, "MessageID: " + MessageId + ", ");
+            StringUtilities.Add(strBuilder, "Command: " + Command + ", ");
+            StringUtilities.Add(strBuilder, "MessageID: " + MessageID + ", ");
             StringUtilities.Add(strBuilder, "Component: " + Component + ", ");
             // A trailing ", " separates each field except the last, JobID.
             StringUtilities.Add(strBuilder, "NewPC: {0}, ".FormatWith(NewPC));

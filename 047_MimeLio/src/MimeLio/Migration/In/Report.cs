@@ -5,7 +5,7 @@ using App.Markers;
 namespace MimeLio.Migration.In
 {
     /// <summary>
-    /// Incoming request for a migration report; Command and MessageId are fixed, so a receiver can
+    /// Incoming request for a migration report; Command and MessageID are fixed, so a receiver can
     /// tell it apart from Stop only by Command.
     /// </summary>
     [ExcludeFromCodeCoverage]
@@ -23,7 +23,7 @@ namespace MimeLio.Migration.In
             }
         }
 
-        public override string MessageId
+        public override string MessageID
         {
             get
             {
@@ -57,7 +57,7 @@ namespace MimeLio.Migration.In
             // "null".
             StringBuilder sb = new StringBuilder();
             sb.Append("Command: " + this.Command + ", ");
-            sb.Append("MessageID: " + this.MessageId + ", ");
+            sb.Append("MessageID: " + this.MessageID + ", ");
             sb.Append("MigrationId: " + this.MigrationId + ", ");
             sb.Append("Component: " + this.Component + ", ");
             sb.Append(string.Format("NewPC: {0}, ", this.NewPC));

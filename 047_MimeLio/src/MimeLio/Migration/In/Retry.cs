@@ -18,8 +18,8 @@ namespace MimeLio.Migration.In
         #endregion
 
         #region Properties
-        public override string CommandName { get { return "Retry"; } }
-        public override string MessageId { get { return "Migration"; } }
+        public override string Command { get { return "Retry"; } }
+        public override string MessageID { get { return "Migration"; } }
         public bool RetryAll { get; set; }
         public List<UserAccount> UserAccounts { get; set; }
         public List<UserProfile> UserSettings { get; set; }
@@ -33,8 +33,8 @@ namespace MimeLio.Migration.In
         public override string ToString()
         {
             var strBuilder = StringUtilities.GetStringBuilder();
-            StringUtilities.Add(strBuilder, "Command: " + CommandName + ", ");
-            StringUtilities.Add(strBuilder, "MessageID: " + MessageId + ", ");
+            StringUtilities.Add(strBuilder, "Command: " + Command + ", ");
+            StringUtilities.Add(strBuilder, "MessageID: " + MessageID + ", ");
             StringUtilities.Add(strBuilder, "RetryAll: {0}, ".FormatWith(RetryAll));
             // User settings are written as JSON. The "null" text is used if serialization returns
             // null.

@@ -19,8 +19,8 @@ namespace MimeLio.Migration.In
         #endregion
 
         #region Properties
-        public override string CommandName { get { return "Start"; } }
-        public override string MessageId { get { return "Migration"; } }
+        public override string Command { get { return "Start"; } }
+        public override string MessageID { get { return "Migration"; } }
         public List<UserAccount> UserAccounts { get; set; }
         public List<UserProfile> UserSettings { get; set; }
         public List<DriveMapping> DriveMapping { get; set; }
@@ -36,8 +36,8 @@ namespace MimeLio.Migration.In
         public override string ToString()
         {
             var strBuilder = StringUtilities.GetStringBuilder();
-            StringUtilities.Add(strBuilder, "Command: " + CommandName + ", ");
-            StringUtilities.Add(strBuilder, "MessageID: " + MessageId + ", ");
+            StringUtilities.Add(strBuilder, "Command: " + Command + ", ");
+            StringUtilities.Add(strBuilder, "MessageID: " + MessageID + ", ");
             // List payloads are written as JSON, and the "null" text is used when serialization
             // returns null.
             StringUtilities.Add(strBuilder, "UserSettings: " + (JsonUtilities.Serialize(UserSettings) ?? "null") + ", ");

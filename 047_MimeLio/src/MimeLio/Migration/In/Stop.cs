@@ -5,7 +5,7 @@ using App.Markers;
 namespace MimeLio.Migration.In
 {
     /// <summary>
-    /// Incoming request to stop a migration; it shares the MessageId "Migration" with Report and
+    /// Incoming request to stop a migration; it shares the MessageID "Migration" with Report and
     /// differs only by Command.
     /// </summary>
     [ExcludeFromCodeCoverage]
@@ -23,7 +23,7 @@ namespace MimeLio.Migration.In
             }
         }
 
-        public override string MessageId
+        public override string MessageID
         {
             get
             {
@@ -40,7 +40,7 @@ namespace MimeLio.Migration.In
             // none.
             StringBuilder sb = new StringBuilder();
             sb.Append("Command: " + this.Command + ", ");
-            sb.Append("MessageID: " + this.MessageId + ", ");
+            sb.Append("MessageID: " + this.MessageID + ", ");
             sb.Append("Component: " + this.Component + ", ");
             sb.Append(string.Format("NewPC: {0}, ", this.NewPC));
             sb.Append("JobID: " + this.JobID);

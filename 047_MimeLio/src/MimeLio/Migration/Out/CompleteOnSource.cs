@@ -35,15 +35,15 @@ namespace MimeLio.Migration.Out
 
 		public override string ToString()
 		{
-			// One line of comma-separated fields. Component, NewPc and JobId come from
+			// One line of comma-separated fields. Component, NewPC and JobID come from
 			// MessageBase.
 			string sb = new StringBuilder().Append("Command: " + Command + ", ")
 				.Append("MessageID: " + MessageID + ", ")
 				.Append(string.Format("MigrationCompleted: {0}, ", MigrationCompleted))
 				.Append("Component: " + Component)
 				.Append(", ")
-				.Append(string.Format("NewPC: {0}, ", NewPc))
-				.Append("JobID: " + JobId)
+				.Append(string.Format("NewPC: {0}, ", NewPC))
+				.Append("JobID: " + JobID)
                 .ToString();
 			return sb;
 		}

@@ -24,7 +24,7 @@ namespace MimeLio.Migration.Out
 			}
 		}
 
-		public override String MessageId
+		public override String MessageID
 		{
 			get
 			{
@@ -37,10 +37,10 @@ namespace MimeLio.Migration.Out
 		public override System.String ToString()
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.Append("Command: " + this.Command + ", ").Append("MessageID: " + this.MessageId + ", ");
-			// Component, new_PC and JobId come from MessageBase. This class never sets them.
-			stringBuilder.Append("Component: " + this.Component + ", ").Append(string.Format("NewPC: {0}, ", this.new_PC));
-			stringBuilder.Append("JobID: " + this.JobId);
+			stringBuilder.Append("Command: " + this.Command + ", ").Append("MessageID: " + this.MessageID + ", ");
+			// Component, NewPC and JobID come from MessageBase. This class never sets them.
+			stringBuilder.Append("Component: " + this.Component + ", ").Append(string.Format("NewPC: {0}, ", this.NewPC));
+			stringBuilder.Append("JobID: " + this.JobID);
 			return stringBuilder.ToString();
 		}
 	}

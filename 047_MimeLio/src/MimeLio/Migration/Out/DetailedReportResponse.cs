@@ -91,8 +91,8 @@ namespace MimeLio.Migration.Out
 				.Append("UserSettings: " + UserSettings?.ToString() + " ").AppendLine()
 				.Append("ReportFolderTreeDetails: " + ReportFolderTreeDetails?.ToString() + " ").AppendLine()
 				.Append("Component: " + base.Component + " ").AppendLine()
-				.Append(string.Format("NewPC: {0} ", NewPc)).AppendLine()
-				.Append("JobID: " + base.JobId + " ").AppendLine().ToString();
+				.Append(string.Format("NewPC: {0} ", NewPC)).AppendLine()
+				.Append("JobID: " + base.JobID + " ").AppendLine().ToString();
 			return sb;
 		}
 	}

@@ -44,8 +44,8 @@ namespace MimeLio.Migration.Out
 				.Append(string.Format("AverageTransferSpeed: {0}, ", AverageTransferSpeed))
 				.Append("Component: " + Component)
 				.Append(", ")
-				.Append(string.Format("NewPC: {0}, ", NewPc))
-				.Append("JobID: " + JobId)
+				.Append(string.Format("NewPC: {0}, ", NewPC))
+				.Append("JobID: " + JobID)
 				.ToString();
 			return sb;
 		}

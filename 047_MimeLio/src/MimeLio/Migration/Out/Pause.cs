@@ -25,8 +25,8 @@ namespace MimeLio.Migration.Out
 				.Append("MessageID: " + MessageID + ", ")
 				.Append("Component: " + Component)
 				.Append(", ")
-				.Append(string.Format("NewPC: {0}, ", NewPc))
-				.Append("JobID: " + JobId)
+				.Append(string.Format("NewPC: {0}, ", NewPC))
+				.Append("JobID: " + JobID)
 				.ToString();
 			return sb;
 		}

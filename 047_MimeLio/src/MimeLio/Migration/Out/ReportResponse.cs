@@ -22,11 +22,11 @@ namespace MimeLio.Migration.Out
         public ReportResponse () {}
 
         /// <summary>
-        /// Command and MessageId together identify this message type; every message in this
-        /// namespace shares the MessageId "Migration", so only Command tells them apart.
+        /// Command and MessageID together identify this message type; every message in this
+        /// namespace shares the MessageID "Migration", so only Command tells them apart.
         /// </summary>
         public override string Command => "ReportResponse";
-        public override string MessageId => "Migration";
+        public override string MessageID => "Migration";
 
         public bool RebootRequired
         {
@@ -93,7 +93,7 @@ namespace MimeLio.Migration.Out
         {
             StringBuilder sb = new StringBuilder();
             sb.Append($"Command: {Command}, ");
-            sb.Append($"MessageID: {MessageId}, ");
+            sb.Append($"MessageID: {MessageID}, ");
             sb.Append($"RebootRequired: {RebootRequired}, ");
             sb.Append($"ReasonForRebootKey: {ReasonForRebootKey}, ");
             sb.Append($"ReasonForRebootValue: {ReasonForRebootValue}, ");
@@ -107,7 +107,7 @@ namespace MimeLio.Migration.Out
             // instead of an empty gap.
             sb.Append($"UserSettings: {UserSettings?.ToString() ?? "null"}, ");
             sb.Append($"CommonFiles: {CommonFiles?.ToString() ?? "null"}, ");
-            sb.Append($"Component: {ToName}, ");
+            sb.Append($"Component: {Component}, ");
             sb.Append($"NewPC: {NewPC}, ");
             sb.Append($"JobID: {JobID}");
 

@@ -17,7 +17,7 @@ namespace MimeLio.Migration.Out
         public Status () {}
 
         public override string Command => "Status";
-        public override string MessageId => "Migration";
+        public override string MessageID => "Migration";
 
         public string CurrentTask
         {
@@ -50,7 +50,7 @@ namespace MimeLio.Migration.Out
         {
             StringBuilder sb = new StringBuilder();
             sb.Append($"Command: {Command}, ");
-            sb.Append($"MessageID: {MessageId}, ");
+            sb.Append($"MessageID: {MessageID}, ");
             sb.Append($"CurrentTask: {CurrentTask}, ");
             sb.Append($"MigrationId: {MigrationId}, ");
             // Read once into a local so the null check and the join see the same list, even if an
@@ -60,7 +60,7 @@ namespace MimeLio.Migration.Out
             // LogListFormatter.
             sb.Append($"SettingMigrationProgress: {(settingProgress == null ? null : LogListFormatter.ToJoinedString(settingProgress)) ?? "null"}, ");
             sb.Append($"CommonFileProgress: {CommonFileProgress?.ToString() ?? "null"}, ");
-            sb.Append($"Component: {ToName}, ");
+            sb.Append($"Component: {Component}, ");
             sb.Append($"NewPC: {NewPC}, ");
             sb.Append($"JobID: {JobID}");
 

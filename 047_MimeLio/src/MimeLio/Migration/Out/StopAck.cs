@@ -9,6 +9,6 @@ namespace MimeLio.Migration.Out
         public StopAck () {}
 
         public override string Command => "Stop";
-        public override string MessageId => "Migration";
+        public override string MessageID => "Migration";
     }
 }

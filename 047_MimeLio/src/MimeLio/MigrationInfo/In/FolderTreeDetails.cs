@@ -18,7 +18,7 @@ namespace MimeLio.MigrationInfo.In
     {
     }
 
-    public override string CommandName
+    public override string Command
     {
       get
       {
@@ -26,7 +26,7 @@ namespace MimeLio.MigrationInfo.In
       }
     }
 
-    public override string MessageGroup
+    public override string MessageID
     {
       get
       {
@@ -57,8 +57,8 @@ namespace MimeLio.MigrationInfo.In
       rootDirectory = this.RootDirectory == null ? string.Empty : string.Join(",", this.RootDirectory);
 
       strBldr = new StringBuilder();
-      strBldr.Append("Command: " + CommandName + ", ");
-      strBldr.Append("MessageID: " + MessageGroup + ", ");
+      strBldr.Append("Command: " + Command + ", ");
+      strBldr.Append("MessageID: " + MessageID + ", ");
       // The <! !> markers make an empty list show as "<!!>" and keep paths that contain commas or
       // spaces visibly bounded.
       strBldr.Append("RootDirectory: <!" + (rootDirectory ?? "null") + "!>, ");

@@ -18,7 +18,7 @@ namespace MimeLio.MigrationInfo.In
     {
     }
 
-    public override string CommandName
+    public override string Command
     {
       get
       {
@@ -27,7 +27,7 @@ namespace MimeLio.MigrationInfo.In
       }
     }
 
-    public override string MessageGroup
+    public override string MessageID
     {
       get
       {
@@ -61,8 +61,8 @@ namespace MimeLio.MigrationInfo.In
       details = this.Details == null ? string.Empty : string.Join(",", this.Details);
 
       strBldr = new StringBuilder();
-      strBldr.Append("Command: " + CommandName + ", ");
-      strBldr.Append("MessageID: " + MessageGroup + ", ");
+      strBldr.Append("Command: " + Command + ", ");
+      strBldr.Append("MessageID: " + MessageID + ", ");
       strBldr.Append("Details: " + (details ?? "null") + ", ");
       strBldr.Append("Component: " + Component + ", ");
       strBldr.AppendFormat("NewPC: {0}, ", NewPC);

@@ -47,7 +47,7 @@ namespace MimeLio.MigrationInfo.In
         /// <summary>
         /// Gets command's name
         /// </summary>
-        public override string CommandName
+        public override string Command
         {
             get
             {
@@ -60,10 +60,10 @@ namespace MimeLio.MigrationInfo.In
         /// <summary>
         /// Gets migration manager component message identifier.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
             // Shared with SetDriveMapping, so both requests carry the same message identifier and
-            // are told apart only by CommandName.
+            // are told apart only by Command.
             get { return "MigrationInfo"; }
         }
 
@@ -126,15 +126,15 @@ namespace MimeLio.MigrationInfo.In
             // placed between the identity fields and the routing fields from MessageBase.
             var stringBuilder = new StringBuilder();
 
-            stringBuilder.Append("Command: " + this.CommandName + ", ");
-            stringBuilder.Append("MessageID: " + this.MessageId + ", ");
+            stringBuilder.Append("Command: " + this.Command + ", ");
+            stringBuilder.Append("MessageID: " + this.MessageID + ", ");
 
             stringBuilder.Append(string.Format("ReScanDrives: {0}, ", this.ReScanDrives));
             // Each null list prints as "null" instead of being passed to ToJoinedString, so a
             // message that is only partly filled can still be logged.
             stringBuilder.Append("SelectedCommonFiles: " + (this.SelectedCommonFiles == null ? "null" : this.SelectedCommonFiles.ToJoinedString()) + ", ");
             stringBuilder.Append("DeselectedCommonFiles: " + (this.DeselectedCommonFiles == null ? "null" : this.DeselectedCommonFiles.ToJoinedString()) + ", ");
-            stringBuilder.Append("DriveMapping: " + (this.DriveMapping == null ? "null" : this.DriveMapping.ToJoinedString()) + ", ");
+            stringBuilder.Append("DriveMapping: " + (this.DriveMapping == null ? "null" : this.DriveMapping.JoinItems()) + ", ");
             // DriveSpaceInfo uses its own ToString, so the detail shown here depends on that type.
             stringBuilder.Append("DriveSpaceInfo: " + (this.DriveSpaceInfo == null ? "null" : this.DriveSpaceInfo.ToString()) + ", ");
 

@@ -27,7 +27,7 @@ namespace MimeLio.MigrationInfo.In
         /// <summary>
         /// Gets command's name
         /// </summary>
-        public override string CommandName
+        public override string Command
         {
             get
             {
@@ -40,9 +40,9 @@ namespace MimeLio.MigrationInfo.In
         /// <summary>
         /// Gets migration manager component message identifier.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
-            // This is the same identifier as RecalculateSpaceInformation, so only CommandName
+            // This is the same identifier as RecalculateSpaceInformation, so only Command
             // tells the two apart.
             get { return "MigrationInfo"; }
         }
@@ -66,11 +66,11 @@ namespace MimeLio.MigrationInfo.In
         {
             var stringBuilder = new StringBuilder();
 
-            stringBuilder.Append("Command: " + this.CommandName + ", ");
-            stringBuilder.Append("MessageID: " + this.MessageId + ", ");
+            stringBuilder.Append("Command: " + this.Command + ", ");
+            stringBuilder.Append("MessageID: " + this.MessageID + ", ");
 
-            // A null mapping list is logged as "null", while an empty list goes to ToJoinedString.
-            stringBuilder.Append("DriveMapping: " + (this.DriveMapping == null ? "null" : this.DriveMapping.ToJoinedString()) + ", ");
+            // A null mapping list is logged as "null", while an empty list goes to JoinItems.
+            stringBuilder.Append("DriveMapping: " + (this.DriveMapping == null ? "null" : this.DriveMapping.JoinItems()) + ", ");
 
             stringBuilder.Append("Component: " + this.Component + ", ");
             stringBuilder.Append(string.Format("NewPC: {0}, ", this.NewPC));

@@ -25,7 +25,7 @@ namespace MimeLio.MigrationInfo.Out
             }
         }
 
-        public override string MessageId
+        public override string MessageID
         {
             get
             {
@@ -92,7 +92,7 @@ namespace MimeLio.MigrationInfo.Out
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("Command: " + this.Command + ", ");
-            sb.Append("MessageID: " + this.MessageId + ", ");
+            sb.Append("MessageID: " + this.MessageID + ", ");
             // The lists are written as JSON, and a null list comes out as the text "null".
             sb.Append("UserSettings: " + JsonConvert.SerializeObject(this.UserSettings) + ", ");
             // DriveSpaceInfo uses its own ToString, so a null value is replaced by "null" here by

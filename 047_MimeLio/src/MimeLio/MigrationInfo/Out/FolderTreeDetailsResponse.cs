@@ -19,7 +19,7 @@ namespace MimeLio.MigrationInfo.Out
     {
     }
 
-    public override string CommandName
+    public override string Command
     {
       get
       {
@@ -28,7 +28,7 @@ namespace MimeLio.MigrationInfo.Out
       }
     }
 
-    public override string MessageGroup
+    public override string MessageID
     {
       get
       {
@@ -57,8 +57,8 @@ namespace MimeLio.MigrationInfo.Out
       StringBuilder strBldr;
 
       strBldr = new StringBuilder();
-      strBldr.Append("Command: " + CommandName + ", ");
-      strBldr.Append("MessageID: " + MessageGroup + ", ");
+      strBldr.Append("Command: " + Command + ", ");
+      strBldr.Append("MessageID: " + MessageID + ", ");
       // A null list is written as "null" rather than throwing.
       strBldr.Append("FolderTreeInfo: " + (this.FolderTreeInfo?.ToString() ?? "null") + ", ");
       strBldr.Append("Component: " + Component + ", ");

@@ -19,7 +19,7 @@ namespace MimeLio.MigrationInfo.Out
     {
     }
 
-    public override string CommandName
+    public override string Command
     {
       get
       {
@@ -28,7 +28,7 @@ namespace MimeLio.MigrationInfo.Out
       }
     }
 
-    public override string MessageGroup
+    public override string MessageID
     {
       get
       {
@@ -74,8 +74,8 @@ namespace MimeLio.MigrationInfo.Out
       StringBuilder strBldr;
 
       strBldr = new StringBuilder();
-      strBldr.Append("Command: " + CommandName + ", ");
-      strBldr.Append("MessageID: " + MessageGroup + ", ");
+      strBldr.Append("Command: " + Command + ", ");
+      strBldr.Append("MessageID: " + MessageID + ", ");
       // Null values print as "null" instead of throwing, so a partly filled reply can still be
       // logged.
       strBldr.Append("DriveSpaceInfo: " + (this.DriveSpaceInfo?.ToString() ?? "null") + ", ");

@@ -15,7 +15,7 @@ namespace MimeLio.MigrationInfo.Out
     {
     }
 
-    public override string CommandName
+    public override string Command
     {
       get
       {
@@ -24,7 +24,7 @@ namespace MimeLio.MigrationInfo.Out
       }
     }
 
-    public override string MessageGroup
+    public override string MessageID
     {
       get
       {
@@ -40,8 +40,8 @@ namespace MimeLio.MigrationInfo.Out
       StringBuilder strBldr;
 
       strBldr = new StringBuilder();
-      strBldr.Append("Command: " + CommandName + ", ");
-      strBldr.Append("MessageID: " + MessageGroup + ", ");
+      strBldr.Append("Command: " + Command + ", ");
+      strBldr.Append("MessageID: " + MessageID + ", ");
       strBldr.Append("Component: " + Component + ", ");
       strBldr.AppendFormat("NewPC: {0}, ", NewPC);
       strBldr.Append("JobID: " + JobID);

@@ -40,7 +40,7 @@ namespace MimeLio.Pairing.In
         /// <summary>
         /// Message identifier of the command/event.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
             get
             {
@@ -51,15 +51,20 @@ namespace MimeLio.Pairing.In
         }
 
         /// <summary>
+        /// True when the client restarts pairing with a PC it was paired with; null reads as a
+        /// first pairing.
+        /// </summary>
+        public bool? IsReconnect { get; set; }
+
+        /// <summary>
         /// Detailed representation of the message.
         /// </summary>
         public override string ToString()
         {
-            // Carries no fields of its own, so the summary holds only the common header and the
-            // MessageBase values.
             StringBuilder stringBuild = new StringBuilder();
             stringBuild = stringBuild.Append("Command: " + Command + ", ");
-            stringBuild = stringBuild.Append("MessageID: " + MessageId + ", ");
+            stringBuild = stringBuild.Append("MessageID: " + MessageID + ", ");
+            stringBuild = stringBuild.Append(string.Format("IsReconnect: {0}, ", this.IsReconnect));
             stringBuild = stringBuild.Append("Component: " + this.Component + ", ");
             stringBuild = stringBuild.Append(string.Format("NewPC: {0}, ", this.NewPC));
             stringBuild = stringBuild.Append("JobID: " + this.JobID);

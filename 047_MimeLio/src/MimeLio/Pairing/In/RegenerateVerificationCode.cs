@@ -40,7 +40,7 @@ namespace MimeLio.Pairing.In
         /// <summary>
         /// Message identifier of the command/event.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
             get
             {
@@ -58,7 +58,7 @@ namespace MimeLio.Pairing.In
             // command, the identifier and the inherited fields.
             StringBuilder stringBuild = new StringBuilder();
             stringBuild = stringBuild.Append("Command: " + Command + ", ");
-            stringBuild = stringBuild.Append("MessageID: " + MessageId + ", ");
+            stringBuild = stringBuild.Append("MessageID: " + MessageID + ", ");
             stringBuild = stringBuild.Append("Component: " + this.Component + ", ");
             stringBuild = stringBuild.Append(string.Format("NewPC: {0}, ", this.NewPC));
             stringBuild = stringBuild.Append("JobID: " + this.JobID);

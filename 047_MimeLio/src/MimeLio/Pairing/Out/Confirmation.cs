@@ -68,7 +68,7 @@ namespace MimeLio.Pairing.Out
         /// <summary>
         /// Message identifier of the command/event.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
             get
             {
@@ -203,7 +203,7 @@ namespace MimeLio.Pairing.Out
         {
             StringBuilder stringBuild = new StringBuilder();
             stringBuild = stringBuild.Append("Command: " + Command + ", ");
-            stringBuild = stringBuild.Append("MessageID: " + MessageId + ", ");
+            stringBuild = stringBuild.Append("MessageID: " + MessageID + ", ");
             // HostnameOfPairedPC, ModelOfPairedPC, PairedCode and AntivirusList are not part of
             // this summary, so they never show in logs built from it.
             stringBuild = stringBuild.Append(string.Format("PairingStatus: {0}, ", this.PairingStatus));

@@ -47,7 +47,7 @@ namespace MimeLio.Pairing.Out
         /// <summary>
         /// Message identifier of the command/event.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
             get
             {
@@ -78,7 +78,7 @@ namespace MimeLio.Pairing.Out
         {
             StringBuilder stringBuild = new StringBuilder();
             stringBuild = stringBuild.Append("Command: " + Command + ", ");
-            stringBuild = stringBuild.Append("MessageID: " + MessageId + ", ");
+            stringBuild = stringBuild.Append("MessageID: " + MessageID + ", ");
             // The code sits between "<#" and "#>" markers in the summary, so an empty code shows
             // as "<##>" and stays distinguishable from a missing field.
             stringBuild = stringBuild.Append("VerificationCode: <#" + VerificationCode + "#>, ");

@@ -52,7 +52,7 @@ namespace MimeLio.Pairing.Out
         /// <summary>
         /// Message identifier of the command/event.
         /// </summary>
-        public override string MessageId
+        public override string MessageID
         {
             get
             {
@@ -92,7 +92,7 @@ namespace MimeLio.Pairing.Out
         {
             StringBuilder stringBuild = new StringBuilder();
             stringBuild = stringBuild.Append("Command: " + Command + ", ");
-            stringBuild = stringBuild.Append("MessageID: " + MessageId + ", ");
+            stringBuild = stringBuild.Append("MessageID: " + MessageID + ", ");
             stringBuild = stringBuild.Append(string.Format("VerificationCodeLength: {0}, ", this.VerificationCodeLength));
             // A null pattern appends as an empty value.
             stringBuild = stringBuild.Append("ValidationRegEx: " + ValidationRegEx + ", ");

@@ -10,7 +10,7 @@ namespace MimeLio.PreCheck.In
     public class CloseApplications : MessageBase
     {
         public override String         Command             => "CloseApplications";
-        public override String         Module              => "PreCheck";
+        public override String         MessageID              => "PreCheck";
         public          List<String>   Applications        { get; set; }
 
        public override String ToString()
@@ -31,12 +31,12 @@ namespace MimeLio.PreCheck.In
            }
 
            builder.Append($"Command: {Command}, ");
-           // The MessageID label shows Module, not an identifier, so it always reads "PreCheck".
-           builder.Append($"MessageID: {Module}, ");
+           // MessageID is fixed per type, so it always reads "PreCheck".
+           builder.Append($"MessageID: {MessageID}, ");
            builder.Append($"Applications: {applications??"null"}, ");
-           builder.Append($"Component: {XComponent}, ");
+           builder.Append($"Component: {Component}, ");
            builder.Append($"NewPC: {NewPC}, ");
-           builder.Append($"JobID: {XJobID}");
+           builder.Append($"JobID: {JobID}");
             
            return builder.ToString();            
        }

@@ -12,19 +12,19 @@ namespace MimeLio.PreCheck.In
         /// This request has no fields of its own; its summary holds only the shared base values.
         /// </summary>
         public override String Command           => "FirewallApplications";
-        public override String Module            => "PreCheck";
+        public override String MessageID            => "PreCheck";
         
         public override String ToString()
         {
             StringBuilder builder = new StringBuilder();
 
             builder.Append($"Command: {Command}, ");
-            builder.Append($"MessageID: {Module}, ");
-            builder.Append($"Component: {XComponent}, ");
+            builder.Append($"MessageID: {MessageID}, ");
+            builder.Append($"Component: {Component}, ");
             builder.Append($"NewPC: {NewPC}, ");
             // The trailing space after JobID matches FirewallApplicationsResponse but not the
             // other messages.
-            builder.Append($"JobID: {XJobID} ");
+            builder.Append($"JobID: {JobID} ");
 
             return builder.ToString();
         }

@@ -10,10 +10,10 @@ namespace MimeLio.PreCheck.Out
     public class CloseApplicationsResponse : MessageBase
     {
         /// <summary>
-        /// Command and Module are fixed per type, so every instance reports the same pair.
+        /// Command and MessageID are fixed per type, so every instance reports the same pair.
         /// </summary>
         public override String   Command            => "CloseApplicationsResponse";
-        public override String   Module             => "PreCheck";
+        public override String   MessageID             => "PreCheck";
         public virtual  Boolean  Success            { get; set; }
         public virtual  List<String> Applications      { get; set; }
 
@@ -36,14 +36,13 @@ namespace MimeLio.PreCheck.Out
             }
 
             builder.Append($"Command: {Command}, ");
-            // The label reads MessageID but the value printed is Module, so this line always shows
-            // "PreCheck".
-            builder.Append($"MessageID: {Module}, ");
+            // MessageID is fixed per type, so this line always shows "PreCheck".
+            builder.Append($"MessageID: {MessageID}, ");
             builder.Append($"Success: {Success}, ");
             builder.Append($"Applications: {applications??"null"}, ");
-            builder.Append($"Component: {XComponent}, ");
+            builder.Append($"Component: {Component}, ");
             builder.Append($"NewPC: {NewPC}, ");
-            builder.Append($"JobID: {XJobID}");
+            builder.Append($"JobID: {JobID}");
             
             return builder.ToString();            
         }

@@ -13,7 +13,7 @@ namespace MimeLio.PreCheck.Out
         /// detail.
         /// </summary>
         public override String   Command           => "FirewallApplicationsResponse";
-        public override String   Module            => "PreCheck";
+        public override String   MessageID            => "PreCheck";
         public          Boolean  Success           { get; set; }
 
         public override String ToString()
@@ -21,14 +21,14 @@ namespace MimeLio.PreCheck.Out
             StringBuilder builder = new StringBuilder();
 
             builder.Append($"Command: {Command}, ");
-            // Module is printed under the MessageID label, so the value is always "PreCheck".
-            builder.Append($"MessageID: {Module}, ");
-            builder.Append($"Component: {XComponent}, ");
+            // MessageID is fixed per type, so the value is always "PreCheck".
+            builder.Append($"MessageID: {MessageID}, ");
+            builder.Append($"Component: {Component}, ");
             builder.Append($"NewPC: {NewPC}, ");
             builder.Append($"Success: {Success}, ");
             // The trailing space after JobID differs from the other summaries; log parsers
             // matching exact text depend on it.
-            builder.Append($"JobID: {XJobID} ");
+            builder.Append($"JobID: {JobID} ");
 
             return builder.ToString();
         }

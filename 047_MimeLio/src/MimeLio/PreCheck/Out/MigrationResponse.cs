@@ -9,7 +9,7 @@ namespace MimeLio.PreCheck.Out
     public class MigrationResponse : MessageBase
     {
         public override String        Command           => "MigrationResponse";
-        public override String        Module            => "PreCheck";
+        public override String        MessageID            => "PreCheck";
         /// <summary>
         /// PreCheckSuccess is set separately from Precheck, so one can be present without the
         /// other.
@@ -22,16 +22,15 @@ namespace MimeLio.PreCheck.Out
             StringBuilder builder = new StringBuilder();
 
             builder.Append($"Command: {Command}, ");
-            // Module appears under the MessageID label here as in the other messages, always
-            // "PreCheck".
-            builder.Append($"MessageID: {Module}, ");
+            // MessageID is fixed per type here as in the other messages, always "PreCheck".
+            builder.Append($"MessageID: {MessageID}, ");
             builder.Append($"PreCheckSuccess: {PreCheckSuccess}, ");
             // A null Precheck prints "null", so a failed check with no system info still logs
             // cleanly.
             builder.Append($"Precheck: {Precheck?.ToString()??"null"}, ");
-            builder.Append($"Component: {XComponent}, ");
+            builder.Append($"Component: {Component}, ");
             builder.Append($"NewPC: {NewPC}, ");
-            builder.Append($"JobID: {XJobID}");
+            builder.Append($"JobID: {JobID}");
             
             return builder.ToString();
         }

@@ -1,0 +1,9 @@
+namespace Shared
+{
+    /// <summary>
+    /// Base of the command runners (CommandProcessor).
+    /// </summary>
+    public abstract class CommandBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Shared
+{
+    /// <summary>
+    /// Base of the settings-file crypto (SettingsEncryptor).
+    /// </summary>
+    public abstract class SettingsCryptoBase
+    {
+    }
+}
