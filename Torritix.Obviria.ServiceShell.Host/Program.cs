@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Threading;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Logger;
+using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Storage;
 
@@ -16,8 +17,21 @@ namespace Torritix.Obviria.ServiceShell.Host
     {
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(Program));
 
+        /// <summary>
+        /// Arguments (optional): --address=&lt;net.tcp address&gt; and --data=&lt;data folder&gt;, which
+        /// override the settings UpdateAddress and Obviria.DataPath of the .config.
+        /// </summary>
         public static int Main(string[] args)
         {
+            string address = ConfigurationManager.AppSettings["UpdateAddress"];
+            foreach (var arg in args)
+            {
+                if (arg.StartsWith("--address="))
+                    address = arg.Substring("--address=".Length);
+                else if (arg.StartsWith("--data="))
+                    ServiceCfg.DataPath = arg.Substring("--data=".Length);
+            }
+
             ServiceFactoryPool.Register("Storage.Principal", new PrincipalRegistryFactory());
             var monitor = StateMonitorFactory.CreateServiceInstance();
             monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Starting;
@@ -25,7 +39,7 @@ namespace Torritix.Obviria.ServiceShell.Host
             var manager = new ServiceManager();
             manager.Load((ConfigurationManager.AppSettings["Modules"] ?? string.Empty).Split(';'));
 
-            using (var services = new UpdateHost(ConfigurationManager.AppSettings["UpdateAddress"]))
+            using (var services = new UpdateHost(address))
             {
                 monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Ready;
                 Console.WriteLine("Serving IUpdate at " + services.Address);

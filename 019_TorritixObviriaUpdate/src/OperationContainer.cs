@@ -25,6 +25,7 @@ namespace Torritix.Obviria.Update
         static readonly OperationProgress _ReadyProgress = new OperationProgress(ServiceBlockedException.SERVICE_BLOCKED_GUID, "Service", "Initialize", "Initialize",
             0, 0, 1, 1, ProgressStage.Initialize, 1f, 1f, false, false, false, true, null);
 
+        [System.Runtime.Serialization.DataContract]
         public class ReadyResult : OperationResult
         {
             internal ReadyResult() { }
@@ -121,8 +122,9 @@ namespace Torritix.Obviria.Update
                             // Set the appropriate service state
                             if (!ServiceStateMonitor.IsSelfUpdate(monitor.CurrentServiceState))
                             {
-                                // Set service state even if cancel is requested
-                                monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Ready;
+                                // Set service state even if cancel is requested; Available (not Ready,
+                                // which stands for "no operation tracked") keeps the result readable
+                                monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Available;
                             }
                         }
                         finally

@@ -24,8 +24,15 @@ namespace Torritix.Obviria.Logger
 
             private void Write(string level, string message, Exception exception)
             {
-                Trace.WriteLine($"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {_Name} - {message}"
-                    + (exception == null ? string.Empty : Environment.NewLine + exception));
+                try
+                {
+                    Trace.WriteLine($"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {_Name} - {message}"
+                        + (exception == null ? string.Empty : Environment.NewLine + exception));
+                }
+                catch (Exception)
+                {
+                    // Logging never stops the caller (e.g. a finalizer logging after the output closed).
+                }
             }
         }
     }

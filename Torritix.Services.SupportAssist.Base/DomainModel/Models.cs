@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Torritix.Services.SupportAssist.UtilityFiles;
 
 namespace Torritix.Services.SupportAssist.DomainModel
 {
@@ -158,32 +159,11 @@ namespace Torritix.Services.SupportAssist.DomainModel
         public string sessionid { get; set; }
     }
 
-    public enum EWarrantyStatus
-    {
-        Invalid = 0,
-        InWarranty,
-        OutOfWarranty,
-        ProSupport,
-        ProSupportPlus,
-        ProSupportOneTime,
-        ProSupportPlusOneTime,
-        PartialServiceContract,
-        ExtendedWarranty,
-        BaseWarranty
-    }
-
     public class Warranty
     {
         public EWarrantyStatus Status { get; set; }
         public DateTime ExpiryDate { get; set; }
         public string DisplayName { get; set; }
-    }
-
-    public enum EServiceRequestType
-    {
-        OTHER = 0,
-        SOFTWARE,
-        HARDWARE
     }
 
     public class CaseDetails

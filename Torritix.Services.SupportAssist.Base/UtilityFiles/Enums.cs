@@ -98,4 +98,31 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         PUT,
         DELETE
     }
+
+    /// <summary>
+    /// Warranty classification of this machine.
+    /// </summary>
+    public enum EWarrantyStatus
+    {
+        Invalid = 0,
+        InWarranty,
+        OutOfWarranty,
+        ProSupport,
+        ProSupportPlus,
+        ProSupportOneTime,
+        ProSupportPlusOneTime,
+        PartialServiceContract,
+        ExtendedWarranty,
+        BaseWarranty
+    }
+
+    /// <summary>
+    /// Kind of a support case.
+    /// </summary>
+    public enum EServiceRequestType
+    {
+        OTHER = 0,
+        SOFTWARE,
+        HARDWARE
+    }
 }

@@ -17,6 +17,7 @@
 #include <netdb.h>
 #include <netinet/ip_icmp.h>
 #include <pthread.h>
+#include <signal.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>

@@ -50,8 +50,8 @@ namespace Shared
                 return null;
             }
 
-            CmsSignedData signedData;
-            SignerInformation signer;
+            SignedData signedData;
+            SignerInfo signer;
             Org.BouncyCastle.X509.X509Certificate signerCert;
             try
             {
@@ -64,9 +64,11 @@ namespace Shared
 
                 byte[] pkcs7 = new byte[length - 8];
                 Array.Copy(image, tableOffset + 8, pkcs7, 0, pkcs7.Length);
-                signedData = new CmsSignedData(ContentInfo.GetInstance(Asn1Object.FromByteArray(pkcs7)));
-                signer = signedData.GetSignerInfos().GetSigners().Cast<SignerInformation>().First();
-                signerCert = signedData.GetCertificates("Collection").GetMatches(signer.SignerID).Cast<Org.BouncyCastle.X509.X509Certificate>().First();
+                // The table is padded to 8 bytes: only the first DER object is the signature.
+                signedData = SignedData.GetInstance(ContentInfo.GetInstance(new Asn1InputStream(pkcs7).ReadObject()).Content);
+                signer = SignerInfo.GetInstance(signedData.SignerInfos[0]);
+                IssuerAndSerialNumber id = IssuerAndSerialNumber.GetInstance(signer.SignerID.ID);
+                signerCert = Certificates(signedData).First(c => c.IssuerDN.Equivalent(id.Name) && c.SerialNumber.Equals(id.SerialNumber.Value));
             }
             catch (Exception)
             {
@@ -138,10 +140,15 @@ namespace Shared
             return tableSize > 8 && tableOffset > directoryOffset && (long)tableOffset + tableSize <= image.Length;
         }
 
-        private static bool VerifyIntegrity(byte[] image, int checksumOffset, int directoryOffset, int tableOffset, int tableSize, CmsSignedData signedData, SignerInformation signer, Org.BouncyCastle.X509.X509Certificate signerCert)
+        private static System.Collections.Generic.IEnumerable<Org.BouncyCastle.X509.X509Certificate> Certificates(SignedData signedData)
+        {
+            return signedData.Certificates.Cast<Asn1Encodable>().Select(c => new Org.BouncyCastle.X509.X509Certificate(X509CertificateStructure.GetInstance(c))).ToList();
+        }
+
+        private static bool VerifyIntegrity(byte[] image, int checksumOffset, int directoryOffset, int tableOffset, int tableSize, SignedData signedData, SignerInfo signer, Org.BouncyCastle.X509.X509Certificate signerCert)
         {
             // SpcIndirectDataContent ::= SEQUENCE { data, messageDigest DigestInfo }
-            Asn1Sequence indirect = Asn1Sequence.GetInstance(SignedData.GetInstance(signedData.ContentInfo.Content).EncapContentInfo.Content);
+            Asn1Sequence indirect = Asn1Sequence.GetInstance(signedData.EncapContentInfo.Content);
             DigestInfo signedDigest = DigestInfo.GetInstance(indirect[1]);
 
             // The image digest leaves out the checksum, the security directory entry and the
@@ -160,28 +167,28 @@ namespace Shared
             // (its encoding without tag and length).
             byte[] encoded = indirect.GetDerEncoded();
             int headerLength = 2 + ((encoded[1] & 0x80) != 0 ? encoded[1] & 0x7F : 0);
-            IDigest contentDigest = DigestUtilities.GetDigest(signer.DigestAlgOid);
+            IDigest contentDigest = DigestUtilities.GetDigest(signer.DigestAlgorithm.Algorithm);
             contentDigest.BlockUpdate(encoded, headerLength, encoded.Length - headerLength);
-            Org.BouncyCastle.Asn1.Cms.Attribute messageDigest = signer.SignedAttributes[CmsAttributes.MessageDigest];
+            Org.BouncyCastle.Asn1.Cms.Attribute messageDigest = new Org.BouncyCastle.Asn1.Cms.AttributeTable(signer.AuthenticatedAttributes)[CmsAttributes.MessageDigest];
             if (messageDigest == null || !Arrays.ConstantTimeAreEqual(DigestUtilities.DoFinal(contentDigest), Asn1OctetString.GetInstance(messageDigest.AttrValues[0]).GetOctets()))
             {
                 return false;
             }
 
             // The signature covers the DER encoding of the signed attributes.
-            ISigner verifier = SignerUtilities.GetSigner(DigestUtilities.GetAlgorithmName(new DerObjectIdentifier(signer.DigestAlgOid)) + "with" + (signerCert.GetPublicKey() is Org.BouncyCastle.Crypto.Parameters.ECPublicKeyParameters ? "ECDSA" : "RSA"));
+            ISigner verifier = SignerUtilities.GetSigner(DigestUtilities.GetAlgorithmName(signer.DigestAlgorithm.Algorithm) + "with" + (signerCert.GetPublicKey() is Org.BouncyCastle.Crypto.Parameters.ECPublicKeyParameters ? "ECDSA" : "RSA"));
             verifier.Init(false, signerCert.GetPublicKey());
-            byte[] attributes = signer.GetEncodedSignedAttributes();
+            byte[] attributes = signer.AuthenticatedAttributes.GetEncoded(Asn1Encodable.Der);
             verifier.BlockUpdate(attributes, 0, attributes.Length);
-            return verifier.VerifySignature(signer.GetSignature());
+            return verifier.VerifySignature(signer.EncryptedDigest.GetOctets());
         }
 
-        private static bool ChainIsTrusted(CmsSignedData signedData, Org.BouncyCastle.X509.X509Certificate signerCert)
+        private static bool ChainIsTrusted(SignedData signedData, Org.BouncyCastle.X509.X509Certificate signerCert)
         {
             using (var chain = new X509Chain())
             {
                 chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                foreach (Org.BouncyCastle.X509.X509Certificate extra in signedData.GetCertificates("Collection").GetMatches(null))
+                foreach (Org.BouncyCastle.X509.X509Certificate extra in Certificates(signedData))
                 {
                     chain.ChainPolicy.ExtraStore.Add(new X509Certificate2(extra.GetEncoded()));
                 }

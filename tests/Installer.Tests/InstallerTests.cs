@@ -25,6 +25,7 @@ public class InstallerTests : IDisposable
     {
         Environment.SetEnvironmentVariable("INSTALLER_TEST_MARKER", null);
         CleanProgramData();
+        Directory.Delete(Path.Combine(Path.GetTempPath(), "installer-tests"), true);
     }
 
     static void CleanProgramData()

@@ -52,6 +52,7 @@ static class Sandbox
         finally
         {
             AppDomain.Unload(domain);
+            Directory.Delete(baseDir, true);
         }
     }
 

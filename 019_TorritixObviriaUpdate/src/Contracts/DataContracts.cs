@@ -175,6 +175,7 @@ namespace Torritix.Obviria.Update
     /// <summary>
     /// What an operation produced; the derived results carry the data of each kind of operation.
     /// </summary>
+    [DataContract]
     [KnownType(typeof(OperationContainer.ReadyResult))]
     [KnownType(typeof(UpdatesResult))]
     [KnownType(typeof(InventoryResult))]
@@ -182,28 +183,32 @@ namespace Torritix.Obviria.Update
     [KnownType(typeof(CatalogSupportResult))]
     public class OperationResult
     {
-        public string Error { get; set; }
+        [DataMember] public string Error { get; set; }
     }
 
+    [DataContract]
     public class UpdatesResult : OperationResult
     {
-        public List<TorritixUpdatePackageInfo> Updates { get; set; } = new List<TorritixUpdatePackageInfo>();
+        [DataMember] public List<TorritixUpdatePackageInfo> Updates { get; set; } = new List<TorritixUpdatePackageInfo>();
     }
 
+    [DataContract]
     public class InventoryResult : OperationResult
     {
-        public string InventoryXml { get; set; }
+        [DataMember] public string InventoryXml { get; set; }
     }
 
+    [DataContract]
     public class ApplyOperationResult : OperationResult
     {
-        public bool? IsRebootRequired { get; set; }
-        public List<TorritixUpdatePackageInfo> Installed { get; set; } = new List<TorritixUpdatePackageInfo>();
-        public List<TorritixUpdatePackageInfo> Failed { get; set; } = new List<TorritixUpdatePackageInfo>();
+        [DataMember] public bool? IsRebootRequired { get; set; }
+        [DataMember] public List<TorritixUpdatePackageInfo> Installed { get; set; } = new List<TorritixUpdatePackageInfo>();
+        [DataMember] public List<TorritixUpdatePackageInfo> Failed { get; set; } = new List<TorritixUpdatePackageInfo>();
     }
 
+    [DataContract]
     public class CatalogSupportResult : OperationResult
     {
-        public bool IsSupported { get; set; }
+        [DataMember] public bool IsSupported { get; set; }
     }
 }

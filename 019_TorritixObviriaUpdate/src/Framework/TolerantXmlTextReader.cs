@@ -15,7 +15,7 @@ namespace Torritix.Obviria.FrameworkCore.Xml
             DtdProcessing = DtdProcessing.Prohibit;
         }
 
-        public static XmlReader Create(string filePathName)
+        public static new XmlReader Create(string filePathName)
         {
             var stream = File.Open(filePathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             return new TolerantXmlTextReader(stream, null, null) { _OwnsStream = stream };

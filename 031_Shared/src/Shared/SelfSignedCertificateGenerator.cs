@@ -78,8 +78,24 @@ namespace Shared
 			RsaPrivateCrtKeyParameters privateKeyParameter2 = new RsaPrivateCrtKeyParameters(rsaPrivateKeyStructure.Modulus, rsaPrivateKeyStructure.PublicExponent, rsaPrivateKeyStructure.PrivateExponent, rsaPrivateKeyStructure.Prime1, rsaPrivateKeyStructure.Prime2, rsaPrivateKeyStructure.Exponent1, rsaPrivateKeyStructure.Exponent2, rsaPrivateKeyStructure.Coefficient);
 			// Attaching the private key before Export is what makes the PFX carry the key; without
 			// it the file would hold only the certificate.
-			certificate2.PrivateKey = DotNetUtilities.ToRSA(privateKeyParameter2);
-			byte[] pfxBytes = certificate2.Export(X509ContentType.Pfx, pfxPassword);
+			byte[] pfxBytes;
+			try
+			{
+				certificate2.PrivateKey = DotNetUtilities.ToRSA(privateKeyParameter2);
+				pfxBytes = certificate2.Export(X509ContentType.Pfx, pfxPassword);
+			}
+			catch (PlatformNotSupportedException)
+			{
+				// Mono cannot attach a private key to an X509Certificate2; BouncyCastle then
+				// writes the same certificate and key as the PFX.
+				Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+				store.SetKeyEntry(this.subject, new AsymmetricKeyEntry(privateKeyParameter2), new[] { new X509CertificateEntry(bouncyCertificate) });
+				using (MemoryStream pfxStream = new MemoryStream())
+				{
+					store.Save(pfxStream, pfxPassword.ToCharArray(), new SecureRandom());
+					pfxBytes = pfxStream.ToArray();
+				}
+			}
 			// Existing files are removed first so each run replaces the previous output instead of
 			// failing or mixing contents.
 			if (File.Exists(pfxPath))

@@ -250,7 +250,7 @@ namespace Shared
             // rank.
             var authenticodeCert = Cryptography.VerifyFileWithAuthenticode(filePath, Rank.Low);
 
-            Logger.FormatDebug(LoggerType, authenticodeCert == null ? null : authenticodeCert.ToString(), CultureInfo.InvariantCulture);
+            Logger.FormatDebug(LoggerType, authenticodeCert == null ? "No certificate found" : authenticodeCert.ToString(), CultureInfo.InvariantCulture);
 
             if (authenticodeCert != null)
             {
@@ -273,7 +273,7 @@ namespace Shared
             Logger.LogError(LoggerType, "Calling ValidateFileSignature for file:<" + filePath + ">");
             var authenticodeCert = Cryptography.VerifyFileWithAuthenticode(filePath, checkType);
 
-            Logger.FormatDebug(LoggerType, authenticodeCert == null ? null : authenticodeCert.ToString(), CultureInfo.InvariantCulture);
+            Logger.FormatDebug(LoggerType, authenticodeCert == null ? "No certificate found" : authenticodeCert.ToString(), CultureInfo.InvariantCulture);
 
             if (authenticodeCert != null)
             {

@@ -8,11 +8,6 @@ using System.Security.Principal;
 using System.Drawing.Drawing2D;
 using System.Timers;
 using CalvaDex;
-using CalvaDex.Network.Out;
-using WcfHost;
-using CalvaDex.Network.In;
-using MimeLio.Network.Out;
-using MimeLio.Network.In;
 using MimeLio;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 namespace Migration
 {
 
-    using CdmMessaging.SignalR;
     using CalvaDex.Packets.Battery;
     using System;
 

@@ -1,5 +1,4 @@
 using CalvaDex.Common;
-using Common;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -13,7 +13,6 @@ using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Utilities;
 using System;
 using System.IO;
-using MimeLio.Infrastructure;
 using System.Linq;
 
 namespace Migration

@@ -1,5 +1,4 @@
 using MimeLio;
-using PriverioMessaging;
 
 namespace Migration
 {

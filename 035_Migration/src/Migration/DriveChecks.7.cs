@@ -6,32 +6,15 @@ namespace Migration
     using System.Threading;
     using System.Threading.Tasks;
 
-    using BitlockerLibrary;
-    using BitlockerLibrary.Hardware;
 
-    using IxviDex.Loggers;
+    using Shared;
 
-    using CdmDatabase;
-    using CdmDatabase.Database;
-    using CdmDatabase.Database.Schemas;
-    using CdmDatabase.StoredProcedures;
-    using CdmDatabase.StoredProcedures.MigrationInfo;
+    using App.DataTransfer;
 
     using CdmMessaging;
-    using CdmMessaging.Exceptions;
-    using CdmMessaging.Messages;
-    using CdmMessaging.Messages.MigrationInfo;
 
-    using CalvaDex.Communication.Messaging;
-    using CalvaDex.ExternalExecutables;
     using CalvaDex.Packets.MigrationInfo;
-    using CalvaDex.QueryLimit;
-    using CalvaDex.RollBack;
-    using CalvaDex.Services;
-    using CalvaDex.Services.Abstract;
-    using CalvaDex.Util;
 
-    using MimeLio.v1.Topics;
 
     public static partial class DriveChecks
     {

@@ -4,7 +4,6 @@ namespace Migration
     using System.IO;
     using System.Text;
     using MimeLio.Common;
-    using MimeLio.Messages;
 
     /// <summary>
     /// The DriveData class.

@@ -8,14 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CalvaDex.Enums;
-using CalvaDex.Messaging;
-using CalvaDex.Packets.Common;
 using CalvaDex.Packets.DuplicateCheck;
-using CalvaDex.Types;
-using CdmMessaging.Packets.DeviceCommunication;
-using CdmMessaging.Packets.DeviceMigration;
-using CdmMessaging.Types;
 
 namespace Migration
 {

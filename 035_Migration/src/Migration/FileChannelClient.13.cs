@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using CalvaDex.Messaging;
-using CalvaDex.core.Model.PC;
 
 namespace Migration
 {

@@ -1,5 +1,5 @@
 using IxviDex;
-using CdmDatabase;
+using App.DataTransfer;
 using System;
 using System.Collections.Generic;
 using System.IO;

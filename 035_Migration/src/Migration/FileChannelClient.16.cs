@@ -7,7 +7,6 @@ namespace Migration
     using System.Text;
 
     using MimeLio;
-    using PriverioDatabase;
     using IxviDex;
 
     /// <summary>

@@ -1,4 +1,4 @@
-using IxviDex.Logger;
+using Shared;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using CdmDatabase;
+using App.DataTransfer;
 using System.Data;
 using Newtonsoft.Json;
 using System.Text;
@@ -16,7 +16,6 @@ using System.Management;
 using CdmMessaging;
 using MimeLio;
 using System.Management.Automation;
-using IxviDex.Crypto;
 using System.Data.SQLite;
 using System.Diagnostics.Eventing.Reader;
 

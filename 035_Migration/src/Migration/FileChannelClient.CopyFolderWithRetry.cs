@@ -12,7 +12,7 @@ using System.Net.NetworkInformation;
 using System.Management;
 using System.Security.Cryptography;
 using CdmMessaging;
-using CdmDatabase;
+using App.DataTransfer;
 using MimeLio;
 using IxviDex;
 using System.Security.Permissions;

@@ -8,8 +8,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using IxviDex.Engines;
-using CdmDatabase;
+using Shared;
+using App.DataTransfer;
 
 namespace Migration
 {

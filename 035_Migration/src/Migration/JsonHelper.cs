@@ -1,6 +1,4 @@
-using IxviDex.Entities;
-using IxviDex.Messaging;
-using IxviDex.Utilities;
+using Shared;
 using Newtonsoft.Json;
 using System.Diagnostics.CodeAnalysis;
 

@@ -3,11 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using CalvaDex.Packets.MigrationInfo;
 using MimeLio;
-using MimeLio.CallbackContainer;
 using MimeLio.Common;
-using MimeLio.Contracts;
-using MimeLio.Exceptions;
-using MimeLio.Messages;
 
 namespace Migration
 {

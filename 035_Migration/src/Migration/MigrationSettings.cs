@@ -1,7 +1,4 @@
 using CdmMessaging.Network.Out;
-using Common;
-using Common.Entities;
-using Messaging;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

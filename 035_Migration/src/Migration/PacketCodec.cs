@@ -1,6 +1,4 @@
-using IxviDex.Entities;
-using IxviDex.Messaging;
-using IxviDex.Utilities;
+using Shared;
 using System;
 using System.Collections.Generic;
 

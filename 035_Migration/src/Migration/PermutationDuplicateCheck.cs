@@ -6,7 +6,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using CalvaDex.Common;
-using CalvaDex.Interfaces;
 using CalvaDex.Packets.DuplicateCheck;
 
 namespace Migration

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using MimeLio.Common;
-using MimeLio.Packets;
 
 namespace Migration
 {

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using MimeLio.Errors;
 using MimeLio;
 
 namespace Migration

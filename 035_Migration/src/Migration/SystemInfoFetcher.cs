@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using IxviDex.Utility;
+using Shared;
 using CdmMessaging;
 using CalvaDex.Packets.FetchSystemInfo;
 using MimeLio;

@@ -1,12 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using CalvaDex.Messages;
 using CalvaDex.Packets.Terminate;
-using CommonLib.Logging;
-using CommonLib.ControlChannel;
-using CommonLib.ControlChannel.Packets;
-using CommonLib.ControlChannel.Handlers;
 
 namespace Migration
 {

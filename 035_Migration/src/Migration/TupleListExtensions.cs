@@ -6,14 +6,9 @@ using System.Text;
 
 using System.Diagnostics.CodeAnalysis;
 
-using MimeLio.Messages;
 
 using MimeLio.Common;
-using MimeLio.MessageQueueWithRetry;
-using MimeLio.MessageItems;
 using MimeLio;
-using MimeLio.Messages.EngineMessages;
-using MimeLio.MessageHandler;
 
 
 namespace Migration

@@ -6,6 +6,10 @@ namespace BusinessIntelligenceTransfer.Uploader
     enum BIServerType
     {
         WorldWide = 0,
-        China = 1
+        China = 1,
+        WW = WorldWide,
+        CN = China,
+        LinearDC = WorldWide,
+        SGP = China
     }
 }

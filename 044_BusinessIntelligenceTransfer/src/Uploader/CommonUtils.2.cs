@@ -800,12 +800,13 @@ namespace BusinessIntelligenceTransfer.Uploader
         {
             List<BITrackingEventConfigSet> needRemoveConfig = new List<BITrackingEventConfigSet>();
 
-            foreach (BITrackingEventConfigSet configSet in payload.Values)
+            foreach (KeyValuePair<BITrackingEventConfigSet, BITrackingEventConfigSet> pair in payload)
             {
+                BITrackingEventConfigSet configSet = pair.Value;
                 // Remove whole batch of CallerOSVersion is out of length
-                if (string.IsNullOrEmpty(configSet.CallerOSVersion) || configSet.CallerOSVersion.Length > 64)
+                if (string.IsNullOrEmpty(pair.Key.CallerOSVersion) || pair.Key.CallerOSVersion.Length > 64)
                 {
-                    needRemoveConfig.Add(configSet);
+                    needRemoveConfig.Add(pair.Key);
                     continue;
                 }
 
@@ -822,7 +823,7 @@ namespace BusinessIntelligenceTransfer.Uploader
                 configSet.Client_Events.RemoveAll(e => needRemoveData.Contains(e));
                 if (configSet.Client_Events.Count == 0)
                 {
-                    needRemoveConfig.Add(configSet);
+                    needRemoveConfig.Add(pair.Key);
                 }
             }
 

@@ -20,6 +20,8 @@ namespace SuperSocket.WebSocket
 {
     public class WebSocketServer : IWebSocketServer, IDisposable
     {
+        /// <summary>Ping period of TLS sessions (see WebSocketSession.StartPings).</summary>
+        private const int TlsPingMilliseconds = 100;
         private readonly ConcurrentDictionary<string, WebSocketSession> sessions = new ConcurrentDictionary<string, WebSocketSession>();
         private readonly object stateLock = new object();
         private ServerConfig config;
@@ -197,6 +199,10 @@ namespace SuperSocket.WebSocket
             {
                 session.Close(CloseReason.ServerShutdown);
                 return;
+            }
+            if (certificate != null)
+            {
+                session.StartPings(TlsPingMilliseconds);
             }
             Raise(() => NewSessionConnected?.Invoke(session));
             session.ReceiveLoop(text => Raise(() => NewMessageReceived?.Invoke(session, text)));

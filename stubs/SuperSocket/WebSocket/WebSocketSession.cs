@@ -24,6 +24,7 @@ namespace SuperSocket.WebSocket
         private int closeSent;
         private CloseReason pendingReason;
         private Timer closeTimer;
+        private Timer pingTimer;
 
         private WebSocketSession(SocketSession transport, int maxRequestLength, string subProtocol)
         {
@@ -34,6 +35,7 @@ namespace SuperSocket.WebSocket
             transport.Closed += reason =>
             {
                 closeTimer?.Dispose();
+                pingTimer?.Dispose();
                 Closed?.Invoke(reason);
             };
         }
@@ -79,6 +81,28 @@ namespace SuperSocket.WebSocket
             if (transport.IsClosed)
             {
                 closeTimer.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Sends a ping every <paramref name="milliseconds"/> (skipped while another frame is being written).
+        /// Under Mono, SslStream has no BeginRead/BeginWrite of its own, so the base Stream lets a client's
+        /// BeginWrite start only after its pending BeginRead ends: a WebSocket4Net client over TLS can send
+        /// only after it has received something, and these pings give it that chance.
+        /// </summary>
+        internal void StartPings(int milliseconds)
+        {
+            pingTimer = new Timer(_ =>
+            {
+                if (Connected && Monitor.TryEnter(writeLock))
+                {
+                    try { WriteFrame(OpPing, new byte[0]); }
+                    finally { Monitor.Exit(writeLock); }
+                }
+            }, null, milliseconds, milliseconds);
+            if (transport.IsClosed)
+            {
+                pingTimer.Dispose();
             }
         }
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text;
-using CalvaDex.Interfaces;
 using System.Diagnostics.CodeAnalysis;
 using Migration;
 

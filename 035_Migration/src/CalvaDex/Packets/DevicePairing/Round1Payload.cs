@@ -1,4 +1,3 @@
-using CalvaDex.Interfaces;
 using System.Diagnostics.CodeAnalysis;
 
 namespace CalvaDex.Packets.DevicePairing

@@ -1,4 +1,3 @@
-using CalvaDex.Interfaces;
 using Migration;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

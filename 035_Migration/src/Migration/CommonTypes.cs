@@ -1,0 +1,92 @@
+// Types that 035's files use and no file declares (names only 035 uses).
+namespace Migration
+{
+    using System.Collections.Generic;
+    using System.Configuration;
+    using Shared;
+
+    /// <summary>How the control channel reached the other PC (the packets carry it).</summary>
+    public enum AddressKind
+    {
+        IPAddress = 0,
+        Hostname,
+    }
+
+    /// <summary>Kind of a file-system entry.</summary>
+    public enum EntryKind
+    {
+        File = 0,
+        Directory,
+        Folder = Directory,
+    }
+
+    /// <summary>Error types of the migration engine; the value is the error code registered for it.</summary>
+    public enum ErrorTypes
+    {
+        UnableToBind = 2500,
+        DiscoveryPortInUse,
+        Unknown,
+        InvalidUnsignedInteger,
+        BackOffTimeExceeded,
+        PairingIncomplete,
+        FolderAccessDenied,
+        EverythingSearchUtilityNotStarted,
+        EverythingSearchUtilityAlreadyStopped,
+        FileTransferRunFileTransferRemoteConfigurationFailed,
+        FileTransferSetAclOperationFailed,
+        FileTransferPc2PcClientOperationFailed,
+        FileTransferInvalidOperation,
+        FileTransferUnknownError,
+        FileTransferFileDoesNotExist,
+        UnsignedInvalidUtilityExecution,
+        FirewallException,
+        ModifiedSignedExecutable,
+        MulitpleInstance,
+        InvalidJson,
+        FetchUserSettingsFailed,
+        FetchMigrationInformationFailed,
+        DriveMappingFailed,
+        ReadDriveInformationFailed,
+        GatherOldPCDriveInformationFailed,
+        CalculateDriveSizesFailed,
+        FolderTreeDetailsFetchFailed,
+        RecalculateSpaceFailed,
+        GatherFolderContentFailed,
+        EstimateTransferTimeFailed,
+    }
+
+    /// <summary>Error-code registry keyed by <see cref="ErrorTypes"/>, over the foundation's registry.</summary>
+    public abstract class ErrorCodes : ErrorCodeRegistry
+    {
+        protected ErrorCodes()
+        {
+            ErrorMessages = new Table(this);
+        }
+
+        protected Table ErrorMessages { get; }
+
+        protected sealed class Table
+        {
+            private readonly ErrorCodes owner;
+
+            internal Table(ErrorCodes owner)
+            {
+                this.owner = owner;
+            }
+
+            public void Add(ErrorTypes type, string message)
+            {
+                owner.RegisterError((int)type, message);
+            }
+        }
+    }
+
+    /// <summary>The program's settings (appSettings of the exe's config).</summary>
+    public static partial class ConnectionSettings
+    {
+        public static string GetAppConfigValue(string key)
+        {
+            return ConfigurationManager.AppSettings[key];
+        }
+    }
+}

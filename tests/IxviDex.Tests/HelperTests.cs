@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using Shared;
+using Xunit;
+
+namespace IxviDex.Tests
+{
+    public class HelperTests
+    {
+        [Fact]
+        public void FillCoversLengthItemsFromTheStart()
+        {
+            var items = new int[8];
+            items.Fill(7, 2, 5);
+            Assert.Equal(new[] { 0, 0, 7, 7, 7, 7, 7, 0 }, items);
+        }
+
+        [Fact]
+        public void JsonMessageIsReadAndWrittenByPath()
+        {
+            Dictionary<object, object> message = "{\"MetaData\":{\"Source\":\"Core\",\"Version\":2},\"MessageHeader\":{\"Command\":\"Get\",\"Items\":[\"a\",\"b\"]}}".ToFlatDictionary();
+
+            Assert.Equal("Core", message.GetByPath(ProtocolConstants.MetaDataSource));
+            Assert.Equal("Get", message.GetByPath(ProtocolConstants.Command));
+            message.SetByPath("MessageHeader.Status", "Done");
+            message.SetByPath("MessageDetails.Note", "x");
+
+            Assert.Equal(
+                "{\"MetaData\":{\"Source\":\"Core\",\"Version\":2},\"MessageHeader\":{\"Command\":\"Get\",\"Items\":[\"a\",\"b\"],\"Status\":\"Done\"},\"MessageDetails\":{\"Note\":\"x\"}}",
+                message.ToTypeNameString());
+        }
+    }
+}
+
+namespace IxviDex.Tests
+{
+    public class SignatureTests
+    {
+        [Fact]
+        public void UnsignedOrAlteredFilesAreRefused()
+        {
+            Loggers.Ensure();
+            string directory = System.IO.Path.GetDirectoryName(typeof(SignatureTests).Assembly.Location);
+            string signed = System.IO.Path.Combine(directory, "xunit.core.dll");
+            string altered = System.IO.Path.Combine(Loggers.Directory, "altered.dll");
+            System.IO.Directory.CreateDirectory(Loggers.Directory);
+            byte[] image = System.IO.File.ReadAllBytes(signed);
+            image[3000] ^= 0xFF;
+            System.IO.File.WriteAllBytes(altered, image);
+
+            Assert.False(SignatureValidator.ValidateFile(System.IO.Path.Combine(directory, "IxviDex.dll")));
+            Assert.False(SignatureValidator.ValidateFile(altered));
+            Assert.False(SignatureValidator.ValidateFile(System.IO.Path.Combine(directory, "missing.dll")));
+        }
+    }
+}
