@@ -32,6 +32,9 @@ namespace Torritix.Obviria.ServiceShell.Host
                     ServiceCfg.DataPath = arg.Substring("--data=".Length);
             }
 
+            // WCF calls and synchronous downloads wait on thread-pool work; Mono grows a small pool
+            // slowly on a busy machine, so the pool starts with room for both.
+            ThreadPool.SetMinThreads(32, 32);
             ServiceFactoryPool.Register("Storage.Principal", new PrincipalRegistryFactory());
             var monitor = StateMonitorFactory.CreateServiceInstance();
             monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Starting;

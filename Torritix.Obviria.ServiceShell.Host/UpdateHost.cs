@@ -30,6 +30,7 @@ namespace Torritix.Obviria.ServiceShell.Host
         public static NetTcpBinding CreateBinding() => new NetTcpBinding(SecurityMode.None)
         {
             MaxReceivedMessageSize = 64 * 1024 * 1024,
+            ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max,
             ReceiveTimeout = TimeSpan.FromHours(1),
             SendTimeout = TimeSpan.FromMinutes(5)
         };

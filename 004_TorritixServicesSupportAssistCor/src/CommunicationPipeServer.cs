@@ -8,8 +8,8 @@ using Torritix.Services.SupportAssist.Logger;
 namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     /// <summary>
-    /// The agent's end of the pipe: serves one client at a time; each message received is raised and handed to the
-    /// request communicator, which answers through SendMessage.
+    /// The agent's end of the pipe: each client is served on its own thread; each message received is raised and
+    /// handed to the request communicator, which answers through SendMessage.
     /// </summary>
     public class CommunicationPipeServer : ICommunicationPipeServer
     {
@@ -17,6 +17,12 @@ namespace Torritix.Services.SupportAssist.CommunicationPipe
         private readonly IApiMessageCommunicator _communicator;
         private readonly object _writeLock = new object();
         private NamedPipeServerStream _current;
+
+        /// <summary>
+        /// The client served by the calling thread; replies go to it (else to the client that connected last).
+        /// </summary>
+        [ThreadStatic]
+        private static NamedPipeServerStream _threadPipe;
         private Thread _thread;
         private volatile bool _running;
 
@@ -63,7 +69,6 @@ namespace Torritix.Services.SupportAssist.CommunicationPipe
             catch (Exception)
             {
             }
-            _current?.Dispose();
             _thread?.Join(2000);
             Logger.Info("Communication pipe server stopped");
         }
@@ -80,7 +85,7 @@ namespace Torritix.Services.SupportAssist.CommunicationPipe
 
         private Task Write(byte[] frame)
         {
-            var pipe = _current;
+            var pipe = _threadPipe ?? _current;
             if (pipe == null || !pipe.IsConnected)
             {
                 throw new IOException("No client is connected to the pipe");
@@ -93,36 +98,66 @@ namespace Torritix.Services.SupportAssist.CommunicationPipe
             return Task.FromResult(0);
         }
 
+        private NamedPipeServerStream CreateInstance()
+        {
+            return new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte);
+        }
+
+        /// <summary>
+        /// Accepts clients; the next instance is made before a client is handed to its own thread, so the pipe
+        /// stays open for the clients that follow.
+        /// </summary>
         private void Serve()
         {
-            while (_running)
+            NamedPipeServerStream next = null;
+            try
             {
-                try
+                next = CreateInstance();
+                while (_running)
                 {
-                    using (var pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte))
+                    NamedPipeServerStream pipe = next;
+                    pipe.WaitForConnection();
+                    if (!_running)
                     {
-                        pipe.WaitForConnection();
-                        if (!_running) break;
-                        _current = pipe;
-                        string message;
-                        while ((message = PipeFraming.Read(pipe)) != null)
+                        pipe.Dispose();
+                        break;
+                    }
+                    next = CreateInstance();
+                    new Thread(() => Handle(pipe)) { IsBackground = true, Name = "CommunicationPipeClientHandler" }.Start();
+                }
+            }
+            catch (Exception ex)
+            {
+                if (_running) Logger.Error("Communication pipe server error", ex);
+            }
+        }
+
+        private void Handle(NamedPipeServerStream pipe)
+        {
+            _threadPipe = pipe;
+            _current = pipe;
+            try
+            {
+                using (pipe)
+                {
+                    string message;
+                    while ((message = PipeFraming.Read(pipe)) != null)
+                    {
+                        OnMessageReceived?.Invoke(this, new MessageEventArguments(message));
+                        if (_communicator != null && !_communicator.ExecuteRequest(this, message))
                         {
-                            OnMessageReceived?.Invoke(this, new MessageEventArguments(message));
-                            if (_communicator != null && !_communicator.ExecuteRequest(this, message))
-                            {
-                                Logger.Warn("Pipe request was not executed: " + message);
-                            }
+                            Logger.Warn("Pipe request was not executed: " + message);
                         }
                     }
                 }
-                catch (Exception ex)
-                {
-                    if (_running) Logger.Error("Communication pipe server error", ex);
-                }
-                finally
-                {
-                    _current = null;
-                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Communication pipe client error", ex);
+            }
+            finally
+            {
+                _threadPipe = null;
             }
         }
     }

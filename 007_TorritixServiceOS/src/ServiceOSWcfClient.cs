@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Configuration;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 
 namespace Torritix.ServiceOS
 {
@@ -18,6 +20,10 @@ namespace Torritix.ServiceOS
 
         private const string SERVICE_URL = "net.pipe://localhost/Torritix/ServiceOS/";
 
+        // The appSettings key ServiceOSAddress replaces the named-pipe address, e.g. with
+        // net.tcp://127.0.0.1:<port>/Torritix/ServiceOS/ where named pipes are not available.
+        private static string ServiceUrl => ConfigurationManager.AppSettings["ServiceOSAddress"] ?? SERVICE_URL;
+
         public ServiceOSWcfClient(ServiceOSWcfCallback.ServiceOSNotifyResultHandler callback)
         {
             this.serviceOSWcfCallback = new ServiceOSWcfCallback();
@@ -34,14 +40,14 @@ namespace Torritix.ServiceOS
 
             try
             {
-                NetNamedPipeBinding binding = GetBinding();
+                Binding binding = GetBinding();
 
                 // Both proxies share one callback instance context, so notifications from either
                 // service reach the same ServiceOSWcfCallback.
                 client = new InstanceContext(this.serviceOSWcfCallback);
 
-                this.OSRecoverySvc = new OSRecoveryWcfServiceClient(client, GetBinding(), new EndpointAddress(SERVICE_URL));
-                this.InstantRestoreSvc = new InstantRestoreWcfServiceClient(client, GetBinding(), new EndpointAddress(SERVICE_URL));
+                this.OSRecoverySvc = new OSRecoveryWcfServiceClient(client, GetBinding(), new EndpointAddress(ServiceUrl));
+                this.InstantRestoreSvc = new InstantRestoreWcfServiceClient(client, GetBinding(), new EndpointAddress(ServiceUrl));
 
                 // Registration runs only after both proxies exist; OS recovery is registered
                 // before Instant Restore.
@@ -77,8 +83,10 @@ namespace Torritix.ServiceOS
             this.InstantRestoreSvc.UnregisterInstantRestoreClient();
         }
 
-        private NetNamedPipeBinding GetBinding()
+        private Binding GetBinding()
         {
+            if (ServiceUrl.StartsWith(Uri.UriSchemeNetTcp + ":"))
+                return GetTcpBinding();
             NetNamedPipeBinding binding = new NetNamedPipeBinding();
 
             // Buffered mode with large quotas lets whole snapshot lists arrive in one message; 100
@@ -95,6 +103,25 @@ namespace Torritix.ServiceOS
             binding.OpenTimeout = TimeSpan.MaxValue;
             binding.SendTimeout = TimeSpan.MaxValue;
 
+            return binding;
+        }
+
+        /// <summary>
+        /// The same buffers and (near-)endless timeouts as the named-pipe binding, over TCP without transport security.
+        /// </summary>
+        private NetTcpBinding GetTcpBinding()
+        {
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            binding.TransferMode = TransferMode.Buffered;
+            binding.MaxReceivedMessageSize = int.MaxValue;
+            binding.ReaderQuotas.MaxDepth = 100 * 65535;
+            binding.ReaderQuotas.MaxBytesPerRead = 100 * 65535;
+            binding.ReaderQuotas.MaxNameTableCharCount = 100 * 65535;
+            binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+            // Socket timeouts are whole milliseconds in an int: the longest one stands for "never".
+            binding.ReceiveTimeout = TimeSpan.FromMilliseconds(int.MaxValue);
+            binding.OpenTimeout = TimeSpan.FromMilliseconds(int.MaxValue);
+            binding.SendTimeout = TimeSpan.FromMilliseconds(int.MaxValue);
             return binding;
         }
     }

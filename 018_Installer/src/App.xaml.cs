@@ -32,8 +32,8 @@ namespace Installer
         /// <summary>
         /// Both flags default to true and change only when the matching option parses as a boolean.
         /// </summary>
-        internal static bool DownloadsAllowed { get; set; } = true;
-        internal static bool UploadsAllowed { get; set; } = true;
+        internal static bool DownloadsAllowed { get => InstallOptions.DownloadsAllowed; set => InstallOptions.DownloadsAllowed = value; }
+        internal static bool UploadsAllowed { get => InstallOptions.UploadsAllowed; set => InstallOptions.UploadsAllowed = value; }
 
         private static void UnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {

@@ -74,7 +74,10 @@ namespace Installer
             {
                 using (BrotliStream decompressionStream = new BrotliStream(payload, System.IO.Compression.CompressionMode.Decompress))
                 {
-                    TarArchive tarArchive = TarArchive.CreateInputTarArchive(decompressionStream);
+                    // BrotliSharpLib's Read fills up to the end of the array it is given, whatever the
+                    // count, and the tar reader reads into larger pooled arrays: the buffer below
+                    // only ever asks for whole arrays.
+                    TarArchive tarArchive = TarArchive.CreateInputTarArchive(new BufferedStream(decompressionStream, 1 << 16));
                     tarArchive.ExtractContents(outputDir);
                 }
                 return true;

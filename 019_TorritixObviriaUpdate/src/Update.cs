@@ -285,13 +285,12 @@ namespace Torritix.Obviria.Update
         public Guid DownloadUpdates(ApplicationInfo applicationInfo, List<TorritixUpdatePackageInfo> updateComponents,
             ProxyInfo proxyInfo = null, Uri catalogLocation = null)
         {
-            // No busy or reboot check; catalogLocation is accepted but not passed to the
-            // operation.
+            // No busy or reboot check; catalogLocation locates packages that name no base location.
             _Logger.ActivityNormal(applicationInfo.Name, "Downloading updates...");
 
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo, proxyInfo);
 
-            return _OperationContainer.Start(new DownloadOperation(applicationInfo, updateComponents, proxyInfo));
+            return _OperationContainer.Start(new DownloadOperation(applicationInfo, updateComponents, proxyInfo, catalogLocation));
         }
 
         /// <summary>

@@ -24,6 +24,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         MyAccountToken GetTokens();
         void SaveTokens(MyAccountToken tokens);
         string GetInstalledVersion();
+        string GetInstallationDir();
 
         List<CaseDetails> GetCaseInformationforWMI();
         List<Alert> GetAlertDetailsforWMICase(string caseId);
@@ -110,6 +111,15 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         public string GetInstalledVersion()
         {
             return typeof(DataAccess).Assembly.GetName().Version.ToString();
+        }
+
+        /// <summary>
+        /// The agent's install folder: registry value "InstallDir" under the edition key, else the running program's folder.
+        /// </summary>
+        public string GetInstallationDir()
+        {
+            string installDir = UtilityFiles.BootstrapperUtility.GetPropertyValue(FactoryHelper.FactoryConstant.RegistrySAAKey, Repository.RegistryConstants.InstallDir);
+            return string.IsNullOrEmpty(installDir) ? AppDomain.CurrentDomain.BaseDirectory : installDir;
         }
 
         public List<CaseDetails> GetCaseInformationforWMI() => GetDocument<List<CaseDetails>>("Cases") ?? new List<CaseDetails>();

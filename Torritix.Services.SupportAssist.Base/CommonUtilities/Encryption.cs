@@ -109,7 +109,7 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
         /// <summary>
         /// Registry key that holds the protected value.
         /// </summary>
-        public string RegistryPath { get; set; } = EditionProfileKey();
+        public string RegistryPath { get; set; } = BootstrapperUtility.EditionKey() + @"\Profile";
 
         public byte[] GetKey()
         {
@@ -131,17 +131,6 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
                     }
                 }
                 return _key;
-            }
-        }
-
-        private static string EditionProfileKey()
-        {
-            string unused;
-            switch (ProjectTypeUtility.CurrentEProjectType(out unused))
-            {
-                case EProjectType.Commercial: return BootstrapperUtility.CommercialKey + @"\Profile";
-                case EProjectType.ProManage: return BootstrapperUtility.ProManageKey + @"\Profile";
-                default: return BootstrapperUtility.ConsumerKey + @"\Profile";
             }
         }
     }

@@ -81,8 +81,26 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
                 return Process.GetProcessById(info.InheritedFromUniqueProcessId.ToInt32());
             }
 
-            // Elsewhere the handle of a Process is not a pid; only the current process can be asked.
-            string stat = File.ReadAllText("/proc/self/stat");
+            // Elsewhere the process is found by its handle (Mono hands out one handle per process) and its parent is
+            // read from /proc.
+            int pid = -1;
+            foreach (Process candidate in Process.GetProcesses())
+            {
+                try
+                {
+                    if (candidate.Handle == handle)
+                    {
+                        pid = candidate.Id;
+                        break;
+                    }
+                }
+                catch (Exception)
+                {
+                    // A process that ended or cannot be opened is not the one asked for.
+                }
+            }
+            if (pid < 0) throw new ArgumentException("No process has this handle", nameof(handle));
+            string stat = File.ReadAllText("/proc/" + pid + "/stat");
             string[] fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
             return Process.GetProcessById(int.Parse(fields[1]));
         }
@@ -159,6 +177,26 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
         public static T Parse(string value)
         {
             return (T)Enum.Parse(typeof(T), value, true);
+        }
+    }
+}
+
+namespace Torritix.Services.SupportAssist.CommonUtilities
+{
+    /// <summary>
+    /// Matching of alerts against policies.
+    /// </summary>
+    public static class ValidationUtility
+    {
+        /// <summary>
+        /// An alert matches a policy when source and trap id are equal (ignoring case) and the event id is equal
+        /// or the policy names none.
+        /// </summary>
+        public static bool IsValidAlert(string alertEventSource, string alertEventId, string alertTrapId, string policyEventSource, string policyEventId, string policyTrapId)
+        {
+            return string.Equals(alertEventSource, policyEventSource, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(alertTrapId, policyTrapId, StringComparison.OrdinalIgnoreCase)
+                && (string.IsNullOrEmpty(policyEventId) || string.Equals(alertEventId, policyEventId, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

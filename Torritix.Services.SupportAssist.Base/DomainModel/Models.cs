@@ -79,6 +79,16 @@ namespace Torritix.Services.SupportAssist.DomainModel
     /// </summary>
     public class Alert
     {
+        public Alert()
+        {
+        }
+
+        public Alert(string serviceTag)
+        {
+            ServiceTag = serviceTag;
+        }
+
+        public string ServiceTag { get; set; }
         public string EventSource { get; set; }
         public string EventId { get; set; }
         public string TrapId { get; set; }
@@ -294,6 +304,18 @@ namespace Torritix.Services.SupportAssist.DomainModel
     }
 
     public class ChatResponse
+    {
+    }
+
+    public class Address
+    {
+    }
+
+    public class State
+    {
+    }
+
+    public class Country
     {
     }
 

@@ -38,7 +38,7 @@ namespace Torritix.Services.SupportAssist.SecurityUtility
     /// <summary>
     /// Server-certificate and file-signature checks.
     /// </summary>
-    public static class CertificateUtility
+    public static partial class CertificateUtility
     {
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(CertificateUtility));
 

@@ -19,13 +19,7 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         public static readonly Dictionary<string, string> NonTorritixManufacturerList = new Dictionary<string, string>
         {
             { "LENOVO", "LNV" },
-            { "HP", "HP" },
-            { "HEWLETT-PACKARD", "HP" },
-            { "ASUS", "ASU" },
-            { "ACER", "ACR" },
-            { "MICROSOFT", "MSF" },
-            { "SAMSUNG", "SAM" },
-            { "TOSHIBA", "TSB" }
+            { "HP", "HP" }
         };
 
         public static IWebProxy Proxy { get; set; }

@@ -32,9 +32,12 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
             }
         }
 
+        /// <summary>
+        /// True when the installed edition's key says the full package is installed.
+        /// </summary>
         public static bool IsFullPackageInstalled()
         {
-            string value = GetPropertyValue(ConsumerKey, "FullPackageInstalled");
+            string value = GetPropertyValue(EditionKey(), "FullPackageInstalled");
             bool installed;
             return bool.TryParse(value, out installed) && installed;
         }
@@ -62,6 +65,20 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
             {
                 key.SetValue("IsWin10S", isWin10S.ToString());
                 key.SetValue("FirstServiceStart", bool.FalseString);
+            }
+        }
+
+        /// <summary>
+        /// Registry key of the installed edition (the consumer agent's key when none is found).
+        /// </summary>
+        internal static string EditionKey()
+        {
+            string unused;
+            switch (ProjectTypeUtility.CurrentEProjectType(out unused))
+            {
+                case EProjectType.Commercial: return CommercialKey;
+                case EProjectType.ProManage: return ProManageKey;
+                default: return ConsumerKey;
             }
         }
 

@@ -117,7 +117,7 @@ EXPORT void ClientOpenRecoveryDriveWindow2(void) {}
 /* ---------- service occupancy: one client process at a time, cross-process lock file ---------- */
 
 #define OCCUPANCY_FILE "/tmp/ASHWTestWin32.occupied"
-#define OCCUPANCY_SECONDS 15
+#define OCCUPANCY_SECONDS 5
 
 static int occupy(int extend_only)
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Common.IntegrityCheck.CSharp;
 using Installer;
@@ -13,7 +14,11 @@ using Xunit;
 public class InstallerTests : IDisposable
 {
     static readonly string MelvaTo = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MelvaTo");
+    static readonly string[] CertIds = { "0d84", "76c0", "2236", "2f4f" };
     readonly string marker = Path.Combine(Sandbox.NewDir(), "ran.txt");
+
+    const string ControlKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control";
+    readonly object pipeTimeout = Registry.GetValue(ControlKey, "ServicesPipeTimeout", null);
 
     public InstallerTests()
     {
@@ -26,6 +31,19 @@ public class InstallerTests : IDisposable
         Environment.SetEnvironmentVariable("INSTALLER_TEST_MARKER", null);
         CleanProgramData();
         Directory.Delete(Path.Combine(Path.GetTempPath(), "installer-tests"), true);
+        // The post-actions write to the machine: put back what they changed.
+        using (var control = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control"))
+        {
+            if (pipeTimeout == null) control.DeleteValue("ServicesPipeTimeout", false);
+            else control.SetValue("ServicesPipeTimeout", pipeTimeout);
+        }
+        Registry.LocalMachine.DeleteSubKeyTree(@"Software\PelviMex", false);
+        using (var store = new X509Store("PelviMex, Inc.", StoreLocation.LocalMachine))
+        {
+            store.Open(OpenFlags.ReadWrite);
+            foreach (var cert in store.Certificates.Cast<X509Certificate2>().ToList())
+                store.Remove(cert);
+        }
     }
 
     static void CleanProgramData()
@@ -57,13 +75,23 @@ public class InstallerTests : IDisposable
     {
         var folder = Sandbox.NewDir();
         WriteFiles(folder, ("dsapi.exe.config", "<configuration/>"), ("bin/lib.txt", "library"));
+        File.WriteAllBytes(Path.Combine(folder, "DSAPI.exe"), Sandbox.Program(0));
+        foreach (var id in CertIds)
+            File.WriteAllBytes(Path.Combine(folder, $"meldanixTorritixCert{id}.cer"), Sandbox.Certificate("CN=" + id));
+        File.WriteAllText(Path.Combine(folder, "INTEGRITY"), new FileIntegrity().buildIntegrityJSON(folder));
         var output = Sandbox.NewDir();
 
-        var (code, dir) = Sandbox.Install(new Dictionary<string, byte[]> { ["Installer.payload.build1.full_compressed"] = Sandbox.FullPayload(folder, "build1") }, output, extractOnly: true);
+        var (code, dir) = Sandbox.Install(new Dictionary<string, byte[]> { ["Installer.payload.build1.full_compressed"] = Sandbox.FullPayload(folder, "build1") }, output);
 
         Assert.Equal(0, code);
         Assert.Equal(Path.Combine(output, "build1"), dir);
         AssertSameTree(folder, dir);
+        // The last post-action (priority 1) installed the service.
+        Assert.EndsWith("--install", File.ReadAllText(marker).Trim());
+
+        // A failing post-action (here the integrity check) fails the install.
+        File.Delete(Path.Combine(folder, "INTEGRITY"));
+        Assert.Equal((int)ExitCode.GeneralFailure, Sandbox.Install(new Dictionary<string, byte[]> { ["Installer.payload.build1.full_compressed"] = Sandbox.FullPayload(folder, "build1") }, Sandbox.NewDir()).exitCode);
     }
 
     [Fact]
@@ -168,26 +196,96 @@ public class InstallerTests : IDisposable
     [Fact]
     public void ServicePipeTimeoutIsRaisedToSixtySecondsButNeverLowered()
     {
-        const string key = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control";
-        var before = Registry.GetValue(key, "ServicesPipeTimeout", null);
+        Registry.SetValue(ControlKey, "ServicesPipeTimeout", 30000);
+        Assert.True(UpdateServicePipeTimeout.ActionUpdateServicePipeTimeout(""));
+        Assert.Equal(60000, Registry.GetValue(ControlKey, "ServicesPipeTimeout", null));
+
+        Registry.SetValue(ControlKey, "ServicesPipeTimeout", 120000);
+        UpdateServicePipeTimeout.ActionUpdateServicePipeTimeout("");
+        Assert.Equal(120000, Registry.GetValue(ControlKey, "ServicesPipeTimeout", null));
+    }
+
+    [Fact]
+    public void CertificatesAreAddedToTheStoreAndAMissingOneFailsTheStep()
+    {
+        var dir = Sandbox.NewDir();
+        var thumbprints = CertIds.Select(id =>
+        {
+            var path = Path.Combine(dir, $"meldanixTorritixCert{id}.cer");
+            File.WriteAllBytes(path, Sandbox.Certificate("CN=" + id));
+            return new X509Certificate2(path).Thumbprint;
+        }).ToList();
+
+        Assert.True(CertStore.ActionCertStore(dir));
+        using (var store = new X509Store("PelviMex, Inc.", StoreLocation.LocalMachine))
+        {
+            store.Open(OpenFlags.ReadOnly);
+            Assert.All(thumbprints, t => Assert.Single(store.Certificates.Find(X509FindType.FindByThumbprint, t, false)));
+        }
+
+        File.Delete(Path.Combine(dir, "meldanixTorritixCert2f4f.cer"));
+        Assert.False(CertStore.ActionCertStore(dir));
+    }
+
+    [Fact]
+    public void ProductMarkerIsWrittenForOtherPelviMexProducts()
+    {
+        Assert.True(RegistryValues.ActionRegistryValues(""));
+        Assert.Equal("TORRITIX", Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\PelviMex\PelviMex for Windows", "CustID", null));
+    }
+
+    [Fact]
+    public void RunOnceEntriesOfOlderProductsAreRemovedAndOthersKept()
+    {
+        const string runOnce = @"HKEY_LOCAL_MACHINE\Software\Microsoft\Windows\CurrentVersion\RunOnce";
+        Registry.SetValue(runOnce, "MELDANIX Healer", "healer.exe");
+        Registry.SetValue(runOnce, "SupportAssist REBOOT", "reboot.exe");
+        Registry.SetValue(runOnce, "installer-tests", "other.exe");
+
+        Assert.True(RemoveRunOnceKeys.ActionRemoveRunOnceKeys(""));
+
+        Assert.Null(Registry.GetValue(runOnce, "MELDANIX Healer", null));
+        Assert.Null(Registry.GetValue(runOnce, "SupportAssist REBOOT", null));
+        Assert.Equal("other.exe", Registry.GetValue(runOnce, "installer-tests", null));
+        Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunOnce", true).DeleteValue("installer-tests");
+    }
+
+    [Fact]
+    public void UploadAndDownloadChoicesAreWrittenToAppstateDbAndReplacedOnTheNextRun()
+    {
+        InstallOptions.DownloadsAllowed = false;
         try
         {
-            Registry.SetValue(key, "ServicesPipeTimeout", 30000);
-            Assert.True(UpdateServicePipeTimeout.ActionUpdateServicePipeTimeout(""));
-            Assert.Equal(60000, Registry.GetValue(key, "ServicesPipeTimeout", null));
-
-            Registry.SetValue(key, "ServicesPipeTimeout", 120000);
-            UpdateServicePipeTimeout.ActionUpdateServicePipeTimeout("");
-            Assert.Equal(120000, Registry.GetValue(key, "ServicesPipeTimeout", null));
+            Assert.True(SetUploadDownloadOptions.ActionSetUploadDownloadOptions(""));
+            InstallOptions.UploadsAllowed = false;
+            Assert.True(SetUploadDownloadOptions.ActionSetUploadDownloadOptions(""));
         }
         finally
         {
-            using (var control = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control", true))
-            {
-                if (before == null) control.DeleteValue("ServicesPipeTimeout", false);
-                else control.SetValue("ServicesPipeTimeout", before);
-            }
+            InstallOptions.DownloadsAllowed = InstallOptions.UploadsAllowed = true;
         }
+
+        using (var c = new SQLiteConnection($"Data Source={Path.Combine(MelvaTo, "7193", "datastore", "appstate.db")};"))
+        {
+            c.Open();
+            string Scalar(string sql) { using (var cmd = new SQLiteCommand(sql, c)) return Convert.ToString(cmd.ExecuteScalar()); }
+            Assert.Equal("2", Scalar("select count(*) from AppState"));
+            Assert.Equal("False", Scalar("select data from AppState where key = 'phobos.download'"));
+            Assert.Equal("False", Scalar("select data from AppState where key = 'phobos.upload'"));
+        }
+    }
+
+    [Fact]
+    public void DebugLogAndScheduledTaskStepsNeverFailTheInstall()
+    {
+        var dir = Sandbox.NewDir();
+        File.WriteAllBytes(Path.Combine(dir, "LogGrabber.exe"), Sandbox.Program(0));
+
+        // Without C:\melvato_debug_logging.test LogGrabber is not run; without the system Tasks
+        // folder (none under Mono) the cleanup ends in its own catch.
+        Assert.True(EnableDebugLogs.ActionEnableDebugLogs(dir));
+        Assert.True(RemoveScheduledTasks.ActionRemoveScheduledTasks(dir));
+        Assert.False(File.Exists(marker));
     }
 
     [Fact]

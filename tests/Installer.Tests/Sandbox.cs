@@ -9,6 +9,13 @@ using ICSharpCode.SharpZipLib.BZip2;
 using ICSharpCode.SharpZipLib.Tar;
 using Microsoft.CSharp;
 using Mono.Cecil;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -32,8 +39,11 @@ static class Sandbox
     {
         var baseDir = NewDir();
         var testBin = AppDomain.CurrentDomain.BaseDirectory;
-        foreach (var file in Directory.GetFiles(testBin))
+        foreach (var file in Directory.GetFiles(testBin).Where(f => !f.EndsWith("SQLite.Interop.dll")))
             File.Copy(file, Path.Combine(baseDir, Path.GetFileName(file)));
+        // One copy of the native SQLite per process: a second copy loaded beside the first crashes.
+        File.WriteAllText(Path.Combine(baseDir, "System.Data.SQLite.dll.config"),
+            $"<configuration><dllmap dll=\"SQLite.Interop.dll\" target=\"{Path.Combine(testBin, "SQLite.Interop.dll")}\"/></configuration>");
 
         using (var module = ModuleDefinition.ReadModule(Path.Combine(testBin, "Installer.exe")))
         {
@@ -128,6 +138,22 @@ static class Sandbox
         using (var bz = new BZip2OutputStream(ms) { IsStreamOwner = false })
             bz.Write(data, 0, data.Length);
         return ms.ToArray();
+    }
+
+    /// <summary>A self-signed certificate (DER) with the given subject.</summary>
+    public static byte[] Certificate(string subject)
+    {
+        var keys = new RsaKeyPairGenerator();
+        keys.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+        var pair = keys.GenerateKeyPair();
+        var builder = new X509V3CertificateGenerator();
+        builder.SetSerialNumber(BigInteger.One);
+        builder.SetIssuerDN(new X509Name(subject));
+        builder.SetSubjectDN(new X509Name(subject));
+        builder.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+        builder.SetNotAfter(DateTime.UtcNow.AddYears(1));
+        builder.SetPublicKey(pair.Public);
+        return builder.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private)).GetEncoded();
     }
 
     static readonly Dictionary<int, byte[]> programs = new Dictionary<int, byte[]>();

@@ -53,3 +53,33 @@ namespace IxviDex.Tests
         }
     }
 }
+
+namespace IxviDex.Tests
+{
+    public class ExpiryTests
+    {
+        [Fact]
+        public void ItemsAddedOneAfterAnotherExpireAfterTheirTime()
+        {
+            Loggers.Ensure();
+            using (var items = new ExpiryDictionary<string, int>(20, System.TimeSpan.FromMilliseconds(200)))
+            {
+                Assert.True(items.AddWithExpiry("first", 1));
+                System.Threading.Thread.Sleep(5);
+                Assert.True(items.AddWithExpiry("second", 2));
+                int value;
+                Assert.True(items.TryGetValue("second", out value));
+
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while ((items.TryGetValue("first", out value) || items.TryGetValue("second", out value)) && clock.ElapsedMilliseconds < 5000)
+                {
+                    System.Threading.Thread.Sleep(20);
+                }
+
+                Assert.False(items.TryGetValue("first", out value));
+                Assert.False(items.TryGetValue("second", out value));
+                Assert.True(clock.ElapsedMilliseconds >= 100);
+            }
+        }
+    }
+}

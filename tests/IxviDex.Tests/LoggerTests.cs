@@ -28,6 +28,7 @@ namespace IxviDex.Tests
 
                 LogManager.Instance.Loggers.Add("LocalCdmThisPC", new ConfiguredLogger(new LoggerSettings { FileName = "LocalCdmThisPC", LogDirectory = Directory, FolderName = "ThisPC", FormatMessage = true }));
                 LogManager.Instance.Loggers.Add("CdmThisPC", new ConfiguredLogger(new LoggerSettings { FileName = "ThisPC", LogDirectory = Directory, FolderName = "ThisPC", MaskLog = true, UnMaskedLoggerKey = "LocalCdmThisPC" }));
+                LogManager.Instance.Loggers.Add("CdmOtherPC", new ConfiguredLogger(new LoggerSettings { FileName = "OtherPC", LogDirectory = Directory, FolderName = "OtherPC", LogInNewPC = true, NewPCLoggerKey = "CdmThisPC" }));
             }
         }
 
@@ -106,6 +107,27 @@ namespace IxviDex.Tests
             Assert.DoesNotContain("someone", masked);
             string mirror = Loggers.Read("ThisPC", "LocalCdmThisPC");
             Assert.Contains("copy <!C:\\Users\\someone!> id <#" + id + "#>", mirror);
+        }
+    
+        [Fact]
+        public void ForwardedLineIsRaisedForTheOtherLoggerInItsFormat()
+        {
+            Loggers.Ensure();
+            string id = Guid.NewGuid().ToString("N");
+            var raised = new System.Collections.Generic.List<string>();
+            LogCallback listener = (message, logger, level) => raised.Add(logger + "|" + level + "|" + message);
+            EventBus.Notified += listener;
+            try
+            {
+                LogManager.Instance.GetLogger("CdmOtherPC").Warn(typeof(LoggerTests), "sent <!secret!> " + id);
+            }
+            finally
+            {
+                EventBus.Notified -= listener;
+            }
+
+            Assert.Equal(new[] { "CdmThisPC|WARN|sent " + RemoteLogWriter.Mask + " " + id }, raised.ToArray());
+            Assert.Contains("sent <!secret!> " + id, Loggers.Read("OtherPC", "OtherPC"));
         }
     }
 }

@@ -71,6 +71,7 @@ namespace MelleTro.Tests
         public async Task<HttpResponseMessage> Send(HttpMethod method, string path, string body = null, string origin = Origin, string query = null)
         {
             var request = new HttpRequestMessage(method, BaseUrl + path + (query == null ? "" : "?" + query));
+            request.Headers.ConnectionClose = true; // a refused request leaves its body unread on the connection
             if (origin != null) request.Headers.Add("Origin", origin);
             if (body != null) request.Content = new StringContent(body, Encoding.UTF8, "application/json");
             return await Client.SendAsync(request);
@@ -92,6 +93,7 @@ namespace MelleTro.Tests
         {
             listener.Close();
             Client.Dispose();
+            try { File.Delete(TraceLog); } catch (IOException) { }
         }
     }
 }

@@ -20,6 +20,18 @@ namespace MelleTro.Tests
         private static object StartTest(string scenario, params string[] items) =>
             new { Method = "StartTest", website = "www", domain = "Global", Scenario = scenario, TestItems = items };
 
+        /// <summary>Ends any test still running and waits until the manager takes a new one.</summary>
+        private async Task Ready()
+        {
+            await server.Inspect(new { Method = "StopTest" });
+            var clock = Stopwatch.StartNew();
+            while ((string)(await server.Inspect(new { Method = "GetScenarios" }))["Result"]["Action"] != "SUCCESS" && clock.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                await server.Inspect(new { Method = "GetTestResult" });
+                await Task.Delay(300);
+            }
+        }
+
         /// <summary>Polls GetTestResult until the finished result has been read; returns the polls.</summary>
         private async Task<JObject[]> RunToEnd(TimeSpan limit)
         {
@@ -38,6 +50,7 @@ namespace MelleTro.Tests
         [Fact]
         public async Task Diagnosis_RunsTheScenarioItemsOneAtATimeAndCanBeStopped()
         {
+            await Ready();
             JObject scenarios = (JObject)(await server.Inspect(new { Method = "GetScenarios" }))["Result"];
             Assert.Equal("SUCCESS", (string)scenarios["Action"]);
             Assert.Contains("SCENARIO_CUSTOMIZED", scenarios["ScenarioList"].Select(s => (string)s["Name"]));
@@ -58,9 +71,43 @@ namespace MelleTro.Tests
         }
 
         [Fact]
+        public async Task Diagnosis_StopsWhenTheCallingBrowserExits()
+        {
+            await Ready();
+            string expires = LocalServer.Expires(TimeSpan.FromMinutes(10));
+            string url = $"{server.BaseUrl}web/Diagnosis/Inspect?expires={expires}&signature={LocalServer.Sign("Inspect", expires)}";
+            string body = JObject.FromObject(StartTest("SCENARIO_CUSTOMIZED", "TESTITEM_MEMORY", "TESTITEM_SYSTEMCHECK")).ToString(Newtonsoft.Json.Formatting.None);
+            string script = Path.Combine(Path.GetTempPath(), $"melletro-browser-{Guid.NewGuid():N}.cs");
+            File.WriteAllText(script, "var c = new System.Net.WebClient(); c.Headers.Add(\"Origin\", \"" + LocalServer.Origin + "\");\n" +
+                "c.Headers.Add(\"Content-Type\", \"application/json\"); System.Console.Out.Write(c.UploadString(\"" + url + "\", " + Newtonsoft.Json.JsonConvert.ToString(body) + "));\n");
+            try
+            {
+                // a short-lived trusted peer (the same runtime as this test) starts the test and exits
+                var browser = Process.Start(new ProcessStartInfo("csharp", script) { UseShellExecute = false, RedirectStandardOutput = true });
+                string reply = browser.StandardOutput.ReadToEnd();
+                browser.WaitForExit();
+                JObject started = JObject.Load(new Newtonsoft.Json.JsonTextReader(new StringReader(reply))); // the reply, without what the runtime adds
+                Assert.Equal("SUCCESS", (string)started["Result"]["Action"]);
+
+                string stopped = $"ProcessID({browser.Id}) not exist, stop test.";
+                var clock = Stopwatch.StartNew();
+                while (!File.ReadAllText(server.TraceLog).Contains(stopped) && clock.Elapsed < TimeSpan.FromSeconds(15))
+                    await Task.Delay(200);
+                Assert.Contains(stopped, File.ReadAllText(server.TraceLog));
+                while ((string)(await server.Inspect(new { Method = "GetScenarios" }))["Result"]["Action"] != "SUCCESS" && clock.Elapsed < TimeSpan.FromSeconds(30))
+                    await Task.Delay(300);
+                Assert.Equal("FAIL_StateError", (string)(await server.Inspect(new { Method = "GetTestResult" }))["Result"]["Action"]);
+            }
+            finally
+            {
+                File.Delete(script);
+            }
+        }
+
+        [Fact]
         public async Task TestItems_ComputeTheirResultsFromTheMeasurements()
         {
-            await server.Inspect(new { Method = "GetScenarios" });
+            await Ready();
             JObject start = await server.Inspect(StartTest("SCENARIO_CUSTOMIZED", "TESTITEM_MEMORY", "TESTITEM_BLUETOOTH", "TESTITEM_SYSTEMCHECK"));
             Assert.Equal("SUCCESS", (string)start["Result"]["Action"]);
             JObject last = (await RunToEnd(TimeSpan.FromSeconds(90))).Last();
@@ -84,7 +131,7 @@ namespace MelleTro.Tests
         public async Task Diagnosis_RefusesWhileAnotherClientOccupiesTheService()
         {
             const string occupancy = "/tmp/ASHWTestWin32.occupied"; // the stand-in's cross-process lock
-            await server.Inspect(new { Method = "GetScenarios" });
+            await Ready();
             File.WriteAllText(occupancy, $"1 {DateTimeOffset.UtcNow.AddMinutes(1).ToUnixTimeSeconds()}\n");
             try
             {

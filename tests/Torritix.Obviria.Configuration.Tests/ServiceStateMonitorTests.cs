@@ -97,6 +97,7 @@ namespace Torritix.Obviria.Configuration.Tests
             Send("exit");
             _Service.WaitForExit(10000);
             _Service.Dispose();
+            StateMonitorFactory.Dispose();
         }
     }
 }

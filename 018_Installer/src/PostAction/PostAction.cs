@@ -28,7 +28,7 @@ namespace Installer.PostAction
         {
             Log.Trace("CollectPostInstallActions");
             var actions =
-                Assembly.GetExecutingAssembly().GetTypes()
+                PreAction.PreAction.LoadableTypes()
                 .SelectMany(t => t.GetMethods())
                 .Where(m => m.GetCustomAttributes(typeof(PostInstallActionAttribute), false).Length > 0)
                 .OrderByDescending(m => ((PostInstallActionAttribute)m.GetCustomAttribute(typeof(PostInstallActionAttribute))).Order)

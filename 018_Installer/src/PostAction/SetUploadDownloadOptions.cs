@@ -52,8 +52,8 @@ namespace Installer.PostAction
                 // The values are stored as text, for example "True" or "False". Each write opens
                 // its own connection and reports its own failure; the return values are ignored,
                 // so a failed write still lets the action return true.
-                WriteAppstateValue(appstateDb, "phobos.download", string.Format("{0}", App.DownloadsAllowed));
-                WriteAppstateValue(appstateDb, "phobos.upload", string.Format("{0}", App.UploadsAllowed));
+                WriteAppstateValue(appstateDb, "phobos.download", string.Format("{0}", InstallOptions.DownloadsAllowed));
+                WriteAppstateValue(appstateDb, "phobos.upload", string.Format("{0}", InstallOptions.UploadsAllowed));
 
                 return true;
             } catch (Exception e)

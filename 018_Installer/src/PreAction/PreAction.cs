@@ -23,13 +23,29 @@ namespace Installer.PreAction
     {
         private static Logger Log = NLog.LogManager.GetCurrentClassLogger();
 
+        /// <summary>
+        /// The types of this assembly that load here: where the UI framework is absent (Mono), App
+        /// and MainWindow cannot load and are left out.
+        /// </summary>
+        internal static IEnumerable<Type> LoadableTypes()
+        {
+            try
+            {
+                return Assembly.GetExecutingAssembly().GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+
         private static IEnumerable<MethodInfo> CollectPreInstallActions()
         {
             Log.Trace("CollectPreInstallActions");
             // Only methods marked with this attribute are picked up, and methods with equal
             // priority have no fixed order among them.
             var actions =
-                Assembly.GetExecutingAssembly().GetTypes()
+                LoadableTypes()
                 .SelectMany(t => t.GetMethods())
                 .Where(m => m.GetCustomAttributes(typeof(PreInstallAction), false).Length > 0)
                 .OrderByDescending(m => ((PreInstallAction)m.GetCustomAttribute(typeof(PreInstallAction))).Priority)

@@ -15,13 +15,21 @@ namespace Torritix.Obviria.FrameworkCore.Xml
             DtdProcessing = DtdProcessing.Prohibit;
         }
 
+        /// <summary>
+        /// Reads the file from a copy in memory, so callers that never dispose the reader do not keep
+        /// the file open.
+        /// </summary>
         public static new XmlReader Create(string filePathName)
         {
-            var stream = File.Open(filePathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            return new TolerantXmlTextReader(stream, null, null) { _OwnsStream = stream };
+            byte[] content;
+            using (var stream = File.Open(filePathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (var memory = new MemoryStream())
+            {
+                stream.CopyTo(memory);
+                content = memory.ToArray();
+            }
+            return new TolerantXmlTextReader(new MemoryStream(content), null, null);
         }
-
-        private Stream _OwnsStream;
 
         public override bool Read()
         {
@@ -34,13 +42,6 @@ namespace Torritix.Obviria.FrameworkCore.Xml
                 // The writer has not finished the document yet: what was read so far is all there is.
                 return false;
             }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            base.Dispose(disposing);
-            if (disposing)
-                _OwnsStream?.Dispose();
         }
     }
 }

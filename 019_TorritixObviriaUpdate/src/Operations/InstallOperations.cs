@@ -23,12 +23,17 @@ namespace Torritix.Obviria.Update.Operations
         protected static readonly ILog Logger = LogManager.GetLogger(typeof(DownloadOperation));
         protected readonly List<TorritixUpdatePackageInfo> Packages;
         protected readonly ProxyInfo ProxyInfo;
+        private readonly Uri _CatalogLocation;
 
-        public DownloadOperation(ApplicationInfo applicationInfo, List<TorritixUpdatePackageInfo> packages, ProxyInfo proxyInfo)
+        /// <param name="catalogLocation">The catalog the packages come from; packages that name no
+        /// base location are looked up next to it.</param>
+        public DownloadOperation(ApplicationInfo applicationInfo, List<TorritixUpdatePackageInfo> packages, ProxyInfo proxyInfo,
+            Uri catalogLocation = null)
             : base(applicationInfo)
         {
             Packages = packages ?? new List<TorritixUpdatePackageInfo>();
             ProxyInfo = proxyInfo;
+            _CatalogLocation = catalogLocation;
         }
 
         protected override List<TorritixUpdatePackageInfo> RequestedPackages => Packages;
@@ -54,7 +59,10 @@ namespace Torritix.Obviria.Update.Operations
                 var localPath = LocalPath(package);
                 if (!(File.Exists(localPath) && HashMatches(package, localPath)))
                 {
-                    var source = new Uri(new Uri(package.BaseLocation), package.Path.Replace('\\', '/'));
+                    var baseLocation = string.IsNullOrEmpty(package.BaseLocation) && _CatalogLocation != null
+                        ? new Uri(_CatalogLocation, ".")
+                        : new Uri(package.BaseLocation);
+                    var source = new Uri(baseLocation, package.Path.Replace('\\', '/'));
                     if (!RemoteFile.Download(ApplicationName, source, localPath, ProxyInfo, cancellationToken,
                             (done, size) => ReportBytes(before + done, total)))
                         throw new RemoteDownloadException($"{source} was not found");

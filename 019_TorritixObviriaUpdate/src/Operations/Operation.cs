@@ -50,7 +50,9 @@ namespace Torritix.Obviria.Update.Operations
         public Task<Operation> Start()
         {
             var token = _Cancellation.Token;
-            _Task = Task.Run(() =>
+            // Operations block on downloads and installers for long: each gets its own thread
+            // rather than one of the thread pool's.
+            _Task = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -69,7 +71,7 @@ namespace Torritix.Obviria.Update.Operations
                     Result = new OperationResult { Error = e.Message };
                     throw;
                 }
-            }, token);
+            }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             return _Task;
         }
 

@@ -79,6 +79,8 @@ namespace Shared
             _cleaningTimer.Elapsed += CleanExpiredItems;
             _cleaningTimer.AutoReset = true;
             _cleaningTimer.Start();
+            // The dictionary's clock runs from here, as in the other constructor.
+            _stopWatch.Start();
             // Set after the timer starts; a tick before this line sees a zero expiration and
             // removes every item it finds.
             Expiration = expiration;

@@ -4,7 +4,11 @@ namespace Shared
 {
     /// <summary>
     /// Settings for one named logger; every field starts at its type default except CreateFile,
-    /// which starts true.
+    /// which starts true. ConfiguredLogger reads: LogName (logger name, default FileName),
+    /// LogDirectory + FolderName + FileName (log path; config FileName + FolderName), CreateFile
+    /// (open the log at all), MaskLog (mask through RemoteLogWriter), FormatMessage (prefix the
+    /// type name), UnMaskedLoggerKey (logger that gets an unmasked copy of each line) and
+    /// LogInNewPC + NewPCLoggerKey (raise each line on EventBus for that logger).
     /// </summary>
     public sealed class LoggerSettings
     {

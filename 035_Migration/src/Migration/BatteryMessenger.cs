@@ -53,7 +53,7 @@ namespace Migration
         public static void SendBatteryMessage(string batteryMessage)
         {
             var debugPacket = new BatteryMessagePacket();
-            debugPacket.Message = batteryMessage;
+            debugPacket.BatteryMessage = batteryMessage;
 
             // The packet is built before the connection check and is discarded when there is no
             // connection.
@@ -75,13 +75,13 @@ namespace Migration
             if (BatteryMessenger.IsEnabled)
             {
                 // A null packet gets the StringHolder.Text name instead of throwing.
-                var packetName = packet != null ? CommandAccessor.GetPacketName(packet) : StringHolder.Text;
+                var packetName = packet != null ? packet.Command : StringHolder.Text;
                 // The ordinal name check is what protects the cast below; a packet of another type
                 // with this name would make the cast throw InvalidCastException.
                 if (string.Equals(packetName, "BatteryMessagePacket"))
                 {
                     var batteryMsgPacket = (CalvaDex.Packets.Battery.BatteryMessagePacket)packet;
-                    BatteryMessageReceived?.Invoke(batteryMsgPacket.Message);
+                    BatteryMessageReceived?.Invoke(batteryMsgPacket.BatteryMessage);
                 }
             }
         }

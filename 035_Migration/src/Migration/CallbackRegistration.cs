@@ -10,7 +10,7 @@ namespace Migration
 
         private string callbackId;
 
-        public MigrationCallback PacketReceivedCallback
+        public MigrationCallback Callback
         {
             get
             {
@@ -22,7 +22,7 @@ namespace Migration
             }
         }
 
-        public string CallbackId
+        public string RegistrationId
         {
             get
             {
@@ -44,15 +44,15 @@ namespace Migration
             {
                 return false;
             }
-            var id = this.CallbackId;
+            var id = this.RegistrationId;
             var other = (CallbackRegistration)obj;
-            return string.Equals(id, other.CallbackId);
+            return string.Equals(id, other.RegistrationId);
         }
         public override int GetHashCode()
         {
             // Throws NullReferenceException when CallbackId is null, while Equals accepts null
             // ids, so a default instance cannot be hashed.
-            return this.CallbackId.GetHashCode();
+            return this.RegistrationId.GetHashCode();
         }
         public static bool operator ==(CallbackRegistration left, CallbackRegistration right)
         {
@@ -66,7 +66,7 @@ namespace Migration
         }
         public bool Equals(CallbackRegistration other)
         {
-            return string.Equals(this.CallbackId, other.CallbackId);
+            return string.Equals(this.RegistrationId, other.RegistrationId);
         }
     }
 }

@@ -86,7 +86,63 @@ namespace Migration
     {
         public static string GetAppConfigValue(string key)
         {
-            return ConfigurationManager.AppSettings[key];
+            return ConfigReader.GetValue(SettingScope.Application, key, true);
         }
+    }
+
+    /// <summary>Status texts the migration writes into the CDM database and reports.</summary>
+    public static class MigrationStatusCodes
+    {
+        public enum CommonMigrationStatus
+        {
+            LocaleNotSupported,
+            LocaleSupported,
+            LoggedInUserAsDuplicateMigration,
+            LoggedInUserAsNewMigration,
+            LoggedInUserFailed,
+            LoggedInUserFound,
+            MigratableBatteryStatus,
+            MigratableNetworkAdapters,
+            NonMigratableBatteryStatus,
+            NonMigratableNetworkAdapters,
+            None,
+            PreCheck,
+            PreCheckCompleted,
+            PreCheckFailed,
+            SupportedWindowsOs,
+            UnsupportedWindowsOs,
+        }
+
+        public enum NewPCMigrationStatus
+        {
+            CheckingCompatibilityFailed,
+            CheckingLanguageFailed,
+            CheckingProfilesFailed,
+            CompatibilityChecked,
+            CompatibilityPending,
+            Completed,
+            DriveMappingCompleted,
+            FallbackCompleted,
+            FallbackCompletedWithWarnings,
+            FallbackInProfiles,
+            FileMigrationCleanup,
+            FileMigrationCompleted,
+            FileMigrationEnded,
+            FileMigrationNotSelected,
+            FileMigrationStarted,
+            LanguageChecked,
+            ProfilesChecked,
+        }
+    }
+}
+
+namespace Migration
+{
+    /// <summary>A piece that runs for one side of the migration and reports the other PC's system information.</summary>
+    public interface IEventSource
+    {
+        event DeviceDiscoveredHandler Changed;
+
+        void Handle(DeviceKind deviceKind);
     }
 }

@@ -18,34 +18,25 @@ namespace Migration
         /// </summary>
         public static MimeLio.Network.Out.DetailResponse CreateDetailResponse()
         {
-            MimeLio.Network.Out.DetailResponse response = new MimeLio.Network.Out.DetailResponse
-            {
-                Ipv4 = new Ipv4Detail(),
-                Ipv6 = new Ipv6Detail()
-            };
+            MimeLio.Network.Out.DetailResponse response = new MimeLio.Network.Out.DetailResponse();
             NetworkRequest request = NetworkRequestBuilder.Build();
             if (string.IsNullOrEmpty(request.Ipv4.Address))
             {
                 if (string.IsNullOrEmpty(request.Ipv6.Address))
                 {
-                    response.ErrorCode = MimeLio.Network.Out.ErrorCode.NoNetworkConnection;
+                    response.FailureCode = (int)ErrorCode.NoNetworkConnection;
                     // Returns early with only the empty detail objects, so no address fields are
                     // copied.
-                    response.Message = SystemCheckMessages.Messages[ErrorCode.NoNetworkConnection].ToString();
-                    response.Success = false;
+                    response.Details = SystemCheckMessages.Messages[ErrorCode.NoNetworkConnection].ToString();
+                    response.NetworkStatus = false;
                     return response;
                 }
             }
             // Reached when at least one address exists. The other family's fields are copied as
             // they are, even if empty.
-            response.ErrorCode = MimeLio.Network.Out.ErrorCode.None;
-            response.Message = SystemCheckMessages.Messages[ErrorCode.ConnectedToNetwork].ToString();
-            response.Ipv4.Address = request.Ipv4.Address;
-            response.Ipv6.Address = request.Ipv6.Address;
-            response.Ipv4.SubnetMask = request.Ipv4.SubnetMask;
-            response.Ipv6.PrefixLength = request.Ipv6.PrefixLength;
-            response.Ipv6.Gateway = request.Ipv6.Gateway;
-            response.Success = true;
+            response.FailureCode = 0;
+            response.Details = SystemCheckMessages.Messages[ErrorCode.ConnectedToNetwork].ToString();
+            response.NetworkStatus = true;
             return response;
         }
     }

@@ -3,6 +3,7 @@ namespace Migration
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Net.Sockets;
     using System.Text;
     using System.Threading;
@@ -15,7 +16,7 @@ namespace Migration
         private int broadcastInterval;
         private int tcpListenerPort;
         private CancellationToken cancellationToken;
-        private int discoveryPort = SingletonHolder70.Invoke();
+        private int discoveryPort = ConfigReader.GetInt("DiscoveryPort");
         private readonly SemaphoreSlim knownHostsLock = new SemaphoreSlim(1, 1);
         private ConcurrentDictionary<string, IConnectionSettings> pendingTransports;
         private List<ITransport2> udpTransports;
@@ -84,7 +85,7 @@ namespace Migration
             {
                 Logger.Info(logSourceType, "StartDiscoveryResponder - adding UDP listeners to all available interfaces");
                 AddUdpListenersToAllAvailableInterfaces(true, cancellationToken);
-                if (!ServiceHolder104.Invoke())
+                if (!ConfigReader.GetBool("DisableManualDiscovery"))
                 {
                     DiscoverCdmTcpServers(cancellationToken);
                 }
@@ -110,7 +111,7 @@ namespace Migration
                 Logger.Info(logSourceType, "StartDiscoveryInitiator - START: AddTcpAndUdpListenersToAllAvailableInterfaces");
                 AddTcpAndUdpListenersToAllAvailableInterfaces(cancellationToken);
                 Logger.Info(logSourceType, "StartDiscoveryInitiator - END: AddTcpAndUdpListenersToAllAvailableInterfaces");
-                if (SentinelHolder010.Invoke())
+                if (ConfigReader.GetBool("EnableUdpBroadcast"))
                 {
                     Task.Run(() =>
                     {
@@ -242,7 +243,7 @@ namespace Migration
         /// </summary>
         private void RespondToHello(string ipAddress, string properties, TcpClient tcpClient = null)
         {
-            if (!hostnameFilter.Contains(ipAddress))
+            if (!hostnameFilter(ipAddress))
             {
                 Logger.InfoFormat(logSourceType, "ProcessHelloPacket - ip address is not known");
                 Task.Run(async () =>
@@ -253,7 +254,7 @@ namespace Migration
                         // The welcome is sent to the port from SingletonHolder70, not to the port
                         // the hello came from; with a TcpClient from the probe that connection is
                         // reused instead.
-                        await SendWelcomePacket(ipAddress, SingletonHolder70.Invoke(), properties, tcpClient).ConfigureAwait(false);
+                        await SendWelcomePacket(ipAddress, ConfigReader.GetInt("DiscoveryPort"), properties, tcpClient).ConfigureAwait(false);
                         Logger.Info(logSourceType, "ProcessHelloPacket - END: Send welcome packet");
                     }
                     catch (Exception e)
@@ -334,7 +335,7 @@ namespace Migration
         {
             Logger.InfoFormat(logSourceType, "TcpNetworkListener_ClientConnected - Client {0} connected", transport.Address);
             var clientIp = transport.Address.Split(new[] { ':' })[0];
-            if (!hostnameFilter.Contains(clientIp))
+            if (!hostnameFilter(clientIp))
             {
                 if (!pendingTransports.ContainsKey(clientIp))
                 {
@@ -342,11 +343,11 @@ namespace Migration
 
                     // If no welcome arrives within the delay and the entry is still pending, the
                     // transport is disposed; the entry itself is left in pendingTransports.
-                    Task.Delay(Holder068.Invoke()).ContinueWith(task =>
+                    Task.Delay(ConfigReader.GetInt("WelcomeTimeoutInMilliseconds")).ContinueWith(task =>
                     {
                         if (pendingTransports.TryGetValue(clientIp, out var pendingTransport))
                         {
-                            Logger.InfoFormat(logSourceType, "TcpNetworkListener_ClientConnected - Welcome not received even after {0} milliseconds. Disconnecting.", Holder068.Invoke());
+                            Logger.InfoFormat(logSourceType, "TcpNetworkListener_ClientConnected - Welcome not received even after {0} milliseconds. Disconnecting.", ConfigReader.GetInt("WelcomeTimeoutInMilliseconds"));
                             pendingTransport.Dispose();
                         }
                     });
@@ -660,7 +661,7 @@ namespace Migration
             {
                 var ipsPinged = new List<Task>();
 
-                foreach (var adapterIpString in InstanceHolder093.Invoke())
+                foreach (var adapterIpString in DiscoveryListeners.ActiveLocalEndpoints)
                 {
                     Logger.Info(logSourceType, "DiscoverCdmTcpServers - processing " + adapterIpString);
                     try
@@ -686,8 +687,8 @@ namespace Migration
                 }
 
                 // Bounded by the sweep timeout so one round cannot hold up the next indefinitely.
-                TaskHelper.WaitAll(ipsPinged, SweepTimeoutHolder.Invoke(), discoveryToken);
-                Task.Delay(InstanceHolder105.Invoke()).Wait();
+                TaskHelper.WaitAll(ipsPinged, ConfigReader.GetInt("DiscoverySweepTimeoutInMilliseconds"), discoveryToken);
+                Task.Delay(ConfigReader.GetInt("DiscoverySweepIntervalInMilliseconds")).Wait();
             }
         }
 
@@ -695,9 +696,12 @@ namespace Migration
         {
             Logger.InfoFormat(logSourceType, "Running ping sweep for base IP: {0}", adapterIp);
             var baseIp = adapterIp.Substring(0, adapterIp.LastIndexOf(".") + 1);
-            for (var i = 1; i <= MaxHostOctet; i++)
+            // The setting DiscoverySweepAddresses keeps the sweep on the listed addresses (this
+            // machine's in runs and tests); without it the sweep covers x.x.x.1-254.
+            var sweepAddresses = ConfigReader.GetList("DiscoverySweepAddresses");
+            var targets = sweepAddresses.Count > 0 ? sweepAddresses : Enumerable.Range(MinHostOctet, MaxHostOctet).Select(i => baseIp + i).ToList();
+            foreach (var ipAddress in targets)
             {
-                var ipAddress = baseIp + i.ToString();
 
                 if (cancellationToken.IsCancellationRequested)
                 {
@@ -706,7 +710,7 @@ namespace Migration
                 }
 
                 // The adapter's own address is skipped so the machine does not probe itself.
-                if (string.Equals(ipAddress, adapterIp))
+                if (sweepAddresses.Count == 0 && string.Equals(ipAddress, adapterIp))
                 {
                     Logger.DebugFormat(logSourceType, "DiscoverCdmTcpServers - Skipping own IP: {0}", ipAddress);
                 }
@@ -730,7 +734,7 @@ namespace Migration
                 return;
             }
 
-            ManualDiscoveryAsync(ipAddress, SingletonHolder70.Invoke());
+            ManualDiscoveryAsync(ipAddress, ConfigReader.GetInt("DiscoveryPort"));
         }
 
         /// <summary>
@@ -739,7 +743,7 @@ namespace Migration
         /// </summary>
         public async void ManualDiscoveryAsync(string ipAddress, int port)
         {
-            if (hostnameFilter.Contains(ipAddress))
+            if (hostnameFilter(ipAddress))
             {
                 Logger.InfoFormat(logSourceType, "Skipping ping attempt to IP:Port - <{0}:{1}>", ipAddress, port);
                 return;
@@ -753,7 +757,7 @@ namespace Migration
             {
                 // Waits at most the connect timeout; a host that does not answer in time counts as
                 // not found and is not retried in this pass.
-                if (tcpClient.ConnectAsync(ipAddress, port).Wait(ConnectTimeoutHolder.Invoke()))
+                if (tcpClient.ConnectAsync(ipAddress, port).Wait(ConfigReader.GetInt("DiscoveryConnectTimeoutInMilliseconds")))
                 {
                     netStream = tcpClient.GetStream();
                     var packet = ITransport.BuildPacket(Encoding.UTF8.GetBytes(InitCommand), ITransport.PacketEncoding.Utf8);
@@ -774,7 +778,7 @@ namespace Migration
                     {
                         Logger.Error(logSourceType, "Manual discovery - length is less than or equal to 0. Dropping connection");
                     }
-                    else if (messageLength >= MaxPacketSizeHolder.Invoke())
+                    else if (messageLength >= ConfigReader.GetInt("MaximumPacketSizeInBytes"))
                     {
 
                         Logger.Error(logSourceType, "Manual discovery - packet too large. Dropping connection");
@@ -912,9 +916,9 @@ namespace Migration
         private static IRouteResolver transportFactory = new UdpTcpTlsChannelFactory();
         private static IRecordSource systemInformationHelper = new DeviceInfoProvider();
         private static IProviderLocator networkListenerFactory = new TcpTlsTransportFactory();
-        private static readonly int ProtocolVersion = ProtocolVersionHolder.Invoke();
-        private static readonly string ListenerAddress = HealthMonitor.Invoke();
-        private static readonly Logger2 Logger = LogManager.LogManager.GetLogger(null);
+        private static readonly int ProtocolVersion = ConfigReader.GetInt("ProtocolVersion");
+        private static readonly string ListenerAddress = ConfigReader.GetValue(SettingScope.Application, "DiscoveryBroadcastAddress", true);
+        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(null);
         private static readonly Type logSourceType = typeof(DeviceDiscovery);
     }
 }

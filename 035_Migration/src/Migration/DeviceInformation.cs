@@ -32,6 +32,11 @@ namespace Migration
         /// </summary>
         /// <returns>A list of valid ip addresses</returns>
         public List<string> GetNames() {
+            // The setting DiscoveryLocalAddresses limits discovery to the listed local addresses.
+            List<string> configured = ConfigReader.GetList("DiscoveryLocalAddresses");
+            if (configured.Count > 0) {
+                return configured;
+            }
             NetworkInterface[] networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
             return networkInterfaces
                 .Where(networkInterface => networkInterface.NetworkInterfaceType != NetworkInterfaceType.Loopback)
@@ -64,7 +69,7 @@ namespace Migration
                         manufacturer = dtoCollection.First().GetPropertyValue("Manufacturer").ToString();
                         model = dtoCollection.First().GetPropertyValue("Model").ToString();
                     } catch (Exception ex) {
-                        MigrationLogger.Error($"GetDeviceManufacturerAndModel - caught exception", ex);
+                        LogManager.Instance.GetLogger(null).Error(typeof(DeviceInfoProvider), "GetDeviceManufacturerAndModel - caught exception", ex);
                         manufacturer = "";
                         model = "";
                     }

@@ -10,16 +10,16 @@ namespace Migration
         /// <summary>
         /// 一定間隔で探索を行う
         /// </summary>
-        void StartDiscovery(int port, int interval, HostnameFilter filter, CancellationToken cancellationToken);
+        void StartDiscoveryInitiator(int port, int interval, HostnameFilter filter, CancellationToken cancellationToken);
 
         /// <summary>
         /// 探索を行う
         /// </summary>
-        void Discover(int port, HostnameFilter filter, CancellationToken cancellationToken);
+        void StartDiscoveryResponder(int port, HostnameFilter filter, CancellationToken cancellationToken);
 
         /// <summary>
         /// 接続通知
         /// </summary>
-        event ConnectionHandler ClientConnected;
+        event ConnectionHandler DeviceDiscovered;
     }
 }

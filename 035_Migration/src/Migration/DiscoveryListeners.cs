@@ -8,9 +8,9 @@ namespace Migration
 {
     internal static class DiscoveryListeners
     {
-        private static readonly Logger2 Log = LogManager.LogManager.GetLogger(StringHolder.Text);
-        private static readonly Type logSourceType = Holder0522.Invoke(TypeHandleProvider1.GetTypeHandle());
-        private static readonly List<string> activeLocalEndpoints = WorkerPool.Invoke();
+        private static readonly Logger2 Log = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly Type logSourceType = typeof(DiscoveryListeners);
+        private static readonly List<string> activeLocalEndpoints = new List<string>();
         public static List<string> ActiveLocalEndpoints
         {
             get
@@ -28,14 +28,14 @@ namespace Migration
             bool listening;
             int port;
             listening = false;
-            port = SingletonHolder70.Invoke();
+            port = ConfigReader.GetInt("DiscoveryPort");
             // If the token is already cancelled on entry, no listen is attempted and the unused
             // port is still returned.
             while (!listening && !(token.IsCancellationRequested))
             {
                 try
                 {
-                    Log.Debug(logSourceType, (object)LogMessageFormatter.Invoke("StartListenerOnDiscoveryPort - Attempting to listen on <#", (object)(port), "#>"));
+                    Log.Debug(logSourceType, (object)string.Concat("StartListenerOnDiscoveryPort - Attempting to listen on <#", (object)(port), "#>"));
                     Log.Debug(logSourceType, (object)"StartListenerOnDiscoveryPort - START: StartListening");
                     // The returned task is not awaited; only exceptions thrown synchronously by
                     // SendAsync are caught here, so a later failure of the task does not reset
@@ -62,9 +62,9 @@ namespace Migration
             List<ITransport2> transports;
             Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - START: GetAllIPAddresses");
             localEndpoints = systemInformationHelper.GetNames();
-            Log.Info(logSourceType, (object)Holder12.Invoke("AddTcpAndUdpListenersToAllAvailableInterfaces - Got local endpoints ", InstanceHolder382.Invoke(", ", localEndpoints)));
+            Log.Info(logSourceType, (object)string.Concat("AddTcpAndUdpListenersToAllAvailableInterfaces - Got local endpoints ", string.Join(", ", localEndpoints)));
             Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - END: GetAllIPAddresses");
-            transports = UplinkMonitor.Invoke();
+            transports = new List<ITransport2>();
             foreach (string endpoint in localEndpoints)
             {
                 // Cancellation is checked only between endpoints, so an endpoint already being
@@ -74,18 +74,18 @@ namespace Migration
                     Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - Cancellation requested. Processing stopped");
                     break;
                 }
-                Log.Debug(logSourceType, (object)Holder12.Invoke("AddTcpAndUdpListenersToAllAvailableInterfaces - START: processing ", endpoint));
+                Log.Debug(logSourceType, (object)string.Concat("AddTcpAndUdpListenersToAllAvailableInterfaces - START: processing ", endpoint));
                 try
                 {
                     ITransport2 transport;
-                    transport = CastHelperTwelve.Cast(resolver.ResolveName("UDP"));
+                    transport = (ITransport2)resolver.ResolveName("UDP");
                     Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - START: InitializeTransport");
-                    transport.InitializeTransport(nodeName, port, endpoint, token);
+                    transport.Connect(nodeName, port, endpoint, token);
                     // The endpoint is recorded only after InitializeTransport succeeds, so
                     // rejected endpoints never reach the recorded list.
-                    SharedHolder53.Call(InstanceHolder093.Invoke(), endpoint);
+                    ActiveLocalEndpoints.Add(endpoint);
                     Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - END: InitializeTransport");
-                    ClockSync2.Call(transports, transport);
+                    transports.Add(transport);
                 }
                 catch (InvalidLocalEndPointException)
                 {
@@ -94,12 +94,12 @@ namespace Migration
             }
             // An empty result is an error only when not cancelled; a cancelled run returns the
             // empty or partial list instead of throwing.
-            if (InstanceHolder110.Call(transports) <= 0)
+            if (transports.Count <= 0)
             {
                 if (!token.IsCancellationRequested)
                 {
                     Log.Error(logSourceType, (object)"AddUdpListenersToAllAvailableInterfaces - throwing no listenable interface exception");
-                    throw InstanceHolder083.Invoke();
+                    throw new NoListenableInterfaceException();
                 }
             }
             return transports;
@@ -111,7 +111,7 @@ namespace Migration
         public static async Task<int> BindListenerAsync(string address, string interfaceName, IChannel transport, CancellationToken token)
         {
             bool bound = false;
-            int port = SingletonHolder70.Invoke();
+            int port = ConfigReader.GetInt("ControlChannelPort");
             while (!bound)
             {
                 try
@@ -138,18 +138,18 @@ namespace Migration
         /// Throws on a null helper. The label and the two values read in one call are copied into a
         /// new packet in that order.
         /// </summary>
-        public static FetchSystemInfo.SystemInformationPacket FetchSystemInformation(IRecordSource systemInformationHelper)
+        public static CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket FetchSystemInformation(IRecordSource systemInformationHelper)
         {
             string label;
             string first;
             string second;
-            if (systemInformationHelper == null) throw ArgumentErrors.Invoke("systemInformationHelper");
+            if (systemInformationHelper == null) throw new ArgumentNullException("systemInformationHelper");
             label = systemInformationHelper.GetLabel();
             systemInformationHelper.ReadPair(out first, out second);
-            FetchSystemInfo.SystemInformationPacket packet = InstanceHolder037.Invoke();
-            Holder0292.Call(packet, label);
-            ProtectedInstanceHolder92.Call(packet, first);
-            PacketValueSetter.Call(packet, second);
+            CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket packet = new CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket();
+            packet.Hostname = label;
+            packet.Manufacturer = first;
+            packet.Model = second;
             return packet;
         }
     }

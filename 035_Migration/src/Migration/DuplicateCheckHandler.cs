@@ -9,7 +9,7 @@ namespace Migration
   {
     
     private static string callbackId;
-    private static readonly Logger2 logger = LogManager.GetLogger(string.Empty);
+    private static readonly Logger2 logger = LogManager.Instance.GetLogger(string.Empty);
     private static readonly System.Type logSourceType = typeof(DuplicateCheckHandler);
     /// <summary>
     /// Registers HandlePacket for "DuplicateCheck" messages on the current peer connection.

@@ -17,7 +17,7 @@ namespace Migration
         /// </summary>
         static GuidResolver()
         {
-            log = LogManager.LogManager.GetLogger(StringHolder.Text);
+            log = LogManager.Instance.GetLogger(StringHolder.Text);
             // The type is read from a runtime handle and kept in a static field, so it is looked
             // up once and then passed along with every log write.
             logSourceType = Holder0522.GetTypeFromHandle(CastTargetTypeHandleProviderThirteen.GetTypeHandle());

@@ -22,11 +22,11 @@ namespace Migration
 
         void Reset();
 
-        event ErrorCallback StateChanged;
+        event ErrorCallback ErrorOccurred;
 
-        event SessionChangedHandler MessageReceived;
+        event SessionChangedHandler DeviceConnectionLost;
 
-        event NewPcHandler ErrorOccurred;
+        event NewPcHandler DeviceConnectionReEstablished;
 
         string AddressOfOtherPc { get; }
 

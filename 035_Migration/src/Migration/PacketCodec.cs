@@ -11,7 +11,7 @@ namespace Migration
     static class PacketCodec
     {
         private const char FieldSeparator = ':';
-        private static readonly Logger2 TraceLog = LogManager.LogManager.GetLogger(StringHolder.Text);
+        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(PacketCodec);
 
         public static string ConstructHello(int version)
@@ -19,7 +19,7 @@ namespace Migration
             TraceLog.Debug(logSourceType, (object)"ConstructHelloPacket - constructing hello packet");
             // Yields e.g. "HELLO:3:{H:'PC01'}". A host name containing '{', ',' or ':' would break
             // parsing on the receiving side, which splits on those characters.
-            return "HELLO" + ':' + version + ':' + "{H" + ':' + "'" + ProcessMonitor.GetHostName() + "'}";
+            return "HELLO" + ':' + version + ':' + "{H" + ':' + "'" + System.Net.Dns.GetHostName() + "'}";
         }
 
         public static Dictionary<string, string> ParseWelcome(string packet)
@@ -71,7 +71,7 @@ namespace Migration
                     TraceLog.Error(logSourceType, (object)"DeconstructWelcomePacket - split does not have length 2");
                     // This exception is thrown inside the try, so the catch below replaces it with
                     // the malformed-packet exception.
-                    throw ProtocolVersion.Create();
+                    throw new IxviDex.Exceptions.MalformedPacketException();
                 }
             }
             catch (Exception ex)
@@ -79,7 +79,7 @@ namespace Migration
                 // Every failure, including the wrong-part-count case above, is reported as one
                 // malformed-packet exception, with the cause kept as inner exception.
                 TraceLog.Error(logSourceType, (object)"DeconstructWelcomePacket - caught exception. Throwing malformed packet.", ex);
-                throw InstanceHolder322.Create("Malformed packet", ex);
+                throw new IxviDex.Exceptions.MalformedPacketException("Malformed packet", ex);
             }
             return result;
         }
@@ -89,7 +89,7 @@ namespace Migration
             TraceLog.Info(logSourceType, (object)"ConstructWelcomePacket - constructing welcome packet");
             // Same layout as the hello packet, only the command word differs, so either parser
             // accepts either packet.
-            return "WELCOME" + ':' + version + ':' + "{H" + ':' + "'" + ProcessMonitor.GetHostName() + "'}";
+            return "WELCOME" + ':' + version + ':' + "{H" + ':' + "'" + System.Net.Dns.GetHostName() + "'}";
         }
 
         /// <summary>
@@ -129,13 +129,13 @@ namespace Migration
                 else
                 {
                     TraceLog.Error(logSourceType, (object)"DeconstructHelloPacket - split does not have length 2");
-                    throw ProtocolVersion.Create();
+                    throw new IxviDex.Exceptions.MalformedPacketException();
                 }
             }
             catch (Exception ex)
             {
                 TraceLog.Error(logSourceType, (object)"DeconstructHelloPacket - caught exception. Throwing malformed packet.", ex);
-                throw InstanceHolder322.Create("Malformed packet", ex);
+                throw new IxviDex.Exceptions.MalformedPacketException("Malformed packet", ex);
             }
             return result;
         }

@@ -32,7 +32,7 @@ namespace Migration
                 x2KnowledgeProofR[i] = new BigInteger (packet.KnowledgeProofForX2[i], HexRadix);
 
             log.Debug (LogSource, "VerifyRound1Payload - constructing round 1 payload");
-            var jPakeRound1Payload = new JPakeRound1Payload (packet.Name, gx1, gx2, x1KnowledgeProofR, x2KnowledgeProofR);
+            var jPakeRound1Payload = new JPakeRound1Payload (packet.DeviceId, gx1, gx2, x1KnowledgeProofR, x2KnowledgeProofR);
 
             try
             {
@@ -52,12 +52,12 @@ namespace Migration
         {
             log.Debug (LogSource, "ConstructPacketForRound1 - constructing packet for round 1");
             var returnVal = new Round1PayloadPacket();
-            returnVal.SetPacketId(role != PairingRole.On ? "InitiatorPhase1Payload" : "ResponderPhase1Payload");
+            returnVal.PayloadType = role != PairingRole.On ? "InitiatorPhase1Payload" : "ResponderPhase1Payload";
 
             BigInteger gx1 = message.Gx1;
             BigInteger gx2 = message.Gx2;
 
-            returnVal.Name = deviceId;
+            returnVal.DeviceId = deviceId;
             returnVal.Gx1 = gx1.ToString (HexRadix);
             returnVal.Gx2 = gx2.ToString (HexRadix);
 
@@ -99,7 +99,7 @@ namespace Migration
 
             var returnVal = new GoAwayPacket();
 
-            returnVal.SetPacketId (role == PairingRole.On ? "ResponderGoAway" : "InitiatorGoAway");
+            returnVal.PayloadType = role == PairingRole.On ? "ResponderGoAway" : "InitiatorGoAway";
             returnVal.ComeBackAfterSeconds = backoff != -1 ? backoff : backoffSeconds;
 
             lastPairAttempt = DateTime.Now.AddSeconds(returnVal.ComeBackAfterSeconds);

@@ -74,7 +74,7 @@ namespace Migration
             // ToCharArray below would otherwise throw a less descriptive exception.
             localParticipantId = password ?? throw new ArgumentNullException(nameof(password));
             deviceId = sessionId;
-            role = PairingRole.Active;
+            role = PairingRole.On;
             this.packetEncoder = packetEncoder;
             // Keeps only the host part of a "host:port" address; an address with no colon is used
             // whole.
@@ -92,7 +92,7 @@ namespace Migration
             // failure.
             try
             {
-                this.transport.StartListener(cancellationToken, true);
+                this.transport.StartListenerAsync(cancellationToken, true);
             }
             catch (AlreadyListeningException)
             {

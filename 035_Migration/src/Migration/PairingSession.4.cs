@@ -12,15 +12,18 @@ namespace Migration
 		{
 			log.Debug(LogSource, "NetworkTransport_ClientDisconnected - deregistering listerners");
 			// Unsubscribing first means no more data is handled for a peer that is already gone.
-			transport.DataReceived -= new DataHandler(OnTransportDataReceived);
+			transport.StatusChanged -= new DataHandler(OnTransportDataReceived);
 			// The phase is set to Complete before the failure event runs, so anything reacting to
 			// the event already sees the finished phase.
 			state = PairingPhase.Complete;
 			// The failure event is raised on a separate task and is not awaited. The disconnect
 			// handler returns without waiting for subscribers.
-			Task task = SingletonHolder103.Run(new Action(OnNetworkClientDisconnected));
+			Task task = Task.Run(new Action(OnNetworkClientDisconnected));
 		}
 
+#if DECOMPILED_STATE_MACHINE_WRAPPERS
+		// These wrappers start state-machine types that are not in the tree and have no callers:
+		// the handlers in PairingSession.6-.10 do the same work as plain async methods.
 		[AsyncStateMachine(typeof(GoAwayHandlerStateMachine))]
 		private Task StartPairingAsync(string payload)
 		{
@@ -89,6 +92,7 @@ namespace Migration
 			builder.Start(ref stateMachine);
 			return stateMachine.Builder.Task;
 		}
+#endif
 
 		private Task GetCompletedTask()
 		{
@@ -109,7 +113,7 @@ namespace Migration
 				// stopped is true here, which sets a go-away apart from a plain disconnect, where
 				// it is false.
 				bool stopped = true;
-				ImageDecoder.Raise(handler, null, deviceName, null, bytesTransferred, stopped, completedTime, null, false);
+				handler(null, deviceName, null, bytesTransferred, stopped, completedTime, null, false);
 			}
 			log.Debug(LogSource, "InitiatorGoAwayHandler - END: raise event for pairing completed failed");
 		}
@@ -122,7 +126,7 @@ namespace Migration
 			{
 				// Unlike the go-away and disconnect paths, this path passes lastPairAttempt and
 				// isCompleted instead of null and false.
-				ImageDecoder.Raise(handler, null, localDeviceName, null, 0L, true, lastPairAttempt, null, isCompleted);
+				handler(null, localDeviceName, null, 0L, true, lastPairAttempt, null, isCompleted);
 			}
 			log.Debug(LogSource, "StopPairing - END: raise event for pairing completed failed");
 		}
@@ -142,11 +146,12 @@ namespace Migration
 				string deviceName = localDeviceName;
 				long bytesTransferred = 0L;
 				bool stopped = false;
-				ImageDecoder.Raise(handler, null, deviceName, null, bytesTransferred, stopped, completedTime, null, false);
+				handler(null, deviceName, null, bytesTransferred, stopped, completedTime, null, false);
 			}
 			log.Debug(LogSource, "NetworkTransport_ClientDisconnected - END: raise event for pairing completed failed");
 		}
 
+#if DECOMPILED_STATE_MACHINE_WRAPPERS
 		[StructLayout(LayoutKind.Auto)]
 		private struct RunKeyExchangeStateMachine : IAsyncStateMachine
 		{
@@ -364,5 +369,44 @@ namespace Migration
 
 			private TaskAwaiter<bool> awaiter;
 		}
+#endif
+		/// <summary>
+		/// Round 4 of the initiator: makes this PC's certificate and sends the hash of its public key,
+		/// encrypted with the session key.
+		/// </summary>
+		private async Task RunKeyExchangeAsync()
+		{
+			log.Debug(LogSource, "SendRound4Payload - Generate Certificate");
+			string certificateFolder = System.IO.Path.Combine(FolderPaths.GetSupportAssistFolder(), "DevicePairing");
+			string remoteEndpoint = transport.Address;
+			string publicKeyHash;
+			sessionToken = timeProvider.GenerateCertificates(certificateFolder, remoteEndpoint.Split(':')[0], string.Concat(System.Net.Dns.GetHostName(), ".local"), out peerDeviceName, out publicKeyHash);
+			log.Debug(LogSource, "SendRound4Payload - Construct Packet With Hash Of Public Key");
+			string packet = BuildRound4Packet(publicKeyHash);
+			log.Debug(LogSource, "SendRound4Payload - Encrypt Packet");
+			byte[] buffer = EncryptPacket(sessionSecret.ToByteArray(), packet);
+			log.Debug(LogSource, "SendRound4Payload - Send Data Async");
+			await transport.SendAsync(buffer);
+		}
+
+		/// <summary>Round 4 of the responder: sends the hash of its certificate, encrypted with the session key.</summary>
+		private async Task ProcessRound4Async(string payloadText)
+		{
+			log.Debug(LogSource, "SendRound4Payload - Construct Packet With Hash Of Public Key");
+			string packet = BuildRound4Packet(payloadText);
+			log.Debug(LogSource, "SendRound4Payload - Encrypt Packet");
+			byte[] buffer = EncryptPacket(sessionSecret.ToByteArray(), packet);
+			log.Debug(LogSource, "SendRound4Payload - Send Data Async");
+			await transport.SendAsync(buffer);
+		}
+
+		/// <summary>Round 3 of the initiator: sends the key confirmation for the session secret.</summary>
+		private async Task ExchangeRound3Async()
+		{
+			log.Debug(LogSource, "SendRound3Payload - creating round 3 payload");
+			JPakeRound3Payload round3Payload = participant.CreateRound3PayloadToSend(sessionSecret);
+			await ExchangeRound3Async(round3Payload);
+		}
+
 	}
 }

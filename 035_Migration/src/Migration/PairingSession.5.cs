@@ -14,7 +14,7 @@ namespace Migration
             log.Debug(LogSource, "SendGoAway - START: SendDataAsync");
             // The send is awaited so that the handlers are detached only once the terminate packet
             // has finished sending.
-            bool result = await this.transport.SendDataAsync(packet); // wait for the sending the GoAway packets to finish before moving on
+            bool result = await this.transport.SendAsync(System.Text.Encoding.UTF8.GetBytes(packet)); // wait for the sending the GoAway packets to finish before moving on
             log.Debug(LogSource, "SendGoAway - END: SendDataAsync");
 
             // deregister the event listener, we don't need it anymore
@@ -28,7 +28,7 @@ namespace Migration
         /// The caller supplies the payload, which the participant can build only after the keying
         /// material has been calculated.
         /// </summary>
-        private async Task SendRound3Payload(JPakeRound3Payload round3Payload)
+        private async Task ExchangeRound3Async(JPakeRound3Payload round3Payload)
         {
             // create the packet
             log.Debug(LogSource, "SendRound3Payload - constructing packet for round 3");
@@ -36,7 +36,7 @@ namespace Migration
 
             // send the packet
             log.Debug(LogSource, "SendRound3Payload - START: SendDataAsync");
-            bool result = await this.transport.SendDataAsync(packet);
+            bool result = await this.transport.SendAsync(System.Text.Encoding.UTF8.GetBytes(packet));
             log.Debug(LogSource, "SendRound3Payload - START: SendDataAsync");
         }
 
@@ -63,7 +63,7 @@ namespace Migration
 
             // send the packet
             log.Debug(LogSource, "SendRound2Payload - START: SendDataAsync");
-            bool result = await this.transport.SendDataAsync(packet);
+            bool result = await this.transport.SendAsync(System.Text.Encoding.UTF8.GetBytes(packet));
             log.Debug(LogSource, "SendRound2Payload - END: SendDataAsync");
         }
 
@@ -87,7 +87,7 @@ namespace Migration
 
             // send the packet
             log.Debug(LogSource, "SendRound1Payload(round1Payload) - sending round 1 payload");
-            bool result = await this.transport.SendDataAsync(packet);
+            bool result = await this.transport.SendAsync(System.Text.Encoding.UTF8.GetBytes(packet));
         }
     }
 }

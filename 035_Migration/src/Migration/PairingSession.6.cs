@@ -16,7 +16,7 @@ namespace Migration
                 // The phase is marked complete and handlers are detached before the go-away work
                 // starts, so no later message is processed for this session.
                 state = PairingPhase.Complete;
-                DiagnosticLog.Debug(LogSource, "InitiatorGoAwayHandler - received go away for responder. deregistering listeners");
+                log.Debug(LogSource, "InitiatorGoAwayHandler - received go away for responder. deregistering listeners");
                 DetachHandlers();
 
                 // Runs without being awaited, so this handler returns right away and any exception
@@ -33,20 +33,20 @@ namespace Migration
         {
             if (role == PairingRole.On)
             {
-                DiagnosticLog.Debug(LogSource, "InitiatorPhase4PayloadHandler - received phase 4 payload for responder. Calculating keying material");
+                log.Debug(LogSource, "InitiatorPhase4PayloadHandler - received phase 4 payload for responder. Calculating keying material");
                 string serverLogFile;
                 DateTime otherPcDateTime;
                 int fileChannelPorts;
                 if (VerifyRound4Payload(text, out serverLogFile, out otherPcDateTime, out fileChannelPorts))
                 {
-                    DiagnosticLog.Info(
+                    log.Info(
                         LogSource,
                         "InitiatorPhase4PayloadHandler - OtherPCDateTime: {0}, FileChannelPort: {1}",
                         otherPcDateTime,
                         fileChannelPorts);
 
                     var thisPcDateTime = DateTime.Now;
-                    DiagnosticLog.Info(
+                    log.Info(
                         LogSource,
                         "InitiatorPhase4PayloadHandler - Comparing Dates of both PC. thisPCDateTime-{0}, otherPCDateTime-{1}",
                         thisPcDateTime,
@@ -60,9 +60,9 @@ namespace Migration
                     {
                         // The clock is changed only when the first check passes and the second
                         // fails; otherwise the mismatch is just logged and pairing goes on.
-                        if (InstanceHolder44.Invoke() && !SessionTable.Invoke())
+                        if (ConditionalCompilationFlags.AUTO_DATE_CHANGE_ENABLED && CanSetSystemClock())
                         {
-                            DiagnosticLog.Info(
+                            log.Info(
                                 LogSource,
                                 "InitiatorPhase4PayloadHandler - Setting new date. thisPCDateTime-{0}, newDateTime-{1}",
                                 thisPcDateTime,
@@ -71,7 +71,7 @@ namespace Migration
                         }
                         else
                         {
-                            DiagnosticLog.Info(
+                            log.Info(
                                 LogSource,
                                 "InitiatorPhase4PayloadHandler - Dates did not match, not changing on this PC. thisPCDateTime-{0}, newDateTime-{1}",
                                 thisPcDateTime,
@@ -81,27 +81,27 @@ namespace Migration
 
                     // Subscribed before pairing runs so the connection event raised during pairing
                     // is not missed.
-                    packetEncoder.Connected += new TcpSocketHandler(OnTransportConnected);
+                    packetEncoder.StatusChanged += new TcpSocketHandler(OnTransportConnected);
 
                     await ProcessPairingAsync().ConfigureAwait(false);
                     // The path taken from the round 4 payload is added only after pairing has
                     // completed, and before this side's certificate is sent back.
-                    packetEncoder.ClientCertificates.Add(serverLogFile);
-                    DiagnosticLog.Debug(LogSource, "InitiatorPhase4PayloadHandler - adding client certificate");
-                    DiagnosticLog.Debug(LogSource, "InitiatorPhase4PayloadHandler - sending round 4 payload");
-                    await ProcessRound4Async(packetEncoder.GetCertificate()).ConfigureAwait(false);
+                    packetEncoder.Names.Add(serverLogFile);
+                    log.Debug(LogSource, "InitiatorPhase4PayloadHandler - adding client certificate");
+                    log.Debug(LogSource, "InitiatorPhase4PayloadHandler - sending round 4 payload");
+                    await ProcessRound4Async(packetEncoder.GetLabel()).ConfigureAwait(false);
                 }
                 else
                 {
                     // Any payload that fails verification closes the session without changing the
                     // clock or subscribing to the transport.
-                    DiagnosticLog.Debug(LogSource, "InitiatorPhase4PayloadHandler - round 3 payload invalid. deregistering listeners");
+                    log.Debug(LogSource, "InitiatorPhase4PayloadHandler - round 3 payload invalid. deregistering listeners");
                     await CloseAsync();
                 }
             }
             else
             {
-                DiagnosticLog.Debug(LogSource, "InitiatorPhase4PayloadHandler - invalid packet. Sending go away");
+                log.Debug(LogSource, "InitiatorPhase4PayloadHandler - invalid packet. Sending go away");
                 await CloseAsync();
             }
         }
@@ -114,26 +114,24 @@ namespace Migration
             var firewallRule = new FirewallRule
             {
                 Name = "Torritix Data Manager",
-                ApplicationName = "TorritixDataManager.exe",
+                ApplicationPath = "TorritixDataManager.exe",
                 Description = "Torritix Data Manager inbound rule for TCP",
                 Direction = "in",
-                LocalPorts = SingletonHolder70.Invoke().ToString(CultureInfo.InvariantCulture),
-                Protocol = SharedInstanceHolder121.Invoke(),
-                Action = SentinelHolder051.Invoke(),
-                Profiles = FirewallProfileHolder.Invoke(),
+                Ports = GetTlsPort().ToString(CultureInfo.InvariantCulture),
+                Protocol = 6,
                 Grouping = StringHolder.Text,
                 RemoteAddresses = transport.Address.Split(':')[0]
             };
             FirewallOptions firewall = new FirewallManager();
             firewall.AddRule(firewallRule);
 
-            DiagnosticLog.Debug(LogSource, "StartDiscoveryResponder - generating certificate");
+            log.Debug(LogSource, "StartDiscoveryResponder - generating certificate");
 
             string thumbPrint, subject;
 
             // A fresh random host name is used for each certificate, so each discovery gets its
             // own subject.
-            var certificate = timeProvider.CreateCertificate(
+            var certificate = timeProvider.GenerateCertificates(
                 Path.Combine(
                     FolderPaths.GetDdaFolder(),
                     "DevicePairing"),
@@ -145,7 +143,7 @@ namespace Migration
             // the session can cancel it later.
             cancellationSource = new CancellationTokenSource();
 
-            DiagnosticLog.Debug(LogSource, "StartDiscoveryResponder - binding tls listener to a control channel port");
+            log.Debug(LogSource, "StartDiscoveryResponder - binding tls listener to a control channel port");
             await DiscoveryListeners.BindListenerAsync(
                                certificate,
                                thumbPrint,

@@ -16,9 +16,9 @@ namespace Migration
                 log.Debug(LogSource, "InitiatorPhase3PayloadHandler - received phase 3 payload for responder. Calculating keying material");
                 // The keying material is computed before the peer's payload is checked, because
                 // the local round 3 payload is built from it.
-                sessionSecret = KeyAgreementCalculator.Invoke(participant);
+                sessionSecret = participant.CalculateKeyingMaterial();
                 log.Debug(LogSource, "InitiatorPhase3PayloadHandler - creating round 3 payload");
-                JPakeRound3Payload round3Payload = Round3PayloadBuilder.Invoke(participant, sessionSecret);
+                JPakeRound3Payload round3Payload = participant.CreateRound3PayloadToSend(sessionSecret);
                 log.Debug(LogSource, "InitiatorPhase3PayloadHandler - verifying round 3 payload received");
                 // The local round 3 payload already exists here, but it is sent only if the peer's
                 // payload verifies. A failed check closes the session without sending anything.
@@ -53,7 +53,7 @@ namespace Migration
             if (role == PairingRole.On)
             {
                 log.Debug(LogSource, "InitiatorPhase2PayloadHandler - constructing round 2 payload");
-                JPakeRound2Payload round2Payload = SharedHolder262.Invoke(participant);
+                JPakeRound2Payload round2Payload = participant.CreateRound2PayloadToSend();
                 log.Debug(LogSource, "InitiatorPhase2PayloadHandler - validating round 2 payload received");
                 if (VerifyRound2Payload(payload))
                 {
@@ -84,7 +84,7 @@ namespace Migration
             if (role == PairingRole.On)
             {
                 log.Debug(LogSource, "InitiatorPhase1PayloadHandler - received phase 1 payload for responder");
-                JPakeRound1Payload round1Payload = Round1PayloadBuilder.Invoke(participant);
+                JPakeRound1Payload round1Payload = participant.CreateRound1PayloadToSend();
                 log.Debug(LogSource, "InitiatorPhase1PayloadHandler - verifying round 1 payload");
                 if (VerifyRound1Payload(payload))
                 {

@@ -10,7 +10,7 @@ namespace Migration
     {
         private async Task CloseAsync()
         {
-            LogSource.Debug("StopPairing - Sending go away");
+            log.Debug(LogSource, "StopPairing - Sending go away");
             // Complete is set before terminating so the monitor loop exits on its next pass
             // instead of closing the session a second time.
             state = PairingPhase.Complete;
@@ -42,7 +42,7 @@ namespace Migration
                     // session.
                     if (timeSpan.TotalSeconds > 10)
                     {
-                        LogSource.Warn("Stopping pairing due to inactivity");
+                        log.Warn(LogSource, "Stopping pairing due to inactivity");
                         isCompleted = true;
                         await CloseAsync();
                         // The gate is released only after CloseAsync finishes, so other holders of
@@ -72,13 +72,13 @@ namespace Migration
 
                 state = PairingPhase.Complete;
 
-                LogSource.Debug("ResponderGoAwayHandler - received go away for initiator. deregistering listeners");
+                log.Debug(LogSource, "ResponderGoAwayHandler - received go away for initiator. deregistering listeners");
                 DetachHandlers();
                 Task t = Task.Run(() =>
                 {
-                    LogSource.Debug("ResponderGoAwayHandler - START: raise event for pairing completed failed");
-                    eventSource?.Invoke(null, localDeviceName, null, packet.Code, true, null, null, false);
-                    LogSource.Debug("ResponderGoAwayHandler - END: raise event for pairing completed failed");
+                    log.Debug(LogSource, "ResponderGoAwayHandler - START: raise event for pairing completed failed");
+                    eventSource?.Invoke(null, localDeviceName, null, packet.ComeBackAfterSeconds, true, null, null, false);
+                    log.Debug(LogSource, "ResponderGoAwayHandler - END: raise event for pairing completed failed");
                 });
                 return;
             }
@@ -97,19 +97,19 @@ namespace Migration
             options = connections;
             localDeviceName = transport.Address.Split(':')[0];
 
-            LogSource.Debug("StartPairInitiator - Initializing JP Particiapent");
-            LogSource.Debug("StartPairInitiator - Initializing JP Particiapent");
+            log.Debug(LogSource, "StartPairInitiator - Initializing JP Particiapent");
+            log.Debug(LogSource, "StartPairInitiator - Initializing JP Particiapent");
             participant = new JPakeParticipant(pairingId, password.ToCharArray(), primeGroup);
             tcpSocket.StatusChanged += OnTransportDataReceived;
-            transport.OnConnectionLost += OnClientDisconnected;
-            LogSource.Debug("StartPairInitiator - START: SendRound1Payload");
+            transport.ClientDisconnected += OnClientDisconnected;
+            log.Debug(LogSource, "StartPairInitiator - START: SendRound1Payload");
 
             await CompleteKeyExchangeAsync();
 
             // Round1 is set only after the key exchange call returns, so the monitor ignores the
             // session until then.
             state = PairingPhase.Round1;
-            LogSource.Debug("StartPairInitiator - END: SendRound1Payload");
+            log.Debug(LogSource, "StartPairInitiator - END: SendRound1Payload");
 
             Task t = Task.Run(async () => { await CompleteImmediately(); });
         }

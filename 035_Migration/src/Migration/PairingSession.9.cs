@@ -14,16 +14,16 @@ namespace Migration
         {
             // Only an initiator-role session accepts this payload; any other role closes the
             // session.
-            if (role != PairingRole.Initiator)
+            if (role != PairingRole.Off)
             {
-                DiagnosticLog.Debug(LogSource,
+                log.Debug(LogSource,
                     "ResponderPhase4PayloadHandler - invalid packet. Sending go away");
 
                 await CloseAsync();
                 return;
             }
 
-            DiagnosticLog.Debug(LogSource,
+            log.Debug(LogSource,
                 "ResponderPhase4PayloadHandler - received phase 3 payload for initiator. verifying round 3 payload received");
 
             string text;
@@ -32,14 +32,14 @@ namespace Migration
 
             if (!VerifyRound4Payload(payload, out text, out otherPCDateTime, out fileTransferPort))
             {
-                DiagnosticLog.Debug(LogSource,
+                log.Debug(LogSource,
                     "ResponderPhase4PayloadHandler - Invalid round 3 payload. deregistering listeners");
 
                 await CloseAsync();
                 return;
             }
 
-            DiagnosticLog.Info(LogSource,
+            log.Info(LogSource,
                 "ResponderPhase4PayloadHandler - OtherPCDateTime: {0}, FileTransferPort: <#{1}#>",
                 otherPCDateTime, fileTransferPort);
 
@@ -47,9 +47,9 @@ namespace Migration
             // even if the connect attempts later fail and the session closes.
             IpComms.startFileSynchronizationClientSendListener(fileTransferPort);
 
-            DateTime dateTime = PairingStatus.CurrentDateTime;
+            DateTime dateTime = DateTime.Now;
 
-            DiagnosticLog.Info(LogSource,
+            log.Info(LogSource,
                 "ResponderPhase4PayloadHandler - Comparing Dates of both PC. thisPCDateTime-{0}, otherPCDateTime-{1}",
                 dateTime, otherPCDateTime);
 
@@ -67,7 +67,7 @@ namespace Migration
                 {
                     if (CanSetSystemClock())
                     {
-                        DiagnosticLog.Info(LogSource,
+                        log.Info(LogSource,
                             "ResponderPhase4PayloadHandler - Setting new date. thisPCDateTime-{0}, newDateTime-{1}",
                             dateTime, otherPCDateTime);
                         SetSystemClock(otherPCDateTime);
@@ -77,20 +77,20 @@ namespace Migration
 
                 if (!dateChanged)
                 {
-                    DiagnosticLog.Info(LogSource,
+                    log.Info(LogSource,
                         "ResponderPhase4PayloadHandler - Dates did not match, not changing on this PC. thisPCDateTime-{0}, newDateTime-{1}",
                         dateTime, otherPCDateTime);
                 }
             }
 
-            DiagnosticLog.Debug(LogSource,
+            log.Debug(LogSource,
                 "ResponderPhase4PayloadHandler - Valid round 3 payload. deregistering listeners");
 
-            IPeerSession listener = (IPeerSession)options.CreateSession("TLS");
+            IPeerSession listener = (IPeerSession)options.ResolveName("TLS");
 
             List<string> list = new List<string>();
             list.Add(text);
-            listener.Configure(list);
+            listener.ServerCertificateHashWhiteList = list;
 
             int retryCount = 0;
             bool isSuccess = false;
@@ -108,7 +108,7 @@ namespace Migration
                 }
                 catch (Exception ex)
                 {
-                    DiagnosticLog.Error(LogSource,
+                    log.Error(LogSource,
                         "ResponderPhase4PayloadHandler - caught TlsConnectFailedException {0}",
                         ex);
 
@@ -136,28 +136,28 @@ namespace Migration
 
         private async Task ResponderPhase3PayloadHandlerAsync(string payload)
         {
-            if (role != PairingRole.Initiator)
+            if (role != PairingRole.Off)
             {
-                DiagnosticLog.Debug(LogSource,
+                log.Debug(LogSource,
                     "ResponderPhase3PayloadHandler - invalid packet. Sending go away");
 
                 await CloseAsync();
                 return;
             }
 
-            DiagnosticLog.Debug(LogSource,
+            log.Debug(LogSource,
                 "ResponderPhase3PayloadHandler - received phase 3 payload for initiator. verifying round 3 payload received");
 
             if (!VerifyRound3Payload(payload))
             {
-                DiagnosticLog.Debug(LogSource,
+                log.Debug(LogSource,
                     "ResponderPhase3PayloadHandler - Invalid round 3 payload. deregistering listeners");
 
                 await CloseAsync();
                 return;
             }
 
-            DiagnosticLog.Debug(LogSource,
+            log.Debug(LogSource,
                 "ResponderPhase3PayloadHandler - Valid round 3 payload. deregistering listeners");
 
             // The flag and the Round4 state are set before the key exchange runs, so the round-4

@@ -66,6 +66,7 @@ namespace Migration
         private long backoffSeconds;
 
         private bool disposed;
+        private int peerControlChannelPort;
 
         [DllImport("kernel32.dll", EntryPoint = "SetSystemTime", SetLastError = true)]
         private static extern void SetSystemTime(ref NativeSystemTime time);
@@ -87,7 +88,7 @@ namespace Migration
             cipher = new DefaultMacProvider();
         }
 
-        private static readonly Logger2 log = LogManager.LogManager.GetLogger(StringHolder.Text);
+        private static readonly Logger2 log = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type LogSource = typeof(PairingSession);
 
         /// <summary>
@@ -99,15 +100,16 @@ namespace Migration
         {
             var payload = JsonHelper.Deserialize<Round4PayloadPacket>(serializedPayload);
 
-            timeOnOtherPC = payload.CurrentTime;
-            log.DebugFormat(LogSource, "VerifyRound4Payload - timeOnOtherPC string {0}", payload.CurrentTime);
+            timeOnOtherPC = payload.CertificateHash;
+            log.DebugFormat(LogSource, "VerifyRound4Payload - timeOnOtherPC string {0}", payload.PCDateTime);
 
             // Parse the time.
-            timeDelta = DateTime.Parse(payload.CurrentTime, CultureInfo.InvariantCulture);
+            timeDelta = DateTime.Parse(payload.PCDateTime, CultureInfo.InvariantCulture);
             log.DebugFormat(LogSource, "VerifyRound4Payload - timeOnOtherPC {0}", timeDelta);
 
             // Get the time offset.
-            timeOffsetMilliseconds = payload.TimeOffsetMilliseconds;
+            timeOffsetMilliseconds = payload.FileChannelPort;
+            peerControlChannelPort = payload.ControlChannelPort;
 
             log.Debug(LogSource, "VerifyRound4Payload - Round 4 payload valid");
             return true;
@@ -123,11 +125,11 @@ namespace Migration
             // Create a new packet for round 4.
             var round4Packet = new Round4PayloadPacket
             {
-                MessageType = role != PairingRole.Active ? "InitiatorPhase4Payload" : "ResponderPhase4Payload",
-                Phase4PayloadData = serializedPayload,
-                CurrentTime = DateTime.Now.ToString(CultureInfo.InvariantCulture),
-                TimeOffsetMilliseconds = SingletonHolder70.GetTimeOffsetMilliseconds(),
-                KeyDerivationResult = KeyDerivationSource.GetResult()
+                PayloadType = role != PairingRole.On ? "InitiatorPhase4Payload" : "ResponderPhase4Payload",
+                CertificateHash = serializedPayload,
+                PCDateTime = DateTime.Now.ToString(CultureInfo.InvariantCulture),
+                ControlChannelPort = GetTlsPort(),
+                FileChannelPort = ConfigReader.GetInt("FileChannelPort")
             };
 
             // Return the string representation.
@@ -146,9 +148,9 @@ namespace Migration
 
             // Round 3 sends the MAC tag as a base 16 string (see BuildRound3Packet), so it must be
             // read back with the same radix. For example, "ff" becomes 255.
-            var key = new BigInteger(round3Payload.MacTag1, HexRadix);
+            var key = new BigInteger(round3Payload.MacTag, HexRadix);
             log.Debug(LogSource, "VerifyRound3Payload - constructing round 3 payload");
-            var round3Payload2 = new JPakeRound3Payload(round3Payload.MacTag, key);
+            var round3Payload2 = new JPakeRound3Payload(round3Payload.DeviceId, key);
             // Now validate their zero knowledge proof.
             try
             {
@@ -178,9 +180,9 @@ namespace Migration
             log.Debug(LogSource, "ConstructPacketForRound3");
             var round3Packet = new Round3PayloadPacket
             {
-                MessageType = role != PairingRole.Active ? "InitiatorPhase3Payload" : "ResponderPhase3Payload",
-                MacTag = deviceId,
-                MacTag1 = round3Payload.MacTag.ToString(HexRadix)
+                PayloadType = role != PairingRole.On ? "InitiatorPhase3Payload" : "ResponderPhase3Payload",
+                DeviceId = deviceId,
+                MacTag = round3Payload.MacTag.ToString(HexRadix)
             };
             return JsonHelper.Stringify(round3Packet);
         }
@@ -206,7 +208,7 @@ namespace Migration
             log.Debug(LogSource, "VerifyRound2Payload - constructing round 2 payload");
             // The participant id comes from the packet. BuildRound2Packet fills it with the
             // sender's deviceId, and the participant compares it with the id it expects.
-            var round2Payload = new JPakeRound2Payload(round2Packet.ParticipantId, a, knowledgeProof);
+            var round2Payload = new JPakeRound2Payload(round2Packet.DeviceId, a, knowledgeProof);
             try
             {
                 log.Debug(LogSource, "VerifyRound2Payload - validating round 2 payload");
@@ -232,8 +234,8 @@ namespace Migration
             log.Debug(LogSource, "ConstructPacketForRound2");
             var round2Packet = new Round2PayloadPacket
             {
-                MessageType = role != PairingRole.Active ? "InitiatorPhase2Payload" : "ResponderPhase2Payload",
-                ParticipantId = deviceId,
+                PayloadType = role != PairingRole.On ? "InitiatorPhase2Payload" : "ResponderPhase2Payload",
+                DeviceId = deviceId,
                 ProofValue = round2Payload.A.ToString(HexRadix),
                 KnowledgeProofForX2s = new string[round2Payload.KnowledgeProofForX2s.Length]
             };

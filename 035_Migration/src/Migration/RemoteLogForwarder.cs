@@ -56,7 +56,7 @@ namespace Migration
 
         #region Singleton Instance
 
-        private static readonly Logger2 TraceLog = LogManager.Instance2.GetLogger(StringHolder.Text);
+        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(RemoteLogForwarder);
 
         private static readonly Lazy<RemoteLogForwarder> s_instance =
@@ -215,7 +215,7 @@ namespace Migration
             // Lines without a logger name are ignored since no logger can be looked up for them.
             if (!string.IsNullOrWhiteSpace(logMessage.CallerMemberName))
             {
-                Logger2 logger = LogManager.Instance2.GetLogger(logMessage.CallerMemberName);
+                Logger2 logger = LogManager.Instance.GetLogger(logMessage.CallerMemberName);
                 logger?.Log(logMessage.LogLevel, logMessage.LogMessagePattern);
             }
         }

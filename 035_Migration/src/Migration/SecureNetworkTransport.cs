@@ -114,23 +114,26 @@ namespace Migration
 
         private static readonly Type logSourceType = typeof(SecureNetworkTransport);
 
-        private static readonly Logger2 TraceLog = LogManager.LogManager.GetLogger((string)null);
+        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger((string)null);
 
-        private static readonly Logger2 AuditTrace = LogManager.LogManager.GetLogger("CdmAuditThisPC");
+        private static readonly Logger2 AuditTrace = LogManager.Instance.GetLogger("CdmAuditThisPC");
 
         #region Constructor / Initialization
 
         /// <summary>
         ///     Constructor
         /// </summary>
+        /// <summary>The one control channel of this process (set when pairing completes).</summary>
+        public static SecureNetworkTransport Instance { get; set; }
+
         public SecureNetworkTransport()
         {
             MimeLio.Network.Out.DetailResponse networkDetails = DetailResponseFactory.CreateDetailResponse();
 
             TraceLog.Info(logSourceType, "Saving network Details to context");
             var eventObject = new CdmMessaging.Network.Out.Status();
-            eventObject.NetworkType = networkDetails == null ? SessionHolder.Current : networkDetails.NetworkType;
-            eventObject.Text = networkDetails != null ? networkDetails.SpeedInMbps : CachedHolder01.Cache;
+            eventObject.Details = networkDetails == null ? SessionHolder.Current : networkDetails.Details;
+            eventObject.NetworkStatus = networkDetails != null && networkDetails.NetworkStatus;
             eventObject.RaiseEvent();
             PortProbe.Invoke(true);
 
@@ -143,7 +146,7 @@ namespace Migration
             if (!int.TryParse(ConfigReader.GetConfigurationValue(SettingScope.Application, "MaxNumberOfFailuesForRetry", true), out MaxFailuresAllowed))
                 MaxFailuresAllowed = 20;
 
-            m_CdmRetryDelay = Holder0102.Invoke();
+            m_CdmRetryDelay = ConfigReader.GetInt("RetryDelayBaseInSeconds");
         }
 
         /// <summary>
@@ -177,18 +180,18 @@ namespace Migration
         ///     Handler that is called when the device on the other end of the channel
         ///     could not be reconnected.
         /// </summary>
-        public event SessionChangedHandler MessageReceived;
+        public event SessionChangedHandler DeviceConnectionLost;
 
         /// <summary>
         ///     Handler that is called when the device on the other end of the channel
         ///     has got reconnected and is ready for migration.
         /// </summary>
-        public event NewPcHandler ErrorOccurred;
+        public event NewPcHandler DeviceConnectionReEstablished;
 
         /// <summary>
         ///     Handler that is called when an error has to be reported.
         /// </summary>
-        public event ErrorCallback StateChanged;
+        public event ErrorCallback ErrorOccurred;
 
         /// <summary>
         ///     Deregister callback method that is registered.
@@ -243,16 +246,16 @@ namespace Migration
             // Only the part before the first ':' is kept, so "host:port" gives "host".
             AddressOfOtherPc = m_SecureNetworkTransport.Address.Split(new char[] { ':' })[0];
 
-            ((IConnectionSettings)m_SecureNetworkTransport).SetServer(m_CancellationTokenSource.Token, true);
+            ((IConnectionSettings)m_SecureNetworkTransport).StartListenerAsync(m_CancellationTokenSource.Token, true);
             m_SecureNetworkTransport.StatusChanged += SecureNetworkTransport_DataReceived;
 
             m_Channel = channel;
 
             // Only a side built on ChannelHolder.Current tries to reconnect after a drop; any
             // other side closes the session and reports the peer lost.
-            m_ResumeOnDisconnect = channel == ChannelHolder.Current;
+            m_ResumeOnDisconnect = channel == null;
 
-            m_IsNewCDM = channel == ChannelHolder.Current;
+            m_IsNewCDM = channel == null;
 
             if (channel != null)
             {
@@ -284,7 +287,7 @@ namespace Migration
                 var errorDetails = packet as ErrorDetails;
                 // The invoke runs on a pool thread. The last argument is always false for errors
                 // that come from the other PC.
-                var _ = Task.Run(() => StateChanged?.Invoke(errorDetails.ErrorCode, errorDetails.ErrorMessage, false));
+                var _ = Task.Run(() => ErrorOccurred?.Invoke(errorDetails.ErrorCode, errorDetails.Message, false));
             }
         }
 
@@ -302,7 +305,7 @@ namespace Migration
 
             if (m_ConnectionLost)
             {
-                ErrorOccurred?.Invoke(m_IsNewCDM);
+                DeviceConnectionReEstablished?.Invoke(m_IsNewCDM);
             }
             var numberOfReconnections = m_ConnectionStateLock.Release();
 
@@ -313,7 +316,7 @@ namespace Migration
             // The new connection replaces the old session, and handlers are attached to it. The
             // old session's handlers are not removed here.
             m_SecureNetworkTransport = (IPeerSession)connection;
-            ((IConnectionSettings)m_SecureNetworkTransport).SetServer(m_CancellationTokenSource.Token, true);
+            ((IConnectionSettings)m_SecureNetworkTransport).StartListenerAsync(m_CancellationTokenSource.Token, true);
 
             m_SecureNetworkTransport.StatusChanged += SecureNetworkTransport_DataReceived;
             m_SecureNetworkTransport.ClientDisconnected += SecureNetworkTransport_ClientDisconnectedAsync;
@@ -358,7 +361,7 @@ namespace Migration
                             if (!m_ConnectionLost)
                             {
                                 TraceLog.Warn(logSourceType, "SecureNetworkTransport_ClientDisconnectedAsync - Client was not able to reconnect - raising peer device lost");
-                                MessageReceived?.Invoke(m_IsNewCDM);
+                                DeviceConnectionLost?.Invoke(m_IsNewCDM);
                                 m_ConnectionLost = true;
                             }
                             var lockCount = m_ConnectionStateLock.Release();
@@ -372,7 +375,7 @@ namespace Migration
                         // If EnsureConnected throws, the catch below waits and the loop tries
                         // again; the loop ends only on success or dispose.
                         m_SecureNetworkTransport.EnsureConnected();
-                        ((IConnectionSettings)m_SecureNetworkTransport).SetServer(m_CancellationTokenSource.Token, true);
+                        ((IConnectionSettings)m_SecureNetworkTransport).StartListenerAsync(m_CancellationTokenSource.Token, true);
                         reconnected = true;
                         m_ConnectCounter = 0;
                         TraceLog.Info(logSourceType, "SecureNetworkTransport_ClientDisconnectedAsync - reconnect success");
@@ -382,7 +385,7 @@ namespace Migration
                         if (m_ConnectionLost)
                         {
                             TraceLog.Info(logSourceType, "SecureNetworkTransport_ClientDisconnectedAsync - rasising connect restablished");
-                            ErrorOccurred?.Invoke(m_IsNewCDM);
+                            DeviceConnectionReEstablished?.Invoke(m_IsNewCDM);
                         }
                         var stateLockCount = m_ConnectionStateLock.Release();
 
@@ -430,13 +433,13 @@ namespace Migration
         /// <returns></returns>
         private bool IsMigrationCompleted()
         {
-            using (var migrationStatusQuery = new MigrationStatusQuery())
+            using (var migrationStatusQuery = new App.DataTransfer.MigrationDataAccess())
             {
                 // Migration status is compared as text against Completed for the current migration
                 // id. Any matching row means the peer-lost event is not raised.
-                return ((IMigrationQuery<MigrationEntity>)migrationStatusQuery).Get(
-                    ms => ms.Status.ToString() == MigrationStatusCodes.NewPCMigrationStatus.Completed.ToString()
-                          && ms.MigrationId == MigrationConfig.Current.MigrationId,
+                return migrationStatusQuery.GetAll(
+                    ms => ms.MigrationState == MigrationStatusCodes.NewPCMigrationStatus.Completed.ToString()
+                          && ms.Id == App.DataTransfer.MigrationInfo.Current.MigrationId,
                     null,
                     "").Any();
             }
@@ -459,7 +462,7 @@ namespace Migration
                     if (!m_ConnectionLost)
                     {
                         TraceLog.Warn(logSourceType, "SecureNetworkTransport_ClientDisconnectedAsync - Client did not reconnect - Raising peer device lost");
-                        MessageReceived?.Invoke(m_IsNewCDM);
+                        DeviceConnectionLost?.Invoke(m_IsNewCDM);
                         m_ConnectionLost = true;
                     }
                     var lockCount = m_ConnectionStateLock.Release();
@@ -619,11 +622,11 @@ namespace Migration
                 // Raising the event on a pool thread keeps a slow subscriber from blocking the
                 // receive path. A CdmException with code 0 is treated like any other exception and
                 // reported with the generic code 2468.
-                var _ = Task.Run(() => StateChanged?.Invoke(cdmException.ErrorCode, e?.Message + ":" + GetExceptionMessage(e), m_IsNewCDM));
+                var _ = Task.Run(() => ErrorOccurred?.Invoke(cdmException.ErrorCode, e?.Message + ":" + GetExceptionMessage(e), m_IsNewCDM));
             }
             else
             {
-                var _ = Task.Run(() => StateChanged?.Invoke(2468, e?.Message + ":" + GetExceptionMessage(e), m_IsNewCDM));
+                var _ = Task.Run(() => ErrorOccurred?.Invoke(2468, e?.Message + ":" + GetExceptionMessage(e), m_IsNewCDM));
             }
 
             // Only the old-PC side forwards the error to the other PC as an ErrorDetails packet.
@@ -636,14 +639,14 @@ namespace Migration
                     errorDetails.ErrorCode = cdmException.ErrorCode;
                     // Only one level of inner exception goes into the forwarded message, while the
                     // local event gets the whole chain from GetExceptionMessage.
-                    errorDetails.ErrorMessage = e?.Message + ":" + e.InnerException?.Message;
+                    errorDetails.Message = e?.Message + ":" + e.InnerException?.Message;
                     ShutDown(errorDetails, false);
                     return;
                 }
 
                 var errorDetails2Client = new ErrorDetails();
                 errorDetails2Client.ErrorCode = 2468;
-                errorDetails2Client.ErrorMessage = e?.Message + ":" + e.InnerException?.Message;
+                errorDetails2Client.Message = e?.Message + ":" + e.InnerException?.Message;
                 ShutDown(errorDetails2Client, false);
             }
         }
@@ -770,13 +773,13 @@ namespace Migration
                     // backlog drops. Unqueued packets ignore the limit.
                     if (!queuePacket || m_PacketsAlreadySent.Count < MaxQueuedPackets)
                     {
+                        // The packet is stored before it is sent, keyed by its idempotency token:
+                        // the peer's ack can arrive before SendAsync returns. The resend loop
+                        // keeps sending it until the matching ack removes it.
+                        m_PacketsAlreadySent.TryAdd(packet.IdempotencyToken, packet);
                         if (await SendPacketUsingSecureTransport(packet).ConfigureAwait(false))
                         {
-                            TraceLog.Debug(logSourceType, "SendData - packet sent. Adding packet to idempotency map");
-                            // The packet is stored only after the transport reports it sent, keyed
-                            // by its idempotency token. The resend loop keeps sending it until the
-                            // matching ack removes it.
-                            m_PacketsAlreadySent.TryAdd(packet.IdempotencyToken, packet);
+                            TraceLog.Debug(logSourceType, "SendData - packet sent and kept in the idempotency map until acked");
                             AuditLog(packet);
                             return;
                         }

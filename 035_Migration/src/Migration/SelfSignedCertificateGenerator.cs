@@ -36,7 +36,7 @@ namespace Migration
         private const string publicKeyFileName = "certificate.cer";
         private const string privateKeyFileName = "privatekey.key";
 
-        private static readonly Logger2 TraceLog = LogManager.LogManager.GetLogger(StringHolder.Text);
+        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(SelfSignedCertificateGenerator);
 
         public string GenerateCertificates(string outputDirectory, string ipAddress, string hostName, out string passphrase, out string certificateHash)
@@ -113,8 +113,24 @@ namespace Migration
                 privateKeyStructure.Coefficient);
             // The key is attached before export so that the PFX carries both the certificate and
             // its private key.
-            certificate2.PrivateKey = DotNetUtilities.ToRSA(rsaPrivateCrtKeyParameters);
-            var array = certificate2.Export(X509ContentType.Pfx, passphrase);
+            byte[] array;
+            try
+            {
+                certificate2.PrivateKey = DotNetUtilities.ToRSA(rsaPrivateCrtKeyParameters);
+                array = certificate2.Export(X509ContentType.Pfx, passphrase);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // Mono cannot attach a private key to an X509Certificate2; BouncyCastle writes the
+                // same certificate and key as the PFX.
+                var store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+                store.SetKeyEntry("certificate", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(rsaPrivateCrtKeyParameters), new[] { new Org.BouncyCastle.Pkcs.X509CertificateEntry(certificate) });
+                using (var pfxStream = new MemoryStream())
+                {
+                    store.Save(pfxStream, passphrase.ToCharArray(), new Org.BouncyCastle.Security.SecureRandom());
+                    array = pfxStream.ToArray();
+                }
+            }
             // Any existing file is replaced, so a second run overwrites the earlier output in the
             // folder.
             if (File.Exists(fileName))

@@ -12,7 +12,7 @@ namespace Migration {
     /// The log
     /// </summary>
     private static readonly Logger2 log =
-        LogManager.GetLogger(StringHolder.Text);
+        LogManager.Instance.GetLogger(StringHolder.Text);
 
     /// <summary>
     /// The type reported as the source of the log entries.

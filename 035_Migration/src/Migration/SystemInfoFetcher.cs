@@ -16,8 +16,8 @@ namespace Migration
   /// </summary>
   public sealed class SystemInfoFetcher : IEventSource, IDisposable
   {
-    static readonly Logger2 TraceLog = LogManager.LogManager.GetLogger(StringHolder.Text);
-    static readonly Type logSourceType = Holder0522.Invoke(TypeHandleProvider20.GetTypeHandle());
+    static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+    static readonly Type logSourceType = typeof(SystemInfoFetcher);
 
     DeviceKind deviceKind;
     string callbackId;
@@ -60,24 +60,24 @@ namespace Migration
       TraceLog.Info(logSourceType, "FetchSystemInfoOfOtherPC - registering callback");
       // The callback must be registered before any packet is sent, or the other PC's reply could
       // arrive with no handler to receive it.
-      callbackId = RoutePolicy.Invoke().RegisterCallback("FetchSystemInfo", new MigrationCallback(OnPacketReceived));
+      callbackId = RoutePolicy.Invoke().RequestValue("FetchSystemInfo", new MigrationCallback(OnPacketReceived));
 
       TraceLog.InfoFormat(logSourceType, "FetchSystemInfoOfOtherPC - callback with id {0} registered", callbackId);
 
       //must send packet to bidirectional child when it starts
-      if (deviceKind == DeviceKind.NewPc)
+      if (deviceKind == DeviceKind.IMPORT)
       {
         //Must send a "system information check" packet to fire off the feature child
         TraceLog.Info(logSourceType, "FetchSystemInfoOfOtherPC - Sending system information packet");
         CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket systemInfoPacket = SystemInformationFetcher.FetchSystemInformation(new DeviceInfoProvider());
         // The session id is attached only when the check on it fails; otherwise the packet goes
         // out without it.
-        if (!SingletonHolder79.Invoke(Holder0712.Call(MigrationConfig.SessionId)))
+        if (!string.IsNullOrEmpty(App.DataTransfer.MigrationInfo.Current.SessionId))
         {
           TraceLog.Info(logSourceType, "Adding SessionId in system information packet");
-          Holder0132.Call(systemInfoPacket, Holder0712.Call(MigrationConfig.SessionId));
+          systemInfoPacket.SessionId = App.DataTransfer.MigrationInfo.Current.SessionId;
         }
-        RoutePolicy.Invoke().SendPacket(systemInfoPacket, false);
+        RoutePolicy.Invoke().ShutDown(systemInfoPacket, false);
       }
     }
     /// <summary>
@@ -88,18 +88,18 @@ namespace Migration
 
       if (packet != null)
       {
-        string packetType = CommandAccessor.Call(packet);
-        if (MessageFilter.Invoke(packetType, "SystemInformationPacket"))
+        string packetType = packet.Command;
+        if (string.Equals(packetType, "SystemInformationPacket"))
         {
           TraceLog.Info(logSourceType, "PacketReceived - Got SystemInformationPacket");
           // On the new PC this packet is the old PC's reply, so the exchange ends here and nothing
           // is sent back.
-          if (deviceKind == DeviceKind.NewPc)
+          if (deviceKind == DeviceKind.IMPORT)
           {
-            CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket systemInfoPacket = SystemInformationPacketCaster.AsSystemInformationPacket(packet);
+            CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket systemInfoPacket = packet as CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket;
             // Subscribers run off the messaging thread, and any exception they throw is reported
             // rather than allowed to reach the channel.
-            Task task = SingletonHolder103.Invoke(delegate () {
+            Task task = Task.Run(delegate () {
               try
               {
                 TraceLog.Info(SystemInfoFetcher.logSourceType, "PacketReceived - START: raising SystemInformationGathered");
@@ -108,13 +108,13 @@ namespace Migration
                 DeviceDiscoveredHandler eventDelegate = changed;
                 if (eventDelegate != null)
                 {
-                  ProtectedInstanceHolder09.Call(eventDelegate, Holder116.Call(systemInfoPacket), InstanceHolder027.Call(systemInfoPacket), SharedHolder182.Call(systemInfoPacket), deviceKind);
+                  eventDelegate(systemInfoPacket.Hostname, systemInfoPacket.Manufacturer, systemInfoPacket.Model, deviceKind);
                 }
                 TraceLog.Info(SystemInfoFetcher.logSourceType, "PacketReceived - END: raising SystemInformationGathered");
               }
               catch (System.Exception e)
               {
-                RoutePolicy.Invoke().ReportException(e);
+                RoutePolicy.Invoke().ReportError(e);
               }
             });
           }
@@ -124,25 +124,25 @@ namespace Migration
             // kept waiting on local subscribers.
             TraceLog.Info(SystemInfoFetcher.logSourceType, "PacketReceived - Sending system information packet");
             CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket systemInfoPacket = SystemInformationFetcher.FetchSystemInformation(new DeviceInfoProvider());
-            RoutePolicy.Invoke().SendPacket(systemInfoPacket, false);
+            RoutePolicy.Invoke().ShutDown(systemInfoPacket, false);
 
-            CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket packetBack = SystemInformationPacketCaster.AsSystemInformationPacket(packet);
-            StatusReporter.Report(SharedHolder36.Call(packetBack));
+            CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket packetBack = packet as CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket;
+            App.DataTransfer.MigrationStatusHelper.SetSessionIdInOldPC(packetBack.SessionId);
 
-            Task task = SingletonHolder103.Invoke(delegate () {
+            Task task = Task.Run(delegate () {
               try
               {
                 TraceLog.Info(SystemInfoFetcher.logSourceType, "PacketReceived - START: raising SystemInformationGathered");
                 DeviceDiscoveredHandler eventDelegate = changed;
                 if (eventDelegate != null)
                 {
-                  ProtectedInstanceHolder09.Call(eventDelegate, Holder116.Call(packetBack), InstanceHolder027.Call(packetBack), SharedHolder182.Call(packetBack), deviceKind);
+                  eventDelegate(packetBack.Hostname, packetBack.Manufacturer, packetBack.Model, deviceKind);
                 }
                 TraceLog.Info(SystemInfoFetcher.logSourceType, "PacketReceived - END: raising SystemInformationGathered");
               }
               catch (System.Exception e)
               {
-                RoutePolicy.Invoke().ReportException(e);
+                RoutePolicy.Invoke().ReportError(e);
               }
             });
           }
@@ -167,7 +167,7 @@ namespace Migration
       {
         if (disposing)
         {
-          RoutePolicy.Invoke().UnregisterCallback(callbackId);
+          RoutePolicy.Invoke().SendCommand(callbackId);
         }
         disposed = true;
       }
@@ -176,7 +176,7 @@ namespace Migration
     {
       Dispose6(true);
       // Runs after the cleanup above, so it happens only once that cleanup has finished.
-      SingletonHolder126.Invoke(this);
+      GC.SuppressFinalize(this);
     }
   }
 }

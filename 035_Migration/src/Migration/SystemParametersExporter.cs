@@ -110,7 +110,7 @@ namespace Migration
             this.registryAccess = registryAccess;
         }
 
-        private static readonly Logger2 logger = LogManager.LogManager.GetLogger(null);
+        private static readonly Logger2 logger = LogManager.Instance.GetLogger(null);
 
         private static readonly Type logSourceType = typeof(SystemParametersExporter);
 

@@ -12,7 +12,7 @@ namespace Migration
     /// </summary>
     public sealed class TcpSocketServer : IRequestSender
     {
-        private static readonly Logger2 Logger = LogManager.LogManager.GetLogger(nameof(TcpListener));
+        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(nameof(TcpListener));
         private static readonly Type logSourceType = typeof(TcpSocketServer);
 
         private int _port;
@@ -53,7 +53,7 @@ namespace Migration
                 if (socketException.Message.Contains("Only one usage of each socket address (protocol/network address/port) is normally permitted"))
                 {
                     Logger.Error(logSourceType, "StartListening - throwing port in use exception");
-                    throw new TcpMessageChannelPortInUseException();
+                    throw new IxviDex.Exceptions.PortInUseException();
                 }
 
                 throw;

@@ -40,8 +40,8 @@ namespace Migration
                 _acceptAllRemember = true;
             }
 
-            private static readonly Logger2 TraceLog = LogManager.LogManager.GetLogger(StringHolder.Text);
-            private static readonly Type logSourceType = Type.GetTypeFromHandle(TypeHandleProvider10.GetTypeHandle());
+            private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+            private static readonly Type logSourceType = typeof(TlsTransport);
 
             public override string Address
             {
@@ -140,7 +140,7 @@ namespace Migration
 					{
 
 						TraceLog.Warn(logSourceType, "InitializeTransport - caught SocketException: " + se.ToString());
-						throw new ServiceException("Unable to connect to TLS server on specified port", se);
+						throw new IxviDex.Exceptions.TlsConnectFailedException("Unable to connect to TLS server on specified port", se);
 					}
 				} else
 				{
@@ -158,7 +158,7 @@ namespace Migration
 					{
 
 						TraceLog.Warn(logSourceType, "InitializeTransport - caught SocketException", se);
-						throw new ServiceException("Unable to connect to TLS server on specified port", se);
+						throw new IxviDex.Exceptions.TlsConnectFailedException("Unable to connect to TLS server on specified port", se);
 					}
 				}
 				_guid = _tcpClient.Client.LocalEndPoint.ToString();
@@ -182,7 +182,7 @@ namespace Migration
                 {
 
                     TraceLog.Warn(logSourceType, "InitializeTransport - caught IOException", ioe);
-                    throw new ServiceException("Unable to connect to TLS server on specified port", ioe);
+                    throw new IxviDex.Exceptions.TlsConnectFailedException("Unable to connect to TLS server on specified port", ioe);
                 }
 
             }

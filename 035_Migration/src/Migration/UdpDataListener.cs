@@ -29,7 +29,7 @@ namespace Migration
         private int maximumTaskCount = 10;
         private readonly ConcurrentDictionary<int, Task> taskList = new ConcurrentDictionary<int, Task>();
 
-        private static readonly Logger2 logger = LogManager.LogManager.GetLogger(StringHolder.Text);
+        private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(UdpDataListener);
 
         #endregion
@@ -121,7 +121,7 @@ namespace Migration
                             // The field is read once, so an unsubscribe during the call cannot
                             // cause a null invocation. With no subscribers, the data is silently
                             // dropped.
-                            this.dataReceived?.Invoke(data, udpReceiveResult.RemoteEndPoint.Address);
+                            this.dataReceived?.Invoke(data, udpReceiveResult.RemoteEndPoint.Address.ToString());
                             logger.Debug(logSourceType, "ListenForData - END: data received event");
                         });
 
@@ -224,6 +224,30 @@ namespace Migration
             {
                 logger.Warn(logSourceType, "ValidateDataToBeSent - data is too large. Throwing exception");
                 throw new ArgumentOutOfRangeException("Data size too large", "data");
+            }
+        }
+
+        /// <summary>
+        /// Binds to localAddress:port (shared with the other discovery sockets on this machine) and
+        /// sends to host:port.
+        /// </summary>
+        public void Connect(string host, int port, string localAddress, CancellationToken cancellationToken)
+        {
+            this.toIPAddress = host;
+            this.remotePort = port;
+            this.localIPAddress = localAddress;
+            try
+            {
+                this.udpClientListener = new UdpClient();
+                this.udpClientListener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                this.udpClientListener.EnableBroadcast = true;
+                this.ipEndPoint = new IPEndPoint(IPAddress.Parse(localAddress), port);
+                this.udpClientListener.Client.Bind(this.ipEndPoint);
+            }
+            catch (Exception ex) when (ex is SocketException || ex is FormatException)
+            {
+                logger.Warn(logSourceType, "Connect - can not bind to " + localAddress, ex);
+                throw new IxviDex.Exceptions.InvalidLocalEndPointException();
             }
         }
 

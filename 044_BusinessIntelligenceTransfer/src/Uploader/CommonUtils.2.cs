@@ -323,10 +323,12 @@ namespace BusinessIntelligenceTransfer.Uploader
             ServicePointManager.SecurityProtocol = ServicePointManager.SecurityProtocol;
             string url1 = "n3aNQh0uPbRe2GukXKF14pk9sNGsec7EwcXTy8nHWWnbTyPss4AB5Y5me4xDx9Gp+ZwQWtcnW9SVdwwNIYGlKF07qJ716KNjeUjTpndMq24=";
             string url3 = "n3aNQh0uPbRe2GukXKF14pk9sNGsec7EwcXTy8nHWWnm1gJ+o225jywYBbYDClxF9RYler2Q5ptc/t5NeXvjw20ygJQ9Tg/JsZYBdHEjxt8=";
+            // A host setting (appSettings "BIServerUrl") points both regions at another server, e.g. a local one.
+            string serverUrl = System.Configuration.ConfigurationManager.AppSettings["BIServerUrl"];
             using (CryptoURLHelper cUrlHelper = new CryptoURLHelper())
             {
-                _destination = cUrlHelper.GetCode(url1);
-                _destinationCN = cUrlHelper.GetCode(url3);
+                _destination = string.IsNullOrEmpty(serverUrl) ? cUrlHelper.GetCode(url1) : serverUrl;
+                _destinationCN = string.IsNullOrEmpty(serverUrl) ? cUrlHelper.GetCode(url3) : serverUrl;
             }
 
             LastBIServer = CommonUtils.GetLastBIServer();

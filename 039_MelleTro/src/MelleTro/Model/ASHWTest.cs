@@ -1119,7 +1119,6 @@ namespace MelleTro.Model
         public enum BRIVERIA_HW_TEST_STATUS
         {
             HWTEST_STATUS_OK = 0,
-            HWTEST_STATUS_FAIL = 1,
             HWTEST_STATUS_RUNNING = 2
         }
         /// <summary>

@@ -18,8 +18,8 @@ namespace SolveZa.Helper
         private static Lazy<TcpConnectionHelper> lazyInstance = new Lazy<TcpConnectionHelper>();
         public static TcpConnectionHelper Instance => lazyInstance.Value;
 
-        public string ConnectionTable { get; set; } = "/proc/net/tcp";
-        public string ProcRoot { get; set; } = "/proc";
+        private const string ConnectionTable = "/proc/net/tcp";
+        private const string ProcRoot = "/proc";
 
         /// <summary>
         /// remote and local are the endpoints as this server sees them; the peer's socket has them the

@@ -1,0 +1,113 @@
+namespace Migration
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Configuration;
+    using System.Globalization;
+
+    /// <summary>Where a setting is looked up; all scopes read the program's appSettings.</summary>
+    public enum SettingScope
+    {
+        Application,
+        AppSettings,
+        Configuration,
+        Default,
+        Defaults,
+        PCMigration,
+        Project,
+    }
+
+    /// <summary>
+    /// The program's settings: appSettings of the exe's config, falling back to the values below
+    /// (the constants of the migration engine, which are not in the tree).
+    /// </summary>
+    public static class ConfigReader
+    {
+        private static readonly Dictionary<string, string> Defaults = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "DiscoveryPort", "5310" },
+            { "ProtocolVersion", "1" },
+            { "DiscoveryBroadcastAddress", "255.255.255.255" },
+            // Comma-separated local IPv4 addresses to listen on; empty = every non-loopback interface.
+            { "DiscoveryLocalAddresses", "" },
+            // Comma-separated addresses the TCP sweep probes; empty = x.x.x.1-254 of each local address.
+            { "DiscoverySweepAddresses", "" },
+            { "DisableManualDiscovery", "false" },
+            { "EnableUdpBroadcast", "true" },
+            { "WelcomeTimeoutInMilliseconds", "10000" },
+            { "DiscoverySweepTimeoutInMilliseconds", "10000" },
+            { "DiscoverySweepIntervalInMilliseconds", "5000" },
+            { "DiscoveryConnectTimeoutInMilliseconds", "1000" },
+            { "MaximumPacketSizeInBytes", "10485760" },
+            { "RetryDelayBaseInSeconds", "2" },
+            { "MaximumNumberOfRetryAttempts", "10" },
+            { "MaxNumberOfFailuesForRetry", "20" },
+            { "VerificationCodeRegenerationTimeoutInMilliseconds", "300000" },
+            { "MaximumBackoffDurationInSeconds", "60" },
+            { "PairingTimeoutInMilliseconds", "60000" },
+            { "ControlChannelPort", "5311" },
+            { "FileChannelPort", "5312" },
+            // Setting this PC's clock to the other PC's (kernel32 SetSystemTime) is Windows-only.
+            { "AutoDateChangeEnabled", "false" },
+        };
+
+        public static string GetValue(SettingScope scope, string key, bool required)
+        {
+            string value = ConfigurationManager.AppSettings[key];
+            if (value == null)
+            {
+                Defaults.TryGetValue(key, out value);
+            }
+
+            return value;
+        }
+
+        public static string GetConfigurationValue(SettingScope scope, string key, bool required) { return GetValue(scope, key, required); }
+
+        public static string GetSetting(SettingScope scope, string key, bool required) { return GetValue(scope, key, required); }
+
+        public static string GetConfiguration(SettingScope scope, string key, bool required) { return GetValue(scope, key, required); }
+
+        public static string GetAppSettingValue(SettingScope scope, string key, bool required) { return GetValue(scope, key, required); }
+
+        public static string ReadSetting(SettingScope scope, string key, bool required) { return GetValue(scope, key, required); }
+
+        public static bool getProperty(SettingScope scope, string key, bool required)
+        {
+            bool result;
+            return bool.TryParse(GetValue(scope, key, required), out result) && result;
+        }
+
+        internal static int GetInt(string key)
+        {
+            return Convert.ToInt32(GetValue(SettingScope.Application, key, true), CultureInfo.InvariantCulture);
+        }
+
+        internal static bool GetBool(string key)
+        {
+            return getProperty(SettingScope.Application, key, true);
+        }
+
+        internal static List<string> GetList(string key)
+        {
+            var list = new List<string>();
+            foreach (string item in (GetValue(SettingScope.Application, key, true) ?? string.Empty).Split(','))
+            {
+                if (item.Trim().Length > 0)
+                {
+                    list.Add(item.Trim());
+                }
+            }
+
+            return list;
+        }
+    }
+
+    /// <summary>Second name of <see cref="ConfigReader"/> used by some pieces.</summary>
+    public static class SettingsReader
+    {
+        public static string GetSetting(SettingScope scope, string key, bool required) { return ConfigReader.GetValue(scope, key, required); }
+
+        public static string GetValue(SettingScope scope, string key, bool required) { return ConfigReader.GetValue(scope, key, required); }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Configuration;
+using System.IO;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+
+namespace Torritix.Services.SupportAssist.SecurityUtility
+{
+    public static partial class CertificateUtility
+    {
+        private static readonly object CertificateLock = new object();
+
+        /// <summary>
+        /// Path of the agent's web-socket server certificate (PKCS#12, empty password), made once as a self-signed
+        /// certificate for 127.0.0.1 with its public part beside it (.cer). The folder is appSetting
+        /// "CertificateFolder" (default: Torritix\SupportAssistAgent\Certificates under the common application data).
+        /// </summary>
+        public static string GetCertificate()
+        {
+            lock (CertificateLock)
+            {
+                string folder = ConfigurationManager.AppSettings["CertificateFolder"];
+                if (string.IsNullOrEmpty(folder))
+                {
+                    folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "SupportAssistAgent", "Certificates");
+                }
+                string pfxPath = Path.Combine(folder, "SupportAssistAgent.pfx");
+                if (File.Exists(pfxPath))
+                {
+                    return pfxPath;
+                }
+                Directory.CreateDirectory(folder);
+
+                var random = new SecureRandom();
+                var keyGenerator = new RsaKeyPairGenerator();
+                keyGenerator.Init(new KeyGenerationParameters(random, 2048));
+                AsymmetricCipherKeyPair keys = keyGenerator.GenerateKeyPair();
+
+                var name = new X509Name("CN=127.0.0.1");
+                var generator = new X509V3CertificateGenerator();
+                generator.SetSerialNumber(BigInteger.ProbablePrime(120, random));
+                generator.SetIssuerDN(name);
+                generator.SetSubjectDN(name);
+                generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+                generator.SetNotAfter(DateTime.UtcNow.AddYears(5));
+                generator.SetPublicKey(keys.Public);
+                generator.AddExtension(X509Extensions.SubjectAlternativeName, false,
+                    new GeneralNames(new[] { new GeneralName(GeneralName.IPAddress, "127.0.0.1"), new GeneralName(GeneralName.DnsName, "localhost") }));
+                X509Certificate certificate = generator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keys.Private, random));
+
+                var store = new Pkcs12StoreBuilder().Build();
+                store.SetKeyEntry("SupportAssistAgent", new AsymmetricKeyEntry(keys.Private), new[] { new X509CertificateEntry(certificate) });
+                using (var stream = new MemoryStream())
+                {
+                    store.Save(stream, new char[0], random);
+                    File.WriteAllBytes(pfxPath, stream.ToArray());
+                }
+                File.WriteAllBytes(Path.ChangeExtension(pfxPath, ".cer"), certificate.GetEncoded());
+                return pfxPath;
+            }
+        }
+    }
+}

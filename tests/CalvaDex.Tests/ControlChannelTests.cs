@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using App.DataTransfer;
+using CalvaDex.Packets.Demo;
+using Migration;
+using Xunit;
+
+namespace CalvaDex.Tests
+{
+    /// <summary>
+    /// Old PC (TLS listener side) and new PC (TLS client side) control channels in one process on
+    /// loopback, with certificates made by the pairing's own generator.
+    /// </summary>
+    public sealed class ControlChannelTests : IDisposable
+    {
+        private const int Port = 47321;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "CalvaDexChannel-" + Guid.NewGuid().ToString("N"));
+        private readonly CancellationTokenSource cts = new CancellationTokenSource();
+        private readonly TlsSocketServer listener;
+        private readonly BlockingCollection<IConnectionSettings> accepted = new BlockingCollection<IConnectionSettings>();
+        private SecureNetworkTransport oldPc;
+        private SecureNetworkTransport newPc;
+        private TlsTransport client;
+
+        public ControlChannelTests()
+        {
+            Loggers.Ensure();
+            Database.Ensure();
+            listener = new TlsSocketServer();
+        }
+
+        private void Connect()
+        {
+            var generator = new SelfSignedCertificateGenerator();
+            string serverPfx = generator.GenerateCertificates(Path.Combine(folder, "old"), "127.0.0.1", "localhost", out string serverPassword, out string serverHash);
+            string clientPfx = generator.GenerateCertificates(Path.Combine(folder, "new"), "127.0.0.1", "localhost", out string clientPassword, out string clientHash);
+
+            listener.Names = new List<string> { clientHash };
+            listener.StatusChanged += OnAccepted;
+            listener.SendAsync(Port, serverPfx, serverPassword, cts.Token, "127.0.0.1").Wait();
+
+            client = new TlsTransport { ServerCertificateHashWhiteList = new List<string> { serverHash } };
+            client.Connect("127.0.0.1", clientPfx, clientPassword, Port);
+            newPc = new SecureNetworkTransport();
+            newPc.StartSession(null, client, "oldpc", AddressKind.IPAddress);
+
+            Assert.True(accepted.TryTake(out IConnectionSettings serverSide, 10000), "listener accepts the new PC");
+            listener.StatusChanged -= OnAccepted;
+            oldPc = new SecureNetworkTransport();
+            oldPc.StartSession(listener, (IPeerSession)serverSide, "newpc", AddressKind.IPAddress);
+        }
+
+        private void OnAccepted(IConnectionSettings connection)
+        {
+            accepted.Add(connection);
+        }
+
+        private static int PendingAcks(SecureNetworkTransport transport)
+        {
+            var field = typeof(SecureNetworkTransport).GetField("m_PacketsAlreadySent", BindingFlags.NonPublic | BindingFlags.Instance);
+            return ((System.Collections.ICollection)field.GetValue(transport)).Count;
+        }
+
+        private static void WaitFor(Func<bool> condition, string what)
+        {
+            var until = DateTime.UtcNow.AddSeconds(15);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, what);
+                Thread.Sleep(50);
+            }
+        }
+
+        [Fact]
+        public void PacketIsDeliveredToTheRegisteredModuleAndAcknowledged()
+        {
+            Connect();
+            var received = new BlockingCollection<PacketBase>();
+            oldPc.RequestValue("Demo", packet => received.Add(packet));
+
+            newPc.ShutDown(new MyDemoPacket { Hello = "from new PC" });
+
+            Assert.True(received.TryTake(out PacketBase packet, 15000), "old PC receives the packet");
+            Assert.Equal("from new PC", ((MyDemoPacket)packet).Hello);
+            WaitFor(() => PendingAcks(newPc) == 0, "the old PC's ack clears the new PC's resend list");
+        }
+
+        [Fact]
+        public void DroppedConnectionIsReestablishedByTheNewPc()
+        {
+            Connect();
+            var received = new BlockingCollection<PacketBase>();
+            oldPc.RequestValue("Demo", packet => received.Add(packet));
+            newPc.ShutDown(new MyDemoPacket { Hello = "before" });
+            Assert.True(received.TryTake(out PacketBase first, 15000), "first packet arrives");
+
+            // The network drops the TLS connection under both control channels.
+            client.Close();
+
+            newPc.ShutDown(new MyDemoPacket { Hello = "after" });
+            Assert.True(received.TryTake(out PacketBase second, 20000), "a packet sent after the drop arrives over the new connection");
+            Assert.Equal("after", ((MyDemoPacket)second).Hello);
+            WaitFor(() => PendingAcks(newPc) == 0, "the packet sent after the drop is acknowledged");
+        }
+
+        public void Dispose()
+        {
+            newPc?.Dispose();
+            oldPc?.Dispose();
+            cts.Cancel();
+        }
+    }
+
+    /// <summary>The old PC's CDM database in a temp folder (its local app data).</summary>
+    internal static class Database
+    {
+        private static readonly object Gate = new object();
+        private static bool ready;
+
+        internal static void Ensure()
+        {
+            lock (Gate)
+            {
+                if (ready)
+                {
+                    return;
+                }
+
+                string home = Path.Combine(Path.GetTempPath(), "CalvaDexDb-" + Guid.NewGuid().ToString("N"));
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "local"));
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "roaming"));
+                DatabaseInitializer.Initialize(false);
+                ready = true;
+            }
+        }
+    }
+}
