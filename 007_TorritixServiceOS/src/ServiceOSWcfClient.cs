@@ -107,17 +107,20 @@ namespace Torritix.ServiceOS
         }
 
         /// <summary>
-        /// The same buffers and (near-)endless timeouts as the named-pipe binding, over TCP without transport security.
+        /// The same buffers and (near-)endless timeouts as the named-pipe binding, over TCP without
+        /// transport security, with text-encoded messages (Mono cannot read faults in binary ones).
         /// </summary>
-        private NetTcpBinding GetTcpBinding()
+        internal static CustomBinding GetTcpBinding()
         {
-            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            binding.TransferMode = TransferMode.Buffered;
-            binding.MaxReceivedMessageSize = int.MaxValue;
-            binding.ReaderQuotas.MaxDepth = 100 * 65535;
-            binding.ReaderQuotas.MaxBytesPerRead = 100 * 65535;
-            binding.ReaderQuotas.MaxNameTableCharCount = 100 * 65535;
-            binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+            TextMessageEncodingBindingElement encoding = new TextMessageEncodingBindingElement();
+            encoding.ReaderQuotas.MaxDepth = 100 * 65535;
+            encoding.ReaderQuotas.MaxBytesPerRead = 100 * 65535;
+            encoding.ReaderQuotas.MaxNameTableCharCount = 100 * 65535;
+            encoding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+            TcpTransportBindingElement transport = new TcpTransportBindingElement();
+            transport.TransferMode = TransferMode.Buffered;
+            transport.MaxReceivedMessageSize = int.MaxValue;
+            CustomBinding binding = new CustomBinding(encoding, transport);
             // Socket timeouts are whole milliseconds in an int: the longest one stands for "never".
             binding.ReceiveTimeout = TimeSpan.FromMilliseconds(int.MaxValue);
             binding.OpenTimeout = TimeSpan.FromMilliseconds(int.MaxValue);

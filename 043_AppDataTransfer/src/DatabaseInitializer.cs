@@ -1,4 +1,5 @@
 using System;
+using Shared;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Globalization;
@@ -16,7 +17,7 @@ namespace App.DataTransfer
         private static bool _isDBSetup = false;
         private static Exception _exception = null;
 
-        private static readonly ILogger _Log = LoggerFactory.LogManager.GetLogger(TemplateBank.Title);
+        private static readonly ILogger _Log = LogManager.Instance.GetLogger(TemplateBank.Title);
         private static readonly Type _logType = typeof(DatabaseInitializer);
         private static bool _isNewPc = false;
         private static readonly SemaphoreSlim _lock = new SemaphoreSlim(1, 1);

@@ -1,6 +1,7 @@
 namespace App.DataTransfer
 {
     using System;
+    using Shared;
     using System.Collections.Generic;
     using System.Data.Entity;
     using System.Data.Entity.Infrastructure;
@@ -15,7 +16,7 @@ namespace App.DataTransfer
             Set = Context.Set<MigrationFileCount>();
         }
 
-        private static readonly ILogger Logger = LoggerFactory.LogManager.GetLogger("CdmDatabase");
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger("CdmDatabase");
 
         private static readonly Type LogType = typeof(FileRecordRepository);
 

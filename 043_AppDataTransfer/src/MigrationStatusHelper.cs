@@ -1,4 +1,5 @@
 using System;
+using Shared;
 using System.ComponentModel.DataAnnotations;
 using System.Data.Entity;
 using System.Diagnostics.CodeAnalysis;
@@ -15,7 +16,7 @@ namespace App.DataTransfer
         /// <summary>
         /// Logger
         /// </summary>
-        private static readonly ILogger Logger = LoggerFactory.LogManager.GetLogger(TemplateBank.Title);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(TemplateBank.Title);
 
         /// <summary>
         /// Type passed to the logger.
@@ -56,7 +57,7 @@ namespace App.DataTransfer
                 {
                     // Matches on SessionId with an ordinal, case-sensitive culture compare; when
                     // several entries share the session, only the first one returned is used.
-                    return _mda.GetAll(m => string.Equals(m.SessionId, sessionId, StringComparison.InvariantCulture), null, "")
+                    return _mda.GetAll(m => m.SessionId.Equals(sessionId, StringComparison.InvariantCulture), null, "")
                         .FirstOrDefault();
                 }
              }

@@ -1,4 +1,5 @@
 using System;
+using Shared;
 using System.Linq;
 
 namespace App.DataTransfer
@@ -8,7 +9,7 @@ namespace App.DataTransfer
     /// </summary>
     public sealed class TransferSizeCalculator : Repository<RealTimeTransferStatistic>
     {
-        private static readonly ILogger _logger = LoggerFactory.LogManager.GetLogger(TemplateBank.Title);
+        private static readonly ILogger _logger = LogManager.Instance.GetLogger(TemplateBank.Title);
         private static readonly Type LoggingType = typeof(TransferSizeCalculator);
 
         public TransferSizeCalculator()

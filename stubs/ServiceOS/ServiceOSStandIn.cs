@@ -268,15 +268,18 @@ namespace Stubs.ServiceOS
         {
             IInstantRestoreWcfServiceCallback[] clients;
             lock (_lock) clients = _irClients.ToArray();
-            Task.Run(() => { foreach (var c in clients) Notify(() => c.OnServiceNotifyResult(context, result)); });
+            Send(() => { foreach (var c in clients) Notify(() => c.OnServiceNotifyResult(context, result)); });
         }
 
         private void NotifyOSRecovery(string context, string result)
         {
             IOSRecoveryWcfServiceCallback[] clients;
             lock (_lock) clients = _osrClients.ToArray();
-            Task.Run(() => { foreach (var c in clients) Notify(() => c.OnServiceNotifyResult(context, result)); });
+            Send(() => { foreach (var c in clients) Notify(() => c.OnServiceNotifyResult(context, result)); });
         }
+
+        // A thread of its own: Mono's channels keep pool threads blocked, so pooled work can wait long.
+        private static void Send(Action notifyAll) => new System.Threading.Thread(() => notifyAll()) { IsBackground = true }.Start();
 
         private static void Notify(Action send)
         {

@@ -1,8 +1,9 @@
 // Stand-in for the ServiceOS Windows service host: opens ServiceOSStandIn for both contracts at
 // net.tcp://127.0.0.1:{port}/Torritix/ServiceOS/ (what 007's appSettings key ServiceOSAddress
-// points at), with the same binding settings 007's client uses over TCP.
+// points at), with the binding 007's client uses over TCP (text messages over TCP, no security).
 using System;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using Torritix.ServiceOS;
 
 namespace Stubs.ServiceOS
@@ -16,9 +17,10 @@ namespace Stubs.ServiceOS
             Address = $"net.tcp://127.0.0.1:{port}/Torritix/ServiceOS/";
             Service = new ServiceOSStandIn(hostVersion);
             _host = new ServiceHost(Service);
-            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
-            _host.AddServiceEndpoint(typeof(IInstantRestoreWcfService), binding, Address);
-            _host.AddServiceEndpoint(typeof(IOSRecoveryWcfService), binding, Address);
+            var binding = new CustomBinding(new TextMessageEncodingBindingElement(),
+                new TcpTransportBindingElement { MaxReceivedMessageSize = int.MaxValue });
+            _host.AddServiceEndpoint(typeof(IInstantRestoreWcfService), binding, Address).Behaviors.Add(new FaultReplyAction());
+            _host.AddServiceEndpoint(typeof(IOSRecoveryWcfService), binding, Address).Behaviors.Add(new FaultReplyAction());
             _host.Open();
         }
 

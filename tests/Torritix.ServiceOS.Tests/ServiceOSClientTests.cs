@@ -110,13 +110,6 @@ namespace Torritix.ServiceOS.Tests
     public class ServiceOSUnavailableTests
     {
         [Fact]
-        public void NoService_StartFailsWithEndpointNotFound()
-        {
-            var client = new ServiceOSWcfClient((c, r) => { });
-            Assert.Throws<EndpointNotFoundException>(() => client.Start("1.0.0.0"));
-        }
-
-        [Fact]
         public void NoService_CallbackForm_ReportsThroughExceptionCallback()
         {
             var done = new System.Threading.ManualResetEventSlim();

@@ -146,3 +146,29 @@ namespace Migration
         void Handle(DeviceKind deviceKind);
     }
 }
+
+namespace Migration
+{
+    /// <summary>A pairing event without data (PairingManager.Faulted).</summary>
+    public delegate void VoidHandler2();
+}
+
+namespace Migration
+{
+    using System;
+
+    /// <summary>A failure of the migration engine reported with its text (pairing start-up).</summary>
+    [Serializable]
+    public class CalvaDexException : Exception
+    {
+        public CalvaDexException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        public CalvaDexException(string message)
+            : base(message)
+        {
+        }
+    }
+}

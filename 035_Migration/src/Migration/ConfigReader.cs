@@ -46,6 +46,7 @@ namespace Migration
             { "MaximumBackoffDurationInSeconds", "60" },
             { "PairingTimeoutInMilliseconds", "60000" },
             { "ControlChannelPort", "5311" },
+            { "DiscoveryBroadcastIntervalInMilliseconds", "2000" },
             { "FileChannelPort", "5312" },
             // Setting this PC's clock to the other PC's (kernel32 SetSystemTime) is Windows-only.
             { "AutoDateChangeEnabled", "false" },

@@ -30,17 +30,17 @@ namespace Migration
         /// <summary>
         /// Raised when the job has started.
         /// </summary>
-        event CodeCallback Started;
+        event CodeCallback VerificationCodeGenerated;
 
         /// <summary>
         /// Raised when the job has stopped.
         /// </summary>
-        event AuthFailureHandler Stopped;
+        event AuthFailureHandler PairingFinished;
 
         /// <summary>
         /// Raised when the job has faulted.
         /// </summary>
-        event VoidHandler2 Faulted;
+        event VoidHandler2 VerificationCodeRequested;
 
         /// <summary>
         /// Raised when the job has progressed.
@@ -50,11 +50,11 @@ namespace Migration
         /// <summary>
         /// Raised when the job has completed.
         /// </summary>
-        event StatusChangedHandler Completed;
+        event StatusChangedHandler NoDeviceFound;
 
         /// <summary>
         /// Raised when the job has been cancelled.
         /// </summary>
-        event NotifyCallback Cancelled;
+        event NotifyCallback TransportCreated;
     }
 }

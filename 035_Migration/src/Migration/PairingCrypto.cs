@@ -35,6 +35,12 @@ namespace Migration
             return value % maximum;
         }
 
+        /// <summary>A uniformly drawn number of at most <paramref name="digits"/> decimal digits (pairing codes).</summary>
+        public uint NextUnsignedInt(int digits)
+        {
+            return NextUnsignedInt((uint)Math.Pow(10, digits));
+        }
+
         public void Dispose()
         {
             random.Dispose();

@@ -1,4 +1,5 @@
 using IxviDex.Exceptions;
+using PairingState = Migration.PairingSession2.PairingState;
 using CalvaDex.Exceptions;
 using CalvaDex.Packets.DevicePairing;
 using System;
@@ -48,17 +49,17 @@ namespace Migration
         /// <summary>
         /// Event fired when new pairing code is generated
         /// </summary>
-        public event CodeCallback Started;
+        public event CodeCallback VerificationCodeGenerated;
 
         /// <summary>
         /// Event fired pairing code requested for a device
         /// </summary>
-        public event VoidHandler2 Faulted;
+        public event VoidHandler2 VerificationCodeRequested;
 
         /// <summary>
         /// Event fired when pairing completes or fails
         /// </summary>
-        public event AuthFailureHandler Stopped;
+        public event AuthFailureHandler PairingFinished;
 
         /// <summary>
         /// Event fired when pairing is paused because the pairing code was not regenerated in time
@@ -68,12 +69,12 @@ namespace Migration
         /// <summary>
         /// Event fired when no device found during discovery
         /// </summary>
-        public event StatusChangedHandler Completed;
+        public event StatusChangedHandler NoDeviceFound;
 
         /// <summary>
         /// Event fired when the secure session with the paired device is being started
         /// </summary>
-        public event NotifyCallback Cancelled;
+        public event NotifyCallback TransportCreated;
 
         #endregion
 
@@ -221,8 +222,8 @@ namespace Migration
                 // The DeviceDiscovered handler is attached only after this call returns. A failure
                 // here throws before the handler and the no-device timer are set up.
                 deviceDiscovery.StartDiscoveryInitiator(
-                    SingletonHolder70.Invoke(),
-                    SharedHolder60.Invoke(),
+                    ConfigReader.GetInt("DiscoveryPort"),
+                    ConfigReader.GetInt("DiscoveryBroadcastIntervalInMilliseconds"),
                     new HostnameFilter(IsDeviceKnown),
                     discoveryCancellationTokenSource.Token);
                 log.Trace(logSourceType, "End: Discovery initiator");
@@ -292,7 +293,7 @@ namespace Migration
             Task.Factory.StartNew(() =>
             {
                 log.Trace(logSourceType, "RaiseNoDeviceFoundEvent - START: raise event for no device found");
-                this.Completed?.Invoke();
+                this.NoDeviceFound?.Invoke();
                 log.Trace(logSourceType, "RaiseNoDeviceFoundEvent - END: raise event for no device found");
             });
         }
@@ -438,7 +439,7 @@ namespace Migration
         private void RaisePairingCodeRequestedEvent()
         {
             log.Trace(logSourceType, "DeviceDiscovery_DeviceDiscovered - START: raise pairing code requested event");
-            this.Faulted?.Invoke();
+            this.VerificationCodeRequested?.Invoke();
             log.Trace(logSourceType, "DeviceDiscovery_DeviceDiscovered - END: raise pairing code requested event");
         }
 
@@ -484,7 +485,7 @@ namespace Migration
                         // A device with no sender yet, or one whose sender is still connected, is
                         // tried. Devices already lost are skipped.
                         if (pairingDevices[key].MessageSender == null ||
-                            pairingDevices[key].MessageSender.IsConnected())
+                            pairingDevices[key].MessageSender.IsPairable())
                         {
                             if (pairingDevices[key].IsAlive)
                             {
@@ -598,10 +599,10 @@ namespace Migration
                     log.TraceFormat(logSourceType, "PairingStrategy_PairingCompleted - pairing for {0} succeeded. Sending OK", pairingDevices[sessionId].Hostname);
                     peerConnection = new SecureNetworkTransport();
                     peerConnection.StartSession(tlsChannel, peerSession, latestPairedHostname, AddressKind.IPAddress);
-                    Holder136.Invoke(peerConnection);
-                    this.Cancelled?.Invoke();
+                    SecureNetworkTransport.Instance = (SecureNetworkTransport)peerConnection;
+                    this.TransportCreated?.Invoke();
                     var welcomePacket = new PairingPacket();
-                    welcomePacket.Status = "Welcome";
+                    welcomePacket.PayloadType = "Welcome";
                     // The Welcome packet tells the initiator the code matched. The initiator
                     // completes only on receiving it, in OnPairingPacketReceived.
                     peerConnection.ShutDown(welcomePacket, false);
@@ -632,7 +633,7 @@ namespace Migration
                 pairingDevices[sessionId].State = PairingState.Expired;
                 log.Trace(logSourceType, "PairingStrategy_PairingCompleted - sending bye");
                 var goAwayPacket = new PairingPacket();
-                goAwayPacket.Status = "GoAway";
+                goAwayPacket.PayloadType = "GoAway";
                 peerConnection.ShutDown(goAwayPacket, false);
                 log.Trace(logSourceType, "PairingStrategy_PairingCompleted - releasing pairingCompletedSemaphore");
                 _ = pairingCompletedSemaphore.Release();
@@ -654,7 +655,7 @@ namespace Migration
                     if (pairingDevices[sessionId].AttemptCount > 1)
                     {
                         log.TraceFormat(logSourceType, "Generating next back off. Failed attempts {0}", pairingDevices[sessionId].AttemptCount);
-                        pairingDevices[sessionId].BackoffSeconds = RandomSampler.SampleLevelOffset(pairingDevices[sessionId].AttemptCount + 1, (long)maximumBackoffDurationInSeconds);
+                        pairingDevices[sessionId].BackoffSeconds = RandomSampler.SampleBackoff(pairingDevices[sessionId].AttemptCount + 1, (long)maximumBackoffDurationInSeconds);
                         log.TraceFormat(logSourceType, "Generating next back off. Next back off {0}", pairingDevices[sessionId].BackoffSeconds);
                     }
                     pairingDevices[sessionId].LastCodeUpdateTime = lastCodeUpdateTime;
@@ -706,8 +707,8 @@ namespace Migration
                     PairedDeviceStore.Invoke(deviceId);
                     latestPairedHostname = sessionId;
                     peerConnection = new SecureNetworkTransport();
-                    Holder136.Invoke(peerConnection);
-                    this.Cancelled?.Invoke();
+                    SecureNetworkTransport.Instance = (SecureNetworkTransport)peerConnection;
+                    this.TransportCreated?.Invoke();
                     // The packet handler is registered before the session starts, so the peer's
                     // Welcome or GoAway reply is not missed.
                     pairingRequestId = peerConnection.RequestValue("DevicePairing", new MigrationCallback(OnPairingPacketReceived));
@@ -755,7 +756,7 @@ namespace Migration
             if (packet.Module == "DevicePairing" && packet.Command == "PairingPacket")
             {
                 log.TraceFormat(logSourceType, "NetworkTransport_DataReceived - Pairing success for {0}", latestPairedHostname);
-                if (((PairingPacket)packet).Status == "Welcome")
+                if (((PairingPacket)packet).PayloadType == "Welcome")
                 {
                     // latestPairedHostname holds the session key set at initiator success, not a
                     // host name.
@@ -814,7 +815,7 @@ namespace Migration
             try
             {
                 this.deviceDiscovery.StartDiscoveryResponder(
-                    SingletonHolder70.Invoke(),
+                    ConfigReader.GetInt("DiscoveryPort"),
                     new HostnameFilter(IsDeviceKnown),
                     discoveryCancellationTokenSource.Token
                 );
@@ -842,7 +843,7 @@ namespace Migration
             Task.Factory.StartNew(() =>
             {
                 log.Trace(logSourceType, "DeviceDiscovery_DeviceDiscovered - START: raise event for pairing code generated");
-                this.Started?.Invoke(pairingCode);
+                this.VerificationCodeGenerated?.Invoke(pairingCode);
                 log.Trace(logSourceType, "DeviceDiscovery_DeviceDiscovered - END: raise event for pairing code generated");
             });
         }
@@ -854,7 +855,7 @@ namespace Migration
                 // Elapsed time counts from the last generated code. Before any code exists the
                 // elapsed time is 0, so pairing never pauses.
                 double elapsedMilliseconds = lastCodeUpdateTimestamp.HasValue
-                    ? PairingStatus.Now.Subtract(lastCodeUpdateTimestamp.Value).TotalMilliseconds
+                    ? DateTime.Now.Subtract(lastCodeUpdateTimestamp.Value).TotalMilliseconds
                     : 0;
                 if (!shouldPausePairing)
                 {
@@ -886,7 +887,7 @@ namespace Migration
         {
             log.Trace(logSourceType, "GeneratePairingCode - START: NextUnsignedInt");
             uint code = codeGenerator.NextUnsignedInt(maximumPairingCodeRandomNumbers);
-            lastCodeUpdateTimestamp = PairingStatus.Now;
+            lastCodeUpdateTimestamp = DateTime.Now;
             log.Trace(logSourceType, "GeneratePairingCode - END: NextUnsignedInt");
             return code;
         }
@@ -909,7 +910,7 @@ namespace Migration
                         {
                             log.TraceFormat(logSourceType, "StartResponder - START: processing {0}", pairingDevices[key].Hostname);
                             if (pairingDevices[key].MessageSender == null ||
-                                pairingDevices[key].MessageSender.IsConnected())
+                                pairingDevices[key].MessageSender.IsPairable())
                             {
                                 StartPairing(key, code, requestTimeStamp);
                             }
@@ -917,7 +918,7 @@ namespace Migration
                         }
                         else if (pairingDevices[key].State == PairingState.AwaitingCode)
                         {
-                            if (pairingDevices[key].MessageSender.HasTopic(code.ToString()))
+                            if (pairingDevices[key].MessageSender.TrySetPassword(code.ToString()))
                             {
                                 log.Trace(logSourceType, "StartResponder - updated code for hostname " + pairingDevices[key].Hostname);
                             }
@@ -947,21 +948,21 @@ namespace Migration
             pairingDevices[sessionId].MessageSender = messageSender;
             // Subscribed before sending or scheduling, so a result that arrives at once is not
             // lost.
-            messageSender.MessageReceived += new PairingRequestHandler(PairingStrategy_PairingCompleted);
+            messageSender.StateChanged += new PairingRequestHandler(PairingStrategy_PairingCompleted);
             try
             {
                 if (role == PairingRole.Initiator)
                 {
-                    messageSender.SendMessage(
+                    messageSender.StartPairInitiator(
                         code.ToString(),
                         pairingSessionId,
-                        pairingDevices[sessionId].ConnectionSettings,
                         pairingCancellationTokenSource.Token,
+                        pairingDevices[sessionId].ConnectionSettings,
                         routeResolver);
                 }
                 else if (role == PairingRole.Responder)
                 {
-                    messageSender.ScheduleMessage(
+                    messageSender.StartPairResponder(
                         code.ToString(),
                         pairingSessionId,
                         pairingDevices[sessionId].ConnectionSettings,
@@ -1001,7 +1002,7 @@ namespace Migration
                     {
                         if (pause)
                         {
-                            if (pairingDevices[key].MessageSender.IsReady())
+                            if (pairingDevices[key].MessageSender.TryPause())
                             {
                                 log.Trace(logSourceType, "StartResponder - updated code for hostname " + pairingDevices[key].Hostname);
                             }
@@ -1010,7 +1011,7 @@ namespace Migration
                                 log.Trace(logSourceType, "StartResponder - could not udpate code for hostname " + pairingDevices[key].Hostname);
                             }
                         }
-                        else if (pairingDevices[key].MessageSender.IsClosed())
+                        else if (pairingDevices[key].MessageSender.TryResume())
                         {
                             log.Trace(logSourceType, "StartResponder - updated code for hostname " + pairingDevices[key].Hostname);
                         }
@@ -1147,11 +1148,11 @@ namespace Migration
             Task.Factory.StartNew(() =>
             {
                 log.Trace(logSourceType, "PairingStrategy_PairingCompleted - START: raising event for pairing completed success");
-                this.Stopped?.Invoke(
+                this.PairingFinished?.Invoke(
                     peerConnection,
                     attemptCount,
                     backoffSeconds,
-                    role == PairingRole.Initiator ? DeviceKind.Initiator : DeviceKind.Responder,
+                    role == PairingRole.Initiator ? DeviceKind.IMPORT : DeviceKind.EXPORT,
                     false,
                     hostname);
                 log.Trace(logSourceType, "PairingStrategy_PairingCompleted - END: raising event for pairing completed success");
@@ -1237,11 +1238,11 @@ namespace Migration
                 Task.Factory.StartNew(() =>
                 {
                     log.Trace(logSourceType, "PairingStrategy_PairingCompleted - START: raising event for pairing failed");
-                    this.Stopped?.Invoke(
+                    this.PairingFinished?.Invoke(
                         null,
                         attemptCount,
                         backoffSeconds,
-                        role == PairingRole.Initiator ? DeviceKind.Initiator : DeviceKind.Responder,
+                        role == PairingRole.Initiator ? DeviceKind.IMPORT : DeviceKind.EXPORT,
                         noDeviceAlive,
                         "");
                     log.Trace(logSourceType, "PairingStrategy_PairingCompleted - END: raising event for pairing failed");

@@ -47,7 +47,7 @@ namespace Migration
         /// <value>
         /// The state of the current pairing.
         /// </value>
-        internal PairingState CurrentPairingState { get; set; }
+        internal PairingState State { get; set; }
 
         /// <summary>
         /// Gets or sets the network transport.
@@ -55,7 +55,7 @@ namespace Migration
         /// <value>
         /// The network transport.
         /// </value>
-        internal IConnectionSettings NetworkTransport { get; set; }
+        internal IConnectionSettings ConnectionSettings { get; set; }
 
         /// <summary>
         /// Gets or sets the pairing strategy.
@@ -63,7 +63,7 @@ namespace Migration
         /// <value>
         /// The pairing strategy.
         /// </value>
-        internal IMessageSender PairingStrategy { get; set; }
+        internal IMessageSender MessageSender { get; set; }
 
         /// <summary>
         /// Gets or sets the secure transport.
@@ -71,7 +71,7 @@ namespace Migration
         /// <value>
         /// The secure transport.
         /// </value>
-        internal IPeerSession SecureTransport { get; set; }
+        internal IPeerSession PeerSession { get; set; }
 
         /// <summary>
         /// Gets or sets the number of failed attempts.
@@ -79,7 +79,7 @@ namespace Migration
         /// <value>
         /// The number of failed attempts.
         /// </value>
-        internal int NumberOfFailedAttempts { get; set; }
+        internal int AttemptCount { get; set; }
 
         /// <summary>
         /// Gets or sets the backoff duration in seconds.
@@ -87,7 +87,7 @@ namespace Migration
         /// <value>
         /// The backoff duration in seconds.
         /// </value>
-        internal long BackoffDurationInSeconds { get; set; }
+        internal long BackoffSeconds { get; set; }
 
         /// <summary>
         /// Gets or sets the next backoff duration in seconds.
@@ -103,7 +103,9 @@ namespace Migration
         /// <value>
         /// The shared secret.
         /// </value>
-        internal string SharedSecret { get; set; }
+        internal string Hostname { get; set; }
+
+        internal string RemoteHostname { get; set; }
 
         /// <summary>
         /// Gets or sets a value indicating whether this instance is alive.
@@ -127,7 +129,7 @@ namespace Migration
         /// <value>
         /// The will pair after.
         /// </value>
-        internal DateTime? WillPairAfter { get; set; }
+        internal DateTime? LastCodeUpdateTime { get; set; }
 
         /// <summary>
         /// Gets or sets the code entered.
@@ -143,6 +145,6 @@ namespace Migration
         /// <value>
         ///   <c>true</c> if [pairing stopped due to in activity]; otherwise, <c>false</c>.
         /// </value>
-        internal bool PairingStoppedDueToInActivity { get; set; }
+        internal bool IsBlocked { get; set; }
     }
 }

@@ -304,10 +304,35 @@ namespace Migration
             }
         }
 
+        /// <summary>Pairing back-off in seconds after failed attempts: doubles per attempt up to the maximum.</summary>
+        public static long SampleBackoff(int attempt, long maximum)
+        {
+            return Math.Min(1L << Math.Min(attempt, 30), maximum);
+        }
+
         /// <summary>Back-off in seconds: grows with the attempt count from the base delay, capped at 32 times it.</summary>
         public static long SampleLevel(int attempt, long baseDelay)
         {
             return baseDelay * (1L << Math.Min(attempt, 5));
+        }
+    }
+
+    /// <summary>Ids of the devices this PC has paired with.</summary>
+    public static class PairedDeviceStore
+    {
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, DateTime> Devices = new System.Collections.Concurrent.ConcurrentDictionary<string, DateTime>();
+
+        public static void Invoke(string deviceId)
+        {
+            if (deviceId != null)
+            {
+                Devices[deviceId] = DateTime.Now;
+            }
+        }
+
+        public static bool Contains(string deviceId)
+        {
+            return deviceId != null && Devices.ContainsKey(deviceId);
         }
     }
 
