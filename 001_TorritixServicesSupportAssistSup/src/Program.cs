@@ -30,6 +30,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistBrowserHelper
         private static ProcessUtil processUtil = null;
         #endregion
 
+        #region Timers
+        // Kept here so the collector does not drop the idle check while Main waits.
+        private static Timer inactivityTimer;
+        #endregion
+
         #region Main
         /// <summary>
         /// Reads the id and the listening port passed by the agent and keeps a SignalR connection open until it is idle or the parent process exits.
@@ -70,7 +75,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistBrowserHelper
                     _srcInstance.LastActivityTimeStamp = DateTime.Now;
                     _srcInstance.Initialize(argsDictionary);
 
-                    new Timer(e => CheckToHoldForInactivity(), null, TimeSpan.Zero, TimeSpan.FromMinutes(1));
+                    inactivityTimer = new Timer(e => CheckToHoldForInactivity(), null, TimeSpan.Zero, TimeSpan.FromMinutes(1));
                     System.Threading.WaitHandle.WaitAny(WaitHandle.ToArray());
                     _srcInstance.StopSignalRConnection();
                 }

@@ -125,6 +125,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistBrowserHelper
             {
                 Logger.Info("Data received from SignalR server:" + data);
                 var helperUri = new Uri(data);
+                if (ListeningPort == null)
+                {
+                    // A port outside ServicePorts was refused: relay nothing rather than call the default port.
+                    throw new InvalidOperationException("No listening port among " + string.Join(",", ServicePorts));
+                }
+
                 var serviceUrl = ApplicationConstant.LoopbackAddress + ":" + ListeningPort;
                 var queryNameValuePairs = HttpUtility.ParseQueryString(helperUri.Query);
                 var queryString = string.Empty;

@@ -7,6 +7,7 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.TorritixDataVaultProvider;
+using TorritixDataVault = Torritix.Services.SupportAssist.TorritixDataVaultProvider.TorritixDataVault;
 using Microsoft.Win32;
 
 namespace Torritix.Services.SupportAssist.HeartBeatService
@@ -16,7 +17,7 @@ namespace Torritix.Services.SupportAssist.HeartBeatService
         /// <summary>
         /// Logger instance for logging
         /// </summary>
-        private static readonly ILogger Logger = LogManager.GetLogger(typeof(HeartBeatService), "");
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(HeartBeatConversion), "");
 
         /// <summary>
         /// Method to compute severity

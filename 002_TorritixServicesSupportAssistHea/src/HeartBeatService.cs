@@ -6,7 +6,7 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.IO;

@@ -167,8 +167,7 @@ namespace Torritix.Services.SupportAssist.WebServiceInfrastructure
         }
 
         /// <summary>
-        /// Performance reads the non-E connect key, unlike the other environments here, which read
-        /// the E variants.
+        /// Every environment reads the E variant of the connect key.
         /// </summary>
         public string GetTorritixConnectETorritixApiKey()
         {
@@ -180,7 +179,7 @@ namespace Torritix.Services.SupportAssist.WebServiceInfrastructure
                 case EEnvironmentType.Uat:
                     return TorritixServerAccessProvider.Instance.UATEnvironmentETorritixConnectAccessCard;
                 case EEnvironmentType.Performance:
-                    return TorritixServerAccessProvider.Instance.PerfEnvironmentTorritixConnectAccessCard;
+                    return TorritixServerAccessProvider.Instance.PerfEnvironmentETorritixConnectAccessCard;
                 case EEnvironmentType.Prod:
                     return TorritixServerAccessProvider.Instance.ProdEnvironmentETorritixConnectAccessCard;
             }

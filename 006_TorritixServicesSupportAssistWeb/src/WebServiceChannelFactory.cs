@@ -86,11 +86,21 @@ namespace Torritix.Services.SupportAssist.WebServiceInfrastructure
 
                 // Server certificates are checked by the custom validator, not the default chain
                 // check.
-                channelFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication
+                try
                 {
-                    CertificateValidationMode = X509CertificateValidationMode.Custom,
-                    CustomCertificateValidator = new SecurityUtility.CertificateUtility.CustomX509CertificateValidator()
-                };
+                    channelFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication
+                    {
+                        CertificateValidationMode = X509CertificateValidationMode.Custom,
+                        CustomCertificateValidator = new SecurityUtility.CertificateUtility.CustomX509CertificateValidator()
+                    };
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono's WCF has no SSL authentication hook; its HTTP channel checks server
+                    // certificates through ServicePointManager, so the same rule goes there.
+                    if (System.Net.ServicePointManager.ServerCertificateValidationCallback == null)
+                        System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => SecurityUtility.CertificateUtility.ValidateCertificate(certificate, errors, ".torritix.com");
+                }
 
                 return new WebServiceChannel<T>(channelFactory);
             }

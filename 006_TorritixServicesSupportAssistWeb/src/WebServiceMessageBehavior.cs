@@ -103,7 +103,7 @@ namespace Torritix.Services.SupportAssist.WebServiceInfrastructure
         /// <summary>
         /// Gets or sets App settings
         /// </summary>
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public IAppSettings AppSettings { get; set; }
 
         #endregion

@@ -808,6 +808,9 @@ namespace Torritix.ServiceOS
             {
                 try
                 {
+                    // The service reports the finished snapshot later through OnServiceNotifyResult;
+                    // ServiceOSCallbackReturn hands that to this entry.
+                    lock (clientCallbacks) clientCallbacks.Add(new ClientCallback(context, resultCallback, exceptionCallback));
                     var task = wcfClient?.InstantRestoreSvc.CreateSnapshotAsync(description, force, ifNeededOnly);
                     string result = await task;
                     _logger.Debug("CreateSnapshot returned " + result);

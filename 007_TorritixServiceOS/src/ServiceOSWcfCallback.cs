@@ -31,8 +31,9 @@ namespace Torritix.ServiceOS
         /// </summary>
         public void OnServiceNotifyResult(object context, string result)
         {
-            if (_notifyResultHandler != null)
-                _notifyResultHandler.BeginInvoke(context, result, null, null);
+            // BeginInvoke takes one target only, so each registered handler is started by itself.
+            foreach (ServiceOSNotifyResultHandler handler in _notifyResultHandler?.GetInvocationList() ?? new System.Delegate[0])
+                handler.BeginInvoke(context, result, null, null);
         }
     }
 }

@@ -110,7 +110,7 @@ namespace Torritix.ServiceOS
         /// The same buffers and (near-)endless timeouts as the named-pipe binding, over TCP without
         /// transport security, with text-encoded messages (Mono cannot read faults in binary ones).
         /// </summary>
-        internal static CustomBinding GetTcpBinding()
+        private static CustomBinding GetTcpBinding()
         {
             TextMessageEncodingBindingElement encoding = new TextMessageEncodingBindingElement();
             encoding.ReaderQuotas.MaxDepth = 100 * 65535;

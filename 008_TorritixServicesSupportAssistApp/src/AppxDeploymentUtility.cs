@@ -41,10 +41,7 @@ namespace Torritix.Services.SupportAssist.AppxPackageUtilities
             } 
             set
             {
-                // The setter ignores the assigned value and always stores DevelopmentMode with
-                // ForceApplicationShutdown, so the getter returns None until something assigns the
-                // property.
-                _deploymentOption = DeploymentOptions.DevelopmentMode  | DeploymentOptions.ForceApplicationShutdown;
+                _deploymentOption = value;
             }
         }
 

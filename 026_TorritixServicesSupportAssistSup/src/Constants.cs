@@ -1,26 +1,28 @@
 namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
 {
     using System.Net;
+    using Torritix.Services.SupportAssist.UtilityFiles;
 
     /// <summary>
     /// Process-wide settings shared by the downloader and the entry point; they are plain statics
-    /// with no locking.
+    /// with no locking. The network flag, proxy and proxy type are those of UtilityFiles.ApplicationConstant,
+    /// which the downloader reads (manual = systemproxy, userproxy = userproxy there).
     /// </summary>
     public static class Constants
     {/// <summary>
         /// Gets or sets a value indicating whether is not network available.
         /// </summary>
-        public static bool IsNoNetworkAvailable { get; set; }
+        public static bool IsNoNetworkAvailable { get => ApplicationConstant.IsNoNetworkAvailable; set => ApplicationConstant.IsNoNetworkAvailable = value; }
 
         /// <summary>
         /// Gets or sets Proxy.
         /// </summary>
-        public static WebProxy Proxy { get; set; }
+        public static WebProxy Proxy { get => ApplicationConstant.Proxy as WebProxy; set => ApplicationConstant.Proxy = value; }
 
         /// <summary>
         /// Gets or sets Proxy Type.
         /// </summary>
-        public static EProxyType ProxyType { get; set; } = EProxyType.none;
+        public static EProxyType ProxyType { get => (EProxyType)ApplicationConstant.ProxyType; set => ApplicationConstant.ProxyType = (UtilityFiles.EProxyType)value; }
 
         /// <summary>
         /// Gets or sets ftp Server Path.

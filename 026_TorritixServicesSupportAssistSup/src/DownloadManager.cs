@@ -10,7 +10,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
     /// Downloads one file by splitting it into ranged segments fetched one after another through a
     /// shared DownLoader.
     /// </summary>
-    public class DownloadManager : IDownloadManager
+    public class DownloadManager : Torritix.Services.SupportAssist.DownloadManager.IDownloadManager
     {
         /// <summary>
         /// Static instance of log manager to use.
@@ -321,7 +321,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
                 this._endPosition += segmentSize;
             }
 
-            if (remSegment > 0)
+            // The first segment holds one byte more than segmentSize, so a remainder of one byte is already
+            // fetched (a range starting at the length would be refused).
+            if (remSegment > 0 && this._startPosition < _downLoader.ContentLength)
             {
                 var segment = new Segment
                 {

@@ -64,6 +64,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
                         {
                             Constants.IsUserProxy = true;
                         }
+
+                        Constants.ProxyType = Constants.IsUserProxy ? Constants.EProxyType.userproxy : Constants.EProxyType.manual;
                     }
 
                     DownloadManager downloadManager = new DownloadManager();

@@ -1,6 +1,6 @@
 using System;
 using Torritix.Services.SupportAssist.DataAccessLayer;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.Notification.Helper;
 using Torritix.Services.SupportAssist.Notification.Command;
 using Torritix.Services.SupportAssist.DomainModel;

@@ -17,7 +17,7 @@ namespace Torritix.Services.SupportAssist.Notification
 	/// </summary>
 	public static class NotificationUtility
 	{
-		private static readonly SupportAssist.Logger.ILogger Logger = SupportAssist.Logger.LogManager.GetLogger(typeof(NotificationUtility), "");
+		private static readonly Torritix.Services.SupportAssist.Logger.ILogger Logger = Torritix.Services.SupportAssist.Logger.LogManager.GetLogger(typeof(NotificationUtility), "");
 
 		#region Hailstorm Changes
 
@@ -234,10 +234,10 @@ namespace Torritix.Services.SupportAssist.Notification
 		public static bool IsSystemAcceptsNotifications()
 		{
 			bool isSystemAcceptsNotifications = true;
-			SupportAssist.UtilityFiles.ILaunchProcessArguments process = new SupportAssist.UtilityFiles.LaunchProcessArguments();
+			Torritix.Services.SupportAssist.UtilityFiles.ILaunchProcessArguments process = new Torritix.Services.SupportAssist.UtilityFiles.LaunchProcessArguments();
 			if (SecurityUtility.CertificateUtility.ValidateCertificateSignatureAndSubject(Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "SupportAssistAppWire.exe"), null))
 			{
-				SupportAssist.UtilityFiles.ServiceWindowLauncher serviceWindowLauncher = new SupportAssist.UtilityFiles.ServiceWindowLauncher();
+				Torritix.Services.SupportAssist.UtilityFiles.ServiceWindowLauncher serviceWindowLauncher = new Torritix.Services.SupportAssist.UtilityFiles.ServiceWindowLauncher();
 
 				process.ExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "SupportAssistAppWire.exe");
 				// The helper is run with the "State" argument, and the state name it writes to

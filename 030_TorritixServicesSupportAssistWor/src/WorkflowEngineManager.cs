@@ -7,7 +7,7 @@ using Torritix.Services.SupportAssist.WorkflowEngine.WorkFlowSession;
 using Newtonsoft.Json;
 using System;
 using SuperSocket.WebSocket;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.WorkflowEngine.Dispatcher;
 using System.Threading.Tasks;
 using Torritix.Services.SupportAssist.WorkflowEngine.UserInputRequestHandler;
@@ -25,7 +25,13 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
 
         #region Properties
 
-        public SendMessageToClient SendMessageToClient { get; set; }
+        private SendMessageToClient sendMessageToClient;
+
+        public SendMessageToClient SendMessageToClient
+        {
+            get { return sendMessageToClient; }
+            set { sendMessageToClient = value; if (UIDispatcher != null) UIDispatcher.SendResponse = value; }
+        }
 
         [Dependency]
         public IQueueController<BaseQueueItem> Controller { get; set; }

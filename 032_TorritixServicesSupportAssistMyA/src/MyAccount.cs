@@ -17,7 +17,7 @@ using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SystemDetailsProvider;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 
 
 namespace Torritix.Services.SupportAssist.MyAccount
@@ -214,7 +214,7 @@ namespace Torritix.Services.SupportAssist.MyAccount
                 {
                     // A null reply from a failed domain check makes the next line throw.
                     var tokenResponse = ValidateImpl(accessToken);
-                    return tokenResponse.TokenIsValid && tokenResponse.TokenIsValid;
+                    return tokenResponse.IsSuccess && tokenResponse.TokenIsValid;
                 }
                 return true;
             }

@@ -2,7 +2,7 @@ using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.MyAccount.MyAccountServiceProxy;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using System.ServiceModel;

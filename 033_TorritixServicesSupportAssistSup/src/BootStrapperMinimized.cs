@@ -22,7 +22,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
     using Torritix.Services.SupportAssist.SecurityUtility;
     using Torritix.Services.SupportAssist.UtilityFiles;
     using pelveRex.Common.Client.Service;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Microsoft.Win32;
     using Torritix.Services.SupportAssist.FactoryHelper;
     using Torritix.Services.SupportAssist.Repository;
@@ -64,9 +64,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
         private const string valid = "abcd0efgh1ijkl2mnop3qrstu4vwxyz5ABCD6EFGHI7JKLMN8OPQR9STUVWXYZ";
 
         /// <summary>
-        /// Event watcher to watch for Full Package install.
+        /// Event watcher (an EventLogWatcher) to watch for Full Package install; held as IDisposable because a
+        /// runtime without EventLogWatcher cannot load a class with a field of that type.
         /// </summary>
-        private EventLogWatcher eventWatcher;
+        private IDisposable eventWatcher;
 
         /// <summary>
         /// Timer to trigger loading the Bootstrapper.dll if the file is locked by msiexec.exe process.
@@ -349,15 +350,25 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
 
             try
             {
-                EventLogQuery query = new EventLogQuery("Application", PathType.LogName, "*[System/EventID=1022]");
-                eventWatcher = new EventLogWatcher(query);
-                eventWatcher.EventRecordWritten += this.Watcher_EventRecordWritten;
-                eventWatcher.Enabled = true;
+                eventWatcher = CreateMspEventWatcher();
             }
             catch (Exception ex)
             {
                 Logger.Error(string.Format("An error occurred while subscribing to the event for MSP installation: {0}", ex));
             }
+        }
+
+        /// <summary>
+        /// The event-log watcher lives in its own method: where the runtime lacks EventLogWatcher, calling this
+        /// method throws inside the caller's try.
+        /// </summary>
+        private IDisposable CreateMspEventWatcher()
+        {
+            EventLogQuery query = new EventLogQuery("Application", PathType.LogName, "*[System/EventID=1022]");
+            EventLogWatcher logWatcher = new EventLogWatcher(query);
+            logWatcher.EventRecordWritten += this.Watcher_EventRecordWritten;
+            logWatcher.Enabled = true;
+            return logWatcher;
         }
 
         /// <summary>
@@ -382,7 +393,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
                 // Both watchers are torn down before loading, so neither can start another load.
                 if (eventWatcher != null)
                 {
-                    eventWatcher.Enabled = false;
+                    ((EventLogWatcher)eventWatcher).Enabled = false;
                     eventWatcher.Dispose();
                     eventWatcher = null;
                 }
@@ -553,7 +564,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
             // load.
             if (eventWatcher != null)
             {
-                eventWatcher.Enabled = false;
+                ((EventLogWatcher)eventWatcher).Enabled = false;
                 eventWatcher.Dispose();
                 eventWatcher = null;
             }

@@ -13,6 +13,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
         {
             try
             {
+                // %Temp% is read by the agent's files (state-management backup); Linux does not set it.
+                if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("Temp")))
+                {
+                    Environment.SetEnvironmentVariable("Temp", System.IO.Path.GetTempPath());
+                }
+
+                log4net.Config.XmlConfigurator.Configure();
                 DoWork();
             }
             catch (Exception ex)

@@ -9,10 +9,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistTechDirectService
     using Torritix.Services.SupportAssist.Logger;
     using Torritix.Services.SupportAssist.SecurityUtility;
     using Torritix.Services.SupportAssist.SupportAssistTechDirectService.Interfaces;
+    using IRestClient = Torritix.Services.SupportAssist.SupportAssistTechDirectService.Interfaces.IRestClient;
     using Torritix.Services.SupportAssist.UtilityFiles;
     using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     /// The SupportAssistTechDirectService Class.

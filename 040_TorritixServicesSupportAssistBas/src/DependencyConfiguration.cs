@@ -2,7 +2,9 @@ using Torritix.Services.SupportAssist.AutoUpgradeHelper;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DriverManager;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using System;
 using System.Reflection;
 using System.Threading;
@@ -102,8 +104,7 @@ namespace Torritix.Services.SupportAssist.BaseUnityConfiguration
                 _container.RegisterInstance<IAutoUpdateSettings>(appSettings.AutoUpdateSettings, new ContainerControlledLifetimeManager());
                 _container.RegisterInstance<IRepository>(appSettings.Repository, new ContainerControlledLifetimeManager());
                 // Registered under the name "SupportAssist" only, so a resolve of IKeyProvider by
-                // that name gets this instance; line 98 registers a type under the same name
-                // later, and the later registration replaces this one.
+                // that name gets this instance (the repository's own key provider).
                 _container.RegisterInstance<IKeyProvider>("SupportAssist", appSettings.Repository.SupportAssistKeyProvider, new ContainerControlledLifetimeManager());
                 _container.RegisterInstance<IEncryptionDecryption>(appSettings.Repository.EncryptionDecryption, new ContainerControlledLifetimeManager());
                 _container.RegisterType<SystemDetailsProvider.IDeviceDetailsProvider, SystemDetailsProvider.DeviceDetailsProvider>(new ContainerControlledLifetimeManager());
@@ -111,7 +112,6 @@ namespace Torritix.Services.SupportAssist.BaseUnityConfiguration
                 _container.RegisterType<IScheduler, Scheduler>(new ContainerControlledLifetimeManager());
                 _container.RegisterType<ISupportAssistHelper, SupportAssistAgentCore.SupportAssistHelper>(new ContainerControlledLifetimeManager());
                 _container.RegisterType<IKeyProvider, DeploymentKeyProvider>("Deployment");
-                _container.RegisterType<IKeyProvider, SupportAssistKeyProvider>("SupportAssist");
                 _container.RegisterType<Persistence.Helpers.IUnitOfWork, Persistence.Helpers.UnitOfWork>(new ContainerControlledLifetimeManager());
                 _container.RegisterType<WorkflowEngine.WorkflowQueue.IQueueController<WorkflowEngine.WorkflowQueue.BaseQueueItem>, WorkflowEngine.WorkflowQueue.QueueController<WorkflowEngine.WorkflowQueue.BaseQueueItem>>(new ContainerControlledLifetimeManager());
                 // Pins the DataAccess constructor to the key provider named "SupportAssist" rather

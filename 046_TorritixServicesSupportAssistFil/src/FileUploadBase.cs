@@ -4,7 +4,7 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.IO;
 using System.Linq;

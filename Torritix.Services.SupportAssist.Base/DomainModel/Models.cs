@@ -195,7 +195,14 @@ namespace Torritix.Services.SupportAssist.DomainModel
 
     public enum ESupportAssistFeatures
     {
-        None = 0
+        None = 0,
+        // Notification features: the notification name followed by "Notification".
+        WarrantyStatusNotification,
+        DriverOutdatedNotification,
+        ScanDownloadInstallNotification,
+        DeviceInprogressNotification,
+        TorritixAppOutageNotification,
+        PcdrNotification
     }
 
     public class FusDetails

@@ -2,7 +2,9 @@
 // not available here: serves 007's contracts IInstantRestoreWcfService and IOSRecoveryWcfService
 // (their Action strings as written in 007) over net.tcp on 127.0.0.1, keeps snapshots, events,
 // quota and the last apply result in memory, and notifies registered clients through
-// OnServiceNotifyResult when a snapshot is created or applied or the OS is reset.
+// OnServiceNotifyResult when a snapshot is created or applied or the OS is reset (the context
+// of a notification is the name of the operation, e.g. "CreateSnapshot", which is how 007's
+// ServiceOSSvc matches it to the caller's pending entry).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -50,6 +50,9 @@ namespace CalvaDex.Tests
                 cts.Cancel();
                 responderDone.Task.Result.Dispose();
                 initiatorDone.Task.Result.Dispose();
+                responderTask.Wait(10000);
+                responder.Dispose();
+                initiator.Dispose();
             }
         }
     }

@@ -53,6 +53,13 @@ namespace CalvaDex.Tests
                 initiatorResult = initiatorOutcome.Result.Task.Result;
                 responderResult = responderOutcome.Result.Task.Result;
                 cts.Cancel();
+                if (responderResult.Item1 != null)
+                {
+                    // The TLS listener stays up for the control channel's reconnects; the channel's
+                    // owner stops it.
+                    tlsChannel.Reset();
+                }
+
                 responderTask.Wait(10000);
             }
         }

@@ -39,6 +39,8 @@ namespace Torritix.ServiceOS.Tests
         [Fact]
         public void CreateListAndDeleteSnapshots_AndCreationIsNotified()
         {
+            // A reconnect builds another ServiceOSWcfClient, adding a handler to the shared callback.
+            new ServiceOSWcfClient((context, result) => { });
             var ir = _client.InstantRestoreSvc;
             Assert.True(ir.EnableInstantRestore(true));
             string first = ir.CreateSnapshot("before update", false, false);

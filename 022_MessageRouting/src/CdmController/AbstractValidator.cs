@@ -15,10 +15,10 @@ namespace CdmController
         private readonly static Type mType = typeof(AbstractValidator);
         public AbstractValidator()
         {
-            // Derives the map prefix from the namespace with every "Cdm" and "Controller" removed,
-            // e.g. namespace CdmController.Foo gives ".Foo", so "Cdm" and "Controller" inside
-            // other namespace segments are removed as well.
-            string ControllerName = this.GetType().FullName.Substring(0, this.GetType().FullName.LastIndexOf('.')).Replace("Cdm", "").Replace("Controller", "");
+            // Derives the map prefix from the first namespace segment with "Cdm" and "Controller"
+            // removed, as the worker and ack processor registrars do: CalvaDexController.X gives
+            // "CalvaDex", CdmController.X gives "".
+            string ControllerName = this.GetType().FullName.Substring(0, this.GetType().FullName.IndexOf('.')).Replace("Cdm", "").Replace("Controller", "");
             int lastPoint = this.GetType().FullName.LastIndexOf('.');
             string valClassName = this.GetType().FullName.Substring(lastPoint+1);
             // Only subclasses whose name ends in "Validator" register anything; any other subclass
@@ -45,7 +45,7 @@ namespace CdmController
                             // Keys take the form Prefix.Message.Method, e.g. ".Foo.Login.Check"
                             // for LoginValidator.ValidateCheck; constructing the same validator
                             // twice throws on the duplicate key.
-                            Dictionary<string, MessageHandler> Map = MigrationState.Instance.ValidatorMap;
+                            Dictionary<string, MessageHandler> Map = MigrationState.Instance.Validators;
                             string[] Keys = { ControllerName, ".", messageName, ".", methodName };
                             // CreateDelegate throws when a Validate method's signature does not
                             // match MessageHandler, which aborts construction of the whole

@@ -45,7 +45,7 @@ namespace MessageRouting {
             {
               // A repeated key, such as an overload, makes Add throw; a signature that does not
               // fit MessageValidator makes CreateDelegate throw.
-              MigrationState.Instance.Executors.Add($"{prefix}.{baseName}.{messageName}", (MessageValidator)Delegate.CreateDelegate(typeof(MessageValidator), this, method));
+              MigrationState.Instance.AckProcessors.Add($"{prefix}.{baseName}.{messageName}", (MessageValidator)Delegate.CreateDelegate(typeof(MessageValidator), this, method));
               logger.Info(loggerType, "Added {0} executor", method.Name);
 
             }

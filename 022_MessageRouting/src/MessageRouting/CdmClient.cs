@@ -1,6 +1,6 @@
 using CdmUtilities;
 using System;
-using CdmUtilities.Exceptions;
+using CdmUtilities;
 using System.Collections.Generic;
 using System.IO.Pipes;
 using System.Net;
@@ -11,21 +11,21 @@ using System.IO;
 using Newtonsoft.Json; 
 using System.Reflection;
 using WebSocket4Net;
-using CdmMessaging.Common;
+using CdmMessaging;
 using CdmMessaging.Init.Out;
 using SuperSocket.ClientEngine;
 using Microsoft.Win32;
 using IxviDex.Events;
-using CdmDatabase;
+using App.DataTransfer;
 using System.Net.NetworkInformation;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Globalization;
 using System.Security.Cryptography.X509Certificates;
-using CdmUtilities.Certificate;
-using CdmUtilities.Certificate.Exceptions;
+using CdmUtilities;
+using CdmUtilities;
 using System.Security.Cryptography; 
-using CdmUtilities.File;
+using CdmUtilities;
 using System.Security.Authentication;
 
 namespace MessageRouting
@@ -61,7 +61,7 @@ namespace MessageRouting
         public CdmClient(String cdmUri, String subprotocol,
             WebSocketVersion version)
         {
-            logger.LogInfo(logType, "URI = {0} , protocol = {1}", cdmUri, subprotocol);
+            logger.FormatInfo(logType, "URI = {0} , protocol = {1}", cdmUri, subprotocol);
             // The version argument is not used. The socket always uses RFC 6455 over TLS 1.2.
             WebSocket = new WebSocket(cdmUri, subprotocol, null, null, "", "", WebSocketVersion.Rfc6455, null, SslProtocols.Tls12, 0);
         }
@@ -114,8 +114,8 @@ namespace MessageRouting
         public void SendMessage(string message)
         {
             ReceivedMessageParser jsonMessage = new ReceivedMessageParser(false);
-            auditLogger.LogTrace(logType, "CDM -> CORE: {0}", jsonMessage.ProcessMessage(JsonHelper.Deserialize(message)));
-            logger.LogDebug(logType, "CDM -> CORE: \n{0}\n\n", message);  
+            auditLogger.TraceFormat(logType, "CDM -> CORE: {0}", jsonMessage.ProcessMessage(JsonHelper.Deserialize(message)));
+            logger.FormatDebug(logType, "CDM -> CORE: \n{0}\n\n", message);  
             WebSocket.Send(message);
         }
 
@@ -129,9 +129,9 @@ namespace MessageRouting
             try
             {
                 ReceivedMessageParser jsonMessage = new ReceivedMessageParser(true);
-                logger.LogDebug(logType, "CORE -> CDM: \n{0}\n\n", e.Message); 
+                logger.FormatDebug(logType, "CORE -> CDM: \n{0}\n\n", e.Message); 
                 Dictionary<object, object> message = JsonHelper.Deserialize(e.Message.ToString());
-                auditLogger.LogTrace(logType, "CORE -> CDM: {0}", jsonMessage.ProcessMessage(message));
+                auditLogger.TraceFormat(logType, "CORE -> CDM: {0}", jsonMessage.ProcessMessage(message));
                 // A null CdmEnabled marks the first message after start. Only that message
                 // subscribes to system events and starts the timer. Setting it to true keeps later
                 // messages from creating further timers.
@@ -183,18 +183,17 @@ namespace MessageRouting
             // notifier that was just bound to this client.
             ConnectionStatusNotifier communicator = ConnectionStatusNotifier.Instance;
             CDM cdm = new CDM();
-            cdm.enabled = MigrationState.Instance.IsCdmEnabled;
-            cdm.version = SettingsReader.GetValue(SettingsSection.Application, "VERSION", true);
+            cdm.CDMVersion = SettingsReader.GetValue(SettingsSection.Application, "VERSION", true);
             ComponentType componentType = ComponentType.Cdm;
 
             List<ErrorDetail> logEntryList = new List<ErrorDetail>();
             List<ErrorDetail> logList = logEntryList;
             ErrorDetail log = new ErrorDetail();
-            log.Type = 1;
+            log.LineNumber = 1;
             // The K specifier appends the local UTC offset, for example "+05:30", after the time.
-            log.Timestamp = DateTime.Now.ToString(@"yyyyMMddTHH:mm:ssK", CultureInfo.InvariantCulture);
-            log.Status = "Info";
-            log.Message = "CDM initialized successfully. Waiting for init settings";  
+            log.DateTime = DateTime.Now.ToString(@"yyyyMMddTHH:mm:ssK", CultureInfo.InvariantCulture);
+            log.Level = "Info";
+            log.LogEntry = "CDM initialized successfully. Waiting for init settings";  
             logList.Add(log);
             communicator.SendMessage(cdm, null, componentType, null, logEntryList);  
         }
@@ -215,7 +214,7 @@ namespace MessageRouting
             string commonName = Dns.GetHostName();
             try
             { 
-                string cdmCertificate = MigrationState.Instance.CertificatePath;
+                string cdmCertificate = MigrationState.Instance.CertificateLocation;
                 string cdmCertificatePassword = "";
                 X509Certificate2Collection cdmCertificates = new X509Certificate2Collection();
                 // The pinned certificate file is read on every validation. An empty collection
@@ -223,7 +222,7 @@ namespace MessageRouting
                 cdmCertificates.Import(cdmCertificate, cdmCertificatePassword, X509KeyStorageFlags.PersistKeySet); 
                 X509Certificate2 cdmCert = cdmCertificates[0];
 
-                logger.LogInfo(logType, "SSL policy error {0}", error);
+                logger.FormatInfo(logType, "SSL policy error {0}", error);
 
                 if (chain != null )
                 {
@@ -291,7 +290,7 @@ namespace MessageRouting
 
         public void StartPingTimer()
         {
-            string percentageValue = NetworkDBOperations.SelectBatteryInfo()?.Percentage;
+            string percentageValue = NetworkDBOperations.SelectBatteryInfo()?.BatteryPercentage;
             float percentage; 
             bool status = float.TryParse(percentageValue, out percentage); 
             // Period is 300000 ms (5 min) only when the stored percentage parses to exactly 100.
@@ -336,34 +335,34 @@ namespace MessageRouting
                 {
                     // The first observation only seeds the cache and always reports, even if
                     // nothing changed.
-                    if (ClientSettings.Instance.NetworkName == null || ClientSettings.Instance.WifiName == null)
+                    if (ClientSettings.Instance.LanNetworkName == null || ClientSettings.Instance.WiFiNetworkName == null)
                     {
-                        ClientSettings.Instance.NetworkName = networkName;
-                        ClientSettings.Instance.WifiName = wifiName;
+                        ClientSettings.Instance.LanNetworkName = networkName;
+                        ClientSettings.Instance.WiFiNetworkName = wifiName;
 
                         NetworkChanged?.Invoke(sender, e);
 
                         SendNetworkMessage();
                     }
-                    else if (!StringComparer.InvariantCultureIgnoreCase.Equals(ClientSettings.Instance.NetworkName, networkName))
+                    else if (!StringComparer.InvariantCultureIgnoreCase.Equals(ClientSettings.Instance.LanNetworkName, networkName))
                     {
                         logger.LogInfo(logType, "Sending lan network change message");
-                        ClientSettings.Instance.IsNetworkConnected = !String.IsNullOrWhiteSpace(networkName);
+                        ClientSettings.Instance.NetworkStatus = !String.IsNullOrWhiteSpace(networkName);
                         NetworkChanged?.Invoke(sender, e);
                         SendNetworkMessage();
 
                         // The cache is updated after sending, so listeners and the message run
                         // while the old name is still stored.
-                        ClientSettings.Instance.NetworkName = networkName;
+                        ClientSettings.Instance.LanNetworkName = networkName;
                     }
-                    else if (!StringComparer.InvariantCultureIgnoreCase.Equals(ClientSettings.Instance.WifiName, wifiName))
+                    else if (!StringComparer.InvariantCultureIgnoreCase.Equals(ClientSettings.Instance.WiFiNetworkName, wifiName))
                     {
                         logger.LogInfo(logType, "Sending wifi network change message");
-                        ClientSettings.Instance.IsNetworkConnected = !String.IsNullOrWhiteSpace(wifiName);
+                        ClientSettings.Instance.NetworkStatus = !String.IsNullOrWhiteSpace(wifiName);
                         NetworkChanged?.Invoke(sender, e);
                         SendNetworkMessage();
 
-                        ClientSettings.Instance.WifiName = wifiName;
+                        ClientSettings.Instance.WiFiNetworkName = wifiName;
                     }
 
                     int count = networkStatusSemaphore.Release();
@@ -383,9 +382,9 @@ namespace MessageRouting
                         // A re-established message goes out only when paired and both names match
                         // the last sent status. A null cached status compares as null, so it
                         // matches only null names.
-                        if (StringComparer.InvariantCultureIgnoreCase.Equals(networkName, NetworkStatusCache.LastStatus?.lan?.name))
+                        if (StringComparer.InvariantCultureIgnoreCase.Equals(networkName, NetworkStatusCache.LastStatus?.Lan?.LanName))
                         {
-                            if (StringComparer.InvariantCultureIgnoreCase.Equals(wifiName, NetworkStatusCache.LastStatus?.wifi?.name))
+                            if (StringComparer.InvariantCultureIgnoreCase.Equals(wifiName, NetworkStatusCache.LastStatus?.Wifi?.WifiName))
                             {
                                 ConnectionStatusNotifier.Instance.SendNetworkReEstablishedMessage(networkState, true);
                             }
@@ -420,23 +419,24 @@ namespace MessageRouting
             var connection = NetworkDBOperations.SelectNetworkDetails();
             // wired is false only for connection type 2482. Every other type, including 0, reports
             // as wired.
-            bool isWired = !(connection.ConnectionType == 2482);
+            bool isWired = !(connection.ErrorCode == 2482);
             ConnectionStatusNotifier communicator = ConnectionStatusNotifier.Instance;
 
             var status = new CdmMessaging.Network.Out.Status();
-            status.connectionStatus = connection.ConnectionStatus;
-            status.connectionType = connection.ConnectionType;
+            status.NetworkStatus = connection.Condition;
+            status.FailureCode = connection.ErrorCode;
+            status.Details = connection.Message;
             CdmMessaging.Network.Out.Status networkStatus = status;
-            var lan = new CdmMessaging.Network.Out.Lan();
-            lan.name = connection.NetworkName;
-            lan.address = connection.NetworkAddress;
-            networkStatus.lan = lan;
-            var wifi = new CdmMessaging.Network.Out.Wifi();
-            wifi.name = connection.WifiName;
-            wifi.address = connection.WifiAddress;
-            wifi.strength = connection.WifiStrength;
-            networkStatus.wifi = wifi;
-            status.wired = isWired;
+            var lan = new LanInfo();
+            lan.LanName = connection.LanNetworkName;
+            lan.Type = connection.LanSecurityState;
+            networkStatus.Lan = lan;
+            var wifi = new WifiInfo();
+            wifi.WifiName = connection.Name;
+            wifi.Type = connection.WifiCategory;
+            wifi.Authenticated = connection.WifiSecurityState;
+            networkStatus.Wifi = wifi;
+            NetworkStatusCache.LastStatus = status;
             communicator.SendMessage(status, null, ComponentType.Device, null, EntryListHolder.Entries);
             // The setting and log pattern update only after the status message has been handed to
             // the notifier.
@@ -455,11 +455,11 @@ namespace MessageRouting
             // the stored value.
             if (tplBattery.Item2 == 2465 || tplBattery.Item2 == 0)
             {
-                int? batteryStatus = ClientSettings.Instance.BatteryValue;
+                int? batteryStatus = ClientSettings.Instance.LastBatteryStatus;
                 // Reports when nothing is stored yet and the code is not 0, or when the stored
                 // code differs from the current one. For example, stored 2465 and current 0 sends,
                 // while stored 0 and current 0 does not.
-                if (!(batteryStatus.HasValue || tplBattery.Item2 == 0) || (ClientSettings.Instance.BatteryValue.HasValue && ClientSettings.Instance.BatteryValue.Value != tplBattery.Item2))
+                if (!(batteryStatus.HasValue || tplBattery.Item2 == 0) || (ClientSettings.Instance.LastBatteryStatus.HasValue && ClientSettings.Instance.LastBatteryStatus.Value != tplBattery.Item2))
                 {
                     // Even when the code has changed, a message is sent only if the device is not
                     // migrated, CDM is enabled, or the code is 0.
@@ -467,16 +467,16 @@ namespace MessageRouting
                     {
                         ConnectionStatusNotifier communicator = ConnectionStatusNotifier.Instance;
                         var status = new CdmMessaging.Battery.Out.Status();
-                        status.percentage = tplBattery.Item1;
-                        status.plugged = tplBattery.Item2;
-                        status.isCharging = acPlugged;
+                        status.Details = tplBattery.Item1;
+                        status.FailureCode = tplBattery.Item2;
+                        status.BatteryStatus = acPlugged;
                         communicator.SendMessage(status, null, ComponentType.Device, null, EntryListHolder.Entries);
                         AppSettings.UpdateAppSetting(ComponentType.Controller.ToString(), (bool?)MigrationState.Instance.IsCdmEnabled);
                         LogConfigUpdater.UpdatePattern(CdmConstants.CommonMigrationStatus.BATTERY_STATUS.ToString());
                     }
                     // The code is stored even when the send above was skipped, so a suppressed
                     // change is not reported on a later tick.
-                    ClientSettings.Instance.BatteryValue = tplBattery.Item2;
+                    ClientSettings.Instance.LastBatteryStatus = tplBattery.Item2;
                 }
             }
             int count = batteryStatusSemaphore.Release();

@@ -183,5 +183,7 @@ namespace MessageRouting
 		/// The PC old battery status.
 		/// </value>
 		public Int32? OldPcBatteryStatus { get; set; }
+		/// <summary>Null until the first message from the core arrives.</summary>
+		public Boolean? CdmEnabled { get; set; }
 	}
 }

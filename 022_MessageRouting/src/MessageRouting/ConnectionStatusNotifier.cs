@@ -31,6 +31,12 @@ namespace MessageRouting
         {
         }
 
+        /// <summary>True while a terminate (stop) is being processed: no link notices go out then.</summary>
+        private static bool StopSent => MigrationState.Instance.TerminateBeingProcessed;
+
+        /// <summary>The link state of the last re-established notice sent.</summary>
+        public NetworkStateEventArgs LastSentStatus { get; private set; }
+
         private static readonly Type LoggerType = typeof(ConnectionStatusNotifier);
 
         private static readonly Lazy<ConnectionStatusNotifier> LazyCdmDllCaller =
@@ -94,11 +100,11 @@ namespace MessageRouting
         {
             // Throws if SetClientSocket has not been called yet; the IsSubscribed flag keeps Open
             // from running twice.
-            if (!_client.IsSubscribed)
+            if (!_client.IsNetworkAndBatterSubscribe)
             {
                 // Subscribe to network and battery events
                 _client.Open();
-                _client.IsSubscribed = true;
+                _client.IsNetworkAndBatterSubscribe = true;
                 Logger.Trace(LoggerType, "Subscribed the network and battery events");
             }
         }
@@ -108,18 +114,18 @@ namespace MessageRouting
         /// </summary>
         public void UnsubscribeEvents()
         {
-            if (_client.IsSubscribed)
+            if (_client.IsNetworkAndBatterSubscribe)
             {
                 // Unsubscribe to network and battery events
                 _client.Reconnect();
-                _client.IsSubscribed = false;
+                _client.IsNetworkAndBatterSubscribe = false;
                 Logger.Trace(LoggerType, "Unsubscribed the network and battery events");
             }
         }
 
         public void Stop()
         {
-            if (_client.IsSubscribed)
+            if (_client.IsNetworkAndBatterSubscribe)
             {
                 _client.Close();
             }
@@ -139,9 +145,9 @@ namespace MessageRouting
                 Logger.Trace(LoggerType, "Setting flag CommunicationBroken = true");
                 _communicationWasBroken = true;
             }
-            // The message is built from the current provider state, not from the networkState
-            // argument.
-            var lastCommunication = NetworkStateProvider.GetCurrentState();
+            // The message is built from the state the caller observed, or from the current
+            // provider state when none is given.
+            var lastCommunication = networkState ?? NetworkStateProvider.GetCurrentState();
             var messageToCdm = CreateMessage(lastCommunication);
       
                 Logger.Trace(LoggerType, "Connection Lost, is Stop sent: " + StopSent);
@@ -159,17 +165,17 @@ namespace MessageRouting
                         && string.Equals(lastCommunication?.Target?.PcName, LastSentStatus?.Target?.PcName, StringComparison.InvariantCultureIgnoreCase))
                     {
                         Logger.Trace(LoggerType, "Other PC Disconnected, connection broke. code:2506");
-                        messageToCdm.SetErrorCode(2506);
-                        messageToCdm.writable = false;
-                        messageToCdm.infoForExternalApp = "Network on other pc disconnected";
+                        messageToCdm.FailureCode = (2506);
+                        messageToCdm.NetworkStatus = false;
+                        messageToCdm.Details = "Network on other pc disconnected";
                         Instance.SendMessage(messageToCdm, null, ComponentType.Network, null, EntryListHolder.Entries);
                     }
                     else
                     {
                         Logger.Trace(LoggerType, "Sending network lost message code:2505");
-                        messageToCdm.SetErrorCode(2505);
-                        messageToCdm.writable = false;
-                        messageToCdm.infoForExternalApp = "Network on this PC disconnected";
+                        messageToCdm.FailureCode = (2505);
+                        messageToCdm.NetworkStatus = false;
+                        messageToCdm.Details = "Network on this PC disconnected";
                         Instance.SendMessage(messageToCdm, null, ComponentType.Network, null, EntryListHolder.Entries);
                     }
                 }
@@ -203,10 +209,11 @@ namespace MessageRouting
                     if (!StopSent)
                     {
                         Logger.Trace(LoggerType, "Sending network Re-Established message code:2507");
-                        messageToCdm.SetErrorCode(2507);
-                        messageToCdm.writable = true;
-                        messageToCdm.infoForExternalApp = "Source and target Reconnected";
+                        messageToCdm.FailureCode = (2507);
+                        messageToCdm.NetworkStatus = true;
+                        messageToCdm.Details = "Source and target Reconnected";
                         Instance.SendMessage(messageToCdm, null, ComponentType.Network, null, EntryListHolder.Entries);
+                        LastSentStatus = networkState;
                     }
                 }
                 // These state resets and clearing the broken flag happen even when the message
@@ -228,16 +235,10 @@ namespace MessageRouting
         {
             Status _CdmMessage = new Status();
 
-            _CdmMessage.Source = new SourceInfo();
-
-            _CdmMessage.Target = new TargetInfo();
-
-            // Each missing side falls back to the shared label for both name and address, so a
-            // null argument yields a message with every field set to that label.
-            _CdmMessage.Source.PcName = networkState?.Source != null ? networkState.Source.PcName : InstanceHolder101.Label;
-            _CdmMessage.Source.IpAddress = networkState?.Source != null ? networkState.Source.IpAddress : InstanceHolder101.Label;
-            _CdmMessage.Target.PcName = networkState?.Target != null ? networkState.Target.PcName : InstanceHolder101.Label;
-            _CdmMessage.Target.IpAddress = networkState?.Target != null ? networkState.Target.IpAddress : InstanceHolder101.Label;
+            // 017's Network.Out.Status carries the network names of this PC (it has no source and
+            // target PC fields); a null argument leaves them unset.
+            _CdmMessage.Lan = new LanInfo { LanName = networkState?.NetworkName };
+            _CdmMessage.Wifi = new WifiInfo { WifiName = networkState?.WifiName };
             return _CdmMessage;
         }
 

@@ -1,5 +1,5 @@
-using CdmMessaging.Message;
-using CdmMessaging.Message.DataMessage;
+using CdmMessaging;
+using CdmMessaging;
 
 namespace MessageRouting
 {

@@ -1,5 +1,5 @@
 using System;
-using IxviDex.Constants;
+using IxviDex;
 
 namespace MessageRouting
 {

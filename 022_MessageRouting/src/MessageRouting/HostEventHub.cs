@@ -1,4 +1,4 @@
-using IxviDex.Common;
+using IxviDex;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
@@ -53,7 +53,7 @@ namespace MessageRouting
                 }
                 catch (Exception ex)
                 {
-                    Logger.Instance?.LogException(ex);
+                    LogManager.Instance.GetLogger(null).LogError(typeof(HostEventHub), ex.Message, ex);
                 }
             });
         }
@@ -73,7 +73,7 @@ namespace MessageRouting
                 }
                 catch (Exception ex)
                 {
-                    Logger.Instance?.LogException(ex);
+                    LogManager.Instance.GetLogger(null).LogError(typeof(HostEventHub), ex.Message, ex);
                 }
             });
         }
@@ -92,7 +92,7 @@ namespace MessageRouting
             }
             catch (Exception ex)
             {
-                Logger.Instance?.LogException(ex);
+                LogManager.Instance.GetLogger(null).LogError(typeof(HostEventHub), ex.Message, ex);
             }
         }
         #endregion

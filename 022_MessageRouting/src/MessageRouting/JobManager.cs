@@ -1,9 +1,9 @@
-using IxviDex.Common;
+using IxviDex;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using CdmController.Common;
+using CdmController.Utils;
 
 namespace MessageRouting
 {
@@ -23,14 +23,14 @@ namespace MessageRouting
         {
             try
             {
-                string msgType = Convert.ToString(Utility.GetValue(jsonData, "MetaData.MessageType"));
-                string source = Convert.ToString(Utility.GetValue(jsonData, "MetaData.Source"));
+                string msgType = Convert.ToString(DictionaryExtensions.GetValue(jsonData, "MetaData.MessageType"));
+                string source = Convert.ToString(DictionaryExtensions.GetValue(jsonData, "MetaData.Source"));
                 if (msgType == "New")
                 {
                     if (source == "Core")
                     {
-                        string messageId = Convert.ToString(Utility.GetValue(jsonData, "MessageHeader.MessageID"));
-                        string seqNum = Convert.ToString(Utility.GetValue(jsonData, "MetaData.SequenceNumber"));
+                        string messageId = Convert.ToString(DictionaryExtensions.GetValue(jsonData, "MessageHeader.MessageID"));
+                        string seqNum = Convert.ToString(DictionaryExtensions.GetValue(jsonData, "MetaData.SequenceNumber"));
                         // For example, message id "42" and sequence "3" give "CDM_42_3". Missing
                         // values come back from Convert.ToString as empty strings, so the id
                         // becomes "CDM__".

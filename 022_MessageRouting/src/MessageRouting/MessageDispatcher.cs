@@ -86,7 +86,7 @@ namespace MessageRouting
                 // set database context.
                 try
                 {
-                    DbContext.SetDbContext(componentType, message.TenantId);
+                    DbContext.SetDbContext(componentType, message.SessionId);
                 }
                 catch
                 {
@@ -105,15 +105,14 @@ namespace MessageRouting
                         throw;
                     }
                 }
-                // The key joins "Cdm", the component type, the message id and the command with
-                // dots, e.g. componentType "Bpm", messageId "M1", command "Stop" gives
-                // "CdmBpm.M1.Stop". GetWorkerAttributes and ProcessAck build the same key, so all
-                // three must change together.
-                var workerClassFullName = string.Concat("Cdm", componentType, ".", messageId, ".", command);
+                // The key is the registry key of the component (MessageNames), e.g. component ""
+                // gives ".CDMJobStatus.Get" and "Migration" gives "CalvaDex.Pairing.Start", as
+                // WorkerRunRegistrar registers them. GetWorkerAttributes and ProcessAck use the same key.
+                var workerClassFullName = MessageNames.Key(componentType, messageId, command);
 
                 logger.DebugFormat(loggerType, "Looking for worker with name {0}", workerClassFullName);
 
-                if (!MigrationState.Instance.WorkerMap.TryGetValue(workerClassFullName, out messageWorker))
+                if (!MigrationState.Instance.Workers.TryGetValue(workerClassFullName, out messageWorker))
                 {
                     logger.ErrorFormat(loggerType, "No worker found for {0}.{1}", messageId, command);
                     // The unknown-worker case replies with an error and returns before any job is
@@ -142,14 +141,14 @@ namespace MessageRouting
                 {
                     logger.Debug(loggerType, "Registering job");
                     //Register execution of a background worker in case the process terminates durning the run.
-                    message.JobId = JobManager.Instance.RegisterJob(additionalData);
+                    message.JobID = JobManager.Instance.RegisterJob(additionalData);
 
                     logger.Debug(loggerType, "Executing worker");
                     var responseModel = messageWorker.Item1(message);
                     // A null response means the worker sends nothing back, and no reply goes out.
                     if (responseModel != null)
                     {
-                        responseModel.JobId = message.JobId;
+                        responseModel.JobID = message.JobID;
                         logger.Debug(loggerType, "Sending response message");
                         MessageDispatcherSend(responseModel, inComponentType);
                     }
@@ -168,7 +167,7 @@ namespace MessageRouting
                     // A CdmException carries its own error id, text and type into the reply
                     // header. Any other exception is sent below with fixed id 2468, the built
                     // exception text and false in the same position.
-                    ConnectionStatusNotifier.Instance.SendWithHeader(errorMsg, c.ErrorId, c.ErrorMsg, c.ErrorType, inComponentType);
+                    ConnectionStatusNotifier.Instance.SendWithHeader(errorMsg, c.ErrorCode, c.Message, c.Recovery, inComponentType);
                 }
                 catch (Exception e)
                 {
@@ -216,11 +215,9 @@ namespace MessageRouting
             {
                 logger.DebugFormat(loggerType, "Processing property {0}", property.Name);
                 var value = String.Concat("MetaData.", property.Name);
-                // The indexer throws KeyNotFoundException when a 'MetaData.' key is missing, and
-                // the cast throws when the stored value is not a string. Every public property of
-                // the worker's target therefore needs a string entry, or injection fails before
-                // the job is registered.
-                var val = ((string)(meta[value]));
+                // The value is read by path (e.g. 'MetaData.SequenceNumber') as invariant text; a
+                // missing entry gives an empty string.
+                var val = Convert.ToString(meta.GetValue(value), System.Globalization.CultureInfo.InvariantCulture);
                 logger.TraceFormat(loggerType, "Found value {0}", val);
                 logger.Debug(loggerType, "Setting value");
                 property.SetValue(o, val);
@@ -239,11 +236,11 @@ namespace MessageRouting
         /// <returns>If the worker class is found returns a list of the classes, else null.</returns>
         protected override List<Type> GetWorkerAttributes(string messageId, string command, string componentType)
         {
-            string workerClassFullName = string.Concat("Cdm", componentType, ".", messageId, ".", command);
+            string workerClassFullName = MessageNames.Key(componentType, messageId, command);
 
             logger.DebugFormat(loggerType, "Looking for worker with name {0}", workerClassFullName);
             Tuple<MessageCallback, List<Type>> messageWorker;
-            if (MigrationState.Instance.WorkerMap.TryGetValue(workerClassFullName, out messageWorker))
+            if (MigrationState.Instance.Workers.TryGetValue(workerClassFullName, out messageWorker))
             {
                 logger.Debug(loggerType, "Worker found");
                 // This returns the worker's registered type list, or null when no worker exists
@@ -263,10 +260,10 @@ namespace MessageRouting
         /// <returns>The message type for the command.</returns>
         protected override Type GetComponentType(string messageId, string command, string inComponentType)
         {
-            // Assembly-qualified name, e.g. inComponentType "Bpm", messageId "M1", command "Stop"
-            // gives "CdmBpmMessaging.M1.In.Stop, CdmBpmMessaging". Passing true makes Type.GetType
-            // throw when the type or assembly cannot be found, instead of returning null.
-            string messageName = string.Concat("Cdm", inComponentType, "Messaging.", messageId, ".In.", command, ", Cdm", inComponentType, "Messaging");
+            // Assembly-qualified name from the name map, e.g. component "Migration", messageId
+            // "Pairing", command "Start" gives "MimeLio.Pairing.In.Start, MimeLio". Passing true makes
+            // Type.GetType throw when the type or assembly cannot be found, instead of returning null.
+            string messageName = MessageNames.TypeName(inComponentType, messageId, "In", command);
             logger.DebugFormat(loggerType, "Looking for message type {0}", messageName);
             return Type.GetType(messageName, true);
         }
@@ -282,7 +279,7 @@ namespace MessageRouting
         {
             // The same name as the message type with "Ack" added to the command. It also throws
             // when the type cannot be resolved.
-            string messageName = string.Concat("Cdm", inComponentType, "Messaging.", messageId, ".In.", command, "Ack, Cdm", inComponentType, "Messaging");
+            string messageName = MessageNames.TypeName(inComponentType, messageId, "In", command + "Ack");
             logger.DebugFormat(loggerType, "Looking for ack {0}", messageName);
             return Type.GetType(messageName, true);
         }
@@ -302,7 +299,7 @@ namespace MessageRouting
             MessageValidator ackProcessor;
             // A missing ack processor is not an error. The ack model is only built when a
             // processor exists.
-            if (MigrationState.Instance.AckWorkerMap.TryGetValue(string.Concat("Cdm", componentType, ".", messageId, ".", command), out ackProcessor))
+            if (MigrationState.Instance.AckProcessors.TryGetValue(MessageNames.Key(componentType, messageId, command), out ackProcessor))
             {
                 logger.Info(loggerType, "Ack processor found. Constructing ack message model");
                 var model = GetMessage(additionalData, messageId, command, componentType);
@@ -311,7 +308,7 @@ namespace MessageRouting
                 string ackProcessingErrMessage;
                 // The error text comes from the validator and is sent as is. Success only logs and
                 // sends nothing.
-                if (ackProcessor.Validate(model, out ackProcessingErrMessage))
+                if (ackProcessor(model, out ackProcessingErrMessage))
                 {
                     logger.Info(loggerType, "Ack processor completed");
                 }

@@ -1,4 +1,4 @@
-using IxviDex.Common;
+using IxviDex;
 using System;
 using System.Collections.Generic;
 
@@ -26,7 +26,7 @@ namespace MessageRouting
             {
                 if (MessageReceiver.IsValidCdmObject(msg))
                 {
-                    ReferencedTypeJ.Instance.RouteMessage(msg);
+                    MessageDispatcher.Instance.RouteMessage(msg);
                     return;
                 }
             }

@@ -39,20 +39,20 @@ namespace MessageRouting
             logger.Info(MessageRouterType, "Processing of Message router started");
 
             var messageId =
-                 (string)requestMessage.Get<object>("MessageHeader.MessageID");
+                 (string)requestMessage.GetValue("MessageHeader.MessageID");
 
             var command =
-                (string)requestMessage.Get<object>("MessageHeader.Command");
+                (string)requestMessage.GetValue("MessageHeader.Command");
 
             // The sequence number is read as text and parsed with the invariant culture, so a
             // boxed long, an int or a numeric string all work. A missing value converts to 0.
             // Non-numeric text throws FormatException here, before any error reply can be sent.
             var sequenceNumber =
-                Convert.ToInt64(Convert.ToString(requestMessage.Get<object>("MetaData.SequenceNumber")), CultureInfo.InvariantCulture);
+                Convert.ToInt64(Convert.ToString(requestMessage.GetValue("MetaData.SequenceNumber")), CultureInfo.InvariantCulture);
 
-            var messageType = (string)requestMessage.Get<object>("MetaData.MessageType");
+            var messageType = (string)requestMessage.GetValue("MetaData.MessageType");
 
-            var componentType = (string)requestMessage.Get<object>("MessageHeader.Message.Component");
+            var componentType = (string)requestMessage.GetValue("MessageHeader.Message.Component");
             logger.Debug(MessageRouterType, "Validating component for messageId: {0}, command: {1}, sequenceNumber: {2}", messageId, command, sequenceNumber);
             ComponentType? baseComponentType;
             if (ValidateComponent(componentType, out baseComponentType))
@@ -94,9 +94,9 @@ namespace MessageRouting
         protected void SendError(string message)
         {
             var worker = Responder;
-            var errorDetails = new Error.Details();
-            errorDetails.ErrorCode = 2468;
-            errorDetails.ErrorMessage = message;
+            var errorDetails = new CdmMessaging.Error.Details();
+            errorDetails.FailureCode = 2468;
+            errorDetails.Description = message;
             worker.SendMessage(errorDetails, null, ComponentType.Controller, null, null);
         }
 
@@ -106,7 +106,7 @@ namespace MessageRouting
             // A missing flag converts to false, meaning no ack. Only "True"/"False" text in any
             // case is accepted; other text throws before routing starts.
             var ackAttribute =
-                Convert.ToBoolean(Convert.ToString(requestMessage.Get<object>("MetaData.AckRequired")));
+                Convert.ToBoolean(Convert.ToString(requestMessage.GetValue("MetaData.AckRequired")));
             logger.Debug(MessageRouterType, "Fetching worker attributes for messageId: {0}, command: {1}, sequenceNumber: {2}", messageId, command, sequenceNumber);
             // A null list means this messageId/command/component combination has no worker, and it
             // is rejected with an error. An empty list is still routed.
@@ -135,7 +135,7 @@ namespace MessageRouting
                     response = new AckResponse
                     {
                         Status = false,
-                        Error = new ErrorInfo { ErrorDesc = e.Message, ErrorCode = 2468, IsWarning = false }
+                        ErrorDetails = new ErrorInfo { Description = e.Message, ErrorNumber = 2468, Recovery = false }
                     };
                     // Validation threw, so a negative acknowledgement goes back whatever the
                     // AckRequired flag says. The worker is then skipped because
@@ -176,20 +176,20 @@ namespace MessageRouting
                     catch (RouterException e)
                     {
                         logger.Error(MessageRouterType, "Error caught in RouteNewMessage 1. Sending error.", e);
-                        var error = new Error.Details();
-                        error.ErrorCode = e.ErrorCode;
-                        error.ErrorMessage = e.Message;
+                        var error = new CdmMessaging.Error.Details();
+                        error.FailureCode = e.ErrorCode;
+                        error.Description = e.Message;
                         var errorDetails = error;
                         Responder.SendMessage(errorDetails, null, baseComponentType.Value, null, null);
                     }
                     catch (Exception e)
                     {
                         logger.Error(MessageRouterType, "Error caught in RouteNewMessage 1. Sending error.", e);
-                        var error = new Error.Details();
-                        error.ErrorCode = 2468;
+                        var error = new CdmMessaging.Error.Details();
+                        error.FailureCode = 2468;
                         // The message texts of the whole InnerException chain are joined, because
                         // wrapper exceptions often hide the useful cause.
-                        error.ErrorMessage = BuildExceptionText(e);
+                        error.Description = BuildExceptionText(e);
                         var errorDetails = error;
                         Responder.SendMessage(errorDetails, null, baseComponentType.Value, null, null);
                     }
@@ -199,9 +199,9 @@ namespace MessageRouting
             {
                 logger.Error(MessageRouterType, "Unknown message id and command. Sending error");
                 var worker = Responder;
-                var error = new Error.Details();
-                error.ErrorCode = 2468;
-                error.ErrorMessage = "Unknown messageID command combination";
+                var error = new CdmMessaging.Error.Details();
+                error.FailureCode = 2468;
+                error.Description = "Unknown messageID command combination";
                 var errorDetails = error;
                 worker.SendMessage(errorDetails, null, baseComponentType.Value, null, null);
 
@@ -215,7 +215,7 @@ namespace MessageRouting
             // to the concrete model type. The cast throws if "MessageHeader.Message" is not a
             // dictionary.
             dynamic serializedObject =
-                JsonConvert.DeserializeObject(((Dictionary<object, object>)requestMessage.Get<object>("MessageHeader.Message")).ToJson());
+                JsonConvert.DeserializeObject(((Dictionary<object, object>)requestMessage.GetValue("MessageHeader.Message")).ToJson());
             var classType = GetComponentType(messageId, command, messageType);
 
             // The return is dynamic and converts to IMessage at run time. If GetComponentType
@@ -228,7 +228,7 @@ namespace MessageRouting
             string messageType)
         {
             logger.Info(MessageRouterType, "Getting message");
-            string messageJson = ((Dictionary<object, object>)message.Get<object>("MessageHeader.Message")).ToJson();
+            string messageJson = ((Dictionary<object, object>)message.GetValue("MessageHeader.Message")).ToJson();
             logger.Info(MessageRouterType, "Deserializing object");
             dynamic messageOb = JsonConvert.DeserializeObject(messageJson);
             logger.Info(MessageRouterType, "Getting ack type");
@@ -247,13 +247,13 @@ namespace MessageRouting
             AckResponse response = null;
             MessageHandler handler = null;
 
-            // Validators are looked up under "component.messageId.command", e.g.
-            // "Controller.101.Start". A missing entry is not an error: the method returns null,
+            // Validators are looked up under the registry key of the component, e.g.
+            // "CalvaDex.Pairing.Start". A missing entry is not an error: the method returns null,
             // and callers treat null as success.
             if (MigrationState.Instance.Validators.TryGetValue(
-                Convert.ToString(string.Empty + messageType + "." + messageId + "." + command), out handler))
+                MessageNames.Key(messageType, messageId, command), out handler))
             {
-                response = handler.Validate(model);
+                response = handler(model);
             }
             return response;
         }

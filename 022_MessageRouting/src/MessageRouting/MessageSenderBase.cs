@@ -42,25 +42,25 @@ namespace MessageRouting
             var messageRequest = CreateMessage(message, errorInfo, componentType, routingContext, errorDetails, "", "");
             var json = JsonConvert.SerializeObject(messageRequest, Formatting.None, _settings);
 
-            Log.DebugFormat(ThisType, "Sending {0}.{1}", messageRequest.Fields.MessageAction, messageRequest.Fields.MessageType);
+            Log.DebugFormat(ThisType, "Sending {0}.{1}", messageRequest.MessageHeader.Command, messageRequest.MessageHeader.MessageID);
             SendJsonMessage(json);
 
             // The job manager is told of the message even when no transport was available and
             // nothing was sent.
-            JobManager.Instance.HandleMessage(messageRequest.Fields.Message.MessageId,
-                                              messageRequest.Body.Environment,
-                                              messageRequest.Body.MigrationFramework,
-                                              messageRequest.Fields.MessageAction,
-                                              messageRequest.Fields.MessageType);
+            JobManager.Instance.HandleMessage(messageRequest.MessageHeader.Message.JobID,
+                                              messageRequest.MetaData.MessageType,
+                                              messageRequest.MetaData.Source,
+                                              messageRequest.MessageHeader.MessageID,
+                                              messageRequest.MessageHeader.Command);
         }
 
         public void SendWithHeader(CdmMessage message, int code, string description, bool isError, ComponentType componentType)
         {
             var errorInfo = new ErrorInfo
             {
-                Code = code,
+                ErrorNumber = code,
                 Description = description,
-                IsError = isError
+                Recovery = isError
             };
 
             // Always attaches the shared EntryListHolder.Entries list as error details and no
@@ -80,7 +80,7 @@ namespace MessageRouting
             // The ack wraps an empty AckMessage, reuses the caller's messageId instead of drawing
             // a new sequence value, and takes its validity from the response rather than from
             // errorInfo.
-            var json = JsonConvert.SerializeObject(CreateMessageRequest(new AckMessage(), validationResponse.Error, "Ack", messageId, false, componentType, null, messageType, messageAction, null, new bool?(validationResponse.IsValid)), Formatting.None, _settings);
+            var json = JsonConvert.SerializeObject(CreateMessageRequest(new AckMessage(), validationResponse.ErrorDetails, "Ack", messageId, false, componentType, null, messageType, messageAction, null, new bool?(validationResponse.Status)), Formatting.None, _settings);
             Log.TraceFormat(ThisType, "Sending ack {0}.{1}", messageType, messageAction);
             SendJsonMessage(json);
         }
@@ -126,15 +126,17 @@ namespace MessageRouting
                                                               List<ErrorDetail> errorDetails = null, 
                                                               bool? isValidResponse = null)
         {
+            // 017's meta data: the CDM sends as ExpectedTarget to ExpectedSource, signed with the
+            // session secret.
             var body = new MessageBody
             {
-                Action = action,
-                Id = messageId,
-                Environment = MigrationState.Instance.Environment,
-                MigrationFramework = MigrationState.Instance.MigrationFramework,
-                MigrationLogDirectory = MigrationState.Instance.MigrationLogDirectory,
-                LogMessage = logMessage,
-                Version = SettingsValueProvider.GetSetting(SettingsScope.Application, "VERSION", true)
+                MessageType = action,
+                SequenceNumber = messageId,
+                Source = MigrationState.Instance.ExpectedTarget,
+                Target = MigrationState.Instance.ExpectedSource,
+                SessionSignature = MigrationState.Instance.SecretGuid,
+                AckRequired = logMessage,
+                Version = CdmUtilities.SettingsReader.GetValue(CdmUtilities.SettingsSection.Application, "VERSION", true)
             };
 
             // Only messages of exactly this runtime type count as typed; subclasses fall to the
@@ -142,68 +144,69 @@ namespace MessageRouting
             // the message.
             var isTypedMessage = message.GetType() == Type.GetTypeFromHandle(ReferencedTypeQHandle.GetTypeHandle());
 
+            // A message sent without a type and action of the caller's (SendMessage) names its own.
             var fields = new MessageFields
             {
-                MessageAction = isTypedMessage ? message.MessageAction : messageAction,
+                Command = isTypedMessage || string.IsNullOrEmpty(messageAction) ? message.Command : messageAction,
                 Message = message,
-                MessageType = isTypedMessage ? message.MessageType : messageType,
-                Error = errorInfo,
-                IsValid = isValidResponse.HasValue ? isValidResponse.GetValueOrDefault() : ReferenceEquals(errorInfo, InstanceHolder135.Content),
-                Routing = routingContext
+                MessageID = isTypedMessage || string.IsNullOrEmpty(messageType) ? message.MessageID : messageType,
+                ErrorDetails = errorInfo,
+                Status = isValidResponse.HasValue ? isValidResponse.GetValueOrDefault() : ReferenceEquals(errorInfo, InstanceHolder135.Content)
             };
+            string messageUid = null;
 
             if (isTypedMessage)
             {
                 if (componentType == ComponentType.None)
                 {
-                    message.Sender = InstanceHolder101.Label;
+                    message.Component = InstanceHolder101.Label;
                     message.IsValid = null;
                 }
                 else if (componentType == ComponentType.Controller)
                 {
-                    message.Sender = InstanceHolder101.Label;
+                    message.Component = InstanceHolder101.Label;
                     message.IsValid = MigrationState.Instance.IsValid;
                 }
                 else
                 {
-                    message.Sender = componentType.ToString();
+                    message.Component = componentType.ToString();
                     message.IsValid = MigrationState.Instance.IsValid;
                 }
 
                 // Typed messages keep an id they already carry; one is built only when it is null
                 // or empty.
-                if (string.IsNullOrEmpty(message.MessageId))
+                if (string.IsNullOrEmpty(messageUid))
                 {
-                    message.MessageId = string.Format("CDM_{0}_{1}", message.MessageType, messageId);
+                    messageUid = string.Format("CDM_{0}_{1}", message.MessageID, messageId);
                 }
             }
             else
             {
                 if (componentType == ComponentType.None)
                 {
-                    message.Sender = InstanceHolder101.Label;
+                    message.Component = InstanceHolder101.Label;
                     message.IsValid = null;
                 }
                 else
                 {
-                    message.Sender = componentType.ToString();
+                    message.Component = componentType.ToString();
                     message.IsValid = null;
                 }
 
                 // Untyped messages always get a fresh id, overwriting any existing one; with
                 // messageType "Migration" and messageId 42 it reads "CalvaDex_42". From
                 // SendMessage messageType is "", giving "CDM__42".
-                message.MessageId = string.Format("CDM_{0}_{1}", messageType, messageId);
+                messageUid = string.Format("CDM_{0}_{1}", messageType, messageId);
                 // Tracking runs only on the untyped path, so typed messages never update the
                 // recorded migration ids.
-                TrackMigrationMessage(messageType, messageAction, message.MessageId);
+                TrackMigrationMessage(messageType, messageAction, messageUid);
             }
 
             var msg = new SerializedRequest
             {
-                Fields = fields,
-                Body = body,
-                ErrorDetails = errorDetails
+                MessageHeader = fields,
+                MetaData = body,
+                MessageDetails = errorDetails
             };
 
             return msg;
@@ -218,15 +221,22 @@ namespace MessageRouting
             if (string.Equals(messageType, "MigrationInfo", StringComparison.InvariantCulture) &&
                 string.Equals(messageAction, "Init", StringComparison.InvariantCulture))
             {
-                MigrationState.Instance.MigrationInfoMessageId = messageId;
+                MigrationState.Instance.MigrationInfoJobId = messageId;
                 return;
             }
 
             if (string.Equals(messageAction, "Start", StringComparison.InvariantCulture) &&
                 string.Equals(messageType, "Migration", StringComparison.InvariantCulture))
             {
-                MigrationState.Instance.MigrationMessageId = messageId;
+                MigrationState.Instance.MigrationJobId = messageId;
             }
+        }
+
+        /// <summary>Hidden handle of the one message type sent as typed; not in the source, stays unset.</summary>
+        private static class ReferencedTypeQHandle
+        {
+            private static readonly RuntimeTypeHandle Handle;
+            internal static RuntimeTypeHandle GetTypeHandle() { return Handle; }
         }
 
         private void SendJsonMessage(string json)

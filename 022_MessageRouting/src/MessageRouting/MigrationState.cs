@@ -2,8 +2,7 @@ using CdmMessaging;
 using WebSocket4Net;
 using Newtonsoft.Json;
 using IxviDex;
-using CdmDatabase;
-using CalvaDex;
+using App.DataTransfer;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -89,5 +88,23 @@ namespace MessageRouting
         public bool NetworkReEstablishedMessageSent { get => _networkReEstablishedMessageSent; set => _networkReEstablishedMessageSent = value; }
         public string MigrationJobId { get => _migrationJobId; set => _migrationJobId = value; }
         public string MigrationInfoJobId { get => _migrationInfoJobId; set => _migrationInfoJobId = value; }
+        // Members the callers use that the first commit does not declare.
+        public bool IsCdmEnabled { get; set; }
+        public bool IsMigrationActive { get; set; }
+        public bool IsMigrated { get; set; }
+        public bool? IsValid { get; set; }
+        /// <summary>Sender and receiver names of the core link: the core sends as Source "Core" to Target "CDM".</summary>
+        public string ExpectedSource { get; set; } = "Core";
+        public string ExpectedTarget { get; set; } = "CDM";
+        public bool DontSendFurtherMsg { get; set; }
+        public bool DontSendReEstablishedMsg { get; set; }
+        public bool PortPoolingIsActive { get; set; }
+        public bool ConnectStopSent { get; set; }
+        public bool DevicePairingEnabled { get; set; }
+        public bool IsConnectedToTrustedPC { get; set; }
+        public bool IsJustTrusted { get; set; }
+        public static bool GotStopNewPCAck { get; set; }
+        public bool IsCdmBusy { get; private set; }
+        public void SetCDMBusyStatus(bool busy) { IsCdmBusy = busy; }
     }
 }

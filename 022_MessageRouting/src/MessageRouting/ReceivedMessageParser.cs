@@ -46,7 +46,7 @@ namespace MessageRouting
             try
             {
                 // returns the message object JSON string.
-                return message.GetApiMessageJson();
+                return message.ToString();
             }
             catch (Exception)
             {
@@ -107,10 +107,10 @@ namespace MessageRouting
             EnsureTypeNamePart(apiComponent);
             EnsureTypeNamePart(apiCommand);
             EnsureTypeNamePart(apiObject);
-            // For example, object "X", component "A" and command "B" give "CdmXMessaging.A.In.B,
-            // CdmXMessaging".
-            string typeName = "Cdm" + apiObject + "Messaging." + apiComponent + ".In." + apiCommand + ", Cdm" + apiObject + "Messaging";
-            LOGGER.LogInfo(CLASS_TYPE, "Looking for message type {0}", typeName);
+            // From the name map: object "Migration", component "A" and command "B" give
+            // "MimeLio.A.In.B, MimeLio"; object "" gives "CdmMessaging.A.In.B, CdmMessaging".
+            string typeName = MessageNames.TypeName(apiObject, apiComponent, "In", apiCommand);
+            LOGGER.FormatInfo(CLASS_TYPE, "Looking for message type {0}", typeName);
 
             // With throwOnError true, a missing type or assembly throws instead of returning null.
             return System.Type.GetType(typeName, true);
@@ -132,14 +132,14 @@ namespace MessageRouting
                 }
             }
 
-            string typeName = "Cdm" + apiObject + "Messaging." + apiComponent + ".Out." + apiCommand + ", Cdm" + apiObject + "Messaging";
+            string typeName = MessageNames.TypeName(apiObject, apiComponent, "Out", apiCommand);
             return Type.GetType(typeName, true);
         }
 
         /// <summary>Gets the ACK Type</summary>
         private Type GetAckType()
         {
-            return Type.GetType("MessageRouting.AckMessage, CdmMessaging", true);
+            return Type.GetType(MessageNames.AckTypeName, true);
         }
 
         /// <summary>Rejects type name parts that contain type name syntax characters.</summary>

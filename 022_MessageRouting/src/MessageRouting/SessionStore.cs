@@ -1,9 +1,9 @@
-using CdmMessaging.Controller;
-using CdmMessaging.Message;
+using CdmMessaging;
+using CdmMessaging;
 using SuperSocket.WebSocket;
 using SuperSocket.SocketBase.Protocol;
 using IxviDex.Events;
-using CdmMessaging.Message.DataMessage;
+using CdmMessaging;
 
 namespace MessageRouting
 {

@@ -1,5 +1,5 @@
-using CdmMessaging.Models;
-using IxviDex.Constants;
+using CdmMessaging;
+using IxviDex;
 using System;
 using System.Collections.Generic;
 using System.Linq;

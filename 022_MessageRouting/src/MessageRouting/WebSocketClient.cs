@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
-using CdmMessaging.Controller;
-using CdmMessaging.Message;
+using CdmMessaging;
+using CdmMessaging;
 using Newtonsoft.Json;
 using WebSocket4Net;
 using IxviDex.Events;

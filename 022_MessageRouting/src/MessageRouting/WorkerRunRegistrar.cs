@@ -18,11 +18,10 @@ namespace MessageRouting
       var prefix = this.GetType().Namespace.Substring(0, this.GetType().Namespace.IndexOf(".")).Replace("Cdm", "").Replace("Controller", "");
       var className = this.GetType().FullName.Substring(this.GetType().FullName.LastIndexOf(".") + 1);
 
-      if (className.Contains("Worker"))
+      if (className.EndsWith("Worker"))
       {
         logger.Info(loggerType, "Processing {0} class", className);
-        // Strips the last six characters whether or not the name ends in "Worker", so
-        // "WorkerRunRegistrar" gives "WorkerRunReg".
+        // Strips the "Worker" ending: "CDMJobStatusWorker" gives "CDMJobStatus".
         var baseName = className.Substring(0, className.Length-"Worker".Length);
         var methods = this.GetType().GetMethods();
 
@@ -43,7 +42,7 @@ namespace MessageRouting
               var msgTypes = method.GetCustomAttributes(true).Select(x => x.GetType()).ToList();
               // Keys are "prefix.base.message"; a duplicate makes Add throw and stops
               // registration.
-              MigrationState.Instance.WorkProcessors.Add($"{prefix}.{baseName}.{messageName}", new Tuple<MessageCallback, List<Type>>((MessageCallback)Delegate.CreateDelegate(typeof(MessageCallback), this, method), msgTypes));
+              MigrationState.Instance.Workers.Add($"{prefix}.{baseName}.{messageName}", new Tuple<MessageCallback, List<Type>>((MessageCallback)Delegate.CreateDelegate(typeof(MessageCallback), this, method), msgTypes));
               logger.Info(loggerType, "Added {0} executor", method.Name);
             }
           }

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.WorkflowEngine;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;

@@ -1,5 +1,4 @@
 using Torritix.Services.SupportAssist.ApplicationSettings;
-using Torritix.Services.SupportAssist.ApplicationSettings.Resources;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Persistence.Helpers;

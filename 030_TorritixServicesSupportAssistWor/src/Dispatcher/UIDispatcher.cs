@@ -17,7 +17,7 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.Dispatcher
 
         public SendMessageToClient SendResponse { get; set; }
 
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public WorkFlowSession.IWorkflowSessionManager SessionManager { get; set; }
 
         #region Member

@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine.WorkflowQueue;
 using Torritix.Services.SupportAssist.WorkflowEngine.WorkFlowSession;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

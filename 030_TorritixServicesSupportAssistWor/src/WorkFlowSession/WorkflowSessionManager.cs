@@ -16,6 +16,8 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.WorkFlowSession
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(WorkflowSessionManager));
 
         private ConcurrentDictionary<ClientSource, SessionInfo> SessionQueue = new ConcurrentDictionary<ClientSource, SessionInfo>(100, Enum.GetValues(typeof(ClientSource)).Length);
+
+        public WorkflowSessionManager() => CreateSession();
                 
         public void CreateSession()
         {

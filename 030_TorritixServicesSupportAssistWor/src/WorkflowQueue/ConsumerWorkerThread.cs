@@ -1,6 +1,6 @@
 using Amib.Threading;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Threading.Tasks;
 

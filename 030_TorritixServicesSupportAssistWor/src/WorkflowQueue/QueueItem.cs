@@ -17,10 +17,14 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.WorkflowQueue
 
             if (Message.MetaData.SequenceNumber.Equals(item.Message.MetaData.SequenceNumber))
             {
-                return Message.MetaData.SessionSignature.Equals(item.Message.MetaData.SessionSignature) && Message.MetaData.Source.Equals(item.Message.MetaData.Source);
+                return string.Equals(Message.MetaData.SessionSignature, item.Message.MetaData.SessionSignature) && Message.MetaData.Source.Equals(item.Message.MetaData.Source);
             }
 
             return false;
         }
+
+        public override bool Equals(object obj) => Equals(obj as QueueItem);
+
+        public override int GetHashCode() => Message?.MetaData?.SequenceNumber.GetHashCode() ?? 0;
     }
 }

@@ -42,6 +42,10 @@ namespace Migration
             try
             {
                 Logger.Trace(logSourceType, "StartListening - START: tcp listener start");
+                // On Unix a port whose last connections are in TIME_WAIT can only be bound again
+                // with SO_REUSEADDR (Windows binds it without; there the option means sharing).
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    _tcpListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 _tcpListener.Start();
                 Logger.Trace(logSourceType, "StartListening - END: tcp listener start");
             }

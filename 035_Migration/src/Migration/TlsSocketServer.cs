@@ -109,6 +109,10 @@ namespace Migration
             {
                 // Clearing this flag lets a restarted server enter the accept loop again.
                 _stopping = false;
+                // On Unix a port whose last connections are in TIME_WAIT can only be bound again
+                // with SO_REUSEADDR (Windows binds it without; there the option means sharing).
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 _listener.Start();
             }
             catch (SocketException sx)

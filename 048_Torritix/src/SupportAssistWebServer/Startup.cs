@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.SupportAssistWebServer;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Microsoft.Owin.StaticFiles;
 using Microsoft.Owin.StaticFiles.ContentTypes;
-using Microsoft.Practices.Unity;
+using Unity;
 using Owin;
 using System;
 using System.Collections.Generic;
@@ -78,7 +78,7 @@ namespace SupportAssistWebServer
                 }
             };
             appBuilder.UseFileServer(fileServerOption);
-            var rootDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "/App");
+            var rootDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "App");
             appBuilder.UseStaticFiles(rootDir.ToString());
         }
         #endregion

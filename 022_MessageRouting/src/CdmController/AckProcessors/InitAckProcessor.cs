@@ -23,15 +23,20 @@ namespace CdmController.AckProcessors
             CdmMessaging.Init.In.CDMAck ack = (dynamic)message;
             if (ack != null)
             {
-                ClientSettings.Instance.GlobalSecretGuid = ack.GlobalSecretGuid;
-                ClientSettings.Instance.GlobalAppSecretGuid = ack.GlobalAppSecretGuid;
-                ClientSettings.Instance.TestModeSecretGuid = ack.TestModeSecretGuid;
-                ClientSettings.Instance.PairingTimeout = ack.PairingTimeout;
-                ClientSettings.Instance.Vendor = ack.DueToVendor;
-                ClientSettings.Instance.Model = ack.ModelNumber;
-                ClientSettings.Instance.MessageResponseTimeout = ack.MessageResponse;
-                ClientSettings.Instance.GetPlatformInfoResponseTimeout = ack.GetPlatformInfoResponse;
-                ClientSettings.Instance.CdmSecretGuid = ack.CDMSecretGuid;
+                // The client settings 017's Init.In.CDMAck carries (it has no global/test-mode
+                // secrets, pairing or response timeouts, vendor, model or console log mask).
+                ClientSettings.Instance.Context = ack.Context;
+                ClientSettings.Instance.Locale = ack.Locale;
+                ClientSettings.Instance.ProxyType = ack.ProxyType;
+                ClientSettings.Instance.ProxyURL = ack.ProxyURL;
+                ClientSettings.Instance.ProxyPort = ack.ProxyPort;
+                ClientSettings.Instance.ProxyUser = ack.ProxyUser;
+                ClientSettings.Instance.ProxyPassword = ack.ProxyPassword;
+                ClientSettings.Instance.Upload = ack.Upload;
+                ClientSettings.Instance.Download = ack.Download;
+                ClientSettings.Instance.ServiceTag = ack.ServiceTag;
+                ClientSettings.Instance.Entitlement = ack.Entitlement;
+                ClientSettings.Instance.SecretGuid = ack.CDMSecretGuid;
 
                 // With pairing enabled, the secret applied comes from a local file rather than
                 // from the acknowledgement, so it stays the same across restarts.
@@ -75,7 +80,6 @@ namespace CdmController.AckProcessors
                 {
                     ConfigReader.UpdateSecretGuid(ack.CDMSecretGuid);
                 }
-                ClientSettings.Instance.ConsoleLogLevel = ack.ConsoleLogMask;
                 // The started notification comes last, after every setting and the secret are in
                 // place.
                 HostEventHub.ScheduleStartedNotification();

@@ -31,15 +31,14 @@ namespace CdmController.Workers
             ConnectionStatusNotifier client = ConnectionStatusNotifier.Instance;
             GetAck Getack = new GetAck();
 
-            Getack.SequenceNumber = request.SequenceNumber;
-            // Only the path echoed back is wrapped in Base64String; the status lookup below uses
-            // the raw path.
-            Getack.Path = new Base64String(request.Path);
-            // A job counts as running exactly when its path is among the client's tags, and the
+            // The task (job id) asked about is echoed back.
+            Getack.CurrentTask = request.CurrentTask;
+            // A job counts as running exactly when its id is among the client's tags, and the
             // match is exact string equality.
-            Getack.Status = ClientSettings.Instance.Tags.Contains(request.Path) ? "Running" : "NotRunning";
+            Getack.JobStatus = ClientSettings.Instance.Tags.Contains(request.CurrentTask) ? "Running" : "NotRunning";
 
-           client.SendAck(Getack, null, true, ActionMap.ResolveTimeout(RunContext, ActionMap.DefaultTimeout), "CDMJobStatus", "Get", ComponentType.Default);
+           // The ack answers the request's sequence number (injected into SequenceNumber by the dispatcher).
+           client.SendAck(Getack, null, true, Convert.ToInt64(SequenceNumber), "CDMJobStatus", "Get", ComponentType.Default);
             // The reply goes out as an ack, so nothing is returned to the router.
             return null;
         }

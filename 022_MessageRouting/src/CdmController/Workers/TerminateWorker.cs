@@ -7,8 +7,8 @@ namespace CdmController.Workers
     using CdmMessaging.Terminate.In;
     using CdmMessaging.Terminate.Out;
     using System.IO;
-    using CdmDatabase;
-    using CdmController.Utilities;
+    using App.DataTransfer;
+    using CdmController.Utils;
     using MessageRouting;
 
     /// <summary>

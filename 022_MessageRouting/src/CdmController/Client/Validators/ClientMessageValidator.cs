@@ -55,7 +55,7 @@ namespace CdmController.Client.Validators
             // configured VERSION is rejected.
             if (!string.IsNullOrWhiteSpace(sourceName))
             {
-                if (sourceName != ConfigurationData.GetValue(ConfigurationScope.Application, "VERSION", true))
+                if (sourceName != CdmUtilities.SettingsReader.GetValue(CdmUtilities.SettingsSection.Application, "VERSION", true))
                 {
                     Logger.Error(ClassName, "Request contain invalid Version.");
                     SendValidationFailureResponse(incomingMessageId, incomingMessageCommand, 2552, sequenceNumber, command);
@@ -68,7 +68,7 @@ namespace CdmController.Client.Validators
             sourceName = Utilities.GetStringValue(dictionary.GetValue("MetaData.SessionSignature"));
             // The signature is compared with an exact, case-sensitive string match against the
             // stored secret.
-            if ((string.IsNullOrWhiteSpace(sourceName)) || (!string.IsNullOrWhiteSpace(sourceName) && sourceName != MigrationState.Instance.CdmSecretGuid))
+            if ((string.IsNullOrWhiteSpace(sourceName)) || (!string.IsNullOrWhiteSpace(sourceName) && sourceName != MigrationState.Instance.SecretGuid))
             {
                 Logger.Error(ClassName, "Request contain invalid Secret GUID.");
                 SendValidationFailureResponse(incomingMessageId, incomingMessageCommand, 2553, sequenceNumber, command);
@@ -115,9 +115,9 @@ namespace CdmController.Client.Validators
                 Status = false,
                 ErrorDetails = new ErrorInfo
                 {
-                    Reason = "Validation Failure",
-                    Number = errorNumber,
-                    ToStop = true
+                    Description = "Validation Failure",
+                    ErrorNumber = errorNumber,
+                    Recovery = false
                 }
             }, sequenceNumber, messageId, command, componentType ?? ComponentType.Controller);
         }

@@ -49,7 +49,7 @@ namespace CdmController.Server.Validators
             // VERSION exactly.
             if (!string.IsNullOrWhiteSpace(sourceName))
             {
-                if (sourceName != ConfigurationData.GetValue(ConfigurationScope.Application, "VERSION", true))
+                if (sourceName != CdmUtilities.SettingsReader.GetValue(CdmUtilities.SettingsSection.Application, "VERSION", true))
                 {
                     // The check failures below are logged at Debug level, so they are hidden
                     // unless debug logging is on.
@@ -63,7 +63,7 @@ namespace CdmController.Server.Validators
             // present and match.
             sourceName = Utilities.GetStringValue(dictionary.GetValue("MetaData.SessionSignature"));
             // The session signature must match the stored secret exactly, including case.
-            if ((string.IsNullOrWhiteSpace(sourceName)) || (!string.IsNullOrWhiteSpace(sourceName) && sourceName != MigrationState.Instance.CdmSecretGuid))
+            if ((string.IsNullOrWhiteSpace(sourceName)) || (!string.IsNullOrWhiteSpace(sourceName) && sourceName != MigrationState.Instance.SecretGuid))
             {
                 Logger.Debug(ClassName, "Request contain invalid secret GUID.");
                 SendValidationFailureResponse(incomingMessageId, incomingMessageCommand, 2553, sequenceNumber, command);
@@ -108,9 +108,9 @@ namespace CdmController.Server.Validators
                 Status = false,
                 ErrorDetails = new ErrorInfo
                 {
-                    Reason = "Validation Failure",
-                    Number = errorNumber,
-                    ToStop = true
+                    Description = "Validation Failure",
+                    ErrorNumber = errorNumber,
+                    Recovery = false
                 }
             }, sequenceNumber, messageId, command, componentType ?? ComponentType.Controller);
         }

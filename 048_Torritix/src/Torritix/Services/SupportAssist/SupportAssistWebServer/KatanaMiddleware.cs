@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistWebServer
 {

@@ -5,7 +5,7 @@ using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.WorkFlowSession;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using SuperSocket.SocketBase;

@@ -1,0 +1,28 @@
+// Stand-in for the vendor's web service hosts: runs the stand-in web services on https://127.0.0.1:<port>
+// (default 44300, the port the programs' AppSettings.config points at) with the agent's self-signed certificate.
+using System;
+using System.Security.Cryptography.X509Certificates;
+using Torritix.Services.SupportAssist.SecurityUtility;
+
+namespace TssWebServices
+{
+    public static class Program
+    {
+        public static X509Certificate2 LoadCertificate()
+        {
+            return new X509Certificate2(CertificateUtility.GetCertificate(), string.Empty, X509KeyStorageFlags.Exportable);
+        }
+
+        public static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 44300;
+            var routes = new TssRoutes();
+            using (var server = new HttpsServer(LoadCertificate(), port, routes.Handle))
+            {
+                server.Start();
+                Console.WriteLine("TssWebServices listening on " + server.BaseUrl + " (Enter stops)");
+                Console.ReadLine();
+            }
+        }
+    }
+}

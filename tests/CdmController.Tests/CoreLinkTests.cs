@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using CdmController.AckProcessors;
+using CdmController.Workers;
+using MessageRouting;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Shared;
+using SuperSocket.SocketBase.Config;
+using SuperSocket.WebSocket;
+using WebSocket4Net;
+using Xunit;
+
+namespace CdmController.Tests
+{
+    /// <summary>
+    /// A test core: a TLS web-socket server on loopback with the launch certificate (CN = this host),
+    /// and the CDM's CdmClient connected to it, with the CDM's own workers and ack processor registered.
+    /// </summary>
+    public sealed class CoreLink : IDisposable
+    {
+        public const string LaunchSecret = "6f1c1b0e-6a43-4a5e-9a51-0d5b1c0f7a11";
+        public readonly BlockingCollection<JObject> Received = new BlockingCollection<JObject>();
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "cdmctl-" + Guid.NewGuid().ToString("N"));
+        public readonly WebSocketServer Server = new WebSocketServer();
+        public readonly CdmClient Client;
+        public WebSocketSession Session;
+        public readonly System.Threading.ManualResetEventSlim Started = new System.Threading.ManualResetEventSlim();
+        public readonly JObject Init;
+
+        public CoreLink()
+        {
+            // The launcher's loggers, registered before any CDM class reads its own.
+            System.Threading.ThreadPool.SetMinThreads(32, 32);
+            LogManager.Instance.Loggers.Add("CdmController", new ConfiguredLogger(new LoggerSettings { FileName = "ThisPC", LogDirectory = Folder, FolderName = "ThisPC" }));
+            LogManager.Instance.Loggers.Add("CdmAuditThisPC", new ConfiguredLogger(new LoggerSettings { FileName = "AuditThisPC", LogDirectory = Folder, FolderName = "ThisPC" }));
+            new SelfSignedCertificateGenerator("127.0.0.1", Dns.GetHostName())
+                .ExportCertificateFiles(Folder, "launch", "CN=CdmIssuer", "CN=" + Dns.GetHostName(), "");
+            var pfx = Path.Combine(Folder, "launch.pfx");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            // The core's copy of the launch certificate, with a password: Mono's TLS cannot use the
+            // private key of a PFX whose password is empty.
+            var serverPfx = Path.Combine(Folder, "core.pfx");
+            File.WriteAllBytes(serverPfx, new System.Security.Cryptography.X509Certificates.X509Certificate2(pfx, "", System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.Exportable)
+                .Export(System.Security.Cryptography.X509Certificates.X509ContentType.Pkcs12, "core"));
+            Server.Setup(new ServerConfig { Ip = "127.0.0.1", Port = port, Security = "Tls12", Certificate = new CertificateConfig { FilePath = serverPfx, Password = "core" } });
+            Server.NewSessionConnected += s => Session = s;
+            Server.NewMessageReceived += (s, m) => Received.Add(JObject.Parse(m));
+            Assert.True(Server.Start());
+
+            MigrationState.Instance.CertificateLocation = pfx;
+            MigrationState.Instance.SecretGuid = LaunchSecret;
+            MigrationState.Instance.DevicePairingEnabled = true;
+            HostEventHub.Started += () => Started.Set();
+            new CDMJobStatusWorker();
+            new InitAckProcessor();
+
+            Client = new CdmClient("wss://127.0.0.1:" + port + "/", "basic", WebSocketVersion.Rfc6455);
+            Client.WebSocket.Error += (o, e) => File.AppendAllText("/tmp/cdmdbg.txt", "ERR " + e.Exception + "\n");
+            Client.WebSocket.Opened += (o, e) => File.AppendAllText("/tmp/cdmdbg.txt", "OPENED\n");
+            Client.Connect();
+            System.Threading.Thread.Sleep(3000);
+            File.AppendAllText("/tmp/cdmdbg.txt", "STATE " + Client.WebSocket.State + " session " + (Session != null) + "\n");
+            Init = Next(m => (string)m["MessageHeader"]["MessageID"] == "Init");
+            // The core answers the init; the ack carries the client settings and the CDM secret.
+            Send("Ack", 1, "Init", "CDM", new JObject { ["Component"] = "", ["Context"] = "ctx", ["Locale"] = "de-DE", ["CDMSecretGuid"] = Guid.NewGuid().ToString() });
+            Assert.True(Started.Wait(TimeSpan.FromSeconds(20)), "no started notification after Init.In.CDMAck");
+        }
+
+        public string Secret => MigrationState.Instance.SecretGuid;
+
+        public void Send(string type, long sequence, string messageId, string command, JObject message,
+            string signature = null, string source = "Core", string target = "CDM", string version = "1.0.0.0", bool ackRequired = true)
+        {
+            var envelope = new JObject
+            {
+                ["MetaData"] = new JObject { ["SequenceNumber"] = sequence, ["Source"] = source, ["Target"] = target, ["Version"] = version,
+                    ["MessageType"] = type, ["AckRequired"] = ackRequired, ["SessionSignature"] = signature ?? Secret },
+                ["MessageHeader"] = new JObject { ["MessageID"] = messageId, ["Command"] = command, ["Message"] = message }
+            };
+            Session.Send(envelope.ToString(Formatting.None));
+        }
+
+        public JObject Next(Func<JObject, bool> match)
+        {
+            JObject m;
+            while (Received.TryTake(out m, TimeSpan.FromSeconds(20)))
+            {
+                if (match(m)) return m;
+            }
+            throw new TimeoutException("no matching message from the CDM");
+        }
+
+        public void Dispose()
+        {
+            Client.Disconnect();
+            Server.Stop();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("core link")]
+    public sealed class CoreLinkCollection : ICollectionFixture<CoreLink> { }
+
+    [Collection("core link")]
+    public sealed class CoreLinkTests
+    {
+        private readonly CoreLink core;
+
+        public CoreLinkTests(CoreLink core)
+        {
+            this.core = core;
+        }
+
+        private static string Header(JObject m, string name) => (string)m["MessageHeader"][name];
+
+        [Fact]
+        public void InitIsSentAndItsAckAppliesTheClientSettingsAndTheKeptSecret()
+        {
+            Assert.Equal("New", (string)core.Init["MetaData"]["MessageType"]);
+            Assert.Equal("CDM", Header(core.Init, "Command"));
+            Assert.Equal("1.0.0.0", (string)core.Init["MessageHeader"]["Message"]["CDMVersion"]);
+            Assert.Equal("ctx", ClientSettings.Instance.Context);
+            Assert.Equal("de-DE", ClientSettings.Instance.Locale);
+            var tag = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DevicePairing", "tag.bin"));
+            Assert.Equal(tag, core.Secret);
+        }
+
+        [Fact]
+        public void RequestIsAckedAndItsWorkerAnswersTheJobStatus()
+        {
+            core.Send("New", 41, "CDMJobStatus", "Get", new JObject { ["Component"] = "", ["CurrentTask"] = "CDM_CDMJobStatus_41" });
+            var ack = core.Next(m => (long)m["MetaData"]["SequenceNumber"] == 41 && m["MessageHeader"]["Message"]["JobStatus"] == null);
+            Assert.Equal("Ack", (string)ack["MetaData"]["MessageType"]);
+            Assert.True((bool)ack["MessageHeader"]["Status"]);
+            // The job of this very request is registered while its worker runs: it reads as running.
+            var reply = core.Next(m => (long)m["MetaData"]["SequenceNumber"] == 41);
+            Assert.Equal("Running", (string)reply["MessageHeader"]["Message"]["JobStatus"]);
+            Assert.Equal("CDM_CDMJobStatus_41", (string)reply["MessageHeader"]["Message"]["CurrentTask"]);
+
+            core.Send("New", 42, "CDMJobStatus", "Get", new JObject { ["Component"] = "", ["CurrentTask"] = "CDM_Other_1" }, ackRequired: false);
+            reply = core.Next(m => (long)m["MetaData"]["SequenceNumber"] == 42);
+            Assert.Equal("NotRunning", (string)reply["MessageHeader"]["Message"]["JobStatus"]);
+        }
+
+        [Theory]
+        [InlineData("Core", "CDM", "9.9", 2552)]
+        [InlineData("Other", "CDM", "1.0.0.0", 2550)]
+        [InlineData("Core", "Other", "1.0.0.0", 2551)]
+        public void InvalidRequestIsRefusedWithItsFailureCode(string source, string target, string version, int code)
+        {
+            long sequence = 60 + code % 10;
+            core.Send("New", sequence, "CDMJobStatus", "Get", new JObject { ["Component"] = "" }, source: source, target: target, version: version);
+            var ack = core.Next(m => (long)m["MetaData"]["SequenceNumber"] == sequence);
+            Assert.False((bool)ack["MessageHeader"]["Status"]);
+            Assert.Equal(code, (int)ack["MessageHeader"]["ErrorDetails"]["ErrorNumber"]);
+        }
+
+        [Fact]
+        public void RequestWithABadSignatureIsRefused()
+        {
+            core.Send("New", 70, "CDMJobStatus", "Get", new JObject { ["Component"] = "", ["CurrentTask"] = "x" }, signature: Guid.NewGuid().ToString());
+            var ack = core.Next(m => (long)m["MetaData"]["SequenceNumber"] == 70);
+            Assert.False((bool)ack["MessageHeader"]["Status"]);
+            Assert.Equal(2553, (int)ack["MessageHeader"]["ErrorDetails"]["ErrorNumber"]);
+            Assert.Null(ack["MessageHeader"]["Message"]["JobStatus"]);
+        }
+
+        [Fact]
+        public void MessageWithoutAWorkerGetsTheErrorReply()
+        {
+            core.Send("New", 80, "Pairing", "Init", new JObject { ["Component"] = "Migration" }, ackRequired: false);
+            var error = core.Next(m => Header(m, "MessageID") == "Error");
+            Assert.Equal("Details", Header(error, "Command"));
+            Assert.Equal(2468, (int)error["MessageHeader"]["Message"]["FailureCode"]);
+            Assert.Equal("Migration", (string)error["MessageHeader"]["Message"]["Component"]);
+        }
+
+        [Fact]
+        public void BatteryStatusOfThisMachineIsReportedOnSubscribe()
+        {
+            var expected = NetworkChecks.CheckBatteryLevel();
+            var status = core.Next(m => Header(m, "MessageID") == "Battery");
+            Assert.Equal("Status", Header(status, "Command"));
+            Assert.Equal(expected.Item2, (int)status["MessageHeader"]["Message"]["FailureCode"]);
+            Assert.True(core.Client.IsNetworkAndBatterSubscribe);
+        }
+
+        [Fact]
+        public void PeerLinkLossAndReturnAreNoticed()
+        {
+            var state = new NetworkStateEventArgs { NetworkName = "lan1", WifiName = "", Source = new PcInfo { PcName = "pc1" }, Target = new PcInfo { PcName = "pc2" } };
+            ConnectionStatusNotifier.Instance.SendNetworkLostMessage(state);
+            var lost = core.Next(m => Header(m, "MessageID") == "Network");
+            Assert.Equal(2505, (int)lost["MessageHeader"]["Message"]["FailureCode"]);
+            Assert.Equal("lan1", (string)lost["MessageHeader"]["Message"]["Lan"]["LanName"]);
+
+            ConnectionStatusNotifier.Instance.SendNetworkReEstablishedMessage(state);
+            Assert.Equal(2507, (int)core.Next(m => Header(m, "MessageID") == "Network")["MessageHeader"]["Message"]["FailureCode"]);
+
+            // The same ends as the last good link: this PC's view is unchanged, so the other PC dropped.
+            ConnectionStatusNotifier.Instance.SendNetworkLostMessage(state);
+            Assert.Equal(2506, (int)core.Next(m => Header(m, "MessageID") == "Network")["MessageHeader"]["Message"]["FailureCode"]);
+        }
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using log4net.Appender;
+using log4net.Config;
+using Microsoft.Win32;
+using Torritix.Services.SupportAssist.ApplicationSettings;
+using Torritix.Services.SupportAssist.BaseUnityConfiguration;
+using Torritix.Services.SupportAssist.CommonUtilities;
+using Torritix.Services.SupportAssist.DataAccessLayer;
+using Torritix.Services.SupportAssist.FactoryHelper;
+using Torritix.Services.SupportAssist.Persistence.Helpers;
+using Torritix.Services.SupportAssist.SupportAssistAgent;
+using Unity;
+using Xunit;
+
+/// <summary>
+/// The agent's start as mono-service runs it (SupportAssistAgent -> BootStrapperMinimized -> 040 container), in-process.
+/// </summary>
+public class AgentStartTests : IDisposable
+{
+    private const string Completed = "Thread Activities  for service Initialization Completed";
+    private readonly MemoryAppender _log = new MemoryAppender();
+
+    static AgentStartTests()
+    {
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "reg-agent-tests-" + Guid.NewGuid().ToString("N")));
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("Temp")))
+        {
+            Environment.SetEnvironmentVariable("Temp", Path.GetTempPath());
+        }
+    }
+
+    public AgentStartTests()
+    {
+        log4net.LogManager.ResetConfiguration();
+        BasicConfigurator.Configure(_log);
+        Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
+    }
+
+    public void Dispose()
+    {
+        Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
+    }
+
+    private static void SetAgentValue(string name, string value)
+    {
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(FactoryConstant.RegistrySAAKey))
+        {
+            key.SetValue(name, value);
+        }
+    }
+
+    private static string GetAgentValue(string name)
+    {
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(FactoryConstant.RegistrySAAKey))
+        {
+            return key?.GetValue(name) as string;
+        }
+    }
+
+    private string Log()
+    {
+        return string.Join("\n", _log.GetEvents().Select(e => e.RenderedMessage));
+    }
+
+    private SupportAssistAgent StartAgent()
+    {
+        var agent = new SupportAssistAgent();
+        agent.StartDebugMode();
+        for (int i = 0; i < 200 && !Log().Contains(Completed); i++)
+        {
+            Thread.Sleep(50);
+        }
+        Assert.Contains(Completed, Log());
+        return agent;
+    }
+
+    private static object BootStrapperOf(SupportAssistAgent agent)
+    {
+        return typeof(SupportAssistAgent).GetField("_bootStrapper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(agent);
+    }
+
+    [Fact]
+    public void ServiceStartConfiguresTheMinimalContainerAndStops()
+    {
+        SupportAssistAgent agent = StartAgent();
+
+        Assert.True(DependencyConfiguration.IsInitialized);
+        IUnityContainer container = DependencyConfiguration.Container;
+        var failed = new System.Collections.Generic.List<string>();
+        // The request handlers are resolved by the full container (they need IWebApiClient, which only 011 registers).
+        foreach (var registration in container.Registrations.Where(r => r.MappedToType.Assembly.GetName().Name != "SupportAssistHandlers"))
+        {
+            try { container.Resolve(registration.RegisteredType, registration.Name); }
+            catch (Exception ex) { failed.Add(registration.RegisteredType + " " + ex.GetBaseException().Message); }
+        }
+        Assert.True(failed.Count == 0, string.Join("\n", failed));
+        // The "SupportAssist" key provider stays the repository's own one (no later registration replaces it).
+        Assert.Same(ApplicationConfiguration.AppSettings.Repository.SupportAssistKeyProvider, container.Resolve<IKeyProvider>("SupportAssist"));
+        Assert.DoesNotContain("Error occured during service start", Log());
+        agent.StopDebugMode();
+        Assert.Contains("Service stopped", Log());
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void FirstServiceStartIsHandedToTheFullPackageThroughTheAppStateStore(bool isUpgrade)
+    {
+        SetAgentValue("FirstServiceStart", "True");
+        if (isUpgrade)
+        {
+            SetAgentValue("IsUpgrade", "True");
+        }
+
+        StartAgent().StopDebugMode();
+
+        // The first start's registry changes: the flag is cleared and the S-mode fact recorded.
+        Assert.Equal("False", GetAgentValue("FirstServiceStart"));
+        Assert.Equal("False", GetAgentValue("IsWin10S"));
+        IDataAccess dataAccess = DependencyConfiguration.Container.Resolve<IDataAccess>();
+        Assert.Equal("True", dataAccess.GetAppSettingValue(EAppSetting.IsFirstServiceStart));
+        Assert.Equal(isUpgrade.ToString(), dataAccess.GetAppSettingValue(EAppSetting.IsUpgrade));
+
+        // A later start leaves the store as it is (the full package clears the flags after its own first start).
+        dataAccess.SaveAppSettingValue(EAppSetting.IsFirstServiceStart, "False");
+        StartAgent().StopDebugMode();
+        Assert.Equal("False", dataAccess.GetAppSettingValue(EAppSetting.IsFirstServiceStart));
+    }
+
+    [Fact]
+    public void WithoutTheFullPackageTheInstallerTimerRunsAndFindsNoInstaller()
+    {
+        SupportAssistAgent agent = StartAgent();
+        object bootStrapper = BootStrapperOf(agent);
+        var timer = (System.Timers.Timer)bootStrapper.GetType().GetField("CheckPatchUpgradeTaskTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bootStrapper);
+        Assert.True(timer.Enabled);
+        Assert.Equal(ApplicationConfiguration.AppSettings.WorkflowJobFrequency * 60000, timer.Interval);
+
+        // A tick: the installer named in the install folder is not there, so nothing is launched and the timer goes on.
+        Assert.False(File.Exists(Path.Combine(DependencyConfiguration.Container.Resolve<IDataAccess>().GetInstallationDir(), "SupportAssistInstaller.exe")));
+        bootStrapper.GetType().GetMethod("FullPackageInstallation", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bootStrapper, new object[] { null, null });
+        Assert.Contains("Full Package Installation Initiated", Log());
+        Assert.DoesNotContain("Error Occurrd while installing the full package", Log());
+        Assert.True(timer.Enabled);
+        agent.StopDebugMode();
+        timer.Stop();
+    }
+
+    [Fact]
+    public void FullPackageFlagWithoutBootstrapperAssemblyKeepsTheMinimalAgent()
+    {
+        SetAgentValue("FullPackageInstalled", "True");
+        SupportAssistAgent agent = StartAgent();
+        Assert.Contains("Managed assembly is not found, Full package is yet to be installed", Log());
+        object bootStrapper = BootStrapperOf(agent);
+        Assert.Null(bootStrapper.GetType().GetField("CheckPatchUpgradeTaskTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bootStrapper));
+        agent.StopDebugMode();
+    }
+}
