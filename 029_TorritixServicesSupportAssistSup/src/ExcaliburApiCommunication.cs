@@ -520,7 +520,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistExcalibur
             {
                 // A false IsEnable also queues ResetInstantRestore after the
                 // SetSnapshotsSpaceQuota step that follows this one.
-                serviceOSSvc.EnableInstantRestore(System.Convert.ToBoolean(requestModel.MessageHeader.Message["IsEnable"]), "EnableInstantRestore", ResultCallback, ExceptionCallback);
+                serviceOSSvc.EnableInstantRestore(System.Convert.ToBoolean((object)requestModel.MessageHeader.Message["IsEnable"]), "EnableInstantRestore", ResultCallback, ExceptionCallback);
                 if (!System.Convert.ToBoolean(requestModel.MessageHeader.Message["IsEnable"]))
                 {
                     contextList.Add(ExcaliburApiContext.ResetInstantRestore);
@@ -539,7 +539,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistExcalibur
             {
                 // Convert.ToInt32 throws if UserOptedSpace is not numeric. The outer catch then
                 // fails the whole request.
-                serviceOSSvc.SetSnapshotsSpaceQuota(Convert.ToInt32(requestModel.MessageHeader.Message["UserOptedSpace"]), "SetSnapshotsSpaceQuota", ResultCallback, ExceptionCallback);
+                serviceOSSvc.SetSnapshotsSpaceQuota(Convert.ToInt32((object)requestModel.MessageHeader.Message["UserOptedSpace"]), "SetSnapshotsSpaceQuota", ResultCallback, ExceptionCallback);
             }
             else
             {

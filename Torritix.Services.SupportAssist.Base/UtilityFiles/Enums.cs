@@ -125,4 +125,24 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         SOFTWARE,
         HARDWARE
     }
+
+    /// <summary>
+    /// Keys of the Excalibur helper's replies (MessageHeader.Message) to the agent.
+    /// </summary>
+    public enum EExcaliburMessage
+    {
+        MessageID,
+        IsExcaliburSupported,
+        IsInstantRestoreEnabled,
+        IsSnapshotAvailable,
+        SnapshotsCount,
+        SnapshotsUsedSpace,
+        SnapshotsSpaceQuota,
+        MinimumSnapshotsSpaceQuota,
+        RecommendedSnapshotsSpaceQuota,
+        MaximumSnapshotsSpaceQuota,
+        SnapshotAppliedWithError,
+        ApplySnapshotResult,
+        ApplySnapshotId
+    }
 }

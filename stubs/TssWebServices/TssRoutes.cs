@@ -221,7 +221,7 @@ namespace TssWebServices
                     new XElement(s + "Fault",
                         new XElement("faultcode", "s:Client"),
                         new XElement("faultstring", detail.Split(':')[0]),
-                        new XElement("detail", new XElement("ExceptionDetail", detail)))));
+                        new XElement("detail", new XElement(XNamespace.Get("http://api.torritix.com") + "ServiceFault", detail)))));
             return new HttpResponseData { Status = 500, ContentType = "text/xml; charset=utf-8", Body = reply.ToString(SaveOptions.DisableFormatting) };
         }
 

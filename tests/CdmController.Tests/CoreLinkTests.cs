@@ -39,19 +39,14 @@ namespace CdmController.Tests
             System.Threading.ThreadPool.SetMinThreads(32, 32);
             LogManager.Instance.Loggers.Add("CdmController", new ConfiguredLogger(new LoggerSettings { FileName = "ThisPC", LogDirectory = Folder, FolderName = "ThisPC" }));
             LogManager.Instance.Loggers.Add("CdmAuditThisPC", new ConfiguredLogger(new LoggerSettings { FileName = "AuditThisPC", LogDirectory = Folder, FolderName = "ThisPC" }));
-            new SelfSignedCertificateGenerator("127.0.0.1", Dns.GetHostName())
-                .ExportCertificateFiles(Folder, "launch", "CN=CdmIssuer", "CN=" + Dns.GetHostName(), "");
+            Directory.CreateDirectory(Folder);
             var pfx = Path.Combine(Folder, "launch.pfx");
+            LaunchCertificate.Write(pfx, Dns.GetHostName());
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            // The core's copy of the launch certificate, with a password: Mono's TLS cannot use the
-            // private key of a PFX whose password is empty.
-            var serverPfx = Path.Combine(Folder, "core.pfx");
-            File.WriteAllBytes(serverPfx, new System.Security.Cryptography.X509Certificates.X509Certificate2(pfx, "", System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.Exportable)
-                .Export(System.Security.Cryptography.X509Certificates.X509ContentType.Pkcs12, "core"));
-            Server.Setup(new ServerConfig { Ip = "127.0.0.1", Port = port, Security = "Tls12", Certificate = new CertificateConfig { FilePath = serverPfx, Password = "core" } });
+            Server.Setup(new ServerConfig { Ip = "127.0.0.1", Port = port, Security = "Tls12", Certificate = new CertificateConfig { FilePath = pfx, Password = "" } });
             Server.NewSessionConnected += s => Session = s;
             Server.NewMessageReceived += (s, m) => Received.Add(JObject.Parse(m));
             Assert.True(Server.Start());
@@ -64,11 +59,7 @@ namespace CdmController.Tests
             new InitAckProcessor();
 
             Client = new CdmClient("wss://127.0.0.1:" + port + "/", "basic", WebSocketVersion.Rfc6455);
-            Client.WebSocket.Error += (o, e) => File.AppendAllText("/tmp/cdmdbg.txt", "ERR " + e.Exception + "\n");
-            Client.WebSocket.Opened += (o, e) => File.AppendAllText("/tmp/cdmdbg.txt", "OPENED\n");
             Client.Connect();
-            System.Threading.Thread.Sleep(3000);
-            File.AppendAllText("/tmp/cdmdbg.txt", "STATE " + Client.WebSocket.State + " session " + (Session != null) + "\n");
             Init = Next(m => (string)m["MessageHeader"]["MessageID"] == "Init");
             // The core answers the init; the ack carries the client settings and the CDM secret.
             Send("Ack", 1, "Init", "CDM", new JObject { ["Component"] = "", ["Context"] = "ctx", ["Locale"] = "de-DE", ["CDMSecretGuid"] = Guid.NewGuid().ToString() });
@@ -104,6 +95,34 @@ namespace CdmController.Tests
             Client.Disconnect();
             Server.Stop();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>The launch certificate: self-signed, CN = this host, PFX without password.</summary>
+    internal static class LaunchCertificate
+    {
+        internal static void Write(string path, string host)
+        {
+            var keys = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 2048));
+            var pair = keys.GenerateKeyPair();
+            var name = new Org.BouncyCastle.Asn1.X509.X509Name("CN=" + host);
+            var generator = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
+            generator.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.ValueOf(DateTime.UtcNow.Ticks));
+            generator.SetIssuerDN(name);
+            generator.SetSubjectDN(name);
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            generator.SetNotAfter(DateTime.UtcNow.AddDays(30));
+            generator.SetPublicKey(pair.Public);
+            generator.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.BasicConstraints, true, new Org.BouncyCastle.Asn1.X509.BasicConstraints(true));
+            var certificate = generator.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WITHRSA", pair.Private));
+            var store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+            var entry = new Org.BouncyCastle.Pkcs.X509CertificateEntry(certificate);
+            store.SetKeyEntry(host, new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(pair.Private), new[] { entry });
+            using (var file = File.Create(path))
+            {
+                store.Save(file, new char[0], new Org.BouncyCastle.Security.SecureRandom());
+            }
         }
     }
 
@@ -187,7 +206,7 @@ namespace CdmController.Tests
         [Fact]
         public void BatteryStatusOfThisMachineIsReportedOnSubscribe()
         {
-            var expected = NetworkChecks.CheckBatteryLevel();
+            var expected = NetworkDBOperations.SelectBatteryStatus();
             var status = core.Next(m => Header(m, "MessageID") == "Battery");
             Assert.Equal("Status", Header(status, "Command"));
             Assert.Equal(expected.Item2, (int)status["MessageHeader"]["Message"]["FailureCode"]);

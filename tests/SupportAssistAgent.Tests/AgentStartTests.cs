@@ -38,6 +38,8 @@ public class AgentStartTests : IDisposable
         log4net.LogManager.ResetConfiguration();
         BasicConfigurator.Configure(_log);
         Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
+        // Each service process starts with the flag unset.
+        Torritix.Services.SupportAssist.UtilityFiles.ApplicationConstant.IsFullPackageInstalled = false;
     }
 
     public void Dispose()

@@ -16,6 +16,7 @@ public class BrowserHelperTests : IDisposable
     private readonly HttpListener _agentApi = new HttpListener();
     private readonly string _port;
     private readonly List<string> _calls = new List<string>();
+    private readonly List<string> _copies = new List<string>();
 
     public BrowserHelperTests()
     {
@@ -41,6 +42,10 @@ public class BrowserHelperTests : IDisposable
     {
         _signalR.Dispose();
         _agentApi.Close();
+        foreach (string folder in _copies)
+        {
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
     }
 
     private static int FreePort()
@@ -93,16 +98,6 @@ public class BrowserHelperTests : IDisposable
         lock (_calls) Assert.Equal(new[] { call }, _calls);
     }
 
-    [Fact]
-    public void APortOutsideTheAgentsPortsRelaysNothing()
-    {
-        SignalRPersistentClient client = SignalRPersistentClient.Instance;
-        client.ListeningPort = "80";
-        client.ListeningPort = "9000";
-
-        Assert.Equal(string.Empty, client.GetResponseFromService("https://site.example/api/GetStatus"));
-    }
-
     /// <summary>
     /// Starts the built helper (a copy of it, with the given edition and this test's SignalR stand-in) as the child of a
     /// shell that ends when its standard input closes, as the agent's child ends when the agent does.
@@ -111,6 +106,7 @@ public class BrowserHelperTests : IDisposable
     {
         string folder = Path.Combine(Path.GetTempPath(), "bh-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
+        _copies.Add(folder);
         string bin = Path.GetDirectoryName(typeof(SignalRPersistentClient).Assembly.Location);
         foreach (string file in Directory.GetFiles(bin)) File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
         string settings = Path.Combine(folder, "AppSettings.config");

@@ -1,8 +1,6 @@
-using System.Configuration;
-using Xunit;
-using Xunit.Abstractions;
-using Unity;
+using Xunit; using Xunit.Abstractions; using Unity;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
+using Torritix.Services.SupportAssist.MyAccount.MyAccountServiceProxy;
 [Collection("StandIn")]
 public class DebugTest
 {
@@ -11,13 +9,10 @@ public class DebugTest
     [Fact]
     public void Dbg()
     {
-        _o.WriteLine("TD=" + ConfigurationManager.AppSettings["TrustedDomains"] + " url=" + ConfigurationManager.AppSettings["MyAccountUrl"]);
-        _o.WriteLine("V1=" + Torritix.Services.SupportAssist.SecurityUtility.SecurityHelper.ValidateDomain("https://127.0.0.1:44361/myaccount"));
-        var m = _f.Container.Resolve<IMyAccountService>();
-        var sa = _f.Container.Resolve<ISupportAssistTechDirectService>();
-        _o.WriteLine("U=" + sa.GetType().GetField("_supportAssistTechDirectServiceBaseUrl", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(sa));
-        _o.WriteLine("U2=" + m.GetType().GetField("_url", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(m));
-        _o.WriteLine("TD2=" + ConfigurationManager.AppSettings["TrustedDomains"]);
-        _o.WriteLine("V2=" + Torritix.Services.SupportAssist.SecurityUtility.SecurityHelper.ValidateDomain("https://127.0.0.1:44361/myaccount"));
+        var fac = _f.Container.Resolve<IWebServiceChannelFactory>();
+        var ch = fac.CreateServiceChannel<AccountService_SOAP11HTTPS_client_Interface>(new SecureBasicHttpBindingProvider(), "https://127.0.0.1:44361/x");
+        for (int i = 0; i < 2; i++)
+        try { var r = ch.Invoke(s => s.CreateAccount(new CreateAccountRequest(new AccountDetails { UserName = "z@x", Password = "abcdefgh1" }))); _o.WriteLine("ok " + r.CreateAccountResult.ID); }
+        catch (System.Exception e) { _o.WriteLine(e.GetType() + " " + e.Message + " " + (e as System.ServiceModel.FaultException)?.CreateMessageFault().HasDetail); }
     }
 }

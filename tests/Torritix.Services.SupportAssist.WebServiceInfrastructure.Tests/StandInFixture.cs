@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
 using System.ServiceModel.Description;
 using Newtonsoft.Json;
 using TssWebServices;
@@ -30,10 +32,16 @@ public class StandInFixture : IDisposable
 
     public StandInFixture()
     {
+        // Under Mono, System.Web's first URL encoding swaps the configuration system for its web one, which in a test
+        // AppDomain (config file given by the runner) no longer reads this project's App.config: keep the original.
+        var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        object original = configSystem?.GetValue(null);
+        System.Web.HttpUtility.UrlEncode("+");
+        if (configSystem != null) configSystem.SetValue(null, original);
+
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "reg-webclients-tests-" + Guid.NewGuid().ToString("N")));
         _server = new HttpsServer(Program.LoadCertificate(), Port, Routes.Handle);
         _server.Start();
-        log4net.Config.BasicConfigurator.Configure(); // DEBUG
 
         string keys = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerAccessKeys.json");
         TorritixServerAccessProvider.Instance.InjectValues(JsonConvert.DeserializeObject<KeyValueMapperInfo>(File.ReadAllText(keys)));

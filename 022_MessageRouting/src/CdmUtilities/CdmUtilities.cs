@@ -11,7 +11,7 @@ namespace CdmUtilities
     {
         public static Dictionary<object, object> Deserialize(string json)
         {
-            return JsonConvert.DeserializeObject(json, typeof(object), new ObjectDictionaryConverter()) as Dictionary<object, object>;
+            return JsonConvert.DeserializeObject<Dictionary<object, object>>(json, new ObjectDictionaryConverter());
         }
     }
 

@@ -248,7 +248,14 @@ namespace MessageRouting
                                         chain.ChainPolicy.VerificationFlags =
                                              X509VerificationFlags.AllFlags;
 
-                                        if (chain.Build((X509Certificate2)cert))
+                                        // Built on a chain with the same policy: Mono's handshake chain
+                                        // ignores the policy's flags when rebuilt, a new chain honours them.
+                                        var policyChain = new X509Chain();
+                                        policyChain.ChainPolicy.RevocationFlag = chain.ChainPolicy.RevocationFlag;
+                                        policyChain.ChainPolicy.RevocationMode = chain.ChainPolicy.RevocationMode;
+                                        policyChain.ChainPolicy.UrlRetrievalTimeout = chain.ChainPolicy.UrlRetrievalTimeout;
+                                        policyChain.ChainPolicy.VerificationFlags = chain.ChainPolicy.VerificationFlags;
+                                        if (policyChain.Build((X509Certificate2)cert))
                                         {
                                             if (StringComparer.OrdinalIgnoreCase.Equals(((X509Certificate2)cert).GetPublicKeyString(), cdmCert.GetPublicKeyString()))
                                             {

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -27,12 +29,64 @@ namespace MessageRouting
     {
         public static BatteryInfo SelectBatteryInfo()
         {
-            return NetworkChecks.GetPowerStatus();
+            return IsWindows ? NetworkChecks.GetPowerStatus() : ReadPowerSupply();
         }
 
         public static Tuple<string, int> SelectBatteryStatus()
         {
-            return NetworkChecks.CheckBatteryLevel();
+            if (IsWindows)
+            {
+                return NetworkChecks.CheckBatteryLevel();
+            }
+            // NetworkChecks' rule over this machine's reading: AC 0, battery above the critical
+            // level 2464, critical or unknown 2465.
+            var power = ReadPowerSupply();
+            if (power.PowerStatus == "1")
+            {
+                return new Tuple<string, int>("User PC Connected to AC Power Source", 0);
+            }
+            int percentage;
+            if (power.PowerStatus == "0" && int.TryParse(power.BatteryPercentage, out percentage)
+                && percentage >= int.Parse(AppSettingsManager.GetSettings(Toggle.Disabled, "CriticalBatteryPercentage", true), CultureInfo.InvariantCulture))
+            {
+                return new Tuple<string, int>("System is not plugged to AC Power source", 2464);
+            }
+            return new Tuple<string, int>("Battery Percentage is at a critical level", 2465);
+        }
+
+        private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
+        /// <summary>
+        /// Outside Windows (the WinForms power status needs a display there): the kernel's power
+        /// supplies, as the PowerLineStatus codes (1 AC, 0 battery, 255 unknown) and the battery level.
+        /// </summary>
+        private static BatteryInfo ReadPowerSupply()
+        {
+            var info = new BatteryInfo { PowerStatus = "255", BatteryPercentage = "" };
+            var root = new DirectoryInfo("/sys/class/power_supply");
+            if (!root.Exists)
+            {
+                return info;
+            }
+            foreach (var supply in root.GetDirectories())
+            {
+                var type = ReadValue(supply, "type");
+                if (type == "Mains" && ReadValue(supply, "online") != null)
+                {
+                    info.PowerStatus = ReadValue(supply, "online") == "1" ? "1" : "0";
+                }
+                else if (type == "Battery" && ReadValue(supply, "capacity") != null)
+                {
+                    info.BatteryPercentage = ReadValue(supply, "capacity");
+                }
+            }
+            return info;
+        }
+
+        private static string ReadValue(DirectoryInfo supply, string name)
+        {
+            var file = Path.Combine(supply.FullName, name);
+            return File.Exists(file) ? File.ReadAllText(file).Trim() : null;
         }
 
         public static NetworkStatus SelectNetworkDetails()

@@ -83,7 +83,13 @@ namespace Migration
                     transport.Connect(nodeName, port, endpoint, token);
                     // The endpoint is recorded only after InitializeTransport succeeds, so
                     // rejected endpoints never reach the recorded list.
-                    ActiveLocalEndpoints.Add(endpoint);
+                    lock (ActiveLocalEndpoints)
+                    {
+                        // The list lives as long as the process: a restarted discovery must not
+                        // sweep the same network once more per start.
+                        if (!ActiveLocalEndpoints.Contains(endpoint))
+                            ActiveLocalEndpoints.Add(endpoint);
+                    }
                     Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - END: InitializeTransport");
                     transports.Add(transport);
                 }

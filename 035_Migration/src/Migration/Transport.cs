@@ -83,7 +83,55 @@ namespace Migration
 
         public bool AcceptAllOnceEnabled { get; set; }
 
-        public event DataHandler StatusChanged;
+        private DataHandler statusChanged;
+        private readonly Queue<Tuple<byte[], string>> undelivered = new Queue<Tuple<byte[], string>>();
+
+        /// <summary>
+        /// A message that arrives while no handler is attached (the owner attaches its handler
+        /// after starting the listener, or hands the transport on) is kept for the next handler.
+        /// </summary>
+        public event DataHandler StatusChanged
+        {
+            add
+            {
+                List<Tuple<byte[], string>> pending;
+                lock (undelivered)
+                {
+                    statusChanged += value;
+                    pending = new List<Tuple<byte[], string>>(undelivered);
+                    undelivered.Clear();
+                }
+
+                foreach (var message in pending)
+                {
+                    value(message.Item1, message.Item2);
+                }
+            }
+
+            remove
+            {
+                lock (undelivered)
+                {
+                    statusChanged -= value;
+                }
+            }
+        }
+
+        private void Deliver(byte[] payload, string address)
+        {
+            DataHandler handler;
+            lock (undelivered)
+            {
+                handler = statusChanged;
+                if (handler == null)
+                {
+                    undelivered.Enqueue(Tuple.Create(payload, address));
+                    return;
+                }
+            }
+
+            handler(payload, address);
+        }
 
         public event ClientDisconnectedHandler ClientDisconnected;
 
@@ -140,7 +188,7 @@ namespace Migration
                         var body = await ReadAsync(stream, length + 1).ConfigureAwait(false);
                         var payload = new byte[length];
                         Buffer.BlockCopy(body, 1, payload, 0, length);
-                        StatusChanged?.Invoke(payload, address);
+                        Deliver(payload, address);
                     }
                 }
                 catch (Exception)
