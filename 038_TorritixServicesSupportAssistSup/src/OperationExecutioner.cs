@@ -5,7 +5,7 @@ using Torritix.Services.SupportAssist.SupportAssistAgentCore;
 using Torritix.Services.SupportAssist.UnityConfig;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebsocketConnection;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -26,7 +26,7 @@ namespace Torritix.Services.SupportAssist.SupportAssist
         private EOperation _operation;
         #endregion
         #region Properties
-        private WebSocketClient.WebSocketClient SupportAssistWebSocketClient { get; set; }
+        private Torritix.DordeTor.WebSocketClient.WebSocketClient SupportAssistWebSocketClient { get; set; }
         private SAClientMessageDispatcher ClientMessageDispatcher { get; set; }
         private LaunchArgs SupportAssistLaunchArguments { get; set; }
         #endregion
@@ -176,7 +176,7 @@ namespace Torritix.Services.SupportAssist.SupportAssist
             }
 
             // Handlers are attached before Connect so the OnConnected event cannot be missed.
-            SupportAssistWebSocketClient = new WebSocketClient.WebSocketClient();
+            SupportAssistWebSocketClient = new Torritix.DordeTor.WebSocketClient.WebSocketClient();
             SupportAssistWebSocketClient.OnServerMessageReceived += new EventHandler<string>(SupportAssistWebSocketClient_OnServerMessageReceived);
             SupportAssistWebSocketClient.OnConnected += new EventHandler<WsClientConnectionState>(SupportAssistWebSocketClient_OnConnected);
             // always connect to websocket server with Transport-Layer Security (TLS) [wss]

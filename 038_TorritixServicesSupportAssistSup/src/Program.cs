@@ -1,7 +1,7 @@
 using System;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.UnityConfig;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistAgentCore;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -73,6 +73,10 @@ namespace Torritix.Services.SupportAssist.SupportAssist
       {
          try
          {
+            if (Type.GetType("Mono.Runtime") != null) // no Service Control Manager: the agent runs under mono-service
+            {
+               return new Torritix.Services.SupportAssist.SystemDetailsProvider.Stubs.MonoServiceController().IsRunning("SupportAssistAgent");
+            }
             ServiceController service = new ServiceController("SupportAssistAgent");
             ServiceControllerStatus status = service.Status;
             return status.Equals(ServiceControllerStatus.Running);

@@ -21,7 +21,11 @@ namespace TssWebServices
             {
                 server.Start();
                 Console.WriteLine("TssWebServices listening on " + server.BaseUrl + " (Enter stops)");
-                Console.ReadLine();
+                if (Console.ReadLine() == null)
+                {
+                    // no console input (started in the background): serve until the process is ended
+                    System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+                }
             }
         }
     }

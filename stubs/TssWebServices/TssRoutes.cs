@@ -221,8 +221,21 @@ namespace TssWebServices
                     new XElement(s + "Fault",
                         new XElement("faultcode", "s:Client"),
                         new XElement("faultstring", detail.Split(':')[0]),
-                        new XElement("detail", new XElement(XNamespace.Get("http://api.torritix.com") + "ServiceFault", detail)))));
+                        new XElement("detail", ExceptionDetail(detail)))));
             return new HttpResponseData { Status = 500, ContentType = "text/xml; charset=utf-8", Body = reply.ToString(SaveOptions.DisableFormatting) };
+        }
+
+        // The server's exception as a WCF service reports it (ExceptionDetail data contract): type and message.
+        private static XElement ExceptionDetail(string detail)
+        {
+            XNamespace d = "http://schemas.datacontract.org/2004/07/System.ServiceModel", i = "http://www.w3.org/2001/XMLSchema-instance";
+            int colon = detail.IndexOf(':');
+            XElement Nil(string name) => new XElement(d + name, new XAttribute(i + "nil", "true"));
+            return new XElement(d + "ExceptionDetail", new XAttribute(XNamespace.Xmlns + "i", i),
+                Nil("HelpLink"), Nil("InnerException"),
+                new XElement(d + "Message", detail.Substring(colon + 1).Trim()),
+                Nil("StackTrace"),
+                new XElement(d + "Type", detail.Substring(0, colon)));
         }
 
         // GET/PUT /command/{serviceTag}?accessToken=..&mode=..: the command for the device, checksummed over its JSON text

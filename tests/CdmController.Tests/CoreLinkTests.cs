@@ -25,7 +25,7 @@ namespace CdmController.Tests
     public sealed class CoreLink : IDisposable
     {
         public const string LaunchSecret = "6f1c1b0e-6a43-4a5e-9a51-0d5b1c0f7a11";
-        public readonly BlockingCollection<JObject> Received = new BlockingCollection<JObject>();
+        private readonly List<JObject> received = new List<JObject>();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "cdmctl-" + Guid.NewGuid().ToString("N"));
         public readonly WebSocketServer Server = new WebSocketServer();
         public readonly CdmClient Client;
@@ -42,13 +42,10 @@ namespace CdmController.Tests
             Directory.CreateDirectory(Folder);
             var pfx = Path.Combine(Folder, "launch.pfx");
             LaunchCertificate.Write(pfx, Dns.GetHostName());
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             Server.Setup(new ServerConfig { Ip = "127.0.0.1", Port = port, Security = "Tls12", Certificate = new CertificateConfig { FilePath = pfx, Password = "" } });
             Server.NewSessionConnected += s => Session = s;
-            Server.NewMessageReceived += (s, m) => Received.Add(JObject.Parse(m));
+            Server.NewMessageReceived += (s, m) => { lock (received) { received.Add(JObject.Parse(m)); System.Threading.Monitor.PulseAll(received); } };
             Assert.True(Server.Start());
 
             MigrationState.Instance.CertificateLocation = pfx;
@@ -68,6 +65,15 @@ namespace CdmController.Tests
 
         public string Secret => MigrationState.Instance.SecretGuid;
 
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public void Send(string type, long sequence, string messageId, string command, JObject message,
             string signature = null, string source = "Core", string target = "CDM", string version = "1.0.0.0", bool ackRequired = true)
         {
@@ -82,12 +88,23 @@ namespace CdmController.Tests
 
         public JObject Next(Func<JObject, bool> match)
         {
-            JObject m;
-            while (Received.TryTake(out m, TimeSpan.FromSeconds(20)))
+            // Takes the first matching message; the others stay for the tests that wait for them.
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            lock (received)
             {
-                if (match(m)) return m;
+                while (true)
+                {
+                    var m = received.FirstOrDefault(match);
+                    if (m != null)
+                    {
+                        received.Remove(m);
+                        return m;
+                    }
+                    var left = deadline - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero || !System.Threading.Monitor.Wait(received, left))
+                        throw new TimeoutException("no matching message from the CDM");
+                }
             }
-            throw new TimeoutException("no matching message from the CDM");
         }
 
         public void Dispose()
@@ -151,6 +168,28 @@ namespace CdmController.Tests
             Assert.Equal("de-DE", ClientSettings.Instance.Locale);
             var tag = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DevicePairing", "tag.bin"));
             Assert.Equal(tag, core.Secret);
+        }
+
+        [Fact]
+        public void CoreWithAnotherCertificateIsRefused()
+        {
+            var pfx = Path.Combine(core.Folder, "other.pfx");
+            LaunchCertificate.Write(pfx, Dns.GetHostName());
+            int port = CoreLink.FreePort();
+            var server = new WebSocketServer();
+            server.Setup(new ServerConfig { Ip = "127.0.0.1", Port = port, Security = "Tls12", Certificate = new CertificateConfig { FilePath = pfx, Password = "" } });
+            Assert.True(server.Start());
+            var closed = new System.Threading.ManualResetEventSlim();
+            bool opened = false;
+            using (var client = new CdmClient("wss://127.0.0.1:" + port + "/", "basic", WebSocketVersion.Rfc6455))
+            {
+                ((IWebSocketClient)client).AppClosed += (s, e) => closed.Set();
+                client.WebSocket.Opened += (s, e) => opened = true;
+                client.Connect();
+                Assert.True(closed.Wait(TimeSpan.FromSeconds(20)));
+            }
+            server.Stop();
+            Assert.False(opened);
         }
 
         [Fact]

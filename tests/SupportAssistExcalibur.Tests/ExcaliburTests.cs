@@ -56,6 +56,8 @@ namespace SupportAssistExcalibur.Tests
             pipe.Stop();
             agentSocket.Stop();
             serviceOS.Dispose();
+            // The closed client's OnDisConnected clears the shared client; let it run before the next test connects.
+            System.Threading.SpinWait.SpinUntil(() => ApplicationInfo.WebSocketClient == null, 2000);
         }
 
         /// <summary>The agent's pipe answer: the web-socket port, its certificate and a session signature naming the asking client.</summary>
@@ -135,6 +137,29 @@ namespace SupportAssistExcalibur.Tests
             Assert.Contains(nameof(NotSupportedSystemException), (string)reply.MessageHeader.ErrorDetails.ErrorNumber);
             Assert.False((bool)reply.MessageHeader.Message[EExcaliburMessage.IsExcaliburSupported.ToString()]);
             Assert.True(ApplicationInfo.isExcaliburSupported);
+        }
+
+        [Fact]
+        public void RequestsWithoutTheirArguments_AreRefusedBeforeServiceOS_AndUnknownCommandsAnsweredAtOnce()
+        {
+            Connect();
+
+            Request("ExcaliburApplySnapshot", MessageType.Request, ("Action", "Restart"));
+            BaseModel apply = Reply();
+            Assert.False(apply.MessageHeader.Status);
+            Assert.Equal("Action key not Sent or invalid", (string)apply.MessageHeader.ErrorDetails.ErrorNumber);
+            Assert.False((bool)apply.MessageHeader.Message[EExcaliburMessage.SnapshotAppliedWithError.ToString()]);
+
+            Request("ExcaliburSaveSettings", MessageType.Request, ("UserOptedSpace", 10));
+            BaseModel save = Reply();
+            Assert.False(save.MessageHeader.Status);
+            Assert.Equal("IsEnable key not found", (string)save.MessageHeader.ErrorDetails.ErrorNumber);
+
+            Request("ExcaliburSomethingElse", MessageType.Request);
+            BaseModel other = Reply();
+            Assert.Equal("ExcaliburSomethingElse", other.MessageHeader.Command);
+            Assert.True(other.MessageHeader.Status);
+            Assert.Null(other.MessageHeader.ErrorDetails);
         }
 
         [Fact]

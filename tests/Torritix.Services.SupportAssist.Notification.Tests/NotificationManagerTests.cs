@@ -16,7 +16,7 @@ using Unity.Lifetime;
 using Windows.UI.Notifications;
 using Xunit;
 
-public class NotificationManagerTests
+public class NotificationManagerTests : IDisposable
 {
     private readonly IUnitOfWork store = new UnitOfWork(Path.Combine(Path.GetTempPath(), "notify-" + Guid.NewGuid().ToString("N") + ".db"));
     private readonly IDataAccess data;
@@ -42,6 +42,12 @@ public class NotificationManagerTests
         manager = container.Resolve<INotificationManager>();
         data.SaveDeviceDetails(new DeviceDetails { ServiceTag = "TAG1234", Model = "Model 9", Version = "3.1", OperatingSystem = "Windows 10", osVersion = "10.0.19045" });
         data.SaveWarranty(new Warranty { ExpiryDate = DateTime.Now.Date.AddDays(3), DisplayName = "Premium" });
+    }
+
+    /// <summary>Shown notifications write the click feed under ProgramData; the tests leave none behind.</summary>
+    public void Dispose()
+    {
+        File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SupportAssist", "Client", "Agent", "logs", "ClickStream", "ClickFeed.txt"));
     }
 
     private void SetFeature(ESupportAssistFeatures feature, bool available)

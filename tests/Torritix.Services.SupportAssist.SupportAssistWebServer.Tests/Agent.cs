@@ -37,6 +37,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
 
         public static int SitePort { get; private set; }
 
+        public static RecordingQueue Queue { get; } = new RecordingQueue();
+
         public static IWorkflowSessionManager Sessions => Container.Resolve<IWorkflowSessionManager>();
 
         private static IUnityContainer Start()
@@ -53,7 +55,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
             container.RegisterType<IClientRequestHelper, ClientRequestHelper>();
             container.RegisterType<IWorkflowEngineManager, WorkflowEngineManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IResolveHandler, ResolveHandler>(new ContainerControlledLifetimeManager(), new InjectionConstructor(container));
-            container.RegisterType<IQueueController<BaseQueueItem>, QueueController<BaseQueueItem>>(new ContainerControlledLifetimeManager());
+            container.RegisterInstance<IQueueController<BaseQueueItem>>(Queue);
             container.RegisterType<IAckActionRequired, AckActionRequiredList>(new ContainerControlledLifetimeManager());
             container.RegisterType<ISupportAssistRemoteCommandProcessor, FixedRemoteCommandProcessor>(new ContainerControlledLifetimeManager());
             container.RegisterType<IWorkflowSessionManager, WorkflowSessionManager>(new ContainerControlledLifetimeManager());
@@ -92,7 +94,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
                 var opened = new System.Threading.ManualResetEventSlim();
                 socket.Opened += (s, e) => opened.Set();
                 socket.Closed += (s, e) => Closed.Set();
-                socket.Error += (s, e) => System.IO.File.AppendAllText("/tmp/ws-debug.txt", e.Exception + "\n");
                 socket.MessageReceived += (s, e) => Received.Add(JsonConvert.DeserializeObject<BaseModel>(e.Message));
                 socket.Open();
                 if (!opened.Wait(TimeSpan.FromSeconds(20))) throw new TimeoutException("web socket not opened");
@@ -120,6 +121,29 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
             {
                 socket.Close();
             }
+        }
+
+        /// <summary>The agent's queue, recording the items that Remove found.</summary>
+        public class RecordingQueue : IQueueController<BaseQueueItem>
+        {
+            private readonly QueueController<BaseQueueItem> queue = new QueueController<BaseQueueItem>();
+
+            public BlockingCollection<BaseQueueItem> Removed { get; } = new BlockingCollection<BaseQueueItem>();
+
+            public void Enqueue(BaseQueueItem t) => queue.Enqueue(t);
+
+            public bool Remove(BaseQueueItem t)
+            {
+                bool found = queue.Remove(t);
+                if (found) Removed.Add(t);
+                return found;
+            }
+
+            public void TerminateItem(ClientSource source) => queue.TerminateItem(source);
+
+            public BaseQueueItem WaitForTheNewItem() => queue.WaitForTheNewItem();
+
+            public void CleanUpItemFromQueue() => queue.CleanUpItemFromQueue();
         }
 
         /// <summary>Test double of the agent's remote-command processor (the troubleshoot site's data source).</summary>

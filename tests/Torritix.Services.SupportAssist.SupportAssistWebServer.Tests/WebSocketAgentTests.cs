@@ -43,10 +43,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
                 Assert.Contains("<h1>Troubleshoot</h1>", (string)response.MessageHeader.Message["ClientRequest"]);
 
                 // the client's ack of the answer takes its request out of the queue
-                var queue = Agent.Container.Resolve<IQueueController<BaseQueueItem>>();
                 client.Send("ClientRequest", "GetApiResponse", MessageType.Ack, 7);
-                Thread.Sleep(1000);
-                Assert.False(queue.Remove(new QueueItem { Message = request }));
+                BaseQueueItem removed;
+                Assert.True(Agent.Queue.Removed.TryTake(out removed, TimeSpan.FromSeconds(10)));
+                Assert.Equal(request.MetaData.SequenceNumber, ((QueueItem)removed).Message.MetaData.SequenceNumber);
+                Assert.False(Agent.Queue.Remove(new QueueItem { Message = request }));
             }
         }
 
@@ -75,6 +76,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
             using (var chat = new Agent.Client(ClientSource.ChatUIClient))
             using (var client = new Agent.Client(ClientSource.HardwareClient))
             {
+                chat.Send("ClientRequest", "GetApiResponse", payload: SiteRequest("App/Troubleshoot/index.html")); // a first message ties the chat client to its session
+                Assert.Equal(MessageType.Ack, chat.Next().MetaData.MessageType);
+                Assert.Equal(MessageType.Response, chat.Next().MetaData.MessageType);
                 string issued = client.Signature;
                 client.Send("NoSuchMessage", "Run");
 

@@ -176,6 +176,22 @@ public class WebClientTests
         Assert.StartsWith("standin-", access.SitFileUploadAccessCard);
     }
 
+    [Fact]
+    public void MessageLogging_LogsRequestAndReplyWhenEnabled()
+    {
+        var memory = new log4net.Appender.MemoryAppender();
+        log4net.Config.BasicConfigurator.Configure(memory);
+        var behavior = new WebServiceMessageBehavior { AppSettings = new EnvironmentSettings(EEnvironmentType.Sit) { EnableWebRequestLogging = true } };
+        var factory = new WebServiceChannelFactory(new System.ServiceModel.Description.IEndpointBehavior[] { behavior });
+
+        ClaimsResponse reply = factory.CreateServiceChannel<IWebMyAccount>(new WebHttpBindingProvider(), "https://127.0.0.1:" + StandInFixture.Port + "/myaccount").Invoke(s => s.Validate());
+
+        Assert.False(reply.TokenIsValid);
+        Assert.Equal(2, memory.GetEvents().Count(e => e.LoggerName.EndsWith("WebServiceMessageClientInspector")));
+        memory.Clear();
+        log4net.LogManager.ResetConfiguration();
+    }
+
     private class TamperingRestClient : Torritix.Services.SupportAssist.SupportAssistTechDirectService.Interfaces.IRestClient
     {
         private readonly RestClient _inner;
@@ -193,7 +209,7 @@ public class WebClientTests
         public EEnvironmentType EnvironmentType { get; }
         public bool IsCommercial => false;
         public bool IsPromanage => false;
-        public bool EnableWebRequestLogging => false;
+        public bool EnableWebRequestLogging { get; set; }
         public int WorkflowJobFrequency => 60;
         public string AlertPolicyFile => null;
         public string DiagnosticPolicyFile => null;

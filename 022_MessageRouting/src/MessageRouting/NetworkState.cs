@@ -91,7 +91,21 @@ namespace MessageRouting
 
         public static NetworkStatus SelectNetworkDetails()
         {
-            return NetworkChecks.GetNetworkStatus();
+            if (IsWindows)
+            {
+                return NetworkChecks.GetNetworkStatus();
+            }
+            // Outside Windows (NetworkChecks matches Windows adapter ids there): the adapters that
+            // are up, wired as LAN and wireless as Wi-Fi, with NetworkChecks' codes and texts.
+            var up = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback).ToList();
+            var lan = up.FirstOrDefault(n => n.NetworkInterfaceType != NetworkInterfaceType.Wireless80211);
+            var wifi = up.FirstOrDefault(n => n.NetworkInterfaceType == NetworkInterfaceType.Wireless80211);
+            if (lan == null && wifi == null)
+            {
+                return new NetworkStatus { Condition = false, Message = "System is not connected to any network.", ErrorCode = 2482 };
+            }
+            return new NetworkStatus { Condition = true, Message = "User PC Connected to a network", LanNetworkName = lan?.Name, WifiCategory = wifi?.NetworkInterfaceType.ToString(), Name = wifi?.Name };
         }
 
         public static NetworkStateEventArgs SelectActiveConnection()

@@ -309,7 +309,7 @@ namespace MessageRouting
 			// The text is turned into a dictionary on the receiving thread. Routing then runs on
 			// the thread pool with a new router for each message, so messages may be handled
 			// concurrently and out of order.
-			Dictionary<object,object> lookupList = value.ToDictionary();
+			Dictionary<object,object> lookupList = CdmUtilities.JsonHelper.Deserialize(value);
 			Task.Run(() =>
 			{
 				MessageRouter messageRouter = new MessageRouter();

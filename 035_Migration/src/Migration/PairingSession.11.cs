@@ -24,7 +24,19 @@ namespace Migration
             try
             {
                 payload = Encoding.UTF8.GetString(data);
-                packet = data.Length > 0 && data[0] == (byte)'{' ? JsonHelper.Deserialize<PairingPacket>(payload) : null;
+                packet = null;
+                if (data.Length > 0 && data[0] == (byte)'{')
+                {
+                    try
+                    {
+                        packet = JsonHelper.Deserialize<PairingPacket>(payload);
+                    }
+                    catch (Newtonsoft.Json.JsonException)
+                    {
+                        // An encrypted message whose IV happens to start with '{'.
+                    }
+                }
+
                 if (packet == null || packet.PayloadType == null)
                 {
                     payload = DecryptPacket(data);

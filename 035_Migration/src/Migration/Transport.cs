@@ -11,9 +11,6 @@ namespace Migration
     /// <summary>A message arrived on a transport (payload, address of the transport).</summary>
     public delegate void DataHandler(byte[] data, string address);
 
-    /// <summary>A transport lost its connection.</summary>
-    public delegate void ClientDisconnectedHandler(string address);
-
     /// <summary>Discovery found a device (its address, the open connection, its host name).</summary>
     public delegate void ConnectionHandler(string address, IConnectionSettings connection, string hostname);
 

@@ -56,8 +56,8 @@ namespace CdmController.Workers
         {
             Logger.Debug(mType, "Sending terminate ack");
             ConnectionStatusNotifier client = ConnectionStatusNotifier.Instance;
-            var TerminateAck = new AckResponse { type = true };
-            client.SendAck(TerminateAck, ActionMap.ResolveTimeout(RunContext, ActionMap.DefaultTimeout), "Terminate", "CDM", ComponentType.Default);
+            var TerminateAck = new AckResponse { Status = true };
+            client.SendAck(TerminateAck, Convert.ToInt64(SequenceNumber), "Terminate", "CDM", ComponentType.Default);
             // The flag must be set before the socket closes, because the waiting HandleTerminate
             // thread reads it to decide whether local cleanup is still needed.
             _mTerminateSuccessOnNewPC = true;
@@ -73,8 +73,8 @@ namespace CdmController.Workers
             ProtocolServer.Instance.Stop();
             PerformDockingStopForUI();
             ConnectionStatusNotifier client = ConnectionStatusNotifier.Instance;
-            var TerminateAck = new AckResponse { type = true };
-            client.SendAck(TerminateAck, ActionMap.ResolveTimeout(RunContext, ActionMap.DefaultTimeout), "Terminate", "CDM", ComponentType.Default);
+            var TerminateAck = new AckResponse { Status = true };
+            client.SendAck(TerminateAck, Convert.ToInt64(SequenceNumber), "Terminate", "CDM", ComponentType.Default);
             _mTerminateSuccessOnNewPC = true;
             ConnectionStatusNotifier.Instance.UnsubscribeEvents();
             ConnectionStatusNotifier.Instance.CloseClientSocket();
@@ -88,8 +88,8 @@ namespace CdmController.Workers
                 Logger.Debug(mType, "Calling cleanup on NEW PC");
                 PerformDockingStopForUI();
                 ConnectionStatusNotifier client = ConnectionStatusNotifier.Instance;
-                var TerminateAck = new AckResponse { type = true };
-                client.SendAck(TerminateAck, ActionMap.ResolveTimeout(RunContext, ActionMap.DefaultTimeout), "Terminate", "CDM", ComponentType.Default);
+                var TerminateAck = new AckResponse { Status = true };
+                client.SendAck(TerminateAck, Convert.ToInt64(SequenceNumber), "Terminate", "CDM", ComponentType.Default);
                 _mTerminateSuccessOnNewPC = true;
                 ConnectionStatusNotifier.Instance.UnsubscribeEvents();
                 ConnectionStatusNotifier.Instance.CloseClientSocket();

@@ -5,6 +5,7 @@ using MimeLio.MigrationInfo.Out;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -40,6 +41,16 @@ namespace CalvaDexController.Workers
         }
 
         private static readonly ILogger log = LogManager.Instance.GetLogger(TextHolder.Text);
+        /// <summary>Seconds to wait for the old PC's drive data (setting DriveInfoWaitSeconds).</summary>
+        private static readonly int DriveInfoWaitLimit = WaitLimit("DriveInfoWaitSeconds", 300);
+        /// <summary>Seconds to wait for the folder tree (setting FolderTreeWaitSeconds).</summary>
+        private static readonly int FolderTreeWaitLimit = WaitLimit("FolderTreeWaitSeconds", 300);
+
+        private static int WaitLimit(string key, int fallback)
+        {
+            int value;
+            return int.TryParse(System.Configuration.ConfigurationManager.AppSettings[key], out value) ? value : fallback;
+        }
         private static readonly Type loggingType = typeof(MigrationInfoWorker);
         private void OnNewPcChanged(bool isNewPc)
         {
@@ -55,19 +66,19 @@ namespace CalvaDexController.Workers
         private void OnDevicePaired(bool isNewPc)
         {
             log.Info(loggingType, "MigrationInfoWorker Start: CalvaDexLifecycleEvents_DevicePaired");
-            log.Info(loggingType, "Received device paired event. New PC: " + MigrationStep46.Invoke(ref isNewPc, ServiceHolder134.Invoke()));
+            log.Info(loggingType, "Received device paired event. New PC: " + isNewPc.ToString(CultureInfo.InvariantCulture));
 
             MigrationInfoEvents.ResetPairing();
             DevicePairedUtil.UpdatePairing(isNewPc);
-            // Only when ServiceHolder3 holds; in that case the Everything utility is acquired here
+            // Only on the new PC; in that case the Everything utility is acquired here
             // and later released by RunInit.
-            if (ServiceHolder3.Call(ConfigKeys.Instance))
+            if (ConfigKeys.Instance.IsNewPC)
             {
-                log.InfoFormat(loggingType, "Sending DriveNameRequestPacket.", ObjectArrayFactory.CreateObjectArray(0));
+                log.InfoFormat(loggingType, "Sending DriveNameRequestPacket.", new object[0]);
                 EverythingUtilityFactory.Instance.Acquire();
-                ServiceHolder118.Invoke().SendPacket(MigrationStep51.Invoke(), false);
+                SecureNetworkTransport.Instance.SendPacket(new CalvaDex.Packets.MigrationInfo.DriveNameRequestPacket(), false);
 
-                log.InfoFormat(loggingType, "Sending DriveInfoRequestPacket for MigrationInfo.", ObjectArrayFactory.CreateObjectArray(0));
+                log.InfoFormat(loggingType, "Sending DriveInfoRequestPacket for MigrationInfo.", new object[0]);
                 MigrationInfoEvents.RequestDriveInfo(true, "MigrationInfo");
             }
 
@@ -76,9 +87,9 @@ namespace CalvaDexController.Workers
 
         private void OnCdmStopping()
         {
-            // The Everything utility is stopped only where ServiceHolder3 is false, the same case
+            // The Everything utility is stopped only on the old PC, the same case
             // in which OnCdmInitialized starts it.
-            if (!ServiceHolder3.Call(ConfigKeys.Instance))
+            if (!ConfigKeys.Instance.IsNewPC)
             {
                 try
                 {
@@ -103,13 +114,13 @@ namespace CalvaDexController.Workers
             {
                 // An initialization failure is forwarded to the new PC as an error message, and
                 // setup carries on afterwards.
-                CdmMessaging.Error.Details details = QueueRegistry.Invoke();
-                ConfigRegistry.Call(details, ContractRegistry.Call(uncaught));
-                MigrationStep17.Call(details, MigrationStep33.Call(uncaught));
+                CdmMessaging.Error.Details details = new CdmMessaging.Error.Details();
+                details.FailureCode = uncaught.ErrorCode;
+                details.Description = uncaught.Message;
                 MessageSender.Instance.Send(details, null, null, MigrationItemHolder.Items);
             }
 
-            if (!ServiceHolder3.Call(ConfigKeys.Instance))
+            if (!ConfigKeys.Instance.IsNewPC)
             {
                 log.Info(loggingType, "Trying to update the Everything.ini file for non ntfs/refs volumes on Old PC");
                 try
@@ -134,9 +145,9 @@ namespace CalvaDexController.Workers
             {
                 log.Error(loggingType, "Found Another TorritixDataManager running");
 
-                CdmMessaging.Error.Details details = QueueRegistry.Invoke();
-                ConfigRegistry.Call(details, 2961);
-                MigrationStep17.Call(details, "TorritixDataManager process Running without a parent, please kill it to proceed");
+                CdmMessaging.Error.Details details = new CdmMessaging.Error.Details();
+                details.FailureCode = 2961;
+                details.Description = "TorritixDataManager process Running without a parent, please kill it to proceed";
 
                 MessageSender.Instance.Send(details, null, null, MigrationItemHolder.Items);
             }
@@ -148,7 +159,7 @@ namespace CalvaDexController.Workers
                 PreCheckWorker.SendPreCheckResponse();
             }
 
-            if (!ServiceHolder3.Call(ConfigKeys.Instance))
+            if (!ConfigKeys.Instance.IsNewPC)
             {
                 StatusPublisher.Reset();
                 try
@@ -160,14 +171,14 @@ namespace CalvaDexController.Workers
                 }
                 catch (CdmException e)
                 {
-                    log.Error(loggingType, "Gathering drive data on old PC due exception = " + MigrationStep33.Call(e));
-                    ServiceHolder118.Invoke()?.ReportError(e);
+                    log.Error(loggingType, "Gathering drive data on old PC due exception = " + e.Message);
+                    SecureNetworkTransport.Instance?.ReportError(e);
                 }
                 catch (Exception e)
                 {
-                    log.Error(loggingType, "Gathering drive data on old PC due exception = " + MigrationStep33.Call(e));
+                    log.Error(loggingType, "Gathering drive data on old PC due exception = " + e.Message);
                     // Errors that are not CdmException are reported to the new PC as code 2604.
-                    ServiceHolder118.Invoke()?.ReportError(new CdmException(2604, false, StringArrayFactory.CreateArray(0)));
+                    SecureNetworkTransport.Instance?.ReportError(new CdmException(2604, false, new string[0]));
                 }
 
             }
@@ -185,7 +196,7 @@ namespace CalvaDexController.Workers
         {
             try
             {
-                Details retValue = TemplateRegistry.Invoke();
+                Details retValue = new Details();
                 if (null != message)
                 {
                     Init init = InitCaster.CastToInit(message);
@@ -198,35 +209,35 @@ namespace CalvaDexController.Workers
                     DriveInformationUtils.Progress = 0;
                     // Progress is reset to 0 before the status task starts so the first status
                     // reported is not left over from an earlier run; each fetched section adds 10.
-                    Task statusTask = MigrationStep15.Invoke(new Action(SendStatusMessageSafely));
-                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "UserAccounts"))
+                    Task statusTask = Task.Run(new Action(SendStatusMessageSafely));
+                    if (init.Details.Contains("UserAccounts"))
                     {
-                        ServiceHolder65.Call(retValue, MapperRegistry.Invoke());
-                        ServiceHolder65.Call(retValue, ServiceHolder68.Invoke().Where(item => MigrationStep47.Call(item)).Select(item =>
+                        retValue.UserAccounts = new List<UserAccountDetails>();
+                        retValue.UserAccounts = MigrationService2.Instance.GetUserProfiles().Where(item => item.LoggedinUser).Select(item =>
                         {
                             UserAccountDetails account = new UserAccountDetails();
-                            BuildRegistry.Call(account, MigrationStep22.Call(item));
-                            CartRegistry.Call(account, MigrationStep32.Call(item));
-                            MigrationStep26.Call(account, MigrationStep47.Call(item));
-                            ServiceHolder43.Call(account, VoteRegistry.Call(item));
-                            TableRegistry.Call(account, ServiceHolder4.Call(item));
-                            ServiceHolder140.Call(account, true);
+                            account.DisplayName = item.DisplayName;
+                            account.AccountPicture = item.AccountPicture;
+                            account.LoggedInUser = item.LoggedinUser;
+                            account.ProfileId = item.Id;
+                            account.UserHomeLocation = item.UserHomeLocation;
+                            account.Selected = true;
                             return account;
-                        }).ToList());
+                        }).ToList();
                         log.Info(loggingType, "Fetched UserAccounts");
                     }
                     DriveInformationUtils.Progress += 10;
 
-                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "UserSettings"))
+                    if (init.Details.Contains("UserSettings"))
                     {
-                        List<UserSettingDetails> userSettings = ServiceHolder97.Invoke();
+                        List<UserSettingDetails> userSettings = new List<UserSettingDetails>();
                         UserSettingDetails userSetting = new UserSettingDetails();
-                        // First throws if no account passes the MigrationStep47 filter, so
+                        // First throws if no profile is the logged-in user, so
                         // UserSettings needs at least one such account.
-                        ServiceHolder64.Call(userSetting, SurveyRegistry.Call(ServiceHolder68.Invoke().Where(item => MigrationStep47.Call(item)).Select(item => VoteRegistry.Call(item)).First(), ServiceHolder134.Invoke()));
-                        ServiceHolder8.Call(userSetting, SettingsLocation.GetPath());
-                        ServiceHolder119.Call(userSettings, userSetting);
-                        ServiceHolder100.Call(retValue, userSettings);
+                        userSetting.ProfileId = MigrationService2.Instance.GetUserProfiles().Where(item => item.LoggedinUser).Select(item => item.Id).First().ToString(CultureInfo.InvariantCulture);
+                        userSetting.Settings = SettingsLocation.GetPath();
+                        userSettings.Add(userSetting);
+                        retValue.UserSettings = userSettings;
                         log.Info(loggingType, "Fetched UserSettings");
                     }
                     DriveInformationUtils.Progress += 10;
@@ -234,7 +245,7 @@ namespace CalvaDexController.Workers
                     int tryCount = 0;
                     // Waits for drive gathering started in OnCdmInitialized; all four checks must
                     // pass, one per second, before the details below can be filled in.
-                    while (!MilestoneRegistry.Invoke())
+                    while (!MilestoneRegistry.IsMigrationToBeStopped())
                     {
                         bool validDrives = true;
                         if (DriveInformationUtils.DriveSpaceInfo == null)
@@ -249,13 +260,13 @@ namespace CalvaDexController.Workers
                                 log.Info(loggingType, "Waiting for MigrationInfo: DriveMappingInfo is null");
                             validDrives = false;
                         }
-                        else if (ServiceHolder91.Call(DriveInformationUtils.DriveSpaceInfo) == null)
+                        else if (DriveInformationUtils.DriveSpaceInfo.IndividualDriveInfoNewPC == null)
                         {
                             if (tryCount % 10 == 0)
                                 log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
                             validDrives = false;
                         }
-                        else if (ColumnRegistry.Call(DriveInformationUtils.DriveMappingInfo) == 0)
+                        else if (DriveInformationUtils.DriveMappingInfo.Count == 0)
                         {
                             if (tryCount % 10 == 0)
                                 log.Info(loggingType, "Waiting for MigrationInfo: DriveMappingInfo count is zero");
@@ -265,41 +276,41 @@ namespace CalvaDexController.Workers
                         if (validDrives)
                             break;
 
-                        ServiceHolder42.Call(ServiceHolder22.Invoke(1000));
+                        Task.Delay(1000).Wait();
                         tryCount++;
-                        // After the HookRegistry limit the status loop is stopped before throwing
+                        // After the DriveInfoWaitLimit the status loop is stopped before throwing
                         // 2601, so progress messages do not outlive the failed request.
-                        if (tryCount >= HookRegistry.Invoke())
+                        if (tryCount >= DriveInfoWaitLimit)
                         {
                             stopStatusMessages = true;
                             // old pc source drives gathering has taken too long to complete, exit with error
-                            throw new CdmException(2601, false, StringArrayFactory.CreateArray(0));
+                            throw new CdmException(2601, false, new string[0]);
                         }
                     }
-                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "DriveSpaceInfo"))
+                    if (init.Details.Contains("DriveSpaceInfo"))
                     {
-                        MigrationStep16.Call(retValue, DriveInformationUtils.DriveSpaceInfo);
+                        retValue.DriveSpaceInfo = DriveInformationUtils.DriveSpaceInfo;
                         log.Info(loggingType, "Fetched DriveSpaceInfo");
                     }
-                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "DriveMapping"))
+                    if (init.Details.Contains("DriveMapping"))
                     {
-                        ServiceHolder92.Call(retValue, DriveInformationUtils.DriveMappingInfo);
+                        retValue.DriveMapping = DriveInformationUtils.DriveMappingInfo;
                         log.Info(loggingType, "Fetched DriveMapping");
                     }
-                    if (ServiceHolder17.Call(SnapshotRegistry.Call(init), "UserSettings"))
+                    if (init.Details.Contains("UserSettings"))
                     {
                         // With UserSettings requested, a missing value at index 0 fails the step
                         // with 2600 after marking both states Failed.
-                        if (null == ServiceHolder130.Call(ServiceHolder11.Call(VolumeRegistry.Call(retValue), 0)))
+                        if (null == retValue.UserSettings[0].Settings)
                         {
                             MigrationLogger.SetUpgradingState(MigrationCommon.StepStatus.Failed.ToString());
                             MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.Failed.ToString());
                             stopStatusMessages = true;
                             log.Info(loggingType, "Execution of RunDetails completed");
-                            throw new CdmException(2600, false, StringArrayFactory.CreateArray(0));
+                            throw new CdmException(2600, false, new string[0]);
                         }
                     }
-                    if (!MilestoneRegistry.Invoke())
+                    if (!MilestoneRegistry.IsMigrationToBeStopped())
                     {
                         MigrationLogger.SetUpgradingState(MigrationCommon.StepStatus.Completed.ToString());
                         MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.Processed.ToString());
@@ -309,13 +320,13 @@ namespace CalvaDexController.Workers
                         // second status.
                         DriveInformationUtils.Progress = 100;
                         stopStatusMessages = true;
-                        Status p = ServiceHolder139.Invoke();
-                        ServiceHolder30.Call(p, ResolverRegistry.Call(ConfigKeys.Instance));
+                        MimeLio.MigrationInfo.Out.Status p = new MimeLio.MigrationInfo.Out.Status();
+                        p.JobID = ConfigKeys.Instance.MigrationInfoJobId;
                         NoCallback state = new NoCallback();
-                        ShardRegistry.Call(state, 100);
-                        ServiceHolder103.Call(state, 100);
+                        state.CurrValue = 100;
+                        state.MaxValue = 100;
                         ResponseSender.Instance.Send(p, null, state, MigrationItemHolder.Items);
-                        ServiceHolder118.Invoke().SendPacket(ServiceHolder107.Invoke(), false);
+                        SecureNetworkTransport.Instance.SendPacket(new CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared(), false);
 
                         MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.Ready.ToString());
                     }
@@ -323,13 +334,13 @@ namespace CalvaDexController.Workers
                     {
                         // Always true here, since the else branch is only reached when
                         // MilestoneRegistry reported true just above.
-                        if (MilestoneRegistry.Invoke())
+                        if (MilestoneRegistry.IsMigrationToBeStopped())
                         {
                             log.Info(loggingType, "Returning null as stop sent");
                             return ChartRegistry.Details;
                         }
                         log.Info(loggingType, "Terminate sent on old PC");
-                        throw new CdmException(2601, "Terminate sent on old PC", false, StringArrayFactory.CreateArray(0));
+                        throw new CdmException(2601, "Terminate sent on old PC", false, new string[0]);
                     }
                 }
                 // RunInit releases the Everything utility on every exit, normal or failing; the
@@ -355,7 +366,7 @@ namespace CalvaDexController.Workers
             if (null != message)
             {
                 log.Info(loggingType, "Execution of RunSetDriveMapping");
-                DriveInformationUtils.SetDriveMapping(ServiceHolder81.Call(SetDriveMappingCaster.CastToSetDriveMapping(message)));
+                DriveInformationUtils.SetDriveMapping(SetDriveMappingCaster.CastToSetDriveMapping(message).DriveMapping);
                 log.Info(loggingType, "DriveMapping from SetDriveMapping message sent to DriveInformationUtils");
             }
 
@@ -368,50 +379,50 @@ namespace CalvaDexController.Workers
         /// </summary>
         public FolderTreeDetailsResponse RunFolderTreeDetails(MigrationMessage message)
         {
-            FolderTreeDetailsResponse retValue = ServiceHolder18.Invoke();
+            FolderTreeDetailsResponse retValue = new FolderTreeDetailsResponse();
             if (null != message)
             {
                 FolderTreeDetails folderTree = FolderTreeDetailsCaster.CastToFolderTreeDetails(message);
                 MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.FolderMigrationInProgress.ToString());
-                FolderTreeCollector.Start(ServiceHolder10.Call(folderTree));
+                FolderTreeCollector.Start(folderTree.RootDirectory);
                 int tryCount = 0;
                 // Polls once a second until the collected result count matches the requested
                 // count, ending early on a stop and throwing 2952 as soon as the collector reports
                 // it.
-                while (ServiceHolder53.Call(ServiceHolder10.Call(folderTree)) != ServiceHolder73.Call(FolderTreeCollector.Result))
+                while (folderTree.RootDirectory.Count != FolderTreeCollector.Result.Count)
                 {
-                    if (MilestoneRegistry.Invoke())
+                    if (MilestoneRegistry.IsMigrationToBeStopped())
                         break;
 
                     if (FolderTreeCollector.ErrorCode == 2952)
                     {
-                        throw new CdmException(2952, "Access Denied to folder", false, StringArrayFactory.CreateArray(0));
+                        throw new CdmException(2952, "Access Denied to folder", false, new string[0]);
                     }
 
-                    MigrationStep43.Invoke(1000);
+                    Thread.Sleep(1000);
                     tryCount++;
-                    // Timing out after the GradeRegistry limit throws 2606; unlike
+                    // Timing out after the FolderTreeWaitLimit throws 2606; unlike
                     // RunRecalculateSpaceInformation it throws rather than reporting.
-                    if (tryCount >= GradeRegistry.Invoke())
-                        throw new CdmException(2606, false, StringArrayFactory.CreateArray(0));
+                    if (tryCount >= FolderTreeWaitLimit)
+                        throw new CdmException(2606, false, new string[0]);
                 }
 
-                if (!MilestoneRegistry.Invoke())
+                if (!MilestoneRegistry.IsMigrationToBeStopped())
                 {
                     log.Info(loggingType, "Execution of FolderTreeDetailsResponse started");
-                    ThesaurusRegistry.Call(retValue, FolderTreeCollector.Result);
+                    retValue.FolderTreeInfo = FolderTreeCollector.Result;
                     MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.FolderMigrationComplete.ToString());
                     log.Info(loggingType, "Execution of FolderTreeDetailsResponse Completed");
                 }
                 else
                 {
-                    if (MilestoneRegistry.Invoke())
+                    if (MilestoneRegistry.IsMigrationToBeStopped())
                     {
                         log.Info(loggingType, "Returning null as stop sent");
                         return null;
                     }
                     log.Info(loggingType, "Terminate sent on old PC");
-                    throw new CdmException(2606, "Terminate sent on old PC", false, StringArrayFactory.CreateArray(0));
+                    throw new CdmException(2606, "Terminate sent on old PC", false, new string[0]);
                 }
             }
             return retValue;
@@ -419,27 +430,27 @@ namespace CalvaDexController.Workers
 
         public RecalculateSpaceInformationResponse RunRecalculateSpaceInformation(MigrationMessage message)
         {
-            RecalculateSpaceInformationResponse retValue = ServiceHolder77.Invoke();
+            RecalculateSpaceInformationResponse retValue = new RecalculateSpaceInformationResponse();
             EverythingUtilityFactory.Instance.Acquire();
 
             bool lockTaken = false;
             // Entry gate held just long enough to test and take the recalculation lock, so the
             // test and the take cannot interleave with another caller.
-            ServiceHolder52.Call(entrySemaphore);
+            entrySemaphore.Wait();
             // A current count below 1 means another recalculation is in flight; this caller still
             // waits for it, then returns the shared response instead of recalculating.
-            if (ServiceHolder37.Call(recalculateSemaphore) < 1)
+            if (recalculateSemaphore.CurrentCount < 1)
             {
                 lockTaken = true;
             }
             // Always taken, even when busy, so the release in the finally block stays balanced
             // with this wait on every path.
-            ServiceHolder52.Call(recalculateSemaphore);
+            recalculateSemaphore.Wait();
             try
             {
                 // The entry gate is released first so later callers can queue on the recalculation
                 // lock behind the running one.
-                int entryReleaseCount = MigrationStep08.Call(entrySemaphore);
+                int entryReleaseCount = entrySemaphore.Release();
                 if (lockTaken)
                 {
                     return AssetRegistry.SpaceInformationResponse;
@@ -449,38 +460,38 @@ namespace CalvaDexController.Workers
                 lastSpaceInformationResponse = AssetRegistry.SpaceInformationResponse;
                 if (null != message)
                 {
-                    if (!MilestoneRegistry.Invoke())
+                    if (!MilestoneRegistry.IsMigrationToBeStopped())
                     {
                         MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.MigrationInfoReceived.ToString());
                         RecalculateSpaceInformation recalculateSpaceInformation = SpaceInfoCaster.CastToSpaceInfo(message);
                         try
                         {
-                            DriveInformationUtils.Recalculate(TenantRegistry.Call(recalculateSpaceInformation), PivotRegistry.Call(recalculateSpaceInformation), MigrationStep34.Call(recalculateSpaceInformation), StorageRegistry.Call(recalculateSpaceInformation));
+                            DriveInformationUtils.Recalculate(recalculateSpaceInformation.ReScanDrives, recalculateSpaceInformation.SelectedCommonFiles, recalculateSpaceInformation.DeselectedCommonFiles, recalculateSpaceInformation.DriveMapping);
                         }
                         catch (CdmException ex)
                         {
-                            ServiceHolder118.Invoke()?.ReportError(ex);
+                            SecureNetworkTransport.Instance?.ReportError(ex);
                             // A CdmException from Recalculate is reported as-is; any other failure
                             // is reported as 2607, and both return the shared response.
                             return AssetRegistry.SpaceInformationResponse;
                         }
                         catch
                         {
-                            ServiceHolder118.Invoke()?.ReportError(new CdmException(2607, false, StringArrayFactory.CreateArray(0)));
+                            SecureNetworkTransport.Instance?.ReportError(new CdmException(2607, false, new string[0]));
                             return AssetRegistry.SpaceInformationResponse;
                         }
                         // The wait only starts once Recalculate has returned without error; a
                         // failed recalculation reports and returns before polling.
                         var x = 0;
                         bool drivesReady = false;
-                        // Polls about once a second up to the limit from HookRegistry; unlike
+                        // Polls about once a second up to DriveInfoWaitLimit; unlike
                         // RunInit this does not throw on timeout but reports error 2607 and
                         // returns the shared response.
-                        while (x < HookRegistry.Invoke())
+                        while (x < DriveInfoWaitLimit)
                         {
                             // A stop counts as ready so the loop ends at once; the branch below
                             // then returns the shared response.
-                            if (MilestoneRegistry.Invoke())
+                            if (MilestoneRegistry.IsMigrationToBeStopped())
                             {
                                 drivesReady = true;
                                 break;
@@ -504,7 +515,7 @@ namespace CalvaDexController.Workers
                                     log.Debug(loggingType, "Waiting for MigrationInfo: DriveMappingInfo is null");
                                 validDrives = false;
                             }
-                            else if (ServiceHolder91.Call(DriveInformationUtils.DriveSpaceInfo) == null)
+                            else if (DriveInformationUtils.DriveSpaceInfo.IndividualDriveInfoNewPC == null)
                             {
                                 if (x % 10 == 0)
                                     log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
@@ -512,7 +523,7 @@ namespace CalvaDexController.Workers
                                     log.Debug(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
                                 validDrives = false;
                             }
-                            else if (ColumnRegistry.Call(DriveInformationUtils.DriveMappingInfo) == 0)
+                            else if (DriveInformationUtils.DriveMappingInfo.Count == 0)
                             {
                                 if (x % 10 == 0)
                                     log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.Count is null");
@@ -527,44 +538,44 @@ namespace CalvaDexController.Workers
                                 break;
                             }
 
-                            ServiceHolder42.Call(ServiceHolder22.Invoke(1000));
+                            Task.Delay(1000).Wait();
                             x++;
                         }
                         if (!drivesReady)
                         {
-                            ServiceHolder118.Invoke()?.ReportError(new CdmException(2607, false, StringArrayFactory.CreateArray(0)));
+                            SecureNetworkTransport.Instance?.ReportError(new CdmException(2607, false, new string[0]));
                             return AssetRegistry.SpaceInformationResponse;
                         }
-                        if (!MilestoneRegistry.Invoke())
+                        if (!MilestoneRegistry.IsMigrationToBeStopped())
                         {
-                            ProfileRegistry.Call(retValue, DriveInformationUtils.DriveSpaceInfo);
-                            ServiceHolder48.Call(ServiceHolder104.Call(LocaleRegistry.Call(retValue)), drive =>
+                            retValue.DriveSpaceInfo = DriveInformationUtils.DriveSpaceInfo;
+                            retValue.DriveSpaceInfo.IndividualDriveInfoOldPC.ForEach(drive =>
                             {
                                 // Negative sizes are clamped to zero before reporting, for example
                                 // -512 becomes 0, while 0 and positive sizes pass through.
-                                MigrationStep40.Call(drive, MediaRegistry.Call(drive) >= 0L ? MediaRegistry.Call(drive) : 0L);
-                                ServiceHolder120.Call(drive, ServiceHolder69.Call(drive) < 0L ? 0L : ServiceHolder69.Call(drive));
+                                drive.SpaceNeededForMigrationInBytes = drive.SpaceNeededForMigrationInBytes >= 0L ? drive.SpaceNeededForMigrationInBytes : 0L;
+                                drive.DuplicateSizeInBytes = drive.DuplicateSizeInBytes < 0L ? 0L : drive.DuplicateSizeInBytes;
                             });
-                            NewsletterRegistry.Call(retValue, DriveInformationUtils.DriveMappingInfo);
+                            retValue.DriveMapping = DriveInformationUtils.DriveMappingInfo;
                             MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.DiskSpaceCheckIsDone.ToString());
                         }
                         else
                         {
-                            if (MilestoneRegistry.Invoke())
+                            if (MilestoneRegistry.IsMigrationToBeStopped())
                             {
                                 log.Info(loggingType, "Returning null as stop sent");
                                 return AssetRegistry.SpaceInformationResponse;
                             }
                             log.Info(loggingType, "Migration terminated on old PC");
-                            ServiceHolder118.Invoke()?.ReportError(new CdmException(2607, "Terminate sent on old PC/ Stop sent on New PC", false, StringArrayFactory.CreateArray(0)));
+                            SecureNetworkTransport.Instance?.ReportError(new CdmException(2607, "Terminate sent on old PC/ Stop sent on New PC", false, new string[0]));
                             return AssetRegistry.SpaceInformationResponse;
                         }
                     }
                 }
                 // Removable drives are left out of the logged total.
-                log.Info(loggingType, "old pc transfer size total = " + ServiceHolder104.Call(DriveInformationUtils.DriveSpaceInfo).Where(drive => BufferRegistry.Call(drive) != PCDriveType.Removable).Sum(drive => MediaRegistry.Call(drive)));
+                log.Info(loggingType, "old pc transfer size total = " + DriveInformationUtils.DriveSpaceInfo.IndividualDriveInfoOldPC.Where(drive => drive.DriveType != PCDriveType.Removable).Sum(drive => drive.SpaceNeededForMigrationInBytes));
                 lastSpaceInformationResponse = retValue;
-                if (MilestoneRegistry.Invoke())
+                if (MilestoneRegistry.IsMigrationToBeStopped())
                 {
                     return AssetRegistry.SpaceInformationResponse;
                 }
@@ -576,36 +587,36 @@ namespace CalvaDexController.Workers
                 // acquired on entry is released exactly once and the new PC always gets a prepared
                 // packet tagged "RecalculateSpaceInfo".
                 EverythingUtilityFactory.Instance.Release();
-                CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared migrationInfoPrepared = ServiceHolder107.Invoke();
-                ServiceHolder62.Call(migrationInfoPrepared, "RecalculateSpaceInfo");
-                ServiceHolder118.Invoke().SendPacket(migrationInfoPrepared, false);
+                CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared migrationInfoPrepared = new CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared();
+                migrationInfoPrepared.Purpose = "RecalculateSpaceInfo";
+                SecureNetworkTransport.Instance.SendPacket(migrationInfoPrepared, false);
                 // Released last, after the packet is sent, so a waiting caller only proceeds once
                 // this recalculation has fully reported.
-                int releaseCount = MigrationStep08.Call(recalculateSemaphore);
+                int releaseCount = recalculateSemaphore.Release();
             }
 
         }
 
         /// <summary>
-        /// Sends progress every five seconds while ServiceHolder93 holds and no stop is flagged;
-        /// while PermissionRegistry reports a broken connection it only logs and keeps waiting.
+        /// Sends progress every five seconds while paired and no stop is flagged;
+        /// while the connection is reported lost it only logs and keeps waiting.
         /// </summary>
         private void SendStatusMessage()
         {
             log.Info(loggingType, "Start: SendStatusMessage");
-            while (ServiceHolder93.Call(ConfigKeys.Instance) && !MilestoneRegistry.Invoke())
+            while (ConfigKeys.Instance.IsPaired && !MilestoneRegistry.IsMigrationToBeStopped())
             {
-                if (!PermissionRegistry.Call(ConfigKeys.Instance))
+                if (!ConfigKeys.Instance.IsConnectionLost)
                 {
-                    Status p = ServiceHolder139.Invoke();
-                    ServiceHolder30.Call(p, ResolverRegistry.Call(ConfigKeys.Instance));
+                    MimeLio.MigrationInfo.Out.Status p = new MimeLio.MigrationInfo.Out.Status();
+                    p.JobID = ConfigKeys.Instance.MigrationInfoJobId;
 
                     NoCallback state = new NoCallback();
-                    ShardRegistry.Call(state, DriveInformationUtils.Progress);
+                    state.CurrValue = DriveInformationUtils.Progress;
 
                     // Checked before sending so a finished or stopped run sends no further status;
                     // the final 100 status comes from RunInit.
-                    if (MigrationStep04.Call(state) >= 100 || stopStatusMessages)
+                    if (state.CurrValue >= 100 || stopStatusMessages)
                         break;
 
                     ResponseSender.Instance.Send(p, null, state, MigrationItemHolder.Items);
@@ -615,7 +626,7 @@ namespace CalvaDexController.Workers
                     log.Warn(loggingType, "Connection Broken, stopping migration info status until reconnection");
                 }
 
-                ServiceHolder42.Call(ServiceHolder22.Invoke(5000));
+                Task.Delay(5000).Wait();
             }
             log.Info(loggingType, "End: SendStatusMessage");
         }
@@ -632,7 +643,7 @@ namespace CalvaDexController.Workers
             }
             catch (Exception exp)
             {
-                PacketChannel channel = ServiceHolder118.Invoke();
+                SecureNetworkTransport channel = SecureNetworkTransport.Instance;
                 channel?.ReportError(exp);
             }
         }
