@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.WebsocketConnection;
-using Torritix.Services.SupportAssist.WorkflowEngine;
+using Torritix.Services.SupportAssist.Notification;
 using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
@@ -16,7 +16,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
     }
 
     /// <summary>
-    /// InvokeWebApiCall: SecondArgument is the address on the agent's local web site, ThiredArgument the HTTP
+    /// InvokeWebApiCall (relayed through IWebApiClient, see WebApiClientRelay): SecondArgument is the address on the agent's local web site, ThiredArgument the HTTP
     /// verb and FourthArgument the body (the keys as 038 sends them); the reply body is the answer.
     /// </summary>
     public class ClientRequestHelper : IClientRequestHelper

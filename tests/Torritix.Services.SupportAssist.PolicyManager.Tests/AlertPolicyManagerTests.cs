@@ -38,8 +38,6 @@ public class AlertPolicyManagerTests
         return file;
     }
 
-    private static Alert Ddv(string trapId, string eventId) => new Alert("TAG1234") { EventSource = "DDV", TrapId = trapId, EventId = eventId };
-
     [Fact]
     public void DiagnosticFailuresBecomeAlertsOnlyWhereAPolicyAdmitsThem()
     {
@@ -64,18 +62,20 @@ public class AlertPolicyManagerTests
     }
 
     [Fact]
-    public void FilterDropsDisabledAndUnknownAlertsAndAddsTheDiagnosticCommand()
+    public void DataVaultAlertsAreFilteredByPolicyAndGetTheDiagnosticCommand()
     {
-        Alert[] alerts = { Ddv("HardDriveFailure", "1001"), Ddv("FanSpeed", "1003"), Ddv("HardDriveFailure", "9999"), Ddv("Unknown", "1") };
+        string records = "<Alerts><Alert TrapId=\"HardDriveFailure\" EventId=\"1001\" Severity=\"Error\"/><Alert TrapId=\"FanSpeed\" EventId=\"1003\"/>" +
+            "<Alert TrapId=\"HardDriveFailure\" EventId=\"9999\"/><Alert TrapId=\"Unknown\" EventId=\"1\"/></Alerts>";
 
-        Alert admitted = Assert.Single(manager.Filter(alerts));
-        Assert.Same(alerts[0], admitted);
+        Alert admitted = Assert.Single(manager.GetDDVFilteredAlerts(records, "TAG1234"));
+        Assert.Equal("1001", admitted.EventId);
         Assert.Equal(EAlertResolutionType.Dispatch, admitted.ResolutionType);
         Assert.Equal("HardDriveTest", admitted.DiagnosticExecutionCommand);
         Assert.Equal("Hard Drive", admitted.Commodity);
 
         // Asking for every valid alert admits the disabled policy's alert as well.
-        Assert.Equal(new[] { "HardDriveFailure", "FanSpeed" }, manager.Filter(alerts, true).Select(a => a.TrapId).ToArray());
+        string file = Write("alerts.xml", records.Replace("<Alerts>", "<Alerts ServiceTag=\"TAG1234\">"));
+        Assert.Equal(new[] { "HardDriveFailure", "FanSpeed" }, manager.GetDDVFilteredAlerts(file, true).Select(a => a.TrapId).ToArray());
     }
 
     [Fact]

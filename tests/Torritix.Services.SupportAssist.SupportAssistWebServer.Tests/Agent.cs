@@ -51,7 +51,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
 
             var container = new UnityContainer();
             container.RegisterType<IServiceWindowLauncher, ServiceWindowLauncher>(new ContainerControlledLifetimeManager());
-            container.RegisterInstance<IWebApiClient>(new WebApiClient(null, "127.0.0.1", SitePort));
+            container.RegisterInstance<Torritix.Services.SupportAssist.Notification.IWebApiClient>(new Torritix.Services.SupportAssist.Notification.WebApiClient(null, "127.0.0.1", SitePort));
             container.RegisterType<IClientRequestHelper, ClientRequestHelper>();
             container.RegisterType<IWorkflowEngineManager, WorkflowEngineManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IResolveHandler, ResolveHandler>(new ContainerControlledLifetimeManager(), new InjectionConstructor(container));

@@ -2,34 +2,21 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
-using Torritix.Services.SupportAssist.CommonUtilities;
+using Torritix.Services.SupportAssist.Notification;
 
-namespace Torritix.Services.SupportAssist.WorkflowEngine
+namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
 {
     /// <summary>
-    /// Client of the agent's local web site (HostName:KatanaPort) through which client requests of type
-    /// InvokeWebApiCall are relayed.
+    /// The relay of InvokeWebApiCall through the agent's IWebApiClient (028), which holds the local web site's
+    /// host and Katana port but no call of its own.
     /// </summary>
-    public interface IWebApiClient
+    public static class WebApiClientRelay
     {
         /// <summary>Calls relativeUrl on the local site with the HTTP verb (GET when empty) and body; returns the reply body.</summary>
-        string InvokeWebApiCall(string relativeUrl, string httpVerb, string body);
-    }
-
-    public class WebApiClient : IWebApiClient
-    {
-        private readonly IKeyProvider _keyProvider;
-        private readonly string _baseUrl;
-
-        public WebApiClient(IKeyProvider keyProvider, string hostName, int port)
+        public static string InvokeWebApiCall(this IWebApiClient webApiClient, string relativeUrl, string httpVerb, string body)
         {
-            _keyProvider = keyProvider;
-            _baseUrl = "http://" + hostName + ":" + port + "/";
-        }
-
-        public string InvokeWebApiCall(string relativeUrl, string httpVerb, string body)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(new Uri(new Uri(_baseUrl), relativeUrl ?? string.Empty));
+            var client = (WebApiClient)webApiClient;
+            var request = (HttpWebRequest)WebRequest.Create(new Uri(new Uri("http://" + client.HostName + ":" + client.Port + "/"), relativeUrl ?? string.Empty));
             request.Method = string.IsNullOrEmpty(httpVerb) ? "GET" : httpVerb.ToUpperInvariant();
             if (!string.IsNullOrEmpty(body) && request.Method != "GET")
             {
