@@ -17,3 +17,13 @@ namespace Torritix.Services.SupportAssist.DriverManager
         protected INotificationManager NotificationManager { get; private set; }
     }
 }
+
+namespace Torritix.Services.SupportAssist.DriverManager
+{
+    public class CommercialDriversDownloadUtility : DriversDownloadUtility
+    {
+        public CommercialDriversDownloadUtility(INotificationManager notificationManager) : base(notificationManager)
+        {
+        }
+    }
+}

@@ -8,7 +8,7 @@ using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.UnityConfig;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;

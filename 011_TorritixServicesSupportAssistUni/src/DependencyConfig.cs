@@ -6,7 +6,6 @@ namespace Torritix.Services.SupportAssist.UnityConfig
     using System.ServiceModel.Description;
 
     using ApplicationSettings;
-    using ApplicationSettings.ApplicationConfiguration;
     using AutoUpgradeHelper;
     using CommonUtilities;
     using CommunicationPipe;
@@ -20,7 +19,9 @@ namespace Torritix.Services.SupportAssist.UnityConfig
     using FileUpload;
     using HeartBeatService;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Injection;
+    using Unity.Lifetime;
     using MyAccount;
     using Notification;
     using PhoneHomeServer;
@@ -206,7 +207,6 @@ public sealed class DependencyConfig
                         // are the names the commercial processor and data access constructors
                         // request.
                         container.RegisterType<IKeyProvider, DeploymentKeyProvider>("Deployment");
-                        container.RegisterType<IKeyProvider, SupportAssistKeyProvider>("SupportAssist");
                         container.RegisterType<IUnitOfWork, UnitOfWork>(new ContainerControlledLifetimeManager());
 
                         // DataAccess is given the "SupportAssist" key provider explicitly, not an

@@ -108,6 +108,32 @@ namespace CalvaDex.Tests
             WaitFor(() => PendingAcks(newPc) == 0, "the packet sent after the drop is acknowledged");
         }
 
+        [Fact]
+        public void OldPcLogLinesAreWrittenIntoTheNewPcLog()
+        {
+            Connect();
+            string line = "old PC line " + Guid.NewGuid().ToString("N");
+            try
+            {
+                // The new PC registers the receiving side, the old PC forwards what its loggers
+                // mark for the new PC (LogInNewPC) once the channel is up.
+                SecureNetworkTransport.Instance = newPc;
+                RemoteLogForwarder.Instance.Stop();
+                SecureNetworkTransport.Instance = oldPc;
+                RemoteLogForwarder.Instance.SetEnabled(false);
+                RemoteLogForwarder.Instance.Pause();
+
+                Shared.LogManager.Instance.GetLogger("CdmForNewPC").Info(typeof(ControlChannelTests), line);
+
+                WaitFor(() => Loggers.Read("OtherPC", "OtherPC").Contains(line), "the old PC's line reaches the new PC's log");
+            }
+            finally
+            {
+                RemoteLogForwarder.Instance.Start();
+                SecureNetworkTransport.Instance = null;
+            }
+        }
+
         public void Dispose()
         {
             newPc?.Dispose();

@@ -29,6 +29,23 @@ namespace CalvaDex.Tests
 
                 LogManager.Instance.Loggers.Add("CdmThisPC", new ConfiguredLogger(new LoggerSettings { FileName = "ThisPC", LogDirectory = Directory, FolderName = "ThisPC" }));
                 LogManager.Instance.Loggers.Add("CdmAuditThisPC", new ConfiguredLogger(new LoggerSettings { FileName = "AuditThisPC", LogDirectory = Directory, FolderName = "ThisPC" }));
+                LogManager.Instance.Loggers.Add("CdmOtherPC", new ConfiguredLogger(new LoggerSettings { FileName = "OtherPC", LogDirectory = Directory, FolderName = "OtherPC" }));
+                LogManager.Instance.Loggers.Add("CdmForNewPC", new ConfiguredLogger(new LoggerSettings { FileName = "ForNewPC", LogDirectory = Directory, FolderName = "ThisPC", LogInNewPC = true, NewPCLoggerKey = "CdmOtherPC" }));
+            }
+        }
+
+        internal static string Read(string folder, string file)
+        {
+            string path = Path.Combine(Directory, folder, file + ".log");
+            if (!File.Exists(path))
+            {
+                return string.Empty;
+            }
+
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
             }
         }
     }

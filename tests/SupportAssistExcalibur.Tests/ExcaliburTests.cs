@@ -44,10 +44,10 @@ namespace SupportAssistExcalibur.Tests
             agentSocket.NewSessionConnected += s => session = s;
             agentSocket.NewMessageReceived += (s, text) => replies.Add(JsonConvert.DeserializeObject<BaseModel>(text));
             Assert.True(agentSocket.Start());
+            Directory.CreateDirectory(Path.GetTempPath()); // the run's own temp folder (excalibur.runsettings) holds the pipe
             pipe = new CommunicationPipeServer(new LaunchArgumentsAnswer(port, Path.ChangeExtension(pfx, ".cer")));
             pipe.Start();
             ApplicationInfo.isExcaliburSupported = true;
-            var fa = new log4net.Appender.FileAppender { File = "/tmp/excal-scratch/excal.log", Layout = new log4net.Layout.PatternLayout("%d %logger %m%n") }; fa.ActivateOptions(); log4net.Config.BasicConfigurator.Configure(fa); //DEBUG
         }
 
         public void Dispose()
@@ -56,8 +56,6 @@ namespace SupportAssistExcalibur.Tests
             pipe.Stop();
             agentSocket.Stop();
             serviceOS.Dispose();
-            // The closed client's OnDisConnected clears the shared client; let it run before the next test connects.
-            System.Threading.SpinWait.SpinUntil(() => ApplicationInfo.WebSocketClient == null, 2000);
         }
 
         /// <summary>The agent's pipe answer: the web-socket port, its certificate and a session signature naming the asking client.</summary>

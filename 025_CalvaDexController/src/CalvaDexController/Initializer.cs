@@ -58,11 +58,11 @@ namespace CalvaDexController
 
             // The handler's isDevicePaired argument is ignored; the paired state is read from
             // ConfigKeys both when it is stored and when choosing the branch.
-            calvaDexInstance.SetPairedStatus(ConfigKeys.Instance.IsDevicePaired);
+            calvaDexInstance.SetPairedStatus(ConfigKeys.Instance.IsPaired);
            
             // The comparison is "!= true", so any state other than paired refreshes the pairing
             // status instead of launching the applications.
-            if (ConfigKeys.Instance.IsDevicePaired != true)
+            if (ConfigKeys.Instance.IsPaired != true)
             {
                 calvaDexInstance.UpdatePairingStatus();
             }

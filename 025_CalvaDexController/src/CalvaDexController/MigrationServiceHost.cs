@@ -30,7 +30,7 @@ namespace CalvaDexController
         public void SetPairedStatus(bool isPaired)
         {
             IsPaired = isPaired;
-            MigrationState.Instance.IsPaired = isPaired;
+            ConfigKeys.Instance.IsPaired = isPaired;
         }
 
         /// <summary>Records the pairing state of the current migration in the CDM database.</summary>

@@ -86,7 +86,7 @@ namespace Migration
 
             if (!isNewPc)
             {
-                LogEventSource.OnMessageLogged += Log;
+                EventBus.Notified += Log;
 
                 //Start a task to send the old PC log to the other PC
                 Task taskToSendOldPCLog = Task.Factory.StartNew(TaskToSendOldPCLog);
@@ -129,14 +129,14 @@ namespace Migration
                 // hooked in Pause, not SetEnabled.
                 if (!_isNewPcCallBackRegistered)
                 {
-                    LogEventSource.OnMessageLogged -= Log;
+                    EventBus.Notified -= Log;
                 }
                 else
                 {
-                    if (MessagingClient.GetInstance() != null)
+                    if (SecureNetworkTransport.Instance != null)
                     {
-                        MessagingClient.GetInstance().OnSessionChanged -= PCDetectionChanged;
-                        MessagingClient.GetInstance().OnNewPcDetected -= OnOtherPCDetected;
+                        SecureNetworkTransport.Instance.DeviceConnectionLost -= PCDetectionChanged;
+                        SecureNetworkTransport.Instance.DeviceConnectionReEstablished -= OnOtherPCDetected;
                     }
                 }
 
@@ -150,8 +150,8 @@ namespace Migration
         /// </summary>
         public void Pause()
         {
-            MessagingClient.GetInstance().OnSessionChanged += PCDetectionChanged;
-            MessagingClient.GetInstance().OnNewPcDetected += OnOtherPCDetected;
+            SecureNetworkTransport.Instance.DeviceConnectionLost += PCDetectionChanged;
+            SecureNetworkTransport.Instance.DeviceConnectionReEstablished += OnOtherPCDetected;
 
             _resetEvent.Set();
         }
@@ -163,7 +163,7 @@ namespace Migration
         public void Stop()
         {
             TraceLog.Info(logSourceType, "Registering callback for logger on new PC");
-            MessagingClient.GetInstance().RegisterRequestHandler("Logger", ForwardLogFromOtherPc);
+            SecureNetworkTransport.Instance.RequestValue("Logger", ForwardLogFromOtherPc);
             TraceLog.Info(logSourceType, "Callback registered for logger on new PC");
         }
 
@@ -185,7 +185,7 @@ namespace Migration
         /// <param name="callerMemberName">The name of the logger.</param>
         /// <param name="logLevel">The level.</param>
         /// <param name="messagePattern">The message.</param>
-        private void Log(string callerMemberName, string logLevel, string messagePattern)
+        private void Log(string messagePattern, string callerMemberName, string logLevel)
         {
             // Caps the buffer at MaxQueueSize; at 100 queued messages further lines are dropped,
             // not blocked, so the logging caller never waits.
@@ -194,9 +194,9 @@ namespace Migration
                 if (!_isLogForwardingSuspended)
                 {
                     LogMessage logMessage = new LogMessage();
-                    logMessage.CallerMemberName = callerMemberName;
-                    logMessage.LogLevel = logLevel;
-                    logMessage.LogMessagePattern = messagePattern;
+                    logMessage.NewPCLoggerKey = callerMemberName;
+                    logMessage.LogType = logLevel;
+                    logMessage.Line = messagePattern;
                     _queueCollection.Add(logMessage);
                 }
             }
@@ -213,10 +213,10 @@ namespace Migration
             LogMessage logMessage = (LogMessage)logRequestPacket;
 
             // Lines without a logger name are ignored since no logger can be looked up for them.
-            if (!string.IsNullOrWhiteSpace(logMessage.CallerMemberName))
+            if (!string.IsNullOrWhiteSpace(logMessage.NewPCLoggerKey))
             {
-                Logger2 logger = LogManager.Instance.GetLogger(logMessage.CallerMemberName);
-                logger?.Log(logMessage.LogLevel, logMessage.LogMessagePattern);
+                Logger2 logger = LogManager.Instance.GetLogger(logMessage.NewPCLoggerKey);
+                logger?.Log(logMessage.LogType, logMessage.Line);
             }
         }
 
@@ -241,7 +241,7 @@ namespace Migration
                 {
                     // Blocks until the other PC answers, so messages go out one at a time in queue
                     // order.
-                    MessagingClient.GetInstance().SendRequestUntilResponse(taskMessage, true);
+                    SecureNetworkTransport.Instance.ShutDown(taskMessage, true);
                     Thread.Sleep(10);
                 }
             }

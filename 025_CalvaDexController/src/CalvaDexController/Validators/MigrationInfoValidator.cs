@@ -12,11 +12,11 @@ namespace CalvaDexController.Validators
     public class MigrationInfoValidator : AbstractValidator
     {
         /// <summary>
-        /// Validates the migration info messages
+        /// Validates the migration info init message (registered as MigrationInfo.Init)
         /// </summary>
         /// <param name="message">migration info message</param>
         /// <returns>true or false</returns>
-        public ValidationResult ValidateDetails(MigrationMessage message)
+        public ValidationResult ValidateInit(MigrationMessage message)
         {
             // A null message yields a null result, not an invalid ValidationResult, so callers
             // must check for null.
@@ -28,17 +28,17 @@ namespace CalvaDexController.Validators
                 // both with ErrorId 0.
                 if(init.Details==null)
                 {
-                    return new ValidationResult { IsValid = false, ErrorDetails = new ErrorDetails {
-                        IsSuccess = false, ErrorId = 0, ErrorDescription = "Details is null" } };
+                    return new ValidationResult { Status = false, ErrorDetails = new ErrorDetails {
+                        Recovery = false, ErrorNumber = 0, Description = "Details is null" } };
                 }
                 else if(init.Details.Any() == false) 
                 {
-                    return new ValidationResult { IsValid = false, ErrorDetails = new ErrorDetails {
-                        IsSuccess = false, ErrorId = 0, ErrorDescription = "Details is empty" } };
+                    return new ValidationResult { Status = false, ErrorDetails = new ErrorDetails {
+                        Recovery = false, ErrorNumber = 0, Description = "Details is empty" } };
                 }
                 else 
                 {
-                    return new ValidationResult { IsValid=true };
+                    return new ValidationResult { Status=true };
                 }
             }
             return null;

@@ -18,7 +18,7 @@ namespace CalvaDexController.Validators
         {
             // The cast throws when the message is not a Stop; any Stop is accepted as valid.
             Stop stop = (Stop)message;
-            return new ValidationResult { IsValid = true, ErrorDetails = PayloadHolder.Payload };
+            return new ValidationResult { Status = true, ErrorDetails = PayloadHolder.Payload };
         }
     }
 }

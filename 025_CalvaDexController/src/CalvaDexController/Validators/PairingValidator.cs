@@ -23,13 +23,13 @@ namespace CalvaDexController.Validators
             // "4294967296" fail with error 2469.
             if (message != null && UInt32.TryParse(((VerificationCodeResponse)message).JobID, out jobId))
             {
-                return new ValidationResult { IsValid = true };
+                return new ValidationResult { Status = true };
             }
             else
             {
                 // A null message and an unparsable JobID both produce the same 2469 error.
-                return new ValidationResult() { IsValid = false, ErrorDetails = new ErrorDetails {
-                    ErrorId = 2469, ErrorDescription = ErrorMessageLookup.GetErrorMessage(2469) } };
+                return new ValidationResult() { Status = false, ErrorDetails = new ErrorDetails {
+                    ErrorNumber = 2469, Description = ErrorMessageLookup.GetErrorMessage(2469) } };
             }
         }
     }

@@ -35,11 +35,11 @@ namespace CalvaDexController.Validators
             {
                 return new ValidationResult()
                 {
-                    IsValid = false,
+                    Status = false,
                     ErrorDetails = new ErrorDetails()
                     {
-                        IsSuccess = false,
-                        ErrorDescription = "Applications is null"
+                        Recovery = false,
+                        Description = "Applications is null"
                     }
                 };
             }
@@ -48,17 +48,17 @@ namespace CalvaDexController.Validators
             {
                 return new ValidationResult()
                 {
-                    IsValid = false,
+                    Status = false,
                     ErrorDetails = new ErrorDetails()
                     {
-                        IsSuccess = false,
-                        ErrorDescription = "Applications is empty"
+                        Recovery = false,
+                        Description = "Applications is empty"
                     }
                 };
             }
             else
             {
-                return new ValidationResult() { IsValid = true };
+                return new ValidationResult() { Status = true };
             }
         }
     }

@@ -16,7 +16,7 @@ namespace CalvaDexController.Workers
         public BatteryWorker()
         {
             AppEvents.CdmOnDevicePaired += CdmOnDevicePairedEventHandler;
-            SystemInformation.PowerStatusChanged += CdmOnPowerStatusChangedEvenetHandler;
+            CdmClient.PowerModeChanged += CdmOnPowerStatusChangedEvenetHandler;
             NetworkWatcher.CdmPnetUiControllerStatus += CdmPnetUiControllerStatus;
         }
 
@@ -138,21 +138,21 @@ namespace CalvaDexController.Workers
                 {
                     // Failures are reported only while unpaired, but the new reading is stored
                     // whatever the pairing state, so it is not reported again later.
-                    if (!ConfigKeys.Instance.IsDevicePaired)
+                    if (!ConfigKeys.Instance.IsPaired)
                     {
                         if (batteryInformation.Item2 == 2465)
                         {
                             Status batteryStatus = new Status();
-                            batteryStatus.ErrorMessage = ErrorCatalog.Default.GetError(BatteryErrorCode.PercentageFetchFailure).Message;
-                            batteryStatus.ErrorCode = 2461;
+                            batteryStatus.Details = ErrorCatalog.Default.GetError(BatteryErrorCode.PercentageFetchFailure).Message;
+                            batteryStatus.FailureCode = 2461;
                             batteryStatus.IsStatusFetchFailure = false;
                             NetworkWatcher.SendMessage(JsonConvert.SerializeObject(batteryStatus));
                         }
                         else if (batteryInformation.Item2 == 0)
                         {
                             Status batteryStatus = new Status();
-                            batteryStatus.ErrorMessage = ErrorCatalog.Default.GetError(BatteryErrorCode.StatusFetchFailure).Message;
-                            batteryStatus.ErrorCode = 2496;
+                            batteryStatus.Details = ErrorCatalog.Default.GetError(BatteryErrorCode.StatusFetchFailure).Message;
+                            batteryStatus.FailureCode = 2496;
                             batteryStatus.IsStatusFetchFailure = true;
                             NetworkWatcher.SendMessage(JsonConvert.SerializeObject(batteryStatus));
                         }

@@ -30,11 +30,11 @@ namespace CalvaDexController.Workers
             AppEvents.MigrationLifecycleEvents_DevicePaired += new PcChangedHandler(WhenMigrationLifecycle_Paired_Event);
 
             // Register for Compatibility message events
-            _transceiver.Compatibility_MigrationInfo_Out_PreparingOnSource += new MigrationService2.PreparingSourceHandler(WhenCompatibilityMigrationInfoOutProceedOnSourceReceivedEvent);
-            _transceiver.Compatibility_Migration_Out_MsgReceived += new MigrationService2.MigrationResponseHandler(WhenCompatibilityMigrationOutMsgReceived);       
+            _transceiver.MigrationFailed += new MigrationService2.MigrationErrorHandler(WhenCompatibilityMigrationInfoOutProceedOnSourceReceivedEvent);
+            _transceiver.MigrationResponded += new MigrationService2.MigrationResponseHandler(WhenCompatibilityMigrationOutMsgReceived);       
         }
 
-        private static readonly ILogger _logController = LogManager.Instance.CreateLog(TextHolder.Text);
+        private static readonly ILogger _logController = LogManager.Instance.GetLogger(TextHolder.Text);
 
         private static readonly System.Type _debugType = MethodBase.GetCurrentMethod().ReflectedType;
         private static int _debugCount = 0;
@@ -52,22 +52,22 @@ namespace CalvaDexController.Workers
         //
         void WhenMigrationLifecycle_Paired_Event(bool bNewPC)
         {
-            _logController.SendLogMessage(_debugType, "CompatibilityWorker Start: CalvaDexLifecycleEvents_DevicePaired");
+            _logController.Info(_debugType, "CompatibilityWorker Start: CalvaDexLifecycleEvents_DevicePaired");
             
             if (!bNewPC)
             {
-                _logController.SendLogMessage(_debugType, "Starting Compatibility Migration on OldPC");
-                _transceiver.StartMigrationBySendingMsg();
+                _logController.Info(_debugType, "Starting Compatibility Migration on OldPC");
+                _transceiver.StartOldPcMigration();
             }
             else
             {
-                _logController.SendLogMessage(_debugType, "CleaningUp before start");
+                _logController.Info(_debugType, "CleaningUp before start");
                 // Clearing the count on the new PC makes the next request start the step again
                 // instead of resending a stale response.
                 ResetCounter(); //Reset counter values used for state management
             }
 
-            _logController.SendLogMessage(_debugType, "CompatibilityWorker Complete: CalvaDexLifecycleEvents_DevicePaired");
+            _logController.Info(_debugType, "CompatibilityWorker Complete: CalvaDexLifecycleEvents_DevicePaired");
             return;
         }
 
@@ -82,24 +82,24 @@ namespace CalvaDexController.Workers
             // instead of starting again.
             if (_debugCount == 0)
             {
-                _logController.SendLogMessage(_debugType, "Starting Compatibility Migration on New PC");
+                _logController.Info(_debugType, "Starting Compatibility Migration on New PC");
                 // This check only runs on the first-request branch. A null message on a repeat
                 // request is not rejected and simply leads to a resend.
                 if (message == null)
                 {
                     throw new ArgumentNullException(nameof(message));
                 }
-                Migration migration = CompatibilityMigrationCaster.CastToCompatibilityMigration(message);
+                MimeLio.Compatibility.In.Migration migration = CompatibilityMigrationCaster.CastToCompatibilityMigration(message);
                 MigrationLogger.UpdateTelemetryData(MigrationCommon.StepStatus.StartMigration.ToString());
                 if (migration.autoPerform == true)
                 {
-                    _transceiver.PerformMigration();
+                    _transceiver.StartNewPcMigration();
                 }
                 return null;
             }
             else
             {
-                _logController.SendLogMessage(_debugType, "Resending Compatibility Migration response started");
+                _logController.Info(_debugType, "Resending Compatibility Migration response started");
                 _transceiver.ResendLastMigrationInfoMessage();
                 return null;
             }
@@ -108,9 +108,9 @@ namespace CalvaDexController.Workers
         //
         // preparingOnSource event handler
         //
-        void WhenCompatibilityMigrationInfoOutProceedOnSourceReceivedEvent(PreparingOnSource preparingOnSource, Details details)
+        void WhenCompatibilityMigrationInfoOutProceedOnSourceReceivedEvent(PreparingOnSource preparingOnSource, CdmMessaging.Error.Details details)
         {
-            _logController.SendLogMessage(_debugType, "Preparing on source received");
+            _logController.Info(_debugType, "Preparing on source received");
 
             // With no details, the source-side preparing message is forwarded and the old PC
             // status is recorded. Otherwise only the details are forwarded and no status is
@@ -132,10 +132,10 @@ namespace CalvaDexController.Workers
         //
         void WhenCompatibilityMigrationOutMsgReceived(MigrationResponse migrationOut)
         {           
-            ServiceHolder30.SendMigrationLogFile(migrationOut, _receivedMessage);
+            _logController.Info(_debugType, "Compatibility request: " + _receivedMessage + " response: " + migrationOut);
 
             // Telemetry records FAILURE when the error switch reports true and SUCCESS otherwise.
-            if (ServiceHolder75.ProcessSwitchOnError(migrationOut))
+            if (!migrationOut.CompatibilityStatus)
             {
                 MigrationLogger.UpdateTelemetryData(MigrationCommon.StepStatus.FAILURE.ToString());
             }
@@ -144,7 +144,7 @@ namespace CalvaDexController.Workers
                  MigrationLogger.UpdateTelemetryData(MigrationCommon.StepStatus.SUCCESS.ToString());
             }
             //TNC completion reached when MigrationOut WhenCompatibilityOutMsgReceived received
-            _logController.SendLogMessage(_debugType, "Compatibility Migration Completed");
+            _logController.Info(_debugType, "Compatibility Migration Completed");
 
             // This count is what RunMigration checks to tell a first request from a repeat. Once
             // it is nonzero, later requests only resend the last response.
@@ -157,7 +157,7 @@ namespace CalvaDexController.Workers
                 ResponseSender.Instance.SendMigrationInfoMessage(migrationOut, null, null, MigrationItemHolder.Items);
                 return;
             }
-            _logController.SendLogMessage(_debugType, "Stop or Termnate sent");
+            _logController.Info(_debugType, "Stop or Termnate sent");
         }
     }
 }

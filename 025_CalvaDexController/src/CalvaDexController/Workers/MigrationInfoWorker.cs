@@ -36,7 +36,7 @@ namespace CalvaDexController.Workers
             LifecycleEvents.Initialized += OnCdmInitialized;
             LifecycleEvents.Stopping += OnCdmStopping;
             AppEvents.DevicePaired += OnDevicePaired;
-            MigrationInfoEvents.SourcePrepared += OnPreparedOnSource;
+            MigrationInfoEvents.PreparedOnSource += OnPreparedOnSource;
             AppEvents.NewPcChanged += OnNewPcChanged;
         }
 
@@ -68,7 +68,7 @@ namespace CalvaDexController.Workers
             log.Info(loggingType, "MigrationInfoWorker Start: CalvaDexLifecycleEvents_DevicePaired");
             log.Info(loggingType, "Received device paired event. New PC: " + isNewPc.ToString(CultureInfo.InvariantCulture));
 
-            MigrationInfoEvents.ResetPairing();
+            MigrationInfoEvents.RegisterCallbacks();
             DevicePairedUtil.UpdatePairing(isNewPc);
             // Only on the new PC; in that case the Everything utility is acquired here
             // and later released by RunInit.
@@ -76,10 +76,10 @@ namespace CalvaDexController.Workers
             {
                 log.InfoFormat(loggingType, "Sending DriveNameRequestPacket.", new object[0]);
                 EverythingUtilityFactory.Instance.Acquire();
-                SecureNetworkTransport.Instance.SendPacket(new CalvaDex.Packets.MigrationInfo.DriveNameRequestPacket(), false);
+                SecureNetworkTransport.Instance.ShutDown(new CalvaDex.Packets.MigrationInfo.DriveNameRequestPacket(), false);
 
                 log.InfoFormat(loggingType, "Sending DriveInfoRequestPacket for MigrationInfo.", new object[0]);
-                MigrationInfoEvents.RequestDriveInfo(true, "MigrationInfo");
+                MigrationInfoEvents.SendDriveInfoRequest(true, "MigrationInfo");
             }
 
             log.Info(loggingType, "MigrationInfoWorker Complete: CalvaDexLifecycleEvents_DevicePaired");
@@ -167,7 +167,7 @@ namespace CalvaDexController.Workers
                     // The gathering task is not awaited, so the catches here only see exceptions
                     // thrown before it first yields; RunInit and RunRecalculateSpaceInformation
                     // poll for its results.
-                    Task gatherTask = DriveInformationUtils.GatherDriveDataAsync(true);
+                    Task gatherTask = DriveInformationUtils.GatherDriveDataOldPC(true);
                 }
                 catch (CdmException e)
                 {
@@ -248,25 +248,25 @@ namespace CalvaDexController.Workers
                     while (!MilestoneRegistry.IsMigrationToBeStopped())
                     {
                         bool validDrives = true;
-                        if (DriveInformationUtils.DriveSpaceInfo == null)
+                        if (DriveInformationUtils.DriveSettingsInstance == null)
                         {
                             if (tryCount % 10 == 0)
                                 log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo is null");
                             validDrives = false;
                         }
-                        else if (DriveInformationUtils.DriveMappingInfo == null)
+                        else if (DriveInformationUtils.DriveList == null)
                         {
                             if (tryCount % 10 == 0)
                                 log.Info(loggingType, "Waiting for MigrationInfo: DriveMappingInfo is null");
                             validDrives = false;
                         }
-                        else if (DriveInformationUtils.DriveSpaceInfo.IndividualDriveInfoNewPC == null)
+                        else if (DriveInformationUtils.DriveSettingsInstance.IndividualDriveInfoNewPC == null)
                         {
                             if (tryCount % 10 == 0)
                                 log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
                             validDrives = false;
                         }
-                        else if (DriveInformationUtils.DriveMappingInfo.Count == 0)
+                        else if (DriveInformationUtils.DriveList.Count == 0)
                         {
                             if (tryCount % 10 == 0)
                                 log.Info(loggingType, "Waiting for MigrationInfo: DriveMappingInfo count is zero");
@@ -289,12 +289,12 @@ namespace CalvaDexController.Workers
                     }
                     if (init.Details.Contains("DriveSpaceInfo"))
                     {
-                        retValue.DriveSpaceInfo = DriveInformationUtils.DriveSpaceInfo;
+                        retValue.DriveSpaceInfo = DriveInformationUtils.DriveSettingsInstance;
                         log.Info(loggingType, "Fetched DriveSpaceInfo");
                     }
                     if (init.Details.Contains("DriveMapping"))
                     {
-                        retValue.DriveMapping = DriveInformationUtils.DriveMappingInfo;
+                        retValue.DriveMapping = DriveInformationUtils.DriveList;
                         log.Info(loggingType, "Fetched DriveMapping");
                     }
                     if (init.Details.Contains("UserSettings"))
@@ -326,7 +326,7 @@ namespace CalvaDexController.Workers
                         state.CurrValue = 100;
                         state.MaxValue = 100;
                         ResponseSender.Instance.Send(p, null, state, MigrationItemHolder.Items);
-                        SecureNetworkTransport.Instance.SendPacket(new CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared(), false);
+                        SecureNetworkTransport.Instance.ShutDown(new CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared(), false);
 
                         MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.Ready.ToString());
                     }
@@ -366,7 +366,7 @@ namespace CalvaDexController.Workers
             if (null != message)
             {
                 log.Info(loggingType, "Execution of RunSetDriveMapping");
-                DriveInformationUtils.SetDriveMapping(SetDriveMappingCaster.CastToSetDriveMapping(message).DriveMapping);
+                DriveInformationUtils.EditDriveMapping(SetDriveMappingCaster.CastToSetDriveMapping(message).DriveMapping);
                 log.Info(loggingType, "DriveMapping from SetDriveMapping message sent to DriveInformationUtils");
             }
 
@@ -384,12 +384,12 @@ namespace CalvaDexController.Workers
             {
                 FolderTreeDetails folderTree = FolderTreeDetailsCaster.CastToFolderTreeDetails(message);
                 MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.FolderMigrationInProgress.ToString());
-                FolderTreeCollector.Start(folderTree.RootDirectory);
+                FolderTreeCollector.RequestFolderInformation(folderTree.RootDirectory);
                 int tryCount = 0;
                 // Polls once a second until the collected result count matches the requested
                 // count, ending early on a stop and throwing 2952 as soon as the collector reports
                 // it.
-                while (folderTree.RootDirectory.Count != FolderTreeCollector.Result.Count)
+                while (folderTree.RootDirectory.Count != FolderTreeCollector.FolderTreeDetails.Count)
                 {
                     if (MilestoneRegistry.IsMigrationToBeStopped())
                         break;
@@ -410,7 +410,7 @@ namespace CalvaDexController.Workers
                 if (!MilestoneRegistry.IsMigrationToBeStopped())
                 {
                     log.Info(loggingType, "Execution of FolderTreeDetailsResponse started");
-                    retValue.FolderTreeInfo = FolderTreeCollector.Result;
+                    retValue.FolderTreeInfo = FolderTreeCollector.FolderTreeDetails;
                     MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.FolderMigrationComplete.ToString());
                     log.Info(loggingType, "Execution of FolderTreeDetailsResponse Completed");
                 }
@@ -497,7 +497,7 @@ namespace CalvaDexController.Workers
                                 break;
                             }
                             bool validDrives = true;
-                            if (DriveInformationUtils.DriveSpaceInfo == null)
+                            if (DriveInformationUtils.DriveSettingsInstance == null)
                             {
                                 // Only every tenth wait is logged at Info, for example at 0, 10
                                 // and 20 seconds, keeping the log short during long waits.
@@ -507,7 +507,7 @@ namespace CalvaDexController.Workers
                                     log.Debug(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo is null");
                                 validDrives = false;
                             }
-                            else if (DriveInformationUtils.DriveMappingInfo == null)
+                            else if (DriveInformationUtils.DriveList == null)
                             {
                                 if (x % 10 == 0)
                                     log.Info(loggingType, "Waiting for MigrationInfo: DriveMappingInfo is null");
@@ -515,7 +515,7 @@ namespace CalvaDexController.Workers
                                     log.Debug(loggingType, "Waiting for MigrationInfo: DriveMappingInfo is null");
                                 validDrives = false;
                             }
-                            else if (DriveInformationUtils.DriveSpaceInfo.IndividualDriveInfoNewPC == null)
+                            else if (DriveInformationUtils.DriveSettingsInstance.IndividualDriveInfoNewPC == null)
                             {
                                 if (x % 10 == 0)
                                     log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
@@ -523,7 +523,7 @@ namespace CalvaDexController.Workers
                                     log.Debug(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.IndividualDriveInfoNewPC is null");
                                 validDrives = false;
                             }
-                            else if (DriveInformationUtils.DriveMappingInfo.Count == 0)
+                            else if (DriveInformationUtils.DriveList.Count == 0)
                             {
                                 if (x % 10 == 0)
                                     log.Info(loggingType, "Waiting for MigrationInfo: DriveSpaceInfo.Count is null");
@@ -548,7 +548,7 @@ namespace CalvaDexController.Workers
                         }
                         if (!MilestoneRegistry.IsMigrationToBeStopped())
                         {
-                            retValue.DriveSpaceInfo = DriveInformationUtils.DriveSpaceInfo;
+                            retValue.DriveSpaceInfo = DriveInformationUtils.DriveSettingsInstance;
                             retValue.DriveSpaceInfo.IndividualDriveInfoOldPC.ForEach(drive =>
                             {
                                 // Negative sizes are clamped to zero before reporting, for example
@@ -556,7 +556,7 @@ namespace CalvaDexController.Workers
                                 drive.SpaceNeededForMigrationInBytes = drive.SpaceNeededForMigrationInBytes >= 0L ? drive.SpaceNeededForMigrationInBytes : 0L;
                                 drive.DuplicateSizeInBytes = drive.DuplicateSizeInBytes < 0L ? 0L : drive.DuplicateSizeInBytes;
                             });
-                            retValue.DriveMapping = DriveInformationUtils.DriveMappingInfo;
+                            retValue.DriveMapping = DriveInformationUtils.DriveList;
                             MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.DiskSpaceCheckIsDone.ToString());
                         }
                         else
@@ -573,7 +573,7 @@ namespace CalvaDexController.Workers
                     }
                 }
                 // Removable drives are left out of the logged total.
-                log.Info(loggingType, "old pc transfer size total = " + DriveInformationUtils.DriveSpaceInfo.IndividualDriveInfoOldPC.Where(drive => drive.DriveType != PCDriveType.Removable).Sum(drive => drive.SpaceNeededForMigrationInBytes));
+                log.Info(loggingType, "old pc transfer size total = " + DriveInformationUtils.DriveSettingsInstance.IndividualDriveInfoOldPC.Where(drive => drive.DriveType != PCDriveType.Removable).Sum(drive => drive.SpaceNeededForMigrationInBytes));
                 lastSpaceInformationResponse = retValue;
                 if (MilestoneRegistry.IsMigrationToBeStopped())
                 {
@@ -589,7 +589,7 @@ namespace CalvaDexController.Workers
                 EverythingUtilityFactory.Instance.Release();
                 CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared migrationInfoPrepared = new CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared();
                 migrationInfoPrepared.Purpose = "RecalculateSpaceInfo";
-                SecureNetworkTransport.Instance.SendPacket(migrationInfoPrepared, false);
+                SecureNetworkTransport.Instance.ShutDown(migrationInfoPrepared, false);
                 // Released last, after the packet is sent, so a waiting caller only proceeds once
                 // this recalculation has fully reported.
                 int releaseCount = recalculateSemaphore.Release();

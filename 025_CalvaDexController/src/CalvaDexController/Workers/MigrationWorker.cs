@@ -12,10 +12,10 @@ using MimeLio.Migration.In;
 using MimeLio.Migration.Out;
 using MimeLio.Network.Out;
 using Newtonsoft.Json;
-using NewPCMigrationStatus = App.Registries.MigrationCommon.NewPCMigrationStatus;
-using OldPCMigrationStatus = App.Registries.MigrationCommon.OldPCMigrationStatus;
-using CommonMigrationStatus = App.Registries.MigrationCommon.CommonMigrationStatus;
-using StepStatus = App.Registries.MigrationCommon.StepStatus;
+using NewPCMigrationStatus = Migration.MigrationStatusCodes.NewPCMigrationStatus;
+using OldPCMigrationStatus = Migration.MigrationStatusCodes.OldPCMigrationStatus;
+using CommonMigrationStatus = Migration.MigrationStatusCodes.CommonMigrationStatus;
+using StepStatus = Migration.MigrationStatusCodes.StepStatus;
 
 namespace CalvaDexController.Workers
 {
@@ -69,10 +69,10 @@ namespace CalvaDexController.Workers
             CdmLifecycleEvents.CdmClosing += new CdmClosingEventHandler(CdmLifecycleEvents_CdmClosing);
             AppEvents.DevicePaired += new PcChangedHandler(CalvaDexLifecycleEvents_DevicePaired);
             AppEvents.DeviceConnectionLost += new NewPcHandler2(CalvaDexLifecycleEvents_DeviceConnectionLost);
-            FileMigrationControlChannelIntegration.MigrationStatusCompleted += new FileMigrationControlChannelIntegration.MigrationStatusCompletedEventHandler(FileMigrationControlChannelIntegration_MigrationStatusCompletedEvent);
-            ControlChannelEvents.MigrationCompletedOnSource += new ControlChannelEvents.MigrationCompletedOnSourceEventHandler(FileMigrationControlChannelIntegration_MigrationCompletedOnSourceEvent);
-            ControlChannelEvents.CleanUpCompletedOnOldPC += new ControlChannelEvents.CleanUpCompletedOnOldPCEventHandler(FileMigrationControlChannelIntegration_CleanUpCompletedOnOldPCEvent);
-            ControlChannelEvents.MigrationStoppedOnOldPC += new ControlChannelEvents.MigrationStoppedOnOldPCEventHandler(ControlChannelEvents_MigrationStoppedOnOldPC);
+            FileMigrationControlChannelIntegration.MigrationProgress += new FileMigrationControlChannelIntegration.MigrationProgressHandler(FileMigrationControlChannelIntegration_MigrationStatusCompletedEvent);
+            ControlChannelEvents.MigrationCompleted += new ControlChannelEvents.MigrationCompletedHandler(FileMigrationControlChannelIntegration_MigrationCompletedOnSourceEvent);
+            ControlChannelEvents.CleanUpCompleted += new ControlChannelEvents.CleanUpCompletedHandler(FileMigrationControlChannelIntegration_CleanUpCompletedOnOldPCEvent);
+            ControlChannelEvents.Terminated += new ControlChannelEvents.TerminatedHandler(ControlChannelEvents_MigrationStoppedOnOldPC);
             MigrationService.PrecheckCleanupRequested += new MigrationService.PrecheckCleanupRequestedEventHandler(MigrationService_PrecheckCleanupRequested);
             FileMigration.FileChannelConnectivityLost += new FileMigration.FileChannelConnectionLostEventHandler(ProcessFileTransfer_FileChannelConnectionLostEvent);
             FileMigration.FileConnectivityReestablished += new FileMigration.FileChannelConnectionReestablishedEventHandler(ProcessFileTransfer_FileChannelConnectionReestablisedEvent);
@@ -90,8 +90,8 @@ namespace CalvaDexController.Workers
         {
             sm_logger.Error(sm_type, "Sending error details to core, usage of unsigned executable");
             Details errorDetails = new Details();
-            errorDetails.ErrorCode = 2962;
-            errorDetails.ErrorDescription = "Attempt to use Unsigned executable";
+            errorDetails.FailureCode = 2962;
+            errorDetails.Description = "Attempt to use Unsigned executable";
             ResponseSender.Instance.Send(errorDetails, null, null, null);
         }
 
@@ -181,8 +181,8 @@ namespace CalvaDexController.Workers
             {
                 sm_logger.Info(sm_type, "migration has not ended or has not yet started. Sending error details: Migration Stopped on Old PC");
                 Details errorDetails = new Details();
-                errorDetails.ErrorCode = 2206;
-                errorDetails.ErrorDescription = "Migration Stopped on Old PC";
+                errorDetails.FailureCode = 2206;
+                errorDetails.Description = "Migration Stopped on Old PC";
                 MessageSender.Instance.Send(errorDetails, null, null, null);
             }
             FileMigrationManager.StopFileMigration();
@@ -213,7 +213,7 @@ namespace CalvaDexController.Workers
             sm_logger.Info(sm_type, "oldpc Clean up completed");
             sm_logger.Info(sm_type, "Disposing control channel");
             ConfigKeys.Instance.IsPaired = false;
-            ControlChannel controlChannel = ControlChannel.Current;
+            ControlChannel controlChannel = ControlChannel.Instance;
             if (controlChannel != null)
             {
                 ((IDisposable)controlChannel).Dispose();
@@ -254,7 +254,7 @@ namespace CalvaDexController.Workers
                 // The new PC cleans only its file channel client and returns early. The old PC
                 // resets the control channel integration, but only when a control channel exists.
                 // The finally block runs on both sides.
-                if (ConfigKeys.Instance.IsNewPc)
+                if (ConfigKeys.Instance.IsNewPC)
                 {
                     sm_logger.Info(sm_type, "Cleanup New PC FileChannelClient");
                     FileMigrationManager.Instance.CleanupFileChannelClient();
@@ -262,7 +262,7 @@ namespace CalvaDexController.Workers
                     return;
                 }
                 sm_logger.Info(sm_type, "Cleanup Old PC FileChannelServer");
-                if (ControlChannel.Current != null)
+                if (ControlChannel.Instance != null)
                 {
                     ControlChannelIntegration.Instance.Reset();
                 }
@@ -336,7 +336,7 @@ namespace CalvaDexController.Workers
 
             sm_logger.Info(sm_type, "Sending Complete On Source packet");
             var completeOnSourcePacket = new CompleteOnSource();
-            completeOnSourcePacket.IsSuccess = migrationCompleted;
+            completeOnSourcePacket.MigrationCompleted = migrationCompleted;
             ResponseSender.Instance.Send(completeOnSourcePacket, null, null, null);
             FileMigrationManager.SetPresentUpSellScreenFlagForBatteryCondition(isStopSent);
             MigrationLogger.LogStatus(OldPCMigrationStatus.OldPCMigrationCompleted.ToString());
@@ -391,7 +391,7 @@ namespace CalvaDexController.Workers
             else
             {
                 sm_logger.Info(sm_type, "Old PC: Register With ControlChannel for file migration");
-                FileMigrationControlChannelIntegration.ControlChannelFileTransferReadEvent();
+                FileMigrationControlChannelIntegration.RegisterControlChannel();
 
                 sm_logger.Info(sm_type, "Calling StartSettingsMigrationOnOldPC");
                 m_objSettingsMigration.StartSettingsMigrationOnOldPC();
@@ -460,14 +460,14 @@ namespace CalvaDexController.Workers
             if (!Convert.ToBoolean(RegistryHelper.GetValue(RegistryRoot.LocalMachine, "MigrateRemovableDrives", true)))
             {
                 MigrationContext.Instance.TotalTransferSize = (from drive in SessionState.Current.Drives
-                                                               where drive.CDMDriveType != PCDriveType.Network &&
-                                                               drive.CDMDriveType != PCDriveType.Removable
+                                                               where drive.DriveType != PCDriveType.Network &&
+                                                               drive.DriveType != PCDriveType.Removable
                                                                select drive.GetDriveSizeKB()).Sum();
             }
             else
             {
                 MigrationContext.Instance.TotalTransferSize = (from drive in SessionState.Current.Drives
-                                                               where drive.CDMDriveType != PCDriveType.Network
+                                                               where drive.DriveType != PCDriveType.Network
                                                                select drive.GetDriveSizeKB()).Sum();
             }
             sm_logger.Info(sm_type, "Total transfer size = " + MigrationContext.Instance.TotalTransferSize);
@@ -516,7 +516,7 @@ namespace CalvaDexController.Workers
                             }
                             catch (Exception exception)
                             {
-                                ControlChannel controlChannel = ControlChannel.Current;
+                                ControlChannel controlChannel = ControlChannel.Instance;
                                 if (controlChannel != null)
                                 {
                                     controlChannel.ReportError(exception);
@@ -684,7 +684,7 @@ namespace CalvaDexController.Workers
                     MigrationLogger.LogStatus(CommonMigrationStatus.MigrationStopRequested.ToString());
                     bool isEstimateReset = MigrationProgress.EstimatedTimeAvailableEvent.Reset();
                     ServerProcessIntegration.Stop();
-                    if (ConfigKeys.Instance.IsNewPc)
+                    if (ConfigKeys.Instance.IsNewPC)
                     {
                         // This is true unless the migration both started and ended. That is, it
                         // covers a migration that never started or one interrupted midway. Only in
@@ -764,8 +764,8 @@ namespace CalvaDexController.Workers
                     && cdmEx.ErrorCode != 2975)
                 {
                     notifyCompletedMessage = new ErrorDetails();
-                    notifyCompletedMessage.ErrorCode = cdmEx.ErrorCode;
-                    notifyCompletedMessage.ErrorDescription = cdmEx.Message;
+                    notifyCompletedMessage.ErrorNumber = cdmEx.ErrorCode;
+                    notifyCompletedMessage.Description = cdmEx.Message;
                     notifyCompletedMessage.IsAborted = false;
                 }
                 else
@@ -778,15 +778,15 @@ namespace CalvaDexController.Workers
             {
                 // On an unexpected exception, the control channel is disposed and the whole inner
                 // exception chain is reported, joined with semicolons.
-                ControlChannel controlChannel = ControlChannel.Current;
+                ControlChannel controlChannel = ControlChannel.Instance;
                 if (controlChannel != null)
                 {
                     ((IDisposable)controlChannel).Dispose();
                 }
 
                 notifyCompletedMessage = new ErrorDetails();
-                notifyCompletedMessage.ErrorDescription = GetAllInnerExceptionDetail(ex);
-                notifyCompletedMessage.ErrorCode = 2468;
+                notifyCompletedMessage.Description = GetAllInnerExceptionDetail(ex);
+                notifyCompletedMessage.ErrorNumber = 2468;
                 notifyCompletedMessage.IsAborted = false;
                 sm_logger.Error(sm_type, "Unknown Exception Occured", ex);
             }
@@ -912,7 +912,7 @@ namespace CalvaDexController.Workers
 
             // With no migration id, the response carries only the current migration's id, and no
             // report contents.
-            if (string.IsNullOrEmpty(reportRequest.MigrationId))
+            if (string.IsNullOrEmpty(reportRequest?.MigrationId))
             {
                 sm_logger.Warn(sm_type, "Received empty MigrationID, returning empty response");
                 using (MigrationRecordReader recordReader = new MigrationRecordReader())
@@ -961,7 +961,7 @@ namespace CalvaDexController.Workers
             {
                 sm_logger.InfoFormat(sm_type, "Writing summary report response to a separate log file for migrationId={0}", migrationId);
                 LogManager.Instance.GetLogger("CdmReport").
-                    Info(sm_type, "ServiceTag::" + SystemInformation.Instance.ServiceTag + " # Report::" + JsonConvert.SerializeObject(reportResponse));
+                    Info(sm_type, "ServiceTag::" + ClientSettings.Instance.ServiceTag + " # Report::" + JsonConvert.SerializeObject(reportResponse));
                 sm_logger.InfoFormat(sm_type, "Wrote summary report response to a separate log file for migrationId={0}", migrationId);
                 m_blnGenerateSummaryReport = false;
             }
@@ -1050,7 +1050,7 @@ namespace CalvaDexController.Workers
                     // 80 for settings and 40 for files reports 60. The file side is held at 99
                     // until the end is detected, so this value reaches 100 only on graceful
                     // completion.
-                    m_SettingsProgress.PercentageComplete = (m_progressToBeUpdated + fileProgress) / 2;
+                    m_SettingsProgress.CurrValue = (m_progressToBeUpdated + fileProgress) / 2;
                     m_isInProgress = IsMigrationEnded();
 
                     // Despite its name, m_isInProgress holds the result of IsMigrationEnded.
@@ -1061,7 +1061,7 @@ namespace CalvaDexController.Workers
                     {
                         sm_logger.Info(sm_type, String.Format("Migration has ended, stop is not sent. Gracefull completion of migration, Migration Id : {0}", MigrationData.Current.MigrationId));
                         m_Status.SettingsMigration.Progress.Percent = 100L;
-                        m_SettingsProgress.PercentageComplete = 100;
+                        m_SettingsProgress.CurrValue = 100;
                         sm_logger.Info(sm_type, "Stopping migration timer");
                         m_stopWatch.Stop();
                         ServerProcessIntegration.Stop();

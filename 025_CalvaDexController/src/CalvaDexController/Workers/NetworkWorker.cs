@@ -1,5 +1,5 @@
 using App.Registries;
-using static App.Registries.MigrationCommon;
+using static Migration.MigrationStatusCodes;
 using MimeLio.Network.Out;
 
 namespace CalvaDexController.Workers
@@ -20,7 +20,7 @@ namespace CalvaDexController.Workers
            MigrationLogger.LogStatus(CommonMigrationStatus.NetworkWorkerStarted.ToString());
 
             // Runs between the two status logs, so the log brackets only the detail fetch.
-            DetailResponse result = NetworkDetailProvider.GetDetailResponse();
+            DetailResponse result = NetworkDetailProvider.CreateDetailResponse();
 
             //log exit
             MigrationLogger.LogStatus(CommonMigrationStatus.NetworkWorkerEnded.ToString());

@@ -33,7 +33,7 @@ namespace CalvaDexController.Workers
         public PairingWorker()
         {
             AppEvents.MigrationStopped += this.CalvaDexLifecycleEvents_MigrationStopped;
-            Pairing.Cleanup += this.Pairing_Cleanup;
+            ControlChannelEvents.CleanupRequested += this.Pairing_Cleanup;
         }
 
         private static readonly ILogger log = LogManager.Instance.GetLogger(TextHolder.Text);
@@ -160,7 +160,7 @@ namespace CalvaDexController.Workers
                         }
                         else
                         {
-                            PairingManager.Instance.PairWithDevice(NetworkManager.Instance.Discovery.DeviceUid);
+                            PairingManager.Instance.Start(NetworkManager.Instance.Discovery.Token);
                         }
                     }
                     catch (IxviDex.Exceptions.DiscoveryStartFailedException discoveryStartException)
@@ -232,9 +232,9 @@ namespace CalvaDexController.Workers
                     Task.Delay(10000).Wait();
 
                     Confirmation message = new Confirmation();
-                    message.Success = false;
-                    message.ErrorId = 2497;
-                    message.DebugInfo = "Network changed. Please restart pairing.";
+                    message.PairingStatus = false;
+                    message.FailureCode = 2497;
+                    message.Details = "Network changed. Please restart pairing.";
                     message.SessionId = sessionId;
                     ResponseSender.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
 
@@ -266,10 +266,10 @@ namespace CalvaDexController.Workers
 
             // Send cancel to client
             Confirmation responseMessage = new Confirmation();
-            responseMessage.Success = false;
+            responseMessage.PairingStatus = false;
             responseMessage.ComponentList = componentList;
-            responseMessage.ErrorId = 2500;
-            responseMessage.DebugInfo = "No device found. Pairing cancelled";
+            responseMessage.FailureCode = 2500;
+            responseMessage.Details = "No device found. Pairing cancelled";
             responseMessage.SessionId = sessionId;
 
             ResponseSender.Instance.SendMessageToClient(responseMessage, null, null, MigrationItemHolder.Items);
@@ -296,7 +296,7 @@ namespace CalvaDexController.Workers
             }
         }
 
-        private void PairingManager_PairingFinished(SecureNetworkTransport transport, int deviceCount, long timeoutDuration, PairingRole role, bool allDevicesLost, string otcFromOldMachine)
+        private void PairingManager_PairingFinished(IPeerConnection transport, int deviceCount, long timeoutDuration, DeviceKind role, bool allDevicesLost, string otcFromOldMachine)
         {
             this.otcFromOldMachine = otcFromOldMachine;
             Confirmation message = new Confirmation();
@@ -318,8 +318,8 @@ namespace CalvaDexController.Workers
 
                 // This becomes the shared transport that later code and the MigrationStopped
                 // handler dispose.
-                SecureNetworkTransport.Instance = transport;
-                transport.ErrorOccurred += this.Transport_ErrorOccurred;
+                SecureNetworkTransport.Instance = (SecureNetworkTransport)transport;
+                SecureNetworkTransport.Instance.ErrorOccurred += this.Transport_ErrorOccurred;
                 timeout = new NewPcPairingTimeout();
                 timeout.CodeValidated += this.Timeout_CodeValidated;
                 timeout.Start(role);
@@ -338,18 +338,18 @@ namespace CalvaDexController.Workers
                 return;
             }
 
-            message.Success = false;
-            message.DeviceCount = deviceCount;
-            message.Timeout = timeoutDuration;
+            message.PairingStatus = false;
+            message.NumberOfAttempts = deviceCount;
+            message.RetryDelayInSeconds = timeoutDuration;
             if (allDevicesLost)
             {
-                message.ErrorId = 2502;
-                message.DebugInfo = "All devices lost.";
+                message.FailureCode = 2502;
+                message.Details = "All devices lost.";
                 log.Info(typeof(PairingWorker), "Cancelling pairing as all devices lost");
                 MigrationLogger.LogStatus(MigrationCommon.CommonMigrationStatus.PairingFailed.ToString());
                 // If another device has started pairing again, the "all devices lost" message is
                 // held back so the screen isn't cancelled under that new attempt.
-                if (!PairingManager.Instance.IsPairingInProgress())
+                if (!PairingManager.Instance.AnyDevicePairingStarted())
                 {
                     ResponseSender.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
                     return;
@@ -405,35 +405,35 @@ namespace CalvaDexController.Workers
         {
             Details errorMessage = new Details();
             errorMessage.IsFatal = isFatal;
-            errorMessage.ErrorId = errorId;
-            errorMessage.DebugInfo = debugInfo;
+            errorMessage.FailureCode = errorId;
+            errorMessage.Description = debugInfo;
             ResponseSender.Instance.SendMessageToClient(errorMessage, null, null, MigrationItemHolder.Items);
         }
 
-        private void Timeout_CodeValidated(string vendor, string deviceName, string sid, PairingRole role)
+        private void Timeout_CodeValidated(string vendor, string deviceName, string sid, DeviceKind role)
         {
             Confirmation message = new Confirmation();
             message.SessionId = this.sessionId;
             try
             {
-                message.Success = true;
+                message.PairingStatus = true;
                 message.Vendor = vendor;
                 message.Sid = sid;
                 // deviceCount comes from PairingFinished. The count sent to the client includes
                 // the device that was just validated, so 2 stored devices are reported as 3.
-                message.DeviceCount = deviceCount + 1;
-                message.Timeout = 0L;
+                message.NumberOfAttempts = deviceCount + 1;
+                message.RetryDelayInSeconds = 0L;
                 bool isReconnect = false;
                 log.Info(typeof(PairingWorker), "Setting isReconnect" + isReconnect.ToString());
                 UCBSessionContainer.IsReconnect = false;
                 TimeoutDurationManager.RestartTimers();
                 // The code the old machine sent with PairingFinished is padded the same way as
                 // displayed codes, so both screens show the same six digits.
-                message.VerificationCode = PadVerificationCode(otcFromOldMachine);
+                message.PairedCode = PadVerificationCode(otcFromOldMachine);
                 ResponseSender.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
                 MigrationLogger.LogStep(MigrationCommon.StepStatus.PairingComplete.ToString());
                 MigrationLogger.LogStatus(MigrationCommon.CommonMigrationStatus.PairingCompleted.ToString());
-                AppEvents.RaisePairingCompleted(role == PairingRole.NewPc);
+                AppEvents.RaisePairingCompleted(role == DeviceKind.IMPORT);
 
                 // The timeout is copied to a local before the null check, so the check and the
                 // Dispose use the same object.
@@ -457,10 +457,10 @@ namespace CalvaDexController.Workers
             request.SessionId = this.sessionId;
             try
             {
-                request.CodeLength = 6;
+                request.VerificationCodeLength = 6;
                 // Six digits are requested. The pattern is a client-side expression for the
                 // characters to strip, which means anything that isn't a digit.
-                request.AllowedCharactersPattern = "/[^0-9]/g";
+                request.ValidationRegEx = "/[^0-9]/g";
                 ResponseSender.Instance.SendMessageToClient(request, null, null, MigrationItemHolder.Items);
                 MigrationLogger.LogStatus(MigrationCommon.NewPCMigrationStatus.CodeRequested.ToString());
             }
@@ -485,7 +485,7 @@ namespace CalvaDexController.Workers
                     MigrationLogger.LogStatus(MigrationCommon.NewPCMigrationStatus.CodeSubmitted.ToString());
                     // The code is parsed with the invariant culture. Text that isn't a number
                     // throws a FormatException, which this catch does not handle.
-                    PairingManager.Instance.ReceiveVerificationCode(int.Parse(messagePayload.VerificationCode, CultureInfo.InvariantCulture));
+                    PairingManager.Instance.SetPriority((uint)int.Parse(messagePayload.VerificationCode, CultureInfo.InvariantCulture));
                 }
                 catch (InvalidOperationException invalidOpEx)
                 {
@@ -514,7 +514,7 @@ namespace CalvaDexController.Workers
             // TextHolder.Text.
             sessionId = message == null ? TextHolder.Text : message.SessionId;
 
-            PairingManager.Instance.ReSyncForNewCode();
+            PairingManager.Instance.Stop();
             MigrationLogger.LogStatus(MigrationCommon.OldPCMigrationStatus.RegenerateCodeRequested.ToString());
             return null;
         }
@@ -527,7 +527,7 @@ namespace CalvaDexController.Workers
         {
             ResponseSender sender = ResponseSender.Instance;
             Confirmation responseMessage = new Confirmation();
-            responseMessage.Success = false;
+            responseMessage.PairingStatus = false;
             sender.SendError(responseMessage, 2468, ex.Message, false);
             MigrationLogger.LogStatus(MigrationCommon.CommonMigrationStatus.PairingFailed.ToString());
         }

@@ -34,7 +34,7 @@ namespace CalvaDexController.Workers
 
             // Only on the new PC is the Everything search utility prepared and started before the
             // pre-check.
-            if (ConfigKeys.Instance.IsMigrationNewMachine)
+            if (ConfigKeys.Instance.IsNewPC)
             {
                 EverythingUtility handler = EverythingUtilityFactory.Instance;
                 _logger.Debug(_type, "Trying to update the Everything.ini file for non ntfs/refs volumes on New PC");
@@ -62,7 +62,7 @@ namespace CalvaDexController.Workers
                 // with InitFailure or a CdmException response.
                 MigrationLogger.StepCompleted(MigrationCommon.StepStatus.InitMigration.ToString());
 
-                MigrationResponse response = obj.Migrationprecheck(ConfigKeys.Instance.IsMigrationNewMachine);
+                MigrationResponse response = obj.Migrationprecheck(ConfigKeys.Instance.IsNewPC);
 
                 // These flags are cleared only when the pre-check returns without an exception.
                 Settings.IsFreshInstallFlow = false;
@@ -75,11 +75,11 @@ namespace CalvaDexController.Workers
             }
             catch (CdmException ex)
             {
-                _logger.Error(_type, "Caught CdmException: " + ex.ErrorMessageId + "; message: " + ex.Message);
+                _logger.Error(_type, "Caught CdmException: " + ex.ErrorCode + "; message: " + ex.Message);
 
                 Details details = new Details();
-                details.Message = ex.Message;
-                details.MessageId = ex.ErrorMessageId;
+                details.Description = ex.Message;
+                details.FailureCode = ex.ErrorCode;
 
                 // A CdmException is reported to the caller through the message sender and is not
                 // rethrown, unlike other exceptions.
@@ -106,7 +106,7 @@ namespace CalvaDexController.Workers
         {
             IApplicationCloser obj = null;
             obj = new MigrationService();
-            MigrationResponse response = obj.PromotionSuccessActivites(ConfigKeys.Instance.IsMigrationNewMachine);
+            MigrationResponse response = obj.PromotionSuccessActivites(ConfigKeys.Instance.IsNewPC);
 
             MessageSender.Instance.SendResponse(response, null, null, MigrationItemHolder.Items);
         }
@@ -117,7 +117,7 @@ namespace CalvaDexController.Workers
             IMigrationService migrationService = new MigrationService();
             IApplicationCloser closer = new MigrationService();
             IFirewallRuleSet ruleSet = new FirewallRuleSet();
-            bool res = migrationService.DisableFirewallInbuiltConnections(ConfigKeys.Instance.IsMigrationNewMachine, closer, ruleSet);
+            bool res = migrationService.DisableFirewallInbuiltConnections(ConfigKeys.Instance.IsNewPC, closer, ruleSet);
             // Success stays true unless disabling the inbound firewall connections returns false.
             response.Success = true;
             if (!res)
@@ -153,7 +153,7 @@ namespace CalvaDexController.Workers
 
                 applicationsNotClosed = obj1.CloseApplications(serviceobj, obj1, true);
 
-                response.ApplicationsNotClosed = applicationsNotClosed;
+                response.Applications = applicationsNotClosed;
 
                 //If this cmd through exception, no applications closed, else
                 //it should return some apps identified, applicationsNotClosed
@@ -166,13 +166,13 @@ namespace CalvaDexController.Workers
             catch (Exception ex)
             {
                 _logger.Debug(_type, "Exception occured while closing applications: " + ex);
-                response.ApplicationsNotClosed = new List<string>();
-                response.ApplicationsNotClosed.Add(Idle);
+                response.Applications = new List<string>();
+                response.Applications.Add(Idle);
                 response.Success = false;
                 ((IResponseSender)MessageSender.Instance).SendResponse(response, new ErrorDetails {
-                    ErrorDescription = "Could not close the applications, try again after restart",
-                    ErrorId = 2508,
-                    IsSuccess = true }, ResponseCode.Fail, null, MigrationItemHolder.Items);
+                    Description = "Could not close the applications, try again after restart",
+                    ErrorNumber = 2508,
+                    Recovery = true }, ResponseCode.Fail, null, MigrationItemHolder.Items);
 
                 return ResponseHolder.Response;
             }

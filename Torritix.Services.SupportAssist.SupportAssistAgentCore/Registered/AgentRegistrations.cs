@@ -1,0 +1,292 @@
+// Types that the agent's full container (011 DependencyConfig) registers and that no file of the agent describes:
+// each has only what its interface needs (nothing).
+using Torritix.Services.SupportAssist.CommonUtilities;
+using Torritix.Services.SupportAssist.SupportAssistAgentCore;
+using Torritix.Services.SupportAssist.SupportAssistAgentCore.Commercial;
+using Torritix.Services.SupportAssist.SupportAssistAgentCore.Consumer;
+using Torritix.Services.SupportAssist.SupportAssistAgentCore.HotKeys;
+using Torritix.Services.SupportAssist.SupportAssistAgentCore.Hotkeys;
+using Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandExecution;
+
+namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
+{
+    public interface INetworkConnectivityProcessor
+    {
+    }
+
+    public class NetworkConnectivityProcessor : INetworkConnectivityProcessor
+    {
+        public NetworkConnectivityProcessor(string value0)
+        {
+        }
+    }
+
+    public interface IServiceStatusProvider
+    {
+    }
+
+    public class ServiceStatusProvider : IServiceStatusProvider
+    {
+    }
+
+    public interface IValidationProcess
+    {
+    }
+
+    public class ValidationProcess : IValidationProcess
+    {
+    }
+
+    public interface ISupportAssistCommercialProcessor
+    {
+    }
+
+    public class SupportAssistCommercialProcessor : ISupportAssistCommercialProcessor
+    {
+        public SupportAssistCommercialProcessor(IKeyProvider keyProvider, IKeyProvider keyProvider1)
+        {
+        }
+    }
+
+    public interface IPrivacySettingsCheck
+    {
+    }
+
+    public class PrivacySettingsCheck : IPrivacySettingsCheck
+    {
+    }
+
+    public interface IAnonymousRegistration
+    {
+    }
+
+    public class AnonymousRegistration : IAnonymousRegistration
+    {
+    }
+
+    public interface ISupportAssistProcessorUtility
+    {
+    }
+
+    public class SupportAssistProcessorUtility : ISupportAssistProcessorUtility
+    {
+    }
+
+    public interface IProcessHeartBeat
+    {
+    }
+
+    public class ProcessHeartBeat : IProcessHeartBeat
+    {
+    }
+
+    public interface INotificationProcessor
+    {
+    }
+
+    public class NotificationProcessor : INotificationProcessor
+    {
+    }
+
+    public interface IAppxHelper
+    {
+    }
+
+    public class AppxHelper : IAppxHelper
+    {
+    }
+
+    public interface IPassiveMaintenanceScanManager
+    {
+    }
+
+    public class PassiveMaintenanceScanManager : IPassiveMaintenanceScanManager
+    {
+    }
+
+    public interface IPassiveDriverScanNotificationManager
+    {
+    }
+
+    public class PassiveDriverScanNotificationManager : IPassiveDriverScanNotificationManager
+    {
+    }
+
+    public interface ISupportAssistBroadCastListener
+    {
+    }
+
+    public class SupportAssistBroadCastListener : ISupportAssistBroadCastListener
+    {
+    }
+
+    public interface ISupportAssistBroadCastPublisher
+    {
+    }
+
+    public class SupportAssistBroadCastPublisher : ISupportAssistBroadCastPublisher
+    {
+    }
+
+    public interface ISreProcessStatusChecker
+    {
+    }
+
+    public class SreProcessStatusChecker : ISreProcessStatusChecker
+    {
+    }
+
+    public interface ICommunication
+    {
+    }
+
+    public interface ISupportAssistPackage
+    {
+    }
+
+    public interface ISupportAssistWorkflowTasks
+    {
+    }
+
+    public interface IDailyWorkflowTask
+    {
+    }
+
+    public interface IScheduledWorkflowTask
+    {
+    }
+
+    public interface ISupportAssistAlertProcessor
+    {
+    }
+
+    public interface IKeyCodeConverter
+    {
+    }
+}
+
+namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Commercial
+{
+    public class ConsumerSupportAssistWorkFlowTasks : ISupportAssistWorkflowTasks
+    {
+    }
+
+    public class CommercialCommunication : ICommunication
+    {
+    }
+
+    public class CommercialSupportAssistPackage : ISupportAssistPackage
+    {
+    }
+
+    public class CommercialSupportAssistWorkflowTasks : ISupportAssistWorkflowTasks
+    {
+    }
+
+    public class CommercialDailyWorkflowTask : IDailyWorkflowTask
+    {
+    }
+
+    public class CommercialScheduledWorkflowTask : IScheduledWorkflowTask
+    {
+    }
+
+    public class CommercialSupportAssistAlertProcessor : ISupportAssistAlertProcessor
+    {
+    }
+
+    public class CommercialKeyCodeConverter : IKeyCodeConverter
+    {
+    }
+
+    public class PromanageCommunication : ICommunication
+    {
+    }
+
+    public class PromanageSupportAssistPackage : ISupportAssistPackage
+    {
+    }
+
+    public class PromanageSupportAssistWorkFlow : ISupportAssistWorkflowTasks
+    {
+    }
+
+    public class PromanageDailyWorkflowTask : IDailyWorkflowTask
+    {
+    }
+
+    public class PromanageScheduledWorkflowTask : IScheduledWorkflowTask
+    {
+    }
+
+    public class PromanageSupportAssistAlertProcessor : ISupportAssistAlertProcessor
+    {
+    }
+
+    public class PromanageKeyCodeConverter : IKeyCodeConverter
+    {
+    }
+}
+
+namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Consumer
+{
+    public class ConsumerCommunication : ICommunication
+    {
+    }
+
+    public class ConsumerSupportAssistPackage : ISupportAssistPackage
+    {
+    }
+
+    public class ConsumerDailyWorkflowTask : IDailyWorkflowTask
+    {
+    }
+
+    public class ConsumerScheduledWorkflowTask : IScheduledWorkflowTask
+    {
+    }
+
+    public class ConsumerSupportAssistAlertProcessor : ISupportAssistAlertProcessor
+    {
+    }
+
+    public class ConsumerKeyCodeConverter : IKeyCodeConverter
+    {
+    }
+}
+
+namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.HotKeys
+{
+    public interface IHotkeyWrapper
+    {
+    }
+}
+
+namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Hotkeys
+{
+    public class HotKeyWrapper : IHotkeyWrapper
+    {
+        public HotKeyWrapper(string value0)
+        {
+        }
+    }
+}
+
+namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandExecution
+{
+    public interface IActiveRemoteCommandProcessor
+    {
+    }
+
+    public class ActiveRemoteCommandProcessor : IActiveRemoteCommandProcessor
+    {
+    }
+
+    public interface IPassiveRemoteCommandProcessor
+    {
+    }
+
+    public class PassiveRemoteCommandProcessor : IPassiveRemoteCommandProcessor
+    {
+    }
+}
