@@ -1,13 +1,16 @@
 using System;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.Logger;
+using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
+using Torritix.Services.SupportAssist.SupportAssistWebServer;
 using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {
     /// <summary>
-    /// Start of the full package: opens the agent's pipe, where local clients ask for their launch arguments.
+    /// Start of the full package: starts the web-socket server (048), the troubleshoot site on
+    /// AppSettings.HostName:KatanaPort and the agent's pipe, where local clients ask for their launch arguments.
     /// The pipe's request communicator is taken from the container at start (the minimal container registers
     /// this class too, but no communicator).
     /// </summary>
@@ -15,6 +18,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     {
         private readonly IUnityContainer _container;
         private ICommunicationPipeServer _pipeServer;
+        private IDisposable _site;
 
         protected ServiceStart(IUnityContainer container)
         {
@@ -34,6 +38,19 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         public virtual void Initialization()
         {
             Logger.Info("Service start initialization");
+            _container.Resolve<IWebSocketServerManager>().StartServer();
+            if (_site == null)
+            {
+                try
+                {
+                    _site = Microsoft.Owin.Hosting.WebApp.Start<global::SupportAssistWebServer.Startup>("http://" + AppSettings.HostName + ":" + AppSettings.KatanaPort + "/");
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("The troubleshoot site did not start", ex);
+                }
+            }
+
             if (_pipeServer == null)
             {
                 _pipeServer = new CommunicationPipeServer(_container.Resolve<IApiMessageCommunicator>());
@@ -44,6 +61,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         public virtual void Dispose()
         {
             Logger.Info("Service stop");
+            _container.Resolve<IWebSocketServerManager>().StopServer();
+            if (_site != null)
+            {
+                _site.Dispose();
+                _site = null;
+            }
+
             if (_pipeServer != null)
             {
                 _pipeServer.Stop();

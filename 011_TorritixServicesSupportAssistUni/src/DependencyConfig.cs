@@ -222,7 +222,7 @@ public sealed class DependencyConfig
 
                         // DownloadManager and DriverManager are transient, so each resolve gets
                         // its own instance.
-                        container.RegisterType<IDownloadManager, Torritix.Services.SupportAssist.DownloadManager.DownloadManager>();
+                        container.RegisterType<IDownloadManager, Torritix.Services.SupportAssist.SupportAssistDownloadManager.DownloadManager>();
 
                         container.RegisterType<ISupportAssistAgentCatalogFileReader, SupportAssistAgentCatalogFileReader>(new ContainerControlledLifetimeManager());
                         container.RegisterType<ISupportAssistInstallerPackage, SupportAssistInstallerPackage>(new ContainerControlledLifetimeManager());

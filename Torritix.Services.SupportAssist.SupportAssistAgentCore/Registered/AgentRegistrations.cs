@@ -162,6 +162,28 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
     public interface IKeyCodeConverter
     {
+        void SetFieldValue(string value);
+    }
+
+    /// <summary>
+    /// Holds the field value the Bootstrapper resets at start.
+    /// </summary>
+    public abstract class KeyCodeConverter : IKeyCodeConverter
+    {
+        protected string FieldValue { get; private set; }
+
+        public void SetFieldValue(string value)
+        {
+            FieldValue = value;
+        }
+    }
+
+    /// <summary>
+    /// The container the agent's classes resolve from (set by the full container's configuration).
+    /// </summary>
+    public static class UnityResolver
+    {
+        public static Unity.IUnityContainer Container { get; set; }
     }
 }
 
@@ -195,7 +217,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Commercial
     {
     }
 
-    public class CommercialKeyCodeConverter : IKeyCodeConverter
+    public class CommercialKeyCodeConverter : KeyCodeConverter
     {
     }
 
@@ -223,7 +245,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Commercial
     {
     }
 
-    public class PromanageKeyCodeConverter : IKeyCodeConverter
+    public class PromanageKeyCodeConverter : KeyCodeConverter
     {
     }
 }
@@ -250,7 +272,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Consumer
     {
     }
 
-    public class ConsumerKeyCodeConverter : IKeyCodeConverter
+    public class ConsumerKeyCodeConverter : KeyCodeConverter
     {
     }
 }

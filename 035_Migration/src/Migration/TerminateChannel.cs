@@ -16,6 +16,8 @@ namespace Migration
         public delegate void CleanUpCompletedHandler(bool StopSent);
         public delegate void MigrationCompletedHandler(bool MigrationCompleted, bool StopSent);
 
+        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(StringHolder.Text);
+
         public static event CleanUpCompletedHandler CleanUpCompleted;
         public static event TerminatedHandler Terminated;
         public static event MigrationCompletedHandler MigrationCompleted;
@@ -32,13 +34,13 @@ namespace Migration
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults")]
         public static void RegisterWithControlChannel()
         {
-            Logger.LogInfo("Start Implementation RegisterWithControlChannel");
-            var controlPipeClient = LibController.GetControlChannelPipe();
+            Logger.LogInfo(typeof(TerminateChannel), "Start Implementation RegisterWithControlChannel");
+            var controlPipeClient = RoutePolicy.GetConnection();
             // With no control channel pipe, nothing is registered and only the log lines run. The
             // returned value is never read.
             string result = controlPipeClient ==null ? "" : controlPipeClient.RequestValue("Terminate", HandlePacket);
             // This line is logged even when no pipe was available.
-            Logger.LogInfo("Successfully registered with control channel for Terminate");
+            Logger.LogInfo(typeof(TerminateChannel), "Successfully registered with control channel for Terminate");
         }
        
 
@@ -54,11 +56,11 @@ namespace Migration
             }
 
             // Packets are told apart by name, so each cast below matches the name it is chosen by.
-            var packetName = Utility.GetPacketName(data);
+            var packetName = data.Command;
             if (packetName == "CleanUpCompletedOnOldPCPacket")
             {
                 CleanUpCompletedOnOldPCPacket packet = (CleanUpCompletedOnOldPCPacket)data;
-                Logger.LogInfo("Received CleanUpCompletedOnOldPC packet");
+                Logger.LogInfo(typeof(TerminateChannel), "Received CleanUpCompletedOnOldPC packet");
                 // Each event is null-checked because it may have no subscribers; with none, the
                 // packet is only logged.
                 if (CleanUpCompleted != null)
@@ -66,7 +68,7 @@ namespace Migration
             }
             else if (packetName == "TerminatedOnOldPCPacket")
             {
-                Logger.LogInfo("Received TerminatedOnOldPC packet");
+                Logger.LogInfo(typeof(TerminateChannel), "Received TerminatedOnOldPC packet");
                 if (Terminated != null)
                     Terminated();
             }
@@ -74,13 +76,13 @@ namespace Migration
             {
                 // The log says TerminatedOnOldPC, but this branch raises AckTerminated, not
                 // Terminated.
-                Logger.LogInfo("Received TerminatedOnOldPC packet Ack");
+                Logger.LogInfo(typeof(TerminateChannel), "Received TerminatedOnOldPC packet Ack");
                 if (AckTerminated != null)
                     AckTerminated();
             }
             else if (packetName == "MigrationCompletedPacket")
             {
-                Logger.LogInfo("received stop from New PC, waiting for other processes to finish and sending CompletedOnSource to core");
+                Logger.LogInfo(typeof(TerminateChannel), "received stop from New PC, waiting for other processes to finish and sending CompletedOnSource to core");
                 // The completion flag and the StopSent flag are both passed on unchanged to
                 // subscribers.
                 MigrationCompletedPacket packet = (MigrationCompletedPacket)data;
@@ -91,7 +93,7 @@ namespace Migration
             {
                 // Unrecognised packets are only logged and no event is raised, so a name that is
                 // spelled differently from these checks is dropped.
-                Logger.LogError("ERROR: Unknown packet");
+                Logger.LogError(typeof(TerminateChannel), "ERROR: Unknown packet");
             }
         }
 
