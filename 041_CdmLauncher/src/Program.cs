@@ -109,7 +109,7 @@ namespace CdmLauncher
             {
                 // Unhandled exceptions are only logged. The runtime still ends the process
                 // afterwards.
-                LogManager.GetLogger().Fatal(ClassType, "CDM CRASHED DUE TO UNCAUGHT EXCEPTION.", e.ExceptionObject.ToString());
+                LogManager.Instance.GetLogger().Fatal(ClassType, "CDM CRASHED DUE TO UNCAUGHT EXCEPTION.", e.ExceptionObject.ToString());
             }
 
             /// <summary>
@@ -119,14 +119,14 @@ namespace CdmLauncher
             /// <param name="e">instance of app close message</param>
             public static void OnAppClose(object sender, AppCloseEventArgs e)
             {
-                LogManager.GetLogger().Debug(ClassType, "Executed Close App Event for CDM.");
+                LogManager.Instance.GetLogger().Debug(ClassType, "Executed Close App Event for CDM.");
 
                 // Any message other than "terminate", in any letter case, is logged by the caller
                 // and ignored.
                 if (e.Message.Equals("terminate", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    LogManager.GetLogger().Debug(ClassType, "Close App Event Message is " + e.Message);
-                    Program.CloseApplication(LogManager.GetLogger());
+                    LogManager.Instance.GetLogger().Debug(ClassType, "Close App Event Message is " + e.Message);
+                    Program.CloseApplication(LogManager.Instance.GetLogger());
                 }
             }
         }
@@ -225,7 +225,7 @@ namespace CdmLauncher
             }
 
             log.InfoFormat(ClassType, "Starting CDM. Args: Locale: {0}", string.Join(" , ", maskedArgs));
-            var instance = Activator.CreateInstance(MethodBase.GetCurrentMethod().DeclaringType);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(MethodBase.GetCurrentMethod().DeclaringType.TypeHandle);
 
             // Database setup runs in the background alongside module initialisation.
             // ConnectToServer calls EnsureInitialized again on this thread, so both calls can run
@@ -235,7 +235,7 @@ namespace CdmLauncher
                 try
                 {
                     log.Info(ClassType, "Initializing database");
-                    DatabaseInitializer.EnsureInitialized(parsedFlag.GetValueOrDefault());
+                    DatabaseInitializer.Initialize(parsedFlag.GetValueOrDefault());
                 }
                 catch (Exception e)
                 {
@@ -299,11 +299,10 @@ namespace CdmLauncher
                     log.InfoFormat(ClassType, "System-specific key does not match the key for encrypted file. Sending error details", new object[0]);
                     var details = new CdmMessaging.Error.Details
                     {
-                        Category = ErrorSeverity.Error.ToString(),
                         Description = "Delete SettingsInfo and SettingsExport JSON files",
-                        Code = 2977,
+                        FailureCode = 2977,
                     };
-                    ErrorReporter.Instance.SendError(details, 2977, null, false);
+                    ErrorReporter.Instance.SendMessage(details, 2977, null, false);
                 }
             }
             catch (Exception e)
@@ -378,7 +377,7 @@ namespace CdmLauncher
         private static void OnProcessExit(object sender, EventArgs e)
         {
             // This runs on every normal process exit, including those started by CloseApplication.
-            CdmController.Workers.TerminateWorker.Terminate();
+            TerminateHandler.HandleTerminate();
         }
 
         /// <summary>
@@ -502,12 +501,12 @@ namespace CdmLauncher
             }
 
             logger.Info(ClassType, "Checking database initialized.");
-            DatabaseInitializer.EnsureInitialized(SessionSettings.Instance.IsDeviceLaunch);
+            DatabaseInitializer.Initialize(SessionSettings.Instance.IsDeviceLaunch);
 
             logger.Info(ClassType, "Creating socket client");
             var socketClient = new CdmSocketClient("wss://" + SessionSettings.Instance.Endpoint + "/", "basic", WebSocketVersion.Rfc6455);
             SharedLogger.Initialize(logger);
-            ((IAppCloseNotifier)socketClient).AppClose += EventHandlers.OnAppClose;
+            ((IAppCloseNotifier)socketClient).AppClosed += EventHandlers.OnAppClose;
 
             logger.Info(ClassType, "Creating socket client");
             ((ISocketConnector)socketClient).Connect();
@@ -553,9 +552,9 @@ namespace CdmLauncher
             // The order here is fixed: locale, certificate path, endpoint, session GUID, then the
             // fifth argument.
             SessionSettings.Instance.Locale = args[0];
-            SessionSettings.Instance.CertificatePath = args[1];
+            SessionSettings.Instance.CertificateLocation = args[1];
             SessionSettings.Instance.Endpoint = args[2];
-            SessionSettings.Instance.SessionGuid = args[3];
+            SessionSettings.Instance.SecretGuid = args[3];
             SessionSettings.Instance.FifthArgument = args[4];
             SessionSettings.Instance.StatusFlag = false;
             SessionSettings.Instance.ApplicationName = "CDM";
@@ -572,7 +571,7 @@ namespace CdmLauncher
             // Environment.Exit then ends the process with code 0 even on failure paths.
             if (currentProcess != null)
             {
-                ProcessTerminator.KillProcessTree(currentProcess);
+                ProcessTerminator.KillAllProcesses();
             }
 
             Environment.Exit(0);
@@ -592,10 +591,10 @@ namespace CdmLauncher
                 moduleName = "Common";
             }
 
-            var errorCodeAssembly = Assembly.Load("Cdm" + moduleName);
+            var errorCodeAssembly = Assembly.Load(moduleName == "Common" ? "IxviDex" : "CalvaDex");
             // The instance is not used. Creating it runs the type's constructors, and a missing
             // type makes CreateInstance throw.
-            object errorCodes = Activator.CreateInstance(errorCodeAssembly.GetType(string.Concat(new[] { "Cdm", moduleName, ".Exceptions.", moduleName, "ErrorCodes" })));
+            object errorCodes = Activator.CreateInstance(errorCodeAssembly.GetType(string.Concat(new[] { errorCodeAssembly.GetName().Name, ".Exceptions.", moduleName, "ErrorCodes" })));
         }
 
         /// <summary>
@@ -615,29 +614,29 @@ namespace CdmLauncher
             // Null registers only the two ThisPC loggers.
             if (isDeviceLaunch.HasValue && isDeviceLaunch.GetValueOrDefault())
             {
-                LoggerRepository.Instance.Loggers.Add("CdmThisPC", new Logger(new LoggerSettings { Name = "Cdm", LocalLoggerName = "LocalCdmThisPC", FileName = "ThisPC", LogDirectory = clientLogs, Target = "ThisPC", IsUploadable = true, IsPrimary = true }));
-                LoggerRepository.Instance.Loggers.Add("CdmOtherPC", new Logger(new LoggerSettings { Name = "Cdm", LocalLoggerName = "LocalCdmOtherPC", FileName = "OtherPC", LogDirectory = clientLogs, Target = "OtherPC", IsUploadable = true, IsPrimary = false }));
-                LoggerRepository.Instance.Loggers.Add("CdmAuditThisPC", new Logger(new LoggerSettings { Name = "CdmAudit", FileName = "CdmAuditThisPC", LogDirectory = clientLogs, Target = "ThisPC", IsUploadable = true, IsPrimary = false }));
-                LoggerRepository.Instance.Loggers.Add("CdmAuditOtherPC", new Logger(new LoggerSettings { Name = "CdmAudit", FileName = "CdmAuditOtherPC", LogDirectory = clientLogs, Target = "OtherPC", IsUploadable = true, IsPrimary = false }));
-                LoggerRepository.Instance.Loggers.Add("FileTransfer", new Logger(new LoggerSettings { Name = "FileTransfer", FileName = "FileTransfer", LogDirectory = commonData + "\\SupportAssist\\Client\\CDM", Target = "LocalLogs", IsUploadable = false, IsPrimary = false }));
-                LoggerRepository.Instance.Loggers.Add("LocalCdmThisPC", new Logger(new LoggerSettings { Name = "LocalCdm", FileName = "LocalCdmThisPC", LogDirectory = clientLocalLogs, Target = "ThisPC", IsUploadable = false, IsPrimary = true, HasMirror = true, MirrorLoggerName = "LocalCdmOtherPC" }));
-                LoggerRepository.Instance.Loggers.Add("LocalCdmOtherPC", new Logger(new LoggerSettings { Name = "LocalCdm", FileName = "LocalCdmOtherPC", LogDirectory = clientLocalLogs, Target = "OtherPC", IsUploadable = false, IsPrimary = true }));
-                LoggerRepository.Instance.Loggers.Add("CdmReport", new Logger(new LoggerSettings { Name = "CdmReport", FileName = "CdmReport", LogDirectory = clientLogs, Target = "ThisPC", IsUploadable = true, IsPrimary = false }));
+                LoggerRepository.Instance.Loggers.Add("CdmThisPC", new Logger(new LoggerSettings { AppenderName = "Cdm", UnMaskedLoggerKey = "LocalCdmThisPC", FileName = "ThisPC", LogDirectory = clientLogs, FolderName = "ThisPC", MaskLog = true, IsPrimary = true }));
+                LoggerRepository.Instance.Loggers.Add("CdmOtherPC", new Logger(new LoggerSettings { AppenderName = "Cdm", UnMaskedLoggerKey = "LocalCdmOtherPC", FileName = "OtherPC", LogDirectory = clientLogs, FolderName = "OtherPC", MaskLog = true, IsPrimary = false }));
+                LoggerRepository.Instance.Loggers.Add("CdmAuditThisPC", new Logger(new LoggerSettings { AppenderName = "CdmAudit", FileName = "CdmAuditThisPC", LogDirectory = clientLogs, FolderName = "ThisPC", MaskLog = true, IsPrimary = false }));
+                LoggerRepository.Instance.Loggers.Add("CdmAuditOtherPC", new Logger(new LoggerSettings { AppenderName = "CdmAudit", FileName = "CdmAuditOtherPC", LogDirectory = clientLogs, FolderName = "OtherPC", MaskLog = true, IsPrimary = false }));
+                LoggerRepository.Instance.Loggers.Add("FileTransfer", new Logger(new LoggerSettings { AppenderName = "FileTransfer", FileName = "FileTransfer", LogDirectory = commonData + "\\SupportAssist\\Client\\CDM", FolderName = "LocalLogs", MaskLog = false, IsPrimary = false }));
+                LoggerRepository.Instance.Loggers.Add("LocalCdmThisPC", new Logger(new LoggerSettings { AppenderName = "LocalCdm", FileName = "LocalCdmThisPC", LogDirectory = clientLocalLogs, FolderName = "ThisPC", MaskLog = false, IsPrimary = true, LogInNewPC = true, NewPCLoggerKey = "LocalCdmOtherPC" }));
+                LoggerRepository.Instance.Loggers.Add("LocalCdmOtherPC", new Logger(new LoggerSettings { AppenderName = "LocalCdm", FileName = "LocalCdmOtherPC", LogDirectory = clientLocalLogs, FolderName = "OtherPC", MaskLog = false, IsPrimary = true }));
+                LoggerRepository.Instance.Loggers.Add("CdmReport", new Logger(new LoggerSettings { AppenderName = "CdmReport", FileName = "CdmReport", LogDirectory = clientLogs, FolderName = "ThisPC", MaskLog = true, IsPrimary = false }));
             }
             else if (isDeviceLaunch.HasValue)
             {
                 var ddaLogs = commonData + "\\DDA\\logs";
-                LoggerRepository.Instance.Loggers.Add("CdmThisPC", new Logger(new LoggerSettings { Name = "Cdm", LocalLoggerName = "LocalCdmThisPC", FileName = "ThisPC", LogDirectory = ddaLogs, Target = "ThisPC", IsUploadable = false, IsPrimary = true, HasMirror = true, MirrorLoggerName = "CdmOtherPC" }));
-                LoggerRepository.Instance.Loggers.Add("CdmAuditThisPC", new Logger(new LoggerSettings { Name = "CdmAudit", FileName = "CdmAuditThisPC", LogDirectory = ddaLogs, Target = "ThisPC", IsUploadable = true, IsPrimary = false, HasMirror = true, MirrorLoggerName = "CdmAuditOtherPC" }));
-                LoggerRepository.Instance.Loggers.Add("CdmOtherPC", new Logger(new LoggerSettings { Name = "Cdm", LocalLoggerName = "LocalCdmOtherPC", FileName = "OtherPC", LogDirectory = clientLogs, Target = "OtherPC", IsUploadable = true, IsPrimary = false, IsRolling = false }));
-                LoggerRepository.Instance.Loggers.Add("CdmAuditOtherPC", new Logger(new LoggerSettings { Name = "CdmAudit", FileName = "CdmAuditOtherPC", LogDirectory = clientLogs, Target = "OtherPC", IsUploadable = true, IsPrimary = false, IsRolling = false }));
-                LoggerRepository.Instance.Loggers.Add("LocalCdmThisPC", new Logger(new LoggerSettings { Name = "LocalCdm", FileName = "LocalCdmThisPC", LogDirectory = commonData + "\\DDA\\LocalLogs", Target = "ThisPC", IsUploadable = false, IsPrimary = true, HasMirror = true, MirrorLoggerName = "LocalCdmOtherPC", IsRolling = false }));
-                LoggerRepository.Instance.Loggers.Add("LocalCdmOtherPC", new Logger(new LoggerSettings { Name = "LocalCdm", FileName = "LocalCdmOtherPC", LogDirectory = clientLocalLogs, Target = "OtherPC", IsUploadable = false, IsPrimary = false, IsRolling = false }));
+                LoggerRepository.Instance.Loggers.Add("CdmThisPC", new Logger(new LoggerSettings { AppenderName = "Cdm", UnMaskedLoggerKey = "LocalCdmThisPC", FileName = "ThisPC", LogDirectory = ddaLogs, FolderName = "ThisPC", MaskLog = false, IsPrimary = true, LogInNewPC = true, NewPCLoggerKey = "CdmOtherPC" }));
+                LoggerRepository.Instance.Loggers.Add("CdmAuditThisPC", new Logger(new LoggerSettings { AppenderName = "CdmAudit", FileName = "CdmAuditThisPC", LogDirectory = ddaLogs, FolderName = "ThisPC", MaskLog = true, IsPrimary = false, LogInNewPC = true, NewPCLoggerKey = "CdmAuditOtherPC" }));
+                LoggerRepository.Instance.Loggers.Add("CdmOtherPC", new Logger(new LoggerSettings { AppenderName = "Cdm", UnMaskedLoggerKey = "LocalCdmOtherPC", FileName = "OtherPC", LogDirectory = clientLogs, FolderName = "OtherPC", MaskLog = true, IsPrimary = false, IsRolling = false }));
+                LoggerRepository.Instance.Loggers.Add("CdmAuditOtherPC", new Logger(new LoggerSettings { AppenderName = "CdmAudit", FileName = "CdmAuditOtherPC", LogDirectory = clientLogs, FolderName = "OtherPC", MaskLog = true, IsPrimary = false, IsRolling = false }));
+                LoggerRepository.Instance.Loggers.Add("LocalCdmThisPC", new Logger(new LoggerSettings { AppenderName = "LocalCdm", FileName = "LocalCdmThisPC", LogDirectory = commonData + "\\DDA\\LocalLogs", FolderName = "ThisPC", MaskLog = false, IsPrimary = true, LogInNewPC = true, NewPCLoggerKey = "LocalCdmOtherPC", IsRolling = false }));
+                LoggerRepository.Instance.Loggers.Add("LocalCdmOtherPC", new Logger(new LoggerSettings { AppenderName = "LocalCdm", FileName = "LocalCdmOtherPC", LogDirectory = clientLocalLogs, FolderName = "OtherPC", MaskLog = false, IsPrimary = false, IsRolling = false }));
             }
             else
             {
-                LoggerRepository.Instance.Loggers.Add("CdmThisPC", new Logger(new LoggerSettings { Name = "Cdm", LocalLoggerName = "LocalCdmThisPC", FileName = "ThisPC", LogDirectory = clientLogs, Target = "ThisPC", IsUploadable = true, IsPrimary = true }));
-                LoggerRepository.Instance.Loggers.Add("LocalCdmThisPC", new Logger(new LoggerSettings { Name = "LocalCdm", FileName = "LocalCdmThisPC", LogDirectory = clientLocalLogs, Target = "ThisPC", IsUploadable = false, IsPrimary = true }));
+                LoggerRepository.Instance.Loggers.Add("CdmThisPC", new Logger(new LoggerSettings { AppenderName = "Cdm", UnMaskedLoggerKey = "LocalCdmThisPC", FileName = "ThisPC", LogDirectory = clientLogs, FolderName = "ThisPC", MaskLog = true, IsPrimary = true }));
+                LoggerRepository.Instance.Loggers.Add("LocalCdmThisPC", new Logger(new LoggerSettings { AppenderName = "LocalCdm", FileName = "LocalCdmThisPC", LogDirectory = clientLocalLogs, FolderName = "ThisPC", MaskLog = false, IsPrimary = true }));
             }
 
             // Each branch adds every key once into a repository this method does not clear, so a

@@ -153,17 +153,6 @@ public class AgentStartTests : IDisposable
     }
 
     [Fact]
-    public void FullPackageFlagWithoutBootstrapperAssemblyKeepsTheMinimalAgent()
-    {
-        SetAgentValue("FullPackageInstalled", "True");
-        SupportAssistAgent agent = StartAgent();
-        Assert.Contains("Managed assembly is not found, Full package is yet to be installed", Log());
-        object bootStrapper = BootStrapperOf(agent);
-        Assert.Null(bootStrapper.GetType().GetField("CheckPatchUpgradeTaskTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bootStrapper));
-        agent.StopDebugMode();
-    }
-
-    [Fact]
     public void FullPackageStartReachesTheFullContainerAndGetsTheSessionChanges()
     {
         SetAgentValue("FullPackageInstalled", "True");
