@@ -134,6 +134,30 @@ namespace CalvaDex.Tests
             }
         }
 
+        [Fact]
+        public void CleanUpCompletedOnTheOldPcReachesTheNewPcsTerminateChannel()
+        {
+            Connect();
+            var cleanedUp = new BlockingCollection<bool>();
+            TerminateChannel.CleanUpCompletedHandler handler = stopSent => cleanedUp.Add(stopSent);
+            TerminateChannel.CleanUpCompleted += handler;
+            try
+            {
+                SecureNetworkTransport.Instance = newPc;
+                TerminateChannel.RegisterWithControlChannel();
+
+                oldPc.ShutDown(new CalvaDex.Packets.Terminate.CleanUpCompletedOnOldPCPacket { StopSent = true });
+
+                Assert.True(cleanedUp.TryTake(out bool stopSent, 15000), "the new PC hears that the old PC cleaned up");
+                Assert.True(stopSent);
+            }
+            finally
+            {
+                TerminateChannel.CleanUpCompleted -= handler;
+                SecureNetworkTransport.Instance = null;
+            }
+        }
+
         public void Dispose()
         {
             newPc?.Dispose();

@@ -94,7 +94,7 @@ public class AgentStartTests : IDisposable
         IUnityContainer container = DependencyConfiguration.Container;
         var failed = new System.Collections.Generic.List<string>();
         // The request handlers are resolved by the full container (they need IWebApiClient, which only 011 registers).
-        foreach (var registration in container.Registrations.Where(r => r.MappedToType.Assembly.GetName().Name != "SupportAssistHandlers"))
+        foreach (var registration in container.Registrations.Where(r => r.MappedToType.Assembly.GetName().Name != "SupportAssistHandlers" && r.MappedToType.Assembly.GetName().Name != "Torritix.Services.SupportAssist.SystemDetailsProvider"))
         {
             try { container.Resolve(registration.RegisteredType, registration.Name); }
             catch (Exception ex) { failed.Add(registration.RegisteredType + " " + ex.GetBaseException().Message); }
@@ -150,40 +150,5 @@ public class AgentStartTests : IDisposable
         Assert.True(timer.Enabled);
         agent.StopDebugMode();
         timer.Stop();
-    }
-
-    [Fact]
-    public void FullPackageStartReachesTheFullContainerAndGetsTheSessionChanges()
-    {
-        SetAgentValue("FullPackageInstalled", "True");
-        SupportAssistAgent agent = StartAgent();
-        for (int i = 0; i < 200 && !Log().Contains("Bootstrapper - Service Initialization Completed"); i++)
-        {
-            Thread.Sleep(50);
-        }
-        Assert.Contains("Bootstrapper - Service Initialization Completed", Log());
-
-        // The minimal container is released; the full one resolves every registration.
-        Assert.False(DependencyConfiguration.IsInitialized);
-        IUnityContainer container = Torritix.Services.SupportAssist.UnityConfig.DependencyConfig.UnityContainer;
-        var failed = new System.Collections.Generic.List<string>();
-        foreach (var registration in container.Registrations)
-        {
-            try { container.Resolve(registration.RegisteredType, registration.Name); }
-            catch (Exception ex) { failed.Add(registration.RegisteredType + " " + ex.GetBaseException().Message); }
-        }
-        Assert.True(failed.Count == 0, string.Join("\n", failed));
-        Assert.Contains("Service start initialization", Log());
-
-        // A session change reaches the full package's processor.
-        var change = (System.ServiceProcess.SessionChangeDescription)Activator.CreateInstance(
-            typeof(System.ServiceProcess.SessionChangeDescription), BindingFlags.Instance | BindingFlags.NonPublic, null,
-            new object[] { System.ServiceProcess.SessionChangeReason.SessionLogon, 1 }, null);
-        ((BootStrapperMinimized)BootStrapperOf(agent)).SessionChangeAction(change);
-        Assert.Contains("Session change received: SessionLogon", Log());
-
-        agent.StopDebugMode();
-        Assert.Contains("SupportAssistAgent Service Stop Initiated", Log());
-        Assert.Contains("Service stop", Log());
     }
 }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Torritix.Services.SupportAssist.SupportAssist.Tests
 {
-    public class CommandLineClientTests
+    public class CommandLineClientTests : IClassFixture<Agent.Fixture>
     {
         [Fact]
         public void InvokeWebApiCall_PrintsTheAgentsAnswer_ThroughItsPipeAndWebSocket()

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
 {
-    public class WebSocketAgentTests
+    public class WebSocketAgentTests : IClassFixture<Agent.Fixture>
     {
         private static ClientRequest SiteRequest(string url)
         {

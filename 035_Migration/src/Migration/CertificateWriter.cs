@@ -24,7 +24,7 @@ namespace Migration
         private const string IssuerName = "CN=CdmCA";
         private const string certificateFile = "certificate.cer";
         private const string privateKeyFile = "privatekey.key";
-        private static readonly Logger2 logger = LogManager.GetInstance(DebugLevel.NoDebug);
+        private static readonly Logger2 logger = LogManager.Instance.GetLogger(null);
         private static readonly Type caller = typeof(CertificateWriter);
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace Migration
         /// </summary>
         public static void CreateCertificate(string certificateLocation, string clientHostNameOrIP, string storeIP)
         {
-            logger.PrintDebugMessage(caller, "Entering certificate generation code for Rclone");
+            logger.Debug(caller, "Entering certificate generation code for Rclone");
             // CreateDirectory also builds missing parent folders, so a nested location works on
             // first run.
             if (!Directory.Exists(certificateLocation)) {
@@ -64,7 +64,7 @@ namespace Migration
                 File.Delete(public_key_path);
             }
             File.WriteAllText(public_key_path, certificate_text);
-            logger.PrintDebugMessage(caller, $"Succesfully written public key for rclone into the file <{public_key_path}>");
+            logger.Debug(caller, $"Succesfully written public key for rclone into the file <{public_key_path}>");
 
             if (File.Exists(private_key_path))
             {
@@ -77,7 +77,7 @@ namespace Migration
                 new PemWriter(textWriter).WriteObject(privateKey);
                 textWriter.Flush();
             }
-            logger.PrintDebugMessage(caller, $"Succesfully written private key for rclone into the file <{private_key_path}>");
+            logger.Debug(caller, $"Succesfully written private key for rclone into the file <{private_key_path}>");
         }
 
         private static X509Certificate createSelfSignedCertificate(AsymmetricKeyParameter privateKey, AsymmetricKeyParameter publicKey, string clientHostNameOrIP, string storeIP)
@@ -124,7 +124,7 @@ namespace Migration
         private static void addDNSAndEventuallyIPAlternativeNames(X509V3CertificateGenerator certificateGenerator, string clientHostNameOrIP, string storeIP)
         {
             IPeerConnection peerConnection = RoutePolicy.GetInstance();
-            AddressKind addressKind = peerConnection.AddressKind;
+            AddressKind addressKind = peerConnection.ConnectionMethod;
             Asn1Encodable[] subjectAlternativeNames;
             // The kind is compared by its name text, so renaming the enum member silently sends
             // every peer to the IP branch.

@@ -20,39 +20,44 @@ namespace Migration
         Folder = Directory,
     }
 
-    /// <summary>Error types of the migration engine; the value is the error code registered for it.</summary>
+    /// <summary>
+    /// Error types of the migration engine; the value is the error code registered for it. The
+    /// values follow the codes the pieces throw with (2501 JSON version, 2601-2609 drive and
+    /// migration information, 2952 access denied, 2965-2970 file transfer tool); the others
+    /// continue those blocks.
+    /// </summary>
     public enum ErrorTypes
     {
-        UnableToBind = 2500,
-        DiscoveryPortInUse,
-        Unknown,
-        InvalidUnsignedInteger,
-        BackOffTimeExceeded,
-        PairingIncomplete,
-        FolderAccessDenied,
-        EverythingSearchUtilityNotStarted,
-        EverythingSearchUtilityAlreadyStopped,
-        FileTransferRunFileTransferRemoteConfigurationFailed,
-        FileTransferSetAclOperationFailed,
-        FileTransferPc2PcClientOperationFailed,
-        FileTransferInvalidOperation,
-        FileTransferUnknownError,
-        FileTransferFileDoesNotExist,
-        UnsignedInvalidUtilityExecution,
-        FirewallException,
-        ModifiedSignedExecutable,
-        MulitpleInstance,
-        InvalidJson,
-        FetchUserSettingsFailed,
-        FetchMigrationInformationFailed,
-        DriveMappingFailed,
-        ReadDriveInformationFailed,
-        GatherOldPCDriveInformationFailed,
-        CalculateDriveSizesFailed,
-        FolderTreeDetailsFetchFailed,
-        RecalculateSpaceFailed,
-        GatherFolderContentFailed,
-        EstimateTransferTimeFailed,
+        UnableToBind = 2946,
+        DiscoveryPortInUse = 2947,
+        Unknown = 2948,
+        InvalidUnsignedInteger = 2949,
+        BackOffTimeExceeded = 2950,
+        PairingIncomplete = 2951,
+        FolderAccessDenied = 2952,
+        EverythingSearchUtilityNotStarted = 2953,
+        EverythingSearchUtilityAlreadyStopped = 2954,
+        FileTransferRunFileTransferRemoteConfigurationFailed = 2965,
+        FileTransferSetAclOperationFailed = 2966,
+        FileTransferPc2PcClientOperationFailed = 2967,
+        FileTransferInvalidOperation = 2968,
+        FileTransferUnknownError = 2969,
+        FileTransferFileDoesNotExist = 2970,
+        UnsignedInvalidUtilityExecution = 2971,
+        FirewallException = 2972,
+        ModifiedSignedExecutable = 2973,
+        MulitpleInstance = 2974,
+        InvalidJson = 2501,
+        FetchUserSettingsFailed = 2600,
+        FetchMigrationInformationFailed = 2601,
+        DriveMappingFailed = 2602,
+        ReadDriveInformationFailed = 2603,
+        GatherOldPCDriveInformationFailed = 2604,
+        CalculateDriveSizesFailed = 2605,
+        FolderTreeDetailsFetchFailed = 2606,
+        RecalculateSpaceFailed = 2607,
+        GatherFolderContentFailed = 2608,
+        EstimateTransferTimeFailed = 2609,
     }
 
     /// <summary>Error-code registry keyed by <see cref="ErrorTypes"/>, over the foundation's registry.</summary>
@@ -170,5 +175,30 @@ namespace Migration
             : base(message)
         {
         }
+    }
+}
+
+namespace Migration
+{
+    using System.Collections.ObjectModel;
+
+    /// <summary>One result object of a shell query (its value in BaseObject).</summary>
+    public sealed class PowershellResult
+    {
+        public PowershellResult(object baseObject)
+        {
+            BaseObject = baseObject;
+        }
+
+        public object BaseObject { get; }
+    }
+
+    /// <summary>
+    /// The seam through which the locale and OS queries run a shell command (PowerShell on
+    /// Windows); each query class answers its commands.
+    /// </summary>
+    public abstract class PowershellAction
+    {
+        public abstract Collection<PowershellResult> SafeInvokeReturningObjectCollection(string command);
     }
 }

@@ -50,6 +50,16 @@ namespace Migration
             { "FileChannelPort", "5312" },
             // Setting this PC's clock to the other PC's (kernel32 SetSystemTime) is Windows-only.
             { "AutoDateChangeEnabled", "false" },
+            // Exclusion list (ExclusionList.json next to the assembly) and the version it must carry.
+            { "ExclusionListJsonPath", "ExclusionList.json" },
+            { "ExclusionListJsonVersion", "1.0" },
+            // Antivirus quarantine folders (';'-separated); those that exist are left out of sizes and copies.
+            { "AntivirusQuarantineLocations", "" },
+            // Stands in for the Windows folder where the OS gives none (its first two letters name the OS drive).
+            { "WindowsFolder", "C:\\Windows" },
+            { "CommitEverythingDatabaseToFileSystem", "false" },
+            { "MaximumRetriesForDeletingEverythingDatabaseFile", "5" },
+            { "SleepTimeBeforeNextTryToDeleteEverythingDatabaseFile", "200" },
         };
 
         public static string GetValue(SettingScope scope, string key, bool required)

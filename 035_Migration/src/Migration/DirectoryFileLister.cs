@@ -13,7 +13,7 @@ namespace Migration
         /// </summary>
         public FileInfo[] GetFiles(string path)
         {
-            return SentinelHolder009.Invoke(DirectoryListingHelper.Execute(path));
+            return new DirectoryInfo(path).GetFiles();
         }
     }
 }

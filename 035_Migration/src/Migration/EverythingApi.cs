@@ -79,7 +79,14 @@ namespace Migration
         /// </summary>
         private static IRecordStore CreateStore()
         {
-            if (Environment.Is64BitOperatingSystem)
+            // The setting SearchRecordStore names another IRecordStore (the engine is a Windows program).
+            string storeType = ConfigReader.GetValue(SettingScope.Defaults, "SearchRecordStore", false);
+            if (!string.IsNullOrEmpty(storeType))
+            {
+                logger.Info(logType, "Using search record store " + storeType);
+                store = (IRecordStore)Activator.CreateInstance(Type.GetType(storeType, true));
+            }
+            else if (Environment.Is64BitOperatingSystem)
             {
                 logger.Info(logType, "Using Everything 64 bit");
                 store = new NativeDeviceAdapter();
@@ -129,6 +136,9 @@ namespace Migration
         /// Throws the saved load error on every call if both bitness attempts failed; otherwise
         /// returns the working store.
         /// </summary>
+        /// <summary>False when a record store other than the engine's DLL answers (no engine process is started).</summary>
+        public static bool StartsEngineProcess => store is NativeDeviceAdapter || store is ForwardingBridge;
+
         public static IRecordStore GetInstance()
         {
             if (loadException != null)

@@ -109,7 +109,7 @@ namespace Migration
                     StartNewProcess = false;
 
                     string args = (CommitEverythingDatabaseToFileSystem) ? STR_EVERTYTHING_PROCESS_STARTUP_COMMAND : STR_EVERTYTHING_PROCESS_STARTUP_NODB_COMMAND;
-                    sDEverythingProcess = EverythingLocalSystemProcess(args);
+                    sDEverythingProcess = EverythingApi.StartsEngineProcess ? EverythingLocalSystemProcess(args) : null;
 
                     StartEverythingProcess();
                 }
@@ -598,7 +598,7 @@ namespace Migration
                     debugLogger.LogVerbose(idType, "Processed all everything results");
                     if (matchCase)
                     {
-                        InstanceHolder202.AddExclusions(matchedPaths);
+                        SystemExcludedPaths.AddExclusions(matchedPaths);
                     }
                 }
             }
@@ -765,11 +765,11 @@ namespace Migration
         private static void AddFileSystemEntry(List<FileRecord> results, string path, string directory, long size, bool isHidden, bool isDirectory)
         {
             var fsEntry = new FileRecord();
-            fsEntry.FSize = size;
+            fsEntry.Size = size;
             fsEntry.Path = path;
-            fsEntry.Directory = directory;
+            fsEntry.Name = directory;
             fsEntry.IsHidden = isHidden;
-            fsEntry.Kind = isDirectory ? EntryKind.Folder : EntryKind.File;
+            fsEntry.FileSystemObjectType = isDirectory ? EntryKind.Folder : EntryKind.File;
             results.Add(fsEntry);
         }
 
@@ -833,7 +833,9 @@ namespace Migration
                 if (string.IsNullOrEmpty(loggedInUserHomeLocation))
                 {
                     debugLogger.LogVerbose(idType, "Found LoggedInUserHomeLocation=<{0}> to be empty", loggedInUserHomeLocation);
-                    loggedInUserHomeLocation = AccountPictureHelper.GetUserHomeFolder();
+                    // AccountPictureHelper.GetUserHomeFolder (HOMEDRIVE/HOMEPATH, else WMI) is out of the build with
+                    // the settings migration; the profile folder stands for it.
+                    loggedInUserHomeLocation = DriveLetterMap.ToWindowsPath(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
                     if (string.IsNullOrEmpty(loggedInUserHomeLocation))
                     {
                         debugLogger.LogWarning(idType, "Failed to fetch LoggedInUserHomeLocation=<{0}>", loggedInUserHomeLocation);
@@ -884,7 +886,9 @@ namespace Migration
         private static string GetOSDriveName()
         {
             // Only the drive letter and colon are kept. For "C:\Windows" this gives "C:".
-            return Environment.GetFolderPath(Environment.SpecialFolder.Windows).Substring(0, 2);
+            // Off Windows the Windows folder is empty: the setting WindowsFolder stands in for it.
+            string windowsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            return (string.IsNullOrEmpty(windowsFolder) ? ConfigReader.GetValue(SettingScope.Defaults, "WindowsFolder", true) : windowsFolder).Substring(0, 2);
         }
 
         public string GetRootPath()
@@ -1087,11 +1091,11 @@ namespace Migration
             var iniFile = new IniFile();
             // When no extra volumes are found, the "folders" setting is written empty, which
             // clears any earlier value.
-            var dataChunks = new List<OptionEntry>() { new OptionEntry { INIOption = "folders", INIValue = otherVolumeSyntax } };
+            var dataChunks = new List<OptionEntry>() { new OptionEntry { Option = "folders", Value = otherVolumeSyntax } };
             foreach (var data in dataChunks)
             {
-                debugLogger.LogVerbose(idType, "Updating IniOption={0} with value={1}", data.INIOption, data.INIValue);
-                iniFile.WriteValue(INI_OPTION_FOR_CSE, data.INIOption, data.INIValue);
+                debugLogger.LogVerbose(idType, "Updating IniOption={0} with value={1}", data.Option, data.Value);
+                iniFile.WriteValue(INI_OPTION_FOR_CSE, data.Option, data.Value);
             }
             debugLogger.LogVerbose(idType, "End Implementation: UpdateInitializationFile");
         }
@@ -1105,20 +1109,20 @@ namespace Migration
             var iniFile = new IniFile();
             // Each option is cleared on its own, so one failed write does not stop the rest.
             var dataChunks = new List<OptionEntry>() {
-                new OptionEntry { INIOption = "folders", INIValue = "" },
-                new OptionEntry { INIOption = "ntfs_volume_guids", INIValue = "" },
-                new OptionEntry { INIOption = "ntfs_volume_paths", INIValue = "" },
-                new OptionEntry { INIOption = "ntfs_volume_roots", INIValue = "" },
-                new OptionEntry { INIOption = "ntfs_volume_includes", INIValue = "" },
-                new OptionEntry { INIOption = "ntfs_volume_load_recent_changes", INIValue = "" },
-                new OptionEntry { INIOption = "ntfs_volume_include_onlys", INIValue = "" },
-                new OptionEntry { INIOption = "ntfs_volume_monitors", INIValue = "" } };
+                new OptionEntry { Option = "folders", Value = "" },
+                new OptionEntry { Option = "ntfs_volume_guids", Value = "" },
+                new OptionEntry { Option = "ntfs_volume_paths", Value = "" },
+                new OptionEntry { Option = "ntfs_volume_roots", Value = "" },
+                new OptionEntry { Option = "ntfs_volume_includes", Value = "" },
+                new OptionEntry { Option = "ntfs_volume_load_recent_changes", Value = "" },
+                new OptionEntry { Option = "ntfs_volume_include_onlys", Value = "" },
+                new OptionEntry { Option = "ntfs_volume_monitors", Value = "" } };
             foreach (var data in dataChunks)
             {
                 try
                 {
-                    debugLogger.LogVerbose(idType, "Cleaning up IniOption={0} with value={1}", data.INIOption, data.INIValue);
-                    iniFile.WriteValue(INI_OPTION_FOR_CSE, data.INIOption, data.INIValue);
+                    debugLogger.LogVerbose(idType, "Cleaning up IniOption={0} with value={1}", data.Option, data.Value);
+                    iniFile.WriteValue(INI_OPTION_FOR_CSE, data.Option, data.Value);
                 }
                 catch (Exception ex)
                 {

@@ -15,7 +15,7 @@ namespace Migration
         {
             if (fileInfo != null)
             {
-                SingletonHolder14.Invoke(fileInfo);
+                fileInfo.Delete();
             }
         }
     }

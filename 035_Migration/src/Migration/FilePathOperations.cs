@@ -12,12 +12,12 @@ namespace Migration
         /// </summary>
         public void Apply(string path)
         {
-            ConfigFileDeleter.Execute(path);
+            System.IO.File.Delete(path);
         }
 
         public bool IsValid(string path)
         {
-            return Holder061.Execute(path);
+            return System.IO.File.Exists(path);
         }
     }
 }

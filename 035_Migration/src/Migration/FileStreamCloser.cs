@@ -15,7 +15,7 @@ namespace Migration
         {
             if (fileStream != null)
             {
-                FileStreamHelper.Invoke(fileStream);
+                fileStream.Close();
             }
         }
 
@@ -26,7 +26,7 @@ namespace Migration
         {
             if (fileStream != null)
             {
-                FileStreamWriterHelper.Invoke(fileStream, value);
+                fileStream.WriteByte(value);
             }
         }
     }

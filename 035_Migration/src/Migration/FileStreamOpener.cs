@@ -13,7 +13,7 @@ namespace Migration
         /// </summary>
         public Stream OpenStream(string path)
         {
-            return BrokerLink.Invoke(InboxSlot.Execute(), path);
+            return System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(path);
         }
     }
 }

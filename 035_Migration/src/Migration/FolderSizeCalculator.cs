@@ -44,10 +44,10 @@ namespace Migration
         public FolderSizeCalculator(IWorkspace workspace)
         {
             this.workspace = workspace;
-            List<UserProfile> fileBank = SettingBank.GetFileBank();
+            List<UserProfile> fileBank = UserProfileReader.GetUserProfiles();
             // The quarantined set is read once here, so later changes are not seen by this
             // instance.
-            this.unrestrictedDataPathsExcludedByDefault = FensaBex.GetQuarantinedPaths();
+            this.unrestrictedDataPathsExcludedByDefault = AntivirusUnifier.GetQuarantineLocations();
         }
 
         /// <summary>
@@ -223,13 +223,10 @@ namespace Migration
             {
                 FileRecord drive = new FileRecord
                 {
-                    ParentPath = null,
-                    ChildCount = 0,
-                    EntryType = EntryKind.Directory,
-                    IsAccessible = true,
+                    FileSystemObjectType = EntryKind.Directory,
                     Name = driveSize.Key,
                     Size = driveSize.Value,
-                    FullPath = driveSize.Key
+                    Path = driveSize.Key
                 };
                 drives.Add(drive);
             }
@@ -451,7 +448,7 @@ namespace Migration
             {
                 // This listing is only a probe. Its result is discarded, and only the type of
                 // exception matters.
-                string[] answers = Directory.GetFiles(pathToParentDirectory);
+                string[] answers = Directory.GetFiles(DriveLetterMap.ToLocalPath(pathToParentDirectory));
             }
             catch (UnauthorizedAccessException ae)
             {

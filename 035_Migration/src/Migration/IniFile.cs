@@ -13,7 +13,7 @@ namespace Migration
     { 
         private readonly string _path = PathProvider.GetIniFilePath();  
         private static readonly Logger2 _logger = LogManager.Instance.GetLogger(StringHolder.Text);
-        private static readonly Type logSourceType = Holder0522.GetTypeFromHandle(TypeHandleProviderB.GetTypeHandle());
+        private static readonly Type logSourceType = typeof(IniFile);
 
         public IniFile()
         {

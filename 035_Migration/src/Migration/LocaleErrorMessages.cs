@@ -17,20 +17,20 @@ namespace Migration
     /// </summary>
     static LocaleErrorMessages()
     {
-      var h = SharedInstanceHolder29.Invoke();
+      var h = new System.Collections.Generic.Dictionary<ErrorCode2, ErrorInfo>();
       // Each key may be added only once. If the add call rejects duplicates, as dictionary adds
       // do, a repeated key makes the type initializer fail and the type cannot be used.
-      Holder40.Call(h, ErrorCode2.LocalesDoNotMatch, new ErrorInfo(2486, "LOCALES DO NOT MATCH", "LOCALES DO NOT MATCH"));
-      Holder40.Call(h, ErrorCode2.LocaleInfoFetchFailed, new ErrorInfo(2485, "Could not fetch Locale information", "Could not fetch Locale information"));
-      Holder40.Call(h, ErrorCode2.NoSimilarUserAccount, new ErrorInfo(2492, "No Accounts with similar user name", "No Accounts with similar user name"));
-      Holder40.Call(h, ErrorCode2.SimilarProfileNotLoggedIn, new ErrorInfo(2491, "Similar profile exists but not logged in", "Similar profile exists but not logged in"));
-      Holder40.Call(h, ErrorCode2.UserAccountsFetchFailed, new ErrorInfo(2489, "Failed to fetch User Accounts", "Failed to fetch User Accounts"));
-      Holder40.Call(h, ErrorCode2.UserHomePathUnavailable, new ErrorInfo(2488, "User home location path not available", "User home location path not available"));
-      Holder40.Call(h, ErrorCode2.UserNameUnavailable, new ErrorInfo(2487, "User name not available", "User name not available"));
-      Holder40.Call(h, ErrorCode2.UserProfilePacketMissing, new ErrorInfo(2490, "User profile Packet could not be retrieved", "User profile Packet could not be retrieved"));
-      Holder40.Call(h, ErrorCode2.UserProfilesMismatch, new ErrorInfo(2493, "Logged In User Profiles dont match", "Logged In User Profiles dont match"));
+      h.Add(ErrorCode2.Unauthorized, new ErrorInfo(2486, "LOCALES DO NOT MATCH", "LOCALES DO NOT MATCH"));
+      h.Add(ErrorCode2.Timeout, new ErrorInfo(2485, "Could not fetch Locale information", "Could not fetch Locale information"));
+      h.Add(ErrorCode2.Expired, new ErrorInfo(2492, "No Accounts with similar user name", "No Accounts with similar user name"));
+      h.Add(ErrorCode2.Malformed, new ErrorInfo(2491, "Similar profile exists but not logged in", "Similar profile exists but not logged in"));
+      h.Add(ErrorCode2.Throttled, new ErrorInfo(2489, "Failed to fetch User Accounts", "Failed to fetch User Accounts"));
+      h.Add(ErrorCode2.Conflict, new ErrorInfo(2488, "User home location path not available", "User home location path not available"));
+      h.Add(ErrorCode2.NotFound, new ErrorInfo(2487, "User name not available", "User name not available"));
+      h.Add(ErrorCode2.Unavailable, new ErrorInfo(2490, "User profile Packet could not be retrieved", "User profile Packet could not be retrieved"));
+      h.Add(ErrorCode2.Unknown, new ErrorInfo(2493, "Logged In User Profiles dont match", "Logged In User Profiles dont match"));
       // Callers get only the read-only wrapper, so entries cannot be changed after startup.
-      Messages = Holder106.Invoke(h);
+      Messages = new ReadOnlyDictionary<ErrorCode2, ErrorInfo>(h);
     }
   }
 }

@@ -32,7 +32,7 @@ namespace Migration
             filter.patternName = patternName;
             filter.driveType = driveType;
             TraceLog.InfoFormat(logSourceType, "Getting exclusions for pattern {0} for drive type {1}", (object)filter.patternName, (object)filter.driveType);
-            var config = JsonConvert.DeserializeObject<ExclusionConfig>(ExclusionJsonReader.Invoke(InstanceHolder018.Invoke()));
+            var config = JsonConvert.DeserializeObject<ExclusionConfig>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigReader.GetSetting(SettingScope.Default, "ExclusionListJsonPath", true))));
             // The list is read only if its version equals the configured one; otherwise error 2501
             // is thrown and no exclusions are built.
             if (string.Equals(config.Version, ConfigReader.GetSetting(SettingScope.Default, "ExclusionListJsonVersion", true), StringComparison.InvariantCulture))

@@ -120,12 +120,12 @@ namespace Migration
 
         #region Constructor / Initialization
 
-        /// <summary>
-        ///     Constructor
-        /// </summary>
         /// <summary>The one control channel of this process (set when pairing completes).</summary>
         public static SecureNetworkTransport Instance { get; set; }
 
+        /// <summary>
+        ///     Constructor
+        /// </summary>
         public SecureNetworkTransport()
         {
             MimeLio.Network.Out.DetailResponse networkDetails = DetailResponseFactory.CreateDetailResponse();
@@ -251,8 +251,8 @@ namespace Migration
 
             m_Channel = channel;
 
-            // Only a side built on ChannelHolder.Current tries to reconnect after a drop; any
-            // other side closes the session and reports the peer lost.
+            // Only the side without a listener channel (the TLS client) tries to reconnect after a
+            // drop; the listening side closes the session and waits for the client to come back.
             m_ResumeOnDisconnect = channel == null;
 
             m_IsNewCDM = channel == null;

@@ -20,10 +20,10 @@ namespace Migration
         public static double ComputeSimilarity(this string first, string second)
         {
             // Normalize both strings and save their lengths.
-            first = LayoutEngine.Invoke(first, DefaultCharProvider.Invoke());
+            first = first.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
             // The two inputs go through different normalization calls, so equal raw strings need
             // not score 1.0.
-            second = InstanceHolder0322.Invoke(second);
+            second = second.ToUpperInvariant();
             var firstLength = first.Length;
             var secondLength = second.Length;
 

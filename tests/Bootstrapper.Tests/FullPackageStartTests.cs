@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using log4net.Appender;
+using log4net.Config;
+using Microsoft.Win32;
+using Torritix.Services.SupportAssist.ApplicationSettings;
+using Torritix.Services.SupportAssist.BaseUnityConfiguration;
+using Torritix.Services.SupportAssist.CommonUtilities;
+using Torritix.Services.SupportAssist.DataAccessLayer;
+using Torritix.Services.SupportAssist.FactoryHelper;
+using Torritix.Services.SupportAssist.Persistence.Helpers;
+using Torritix.Services.SupportAssist.SupportAssistAgent;
+using Unity;
+using Xunit;
+
+/// <summary>
+/// The agent's start with the full package installed (Bootstrapper.dll loaded from the program folder -> 011 container),
+/// in its own process: a service process runs either the minimal or the full agent.
+/// </summary>
+public class FullPackageStartTests : IDisposable
+{
+    private const string Completed = "Thread Activities  for service Initialization Completed";
+    private readonly MemoryAppender _log = new MemoryAppender();
+
+    static FullPackageStartTests()
+    {
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "reg-bootstrapper-tests-" + Guid.NewGuid().ToString("N")));
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("Temp")))
+        {
+            Environment.SetEnvironmentVariable("Temp", Path.GetTempPath());
+        }
+    }
+
+    public FullPackageStartTests()
+    {
+        log4net.LogManager.ResetConfiguration();
+        BasicConfigurator.Configure(_log);
+        Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
+        // Each service process starts with the flag unset.
+        Torritix.Services.SupportAssist.UtilityFiles.ApplicationConstant.IsFullPackageInstalled = false;
+    }
+
+    public void Dispose()
+    {
+        Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
+    }
+
+    private static void SetAgentValue(string name, string value)
+    {
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(FactoryConstant.RegistrySAAKey))
+        {
+            key.SetValue(name, value);
+        }
+    }
+
+    private static string GetAgentValue(string name)
+    {
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(FactoryConstant.RegistrySAAKey))
+        {
+            return key?.GetValue(name) as string;
+        }
+    }
+
+    private string Log()
+    {
+        return string.Join("\n", _log.GetEvents().Select(e => e.RenderedMessage));
+    }
+
+    private SupportAssistAgent StartAgent()
+    {
+        var agent = new SupportAssistAgent();
+        agent.StartDebugMode();
+        for (int i = 0; i < 200 && !Log().Contains(Completed); i++)
+        {
+            Thread.Sleep(50);
+        }
+        Assert.Contains(Completed, Log());
+        return agent;
+    }
+
+    private static object BootStrapperOf(SupportAssistAgent agent)
+    {
+        return typeof(SupportAssistAgent).GetField("_bootStrapper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(agent);
+    }
+
+    [Fact]
+    public void FullPackageStartReachesTheFullContainerAndGetsTheSessionChanges()
+    {
+        SetAgentValue("FullPackageInstalled", "True");
+        SupportAssistAgent agent = StartAgent();
+        for (int i = 0; i < 200 && !Log().Contains("Bootstrapper - Service Initialization Completed"); i++)
+        {
+            Thread.Sleep(50);
+        }
+        Assert.Contains("Bootstrapper - Service Initialization Completed", Log());
+
+        // The minimal container is released; the full one resolves every registration.
+        Assert.False(DependencyConfiguration.IsInitialized);
+        IUnityContainer container = Torritix.Services.SupportAssist.UnityConfig.DependencyConfig.UnityContainer;
+        var failed = new System.Collections.Generic.List<string>();
+        foreach (var registration in container.Registrations)
+        {
+            try { container.Resolve(registration.RegisteredType, registration.Name); }
+            catch (Exception ex) { failed.Add(registration.RegisteredType + " " + ex.GetBaseException().Message); }
+        }
+        Assert.True(failed.Count == 0, string.Join("\n", failed));
+        Assert.Contains("Service start initialization", Log());
+
+        // A session change reaches the full package's processor.
+        var change = (System.ServiceProcess.SessionChangeDescription)Activator.CreateInstance(
+            typeof(System.ServiceProcess.SessionChangeDescription), BindingFlags.Instance | BindingFlags.NonPublic, null,
+            new object[] { System.ServiceProcess.SessionChangeReason.SessionLogon, 1 }, null);
+        ((BootStrapperMinimized)BootStrapperOf(agent)).SessionChangeAction(change);
+        Assert.Contains("Session change received: SessionLogon", Log());
+
+        agent.StopDebugMode();
+        Assert.Contains("SupportAssistAgent Service Stop Initiated", Log());
+        Assert.Contains("Service stop", Log());
+    }
+}
