@@ -321,6 +321,13 @@ public sealed class DependencyConfig
                         container.RegisterType<IRequestHandler, ErrorHandler>();
                         container.RegisterType<IRequestHandler, SAASettingsHandler>();
 
+                        // Unity 5 keeps a lifetime given on an interface mapping to that mapping only, and ResolveHandler
+                        // resolves each handler by its class: the single handlers are registered by class as well.
+                        foreach (Type handler in new[] { typeof(InitHandler), typeof(InternetHandler), typeof(LaunchPcDrHandler), typeof(MyAccountHandler), typeof(RegistrationHandler), typeof(Torritix.Services.SupportAssist.SupportAssistHandlers.TerminateHandler.TerminateHandler), typeof(LaunchCDMUIHandler), typeof(PreCheckHandler), typeof(PreCheckUIHandler), typeof(PairingHandler), typeof(PairingUIHandler), typeof(CompatibilityHandler), typeof(CompatibilityUIHandler), typeof(CDMJobStatusHandler), typeof(MigrationInfoUIHandler), typeof(MigrationInfoHandler), typeof(MigrationHandler), typeof(NetworkHandler), typeof(BatteryHandler), typeof(MigrationEventUIHandler) })
+                        {
+                            container.RegisterType(handler, new ContainerControlledLifetimeManager());
+                        }
+
                         container.RegisterType<ILaunchSREFlow, LaunchSREFlow>();
                         container.RegisterType<IPrepStepFlow, PrepStepFlow>();
                         container.RegisterType<ICleanFilesScanFlow, CleanFilesScanFlow>();

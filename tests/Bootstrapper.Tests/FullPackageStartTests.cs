@@ -107,6 +107,8 @@ public class FullPackageStartTests : IDisposable
             catch (Exception ex) { failed.Add(registration.RegisteredType + " " + ex.GetBaseException().Message); }
         }
         Assert.True(failed.Count == 0, string.Join("\n", failed));
+        // A single handler stays single when ResolveHandler resolves it by its class.
+        Assert.Same(container.Resolve<Torritix.Services.SupportAssist.SupportAssistHandlers.InitHandler>(), container.Resolve<Torritix.Services.SupportAssist.SupportAssistHandlers.InitHandler>());
         Assert.Contains("Service start initialization", Log());
 
         // A session change reaches the full package's processor.

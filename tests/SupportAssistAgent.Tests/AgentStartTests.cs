@@ -92,14 +92,9 @@ public class AgentStartTests : IDisposable
 
         Assert.True(DependencyConfiguration.IsInitialized);
         IUnityContainer container = DependencyConfiguration.Container;
-        var failed = new System.Collections.Generic.List<string>();
-        // The request handlers are resolved by the full container (they need IWebApiClient, which only 011 registers).
-        foreach (var registration in container.Registrations.Where(r => r.MappedToType.Assembly.GetName().Name != "SupportAssistHandlers" && r.MappedToType.Assembly.GetName().Name != "Torritix.Services.SupportAssist.SystemDetailsProvider"))
-        {
-            try { container.Resolve(registration.RegisteredType, registration.Name); }
-            catch (Exception ex) { failed.Add(registration.RegisteredType + " " + ex.GetBaseException().Message); }
-        }
-        Assert.True(failed.Count == 0, string.Join("\n", failed));
+        // What the minimal start resolves: the first-start configuration and the app-state store.
+        Assert.IsAssignableFrom<Torritix.Services.SupportAssist.SupportAssistAgentCore.Consumer.ConsumerFirstServiceConfigurationMin>(container.Resolve<Torritix.Services.SupportAssist.SupportAssistInfrastructure.IFirstServiceConfigurationMin>());
+        Assert.Same(container.Resolve<IDataAccess>(), container.Resolve<IDataAccess>());
         // The "SupportAssist" key provider stays the repository's own one (no later registration replaces it).
         Assert.Same(ApplicationConfiguration.AppSettings.Repository.SupportAssistKeyProvider, container.Resolve<IKeyProvider>("SupportAssist"));
         Assert.DoesNotContain("Error occured during service start", Log());

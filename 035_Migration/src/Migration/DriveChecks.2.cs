@@ -26,15 +26,15 @@ namespace Migration
                 {
                     // Only Local drives are kept. Each one is copied field by field, so later
                     // changes to the returned entries do not affect the caller's list.
-                    if (currentDrive.DriveType == PCDriveType.Local)
+                    if (currentDrive.DriveType == PCDriveType.Fixed)
                     {
-                        logger.Info(logSource, "Found fixed drive: " + currentDrive.DriveName);
+                        logger.Info(logSource, "Found fixed drive: " + currentDrive.Name);
                         oldPCDrives.Add(new DriveData()
                         {
-                            DriveName = currentDrive.DriveName,
-                            DriveFreeSpace = currentDrive.DriveFreeSpace,
-                            DriveTotalSpace = currentDrive.DriveTotalSpace,
-                            DriveTransferSize = currentDrive.DriveTransferSize,
+                            Name = currentDrive.Name,
+                            AvailableFreeSpace = currentDrive.AvailableFreeSpace,
+                            TotalSize = currentDrive.TotalSize,
+                            TransferSize = currentDrive.TransferSize,
                             DriveUsedSpace = currentDrive.DriveUsedSpace,
                             VolumeName = currentDrive.VolumeName,
                             DriveType = currentDrive.DriveType
@@ -64,9 +64,9 @@ namespace Migration
                 {
                     // Unlike FetchOldPCDrives, this keeps Removable drives as well and returns the
                     // caller's own instances rather than copies.
-                    if (currentDrive.DriveType == PCDriveType.Local || currentDrive.DriveType == PCDriveType.Removable)
+                    if (currentDrive.DriveType == PCDriveType.Fixed || currentDrive.DriveType == PCDriveType.Removable)
                     {
-                        logger.Info(logSource, "Found fixed drive: " + currentDrive.DriveName);
+                        logger.Info(logSource, "Found fixed drive: " + currentDrive.Name);
                         oldPCDrives.Add(currentDrive);
                     }
                 }
@@ -99,27 +99,27 @@ namespace Migration
             // A drive already in the mapping is skipped entirely: its space is not subtracted
             // again and it stays in the old drive list. Calling this twice for the same drive
             // therefore never double-counts space.
-            if (!driveMapping.ContainsKey(oldPCDrive.DriveName))
+            if (!driveMapping.ContainsKey(oldPCDrive.Name))
             {
-                driveMapping.Add(oldPCDrive.DriveName, bestMatchingDriveForOldPCDrive);
-                logger.Info(logSource, "Added drive mapping for old PC drive: " + oldPCDrive.DriveName + "   to drive: " + bestMatchingDriveForOldPCDrive);
+                driveMapping.Add(oldPCDrive.Name, bestMatchingDriveForOldPCDrive);
+                logger.Info(logSource, "Added drive mapping for old PC drive: " + oldPCDrive.Name + "   to drive: " + bestMatchingDriveForOldPCDrive);
                 // Clamps at zero instead of going negative, so a drive whose transfer size exceeds
                 // the remaining space leaves the new drive at 0 available. Later matching then
                 // sees the drive as full rather than as a negative balance.
-                newPCAvailableSpace[bestMatchingDriveLetter] = newPCAvailableSpace[bestMatchingDriveLetter] > oldPCDrive.DriveTransferSize ? newPCAvailableSpace[bestMatchingDriveLetter] - oldPCDrive.DriveTransferSize : 0;
+                newPCAvailableSpace[bestMatchingDriveLetter] = newPCAvailableSpace[bestMatchingDriveLetter] > oldPCDrive.TransferSize ? newPCAvailableSpace[bestMatchingDriveLetter] - oldPCDrive.TransferSize : 0;
                 logger.Info(logSource, "New pc available space reduced for drive: " + bestMatchingDriveLetter + ". Updated space available = " + newPCAvailableSpace[bestMatchingDriveLetter]);
                 // Removal is by reference, so only the same object instance held in
                 // OldPCDrivesInfo is removed. A copy with equal values stays in the list.
                 var isRemoved = OldPCDrivesInfo.Remove(oldPCDrive);
-                logger.Info(logSource, "Removed old pc drive: " + oldPCDrive.DriveName + " from old pc drives info");
+                logger.Info(logSource, "Removed old pc drive: " + oldPCDrive.Name + " from old pc drives info");
                 // A null backup mapping is allowed and simply skipped, unlike the other reference
                 // arguments, which throw.
                 if (backupDriveMapping != null)
                 {
-                    if (backupDriveMapping.Keys.Contains(oldPCDrive.DriveName))
+                    if (backupDriveMapping.Keys.Contains(oldPCDrive.Name))
                     {
-                        logger.Info(logSource, "Removed old pc drive: " + oldPCDrive.DriveName + " from backup drive mapping");
-                        bool isRemoved_1 = backupDriveMapping.Remove(oldPCDrive.DriveName);
+                        logger.Info(logSource, "Removed old pc drive: " + oldPCDrive.Name + " from backup drive mapping");
+                        bool isRemoved_1 = backupDriveMapping.Remove(oldPCDrive.Name);
                     }
                 }
             }
@@ -137,21 +137,21 @@ namespace Migration
         {
             int driveSpaceInfoIndex = -1;
             // No null checks are made here, so a null drive or tuple fails on this line.
-            logger.DebugFormat(logSource, "Reducing transfer size for old PC drive {0} by {1}", oldPCDriveInfo.DriveName, valueTuple.Item2);
+            logger.DebugFormat(logSource, "Reducing transfer size for old PC drive {0} by {1}", oldPCDriveInfo.Name, valueTuple.Item2);
 
             // Only the first entry whose DriveLetter equals the drive name is used. If no entry
             // matches, nothing is changed and nothing is logged beyond the debug line.
-            MigrationDrive driveSpaceInfo = DriveSettingsInstance.DriveSpaceInfo.FirstOrDefault(p => p.DriveLetter == oldPCDriveInfo.DriveName);
+            MigrationDrive driveSpaceInfo = DriveSettingsInstance.IndividualDriveInfoOldPC.FirstOrDefault(p => p.DriveLetterOnOldPC == oldPCDriveInfo.Name);
 
             if (driveSpaceInfo != null)
             {
                 // The index is taken before the entry is changed, so UpdateOldPCDriveSpaceInfo
                 // receives the position of this same entry in DriveSpaceInfo.
-                driveSpaceInfoIndex = DriveSettingsInstance.DriveSpaceInfo.IndexOf(driveSpaceInfo);
+                driveSpaceInfoIndex = DriveSettingsInstance.IndividualDriveInfoOldPC.IndexOf(driveSpaceInfo);
                 logger.Info(logSource, "Found drive space Info");
                 // TransferSize is reduced without a lower bound, so an amount larger than the
                 // current transfer size leaves it negative.
-                driveSpaceInfo.TransferSize = driveSpaceInfo.TransferSize - valueTuple.Item2;
+                driveSpaceInfo.SpaceNeededForMigrationInBytes = driveSpaceInfo.SpaceNeededForMigrationInBytes - valueTuple.Item2;
                 // FreeSpace is set to the reduction amount itself, not adjusted by it.
                 driveSpaceInfo.FreeSpace = valueTuple.Item2;
                 UpdateOldPCDriveSpaceInfo(driveSpaceInfo, driveSpaceInfoIndex);
@@ -173,7 +173,7 @@ namespace Migration
                 string oldDrive = kvp.Key;
                 // newDrive is null when the mapped target is not among the new PC drives, and
                 // reading its DriveType below then throws.
-                var newDrive = newPCAvailableDrives.FirstOrDefault(x => kvp.Value == x.DriveName);
+                var newDrive = newPCAvailableDrives.FirstOrDefault(x => kvp.Value == x.Name);
                 // Drives listed as OS drives are mapped with DriveFlexibleInPercent false. All
                 // other drives get true.
                 if (OldPCDriveOSDrives.Contains(oldDrive))
@@ -182,9 +182,9 @@ namespace Migration
                     DriveList.Add(new DriveMap 
                                                 {
                                                     DriveName = kvp.Value,
-                                                    DriveLetter = oldDrive.ToUpper().Substring(0, 1),
-                                                    DriveType = PCDriveType.Local,
-                                                    NewDriveType = newDrive.DriveType,
+                                                    OldPCDriveLetter = oldDrive.ToUpper().Substring(0, 1),
+                                                    OldPCDriveType = PCDriveType.Fixed,
+                                                    NewPCDriveType = newDrive.DriveType,
                                                     DriveFlexibleInPercent = false
                                                 });
                 } else
@@ -192,9 +192,9 @@ namespace Migration
                     DriveList.Add(new DriveMap 
                                                 {
                                                     DriveName = kvp.Value,
-                                                    DriveLetter = oldDrive.ToUpper().Substring(0, 1),
-                                                    DriveType = PCDriveType.Local,
-                                                    NewDriveType = newDrive.DriveType,
+                                                    OldPCDriveLetter = oldDrive.ToUpper().Substring(0, 1),
+                                                    OldPCDriveType = PCDriveType.Fixed,
+                                                    NewPCDriveType = newDrive.DriveType,
                                                     DriveFlexibleInPercent = true
                                                 });
                 }

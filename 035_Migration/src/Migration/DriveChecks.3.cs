@@ -65,7 +65,7 @@ namespace Migration
                 // Tracks the space left on each new drive as mappings use it up. Add throws on a
                 // duplicate drive name, which the catch below turns into a CdmException.
                 foreach (var lDrive in pNewPCDrives)
-                    lDriveSize.Add(lDrive.Name, lDrive.FreeSpace);
+                    lDriveSize.Add(lDrive.Name, lDrive.AvailableFreeSpace);
 
                 //MappingExists
                 if (pOldPCDrivesMapping != null)
@@ -75,19 +75,19 @@ namespace Migration
                     //Migrate drives according to old drive mapping configuration
                     foreach (var pair in pOldPCDrivesMapping)
                     {
-                        logger.Info(logSource, "Setting drive map for Old PC drive: ." + pair.Letter + " Mapped to drive: " + pair.MappedToLetter);
+                        logger.Info(logSource, "Setting drive map for Old PC drive: ." + pair.OldPCDriveLetter + " Mapped to drive: " + pair.NewPCDrivePath);
 
                         // Only entries that map a drive to itself are reapplied here. Other saved
                         // entries are skipped, and those drives are mapped again by the rules
                         // below.
-                        if (string.Equals(pair.MappedToLetter, pair.Letter, StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(pair.NewPCDrivePath, pair.OldPCDriveLetter, StringComparison.OrdinalIgnoreCase))
                         {
                             // This throws a NullReferenceException when the saved letter isn't
                             // among the old drives. The outer catch then turns it into a
                             // CdmException.
-                            var lOldPCDriveInfo = pOldPCDrivesInfo.FirstOrDefault(x => x.Name == pair.MappedToLetter);
+                            var lOldPCDriveInfo = pOldPCDrivesInfo.FirstOrDefault(x => x.Name == pair.NewPCDrivePath);
 
-                            lDriveLetterToGuidMap[lOldPCDriveInfo.Name] = pair.MappedToLetter;
+                            lDriveLetterToGuidMap[lOldPCDriveInfo.Name] = pair.NewPCDrivePath;
 
                             #region Reduce size of old PC drive transfer size
 
@@ -101,7 +101,7 @@ namespace Migration
 
                             // Takes the root of the target. For example, "D:\Folder" gives "D:\".
                             // This root must be a key in lDriveSize, or the lookup throws.
-                            var lMappedNewPCDrive = pair.MappedToLetter.Split('\\')[0] + "\\";
+                            var lMappedNewPCDrive = pair.NewPCDrivePath.Split('\\')[0] + "\\";
                             // Clamped at zero so the space left never goes negative.
                             lDriveSize[lMappedNewPCDrive] = lDriveSize[lMappedNewPCDrive] > lOldPCDriveInfo.TransferSize
                                 ? lDriveSize[lMappedNewPCDrive] - lOldPCDriveInfo.TransferSize
@@ -113,27 +113,27 @@ namespace Migration
                             // a dictionary gives a default pair whose Value is null when nothing
                             // matches, which the null check handles.
                             var lDuplicate = GetDuplicateDrives()
-                                .FirstOrDefault(duplicate => duplicate.Value.Item1.Item1.StartsWith(pair.Letter, StringComparison.OrdinalIgnoreCase))
+                                .FirstOrDefault(duplicate => duplicate.Value.Item1.Item1.StartsWith(pair.OldPCDriveLetter, StringComparison.OrdinalIgnoreCase))
                                 .Value;
 
                             if (lDuplicate != null)
                             {
                                 if (lDuplicate.Item2 > 0)
                                 {
-                                    logger.InfoFormat(logSource, "Reducing transfer size for old PC drive {0} by {1}", pair.Letter, lDuplicate.Item2);
-                                    var lDriveSpaceInfo = DriveSettingsInstance.Drives.FirstOrDefault(info => info.Name == lOldPCDriveInfo.Name);
+                                    logger.InfoFormat(logSource, "Reducing transfer size for old PC drive {0} by {1}", pair.OldPCDriveLetter, lDuplicate.Item2);
+                                    var lDriveSpaceInfo = DriveSettingsInstance.IndividualDriveInfoOldPC.FirstOrDefault(info => info.DriveLetterOnOldPC == lOldPCDriveInfo.Name);
                                     if (lDriveSpaceInfo != null)
                                     {
                                         // The index is needed by UpdateOldPCDriveSpaceInfo. It is
                                         // reset to -1 right after, so a later step can't reuse a
                                         // stale index.
-                                        currentOsDriveIndex = DriveSettingsInstance.Drives.IndexOf(lDriveSpaceInfo);
+                                        currentOsDriveIndex = DriveSettingsInstance.IndividualDriveInfoOldPC.IndexOf(lDriveSpaceInfo);
                                         logger.Info(logSource, "Found drive space Info");
                                         // Data that already exists on the new PC is not copied, so
                                         // it is taken off the transfer size. For example, 50 GB to
                                         // transfer with 12 GB duplicated leaves 38 GB.
-                                        lDriveSpaceInfo.TransferSize = lDriveSpaceInfo.TransferSize - lDuplicate.Item2;
-                                        lDriveSpaceInfo.DuplicateSize = lDuplicate.Item2;
+                                        lDriveSpaceInfo.SpaceNeededForMigrationInBytes = lDriveSpaceInfo.SpaceNeededForMigrationInBytes - lDuplicate.Item2;
+                                        lDriveSpaceInfo.DuplicateSizeInBytes = lDuplicate.Item2;
                                         UpdateOldPCDriveSpaceInfo(lDriveSpaceInfo, currentOsDriveIndex);
                                         currentOsDriveIndex = -1;
                                     }
@@ -173,13 +173,13 @@ namespace Migration
                                 if (lDuplicate.Item2 > 0)
                                 {
                                     logger.InfoFormat(logSource, "Reducing transfer size for old PC drive {0} by {1}", lrow.Name[0], lDuplicate.Item2);
-                                    var lDriveSpaceInfo = DriveSettingsInstance.Drives.FirstOrDefault(info => info.Name == lrow.Name);
+                                    var lDriveSpaceInfo = DriveSettingsInstance.IndividualDriveInfoOldPC.FirstOrDefault(info => info.DriveLetterOnOldPC == lrow.Name);
                                     if (lDriveSpaceInfo != null)
                                     {
-                                        currentOsDriveIndex = DriveSettingsInstance.Drives.IndexOf(lDriveSpaceInfo);
+                                        currentOsDriveIndex = DriveSettingsInstance.IndividualDriveInfoOldPC.IndexOf(lDriveSpaceInfo);
                                         logger.Info(logSource, "Found drive space Info");
-                                        lDriveSpaceInfo.TransferSize = lDriveSpaceInfo.TransferSize - lDuplicate.Item2;
-                                        lDriveSpaceInfo.DuplicateSize = lDuplicate.Item2;
+                                        lDriveSpaceInfo.SpaceNeededForMigrationInBytes = lDriveSpaceInfo.SpaceNeededForMigrationInBytes - lDuplicate.Item2;
+                                        lDriveSpaceInfo.DuplicateSizeInBytes = lDuplicate.Item2;
                                         UpdateOldPCDriveSpaceInfo(lDriveSpaceInfo, currentOsDriveIndex);
                                         currentOsDriveIndex = -1;
                                     }
@@ -207,13 +207,13 @@ namespace Migration
                                 if (lDuplicate.Item2 > 0)
                                 {
                                     logger.InfoFormat(logSource, "Reducing transfer size for old PC drive {0} by {1}", lrow.Name[0], lDuplicate.Item2);
-                                    var lDriveSpaceInfo = DriveSettingsInstance.Drives.FirstOrDefault(info => string.Equals(info.Name, lrow.Name, StringComparison.OrdinalIgnoreCase));
+                                    var lDriveSpaceInfo = DriveSettingsInstance.IndividualDriveInfoOldPC.FirstOrDefault(info => string.Equals(info.DriveLetterOnOldPC, lrow.Name, StringComparison.OrdinalIgnoreCase));
                                     if (lDriveSpaceInfo != null)
                                     {
-                                        currentOsDriveIndex = DriveSettingsInstance.Drives.IndexOf(lDriveSpaceInfo);
+                                        currentOsDriveIndex = DriveSettingsInstance.IndividualDriveInfoOldPC.IndexOf(lDriveSpaceInfo);
                                         logger.Info(logSource, "Found drive space Info");
-                                        lDriveSpaceInfo.TransferSize = lDriveSpaceInfo.TransferSize - lDuplicate.Item2;
-                                        lDriveSpaceInfo.DuplicateSize = lDuplicate.Item2;
+                                        lDriveSpaceInfo.SpaceNeededForMigrationInBytes = lDriveSpaceInfo.SpaceNeededForMigrationInBytes - lDuplicate.Item2;
+                                        lDriveSpaceInfo.DuplicateSizeInBytes = lDuplicate.Item2;
                                         UpdateOldPCDriveSpaceInfo(lDriveSpaceInfo, currentOsDriveIndex);
                                         currentOsDriveIndex = -1;
                                     }
@@ -333,11 +333,11 @@ namespace Migration
                     // Both lists are worked out from the starting FreeSpace, not from lDriveSize.
                     // Space used by earlier mappings is therefore not counted here.
                     var lFixedDrives = pOldPCDrivesInfo.Where(row => pNewPCDrives.Any(newDrive => newDrive.DriveType == PCDriveType.Fixed && newDrive.Name == row.Name
-                        && newDrive.FreeSpace - Math.Min((long)(newDrive.FreeSpace * (lPercentDriveSpaceBuffer / 100d)), lMaxDriveSpaceBufferInBytes) >= row.TransferSize)).ToList();
+                        && newDrive.AvailableFreeSpace - Math.Min((long)(newDrive.AvailableFreeSpace * (lPercentDriveSpaceBuffer / 100d)), lMaxDriveSpaceBufferInBytes) >= row.TransferSize)).ToList();
 
                     logger.Info(logSource, "Finding all non-fixed drives for which name matches and sizes are accomodating");
                     var lNonFixedDrives = pOldPCDrivesInfo.Where(row => pNewPCDrives.Any(newDrive => newDrive.DriveType != PCDriveType.Fixed && newDrive.Name == row.Name
-                        && newDrive.FreeSpace - Math.Min((long)(newDrive.FreeSpace * (lPercentDriveSpaceBuffer / 100d)), lMaxDriveSpaceBufferInBytes) >= row.TransferSize)).ToList();
+                        && newDrive.AvailableFreeSpace - Math.Min((long)(newDrive.AvailableFreeSpace * (lPercentDriveSpaceBuffer / 100d)), lMaxDriveSpaceBufferInBytes) >= row.TransferSize)).ToList();
 
                     logger.Info(logSource, "Mapping drives where letters match and size is accomodating, Fixed Drives");
                     // Maps same-letter fixed drives that fit within the buffer. Drives already
@@ -396,7 +396,7 @@ namespace Migration
                                         // An untouched drive takes the old drive at its root. A
                                         // drive that already holds data gets a combined-drive
                                         // folder, so contents from different drives don't mix.
-                                        if (lDriveSize[currentNewDeviceDrive.Name] == currentNewDeviceDrive.FreeSpace)
+                                        if (lDriveSize[currentNewDeviceDrive.Name] == currentNewDeviceDrive.AvailableFreeSpace)
                                         {
                                             logger.Info(logSource, pOldPCDrivesInfo[0].Name + " mapped to " + currentNewDeviceDrive.Name);
                                             SetIndividualDriveMap(pOldPCDrivesInfo[0], currentNewDeviceDrive.Name, currentNewDeviceDrive.Name, ref lDriveLetterToGuidMap, ref lDriveSize, ref pOldPCDrivesInfo, ref lBackupDriveMapping);
@@ -471,7 +471,7 @@ namespace Migration
                                             if (lDriveSize[currentNewDeviceDrive.Name] - lNewPCBufferSpaceCurrDevice >=
                                                 pOldPCDrivesInfo[0].TransferSize)
                                             {
-                                                if (lDriveSize[currentNewDeviceDrive.Name] == currentNewDeviceDrive.FreeSpace)
+                                                if (lDriveSize[currentNewDeviceDrive.Name] == currentNewDeviceDrive.AvailableFreeSpace)
                                                 {
                                                     logger.Info(logSource, "Mapping drive " + pOldPCDrivesInfo[0].Name + " to non-fixed drive " +
                                                          currentNewDeviceDrive.Name);

@@ -8,27 +8,27 @@ namespace Migration {
         public static void EditDriveMapping(List<DriveMap> driveMapping) {
             logger.Info(logSource, "Start Implementation: EditDriveMapping");
             if (driveMapping != null) {
-                using (DriveMappingRepository repository = new DriveMappingRepository())
+                using (App.DataTransfer.MigrationHistoryRepository repository = new App.DataTransfer.MigrationHistoryRepository())
                 {
                     // With no stored rows every entry is inserted, otherwise existing rows are
                     // only updated; an incoming mapping whose old drive has no stored row is never
                     // inserted in this path.
-                    List<StoredDriveMapping> existingMappings = repository.GetAll();
+                    List<App.DataTransfer.DriveMapping> existingMappings = repository.GetList();
                     if (existingMappings.Count == 0) {
                         logger.Info(logSource, "No existing drive mapping found. Inserting the entries to database");
                         foreach (var mapping in driveMapping) {
-                            var record = new StoredDriveMapping();
+                            var record = new App.DataTransfer.DriveMapping();
                             // Convert.ToInt32 throws if MigrationId is not a numeric string, which
                             // leaves any rows inserted so far in this loop in place.
-                            record.MigrationId = Convert.ToInt32(MigrationConfig.MigrationId);
-                            record.OldPCDrive = mapping.OldPCDrive;
-                            record.NewPCDrive = mapping.NewPCDrive;
+                            record.MigrationId = Convert.ToInt32(App.DataTransfer.MigrationInfo.Current.MigrationId);
+                            record.OldPCDrive = mapping.OldPCDriveLetter;
+                            record.NewPCDrive = mapping.NewPCDrivePath;
                             record.OldPCDriveSize = mapping.OldPCDriveSize.ToString();
                             record.NewPCDriveSize = mapping.NewPCDriveSize.ToString();
                             // Fresh inserts are always marked selected; the incoming IsSelected is
                             // honoured only when an existing row is updated.
-                            record.IsSelected = true;
-                            ((IMigrationQuery<StoredDriveMapping>)repository).Insert(record);
+                            record.Selected = true;
+                            repository.Insert(record);
                         }
                     } else {
                         DriveList = driveMapping;
@@ -39,24 +39,24 @@ namespace Migration {
                                 // so a stored "C:\" matches an incoming "c" or "C" regardless of
                                 // case; an incoming value longer than one character never matches
                                 // here and its row is left unchanged.
-                                if (existing.OldPCDrive.Trim().Substring(0, 1).Equals(mapping.OldPCDrive, StringComparison.OrdinalIgnoreCase)) {
+                                if (existing.OldPCDrive.Trim().Substring(0, 1).Equals(mapping.OldPCDriveLetter, StringComparison.OrdinalIgnoreCase)) {
                                     logger.Info(logSource,
                                         string.Concat(
                                             "Editing Drive Map for old PC drive:",
                                             existing.OldPCDrive.Trim().Substring(0, 1),
                                                 " Drive Mapped to:",
-                                                mapping.NewPCDrive, 
+                                                mapping.NewPCDrivePath, 
                                                 " Drive Selected: ", 
-                                                mapping.IsSelected.ToString(CultureInfo.InvariantCulture)
+                                                mapping.Selected.ToString(CultureInfo.InvariantCulture)
                                         )
                                     );
-                                    existing.OldPCDrive = mapping.OldPCDrive;
-                                    existing.NewPCDrive = mapping.NewPCDrive;
+                                    existing.OldPCDrive = mapping.OldPCDriveLetter;
+                                    existing.NewPCDrive = mapping.NewPCDrivePath;
                                     existing.NewPCDriveSize = mapping.NewPCDriveSize.ToString();
                                     existing.OldPCDriveSize = mapping.OldPCDriveSize.ToString();
-                                    existing.IsSelected = mapping.IsSelected;
+                                    existing.Selected = mapping.Selected;
 
-                                    ((IMigrationQuery<StoredDriveMapping>)repository).Update(existing);
+                                    repository.Update(existing);
                                     // Each stored row takes the first incoming mapping with a
                                     // matching letter; later duplicates for the same drive are
                                     // ignored for that row.
@@ -77,44 +77,44 @@ namespace Migration {
             logger.Info(logSource, "Start Implementation: SaveDriveSpaceInfo");
             if (drivesInformation == null)
                 throw new ArgumentNullException("drivesInformation");
-            using (DriveSpaceRepository repository = new DriveSpaceRepository()) {
-                List<StoredDriveSpace> existingDrives = repository.GetAll();
+            using (App.DataTransfer.MigrationQueryRepository repository = new App.DataTransfer.MigrationQueryRepository()) {
+                List<App.DataTransfer.DriveSpaceInfo> existingDrives = repository.GetList();
                 // When the table is empty every drive is inserted without a lookup, so duplicate
                 // names in the input become duplicate rows.
                 if (existingDrives.Count == 0) {
                     logger.Info(logSource, "No existing drive space found. Inserting the entries to database");
                     foreach (var drive in drivesInformation) {
-                        var record = new StoredDriveSpace();
-                        record.MigrationId = Convert.ToInt32(MigrationConfig.MigrationId);
-                        record.DriveName = drive.Name;
+                        var record = new App.DataTransfer.DriveSpaceInfo();
+                        record.MigrationId = Convert.ToInt32(App.DataTransfer.MigrationInfo.Current.MigrationId);
+                        record.NewPCDrive = drive.Name;
                         // Used space is total minus free; for example a 500 GB drive with 120 GB
                         // free stores 380 GB used.
-                        record.UsedSpace = drive.TotalSize - drive.AvailableFreeSpace;
-                        record.TotalSpace = drive.TotalSize;
-                        ((IMigrationQuery<StoredDriveSpace>)repository).Insert(record);
+                        record.NewPCDriveOccupiedSize = drive.TotalSize - drive.AvailableFreeSpace;
+                        record.NewPCDriveTotalSize = drive.TotalSize;
+                        repository.Insert(record);
                     }
                 } else {
                     foreach (var drive in drivesInformation) {
                         // Drive names are matched exactly and case-sensitively here, unlike the
                         // letter-only match used for mappings, so "C:\" and "c:\" produce separate
                         // rows.
-                        var existingRecord = existingDrives.FirstOrDefault(record => record.DriveName == drive.Name);
+                        var existingRecord = existingDrives.FirstOrDefault(record => record.NewPCDrive == drive.Name);
                         if (existingRecord != null) {
                             logger.Info(logSource, "Updating existing drive space info");
-                            existingRecord.DriveName = drive.Name;
-                            existingRecord.UsedSpace = drive.TotalSize - drive.AvailableFreeSpace;
-                            existingRecord.TotalSpace = drive.TotalSize;
+                            existingRecord.NewPCDrive = drive.Name;
+                            existingRecord.NewPCDriveOccupiedSize = drive.TotalSize - drive.AvailableFreeSpace;
+                            existingRecord.NewPCDriveTotalSize = drive.TotalSize;
 
-                            ((IMigrationQuery<StoredDriveSpace>)repository).Update(existingRecord);
+                            repository.Update(existingRecord);
                         } else {
                             logger.Info(logSource, "Drive space info details not found. Adding new entry");
-                            var newRecord = new StoredDriveSpace();
-                            newRecord.MigrationId = Convert.ToInt32(MigrationConfig.MigrationId);
-                            newRecord.DriveName = drive.Name;
-                            newRecord.UsedSpace = drive.TotalSize - drive.AvailableFreeSpace;
-                            newRecord.TotalSpace = drive.TotalSize;
+                            var newRecord = new App.DataTransfer.DriveSpaceInfo();
+                            newRecord.MigrationId = Convert.ToInt32(App.DataTransfer.MigrationInfo.Current.MigrationId);
+                            newRecord.NewPCDrive = drive.Name;
+                            newRecord.NewPCDriveOccupiedSize = drive.TotalSize - drive.AvailableFreeSpace;
+                            newRecord.NewPCDriveTotalSize = drive.TotalSize;
 
-                            ((IMigrationQuery<StoredDriveSpace>)repository).Insert(newRecord);
+                            repository.Insert(newRecord);
                         }
                     }
                 }
@@ -127,37 +127,37 @@ namespace Migration {
         /// leaves the new list filled.
         /// </summary>
         public static void CalculateDriveSpaceInfo(List<DriveData> existingDrives, List<DriveData> newDrives) {
-            DriveSettingsInstance = new Migration.DriveSettings();
+            DriveSettingsInstance = new DriveSettings();
             logger.Info(logSource, "Start Implementation: CalculateDriveSpaceInfo");
             try {
                 logger.Info(logSource, "Generating drive space info for new PC drives");
-                DriveSettingsInstance.NewPCDrives = new List<NewPCDriveSpace>();
+                DriveSettingsInstance.IndividualDriveInfoNewPC = new List<NewPCDriveSpace>();
                 // The parameter name in the exception differs from the argument name; it is caught
-                // below and rethrown as PriverioException with code 2601.
+                // below and rethrown as CdmException with code 2601.
                 if (newDrives == null) throw new ArgumentNullException("NewPCDriveInfo");
                 foreach (var drive in newDrives)
                 {
-                    var newPCDrives = DriveSettingsInstance.NewPCDrives;
+                    var newPCDrives = DriveSettingsInstance.IndividualDriveInfoNewPC;
                     var driveSpace = new NewPCDriveSpace();
                     // Substring(0, 1) throws on an empty or whitespace-only name, which also ends
                     // up as the 2601 exception.
-                    driveSpace.DriveLetter = drive.Name.Trim().Substring(0, 1);
-                    driveSpace.FreeSpace = drive.AvailableFreeSpace;
+                    driveSpace.DriveLetterOnNewPC = drive.Name.Trim().Substring(0, 1);
+                    driveSpace.TotalSpaceAvailableInBytesNewPC = drive.AvailableFreeSpace;
                     // Free space is kept separately so the new PC side can report both free and
                     // used; for example 1000 total with 400 free gives 600 used.
-                    driveSpace.UsedSpace = drive.TotalSize - drive.AvailableFreeSpace;
+                    driveSpace.SpaceUsedInBytesNewPC = drive.TotalSize - drive.AvailableFreeSpace;
                     driveSpace.DriveType = drive.DriveType;
                     newPCDrives.Add(driveSpace);
                 }
 
                 logger.Info(logSource, "Generating drive space info for old PC drives");
-                DriveSettingsInstance.OldPCDrives = new List<MigrationDrive>();
+                DriveSettingsInstance.IndividualDriveInfoOldPC = new List<MigrationDrive>();
                 if (existingDrives == null) throw new ArgumentNullException("OldPCDriveInfo");
                 foreach (var drive in existingDrives) {
-                    var oldPCDrives = DriveSettingsInstance.OldPCDrives;
+                    var oldPCDrives = DriveSettingsInstance.IndividualDriveInfoOldPC;
                     var driveSpace = new MigrationDrive();
-                    driveSpace.DriveLetter = drive.Name.Trim().Substring(0, 1);
-                    driveSpace.DataSize = drive.DataSize;
+                    driveSpace.DriveLetterOnOldPC = drive.Name.Trim().Substring(0, 1);
+                    driveSpace.SpaceNeededForMigrationInBytes = drive.TransferSize;
                     // Allocated space starts at zero for every old drive; it is filled in later
                     // against the new PC drives.
                     driveSpace.AllocatedSpace = 0L;
@@ -174,7 +174,7 @@ namespace Migration {
                     exception.StackTrace);
                 // Every failure inside the try, including the null argument checks, surfaces as
                 // this single error code with the full inner message.
-                throw new PriverioException(2601,
+                throw new CdmException(2601,
                     string.Concat("Exception: ", MigrationEvents.GetFullExceptionMessage(exception)),
                     false,
                     new string[0]);
@@ -189,18 +189,18 @@ namespace Migration {
                 logger.Debug(logSource, 
                 string.Concat(
                 "Index not null. updating drive space info. ", 
-                drive.DriveLetter,
+                drive.DriveLetterOnOldPC,
                 " ",
-                drive.DataSize), new object[0]);
+                drive.SpaceNeededForMigrationInBytes), new object[0]);
 
                 // Negative sizes are clamped to zero before storing so later totals never go below
                 // zero.
-                if (drive.DataSize < 0L) drive.DataSize = 0L;
+                if (drive.SpaceNeededForMigrationInBytes < 0L) drive.SpaceNeededForMigrationInBytes = 0L;
                 if (drive.AllocatedSpace < 0L) drive.AllocatedSpace = 0L;
 
                 // The slot is replaced with the given object; index must be within OldPCDrives or
                 // the list indexer throws.
-                DriveSettingsInstance.OldPCDrives[index] = drive;
+                DriveSettingsInstance.IndividualDriveInfoOldPC[index] = drive;
             }
 
             logger.Debug(logSource, "End Implementation: UpdateOldPCDriveSpaceInfo", new object[0]);

@@ -12,26 +12,26 @@ namespace Migration
         {
             if (oldPCDrivesInfo == null)
             {
-                throw ArgumentErrors.Invoke("oldPCDrivesInfo");
+                throw new ArgumentNullException("oldPCDrivesInfo");
             }
-            logger.Info(logSource, "Start Implementation: HandleDriveInfoPacket. Purpose: {0}", (object)PurposeAccessor.Get(oldPCDrivesInfo));
+            logger.Info(logSource, "Start Implementation: HandleDriveInfoPacket. Purpose: {0}", (object)oldPCDrivesInfo.Purpose);
             try
             {
                 logger.Debug(logSource, "Setting user home location system exclusions");
-                InstanceHolder202.Invoke(SingletonHolder78.Get(oldPCDrivesInfo));
+                MigrationSettings.UserHomeLocationSystemExclusions = oldPCDrivesInfo.UserHomeLocationSystemExclusions;
                 logger.Debug(logSource, "Setting user home location system exclusions completed");
                 // Kept in a field because DuplicateCheckComplete reads pendingDrives later to
                 // build the old-drive list.
-                pendingDrives = InstanceHolder039.Get(oldPCDrivesInfo);
-                if (IsSetDriveLevel1ContentsAccessor.Get(oldPCDrivesInfo))
+                pendingDrives = oldPCDrivesInfo.DrivesInformation;
+                if (oldPCDrivesInfo.IsSetDriveLevel1Contents)
                 {
                     logger.Debug(logSource, "Set drive level 1 contents");
-                    DriveLevel1Contents.Invoke(SentinelHolder102.Get(oldPCDrivesInfo));
+                    DriveLevel1Contents.Invoke(oldPCDrivesInfo.DrivesLevel1Contents);
                 }
                 // Drives are fetched, space is worked out and mapping starts only for the
                 // "MigrationInfo" purpose, compared ordinally. Other purposes stop after the
                 // exclusions and level 1 contents are set.
-                if (ZipArchiveReader.Get(PurposeAccessor.Get(oldPCDrivesInfo), "MigrationInfo", StringComparison.Ordinal))
+                if (string.Equals(oldPCDrivesInfo.Purpose, "MigrationInfo", StringComparison.Ordinal))
                 {
                     currentDrives = FetchDriveInfoList(true);
                     MigrationSettings.NewPCDriveRoot = MigrationEvents.GetOSDrive();
@@ -40,7 +40,7 @@ namespace Migration
                     // FetchOldPCDrives selects are taken from the old computer; otherwise fixed
                     // and removable drives are both taken. DuplicateCheckComplete and
                     // HandleDriveNamePacket repeat this choice, so change all three together.
-                    if (!ConfigLoader2.Invoke(ConfigReader.GetValue(SettingScope.Default, "MigrateRemovableDrives", true)))
+                    if (!bool.Parse(ConfigReader.GetValue(SettingScope.Default, "MigrateRemovableDrives", true)))
                     {
                         oldDrives = FetchOldPCDrives(pendingDrives);
                     }
@@ -62,7 +62,7 @@ namespace Migration
             catch (Exception ex)
             {
                 // Logged and then rethrown so the caller still sees the failure.
-                logger.Error(logSource, "Processing drive information packet failed due to Exception={0}. StackTrace: {1}", (object)MigrationEvents.GetFullExceptionMessage(ex), (object)Holder017.Get(ex));
+                logger.Error(logSource, "Processing drive information packet failed due to Exception={0}. StackTrace: {1}", (object)MigrationEvents.GetFullExceptionMessage(ex), (object)ex.StackTrace);
                 throw;
             }
             logger.Debug(logSource, "End Implementation: HandleDriveInfoPacket");
@@ -91,7 +91,7 @@ namespace Migration
             {
                 isDuplicateCheckComplete = true;
                 List<DriveData> oldDrives;
-                if (!ConfigLoader2.Invoke(ConfigReader.GetValue(SettingScope.Default, "MigrateRemovableDrives", true)))
+                if (!bool.Parse(ConfigReader.GetValue(SettingScope.Default, "MigrateRemovableDrives", true)))
                 {
                     oldDrives = FetchOldPCDrives(pendingDrives);
                 }
@@ -130,16 +130,16 @@ namespace Migration
         {
             if (oldPCDrivesInfo == null)
             {
-                throw ArgumentErrors.Invoke("oldPCDrivesInfo");
+                throw new ArgumentNullException("oldPCDrivesInfo");
             }
             logger.Debug(logSource, "Start Implementation: HandleDriveNamePacket.");
             try
             {
-                pendingDrives = DrivesInformationAccessor.Get(oldPCDrivesInfo);
+                pendingDrives = oldPCDrivesInfo.DrivesInformation;
                 currentDrives = FetchDriveInfoList(true);
                 MigrationSettings.NewPCDriveRoot = MigrationEvents.GetOSDrive();
                 List<DriveData> oldDrives;
-                if (!ConfigLoader2.Invoke(ConfigReader.GetValue(SettingScope.Default, "MigrateRemovableDrives", true)))
+                if (!bool.Parse(ConfigReader.GetValue(SettingScope.Default, "MigrateRemovableDrives", true)))
                 {
                     oldDrives = FetchOldPCDrives(pendingDrives);
                 }
@@ -166,7 +166,7 @@ namespace Migration
             }
             catch (Exception ex)
             {
-                logger.Error(logSource, "Processing drive name packet failed due to Exception={0}. StackTrace: {1}", (object)MigrationEvents.GetFullExceptionMessage(ex), (object)Holder017.Get(ex));
+                logger.Error(logSource, "Processing drive name packet failed due to Exception={0}. StackTrace: {1}", (object)MigrationEvents.GetFullExceptionMessage(ex), (object)ex.StackTrace);
                 throw;
             }
             logger.Debug(logSource, "End Implementation: HandleDriveNamePacket");

@@ -74,20 +74,20 @@ namespace Migration
                         {
                             foreach (DriveData drive in cachedNetworkDrives)
                             {
-                                if (drive.getType() == PCDriveType.NTFSHARD)
+                                if (drive.DriveType == PCDriveType.Fixed)
                                 {
-                                    logger.LogWarning(logSource, "Finding content information for drive: " + drive.getLetter());
-                                    Task<List<FileRecord>> contentsTask = FileNavigationHandler.Instance.FindNextLevelFileInformationAsync(drive.getLetter());
+                                    logger.LogWarning(logSource, "Finding content information for drive: " + drive.Name);
+                                    Task<List<FileRecord>> contentsTask = FileNavigationHandler.Instance.FindNextLevelFileInformationAsync(drive.Name);
                                     contentsTask.Wait();
                                     List<FileRecord> contents = contentsTask.Result;
                                     // Dictionary.Add throws if the same drive letter appears twice
                                     // in cachedNetworkDrives.
-                                    driveLookup.Add(drive.getLetter(), contents);
+                                    driveLookup.Add(drive.Name, contents);
                                 }
                                 else
                                 {
                                     refreshCounter++;
-                                    logger.LogWarning(logSource, "Can't Find content information for drive: " + drive.getLetter());
+                                    logger.LogWarning(logSource, "Can't Find content information for drive: " + drive.Name);
                                 }
                             }
 
@@ -98,18 +98,18 @@ namespace Migration
                             {
                                 // Fixed and removable drives are both listed here. Every other
                                 // drive type only adds to refreshCounter.
-                                if (drive.getType() == PCDriveType.NTFSHARD || drive.getType() == PCDriveType.REMOVABLE)
+                                if (drive.DriveType == PCDriveType.Fixed || drive.DriveType == PCDriveType.Removable)
                                 {
-                                    logger.LogWarning(logSource, "Finding content information for drive: " + drive.getLetter());
-                                    Task<List<FileRecord>> contentsTask = FileNavigationHandler.Instance.FindNextLevelFileInformationAsync(drive.getLetter());
+                                    logger.LogWarning(logSource, "Finding content information for drive: " + drive.Name);
+                                    Task<List<FileRecord>> contentsTask = FileNavigationHandler.Instance.FindNextLevelFileInformationAsync(drive.Name);
                                     contentsTask.Wait();
                                     List<FileRecord> contents = contentsTask.Result;
-                                    driveLookup.Add(drive.getLetter(), contents);
+                                    driveLookup.Add(drive.Name, contents);
                                 }
                                 else
                                 {
                                     refreshCounter++;
-                                    logger.LogWarning(logSource, "Can't Find content information for drive: " + drive.getLetter());
+                                    logger.LogWarning(logSource, "Can't Find content information for drive: " + drive.Name);
                                 }
                             }
                         }
@@ -122,7 +122,7 @@ namespace Migration
                 // Error 2957 is logged and swallowed, so the method still returns normally.
                 // Because driveLookup was already assigned before the loop, it keeps whatever was
                 // added before the failure, and later calls will not fill it again.
-                if (cmex.getError() == 2957)
+                if (cmex.ErrorCode == 2957)
                 {
                     logger.LogMessage(logSource, "Trying to get file system entries without running everything search utlility in background");
                 }
@@ -154,13 +154,13 @@ namespace Migration
                 List<FileRecord> fileEntries = await FileNavigationHandler.Instance.FindNextLevelFileInformationAsync("").ConfigureAwait(true);
                 foreach (DriveData drive in oldPCdrives)
                 {
-                    logger.LogWarning(logSource, "Setting drive details for drive: " + drive.getLetter());
+                    logger.LogWarning(logSource, "Setting drive details for drive: " + drive.Name);
                     // If fileEntries is null, or a drive has no entry with the same path, that
                     // drive's space used is left unchanged.
-                    FileRecord foundEntry = fileEntries?.FirstOrDefault(e => e.itemPath == drive.getLetter());
+                    FileRecord foundEntry = fileEntries?.FirstOrDefault(e => e.Path == drive.Name);
                     if (foundEntry != null)
                     {
-                        drive.setSpaceUsed(foundEntry.itemBytesSize);
+                        drive.setSpaceUsed(foundEntry.Size);
                     }
                 }
                 logger.LogWarning(logSource, "End Implementation: FetchOldPCDriveSizeInformation");
@@ -170,7 +170,7 @@ namespace Migration
             {
                 // 2957 is rethrown unchanged so the caller can handle it separately. Every other
                 // CdmException is logged and replaced by a general 2604.
-                if (cmex.getError() == 2957)
+                if (cmex.ErrorCode == 2957)
                 {
                     throw;
                 }

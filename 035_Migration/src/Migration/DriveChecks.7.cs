@@ -39,7 +39,7 @@ namespace Migration
                 // The comparison is ordinal-like and case-sensitive, so only the exact text
                 // "RecalculateSpaceInfo" triggers a full recalculation; any other value reuses the
                 // cached drive list.
-                if (string.Equals("RecalculateSpaceInfo", driveInfoRequestPacket.DrivesRequestedFor, StringComparison.InvariantCulture))
+                if (string.Equals("RecalculateSpaceInfo", driveInfoRequestPacket.Purpose, StringComparison.InvariantCulture))
                 {
                     logger.LogInfo(
                         logSource,
@@ -50,13 +50,13 @@ namespace Migration
                     ClearAllDrives();
                     EverythingSearchService.Instance.InvalidateEverythingCache2();
                     logger.LogInfo(logSource, "Calling Gather Drive data");
-                    await StartDriveMappingAsync(driveInfoRequestPacket.FullDeAnonymizationRequired).ConfigureAwait(true);
+                    await StartDriveMappingAsync(driveInfoRequestPacket.SendContent).ConfigureAwait(true);
                     // If the first mapping left cachedNetworkDrives null, mapping runs once more.
                     // A second null would make the ToList call below throw, which surfaces as
                     // MigrationException 2604.
                     if (cachedNetworkDrives == null)
                     {
-                        await StartDriveMappingAsync(driveInfoRequestPacket.FullDeAnonymizationRequired).ConfigureAwait(false);
+                        await StartDriveMappingAsync(driveInfoRequestPacket.SendContent).ConfigureAwait(false);
                     }
 
                     allTexts = cachedNetworkDrives.ToList();
@@ -73,7 +73,7 @@ namespace Migration
                     allTexts = cachedDrives.ToList();
                 }
 
-                if (driveInfoRequestPacket.FullDeAnonymizationRequired)
+                if (driveInfoRequestPacket.SendContent)
                 {
                     // Blocks the thread in 500 ms steps until driveLookup exists and, when drives
                     // were found, holds exactly allTexts.Count minus refreshCounter entries. There
@@ -90,24 +90,24 @@ namespace Migration
                     DeDupeHelper.SetCalculateContentInformation(driveInfoPacket, driveLookup);
                     logger.LogInfo(logSource, "Count of Drives level 1 contents = " + driveLookup.Count);
                     logger.LogInfo(logSource, "Setting drive information");
-                    driveInfoPacket.SetRefreshDriveInformation(true);
+                    driveInfoPacket.IsSetDriveLevel1Contents = true;
                 }
 
                 logger.LogInfo(logSource, "Setting drive information");
-                driveInfoPacket.SetDrives(allTexts);
-                driveInfoPacket.SetDrivesRequestedFor(driveInfoRequestPacket.DrivesRequestedFor);
+                driveInfoPacket.DrivesInformation = allTexts;
+                driveInfoPacket.Purpose = driveInfoRequestPacket.Purpose;
                 logger.LogInfo(logSource, "Setting User home location system excluded paths");
                 var homeLocationSystemExcludedPaths = GetHomeLocationSystemExcludedPaths();
                 // Falls back to the de-duplication excluded paths when the home-location list is
                 // null or empty. A non-empty home list is fetched a second time here.
-                driveInfoPacket.SetHomeLocationSystemExcludedPaths(homeLocationSystemExcludedPaths != null && homeLocationSystemExcludedPaths.Count > 0 ? GetHomeLocationSystemExcludedPaths() : DeDuplicationSystemExcludedPaths());
+                driveInfoPacket.UserHomeLocationSystemExclusions = homeLocationSystemExcludedPaths != null && homeLocationSystemExcludedPaths.Count > 0 ? GetHomeLocationSystemExcludedPaths() : DeDuplicationSystemExcludedPaths();
                 logger.LogInfo(logSource, "Sending DriveWithContentInfo packet");
                 // With no messaging server the reply is not sent but is still returned.
                 StateMachine.Instance.MessagingServerService?.Send(driveInfoPacket, false);
                 logger.LogInfo(logSource, "End Implementation: HandleDriveInforRequestPacket");
                 return driveInfoPacket;
             }
-            catch (MigrationException ex)
+            catch (CdmException ex)
             {
                 logger.LogExceptionWithCustomMessage(logSource, "Processing drive information request failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(ex), ex.StackTrace);
                 throw;
@@ -115,7 +115,7 @@ namespace Migration
             catch (Exception e)
             {
                 logger.LogExceptionWithCustomMessage(logSource, "Processing drive information request failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(e), e.StackTrace);
-                throw new MigrationException(2604, false, ExceptionTypes.CalvaDexException);
+                throw new CdmException(2604, false);
             }
         }
 
@@ -135,15 +135,15 @@ namespace Migration
 
                 var driveNamePacket = new DriveNamePacket();
                 logger.LogInfo(logSource, "Setting drive names");
-                driveNamePacket.SetDriveNames(FetchDriveInfoList(false));
+                driveNamePacket.DrivesInformation = FetchDriveInfoList(false);
                 logger.LogInfo(logSource, "Setting OldPCLoggedInUserHomeLocation");
-                driveNamePacket.SetOldPCLoggedInUserHomeLocation(AccountPictureHelper.GetUserHomeFolder());
+                driveNamePacket.OldPCLoggedInUserLocation = AccountPictureHelper.GetUserHomeFolder();
                 logger.LogInfo(logSource, "Sending DriveWithContentInfo packet");
                 StateMachine.Instance.MessagingServerService?.Send(driveNamePacket, false);
                 logger.LogInfo(logSource, "End Implementation: HandleDriveNameRequestPacket");
                 return driveNamePacket;
             }
-            catch (MigrationException e)
+            catch (CdmException e)
             {
                 logger.LogExceptionWithCustomMessage(logSource, "Processing drive name request failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(e), e.StackTrace);
                 throw;
@@ -151,7 +151,7 @@ namespace Migration
             catch (Exception e)
             {
                 logger.LogExceptionWithCustomMessage(logSource, "Processing drive name request failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(e), e.StackTrace);
-                throw new MigrationException(2604, false, ExceptionTypes.CalvaDexException);
+                throw new CdmException(2604, false);
             }
         }
         #endregion

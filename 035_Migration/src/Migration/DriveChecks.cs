@@ -122,7 +122,7 @@ namespace Migration
                     logger.Debug(logSource, "Network drive name: " + driveName);
                     // Registry entries carry no format or size, so those fields keep their
                     // defaults for network drives.
-                    drivesInfo.Add(new DriveData { DriveName = driveName, DriveType = PCDriveType.Network, IsOSDrive = false });
+                    drivesInfo.Add(new DriveData { Name = driveName, DriveType = PCDriveType.Network, IsOsDrive = false });
                 }
             }
             else
@@ -177,10 +177,10 @@ namespace Migration
 
                                             cachedDrives.Add(new DriveData
                                             {
-                                                DriveName = driveInfo.Name,
+                                                Name = driveInfo.Name,
                                                 DriveFormat = driveInfo.DriveFormat,
                                                 DriveType = (PCDriveType)Enum.Parse(typeof(PCDriveType), driveInfo.DriveType.ToString()),
-                                                IsOSDrive = true,
+                                                IsOsDrive = true,
                                                 TotalSize = driveInfo.TotalSize,
                                                 AvailableFreeSpace = driveInfo.AvailableFreeSpace
                                             });
@@ -216,10 +216,10 @@ namespace Migration
 
                                                 cachedDrives.Add(new DriveData
                                                 {
-                                                    DriveName = driveInfo.Name,
+                                                    Name = driveInfo.Name,
                                                     DriveFormat = driveInfo.DriveFormat,
                                                     DriveType = drivetype,
-                                                    IsOSDrive = false,
+                                                    IsOsDrive = false,
                                                     TotalSize = driveInfo.TotalSize,
                                                     AvailableFreeSpace = driveInfo.AvailableFreeSpace,
                                                 });

@@ -19,10 +19,10 @@ namespace Migration
             NewPCDriveSpace first = (NewPCDriveSpace)x;
             NewPCDriveSpace second = (NewPCDriveSpace)y;
 
-            if (string.Equals(first.DriveLetter, second.DriveLetter, StringComparison.InvariantCulture)
+            if (string.Equals(first.DriveLetterOnNewPC, second.DriveLetterOnNewPC, StringComparison.InvariantCulture)
                 && first.DriveType.Equals(second.DriveType)
                 && first.TotalSpace == second.TotalSpace
-                && first.FreeSpace == second.FreeSpace)
+                && first.TotalSpaceAvailableInBytesNewPC == second.TotalSpaceAvailableInBytesNewPC)
             {
                 return 0;
             }

@@ -20,10 +20,10 @@ namespace Migration
             DriveMap second = (DriveMap)y;
 
             if (first.MappingId == second.MappingId
-                && string.Equals(first.OldDriveLetter, second.OldDriveLetter, StringComparison.InvariantCulture)
-                && first.OldDriveType.Equals(second.OldDriveType)
-                && string.Equals(first.NewDriveLetter, second.NewDriveLetter, StringComparison.InvariantCulture)
-                && first.NewDriveType.Equals(second.NewDriveType))
+                && string.Equals(first.OldPCDriveLetter, second.OldPCDriveLetter, StringComparison.InvariantCulture)
+                && first.OldPCDriveType.Equals(second.OldPCDriveType)
+                && string.Equals(first.NewPCDrivePath, second.NewPCDrivePath, StringComparison.InvariantCulture)
+                && first.NewPCDriveType.Equals(second.NewPCDriveType))
             {
                 return 0;
             }

@@ -66,8 +66,8 @@ namespace Migration
                 {
                     var errorPacket = new ErrorPacket();
                     errorPacket.ErrorCode = MigrationError.AccessDenied;
-                    errorPacket.ErrorMessage = "Trying to view folder tree details for an access denied path";
-                    MessageSender.Instance.ShutDown(errorPacket, false);
+                    errorPacket.ErrorDetails = "Trying to view folder tree details for an access denied path";
+                    RoutePolicy.GetConnection().ShutDown(errorPacket, false);
                 }
                 // Rethrown as is, so the caller can still match on the original error code.
                 throw;
@@ -100,9 +100,9 @@ namespace Migration
             foreach(var rootDir in RootDirectories)
             {
                 _log.Info(_CurrentClassType, $"Requesting folder tree details for directory: {rootDir}");
-                MessageSender.Instance.ShutDown(new FileNavigationRequestPacket 
+                RoutePolicy.GetConnection().ShutDown(new FileNavigationRequestPacket 
                 {
-                    Path = rootDir
+                    RequestPath = rootDir
                 }, false);
             }
             _log.Info(_CurrentClassType, "End Implementation: RequestFolderInformation");
@@ -120,11 +120,11 @@ namespace Migration
             {
                 // Runs on the old PC. The reply echoes the requested Path so the new PC can tell
                 // which root it belongs to.
-                var fileTreeInfosList = await FileNavigationHandler.Instance.FindNextLevelFileInformationAsync(fileNavigationRequestPacket.Path).ConfigureAwait(false);
+                var fileTreeInfosList = await FileNavigationHandler.Instance.FindNextLevelFileInformationAsync(fileNavigationRequestPacket.RequestPath).ConfigureAwait(false);
                 var fileNavigationInfoPacket = new FileNavigationInfoPacket();
-                fileNavigationInfoPacket.Path = fileNavigationRequestPacket.Path;
-                fileNavigationInfoPacket.FileTreeInfosList = fileTreeInfosList;
-                MessageSender.Instance.ShutDown(fileNavigationInfoPacket, false);
+                fileNavigationInfoPacket.ParentDirectory = fileNavigationRequestPacket.RequestPath;
+                fileNavigationInfoPacket.FileSystemEntryDataTransferObjects = fileTreeInfosList;
+                RoutePolicy.GetConnection().ShutDown(fileNavigationInfoPacket, false);
                 _log.Info(_CurrentClassType, "End Implementation: HandleFileNavigationRequest");
             }
             catch (CdmException ex)
@@ -175,25 +175,25 @@ namespace Migration
 
             _log.Info(_CurrentClassType, "Start Implementation: HandleFileNavigationInfoPacket");
 
-            _log.Info(_CurrentClassType, "Processing file tree info for root directory: " + fileNavigationInfoPacket.Path);
+            _log.Info(_CurrentClassType, "Processing file tree info for root directory: " + fileNavigationInfoPacket.ParentDirectory);
             List<FolderEntry> folderTreeDetailsList = new List<FolderEntry>();
 
             long totalFilesCount = 0;
             _log.Info(_CurrentClassType, "Construction folder tree details list");
             // A null FileTreeInfosList throws here; an empty one still records the root with a
             // TotalFilesCount of 0.
-            foreach (var fileInfo in fileNavigationInfoPacket.FileTreeInfosList)
+            foreach (var fileInfo in fileNavigationInfoPacket.FileSystemEntryDataTransferObjects)
             {
                 // The type is compared by its string name, so any FileType other than exactly
                 // "File" is treated as a folder.
-                if (string.Equals(fileInfo.FileType.ToString(), "File", StringComparison.Ordinal))
+                if (string.Equals(fileInfo.FileSystemObjectType.ToString(), "File", StringComparison.Ordinal))
                 {
                     _log.Info(_CurrentClassType, "Adding File <!{0}!> to folder details", fileInfo.Name);
                     folderTreeDetailsList.Add(new FolderEntry
                     {
                         Path = fileInfo.Path,
                         FilesCount = fileInfo.FilesCount,
-                        TotalFileSize = fileInfo.TotalFileSize
+                        TotalFileSize = fileInfo.Size
                     });
                     
                 }
@@ -204,14 +204,14 @@ namespace Migration
                     {
                         Path = fileInfo.Path + "\\",
                         FilesCount = fileInfo.FilesCount,
-                        TotalFileSize = fileInfo.TotalFileSize
+                        TotalFileSize = fileInfo.Size
                     });
                 }
                 // Adds every entry's FilesCount, files and folders alike. For example, a folder
                 // holding 10 files plus two loose files counted as 1 each gives 12.
                 totalFilesCount += fileInfo.FilesCount;
             }
-            _log.Info(_CurrentClassType, "Adding folder tree info for <!" + fileNavigationInfoPacket.Path + "!>");
+            _log.Info(_CurrentClassType, "Adding folder tree info for <!" + fileNavigationInfoPacket.ParentDirectory + "!>");
             // Replies may be handled at the same time, so additions to the shared list are
             // serialized. The lock is on the list object itself, so RequestFolderInformation
             // replacing the list while replies are still arriving means they can lock different
@@ -220,7 +220,7 @@ namespace Migration
             {
                 FolderTreeDetails.Add(new FolderTreeInfo
                 {
-                    Path = fileNavigationInfoPacket.Path,
+                    Path = fileNavigationInfoPacket.ParentDirectory,
                     FolderDetails = folderTreeDetailsList,
                     TotalFilesCount = totalFilesCount
                 });

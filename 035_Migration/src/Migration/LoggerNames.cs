@@ -10,6 +10,21 @@ namespace Migration
             logger.Debug(type, format, args);
         }
 
+        public static void Verbose(this Logger2 logger, Type type, string format, params object[] args)
+        {
+            logger.Debug(type, format, args);
+        }
+
+        public static void LogMessage(this Logger2 logger, Type type, string format, params object[] args)
+        {
+            logger.Info(type, format, args);
+        }
+
+        public static void LogExceptionWithCustomMessage(this Logger2 logger, Type type, string format, params object[] args)
+        {
+            logger.Error(type, format, args);
+        }
+
         public static void LogDebug(this Logger2 logger, Type type, string format, params object[] args)
         {
             logger.Debug(type, format, args);

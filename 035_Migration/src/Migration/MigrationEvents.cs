@@ -56,7 +56,7 @@ namespace Migration
             EverythingSearchService.Instance.ClearEsJobs();
             // Only a packet named exactly "MigrationInfo" raises PreparedOnSource; the comparison
             // is case sensitive.
-            if (string.Equals(migrationInfoPrepared.PacketName, "MigrationInfo", StringComparison.InvariantCulture))
+            if (string.Equals(migrationInfoPrepared.Purpose, "MigrationInfo", StringComparison.InvariantCulture))
             {
                 var preparedOnSource = new MimeLio.MigrationInfo.Out.PreparedOnSource();
                 // Copying the event to a local keeps an unsubscribe on another thread from nulling
@@ -94,7 +94,7 @@ namespace Migration
                 return;
             }
             var driveInfoRequestPacket = new CalvaDex.Packets.MigrationInfo.DriveInfoRequestPacket();
-            driveInfoRequestPacket.IsAutomatedMode = isAutomatedMode;
+            driveInfoRequestPacket.SendContent = isAutomatedMode;
             driveInfoRequestPacket.Purpose = purpose;
             // The request is passed to ShutDown with false; its meaning is defined by the
             // messaging client.

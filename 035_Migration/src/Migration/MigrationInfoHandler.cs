@@ -32,7 +32,7 @@ namespace Migration
             TraceLog.Verbose(logSourceType, "Registered callback for Migration info");
             // Packets routed under "MigrationInfo" arrive here; the handler is async void, so the
             // table cannot await it or observe its failures.
-            guid = Singleton<CallbackTable>.Instance.RegisterCallback("MigrationInfo", new PacketHandler(HandleMigrationInfo));
+            guid = RoutePolicy.GetConnection().RequestValue("MigrationInfo", new MigrationCallback(HandleMigrationInfo));
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Migration
 
             try
             {
-                var packetType = packet.Type;
+                var packetType = packet.Command;
 
                 // Dispatch compares the packet's Type string to class names through nameof, so
                 // renaming a packet class changes which packets match.
@@ -63,7 +63,7 @@ namespace Migration
 
                             // The returned packet is not used here; awaiting only keeps failures
                             // inside the try.
-                            var driveInfoPacket = await DriveChecks.RequestDriveInfoAsync(driveInfoRequest).ConfigureAwait(false);
+                            var driveInfoPacket = await DriveChecks.HandleDriveInforRequestPacket(driveInfoRequest).ConfigureAwait(false);
                             break;
                         }
 
@@ -79,7 +79,7 @@ namespace Migration
 
                         TraceLog.Verbose(logSourceType, "Received: DriveNameRequestPacket.", new object[0]);
 
-                        await DriveChecks.RequestDriveNameAsync(driveNameRequest).ConfigureAwait(false);
+                        await DriveChecks.HandleDriveNameRequestPacket(driveNameRequest).ConfigureAwait(false);
                         break;
 
                     case nameof(DriveNamePacket):
@@ -124,7 +124,7 @@ namespace Migration
                         TraceLog.Verbose(logSourceType, "Received: ErrorPacket");
                         // Only error code 2952 is acted on; it is copied into the navigation
                         // request state and every other error code is ignored.
-                        if (((ErrorPacket)packet).Code == 2952)
+                        if (((ErrorPacket)packet).ErrorCode == 2952)
                         {
                             FileNavigationHandler.RequestState = 2952;
                         }
@@ -140,7 +140,7 @@ namespace Migration
             {
                 // The null-conditional call means that when no processor instance exists the
                 // exception is silently dropped.
-                Singleton<ExceptionProcessor>.Instance?.ProcessException(e);
+                RoutePolicy.GetConnection()?.ReportError(e);
             }
         }
 
@@ -151,7 +151,7 @@ namespace Migration
         {
             TraceLog.Verbose(logSourceType, "Deregistering callback for Migration info");
             // Calling this before RegisterCallback passes a null handle to the table.
-            Singleton<CallbackTable>.Instance.DeregisterCallback(guid);
+            RoutePolicy.GetConnection().SendCommand(guid);
         }
     }
 }

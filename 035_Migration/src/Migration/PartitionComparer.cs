@@ -19,7 +19,7 @@ namespace Migration
             MigrationDrive first = (MigrationDrive)x;
             MigrationDrive second = (MigrationDrive)y;
 
-            if (string.Equals(first.DriveLetter, second.DriveLetter, StringComparison.InvariantCulture)
+            if (string.Equals(first.DriveLetterOnOldPC, second.DriveLetterOnOldPC, StringComparison.InvariantCulture)
                 && first.DriveType.Equals(second.DriveType)
                 && first.TotalSize == second.TotalSize)
             {
