@@ -45,6 +45,8 @@ namespace Migration
             { "VerificationCodeRegenerationTimeoutInMilliseconds", "300000" },
             { "MaximumBackoffDurationInSeconds", "60" },
             { "PairingTimeoutInMilliseconds", "60000" },
+            { "DuplicateCheckPerPairTimeoutInSeconds", "30" },
+            { "DuplicateCheckPerPairMaxTimeoutInSeconds", "300" },
             { "ControlChannelPort", "5311" },
             { "DiscoveryBroadcastIntervalInMilliseconds", "2000" },
             { "FileChannelPort", "5312" },

@@ -160,7 +160,7 @@ namespace Migration
                     FileRecord foundEntry = fileEntries?.FirstOrDefault(e => e.Path == drive.Name);
                     if (foundEntry != null)
                     {
-                        drive.setSpaceUsed(foundEntry.Size);
+                        drive.TransferSize = foundEntry.Size;
                     }
                 }
                 logger.LogWarning(logSource, "End Implementation: FetchOldPCDriveSizeInformation");

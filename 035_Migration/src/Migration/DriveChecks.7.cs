@@ -22,7 +22,7 @@ namespace Migration
         /// <summary>
         /// Answers a drive-info request: builds the reply, sends it over the messaging server if
         /// one is present, and also returns it. Any failure that is not already a
-        /// MigrationException is logged and rethrown as MigrationException 2604.
+        /// CdmException is logged and rethrown as CdmException 2604.
         /// </summary>
         public static async Task<DriveInfoPacket> HandleDriveInforRequestPacket(DriveInfoRequestPacket driveInfoRequestPacket)
         {
@@ -53,7 +53,7 @@ namespace Migration
                     await StartDriveMappingAsync(driveInfoRequestPacket.SendContent).ConfigureAwait(true);
                     // If the first mapping left cachedNetworkDrives null, mapping runs once more.
                     // A second null would make the ToList call below throw, which surfaces as
-                    // MigrationException 2604.
+                    // CdmException 2604.
                     if (cachedNetworkDrives == null)
                     {
                         await StartDriveMappingAsync(driveInfoRequestPacket.SendContent).ConfigureAwait(false);
@@ -103,7 +103,7 @@ namespace Migration
                 driveInfoPacket.UserHomeLocationSystemExclusions = homeLocationSystemExcludedPaths != null && homeLocationSystemExcludedPaths.Count > 0 ? GetHomeLocationSystemExcludedPaths() : DeDuplicationSystemExcludedPaths();
                 logger.LogInfo(logSource, "Sending DriveWithContentInfo packet");
                 // With no messaging server the reply is not sent but is still returned.
-                StateMachine.Instance.MessagingServerService?.Send(driveInfoPacket, false);
+                RoutePolicy.GetConnection()?.ShutDown(driveInfoPacket, false);
                 logger.LogInfo(logSource, "End Implementation: HandleDriveInforRequestPacket");
                 return driveInfoPacket;
             }
@@ -139,7 +139,7 @@ namespace Migration
                 logger.LogInfo(logSource, "Setting OldPCLoggedInUserHomeLocation");
                 driveNamePacket.OldPCLoggedInUserLocation = AccountPictureHelper.GetUserHomeFolder();
                 logger.LogInfo(logSource, "Sending DriveWithContentInfo packet");
-                StateMachine.Instance.MessagingServerService?.Send(driveNamePacket, false);
+                RoutePolicy.GetConnection()?.ShutDown(driveNamePacket, false);
                 logger.LogInfo(logSource, "End Implementation: HandleDriveNameRequestPacket");
                 return driveNamePacket;
             }

@@ -108,7 +108,7 @@ namespace Migration
                 // Network drive mappings are read from the Network key under the user's hive in
                 // HKEY_USERS. Each subkey name is taken as a drive name, and the key is opened
                 // read-only.
-                RegistryKeyDrives =  Microsoft.Win32.Registry.Users.OpenSubKey(SID + "\\Network");   
+                RegistryKeyDrives =  Microsoft.Win32.Registry.Users.OpenSubKey(MigrationSettings.CurrentLoggedinUserSID + "\\Network");   
             }
             catch (Exception e)
             {

@@ -339,13 +339,13 @@ namespace Migration
             PermutationFileTracker fileRegistry, Guid permutationId)
         {
             bool waitingForDuplicateCheck = true;
-            DateTime startTime = PairingStatus.Now;
+            DateTime startTime = DateTime.Now;
             int depth = 0;
 
             // Each pass waits at most one interval. The loop ends when the task completes, when
             // the overall per-pair deadline passes, or when a migration stop has been sent.
             while (waitingForDuplicateCheck
-                   && DuplicateCheckPerPairMaxTimeoutInSeconds - (PairingStatus.Now - startTime).TotalMilliseconds > 0
+                   && DuplicateCheckPerPairMaxTimeoutInSeconds - (DateTime.Now - startTime).TotalMilliseconds > 0
                    && !MigrationState.StopSent)
             {
                 if (duplicateCheckTask.Wait(DuplicateCheckPerPairTimeoutInSeconds))
@@ -361,7 +361,7 @@ namespace Migration
                     break;
                 }
 
-                depth = fileRegistry.CurrentDepth;
+                depth = fileRegistry.Depth;
                 // Once the tracker is past the minimum depth, the check stops at once and the size
                 // collected so far is used.
                 if (depth > DuplicateCheckMinDepth)
@@ -426,7 +426,7 @@ namespace Migration
         {
             // Example: a 300000 ms maximum with 120500 ms elapsed leaves 179500 ms. The result is
             // negative once the deadline has passed.
-            int elapsed = (int)(PairingStatus.Now - startTime).TotalMilliseconds;
+            int elapsed = (int)(DateTime.Now - startTime).TotalMilliseconds;
             return DuplicateCheckPerPairMaxTimeoutInSeconds - elapsed;
         }
 
@@ -454,9 +454,9 @@ namespace Migration
             // If a migration stop was already sent, no search runs, the level stays 0, and only
             // the size aggregation steps run.
             Guid permutationId = fileRegistry.PermutationId;
-            InclusionList oldPcInclusionList = fileRegistry.OldPcInclusionList;
-            InclusionList newPcInclusionList = fileRegistry.NewPcInclusionList;
-            Counter duplicateFileSize = fileRegistry.DuplicateFileSize;
+            InclusionList oldPcInclusionList = fileRegistry.oldPCInclusionList;
+            InclusionList newPcInclusionList = fileRegistry.newPCInclusionList;
+            Counter duplicateFileSize = fileRegistry.duplicateFileSizeAggregator;
 
             int currentLevel = 0;
             if (!MigrationState.StopSent)
@@ -552,11 +552,11 @@ namespace Migration
             Guid permutationId = fileRegistry.PermutationId;
 
             // The information we wanted
-            Counter nowPCProcessedFolderSize = fileRegistry.NewPcProcessedFolderSize;
-            Counter oldPCProcessedFolderSize = fileRegistry.OldPcProcessedFolderSize;
-            Counter duplicateFileSizeAggregator = fileRegistry.DuplicateFileSize;
-            Counter previousLevelDuplicateFolderSize = fileRegistry.PreviousLevelDuplicateFolderSize;
-            Counter duplicateFolderSizeAggregatorCurrent = fileRegistry.DuplicateFolderSizeCurrent;
+            Counter nowPCProcessedFolderSize = fileRegistry.newPCProcessedFileSizeAggregatorCurrent;
+            Counter oldPCProcessedFolderSize = fileRegistry.oldPCProcessedFileSizeAggregatorCurrent;
+            Counter duplicateFileSizeAggregator = fileRegistry.duplicateFileSizeAggregator;
+            Counter previousLevelDuplicateFolderSize = fileRegistry.DuplicateFolderSizeAggregatorPrevious;
+            Counter duplicateFolderSizeAggregatorCurrent = fileRegistry.DuplicateFolderSizeAggregatorCurrent;
 
             Logger.Trace(logSourceType, $"Start Implementation: FinalizeDuplicateAggregate. PermutationId: {permutationId}");
             if (nowPCProcessedFolderSize != null
@@ -629,24 +629,24 @@ namespace Migration
 
             // Packets from the other machine can arrive for an ID this side has not registered. A
             // helper is then created on demand, with the new-PC flag false.
-            if (!DrivePermutationFileSearchHelperDictionary.TryGetValue(requestFileSearchPacket.FilePairPermutationGuid,
+            if (!DrivePermutationFileSearchHelperDictionary.TryGetValue(requestFileSearchPacket.PermutationId,
                     out PermutationDuplicateCheck drivePermutationFileSearchHelper))
             {
                 Logger.Trace(logSourceType, "drivePermutationFileSearchHelper did not exist creating it.");
 
                 // Create drive Permutation File Search Helper
-                drivePermutationFileSearchHelper = new PermutationDuplicateCheck(requestFileSearchPacket.FilePairPermutationGuid,
-                    new PermutationRunner(false, requestFileSearchPacket.FilePairPermutationGuid));
+                drivePermutationFileSearchHelper = new PermutationDuplicateCheck(requestFileSearchPacket.PermutationId,
+                    new PermutationRunner(false, requestFileSearchPacket.PermutationId));
 
                 // If another thread added a helper for the same ID first, that one is used, so
                 // each ID has exactly one helper.
                 if (!DrivePermutationFileSearchHelperDictionary.TryAdd(
-                    requestFileSearchPacket.FilePairPermutationGuid,
+                    requestFileSearchPacket.PermutationId,
                     drivePermutationFileSearchHelper))
                 {
                     Logger.Trace(logSourceType, "drivePermutationFileSearchHelper existing while attempting to add. Using the first one.");
                     DrivePermutationFileSearchHelperDictionary.TryGetValue(
-                        requestFileSearchPacket.FilePairPermutationGuid,
+                        requestFileSearchPacket.PermutationId,
                         out drivePermutationFileSearchHelper);
                 }
             }
@@ -672,21 +672,21 @@ namespace Migration
             {
                 throw new ArgumentNullException("responseFileSearchPacket");
             }
-            Logger.Trace(logSourceType, $"Start Implementation: HandleResponseFileSearchPacket {responseFileSearchPacket.FilePairPermutationGuid}");
+            Logger.Trace(logSourceType, $"Start Implementation: HandleResponseFileSearchPacket {responseFileSearchPacket.PermutationId}");
             // Responses for an unknown permutation ID are only logged and then dropped.
             if (DrivePermutationFileSearchHelperDictionary.TryGetValue(
-                responseFileSearchPacket.FilePairPermutationGuid, out PermutationDuplicateCheck
+                responseFileSearchPacket.PermutationId, out PermutationDuplicateCheck
                     drivePermutationFileSearchHelper))
             {
-                Logger.Trace(logSourceType, $"HandleResponseFileSearchPacket - DrivePermutationFileSearchHelper found for PermutationId:{responseFileSearchPacket.FilePairPermutationGuid}");
+                Logger.Trace(logSourceType, $"HandleResponseFileSearchPacket - DrivePermutationFileSearchHelper found for PermutationId:{responseFileSearchPacket.PermutationId}");
                 drivePermutationFileSearchHelper.HandleResponseFileSearchPacket(
                     responseFileSearchPacket);
             }
             else
             {
-                Logger.Warn(logSourceType, $"HandleResponseFileSearchPacket - No DrivePermutationFileSearchHelper found for PermutationId:{responseFileSearchPacket.FilePairPermutationGuid}");
+                Logger.Warn(logSourceType, $"HandleResponseFileSearchPacket - No DrivePermutationFileSearchHelper found for PermutationId:{responseFileSearchPacket.PermutationId}");
             }
-            Logger.Trace(logSourceType, $"End Implementation: HandleResponseFileSearchPacket. PermutationId: {responseFileSearchPacket.FilePairPermutationGuid}");
+            Logger.Trace(logSourceType, $"End Implementation: HandleResponseFileSearchPacket. PermutationId: {responseFileSearchPacket.PermutationId}");
         }
 
         /// <summary>
@@ -738,14 +738,14 @@ namespace Migration
                 {
                     foreach (DriveData oldPCDrive in drivesOnOldPc)
                     {
-                        var drive = newPCDrive.Path + string.Format(CultureInfo.InvariantCulture,
+                        var drive = newPCDrive.Name + string.Format(CultureInfo.InvariantCulture,
                             ConfigReader.ReadSetting(SettingScope.AppSettings, "MigrationCombinedDriveString", true),
-                            oldPCDrive.Path[0]);
+                            oldPCDrive.Name[0]);
                         if (Directory.Exists(drive))
                         {
 
                             Logger.Trace(logSourceType, $"Found logical drive: {drive}");
-                            result.Add(new DriveData { Path = drive });
+                            result.Add(new DriveData { Name = drive });
                         }
                     }
                 }
@@ -788,14 +788,14 @@ namespace Migration
                         // paired with every old drive. A longer path is a combined-drive folder
                         // and is paired only with the old drive whose letter its suffix was built
                         // from.
-                        if (newPCDrive.Path.Length >= 4
-                            && !newPCDrive.Path.EndsWith(string.Format(CultureInfo.InvariantCulture,
-                                MigrationCombinedDriveString, oldPCDrive.Path[0])))
+                        if (newPCDrive.Name.Length >= 4
+                            && !newPCDrive.Name.EndsWith(string.Format(CultureInfo.InvariantCulture,
+                                MigrationCombinedDriveString, oldPCDrive.Name[0])))
                         {
                             continue;
                         }
-                        Logger.Trace(logSourceType, $"Adding permutation: Old PC Drive = {oldPCDrive.Path}; New PC Drive: {newPCDrive.Path}");
-                        result.Add(Tuple.Create(oldPCDrive.Path, newPCDrive.Path));
+                        Logger.Trace(logSourceType, $"Adding permutation: Old PC Drive = {oldPCDrive.Name}; New PC Drive: {newPCDrive.Name}");
+                        result.Add(Tuple.Create(oldPCDrive.Name, newPCDrive.Name));
                     }
                 }
             }

@@ -39,7 +39,7 @@ namespace Migration
       // A null packet is ignored without logging.
       if (packet != null)
       {
-        string packetType = packet.PacketType;
+        string packetType = packet.Command;
         if (packetType == "RequestFileSearchPacket")
         {
           RequestFileSearchPacket request = (RequestFileSearchPacket)packet;
@@ -68,7 +68,7 @@ namespace Migration
         else
         {
           // Unknown packet types are only logged; nothing is forwarded.
-          logger.Error(logSourceType, "Found Invalid packet: " + packet.PacketType);
+          logger.Error(logSourceType, "Found Invalid packet: " + packet.Command);
         }
       }
     }

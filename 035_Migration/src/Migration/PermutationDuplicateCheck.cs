@@ -141,8 +141,8 @@ namespace Migration
             this.fileRegistryInstace = currentFileRegistryInstance;
             // FileRegistry returns the tracker assigned on the line above, so it must not be null
             // here.
-            this.currentInclusionListOnNewPC = this.FileRegistry.NewPCInclusionList;
-            this.currentInclusionListOnOldPC = this.FileRegistry.OldPCInclusionList;
+            this.currentInclusionListOnNewPC = this.FileRegistry.newPCInclusionList;
+            this.currentInclusionListOnOldPC = this.FileRegistry.oldPCInclusionList;
             this.iterateInclusionList = false;
 
             // Subscribing for a migration stopped event
@@ -198,7 +198,7 @@ namespace Migration
                 task.DuplicateCheckTimeoutEventImpl(fromDestination);
                 // Sends an abort packet to the other machine after stopping locally, so both sides
                 // end the check.
-                ServiceContainer.GetInstance().ShutDown(new MigrationAbortedPacket(this.FileRegistry.PermutationId), false);
+                RoutePolicy.GetInstance().ShutDown(new StopDuplicateCheckPacket(this.FileRegistry.PermutationId), false);
             }
 
             TraceLog.Info(logSourceType, "End Implementation: MigrationInfo_MigrationStopped. PermutationId: " + this.FileRegistry.PermutationId);
@@ -393,17 +393,17 @@ namespace Migration
                             if (currentList.Count != 0)
                             {
                                 TraceLog.Debug(logSourceType, "Sending RequestFileSearchPacket. oldPCLevel >1. Depth = " + this.currentOldPCLevel + ". PermutationId: " + this.permutationId);
-                                var requestFileSearchPacket = PacketPool.GetInstance().GetRequestFileSearchPacket();
-                                requestFileSearchPacket.SetCurrentLevelCount(this.currentOldPCLevel);
-                                requestFileSearchPacket.SetDrivePath(path);
-                                requestFileSearchPacket.SetFileSearchTimeout(this.fileSearchTimeoutInMsecs);
-                                requestFileSearchPacket.SetInclusionList(currentList);
-                                requestFileSearchPacket.SetBatchSize(this.fileSearchBatchSize);
-                                requestFileSearchPacket.SetPermutationId(this.permutationId);
+                                var requestFileSearchPacket = new RequestFileSearchPacket();
+                                requestFileSearchPacket.Level = this.currentOldPCLevel;
+                                requestFileSearchPacket.Path = path;
+                                requestFileSearchPacket.Timeout = this.fileSearchTimeoutInMsecs;
+                                requestFileSearchPacket.InclusionList = currentList;
+                                requestFileSearchPacket.BatchSize = this.fileSearchBatchSize;
+                                requestFileSearchPacket.PermutationId = this.permutationId;
                                 // The request goes to the old PC as a packet. Its results come
                                 // back through HandleResponseFileSearchPacket, which records them
                                 // and calls this method again for the next level.
-                                ServiceContainer.GetInstance().ShutDown(requestFileSearchPacket, false);
+                                RoutePolicy.GetInstance().ShutDown(requestFileSearchPacket, false);
                             }
                             else
                             {
@@ -422,28 +422,28 @@ namespace Migration
 
                             // For this case, considering the whole user's directory In future, the same base directory can be provided at the following
                             // line for more finer control.
-                            var requestFileSearchPacket = PacketPool.GetInstance().GetRequestFileSearchPacket();
-                            requestFileSearchPacket.SetCurrentLevelCount(this.currentOldPCLevel);
-                            requestFileSearchPacket.SetDrivePath(path);
-                            requestFileSearchPacket.SetFileSearchTimeout(this.fileSearchTimeoutInMsecs);
+                            var requestFileSearchPacket = new RequestFileSearchPacket();
+                            requestFileSearchPacket.Level = this.currentOldPCLevel;
+                            requestFileSearchPacket.Path = path;
+                            requestFileSearchPacket.Timeout = this.fileSearchTimeoutInMsecs;
                             // TakeFromInclusionList drains the list. Whatever it returns here is
                             // consumed and will not be offered again at a later level.
-                            requestFileSearchPacket.SetInclusionList(this.TakeFromInclusionList(this.currentInclusionListOnOldPC, fromDestination));
-                            requestFileSearchPacket.SetBatchSize(this.fileSearchBatchSize);
-                            requestFileSearchPacket.SetPermutationId(this.permutationId);
-                            ServiceContainer.GetInstance().ShutDown(requestFileSearchPacket, false);
+                            requestFileSearchPacket.InclusionList = this.TakeFromInclusionList(this.currentInclusionListOnOldPC, fromDestination);
+                            requestFileSearchPacket.BatchSize = this.fileSearchBatchSize;
+                            requestFileSearchPacket.PermutationId = this.permutationId;
+                            RoutePolicy.GetInstance().ShutDown(requestFileSearchPacket, false);
                         }
                         else
                         {
                             TraceLog.Info(logSourceType, "Sending RequestFileSearchPacket. Depth = " + this.currentOldPCLevel + ". PermutationId: " + this.permutationId);
-                            var requestFileSearchPacket = PacketPool.GetInstance().GetRequestFileSearchPacket();
-                            requestFileSearchPacket.SetCurrentLevelCount(this.currentOldPCLevel);
-                            requestFileSearchPacket.SetDrivePath(path);
-                            requestFileSearchPacket.SetFileSearchTimeout(this.fileSearchTimeoutInMsecs);
-                            requestFileSearchPacket.SetInclusionList(this.TakeFromInclusionList(this.currentInclusionListOnOldPC, fromDestination));
-                            requestFileSearchPacket.SetBatchSize(this.fileSearchBatchSize);
-                            requestFileSearchPacket.SetPermutationId(this.permutationId);
-                            ServiceContainer.GetInstance().ShutDown(requestFileSearchPacket, false);
+                            var requestFileSearchPacket = new RequestFileSearchPacket();
+                            requestFileSearchPacket.Level = this.currentOldPCLevel;
+                            requestFileSearchPacket.Path = path;
+                            requestFileSearchPacket.Timeout = this.fileSearchTimeoutInMsecs;
+                            requestFileSearchPacket.InclusionList = this.TakeFromInclusionList(this.currentInclusionListOnOldPC, fromDestination);
+                            requestFileSearchPacket.BatchSize = this.fileSearchBatchSize;
+                            requestFileSearchPacket.PermutationId = this.permutationId;
+                            RoutePolicy.GetInstance().ShutDown(requestFileSearchPacket, false);
                         }
                     }
                 }
@@ -556,7 +556,7 @@ namespace Migration
             {
                 foreach (FileRecord file in files)
                 {
-                    bool isFile = file.FileType == EntryKind.File;
+                    bool isFile = file.FileSystemObjectType == EntryKind.File;
 
                     if (fromDestination)
                     {
@@ -570,7 +570,7 @@ namespace Migration
                                 // split it with backslash as deliminter and take the second last element (4th from right in the given array)
                                 var userDir = file.DriveLetter.Split(new[] { '\\' }, 4)[3];
                                 TraceLog.DebugFormat(logSourceType, "Processing File for user home location: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                                this.FileRegistry.Add(userDir, file.FileName, depth, fromDestination, false, isFile);
+                                this.FileRegistry.Add(userDir, file.Name, depth, fromDestination, false, isFile);
                                 continue;
                             }
                         }
@@ -584,7 +584,7 @@ namespace Migration
                             // example, "X:\Folder\Sub\f" gives "Sub\f".
                             var driveDir = file.DriveLetter.Split(new[] { '\\' }, 3)[2];
                             TraceLog.DebugFormat(logSourceType, "Processing File for mapped drive: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                            this.FileRegistry.Add(driveDir, file.FileName, depth, fromDestination, false, isFile);
+                            this.FileRegistry.Add(driveDir, file.Name, depth, fromDestination, false, isFile);
                         }
                         else
                         {
@@ -599,7 +599,7 @@ namespace Migration
                             if (!(this.sourceAndDestination.Item1.StartsWith(MigrationEvents.GetOSDrive(), StringComparison.InvariantCulture) && fullDriveLetter.StartsWith("Users", StringComparison.InvariantCultureIgnoreCase)))
                             {
                                 TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                                this.FileRegistry.Add(fullDriveLetter, file.FileName, depth, fromDestination, false, isFile);
+                                this.FileRegistry.Add(fullDriveLetter, file.Name, depth, fromDestination, false, isFile);
                             }
                         }
                     }
@@ -612,7 +612,7 @@ namespace Migration
                                 // split it with backslash as deliminter and take the second last element (4th from right in the given array)
                                 var userDir = file.DriveLetter.Split(new[] { '\\' }, 4)[3];
                                 TraceLog.DebugFormat(logSourceType, "Processing File for user home location: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                                this.FileRegistry.Add(userDir, file.FileName, depth, fromDestination, false, isFile);
+                                this.FileRegistry.Add(userDir, file.Name, depth, fromDestination, false, isFile);
                                 continue;
                             }
                         }
@@ -624,7 +624,7 @@ namespace Migration
                         if (!(this.sourceAndDestination.Item1.StartsWith(MigrationSettings.OldPCDriveRoot, StringComparison.InvariantCulture) && fullDriveLetter.StartsWith("Users", StringComparison.InvariantCultureIgnoreCase)))
                         {
                             TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                            this.FileRegistry.Add(fullDriveLetter, file.FileName, depth, fromDestination, false, isFile);
+                            this.FileRegistry.Add(fullDriveLetter, file.Name, depth, fromDestination, false, isFile);
                         }
                     }
                 }
@@ -724,11 +724,11 @@ namespace Migration
                     TraceLog.InfoFormat(logSourceType, "Entering old PC block. Sending ResponseFileSearchPacket. files.Count: {0}, PermutationId: {1}", Utils.GetCountSafely(files), this.permutationId);
                     // When this process is serving as the old PC, it records nothing locally and
                     // only sends its results back to the requesting side.
-                    var responseFileSearchPacket = PacketPool.GetInstance().GetResponseFileSearchPacket();
-                    responseFileSearchPacket.SetFiles(files);
-                    responseFileSearchPacket.SetPermutationId(this.permutationId);
-                    responseFileSearchPacket.SetLevelCount(depth);
-                    ServiceContainer.GetInstance().ShutDown(responseFileSearchPacket, false);
+                    var responseFileSearchPacket = new ResponseFileSearchPacket();
+                    responseFileSearchPacket.FilesInfo = files;
+                    responseFileSearchPacket.PermutationId = this.permutationId;
+                    responseFileSearchPacket.Level = depth;
+                    RoutePolicy.GetInstance().ShutDown(responseFileSearchPacket, false);
                 }
             }
 
@@ -751,7 +751,7 @@ namespace Migration
                     TraceLog.Info(logSourceType, "Found response file search packet. PermutationId: " + this.permutationId);
                     // Results from the response packet are recorded as old PC entries, with
                     // fromDestination set to false.
-                    this.FileRegistryAdd(responseFileSearchPacket.GetFiles(), false, responseFileSearchPacket.GetLevelCount());
+                    this.FileRegistryAdd(responseFileSearchPacket.FilesInfo, false, responseFileSearchPacket.Level);
 
                     // Set before requesting the next level, so a new PC side waiting on this level
                     // can continue.
@@ -782,7 +782,7 @@ namespace Migration
                     TraceLog.Info(logSourceType, "Calling File Search to fetch files information. PermutationId: " + this.permutationId);
                     // The search runs on a pool thread so the packet handler returns at once. Its
                     // results come back through FilesFound.
-                    Task.Run(() => this.fileSearch.StartAsync(requestFileSearchPacket.GetCurrentLevelCount(), requestFileSearchPacket.GetDrivePath(), requestFileSearchPacket.GetInclusionList(), requestFileSearchPacket.GetFileSearchTimeOut(), requestFileSearchPacket.GetBatchSize()));
+                    Task.Run(() => this.fileSearch.StartAsync(requestFileSearchPacket.Level, requestFileSearchPacket.Path, requestFileSearchPacket.InclusionList, requestFileSearchPacket.Timeout, requestFileSearchPacket.BatchSize));
                 }
             }
             else

@@ -281,9 +281,9 @@ namespace Migration
                     "Unable to calculate estimated transfer time. Exception: {0}. StackTrace: {1}",
                     MigrationEvents.GetFullExceptionMessage(exception),
                     exception);
-                // Any failure while measuring surfaces to callers as MigrationException 2609, not
+                // Any failure while measuring surfaces to callers as CdmException 2609, not
                 // as the original exception type.
-                throw new MigrationException(2609, false, new string[0]);
+                throw new CdmException(2609, false, new string[0]);
             }
         }
 
