@@ -5,6 +5,9 @@ namespace Torritix.Services.SupportAssist.DriverManager
     // Registered by the agent's containers (040, 011) with the shared notification manager.
     public interface IDriversDownloadUtility
     {
+        void NotifyDriversOutdated();
+
+        void RemoveDriversOutdatedNotification();
     }
 
     public class DriversDownloadUtility : IDriversDownloadUtility
@@ -15,6 +18,16 @@ namespace Torritix.Services.SupportAssist.DriverManager
         }
 
         protected INotificationManager NotificationManager { get; private set; }
+
+        public void NotifyDriversOutdated()
+        {
+            NotificationManager.PushNotification(Torritix.Services.SupportAssist.DomainModel.ENotificationName.DriverOutdated.ToString());
+        }
+
+        public void RemoveDriversOutdatedNotification()
+        {
+            NotificationManager.DeleteNotification(Torritix.Services.SupportAssist.DomainModel.ENotificationName.DriverOutdated.ToString());
+        }
     }
 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 
@@ -94,32 +95,54 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
     }
 
     /// <summary>
-    /// The ProManage service keys are registry-stored generated keys that nothing in this code base stores, so
-    /// every key request ends in NotSupportedException.
+    /// The ProManage service keys of the configured environment, from the server access entries loaded at start
+    /// (SIT, UAT, PROD; any other environment takes the DIT entries). Where PROD stores several keys, one is drawn
+    /// at random per call; where an environment has no entry for a key, the key is empty.
     /// </summary>
     public class PhoneHomeServerKeyProvider : IPhoneHomeServerKeyProvider
     {
-        private static NotSupportedException NoKey()
+        private readonly IAppSettings _appSettings;
+
+        public PhoneHomeServerKeyProvider(IAppSettings appSettings)
         {
-            return new NotSupportedException("No ProManage service key is stored on this machine.");
+            _appSettings = appSettings;
         }
 
-        public string GetProManageClientServicesSACKey() => throw NoKey();
+        private static TorritixServerAccessProvider Keys => TorritixServerAccessProvider.Instance;
 
-        public string GetProManageClientServicesEApiKey() => throw NoKey();
+        private string Pick(Func<string> dit, Func<string> sit, Func<string> uat, Func<string> prod)
+        {
+            switch (_appSettings.EnvironmentType)
+            {
+                case EEnvironmentType.Sit:
+                    return sit();
+                case EEnvironmentType.Uat:
+                    return uat();
+                case EEnvironmentType.Prod:
+                    return prod();
+                default:
+                    return dit();
+            }
+        }
 
-        public string GetProManageWarrantyServicesSACKey() => throw NoKey();
+        private static string AnyOf(string[] keys) => keys == null || keys.Length == 0 ? string.Empty : keys[new Random().Next(0, keys.Length)];
 
-        public string GetProManageWarrantyServicesEApiKey() => throw NoKey();
+        public string GetProManageClientServicesSACKey() => Pick(() => Keys.DITProManageClientServicesSACKey, () => Keys.SITProManageClientServicesSACKey, () => Keys.UATProManageClientServicesSACKey, () => Keys.PRODProManageClientServicesSACKey);
 
-        public string GetProManageRecommendationServicesSACKey() => throw NoKey();
+        public string GetProManageClientServicesEApiKey() => Pick(() => Keys.DITProManageClientServicesEApiKey, () => Keys.SITProManageClientServicesEApiKey, () => Keys.UATProManageClientServicesEApiKey, () => AnyOf(Keys.PRODProManagePHServicesEApiKey));
 
-        public string GetProManageRecommendationServicesEApiKey() => throw NoKey();
+        public string GetProManageWarrantyServicesSACKey() => Pick(() => Keys.DITProManageWarrantyServicesSACKey, () => Keys.SITProManageWarrantyServicesSACKey, () => Keys.UATProManageWarrantyServicesSACKey, () => Keys.PRODProManageWarrantyServicesSACKey);
 
-        public string GetProManageCaseServicesSACKey() => throw NoKey();
+        public string GetProManageWarrantyServicesEApiKey() => Pick(() => Keys.DITProManageWarrantyServicesEApiKey, () => Keys.SITProManageWarrantyServicesEApiKey, () => Keys.UATProManageWarrantyServicesEApiKey, () => AnyOf(Keys.PRODProManagePHServicesEApiKey));
 
-        public string GetProManageCaseServicesEApiKey() => throw NoKey();
+        public string GetProManageRecommendationServicesSACKey() => Pick(() => Keys.DITProManageRecommendationServicesSACKey, () => Keys.SITProManageRecommendationServicesSACKey, () => Keys.UATProManageRecommendationServicesSACKey, () => Keys.PRODProManageRecommendationServicesSACKey);
 
-        public string GetProManageHBServicesEApiKey() => throw NoKey();
+        public string GetProManageRecommendationServicesEApiKey() => Pick(() => Keys.DITProManageRecommendationServicesEApiKey, () => Keys.SITProManageRecommendationServicesEApiKey, () => Keys.UATProManageRecommendationServicesEApiKey, () => AnyOf(Keys.PRODProManagePHServicesEApiKey));
+
+        public string GetProManageCaseServicesSACKey() => Pick(() => Keys.DITProManageCaseServicesSACKey, () => Keys.SITProManageCaseServicesSACKey, () => Keys.UATProManageCaseServicesSACKey, () => Keys.PRODProManageCaseServicesSACKey);
+
+        public string GetProManageCaseServicesEApiKey() => Pick(() => Keys.DITProManageCaseServicesEApiKey, () => Keys.SITProManageCaseServicesEApiKey, () => Keys.UATProManageCaseServicesEApiKey, () => AnyOf(Keys.PRODProManagePHServicesEApiKey));
+
+        public string GetProManageHBServicesEApiKey() => Pick(() => string.Empty, () => string.Empty, () => string.Empty, () => AnyOf(Keys.PRODProManageHBServicesEApiKey));
     }
 }

@@ -7,7 +7,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
 {
     /// <summary>
     /// What the troubleshoot site shows: the device overview from the app-state store and the run status of the
-    /// remote-command session (None until a run is started; the run itself belongs to the remote-command processors).
+    /// remote-command session (None until a run is started; the run itself goes through the active remote-command processor).
     /// </summary>
     public class SupportAssistRemoteCommandProcessor : ISupportAssistRemoteCommandProcessor
     {
@@ -35,8 +35,17 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
             };
         }
 
+        [Unity.OptionalDependency]
+        public IActiveRemoteCommandProcessor ActiveRemoteCommandProcessor { get; set; }
+
         public RemoteCommandExecutionStatus ProcessSupportAssistTechDirectRemoteCommands(RemoteCommandExecutionModeEnum mode)
         {
+            if (ActiveRemoteCommandProcessor != null)
+            {
+                _status = RemoteCommandExecutionStatus.RemoteCommandQueryInProgress;
+                _status = ActiveRemoteCommandProcessor.ProcessRemoteCommands();
+            }
+
             return _status;
         }
 

@@ -4,6 +4,11 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SupportAssistWebServer;
+using Torritix.Services.SupportAssist.WebServiceInfrastructure;
+using System.IO;
+using System.Threading;
+using Newtonsoft.Json;
+using Torritix.Services.SupportAssist.DomainModel;
 using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
@@ -19,6 +24,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         private readonly IUnityContainer _container;
         private ICommunicationPipeServer _pipeServer;
         private IDisposable _site;
+        private Timer _heartBeatTimer;
 
         protected ServiceStart(IUnityContainer container)
         {
@@ -38,6 +44,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         public virtual void Initialization()
         {
             Logger.Info("Service start initialization");
+            // The shipped encrypted server access entries (web service keys) lie next to the program.
+            TorritixServerAccessProvider.Instance.InjectValues(JsonConvert.DeserializeObject<KeyValueMapperInfo>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerAccessKeys.json"))));
             _container.Resolve<IWebSocketServerManager>().StartServer();
             if (_site == null)
             {
@@ -56,11 +64,39 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 _pipeServer = new CommunicationPipeServer(_container.Resolve<IApiMessageCommunicator>());
                 _pipeServer.Start();
             }
+
+            if (_heartBeatTimer == null)
+            {
+                TimeSpan every = TimeSpan.FromMinutes(ApplicationConfiguration.AppSettings.WorkflowJobFrequency);
+                _heartBeatTimer = new Timer(_ => SendHeartBeat(), null, TimeSpan.Zero, every);
+                try
+                {
+                    _container.Resolve<INotificationProcessor>().ShowNotificationsOnRestart();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Notifications after restart failed", ex);
+                }
+            }
+        }
+
+        private void SendHeartBeat()
+        {
+            try
+            {
+                _container.Resolve<IProcessHeartBeat>().SendHeartBeat();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Heartbeat failed", ex);
+            }
         }
 
         public virtual void Dispose()
         {
             Logger.Info("Service stop");
+            _heartBeatTimer?.Dispose();
+            _heartBeatTimer = null;
             _container.Resolve<IWebSocketServerManager>().StopServer();
             if (_site != null)
             {

@@ -25,9 +25,16 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
         protected IKeyProvider KeyProvider { get; private set; }
 
+        [Unity.OptionalDependency]
+        public INotificationProcessor NotificationProcessor { get; set; }
+
         public virtual void OnSessionChange(SessionChangeReason reason)
         {
             LogManager.GetLogger(GetType()).Info("Session change received: " + reason);
+            if (reason == SessionChangeReason.SessionUnlock || reason == SessionChangeReason.SessionLogon)
+            {
+                NotificationProcessor?.ShowNotificationsOnSessionChange();
+            }
         }
     }
 

@@ -194,7 +194,15 @@ public sealed class DependencyConfig
                         container.RegisterType<IDDVSummaryInfo, DDVSummaryInfo>();
                         container.RegisterType<IDDVPerformanceMode, DDVPerformanceMode>();
 
-                        container.RegisterType<IDeviceDetailsProvider, DeviceDetailsProvider>(new ContainerControlledLifetimeManager());
+                        if (System.Environment.OSVersion.Platform == System.PlatformID.Unix)
+                        {
+                            // WMI is Windows-only: on Linux the device facts come from /sys, /proc and /etc.
+                            container.RegisterType<IDeviceDetailsProvider, Torritix.Services.SupportAssist.SystemDetailsProvider.Stubs.ProcDeviceDetailsProvider>(new ContainerControlledLifetimeManager(), new InjectionConstructor());
+                        }
+                        else
+                        {
+                            container.RegisterType<IDeviceDetailsProvider, DeviceDetailsProvider>(new ContainerControlledLifetimeManager());
+                        }
                         container.RegisterType<ISystemServiceController, SystemServiceController>(new ContainerControlledLifetimeManager());
 
                         container.RegisterType<ILanguageProvider, LanguageProvider>(new ContainerControlledLifetimeManager());

@@ -64,5 +64,17 @@ namespace App.DataTransfer
       {
          get; set;
       }
+
+      [Column("oldPCDriveSize")]
+      public string OldPCDriveSize
+      {
+         get; set;
+      }
+
+      [Column("newPCDriveSize")]
+      public string NewPCDriveSize
+      {
+         get; set;
+      }
    }
 }

@@ -14,7 +14,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Communications
     /// <summary>
     /// Answers the requests that local clients send over the agent's pipe (ClientRequest JSON):
     /// GetLaunchArguments gives the web-socket port, the agent's certificate and the session signature of the asking client.
-    /// Any other request is answered with a text starting with "Error".
+    /// DeRegisterWithPhomeServer (the uninstaller) removes the notifications and deregisters the device ("Success"/"Failure").
+    /// Any other request, or a failing one, is answered with a text starting with "Error".
     /// </summary>
     public class ApiMessageCommunicator : IApiMessageCommunicator
     {
@@ -25,6 +26,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Communications
         {
             _sessionManager = sessionManager;
         }
+
+        [Unity.OptionalDependency]
+        public INotificationProcessor NotificationProcessor { get; set; }
+
+        [Unity.OptionalDependency]
+        public Torritix.Services.SupportAssist.WebServiceInfrastructure.IPhoneHomeServer PhoneHomeServer { get; set; }
+
+        [Unity.OptionalDependency]
+        public Torritix.Services.SupportAssist.DataAccessLayer.IDataAccess DataAccess { get; set; }
 
         public bool ExecuteRequest(ICommunicationPipeServer pipeServer, string requestMessage)
         {
@@ -38,6 +48,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Communications
                 {
                     case "GetLaunchArguments":
                         answer = JsonConvert.SerializeObject(GetLaunchArguments(request));
+                        executed = true;
+                        break;
+                    case "DeRegisterWithPhomeServer":
+                        // The uninstaller's request: notifications go first, then the device leaves the phone-home server.
+                        NotificationProcessor.DeleteNotificationWhileUninstall();
+                        answer = PhoneHomeServer.DeRegister(null, null, DataAccess.GetDeviceDetails()) ? "Success" : "Failure";
                         executed = true;
                         break;
                     default:
@@ -64,7 +80,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Communications
             {
                 WSPort = ApplicationConstant.WebSocketPort,
                 CertificatePath = Path.ChangeExtension(CertificateUtility.GetCertificate(), ".cer"),
-                SessionSignature = _sessionManager.GetSessionSignature(clientSource)
+                // The Excalibur helper answers the agent's requests under Source = Core (its response model), so it gets Core's signature.
+                SessionSignature = _sessionManager.GetSessionSignature(clientSource == ClientSource.SupportAssistExcalibur ? ClientSource.Core : clientSource)
             };
         }
     }

@@ -72,30 +72,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     {
     }
 
-    public interface IProcessHeartBeat
-    {
-    }
-
-    public class ProcessHeartBeat : IProcessHeartBeat
-    {
-    }
-
-    public interface INotificationProcessor
-    {
-    }
-
-    public class NotificationProcessor : INotificationProcessor
-    {
-    }
-
-    public interface IAppxHelper
-    {
-    }
-
-    public class AppxHelper : IAppxHelper
-    {
-    }
-
     public interface IPassiveMaintenanceScanManager
     {
     }
@@ -156,10 +132,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     {
     }
 
-    public interface ISupportAssistAlertProcessor
-    {
-    }
-
     public interface IKeyCodeConverter
     {
         void SetFieldValue(string value);
@@ -213,10 +185,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Commercial
     {
     }
 
-    public class CommercialSupportAssistAlertProcessor : ISupportAssistAlertProcessor
-    {
-    }
-
     public class CommercialKeyCodeConverter : KeyCodeConverter
     {
     }
@@ -238,10 +206,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Commercial
     }
 
     public class PromanageScheduledWorkflowTask : IScheduledWorkflowTask
-    {
-    }
-
-    public class PromanageSupportAssistAlertProcessor : ISupportAssistAlertProcessor
     {
     }
 
@@ -268,10 +232,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Consumer
     {
     }
 
-    public class ConsumerSupportAssistAlertProcessor : ISupportAssistAlertProcessor
-    {
-    }
-
     public class ConsumerKeyCodeConverter : KeyCodeConverter
     {
     }
@@ -294,21 +254,3 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Hotkeys
     }
 }
 
-namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandExecution
-{
-    public interface IActiveRemoteCommandProcessor
-    {
-    }
-
-    public class ActiveRemoteCommandProcessor : IActiveRemoteCommandProcessor
-    {
-    }
-
-    public interface IPassiveRemoteCommandProcessor
-    {
-    }
-
-    public class PassiveRemoteCommandProcessor : IPassiveRemoteCommandProcessor
-    {
-    }
-}

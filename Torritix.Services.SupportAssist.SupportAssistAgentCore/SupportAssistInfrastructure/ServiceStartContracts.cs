@@ -46,9 +46,4 @@ namespace Torritix.Services.SupportAssist.SupportAssistInfrastructure
     {
         void Initialization();
     }
-
-    public interface ISupportAssistHelper
-    {
-        DateTime GetLongestWarrantyExpiryDate(Warranty warranty);
-    }
 }

@@ -86,10 +86,26 @@ public class FullPackageStartTests : IDisposable
         return typeof(SupportAssistAgent).GetField("_bootStrapper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(agent);
     }
 
+    // The heartbeat (keys loaded at start, stored device details) and the remote-command run reach the stand-in servers.
+    private static void WebJobsRunThroughTheAgentsContainer(IUnityContainer container, TssWebServices.TssRoutes routes)
+    {
+        container.Resolve<IDataAccess>().SaveDeviceDetails(new Torritix.Services.SupportAssist.DomainModel.DeviceDetails { InstallID = "joins-install", ServiceTag = "JOINS01" });
+        var heartBeat = container.Resolve<Torritix.Services.SupportAssist.SupportAssistAgentCore.IProcessHeartBeat>().SendHeartBeat();
+        Assert.True(heartBeat.Status);
+        Assert.True(routes.Heartbeats.ContainsKey("joins-install"));
+
+        var remote = container.Resolve<Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution.ISupportAssistRemoteCommandProcessor>();
+        Assert.Equal(Torritix.Services.SupportAssist.DomainModel.RemoteCommandExecutionStatus.RemoteCommandExecutionCompletedSuccessfully,
+            remote.ProcessSupportAssistTechDirectRemoteCommands(Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution.RemoteCommandExecutionModeEnum.Normal));
+    }
+
     [Fact]
     public void FullPackageStartReachesTheFullContainerAndGetsTheSessionChanges()
     {
         SetAgentValue("FullPackageInstalled", "True");
+        var routes = new TssWebServices.TssRoutes();
+        using var server = new TssWebServices.HttpsServer(TssWebServices.Program.LoadCertificate(), 44362, routes.Handle);
+        server.Start();
         SupportAssistAgent agent = StartAgent();
         for (int i = 0; i < 200 && !Log().Contains("Bootstrapper - Service Initialization Completed"); i++)
         {
@@ -111,12 +127,31 @@ public class FullPackageStartTests : IDisposable
         Assert.Same(container.Resolve<Torritix.Services.SupportAssist.SupportAssistHandlers.InitHandler>(), container.Resolve<Torritix.Services.SupportAssist.SupportAssistHandlers.InitHandler>());
         Assert.Contains("Service start initialization", Log());
 
-        // A session change reaches the full package's processor.
+        // A session change reaches the full package's processor, which re-shows the queued notifications.
+        using (var connection = new Torritix.Services.SupportAssist.Persistence.Helpers.UnitOfWork().OpenConnection())
+        using (var command = new System.Data.SQLite.SQLiteCommand("INSERT OR REPLACE INTO Feature (Name, IsAvailable, AdminOnly) VALUES ('ScanDownloadInstallNotification', 1, 0)", connection))
+        {
+            command.ExecuteNonQuery();
+        }
+        var data = container.Resolve<IDataAccess>();
+        data.DeleteNotificationFromQueue((int)data.GetNotificationQueueIdByName("ScanDownloadInstall"));
+        long queued = data.SaveNotificationQueue("ScanDownloadInstall", false).QueueId;
+        Assert.False(data.GetNotificationQueueById(queued).IsShownToUser);
         var change = (System.ServiceProcess.SessionChangeDescription)Activator.CreateInstance(
             typeof(System.ServiceProcess.SessionChangeDescription), BindingFlags.Instance | BindingFlags.NonPublic, null,
             new object[] { System.ServiceProcess.SessionChangeReason.SessionLogon, 1 }, null);
         ((BootStrapperMinimized)BootStrapperOf(agent)).SessionChangeAction(change);
         Assert.Contains("Session change received: SessionLogon", Log());
+        Assert.True(data.GetNotificationQueueById(queued).IsShownToUser);
+        WebJobsRunThroughTheAgentsContainer(container, routes);
+
+        // The uninstaller's deregistration over the agent's pipe removes the notifications; the phone-home contract
+        // is not in the code base, so the deregistration itself answers with an error text.
+        var pipe = new Torritix.Services.SupportAssist.CommunicationPipe.CommunicationPipeClientHelper(new Torritix.Services.SupportAssist.CommunicationPipe.CommunicationPipeClient());
+        string answer = pipe.SendRequest("{\"RequestType\":\"DeRegisterWithPhomeServer\"}");
+        pipe.ClosePipe();
+        Assert.StartsWith("Error", answer);
+        Assert.Contains("DeleteNotificationWhileUninstall", Log());
 
         agent.StopDebugMode();
         Assert.Contains("SupportAssistAgent Service Stop Initiated", Log());

@@ -45,6 +45,13 @@ public class PipeRequestTests
             Assert.Equal(sessions.GetSessionSignature(ClientSource.RunDiagsClient), args.SessionSignature);
             Assert.NotEqual(sessions.GetSessionSignature(ClientSource.UIClient), args.SessionSignature);
             Assert.True(System.IO.File.Exists(args.CertificatePath));
+            // The Excalibur helper answers under Source = Core, so it is handed Core's signature.
+            LaunchArgs excalibur = JsonConvert.DeserializeObject<LaunchArgs>(Ask(pipeName, new ClientRequest
+            {
+                RequestType = "GetLaunchArguments",
+                RequestArguments = new List<Arguments> { new Arguments { Key = "ClientSource", Value = "SupportAssistExcalibur" } }
+            }));
+            Assert.Equal(sessions.GetSessionSignature(ClientSource.Core), excalibur.SessionSignature);
 
             // Unknown requests and unknown clients are answered with an error text (the clients treat it as no answer).
             Assert.StartsWith("Error", Ask(pipeName, new ClientRequest { RequestType = "Other" }));

@@ -40,7 +40,7 @@ public class CdmDatabaseTests
         string file = Path.Combine(DatabaseFixture.Home, "roaming", "CDM.db");
         Assert.Equal(file, CdmDB.NAME);
         using (var store = new VersionMigrationStore())
-            Assert.Equal(2L, Convert.ToInt64(store.GetList().Single()));
+            Assert.Equal(3L, Convert.ToInt64(store.GetList().Single()));
         using (var cnn = new SQLiteConnection("Data Source=" + file))
         {
             cnn.Open();

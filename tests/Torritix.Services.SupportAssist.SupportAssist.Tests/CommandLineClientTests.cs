@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Torritix.Services.SupportAssist.SupportAssist.Tests
 {
-    public class CommandLineClientTests : IClassFixture<Agent.Fixture>
+    public class CommandLineClientTests
     {
         [Fact]
         public void InvokeWebApiCall_PrintsTheAgentsAnswer_ThroughItsPipeAndWebSocket()

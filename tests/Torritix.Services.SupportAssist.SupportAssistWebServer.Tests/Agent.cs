@@ -66,21 +66,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
             SupportAssistWebServerUnityResolver.UnityContainer = container;
 
             container.Resolve<IWebSocketServerManager>().StartServer();
-            site = Microsoft.Owin.Hosting.WebApp.Start<global::SupportAssistWebServer.Startup>("http://127.0.0.1:" + SitePort + "/");
+            Microsoft.Owin.Hosting.WebApp.Start<global::SupportAssistWebServer.Startup>("http://127.0.0.1:" + SitePort + "/");
             return container;
-        }
-
-        private static IDisposable site;
-
-        /// <summary>Stops the agent after a test class, as the agent's stop does (the test host does not always end while they run).</summary>
-        public sealed class Fixture : IDisposable
-        {
-            public void Dispose()
-            {
-                if (!Lazy.IsValueCreated) return;
-                Container.Resolve<IWebSocketServerManager>().StopServer();
-                site.Dispose();
-            }
         }
 
         /// <summary>A client of the agent's web socket (WebSocket4Net, subprotocol "basic") that keeps what it receives.</summary>

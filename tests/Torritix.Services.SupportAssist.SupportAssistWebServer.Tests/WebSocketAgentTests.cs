@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
 {
-    public class WebSocketAgentTests : IClassFixture<Agent.Fixture>
+    public class WebSocketAgentTests
     {
         private static ClientRequest SiteRequest(string url)
         {
@@ -95,14 +95,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
         public void UIDispatcher_HoldsMessagesWhileRegistrationIsPending_ThenReleasesThem()
         {
             var sent = new List<string>();
-            var container = new UnityContainer();
-            container.RegisterInstance(Agent.Sessions);
-            container.RegisterType<IQueueController<BaseQueueItem>, QueueController<BaseQueueItem>>();
-            container.RegisterType<Torritix.Services.SupportAssist.WorkflowEngine.Handler.IAckActionRequired, Torritix.Services.SupportAssist.SupportAssistHandlers.AckActionRequiredList>();
-            container.RegisterType<IDispatcher, UIDispatcher>(new Unity.Lifetime.ContainerControlledLifetimeManager());
-            var engine = container.Resolve<WorkflowEngineManager>();
+            var engine = Agent.Container.Resolve<IWorkflowEngineManager>(); // the agent's engine hands its sender to the dispatcher
+            SendMessageToClient server = engine.SendMessageToClient;
             engine.SendMessageToClient = (model, session) => { lock (sent) sent.Add(model.MessageHeader.MessageID + "/" + model.MetaData.MessageType); };
-            var dispatcher = container.Resolve<IDispatcher>();
+            var dispatcher = Agent.Container.Resolve<IDispatcher>();
             Func<string, MessageType, BaseModel> message = (id, type) => new BaseModel { MetaData = new MetaData { MessageType = type, Target = ClientSource.UIClient }, MessageHeader = new MessageHeader { MessageID = id, Command = "Run" } };
 
             dispatcher.Send(message("Registration", MessageType.Request));
@@ -112,6 +108,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
 
             dispatcher.Send(message("Registration", MessageType.Response));
             for (int i = 0; i < 50 && sent.Count < 3; i++) Thread.Sleep(100);
+            engine.SendMessageToClient = server;
             lock (sent) Assert.Equal(new[] { "Registration/Request", "Registration/Response", "Home/Request" }, sent);
         }
 

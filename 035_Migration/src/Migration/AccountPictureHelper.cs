@@ -17,7 +17,7 @@ namespace Migration
         /// <summary>
         /// Logger of the Migration app
         /// </summary>
-        private static readonly Logger2 Logger = LogManager.Instance.CreateLogger(typeof(AccountPictureHelper));
+        private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(AccountPictureHelper));
 
         /// <summary>
         /// Folder for the saved profile pictures
@@ -103,7 +103,7 @@ namespace Migration
         /// <returns>returns image path</returns>
         public static string SaveCurrentUserPicture(bool forReport)
         {
-            string userSid = MigrationContext.ContextUserName;
+            string userSid = MigrationSettings.CurrentLoggedinUserName;
 
             if (!String.IsNullOrEmpty(userSid))
             {
@@ -189,7 +189,7 @@ namespace Migration
             // HOMEDRIVE and HOMEPATH are not set for all users.
             if (string.IsNullOrEmpty(userHome) || !Directory.Exists(userHome))
             {
-                var loggedOnUserSid = MigrationContext.GetLoggedOnUserSid()?.Replace("\\", "\\\\").Replace("'", "\\'");
+                var loggedOnUserSid = MigrationSettings.CurrentLoggedinUserSID?.Replace("\\", "\\\\").Replace("'", "\\'");
                 // The SID is escaped for the WQL string literal: each backslash is doubled and
                 // each single quote gets a backslash. The query then takes the first matching
                 // profile's LocalPath. If nothing matches, or the SID is null, the home folder
@@ -206,9 +206,9 @@ namespace Migration
         /// <returns>Returns user name string value</returns>
         public static string GetCurrentUserName()
         {
-            if (MigrationContext.ContextUserName != null)
+            if (MigrationSettings.CurrentLoggedinUserName != null)
             {
-                return MigrationContext.ContextUserName;
+                return MigrationSettings.CurrentLoggedinUserName;
             }
 
             string loggedOnUser = string.Empty;
@@ -236,13 +236,13 @@ namespace Migration
                 Logger.Debug($@"Fetching from Win32_UserAccount & Win32_UserProfile into userAccountObjectResult");
                 // Both WMI queries run only once and are cached in the context.
                 // ClearPictureFolders resets them to force a fresh query.
-                if (MigrationContext.LocalUserAccountWmiResult == null)
-                    MigrationContext.LocalUserAccountWmiResult = new ManagementObjectSearcher($"Select * from Win32_UserAccount where LocalAccount=True AND Disabled=false").Get()?.Cast<ManagementObject>().ToList();
-                if (MigrationContext.UserProfileWmiResult == null)
-                    MigrationContext.UserProfileWmiResult = new ManagementObjectSearcher($"Select * from Win32_UserProfile").Get()?.Cast<ManagementObject>().ToList();
+                if (MigrationSettings.UserAccountObjectResult == null)
+                    MigrationSettings.UserAccountObjectResult = new ManagementObjectSearcher($"Select * from Win32_UserAccount where LocalAccount=True AND Disabled=false").Get()?.Cast<ManagementObject>().ToList();
+                if (MigrationSettings.UserProfileObjectResult == null)
+                    MigrationSettings.UserProfileObjectResult = new ManagementObjectSearcher($"Select * from Win32_UserProfile").Get()?.Cast<ManagementObject>().ToList();
                 Logger.Debug($@"Fetched  from Win32_UserAccount & Win32_UserProfile into userAccountObjectResult");
 
-                MigrationContext.LoggedOnUserName = loggedOnUser;
+                MigrationSettings.CurrentLoggedinUserName = loggedOnUser;
 
                 //Fetch current user SID from security identifier
                 string userSid = string.Empty;
@@ -260,7 +260,7 @@ namespace Migration
 
                 Logger.Debug($@"Fetching displayname from userAccountObjectResult");
                 //Fetch the displayName based on the userSID
-                var accountResultsCollection = MigrationContext.LocalUserAccountWmiResult?.AsEnumerable().Where(o => (o["SID"].ToString()).ToString() == userSid);
+                var accountResultsCollection = MigrationSettings.UserAccountObjectResult?.AsEnumerable().Where(o => (o["SID"].ToString()).ToString() == userSid);
 
                 Logger.Debug($@"Fetched displayname into accountResultsCollection");
                 var loggedOnUserSid = loggedOnUser;
@@ -278,11 +278,11 @@ namespace Migration
                     Logger.Info("Display name fetched");
                 }
 
-                MigrationContext.LoggedOnUserDisplayName = loggedOnUserSid;
+                MigrationSettings.CurrentLoggedinUserDisplayName = loggedOnUserSid;
 
                 Logger.Debug($@"Setting current user sid to migration context");
                 //storing current user Sid to context
-                MigrationContext.SetCurrentUserSid(userSid);
+                MigrationSettings.CurrentLoggedinUserSID = userSid;
                 Logger.Debug($@"Setting current user sid to migration context completed");
             }
             catch (ArgumentNullException nullException)
@@ -379,8 +379,8 @@ namespace Migration
         public static void ClearPictureFolders()
         {
             // Only the cached WMI results are cleared. No folders are touched.
-            MigrationContext.LocalUserAccountWmiResult = null;
-            MigrationContext.UserProfileWmiResult = null;
+            MigrationSettings.UserAccountObjectResult = null;
+            MigrationSettings.UserProfileObjectResult = null;
         }
 
         /// <summary>

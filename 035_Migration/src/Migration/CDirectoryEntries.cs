@@ -74,6 +74,11 @@ namespace Migration
         }
 
         /// <summary>
+        /// Number of files the entry holds (read into FolderEntry.FilesCount by the folder tree).
+        /// </summary>
+        public long FilesCount { get; set; }
+
+        /// <summary>
         /// Get or Set Failure Code for the file or Directory
         /// </summary>
         public Int32 FailureCode

@@ -35,7 +35,6 @@ namespace Migration
                             AvailableFreeSpace = currentDrive.AvailableFreeSpace,
                             TotalSize = currentDrive.TotalSize,
                             TransferSize = currentDrive.TransferSize,
-                            DriveUsedSpace = currentDrive.DriveUsedSpace,
                             VolumeName = currentDrive.VolumeName,
                             DriveType = currentDrive.DriveType
                         });
@@ -181,7 +180,7 @@ namespace Migration
                     logger.Info(logSource, "Drive size is 0. " + oldDrive);
                     DriveList.Add(new DriveMap 
                                                 {
-                                                    DriveName = kvp.Value,
+                                                    NewPCDrivePath = kvp.Value,
                                                     OldPCDriveLetter = oldDrive.ToUpper().Substring(0, 1),
                                                     OldPCDriveType = PCDriveType.Fixed,
                                                     NewPCDriveType = newDrive.DriveType,
@@ -191,7 +190,7 @@ namespace Migration
                 {
                     DriveList.Add(new DriveMap 
                                                 {
-                                                    DriveName = kvp.Value,
+                                                    NewPCDrivePath = kvp.Value,
                                                     OldPCDriveLetter = oldDrive.ToUpper().Substring(0, 1),
                                                     OldPCDriveType = PCDriveType.Fixed,
                                                     NewPCDriveType = newDrive.DriveType,

@@ -23,6 +23,8 @@ namespace Migration {
                             record.MigrationId = Convert.ToInt32(App.DataTransfer.MigrationInfo.Current.MigrationId);
                             record.OldPCDrive = mapping.OldPCDriveLetter;
                             record.NewPCDrive = mapping.NewPCDrivePath;
+                            record.OldPCDriveType = mapping.OldPCDriveType.ToString();
+                            record.NewPCDriveType = mapping.NewPCDriveType.ToString();
                             record.OldPCDriveSize = mapping.OldPCDriveSize.ToString();
                             record.NewPCDriveSize = mapping.NewPCDriveSize.ToString();
                             // Fresh inserts are always marked selected; the incoming IsSelected is

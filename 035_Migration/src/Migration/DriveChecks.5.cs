@@ -26,7 +26,7 @@ namespace Migration
                 if (oldPCDrivesInfo.IsSetDriveLevel1Contents)
                 {
                     logger.Debug(logSource, "Set drive level 1 contents");
-                    DriveLevel1Contents.Invoke(oldPCDrivesInfo.DrivesLevel1Contents);
+                    DrivesLevel1Contents = oldPCDrivesInfo.DrivesLevel1Contents;
                 }
                 // Drives are fetched, space is worked out and mapping starts only for the
                 // "MigrationInfo" purpose, compared ordinally. Other purposes stop after the
@@ -114,11 +114,11 @@ namespace Migration
             logger.Debug(logSource, "Start Implementation: StartMapDrives");
             if (DrivesCached)
             {
-                if (isDuplicateCheckComplete && !Holder101.Invoke())
+                if (isDuplicateCheckComplete && !removableFetched)
                 {
                     logger.Debug(logSource, "Duplicate check complete and Drive info packet received");
                     string osDrive = MigrationEvents.GetOSDrive();
-                    MapDrives(newPCDrives, oldPCDrives, osDrive, ItemEntryList.Items);
+                    MapDrives(newPCDrives, oldPCDrives, osDrive, null);
                     DriveRefreshCount += 25;
                 }
             }
@@ -155,7 +155,7 @@ namespace Migration
                 // through DuplicateCheckComplete below.
                 try
                 {
-                    DuplicateCheckCoordinator.Start(oldDrives, newDrives, LineParser.Get(oldPCDrivesInfo));
+                    DuplicateCheckCoordinator.Start(oldDrives, newDrives, oldPCDrivesInfo.OldPCLoggedInUserLocation);
                 }
                 catch (Exception duplicateCheckError)
                 {

@@ -164,7 +164,7 @@ namespace Migration
                     }
                 }
                 logger.LogWarning(logSource, "End Implementation: FetchOldPCDriveSizeInformation");
-                return FetchDriveDataWithSizeInformation(oldPCdrives);
+                return oldPCdrives;
             }
             catch (CdmException cmex)
             {

@@ -50,13 +50,13 @@ namespace Migration
                     ClearAllDrives();
                     EverythingSearchService.Instance.InvalidateEverythingCache2();
                     logger.LogInfo(logSource, "Calling Gather Drive data");
-                    await StartDriveMappingAsync(driveInfoRequestPacket.SendContent).ConfigureAwait(true);
+                    await GatherDriveDataOldPC(driveInfoRequestPacket.SendContent).ConfigureAwait(true);
                     // If the first mapping left cachedNetworkDrives null, mapping runs once more.
                     // A second null would make the ToList call below throw, which surfaces as
                     // CdmException 2604.
                     if (cachedNetworkDrives == null)
                     {
-                        await StartDriveMappingAsync(driveInfoRequestPacket.SendContent).ConfigureAwait(false);
+                        await GatherDriveDataOldPC(driveInfoRequestPacket.SendContent).ConfigureAwait(false);
                     }
 
                     allTexts = cachedNetworkDrives.ToList();
@@ -87,7 +87,7 @@ namespace Migration
                     logger.LogInfo(logSource, "Setting Level 1 Content information for all drives");
                     // Content information is copied from driveLookup only after the wait above, so
                     // every counted drive has its level 1 data.
-                    DeDupeHelper.SetCalculateContentInformation(driveInfoPacket, driveLookup);
+                    driveInfoPacket.DrivesLevel1Contents = driveLookup;
                     logger.LogInfo(logSource, "Count of Drives level 1 contents = " + driveLookup.Count);
                     logger.LogInfo(logSource, "Setting drive information");
                     driveInfoPacket.IsSetDriveLevel1Contents = true;

@@ -18,6 +18,8 @@ namespace Migration
         private static bool isDuplicateCheckComplete = false;
         private static bool removableFetched = false;
         private static Dictionary<string, List<FileRecord>> driveLookup;
+        /// <summary>Level 1 contents of the old PC drives, as received with its drive info.</summary>
+        public static Dictionary<string, List<FileRecord>> DrivesLevel1Contents;
         private static List<DriveData> cachedDrives;
         private static List<DriveData> cachedNetworkDrives;
 

@@ -64,6 +64,9 @@ namespace Migration
         /// </value>
         public long TotalSize { get; set; }
 
+        /// <summary>Volume label of the drive.</summary>
+        public string VolumeName { get; set; }
+
         /// <summary>
         /// Returns a string that represents the current object.
         /// </summary>

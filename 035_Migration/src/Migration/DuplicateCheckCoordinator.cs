@@ -158,11 +158,11 @@ namespace Migration
                         UserHomeFolder = AccountPictureHelper.GetUserHomeFolder();
                         if (loggedInUserProfileDirectory != null)
                         {
-                            TalbeToHelpers.PCInformation.LoggedInUserHomeLocation = loggedInUserProfileDirectory;
+                            MigrationSettings.OldPCLoggedInUserHomeLocation = loggedInUserProfileDirectory;
                         }
                         else
                         {
-                            TalbeToHelpers.PCInformation.LoggedInUserHomeLocation = TalbeToHelpers.PCInformation.GetLoggedInUserHomeLocation();
+                            MigrationSettings.OldPCLoggedInUserHomeLocation = MigrationSettings.OldPCLoggedInUserHomeLocation;
                         }
 
                         #region Declare concurrent values
@@ -346,7 +346,7 @@ namespace Migration
             // the overall per-pair deadline passes, or when a migration stop has been sent.
             while (waitingForDuplicateCheck
                    && DuplicateCheckPerPairMaxTimeoutInSeconds - (DateTime.Now - startTime).TotalMilliseconds > 0
-                   && !MigrationState.StopSent)
+                   && !MigrationSettings.MigrationStopSent)
             {
                 if (duplicateCheckTask.Wait(DuplicateCheckPerPairTimeoutInSeconds))
                 {
@@ -355,7 +355,7 @@ namespace Migration
                     continue;
                 }
 
-                if (MigrationState.StopSent)
+                if (MigrationSettings.MigrationStopSent)
                 {
                     Logger.Trace(logSourceType, "Migration stop sent. Stopping duplicate check");
                     break;
@@ -438,7 +438,7 @@ namespace Migration
             // The local timeout event is raised first. The packet then tells the other machine. If
             // there is no control channel instance, nothing is sent.
             PermutationDuplicateCheck.DuplicateCheckTimeoutEvent(permutationId, _isNewPC);
-            ControlChannel.Instance?.Send(new StopDuplicateCheckPacket(permutationId), false);
+            RoutePolicy.GetConnection()?.ShutDown(new StopDuplicateCheckPacket(permutationId), false);
         }
 
         /// <summary>
@@ -459,7 +459,7 @@ namespace Migration
             Counter duplicateFileSize = fileRegistry.duplicateFileSizeAggregator;
 
             int currentLevel = 0;
-            if (!MigrationState.StopSent)
+            if (!MigrationSettings.MigrationStopSent)
             {
                 currentLevel = searchHelper.StartDuplicateCheckTask(permutation, fileRegistry, oldPcInclusionList, newPcInclusionList);
                 Logger.Trace(logSourceType, "Exited from StartDuplicateCheckTask");
@@ -772,9 +772,9 @@ namespace Migration
             #endregion
 
             // The user home pair always comes first when the old PC's home location is known.
-            if (TalbeToHelpers.PCInformation.LoggedInUserHomeLocation != null)
+            if (MigrationSettings.OldPCLoggedInUserHomeLocation != null)
             {
-                result.Add(Tuple.Create(TalbeToHelpers.PCInformation.LoggedInUserHomeLocation, UserHomeFolder));
+                result.Add(Tuple.Create(MigrationSettings.OldPCLoggedInUserHomeLocation, UserHomeFolder));
             }
 
             if (drivesOnOldPc != null && drivesOnNewPc != null)

@@ -29,7 +29,7 @@ namespace Migration
 
             var loggedInUserHomelocation = ActiveUserContext.GetActiveLoggedInUserHomeLocation()?.Where(deviceUserHome => deviceUserHome.DisplayName == ActiveUserContext.GetActiveLoggedInUserid())?.Select(deviceUserHome => deviceUserHome.Location)?.FirstOrDefault();
 
-            string normalized = driveMapping.DriveName;
+            string normalized = driveMapping.NewPCDrivePath;
 
             // Trim trailing backslash
             if (normalized.EndsWith("\\", StringComparison.InvariantCultureIgnoreCase))

@@ -80,8 +80,8 @@ namespace Migration
         {
             // The drive state is reset before the connection check, so the cached drives are
             // cleared even when no request is sent.
-            DriveChecks.DriveList = ItemEntryList.Items;
-            DriveChecks.DriveSettingsInstance = ActiveConnection.Current;
+            DriveChecks.DriveList = null;
+            DriveChecks.DriveSettingsInstance = new DriveSettings();
             DriveChecks.DrivesCached = false;
             DriveChecks.ClearAllDrives();
 
@@ -155,6 +155,15 @@ namespace Migration
             }
 
             handler(state);
+        }
+
+        /// <summary>
+        /// Takes this PC's role (old or new) once it is known and starts the duplicate check module
+        /// with it, so the old PC answers the new PC's file searches.
+        /// </summary>
+        public static void SetNewPc(bool isNewPc)
+        {
+            DuplicateCheckCoordinator.Initialize(isNewPc);
         }
     }
 }

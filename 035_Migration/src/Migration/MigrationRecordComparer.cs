@@ -20,19 +20,19 @@ namespace Migration {
         /// </summary>
         public int Compare(object x, object y)
         {
-            var rhs = CastHelperNine.Cast(x);
-            var lhs = CastHelperNine.Cast(y);
+            var rhs = (DriveData)x;
+            var lhs = (DriveData)y;
             // Text fields are compared with InvariantCulture, which is case-sensitive, so names
             // differing only in case count as different drives.
-            if (ZipArchiveReader.Invoke(EncryptionSettings.Invoke(rhs), EncryptionSettings.Invoke(lhs), StringComparison.InvariantCulture))
+            if (string.Equals(rhs.Name, lhs.Name, StringComparison.InvariantCulture))
             {
-                var source1 = HybridHolder02.Invoke(rhs);
+                var source1 = rhs.DriveType;
                 // Casting to object makes the match go through Equals rather than a typed
                 // comparison.
-                if (source1.Equals((object)HybridHolder02.Invoke(lhs))
-                    && (ZipArchiveReader.Invoke(SocketPool.Invoke(rhs), SocketPool.Invoke(lhs), StringComparison.InvariantCulture)
-                        && SharedHolder18.Invoke(rhs) == SharedHolder18.Invoke(lhs))
-                    && InstanceHolder0822.Invoke(rhs) == InstanceHolder0822.Invoke(lhs))
+                if (source1.Equals((object)lhs.DriveType)
+                    && (string.Equals(rhs.DriveFormat, lhs.DriveFormat, StringComparison.InvariantCulture)
+                        && rhs.TotalSize == lhs.TotalSize)
+                    && rhs.AvailableFreeSpace == lhs.AvailableFreeSpace)
                 {
                     return 0;
                 }

@@ -18,6 +18,7 @@ namespace Migration
     [ExcludeFromCodeCoverage]
     public static class MigrationSettings
     {
+        private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
         /// <summary>
         ///Device Identifier specific to Old PC
         /// </summary>
@@ -87,8 +88,8 @@ namespace Migration
                     // A missing root is not created here; only the first character of the value is
                     // passed on, so the value must be non-empty or indexing throws. A null value
                     // passes Directory.Exists as false and then throws on the index.
-                    dataHandler.SetAccessControl(_oldPCDriveRoot[0].ToString());
-                    LoggingMaster.LogDebug("OldPCLoggedInUserHomeLocation Is Not Set/Earliest Lets Create It To avoid usage in Directory.Exist() !" + "\n");
+                    DirectoryAclSetup.AddDirectoryAcl(_oldPCDriveRoot[0].ToString());
+                    logger.Debug(typeof(MigrationSettings), "OldPCLoggedInUserHomeLocation Is Not Set/Earliest Lets Create It To avoid usage in Directory.Exist() !" + "\n");
                 }
             }
         }
@@ -124,8 +125,8 @@ namespace Migration
                 {
                     // Unlike the old PC root, rights are set on every non-null assignment, whether
                     // or not the path exists. An empty string still reaches the index and throws.
-                    dataHandler.SetAccessControl(_newPCDriveRoot[0].ToString());
-                    LoggingMaster.LogDebug("NewPCDriveRoot Is Set" + "\n");
+                    DirectoryAclSetup.AddDirectoryAcl(_newPCDriveRoot[0].ToString());
+                    logger.Debug(typeof(MigrationSettings), "NewPCDriveRoot Is Set" + "\n");
                 }
             }
         }
@@ -182,13 +183,13 @@ namespace Migration
         /// <summary>
         /// List Of User Accounts For Permutations
         /// </summary>
-        private static List<ManagementObject> _userAccountObjectResult = ManagementObjectCache.ManagementObjects;
+        private static List<ManagementObject> _userAccountObjectResult = new List<ManagementObject>();
         public static List<ManagementObject> UserAccountObjectResult { get => _userAccountObjectResult; set => _userAccountObjectResult = value; }
 
         /// <summary>
         /// List Of User Profiles For Permutations
         /// </summary>
-        private static List<ManagementObject> _userProfileObjectResult = ManagementObjectCache.ManagementObjects;
+        private static List<ManagementObject> _userProfileObjectResult = new List<ManagementObject>();
         public static List<ManagementObject> UserProfileObjectResult { get => _userProfileObjectResult; set => _userProfileObjectResult = value; }
 
         /// <summary>
@@ -217,7 +218,7 @@ namespace Migration
         /// <summary>
         /// To System Folders Specific To High Level Which Would Be Excluded from the migration of Home Location to Home Location
         /// </summary>
-        private static List<string> _userHomeLocationSystemExclusions = Startup.GetRefreshedSystemSpecificExclusions();
+        private static List<string> _userHomeLocationSystemExclusions = new List<string>();
         public static List<string> UserHomeLocationSystemExclusions { get => _userHomeLocationSystemExclusions; set => _userHomeLocationSystemExclusions = value; }
 
         public static bool StopSentFromNewPC { get; set; } = false;

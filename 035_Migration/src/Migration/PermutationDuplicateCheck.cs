@@ -384,7 +384,7 @@ namespace Migration
                         {
                             // The count parameter is set before the inclusion list is drained, so
                             // it reflects the level that has just finished.
-                            this.FileRegistry.SetFilesCountParam(fromDestination);
+                            this.FileRegistry.ResetProcessedSize(fromDestination);
                             var currentList = this.TakeFromInclusionList(this.currentInclusionListOnOldPC, fromDestination);
                             TraceLog.InfoFormat(logSourceType, "Old PC: Starting to process depth {0} with inclusion list count {1} PermutationId: {2}", this.currentOldPCLevel, currentList.Count, this.permutationId);
                             // An empty list means no folders remain to descend into on this side.
@@ -473,7 +473,7 @@ namespace Migration
 
                         if (!this.iterateInclusionList)
                         {
-                            this.FileRegistry.SetFilesCountParam(fromDestination);
+                            this.FileRegistry.ResetProcessedSize(fromDestination);
                             var currentInclusionList = this.TakeFromInclusionList(this.currentInclusionListOnNewPC, fromDestination);
                             TraceLog.InfoFormat(logSourceType, "New PC: Starting to process depth {0} with inclusion list count {1}. Permutation ID: {2}", this.currentNewPCLevel, currentInclusionList.Count, this.permutationId);
                             if (currentInclusionList.Count != 0)
@@ -529,7 +529,7 @@ namespace Migration
 
                         // This fallback covers a plain drive root: neither the combined drive
                         // folder nor a user directory.
-                        List<string> driveLevelInclusionList = Holder011.Tags;
+                        List<string> driveLevelInclusionList = new List<string>();
                         TraceLog.InfoFormat(logSourceType, "Calling file search for drive. Depth = {0} PermutationId: {1}", this.currentNewPCLevel, this.permutationId);
                         Task.Run(() => this.fileSearch.StartAsync(this.currentNewPCLevel, path, driveLevelInclusionList, this.fileSearchTimeoutInMsecs, this.fileSearchBatchSize));
                     }
@@ -563,14 +563,14 @@ namespace Migration
                         // GetUserHomeLocation is called twice per file. Both checks compare
                         // against Item2, the old PC path, even when the files come from the new
                         // PC.
-                        if (Utils.GetUserHomeLocation() != null)
+                        if (MigrationSettings.OldPCLoggedInUserHomeLocation != null)
                         {
-                            if (string.Equals(this.sourceAndDestination.Item2, Utils.GetUserHomeLocation()))
+                            if (string.Equals(this.sourceAndDestination.Item2, MigrationSettings.OldPCLoggedInUserHomeLocation))
                             {
                                 // split it with backslash as deliminter and take the second last element (4th from right in the given array)
-                                var userDir = file.DriveLetter.Split(new[] { '\\' }, 4)[3];
-                                TraceLog.DebugFormat(logSourceType, "Processing File for user home location: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                                this.FileRegistry.Add(userDir, file.Name, depth, fromDestination, false, isFile);
+                                var userDir = file.Path.Split(new[] { '\\' }, 4)[3];
+                                TraceLog.DebugFormat(logSourceType, "Processing File for user home location: <!{0}!>; New PC: {1}. PermutationId: {2}", file.Path, fromDestination, this.permutationId);
+                                this.FileRegistry.Add(userDir, file.Size, depth, fromDestination, false, isFile);
                                 continue;
                             }
                         }
@@ -582,49 +582,49 @@ namespace Migration
                         {
                             // A limit of 3 keeps everything after the second backslash. For
                             // example, "X:\Folder\Sub\f" gives "Sub\f".
-                            var driveDir = file.DriveLetter.Split(new[] { '\\' }, 3)[2];
-                            TraceLog.DebugFormat(logSourceType, "Processing File for mapped drive: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                            this.FileRegistry.Add(driveDir, file.Name, depth, fromDestination, false, isFile);
+                            var driveDir = file.Path.Split(new[] { '\\' }, 3)[2];
+                            TraceLog.DebugFormat(logSourceType, "Processing File for mapped drive: <!{0}!>; New PC: {1}. PermutationId: {2}", file.Path, fromDestination, this.permutationId);
+                            this.FileRegistry.Add(driveDir, file.Size, depth, fromDestination, false, isFile);
                         }
                         else
                         {
-                            TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
+                            TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.Path, fromDestination, this.permutationId);
                             // A limit of 2 removes only the drive part. For example, "C:\Users\x"
                             // gives "Users\x". This throws if the path contains no backslash.
-                            string fullDriveLetter = file.DriveLetter.Split(new[] { '\\' }, 2)[1];
+                            string fullDriveLetter = file.Path.Split(new[] { '\\' }, 2)[1];
 
                             // Entries under Users are skipped when the new PC root is on the OS
                             // drive, so user profiles are compared only through the home location
                             // branch.
                             if (!(this.sourceAndDestination.Item1.StartsWith(MigrationEvents.GetOSDrive(), StringComparison.InvariantCulture) && fullDriveLetter.StartsWith("Users", StringComparison.InvariantCultureIgnoreCase)))
                             {
-                                TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                                this.FileRegistry.Add(fullDriveLetter, file.Name, depth, fromDestination, false, isFile);
+                                TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.Path, fromDestination, this.permutationId);
+                                this.FileRegistry.Add(fullDriveLetter, file.Size, depth, fromDestination, false, isFile);
                             }
                         }
                     }
                     else
                     {
-                        if (Utils.GetUserHomeLocation() != null)
+                        if (MigrationSettings.OldPCLoggedInUserHomeLocation != null)
                         {
-                            if (string.Equals(this.sourceAndDestination.Item2, Utils.GetUserHomeLocation()))
+                            if (string.Equals(this.sourceAndDestination.Item2, MigrationSettings.OldPCLoggedInUserHomeLocation))
                             {
                                 // split it with backslash as deliminter and take the second last element (4th from right in the given array)
-                                var userDir = file.DriveLetter.Split(new[] { '\\' }, 4)[3];
-                                TraceLog.DebugFormat(logSourceType, "Processing File for user home location: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                                this.FileRegistry.Add(userDir, file.Name, depth, fromDestination, false, isFile);
+                                var userDir = file.Path.Split(new[] { '\\' }, 4)[3];
+                                TraceLog.DebugFormat(logSourceType, "Processing File for user home location: <!{0}!>; New PC: {1}. PermutationId: {2}", file.Path, fromDestination, this.permutationId);
+                                this.FileRegistry.Add(userDir, file.Size, depth, fromDestination, false, isFile);
                                 continue;
                             }
                         }
 
-                        TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                        string fullDriveLetter = file.DriveLetter.Split(new[] { '\\' }, 2)[1];
+                        TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.Path, fromDestination, this.permutationId);
+                        string fullDriveLetter = file.Path.Split(new[] { '\\' }, 2)[1];
 
                         // Ignore users dir as a special case in case of duplicate check if its from different root
                         if (!(this.sourceAndDestination.Item1.StartsWith(MigrationSettings.OldPCDriveRoot, StringComparison.InvariantCulture) && fullDriveLetter.StartsWith("Users", StringComparison.InvariantCultureIgnoreCase)))
                         {
-                            TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.DriveLetter, fromDestination, this.permutationId);
-                            this.FileRegistry.Add(fullDriveLetter, file.Name, depth, fromDestination, false, isFile);
+                            TraceLog.DebugFormat(logSourceType, "Processing File: <!{0}!>; New PC: {1}. PermutationId: {2}", file.Path, fromDestination, this.permutationId);
+                            this.FileRegistry.Add(fullDriveLetter, file.Size, depth, fromDestination, false, isFile);
                         }
                     }
                 }
@@ -683,7 +683,7 @@ namespace Migration
         [ExcludeFromCodeCoverage]
         public static void FilesFound(Guid permutationId, List<FileRecord> files, bool fromDestination, int depth)
         {
-            TraceLog.DebugFormat(logSourceType, "Start Implementation: FilesFound: {0}, depth: {1}, PermutationId: {2}", Utils.GetCountSafely(files), depth, permutationId);
+            TraceLog.DebugFormat(logSourceType, "Start Implementation: FilesFound: {0}, depth: {1}, PermutationId: {2}", (files?.Count ?? 0), depth, permutationId);
             PermutationDuplicateCheck task;
             if (DuplicateCheckCoordinator.TryGetFileSearchHelper(permutationId, out task))
             {
@@ -709,7 +709,7 @@ namespace Migration
                 if (fromDestination == true)
                 {
                     // Process files on new pc.
-                    TraceLog.InfoFormat(logSourceType, "Entering new PC block. files.Count: {0}, depth: {1}, PermutationId: {2}", Utils.GetCountSafely(files), depth, this.permutationId);
+                    TraceLog.InfoFormat(logSourceType, "Entering new PC block. files.Count: {0}, depth: {1}, PermutationId: {2}", (files?.Count ?? 0), depth, this.permutationId);
                     this.FileRegistryAdd(files, fromDestination, depth);
                     // The event is set after the files are added to the registry, so a waiting old
                     // PC side sees this level's entries before it goes on.
@@ -721,7 +721,7 @@ namespace Migration
                 else
                 {
                     // Process files on old pc.
-                    TraceLog.InfoFormat(logSourceType, "Entering old PC block. Sending ResponseFileSearchPacket. files.Count: {0}, PermutationId: {1}", Utils.GetCountSafely(files), this.permutationId);
+                    TraceLog.InfoFormat(logSourceType, "Entering old PC block. Sending ResponseFileSearchPacket. files.Count: {0}, PermutationId: {1}", (files?.Count ?? 0), this.permutationId);
                     // When this process is serving as the old PC, it records nothing locally and
                     // only sends its results back to the requesting side.
                     var responseFileSearchPacket = new ResponseFileSearchPacket();

@@ -68,7 +68,7 @@ namespace Migration
             }
             else if (depth < this.Depth)
             {
-                TraceLog.RichInfo(logSourceType,
+                TraceLog.InfoFormat(logSourceType,
                     "Attempting to Reduce depth for <{0}>:{1}. depth:{2}, ExistingDepth:{3} PermutationId: {4}", fileName, fileSize, depth, this.Depth, this.PermutationId);
             }
             // Only the last path segment is the key, so files with the same name in different

@@ -88,7 +88,7 @@ namespace Migration {
             {
                 fileResults.ForEach(
                     fileRecord =>
-                    TraceLog.Debug(logSourceType, "Printing results: {0}, rootDirName: {1}, PermutationId: {2}", fileRecord.Count, rootDirName, this.permutationId)
+                    TraceLog.Debug(logSourceType, "Printing results: {0}, rootDirName: {1}, PermutationId: {2}", fileRecord.FilesCount, rootDirName, this.permutationId)
                     );
             }
 

@@ -362,7 +362,7 @@ namespace Migration
             // reply is handled.
             EstimatedTransferTime = -1;
             Logger.Debug(logSourceType, "Sending request for test file details");
-            MachineOperationsTunnel.Current.Send(MachineOperationDetails.CreateEstimateTransferSpeedRequestPacket(), false);
+            RoutePolicy.GetConnection()?.ShutDown(new EstimateTransferSpeedRequestPacket(), false);
 
             Logger.Debug(logSourceType, "End Implementation: StartEstimateTransferSpeed");
         }
@@ -380,14 +380,14 @@ namespace Migration
             // Splitting on the backslash and taking the first part gives the drive part of the
             // path, such as "C:".
             string oldPcDriveLetter = TestFileDirectory.Split(new[] { '\\' })[0];
-            var response = EstimateTransferSpeedInfoPacket.CreateEstimateTransferSpeedResponsePacket();
-            response.OldPcDrive(oldPcDriveLetter);
+            var response = new EstimateTransferSpeedInfoPacket();
+            response.OldPCDrive = oldPcDriveLetter;
 
             // The receiver uses this folder's root to build the source path of the test file.
-            response.OldPcInfoDir(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            response.AppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
             var result = response;
-            MachineOperationsTunnel.Current.Send(result, false);
+            RoutePolicy.GetConnection()?.ShutDown(result, false);
             Logger.Debug(logSourceType, "End Implementation: HandleEstimateTransferSpeedRequestPacket");
             return result;
         }
@@ -402,14 +402,14 @@ namespace Migration
             Logger.Debug(logSourceType, "Start Implementation: HandleEstimateTransferSpeedInfoPacket");
             // An unrooted folder skips the measurement, so EstimatedTransferTime stays at whatever
             // it held before.
-            if (Path.IsPathRooted(estimateTransferSpeedInfo.OldPcInfoDir()))
+            if (Path.IsPathRooted(estimateTransferSpeedInfo.AppDataPath))
             {
                 if (!Environment.HasShutdownStarted)
                 {
                     Logger.DebugFormat(logSourceType, "Path is rooted");
                     EstimatedTransferTime = GetFileTransferSpeedEstimate(
-                        estimateTransferSpeedInfo.OldPcDrive(),
-                        estimateTransferSpeedInfo.OldPcInfoDir().Substring(0, 3) + @"\DDA\MigrationInfo\TestFile");
+                        estimateTransferSpeedInfo.OldPCDrive,
+                        estimateTransferSpeedInfo.AppDataPath.Substring(0, 3) + @"\DDA\MigrationInfo\TestFile");
                 }
             }
 

@@ -27,6 +27,10 @@ namespace App.Markers
         public string NewPCDrivePath { get => _newPCDrivePath; set => _newPCDrivePath = value; }
         [JsonConverter(typeof(StringEnumConverter))]
         public PCDriveType NewPCDriveType { get => _newPCDriveType; set => _newPCDriveType = value; }
+        public int MappingId { get; set; }
+        public long OldPCDriveSize { get; set; }
+        public long NewPCDriveSize { get; set; }
+        public bool DriveFlexibleInPercent { get; set; }
 
         /// <summary>
         /// String concatenation turns a null drive letter or path into an empty value rather than
@@ -84,6 +88,7 @@ namespace App.Markers
         /// </summary>
         public long TotalSpaceAvailableInBytesNewPC { get => _totalSpaceAvailableInBytesNewPC; set => _totalSpaceAvailableInBytesNewPC = value; }
         public long SpaceUsedInBytesNewPC { get => _spaceUsedInBytesNewPC; set => _spaceUsedInBytesNewPC = value; }
+        public long TotalSpace { get; set; }
         [JsonConverter(typeof(StringEnumConverter))]
         public PCDriveType DriveType { get => _driveType; set => _driveType = value; }
 
@@ -110,6 +115,9 @@ namespace App.Markers
         public string DriveLetterOnOldPC { get => _driveLetterOnOldPC; set => _driveLetterOnOldPC = value; }
         public long SpaceNeededForMigrationInBytes { get => _spaceNeededForMigrationInBytes; set => _spaceNeededForMigrationInBytes = value; }
         public long DuplicateSizeInBytes { get => _duplicateSizeInBytes; set => _duplicateSizeInBytes = value; }
+        public long AllocatedSpace { get; set; }
+        public long FreeSpace { get; set; }
+        public long TotalSize { get; set; }
         [JsonConverter(typeof(StringEnumConverter))]
         public PCDriveType DriveType { get => _driveType; set => _driveType = value; }
 

@@ -1,0 +1,3 @@
+ALTER TABLE DriveMapping ADD COLUMN oldPCDriveSize TEXT;
+ALTER TABLE DriveMapping ADD COLUMN newPCDriveSize TEXT;
+UPDATE Version SET version = 3;

@@ -1,0 +1,61 @@
+using System;
+using Torritix.Services.SupportAssist.DataAccessLayer;
+using Torritix.Services.SupportAssist.DomainModel;
+using Torritix.Services.SupportAssist.Logger;
+using Torritix.Services.SupportAssist.Persistence.Helpers;
+using Torritix.Services.SupportAssist.SystemDetailsProvider;
+using Torritix.Services.SupportAssist.WebServiceInfrastructure;
+using Unity;
+
+namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
+{
+    public interface IProcessHeartBeat
+    {
+        HBResponseDetails SendHeartBeat();
+    }
+
+    /// <summary>
+    /// Builds the heartbeat request from the stored device details (their InstallID names the install; the device's own
+    /// details when none are stored) and the stored registration, sends it through the
+    /// heartbeat client, and runs the warranty check when the server says the entitlement changed.
+    /// </summary>
+    public class ProcessHeartBeat : IProcessHeartBeat
+    {
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(ProcessHeartBeat));
+
+        [Dependency]
+        public IHeartBeatService HeartBeatService { get; set; }
+
+        [Dependency]
+        public IDeviceDetailsProvider DeviceDetailsProvider { get; set; }
+
+        [Dependency]
+        public IDataAccess DataAccess { get; set; }
+
+        [Dependency]
+        public IPhoneHomeServer PhoneHomeServer { get; set; }
+
+        public HBResponseDetails SendHeartBeat()
+        {
+            var details = new HBRequestDetails
+            {
+                DeviceDetails = DataAccess.GetDeviceDetails() ?? DeviceDetailsProvider.GetDeviceDetails(),
+                IsRegistered = !string.IsNullOrEmpty(DataAccess.GetAppSettingValue(EAppSetting.RegistrationTime))
+            };
+            HBResponseDetails response = HeartBeatService.SendHeartBeat(details, null);
+            if (response != null && response.Status && response.CallWarranty)
+            {
+                try
+                {
+                    DataAccess.SaveWarranty(PhoneHomeServer.WarrantyCheck()?.Find(w => w != null));
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Warranty check after heartbeat failed", ex);
+                }
+            }
+
+            return response;
+        }
+    }
+}
