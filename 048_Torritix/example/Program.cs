@@ -24,10 +24,11 @@ namespace SupportAssistUIClient
             object payload = args.Length > 2 ? JToken.Parse(args[2])
                 : (object)new ClientRequest { RequestType = "InvokeWebApiCall", RequestArguments = new List<Arguments> { new Arguments { Key = "SecondArgument", Value = "App/Troubleshoot/index.html" }, new Arguments { Key = "ThiredArgument", Value = "GET" } } };
 
-            var pipe = new CommunicationPipeClientHelper();
+            CommunicationPipeClientHelper pipe = null;
             string launch;
             try
             {
+                pipe = new CommunicationPipeClientHelper();
                 launch = pipe.SendRequest(JsonConvert.SerializeObject(new ClientRequest { RequestType = "GetLaunchArguments", RequestArguments = new List<Arguments> { new Arguments { Key = "ClientSource", Value = ClientSource.UIClient.ToString() } } }));
             }
             catch (Exception ex)
@@ -36,7 +37,7 @@ namespace SupportAssistUIClient
             }
             finally
             {
-                pipe.ClosePipe();
+                pipe?.ClosePipe();
             }
             if (string.IsNullOrEmpty(launch) || launch.StartsWith("error", StringComparison.OrdinalIgnoreCase))
             {

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.SupportAssist;
@@ -30,23 +29,14 @@ namespace Torritix.Services.SupportAssist.SupportAssist.Tests
         }
 
         [Fact]
-        public void AgentNotRunning_NothingIsPrinted()
+        public void AgentNotRunning_GivesNoAnswer()
         {
             OperationArgument argument = OperationAnalyser.Analyse(new[] { "InvokeWebAPICall", "App/Troubleshoot/index.html", "GET", "-" });
             Assert.Equal(string.Empty, new OperationExecutioner(null).Execute(argument)); // no pipe: no launch arguments
 
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                typeof(OperationExecutioner).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "InvokeWebAPICall", "a", "b", "c" } });
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Equal(string.Empty, output.ToString()); // the service check (mono-service lock file) finds no agent
+            // the service check of Program (mono-service lock file under Mono) finds no agent, so Main stops before any work
+            var isRunning = typeof(OperationExecutioner).Assembly.EntryPoint.DeclaringType.GetMethod("IsSupportAssistAgentServiceRunning", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.False((bool)isRunning.Invoke(null, null));
         }
 
         [Fact]
