@@ -73,6 +73,8 @@ namespace Migration
         protected Stream _sslStream;
         protected bool _acceptAllRemember;
         private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
+        private Stream listenedStream;
+        private Task listenerTask;
 
         public abstract string Address { get; }
 
@@ -169,37 +171,56 @@ namespace Migration
         {
             var stream = CurrentStream;
             var address = Address;
-            return Task.Run(async () =>
+            lock (undelivered)
             {
-                try
+                // One read loop per connection: a second start (the pairing session after discovery) reuses
+                // the running loop; two loops would split the frames of one stream between them.
+                if (ReferenceEquals(stream, listenedStream))
                 {
-                    while (!cancellationToken.IsCancellationRequested)
+                    return listenerTask;
+                }
+
+                listenedStream = stream;
+                return listenerTask = Task.Run(async () =>
+                {
+                    try
                     {
-                        var header = await ReadAsync(stream, 4).ConfigureAwait(false);
-                        var length = BitConverter.ToInt32(header, 0);
-                        if (length <= 0 || length >= ConfigReader.GetInt("MaximumPacketSizeInBytes"))
+                        while (!cancellationToken.IsCancellationRequested)
                         {
-                            break;
+                            var header = await ReadAsync(stream, 4).ConfigureAwait(false);
+                            var length = BitConverter.ToInt32(header, 0);
+                            if (length <= 0 || length >= ConfigReader.GetInt("MaximumPacketSizeInBytes"))
+                            {
+                                break;
+                            }
+
+                            var body = await ReadAsync(stream, length + 1).ConfigureAwait(false);
+                            var payload = new byte[length];
+                            Buffer.BlockCopy(body, 1, payload, 0, length);
+                            Deliver(payload, address);
                         }
-
-                        var body = await ReadAsync(stream, length + 1).ConfigureAwait(false);
-                        var payload = new byte[length];
-                        Buffer.BlockCopy(body, 1, payload, 0, length);
-                        Deliver(payload, address);
                     }
-                }
-                catch (Exception)
-                {
-                    // The connection ended (closed by either side or broken).
-                }
+                    catch (Exception)
+                    {
+                        // The connection ended (closed by either side or broken).
+                    }
 
-                // Only the loop of the current connection reports it lost; a reconnect replaces the stream.
-                if (raiseDisconnected && ReferenceEquals(stream, CurrentStreamOrNull()) && !cancellationToken.IsCancellationRequested)
-                {
-                    _acceptAllRemember = false;
-                    ClientDisconnected?.Invoke(address);
-                }
-            });
+                    lock (undelivered)
+                    {
+                        if (ReferenceEquals(stream, listenedStream))
+                        {
+                            listenedStream = null;
+                        }
+                    }
+
+                    // Only the loop of the current connection reports it lost; a reconnect replaces the stream.
+                    if (raiseDisconnected && ReferenceEquals(stream, CurrentStreamOrNull()) && !cancellationToken.IsCancellationRequested)
+                    {
+                        _acceptAllRemember = false;
+                        ClientDisconnected?.Invoke(address);
+                    }
+                });
+            }
         }
 
         private Stream CurrentStreamOrNull()
