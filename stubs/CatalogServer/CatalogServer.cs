@@ -49,6 +49,9 @@ namespace Stubs.CatalogServer
 
                 using (var response = context.Response)
                 {
+                    // One request per connection: a client must not keep a pooled connection to a server that a
+                    // later instance on the same port replaces.
+                    response.KeepAlive = false;
                     var relative = Uri.UnescapeDataString(context.Request.Url.AbsolutePath.Substring("/catalog/".Length));
                     var path = Path.GetFullPath(Path.Combine(_folder, relative));
                     if (!path.StartsWith(_folder + Path.DirectorySeparatorChar) || !File.Exists(path))

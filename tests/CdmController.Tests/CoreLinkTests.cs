@@ -53,6 +53,7 @@ namespace CdmController.Tests
             MigrationState.Instance.DevicePairingEnabled = true;
             HostEventHub.Started += () => Started.Set();
             new CDMJobStatusWorker();
+            new TerminateWorker();
             new InitAckProcessor();
 
             Client = new CdmClient("wss://127.0.0.1:" + port + "/", "basic", WebSocketVersion.Rfc6455);
@@ -267,6 +268,36 @@ namespace CdmController.Tests
             // The same ends as the last good link: this PC's view is unchanged, so the other PC dropped.
             ConnectionStatusNotifier.Instance.SendNetworkLostMessage(state);
             Assert.Equal(2506, (int)core.Next(m => Header(m, "MessageID") == "Network")["MessageHeader"]["Message"]["FailureCode"]);
+        }
+
+        [Fact]
+        public void TerminateWithoutATrustedPeerRunsTheCleanupAndResetsTheSession()
+        {
+            // No trusted peer: cleanup runs at once, without the 25 s wait for the other PC.
+            var done = new System.Threading.ManualResetEventSlim();
+            Action completed = () => done.Set();
+            CdmEvents.ProcessEvents.CleanupCompleted += completed;
+            MigrationState.Instance.IsConnectedToTrustedPC = false;
+            MigrationState.Instance.IsPaired = true;
+            MigrationState.Instance.MigrationJobId = "job";
+            MigrationState.GotStopNewPCAck = true;
+            ClientSettings.Instance.Tags.Add("CDM_Old_1");
+            try
+            {
+                core.Send("New", 90, "Terminate", "CDM", new JObject { ["Component"] = "", ["Reason"] = "Docking" });
+                Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "terminate cleanup did not complete");
+            }
+            finally
+            {
+                CdmEvents.ProcessEvents.CleanupCompleted -= completed;
+            }
+            Assert.True((bool)core.Next(m => (long)m["MetaData"]["SequenceNumber"] == 90)["MessageHeader"]["Status"]);
+            Assert.False(MigrationState.Instance.IsPaired);
+            Assert.Null(MigrationState.Instance.MigrationJobId);
+            Assert.False(MigrationState.GotStopNewPCAck);
+            Assert.Empty(ClientSettings.Instance.Tags);
+            Assert.False(MigrationState.Instance.IsCdmBusy);
+            Assert.False(CdmController.Utils.OperationsHelper.FeatureVersionVerifyResult);
         }
     }
 }

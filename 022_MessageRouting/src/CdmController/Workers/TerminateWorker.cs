@@ -10,6 +10,7 @@ namespace CdmController.Workers
     using App.DataTransfer;
     using CdmController.Utils;
     using MessageRouting;
+    using MigrationState = MessageRouting.MigrationState;
 
     /// <summary>
     /// TerminateWorker
