@@ -20,72 +20,8 @@ using Xunit;
 /// The agent's start with the full package installed (Bootstrapper.dll loaded from the program folder -> 011 container),
 /// in its own process: a service process runs either the minimal or the full agent.
 /// </summary>
-public class FullPackageStartTests : IDisposable
+public class FullPackageStartTests : AgentTestBase
 {
-    private const string Completed = "Thread Activities  for service Initialization Completed";
-    private readonly MemoryAppender _log = new MemoryAppender();
-
-    static FullPackageStartTests()
-    {
-        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "reg-bootstrapper-tests-" + Guid.NewGuid().ToString("N")));
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("Temp")))
-        {
-            Environment.SetEnvironmentVariable("Temp", Path.GetTempPath());
-        }
-    }
-
-    public FullPackageStartTests()
-    {
-        log4net.LogManager.ResetConfiguration();
-        BasicConfigurator.Configure(_log);
-        Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
-        // Each service process starts with the flag unset.
-        Torritix.Services.SupportAssist.UtilityFiles.ApplicationConstant.IsFullPackageInstalled = false;
-    }
-
-    public void Dispose()
-    {
-        Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
-    }
-
-    private static void SetAgentValue(string name, string value)
-    {
-        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(FactoryConstant.RegistrySAAKey))
-        {
-            key.SetValue(name, value);
-        }
-    }
-
-    private static string GetAgentValue(string name)
-    {
-        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(FactoryConstant.RegistrySAAKey))
-        {
-            return key?.GetValue(name) as string;
-        }
-    }
-
-    private string Log()
-    {
-        return string.Join("\n", _log.GetEvents().Select(e => e.RenderedMessage));
-    }
-
-    private SupportAssistAgent StartAgent()
-    {
-        var agent = new SupportAssistAgent();
-        agent.StartDebugMode();
-        for (int i = 0; i < 200 && !Log().Contains(Completed); i++)
-        {
-            Thread.Sleep(50);
-        }
-        Assert.Contains(Completed, Log());
-        return agent;
-    }
-
-    private static object BootStrapperOf(SupportAssistAgent agent)
-    {
-        return typeof(SupportAssistAgent).GetField("_bootStrapper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(agent);
-    }
-
     // The heartbeat (keys loaded at start, stored device details) and the remote-command run reach the stand-in servers.
     private static void WebJobsRunThroughTheAgentsContainer(IUnityContainer container, TssWebServices.TssRoutes routes)
     {

@@ -19,72 +19,8 @@ using Xunit;
 /// <summary>
 /// The agent's start as mono-service runs it (SupportAssistAgent -> BootStrapperMinimized -> 040 container), in-process.
 /// </summary>
-public class AgentStartTests : IDisposable
+public class AgentStartTests : AgentTestBase
 {
-    private const string Completed = "Thread Activities  for service Initialization Completed";
-    private readonly MemoryAppender _log = new MemoryAppender();
-
-    static AgentStartTests()
-    {
-        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "reg-agent-tests-" + Guid.NewGuid().ToString("N")));
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("Temp")))
-        {
-            Environment.SetEnvironmentVariable("Temp", Path.GetTempPath());
-        }
-    }
-
-    public AgentStartTests()
-    {
-        log4net.LogManager.ResetConfiguration();
-        BasicConfigurator.Configure(_log);
-        Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
-        // Each service process starts with the flag unset.
-        Torritix.Services.SupportAssist.UtilityFiles.ApplicationConstant.IsFullPackageInstalled = false;
-    }
-
-    public void Dispose()
-    {
-        Registry.LocalMachine.DeleteSubKeyTree(FactoryConstant.RegistrySAAKey, false);
-    }
-
-    private static void SetAgentValue(string name, string value)
-    {
-        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(FactoryConstant.RegistrySAAKey))
-        {
-            key.SetValue(name, value);
-        }
-    }
-
-    private static string GetAgentValue(string name)
-    {
-        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(FactoryConstant.RegistrySAAKey))
-        {
-            return key?.GetValue(name) as string;
-        }
-    }
-
-    private string Log()
-    {
-        return string.Join("\n", _log.GetEvents().Select(e => e.RenderedMessage));
-    }
-
-    private SupportAssistAgent StartAgent()
-    {
-        var agent = new SupportAssistAgent();
-        agent.StartDebugMode();
-        for (int i = 0; i < 200 && !Log().Contains(Completed); i++)
-        {
-            Thread.Sleep(50);
-        }
-        Assert.Contains(Completed, Log());
-        return agent;
-    }
-
-    private static object BootStrapperOf(SupportAssistAgent agent)
-    {
-        return typeof(SupportAssistAgent).GetField("_bootStrapper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(agent);
-    }
-
     [Fact]
     public void ServiceStartConfiguresTheMinimalContainerAndStops()
     {
