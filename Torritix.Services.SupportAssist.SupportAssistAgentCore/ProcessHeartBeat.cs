@@ -16,8 +16,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
     /// <summary>
     /// Builds the heartbeat request from the stored device details (their InstallID names the install; the device's own
-    /// details when none are stored) and the stored registration, sends it through the
-    /// heartbeat client, and runs the warranty check when the server says the entitlement changed.
+    /// details when none are stored), the stored registration and the date of the last warranty check, sends it through the
+    /// heartbeat client, and runs the warranty check when the server says the entitlement changed since then.
     /// </summary>
     public class ProcessHeartBeat : IProcessHeartBeat
     {
@@ -40,7 +40,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             var details = new HBRequestDetails
             {
                 DeviceDetails = DataAccess.GetDeviceDetails() ?? DeviceDetailsProvider.GetDeviceDetails(),
-                IsRegistered = !string.IsNullOrEmpty(DataAccess.GetAppSettingValue(EAppSetting.RegistrationTime))
+                IsRegistered = !string.IsNullOrEmpty(DataAccess.GetAppSettingValue(EAppSetting.RegistrationTime)),
+                LastQueriedEntitlementDate = DataAccess.GetAppSettingValue(EAppSetting.LastQueriedEntitlementDate)
             };
             HBResponseDetails response = HeartBeatService.SendHeartBeat(details, null);
             if (response != null && response.Status && response.CallWarranty)
@@ -48,6 +49,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 try
                 {
                     DataAccess.SaveWarranty(PhoneHomeServer.WarrantyCheck()?.Find(w => w != null));
+                    DataAccess.SaveAppSettingValue(EAppSetting.LastQueriedEntitlementDate, DateTime.Now.ToString("yyyy-MM-dd"));
                 }
                 catch (Exception ex)
                 {

@@ -30,8 +30,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
     public class LaunchPcDrHandler : IRequestHandler { }
 
-    public class MyAccountHandler : IRequestHandler { }
-
     public class OptimizeNetworkHandler : IRequestHandler { }
 
     public class PrepStepHandler : IRequestHandler { }

@@ -16,7 +16,8 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
         PushNotification,
         RegAccesToken,
         RegistrationTime,
-        idlenotificationtimein
+        idlenotificationtimein,
+        LastQueriedEntitlementDate
     }
 
     /// <summary>

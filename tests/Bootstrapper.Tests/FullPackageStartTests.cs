@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,9 +12,12 @@ using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.BaseUnityConfiguration;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.DataAccessLayer;
+using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.FactoryHelper;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistAgent;
+using Torritix.Services.SupportAssist.UtilityFiles;
+using Torritix.Services.SupportAssist.WorkflowEngine;
 using Unity;
 using Xunit;
 
@@ -22,12 +27,15 @@ using Xunit;
 /// </summary>
 public class FullPackageStartTests : AgentTestBase
 {
-    // The heartbeat (keys loaded at start, stored device details) and the remote-command run reach the stand-in servers.
+    // The heartbeat (keys loaded at start, stored device details, the stored date of the last warranty check) and the
+    // remote-command run reach the stand-in servers.
     private static void WebJobsRunThroughTheAgentsContainer(IUnityContainer container, TssWebServices.TssRoutes routes)
     {
         container.Resolve<IDataAccess>().SaveDeviceDetails(new Torritix.Services.SupportAssist.DomainModel.DeviceDetails { InstallID = "joins-install", ServiceTag = "JOINS01" });
+        container.Resolve<IDataAccess>().SaveAppSettingValue(EAppSetting.LastQueriedEntitlementDate, DateTime.UtcNow.ToString("yyyy-MM-dd"));
         var heartBeat = container.Resolve<Torritix.Services.SupportAssist.SupportAssistAgentCore.IProcessHeartBeat>().SendHeartBeat();
         Assert.True(heartBeat.Status);
+        Assert.False(heartBeat.CallWarranty); // the server's entitlement date is not newer than the last check
         Assert.True(routes.Heartbeats.ContainsKey("joins-install"));
 
         var remote = container.Resolve<Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution.ISupportAssistRemoteCommandProcessor>();
@@ -35,10 +43,43 @@ public class FullPackageStartTests : AgentTestBase
             remote.ProcessSupportAssistTechDirectRemoteCommands(Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution.RemoteCommandExecutionModeEnum.Normal));
     }
 
+    // MyAccount messages go through the agent's engine to MyAccountHandler and 032's client; the tokens are stored.
+    private static void MyAccountRunsThroughTheAgentsEngine(IUnityContainer container)
+    {
+        var engine = container.Resolve<IWorkflowEngineManager>();
+        var replies = new BlockingCollection<BaseModel>();
+        engine.SendMessageToClient = (model, session) => replies.Add(model);
+        Func<string, string, MessageHeader> send = (command, sessionHash) =>
+        {
+            engine.Execute(new BaseModel
+            {
+                MetaData = new MetaData { Source = ClientSource.SAClient, Target = ClientSource.SAClient, MessageType = MessageType.Request },
+                MessageHeader = new MessageHeader { MessageID = "MyAccount", Command = command, Message = new Dictionary<string, object> { { "SessionHash", sessionHash } } }
+            });
+            Assert.True(replies.TryTake(out var reply, 30000), command);
+            Assert.Equal(command, reply.MessageHeader.Command);
+            return reply.MessageHeader;
+        };
+        var data = container.Resolve<IDataAccess>();
+
+        Assert.True(send("GetTokens", "eve@example.org").Status);
+        Assert.False(string.IsNullOrEmpty(data.GetTokens().AccessToken));
+        Assert.Equal("eve@example.org", ((CustomerContact)send("GetUserDetails", null).Message["MyAccount"]).Email);
+        Assert.True(send("Logout", null).Status);
+        Assert.Null(data.GetTokens());
+        Assert.False(send("GetAccessToken", null).Status);
+    }
+
     [Fact]
     public void FullPackageStartReachesTheFullContainerAndGetsTheSessionChanges()
     {
         SetAgentValue("FullPackageInstalled", "True");
+        // Under Mono, System.Web's first URL encoding swaps the configuration system for its web one, which in a test
+        // AppDomain no longer reads this project's App.config: keep the original.
+        var configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        object original = configSystem?.GetValue(null);
+        System.Web.HttpUtility.UrlEncode("+");
+        configSystem?.SetValue(null, original);
         var routes = new TssWebServices.TssRoutes();
         using var server = new TssWebServices.HttpsServer(TssWebServices.Program.LoadCertificate(), 44362, routes.Handle);
         server.Start();
@@ -80,6 +121,7 @@ public class FullPackageStartTests : AgentTestBase
         Assert.Contains("Session change received: SessionLogon", Log());
         Assert.True(data.GetNotificationQueueById(queued).IsShownToUser);
         WebJobsRunThroughTheAgentsContainer(container, routes);
+        MyAccountRunsThroughTheAgentsEngine(container);
 
         // The uninstaller's deregistration over the agent's pipe removes the notifications; the phone-home contract
         // is not in the code base, so the deregistration itself answers with an error text.
