@@ -102,7 +102,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
         public void SaveTokens(MyAccountToken tokens)
         {
-            SaveDocument(nameof(MyAccountToken), _encryption.EncryptString(JsonConvert.SerializeObject(tokens), _keyProvider));
+            SaveDocument(nameof(MyAccountToken), tokens == null ? null : _encryption.EncryptString(JsonConvert.SerializeObject(tokens), _keyProvider));
         }
 
         /// <summary>

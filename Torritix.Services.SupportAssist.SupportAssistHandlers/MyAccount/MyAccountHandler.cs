@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
@@ -14,8 +15,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {
     /// <summary>
     /// MessageID "MyAccount": each Command is the IMyAccount member of that name, run through the agent's MyAccount
-    /// client. Inputs come from Message["SessionHash"], ["IsOldMyAccount"], ["Otp"]; the tokens are kept in the
-    /// app-state store (IDataAccess.SaveTokens), and the reply carries its result under Message["MyAccount"].
+    /// client. Inputs come under Message["MyAccount"] (SessionHash, IsOldMyAccount, Otp), as the UI clients send a payload
+    /// under its MessageID; the tokens are kept in the app-state store (IDataAccess.SaveTokens), and the reply carries its
+    /// result under Message["MyAccount"].
     /// </summary>
     public class MyAccountHandler : IRequestHandler
     {
@@ -38,13 +40,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
         public void GetTokens(BaseModel message)
         {
-            Run(message, () => Save(MyAccount.GetTokens(Convert.ToString(message.MessageHeader.Message["SessionHash"]),
-                message.MessageHeader.Message.ContainsKey("IsOldMyAccount") && Convert.ToBoolean(message.MessageHeader.Message["IsOldMyAccount"])), false));
+            Run(message, () => Save(MyAccount.GetTokens((string)Input(message)["SessionHash"], (bool?)Input(message)["IsOldMyAccount"] ?? false), false));
         }
 
         public void GetTokensByOtp(BaseModel message)
         {
-            Run(message, () => Save(MyAccount.GetTokensByOtp(Convert.ToString(message.MessageHeader.Message["Otp"]), Device().ServiceTag), true));
+            Run(message, () => Save(MyAccount.GetTokensByOtp((string)Input(message)["Otp"], Device().ServiceTag), true));
         }
 
         public void RenewRefreshToken(BaseModel message)
@@ -86,6 +87,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 DataAccess.SaveTokens(null);
                 return MyAccount.Logout();
             });
+        }
+
+        private static JObject Input(BaseModel message)
+        {
+            return JObject.FromObject(message.MessageHeader.Message["MyAccount"]);
         }
 
         private DeviceDetails Device()

@@ -32,6 +32,7 @@ public class FullPackageStartTests : AgentTestBase
     private static void WebJobsRunThroughTheAgentsContainer(IUnityContainer container, TssWebServices.TssRoutes routes)
     {
         container.Resolve<IDataAccess>().SaveDeviceDetails(new Torritix.Services.SupportAssist.DomainModel.DeviceDetails { InstallID = "joins-install", ServiceTag = "JOINS01" });
+        container.Resolve<IDataAccess>().SaveTokens(null); // a sign-in of an earlier run: its key went with its registry
         container.Resolve<IDataAccess>().SaveAppSettingValue(EAppSetting.LastQueriedEntitlementDate, DateTime.UtcNow.ToString("yyyy-MM-dd"));
         var heartBeat = container.Resolve<Torritix.Services.SupportAssist.SupportAssistAgentCore.IProcessHeartBeat>().SendHeartBeat();
         Assert.True(heartBeat.Status);
@@ -54,7 +55,7 @@ public class FullPackageStartTests : AgentTestBase
             engine.Execute(new BaseModel
             {
                 MetaData = new MetaData { Source = ClientSource.SAClient, Target = ClientSource.SAClient, MessageType = MessageType.Request },
-                MessageHeader = new MessageHeader { MessageID = "MyAccount", Command = command, Message = new Dictionary<string, object> { { "SessionHash", sessionHash } } }
+                MessageHeader = new MessageHeader { MessageID = "MyAccount", Command = command, Message = new Dictionary<string, object> { { "MyAccount", new { SessionHash = sessionHash } } } }
             });
             Assert.True(replies.TryTake(out var reply, 30000), command);
             Assert.Equal(command, reply.MessageHeader.Command);
