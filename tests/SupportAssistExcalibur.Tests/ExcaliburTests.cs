@@ -44,7 +44,7 @@ namespace SupportAssistExcalibur.Tests
             agentSocket.NewSessionConnected += s => session = s;
             agentSocket.NewMessageReceived += (s, text) => replies.Add(JsonConvert.DeserializeObject<BaseModel>(text));
             Assert.True(agentSocket.Start());
-            Directory.CreateDirectory(Path.GetTempPath()); // the run's own temp folder (excalibur.runsettings) holds the pipe
+            Directory.CreateDirectory(Path.GetTempPath()); // the run's own temp folder (tests/Directory.Build.props) holds the pipe
             pipe = new CommunicationPipeServer(new LaunchArgumentsAnswer(port, Path.ChangeExtension(pfx, ".cer")));
             pipe.Start();
             ApplicationInfo.isExcaliburSupported = true;

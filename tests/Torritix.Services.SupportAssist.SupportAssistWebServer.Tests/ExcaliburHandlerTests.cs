@@ -13,7 +13,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
     /// <summary>
     /// The agent's Excalibur handler with the helper (029) started as the handler starts it, from this folder; the helper
     /// asks the agent's pipe (served here by the agent's ApiMessageCommunicator under the run's own TMPDIR, see
-    /// webserver.runsettings) for its launch arguments.
+    /// tests/Directory.Build.props) for its launch arguments.
     /// </summary>
     public class ExcaliburHandlerTests
     {
