@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
@@ -11,12 +12,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {
     public interface IProcessHeartBeat
     {
-        HBResponseDetails SendHeartBeat();
+        HBResponseDetails SendHeartBeat(List<Alert> alerts = null);
     }
 
     /// <summary>
     /// Builds the heartbeat request from the stored device details (their InstallID names the install; the device's own
-    /// details when none are stored) and the stored registration, sends it through the
+    /// details when none are stored), the stored registration and the alerts given, sends it through the
     /// heartbeat client, and runs the warranty check when the server says the entitlement changed.
     /// </summary>
     public class ProcessHeartBeat : IProcessHeartBeat
@@ -35,12 +36,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         [Dependency]
         public IPhoneHomeServer PhoneHomeServer { get; set; }
 
-        public HBResponseDetails SendHeartBeat()
+        public HBResponseDetails SendHeartBeat(List<Alert> alerts = null)
         {
             var details = new HBRequestDetails
             {
                 DeviceDetails = DataAccess.GetDeviceDetails() ?? DeviceDetailsProvider.GetDeviceDetails(),
-                IsRegistered = !string.IsNullOrEmpty(DataAccess.GetAppSettingValue(EAppSetting.RegistrationTime))
+                IsRegistered = !string.IsNullOrEmpty(DataAccess.GetAppSettingValue(EAppSetting.RegistrationTime)),
+                Alerts = alerts
             };
             HBResponseDetails response = HeartBeatService.SendHeartBeat(details, null);
             if (response != null && response.Status && response.CallWarranty)

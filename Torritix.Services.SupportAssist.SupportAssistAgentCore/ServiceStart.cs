@@ -6,16 +6,21 @@ using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SupportAssistWebServer;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.DomainModel;
+using Torritix.Services.SupportAssist.Repository;
+using Torritix.Services.SupportAssist.TorritixDataVaultProvider;
 using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {
     /// <summary>
     /// Start of the full package: starts the web-socket server (048), the troubleshoot site on
-    /// AppSettings.HostName:KatanaPort and the agent's pipe, where local clients ask for their launch arguments.
+    /// AppSettings.HostName:KatanaPort and the agent's pipe, where local clients ask for their launch arguments;
+    /// watches the data vault's archive folder and sends the alerts its files hold, filtered by the alert policies,
+    /// with a heartbeat.
     /// The pipe's request communicator is taken from the container at start (the minimal container registers
     /// this class too, but no communicator).
     /// </summary>
@@ -25,6 +30,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         private ICommunicationPipeServer _pipeServer;
         private IDisposable _site;
         private Timer _heartBeatTimer;
+        private IDDVFileWatcher _ddvFileWatcher;
 
         protected ServiceStart(IUnityContainer container)
         {
@@ -65,6 +71,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 _pipeServer.Start();
             }
 
+            if (_ddvFileWatcher == null)
+            {
+                _ddvFileWatcher = _container.Resolve<IDDVFileWatcher>();
+                _ddvFileWatcher.AlertFileCreated += (sender, file) => SendDDVAlerts(file);
+                _ddvFileWatcher.Start(_container.Resolve<IRepository>().GetDDVArchiveDirectory());
+            }
+
             if (_heartBeatTimer == null)
             {
                 TimeSpan every = TimeSpan.FromMinutes(ApplicationConfiguration.AppSettings.WorkflowJobFrequency);
@@ -92,9 +105,25 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             }
         }
 
+        private void SendDDVAlerts(string file)
+        {
+            try
+            {
+                var alerts = _container.Resolve<ISupportAssistAlertProcessor>().GetDDVAlerts(file).ToList();
+                Logger.Info(string.Format("Data vault alert file {0}: {1} alerts after the alert policies", file, alerts.Count));
+                _container.Resolve<IProcessHeartBeat>().SendHeartBeat(alerts);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Data vault alert file " + file + " failed", ex);
+            }
+        }
+
         public virtual void Dispose()
         {
             Logger.Info("Service stop");
+            _ddvFileWatcher?.Stop();
+            _ddvFileWatcher = null;
             _heartBeatTimer?.Dispose();
             _heartBeatTimer = null;
             _container.Resolve<IWebSocketServerManager>().StopServer();

@@ -3,13 +3,17 @@ using System.Security.Principal;
 using pelveRex.Common.Client.Drivers.Models;
 using pelveRex.Common.Client.Drivers.Updates;
 using pelveRex.Common.Client.Drivers.Updates.Models;
+using pelveRex.Common.Client.Service.Core;
+using Torritix.Services.SupportAssist.DriverManager;
+using Unity;
 using ScanValidator = pelveRex.Common.Client.Drivers.Scan.ValidateScan.ValidateScan;
 
 namespace pelveRex.Common.Client.Service
 {
     /// <summary>
     /// The DSD started by the agent for the console user: runs the driver scan of this PC
-    /// (inventory, catalog validation, driver updates) and logs its result through DSDLogger.
+    /// (inventory, catalog validation, driver updates), logs its result through DSDLogger and, in the agent, has the
+    /// drivers download utility notify the user of outdated drivers (or withdraw that notification when none are).
     /// </summary>
     public static class Master
     {
@@ -37,6 +41,16 @@ namespace pelveRex.Common.Client.Service
                     log.Info(string.Format("Update {0} '{1}' {2} -> {3} for {4}: {5}",
                         update.DriverId, update.DriverTitle, update.ScanVersion, update.DriverTorritixVersion, update.ScanPnpId,
                         string.Join(" ", update.DriverFiles.ConvertAll(file => file.DownloadUrl))));
+                }
+
+                IDriversDownloadUtility driversDownloadUtility = DependencyResolver.Container?.Resolve<IDriversDownloadUtility>();
+                if (updates.Updates.Count > 0)
+                {
+                    driversDownloadUtility?.NotifyDriversOutdated();
+                }
+                else
+                {
+                    driversDownloadUtility?.RemoveDriversOutdatedNotification();
                 }
             }
             catch (Exception ex)

@@ -35,10 +35,32 @@ public class FullPackageStartTests : AgentTestBase
             remote.ProcessSupportAssistTechDirectRemoteCommands(Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution.RemoteCommandExecutionModeEnum.Normal));
     }
 
+    // An alert file the data vault writes to its archive folder goes through the alert policies (the disabled policy's
+    // alert stays out) into a heartbeat.
+    private void DataVaultAlertsGoThroughThePoliciesIntoAHeartbeat(string ddvFolder)
+    {
+        string file = Path.Combine(ddvFolder, "alerts.tmp");
+        File.WriteAllText(file, "<Alerts ServiceTag=\"JOINS01\"><Alert TrapId=\"HardDriveFailure\" EventId=\"1001\" Severity=\"Error\"/>" +
+            "<Alert TrapId=\"FanSpeed\" EventId=\"1003\"/></Alerts>");
+        File.Move(file, Path.ChangeExtension(file, ".xml"));
+        string filtered = Path.ChangeExtension(file, ".xml") + ": 1 alerts after the alert policies";
+        for (int i = 0; i < 600 && !Log().Contains(filtered); i++)
+        {
+            Thread.Sleep(50);
+        }
+        Assert.Contains(filtered, Log());
+        Assert.Contains("Inside SendHeartBeat", Log().Substring(Log().IndexOf(filtered)));
+    }
+
     [Fact]
     public void FullPackageStartReachesTheFullContainerAndGetsTheSessionChanges()
     {
         SetAgentValue("FullPackageInstalled", "True");
+        string ddvFolder = Path.Combine(Path.GetTempPath(), "ddv-" + Guid.NewGuid().ToString("N"));
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Torritix Inc.\TorritixDataVault"))
+        {
+            key.SetValue("ArchiveLocation", ddvFolder);
+        }
         var routes = new TssWebServices.TssRoutes();
         using var server = new TssWebServices.HttpsServer(TssWebServices.Program.LoadCertificate(), 44362, routes.Handle);
         server.Start();
@@ -79,6 +101,7 @@ public class FullPackageStartTests : AgentTestBase
         ((BootStrapperMinimized)BootStrapperOf(agent)).SessionChangeAction(change);
         Assert.Contains("Session change received: SessionLogon", Log());
         Assert.True(data.GetNotificationQueueById(queued).IsShownToUser);
+        DataVaultAlertsGoThroughThePoliciesIntoAHeartbeat(ddvFolder);
         WebJobsRunThroughTheAgentsContainer(container, routes);
 
         // The uninstaller's deregistration over the agent's pipe removes the notifications; the phone-home contract
