@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Text;
-using System.Web;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
@@ -276,7 +275,7 @@ namespace Torritix.Services.SupportAssist.MyAccount
             {
                 // The session hash is URL-encoded so characters like + or & do not break the form
                 // body; the secret is sent as is.
-                string encodedHash = HttpUtility.UrlEncode(sessionHash);
+                string encodedHash = WebUtility.UrlEncode(sessionHash);
                 string data = $"SessionHash={encodedHash}&Secret={secret}";
 
                 byte[] array = Encoding.ASCII.GetBytes(data);

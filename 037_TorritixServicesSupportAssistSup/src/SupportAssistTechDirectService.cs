@@ -2,7 +2,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistTechDirectService
 {
     using System;
     using System.Text.RegularExpressions;
-    using System.Web;
+    using System.Net;
 
     using Torritix.Services.SupportAssist.CommonUtilities;
     using Torritix.Services.SupportAssist.DomainModel;
@@ -223,7 +223,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistTechDirectService
         {
             // Only the access token is URL-encoded; the service tag and mode are inserted as they
             // are, so they must already be URL-safe.
-            return $"{this._supportAssistTechDirectServiceBaseUrl}/command/{serviceTag}?accessToken={HttpUtility.UrlEncode(accessToken)}&mode={mode}";           
+            return $"{this._supportAssistTechDirectServiceBaseUrl}/command/{serviceTag}?accessToken={WebUtility.UrlEncode(accessToken)}&mode={mode}";           
         }
 
         /// <summary>
