@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
@@ -11,13 +12,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {
     public interface IProcessHeartBeat
     {
-        HBResponseDetails SendHeartBeat();
+        HBResponseDetails SendHeartBeat(List<Alert> alerts = null);
     }
 
     /// <summary>
     /// Builds the heartbeat request from the stored device details (their InstallID names the install; the device's own
-    /// details when none are stored), the stored registration and the date of the last warranty check, sends it through the
-    /// heartbeat client, and runs the warranty check when the server says the entitlement changed since then.
+    /// details when none are stored), the stored registration, the date of the last warranty check and the alerts given,
+    /// sends it through the heartbeat client, and runs the warranty check when the server says the entitlement changed since
+    /// then.
     /// </summary>
     public class ProcessHeartBeat : IProcessHeartBeat
     {
@@ -35,13 +37,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         [Dependency]
         public IPhoneHomeServer PhoneHomeServer { get; set; }
 
-        public HBResponseDetails SendHeartBeat()
+        public HBResponseDetails SendHeartBeat(List<Alert> alerts = null)
         {
             var details = new HBRequestDetails
             {
                 DeviceDetails = DataAccess.GetDeviceDetails() ?? DeviceDetailsProvider.GetDeviceDetails(),
                 IsRegistered = !string.IsNullOrEmpty(DataAccess.GetAppSettingValue(EAppSetting.RegistrationTime)),
-                LastQueriedEntitlementDate = DataAccess.GetAppSettingValue(EAppSetting.LastQueriedEntitlementDate)
+                LastQueriedEntitlementDate = DataAccess.GetAppSettingValue(EAppSetting.LastQueriedEntitlementDate),
+                Alerts = alerts
             };
             HBResponseDetails response = HeartBeatService.SendHeartBeat(details, null);
             if (response != null && response.Status && response.CallWarranty)
