@@ -94,51 +94,6 @@ namespace Migration
             return ConfigReader.GetValue(SettingScope.Application, key, true);
         }
     }
-
-    /// <summary>Status texts the migration writes into the CDM database and reports.</summary>
-    public static class MigrationStatusCodes
-    {
-        public enum CommonMigrationStatus
-        {
-            LocaleNotSupported,
-            LocaleSupported,
-            LoggedInUserAsDuplicateMigration,
-            LoggedInUserAsNewMigration,
-            LoggedInUserFailed,
-            LoggedInUserFound,
-            MigratableBatteryStatus,
-            MigratableNetworkAdapters,
-            NonMigratableBatteryStatus,
-            NonMigratableNetworkAdapters,
-            None,
-            PreCheck,
-            PreCheckCompleted,
-            PreCheckFailed,
-            SupportedWindowsOs,
-            UnsupportedWindowsOs,
-        }
-
-        public enum NewPCMigrationStatus
-        {
-            CheckingCompatibilityFailed,
-            CheckingLanguageFailed,
-            CheckingProfilesFailed,
-            CompatibilityChecked,
-            CompatibilityPending,
-            Completed,
-            DriveMappingCompleted,
-            FallbackCompleted,
-            FallbackCompletedWithWarnings,
-            FallbackInProfiles,
-            FileMigrationCleanup,
-            FileMigrationCompleted,
-            FileMigrationEnded,
-            FileMigrationNotSelected,
-            FileMigrationStarted,
-            LanguageChecked,
-            ProfilesChecked,
-        }
-    }
 }
 
 namespace Migration

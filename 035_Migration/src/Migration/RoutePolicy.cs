@@ -22,25 +22,6 @@ namespace Migration
 
 namespace Migration
 {
-    using App.DataTransfer;
-
-    /// <summary>Writes the migration's status into the CDM database (043).</summary>
-    public static class StatusReporter
-    {
-        public static void UpdateStatus(string status)
-        {
-            MigrationStatusHelper.UpdateMigrationStatus(status);
-        }
-
-        public static void Report(string status)
-        {
-            MigrationStatusHelper.AuditMigrationStatus(status);
-        }
-    }
-}
-
-namespace Migration
-{
     /// <summary>Writes a line that another PC logged at its level, through the logger's log4net log.</summary>
     public static class ForwardedLogWriter
     {

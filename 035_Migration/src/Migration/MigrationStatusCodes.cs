@@ -1,0 +1,112 @@
+namespace Migration
+{
+    /// <summary>Status texts the migration writes into the CDM database and reports (025 calls it MigrationCommon).</summary>
+    public static class MigrationStatusCodes
+    {
+        public enum CommonMigrationStatus
+        {
+            LocaleNotSupported,
+            LocaleSupported,
+            LoggedInUserAsDuplicateMigration,
+            LoggedInUserAsNewMigration,
+            LoggedInUserFailed,
+            LoggedInUserFound,
+            MigratableBatteryStatus,
+            MigratableNetworkAdapters,
+            MigrationAborted,
+            MigrationStopCompleted,
+            MigrationStopRequested,
+            NetworkWorkerEnded,
+            NetworkWorkerStarted,
+            NonMigratableBatteryStatus,
+            NonMigratableNetworkAdapters,
+            None,
+            PairingCompleted,
+            PairingFailed,
+            PairingStarted,
+            PreCheck,
+            PreCheckCompleted,
+            PreCheckFailed,
+            StopServices,
+            SupportedWindowsOs,
+            UnsupportedWindowsOs,
+            WhitelistingCompleted,
+            WhitelistingFailed,
+            WhitelistingFailedUnknown,
+            WhitelistingFirewallCheckFailed,
+            WhitelistingSignatureCheckFailed,
+            WhitelistingVersionNotSupported,
+        }
+
+        public enum NewPCMigrationStatus
+        {
+            CheckingCompatibilityFailed,
+            CheckingLanguageFailed,
+            CheckingProfilesFailed,
+            CodeRequestFailed,
+            CodeRequested,
+            CodeSubmitted,
+            CompatibilityChecked,
+            CompatibilityPending,
+            Completed,
+            DiskSpaceCheckIsDone,
+            DriveMappingCompleted,
+            ErrorReportRequested,
+            ErrorReportSent,
+            EstimatedTimeRequested,
+            EstimatedTimeSent,
+            ExitStatusReportRequested,
+            ExitStatusReportSent,
+            Failed,
+            FallbackCompleted,
+            FallbackCompletedWithWarnings,
+            FallbackInProfiles,
+            FileMigrationCleanup,
+            FileMigrationCompleted,
+            FileMigrationEnded,
+            FileMigrationNotSelected,
+            FileMigrationStarted,
+            FolderMigrationComplete,
+            FolderMigrationInProgress,
+            InProgress,
+            LanguageChecked,
+            MigrationInfoReceived,
+            NewPCMigrationCompleted,
+            NewPCMigrationStarting,
+            Processed,
+            ProfilesChecked,
+            Ready,
+            SettingsMigrationStarted,
+            TriggeringSettingsMigration,
+        }
+
+        public enum OldPCMigrationStatus
+        {
+            CodeDisplayFailed,
+            CodeDisplayed,
+            OldPC,
+            OldPCMigrationCompleted,
+            OldPCMigrationStarting,
+            RegenerateCodeRequested,
+        }
+
+        public enum StepStatus
+        {
+            Completed,
+            FAILURE,
+            Failed,
+            FileMigrationStarted,
+            FileMigrationStarting,
+            InitFailure,
+            InitMigration,
+            InitSuccess,
+            MigrationAborted,
+            PairingComplete,
+            PairingInProgress,
+            Ready,
+            SUCCESS,
+            SettingsMigrationStarted,
+            StartMigration,
+        }
+    }
+}
