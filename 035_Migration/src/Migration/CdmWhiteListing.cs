@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using MimeLio.PreCheck.Out;
+using App.Markers;
 using CommonMigrationStatus = Migration.MigrationStatusCodes.CommonMigrationStatus;
 
 namespace Migration
@@ -243,7 +244,7 @@ namespace Migration
 
         /// <summary>
         /// Holds the inputs shared by each readiness check. Each Set/Apply method fills one part of
-        /// Response.PreCheckResult and leaves the other parts unchanged.
+        /// Response.Precheck and leaves the other parts unchanged.
         /// </summary>
         private sealed class PreCheckContext
         {
@@ -258,31 +259,31 @@ namespace Migration
             internal void SetResponseFromProfile()
             {
                 var request = PreCheckRequestProvider.GetNetworkRequest();
-                Response.PreCheckResult.Network = CheckNetwork(request).PreCheckResult.Network;
+                Response.Precheck.Network = CheckNetwork(request).Precheck.Network;
             }
 
             internal void SetResponseFromPolicy()
             {
                 var osInfo = Owner.GetStatusSummary();
-                Response.PreCheckResult.OperatingSystem =
-                    CheckOperatingSystem(UseAllowRules, osInfo).PreCheckResult.OperatingSystem;
+                Response.Precheck.OS =
+                    CheckOperatingSystem(UseAllowRules, osInfo).Precheck.OS;
             }
 
             /// <summary>
-            /// Both the logged-in user and the user profile results come from a single
+            /// Both the logged-in user and the running applications results come from a single
             /// CheckLoggedInUser call.
             /// </summary>
             internal void ApplyPreCheckResponse()
             {
                 var userResponse = Owner.CheckLoggedInUser(UseAllowRules, Profile);
-                Response.PreCheckResult.LoggedInUser = userResponse.PreCheckResult.LoggedInUser;
-                Response.PreCheckResult.UserProfile = userResponse.PreCheckResult.UserProfile;
+                Response.Precheck.LoggedInUserInfo = userResponse.Precheck.LoggedInUserInfo;
+                Response.Precheck.Applications = userResponse.Precheck.Applications;
             }
 
             internal void SetResponseFromPath()
             {
-                var locale = LocaleHelper.GetSystemLocaleId(new SystemLocaleQuery());
-                Response.PreCheckResult.Locale = CheckLocale(locale).PreCheckResult.Locale;
+                var locale = LocaleHelper.GetSystemLocaleId(new OperatingSystemQuery());
+                Response.Precheck.Locale = CheckLocale(locale).Precheck.Locale;
             }
 
             /// <summary>
@@ -294,7 +295,7 @@ namespace Migration
                 var request = PreCheckRequestProvider.GetBatteryRequest();
                 if (request != null)
                 {
-                    Response.PreCheckResult.Battery = CheckBattery(request).PreCheckResult.Battery;
+                    Response.Precheck.Battery = CheckBattery(request).Precheck.Battery;
                 }
             }
 
@@ -351,21 +352,21 @@ namespace Migration
                 // options as the other checks in this context.
                 if (!SkipFirewallRules)
                 {
-                    Response.PreCheckResult.FirewallRule =
-                        Owner.CheckFirewallRule(UseAllowRules, Profile, RuleOptions).PreCheckResult.FirewallRule;
+                    Response.Precheck.Firewall =
+                        Owner.CheckFirewallRule(UseAllowRules, Profile, RuleOptions).Precheck.Firewall;
                     return;
                 }
 
                 // When SkipFirewallRules is set, no rule is read from the system. Instead the
                 // response gets a fixed enabled rule with status code 0 that lists the cached
                 // installed applications.
-                var preCheckResult = Response.PreCheckResult;
-                var firewallRule = new FirewallRuleMessage();
-                firewallRule.IsEnabled = true;
-                firewallRule.Description = "Firewall allowing inbound connections";
-                firewallRule.StatusCode = 0;
-                firewallRule.Applications = applications;
-                preCheckResult.FirewallRule = firewallRule;
+                var preCheckResult = Response.Precheck;
+                var firewallRule = new AntivirusResult();
+                firewallRule.Success = true;
+                firewallRule.Details = "Firewall allowing inbound connections";
+                firewallRule.FailureCode = 0;
+                firewallRule.AntivirusApplications = applications;
+                preCheckResult.Firewall = firewallRule;
             }
         }
     }

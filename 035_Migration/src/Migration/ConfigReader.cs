@@ -52,6 +52,10 @@ namespace Migration
             { "FileChannelPort", "5312" },
             // Setting this PC's clock to the other PC's (kernel32 SetSystemTime) is Windows-only.
             { "AutoDateChangeEnabled", "false" },
+            // Pre-checks: battery level (percent) needed on battery power, McAfee firewall whitelisting and its tool's time-out.
+            { "CriticalBatteryPercentage", "20" },
+            { "McAfeeWhitelistingEnabled", "true" },
+            { "WhiteListingTimeoutInMilliseconds", "300000" },
             // Exclusion list (ExclusionList.json next to the assembly) and the version it must carry.
             { "ExclusionListJsonPath", "ExclusionList.json" },
             { "ExclusionListJsonVersion", "1.0" },

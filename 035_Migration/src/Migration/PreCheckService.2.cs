@@ -25,8 +25,8 @@ namespace Migration
                 {
                     var processVirtualConsoleObj = new ProcessInfo();
                     processVirtualConsoleObj.ProcessName = "control";
-                    processVirtualConsoleObj.FileDescription = "Control Panel";
-                    processVirtualConsoleObj.WindowTitle = "Control Panel";
+                    processVirtualConsoleObj.ProcessFileDescription = "Control Panel";
+                    processVirtualConsoleObj.MainWindowTitle = "Control Panel";
 
                     retList.Add(processVirtualConsoleObj);
                 }
@@ -34,7 +34,7 @@ namespace Migration
 
             // The watcher, when given, supplies the process snapshot; otherwise the shared process
             // list is walked.
-            var localOsTaskObj = osTaskObj != null ? osTaskObj.GetAll() : ProcessList.Processes;
+            var localOsTaskObj = osTaskObj != null ? osTaskObj.GetAll() : Process.GetProcesses();
             for (var loopCtr = 0; loopCtr < localOsTaskObj.Length; loopCtr++)
             {
                 var process = localOsTaskObj[loopCtr];
@@ -97,7 +97,7 @@ namespace Migration
             {
                 // Without administrator rights the scan returns an empty list instead of throwing,
                 // so callers must check the admin state separately.
-                if (adminStatus == null || !adminStatus.IsUserAdministrator())
+                if (adminStatus == null || !adminStatus.IsAdmin)
                 {
                     logger.Warn(logType, "User is not in administrators group or User is not running in admin mode");
                     return retList;
@@ -143,8 +143,8 @@ namespace Migration
                     var newVal = new ProcessInfo();
                     newVal.ProcessName = processname;
                     newVal.ProcessId = id;
-                    newVal.FileDescription = GetProcessFileDescription(id, osTaskObj);
-                    newVal.WindowTitle = GetProcessMainWindowTitle(id, osTaskObj);
+                    newVal.ProcessFileDescription = GetProcessFileDescription(id, osTaskObj);
+                    newVal.MainWindowTitle = GetProcessMainWindowTitle(id, osTaskObj);
 
                     retList.Add(newVal);
                 }
@@ -175,7 +175,7 @@ namespace Migration
             if (!showPublicIp && retList.Exists(item => String.Equals(item.ProcessName, processName))) return;
             var newVal = new ProcessInfo();
             newVal.ProcessName = processName;
-            newVal.WindowTitle = processTitle;
+            newVal.MainWindowTitle = processTitle;
             newVal.ProcessId = processId;
             retList.Add(newVal);
         }
@@ -188,7 +188,7 @@ namespace Migration
             {
                 // Any lookup failure returns an empty name so one vanished process does not stop
                 // the port scan.
-                Process process = osTaskObj != null ? osTaskObj.FindById(processId) : ObjectCache.Current;
+                Process process = osTaskObj != null ? osTaskObj.FindById(processId) : Process.GetProcessById(processId);
                 var procname = process.ProcessName;
                 procName = procname;
                 logger.DebugFormat(logType, "GetProcessName - found proc name - <#{0}#>", procName);

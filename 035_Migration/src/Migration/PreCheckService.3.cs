@@ -79,9 +79,6 @@ namespace Migration {
 
         [ExcludeFromCodeCoverage]
         private string NormalizePath(ProcessInfo activeProcess) {
-            if (!string.IsNullOrEmpty(activeProcess.ExecutablePath)) {
-                return Path.GetFileName(activeProcess.ExecutablePath);
-            }
             return activeProcess.ProcessName;
         }
 
@@ -128,22 +125,19 @@ namespace Migration {
                 if (RegisterTCP == true) {
                     //We are adding Firewall Rule for Cloud Device Management    TCP inbound
                     FirewallRule ruleTcpReciver = new FirewallRule();
-                    ruleTcpReciver.appName = "Torritix Data Manager";
-                    ruleTcpReciver.applicationPath = "TorritixDataManager.exe";
-                    ruleTcpReciver.description = "Torritix Data Manager inbound rule for TCP";
-                    ruleTcpReciver.direction = "in";
+                    ruleTcpReciver.Name = "Torritix Data Manager";
+                    ruleTcpReciver.ApplicationPath = "TorritixDataManager.exe";
+                    ruleTcpReciver.Description = "Torritix Data Manager inbound rule for TCP";
+                    ruleTcpReciver.Direction = "in";
                     {
                         count = MagicStrings.CDMPort;
                         // The port is formatted with the invariant culture so the rule text does
                         // not depend on the machine's locale.
-                        ruleTcpReciver.localPort = count.ToString(CultureInfo.InvariantCulture);
+                        ruleTcpReciver.Ports = count.ToString(CultureInfo.InvariantCulture);
                     }
                     ;
-                    ruleTcpReciver.matchRemoteAddress = MagicStrings.CDMFirewallMatchAddress;
-                    ruleTcpReciver.protocol = MagicStrings.CDMFirewallTCP;
-                    ruleTcpReciver.action = MagicStrings.CDMFirewallAction;
-                    ruleTcpReciver.remotePort = string.Empty;
-                    ruleTcpReciver.remoteaddress = "LocalSubnet";
+                    ruleTcpReciver.Protocol = MagicStrings.CDMFirewallTCP;
+                    ruleTcpReciver.RemoteAddresses = "LocalSubnet";
                     ruleCDM = ruleTcpReciver;
 
                     logger.Debug(logType, "Adding firewall rule for NewPC CDM TCP");
@@ -154,20 +148,17 @@ namespace Migration {
                 } else {
                     //We are adding Firewall Rule for Cloud Device Management    UDP inbound
                     FirewallRule ruleUdpDiscovery = new FirewallRule();
-                    ruleUdpDiscovery.appName = "Torritix Data Manager Discovery";
-                    ruleUdpDiscovery.applicationPath = "TorritixDataManager.exe";
-                    ruleUdpDiscovery.description = "Torritix Data Manager inbound rule for Udp Discovery";
-                    ruleUdpDiscovery.direction = "in";
+                    ruleUdpDiscovery.Name = "Torritix Data Manager Discovery";
+                    ruleUdpDiscovery.ApplicationPath = "TorritixDataManager.exe";
+                    ruleUdpDiscovery.Description = "Torritix Data Manager inbound rule for Udp Discovery";
+                    ruleUdpDiscovery.Direction = "in";
                     {
                         count = MagicStrings.CDMPort;
-                        ruleUdpDiscovery.localPort = count.ToString(CultureInfo.InvariantCulture);
+                        ruleUdpDiscovery.Ports = count.ToString(CultureInfo.InvariantCulture);
                     }
                     ;
-                    ruleUdpDiscovery.matchRemoteAddress = MagicStrings.CDMFirewallMatchAddress;
-                    ruleUdpDiscovery.protocol = MagicStrings.CDMFirewallUDP;
-                    ruleUdpDiscovery.action = MagicStrings.CDMFirewallAction;
-                    ruleUdpDiscovery.remotePort = string.Empty;
-                    ruleUdpDiscovery.remoteaddress = "LocalSubnet";
+                    ruleUdpDiscovery.Protocol = MagicStrings.CDMFirewallUDP;
+                    ruleUdpDiscovery.RemoteAddresses = "LocalSubnet";
 
                     FirewallRule ruleCDM1 = ruleUdpDiscovery;
                     logger.Debug(logType, "Adding firewall rules for OldPC CDM UDP Discovery");

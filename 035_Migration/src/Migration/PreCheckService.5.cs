@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Configuration;
 using System.Linq;
 using MimeLio.PreCheck.Out;
+using App.Markers;
 
 namespace Migration
 {
@@ -13,7 +14,7 @@ namespace Migration
         {
             logger.Info(logType, "Precheck : Preparing LoggedInUser info");
             MigrationResponse response = new MigrationResponse();
-            response.Data = new MigrationResponseHolder();
+            response.Precheck = new SystemInfo();
             AdminStatus adminStatus = CreateCheckResult(psUtilities);
 
             string link = AccountPictureHelper.SaveCurrentUserPicture(isActiveUser);
@@ -24,83 +25,83 @@ namespace Migration
                 logger.Info(logType, string.Format("logged in User profile fetched, profile photo not present Failurecode :{0} message:{1}", 2470, SystemCheckMessages.Messages[ErrorCode.ProfilePhotoUnavailable].ToString()));
             }
 
-            response.Data.LoggedInUser = new LoggedInUserInfoEntity
+            response.Precheck.LoggedInUserInfo = new LoggedInUser
             {
-                Message = SystemCheckMessages.Messages[ErrorCode.RunningAsAdmin].ToString(),
-                ProfilePhotoLink = link,
-                DisplayName = Environment.UserName,
-                HomeFolder = AccountPictureHelper.GetUserHomeFolder()
+                Details = SystemCheckMessages.Messages[ErrorCode.RunningAsAdmin].ToString(),
+                AccountPicture = link,
+                ProfileName = Environment.UserName,
+                UserHomeLocation = AccountPictureHelper.GetUserHomeFolder()
             };
 
             // Running applications are enumerated only when the process is already elevated.
             // Otherwise Applications is filled with a failing result so callers always find it
             // non-null.
-            if (adminStatus.IsRunningAsAdmin)
+            if (adminStatus.IsAdmin)
             {
-                response.Data.LoggedInUser.ProceedToMigrate = true;
-                response.Data.Applications = CheckRunningApplications(psUtilities);
+                response.Precheck.LoggedInUserInfo.Admin = true;
+                response.Precheck.Applications = CheckRunningApplications(psUtilities);
             }
-            else if (adminStatus.IsAdministrator && !adminStatus.IsElevationRestricted)
+            else if (adminStatus.IsUserAdmin && !adminStatus.RunInAdmin)
             {
-                response.Data.LoggedInUser.ProceedToMigrate = false;
-                response.Data.LoggedInUser.Message = SystemCheckMessages.Messages[ErrorCode.NotRunningAsAdmin].ToString();
-                response.Data.LoggedInUser.ErrorCode = 2484;
-                response.Data.Applications = new PreCheckResult
+                response.Precheck.LoggedInUserInfo.Admin = false;
+                response.Precheck.LoggedInUserInfo.Details = SystemCheckMessages.Messages[ErrorCode.NotRunningAsAdmin].ToString();
+                response.Precheck.LoggedInUserInfo.FailureCode = 2484;
+                response.Precheck.Applications = new ApplicationListResult
                 {
-                    IsValid = false,
-                    Items = Holder011.Tags,
-                    ErrorCode = 2484,
-                    Message = SystemCheckMessages.Messages[ErrorCode.NotRunningAsAdmin].ToString()
+                    Success = false,
+                    ApplicationsList = new List<string>(),
+                    FailureCode = 2484,
+                    Details = SystemCheckMessages.Messages[ErrorCode.NotRunningAsAdmin].ToString()
                 };
             }
             else
             {
-                response.Data.LoggedInUser.ProceedToMigrate = false;
-                response.Data.LoggedInUser.Message = SystemCheckMessages.Messages[ErrorCode.AdminAccessRequired].ToString();
-                response.Data.LoggedInUser.ErrorCode = 2462;
-                response.Data.Applications = new PreCheckResult
+                response.Precheck.LoggedInUserInfo.Admin = false;
+                response.Precheck.LoggedInUserInfo.Details = SystemCheckMessages.Messages[ErrorCode.AdminAccessRequired].ToString();
+                response.Precheck.LoggedInUserInfo.FailureCode = 2462;
+                response.Precheck.Applications = new ApplicationListResult
                 {
-                    IsValid = false,
-                    Items = Holder011.Tags,
-                    ErrorCode = 2462,
-                    Message = SystemCheckMessages.Messages[ErrorCode.AdminAccessRequired].ToString()
+                    Success = false,
+                    ApplicationsList = new List<string>(),
+                    FailureCode = 2462,
+                    Details = SystemCheckMessages.Messages[ErrorCode.AdminAccessRequired].ToString()
                 };
             }
             logger.Info(logType, "Precheck : LoggedInUser message formed, LoggedInUser Found");
             // Both calls use the success log even when a check failed; the outcome is carried by
             // the status code text.
-            StatusReporter.AddSuccessMessageLog(response.Data.LoggedInUser.ProceedToMigrate ? MigrationStatusCodes.CommonMigrationStatus.LoggedInUserFound.ToString() : MigrationStatusCodes.CommonMigrationStatus.LoggedInUserFailed.ToString());
-            // Applications.IsValid decides new versus duplicate migration status, so a non-admin
+            StatusReporter.AddSuccessMessageLog(response.Precheck.LoggedInUserInfo.Admin ? MigrationStatusCodes.CommonMigrationStatus.LoggedInUserFound.ToString() : MigrationStatusCodes.CommonMigrationStatus.LoggedInUserFailed.ToString());
+            // Applications.Success decides new versus duplicate migration status, so a non-admin
             // result always logs as duplicate.
-            StatusReporter.AddSuccessMessageLog(response.Data.Applications.IsValid ? MigrationStatusCodes.CommonMigrationStatus.LoggedInUserAsNewMigration.ToString() : MigrationStatusCodes.CommonMigrationStatus.LoggedInUserAsDuplicateMigration.ToString());
+            StatusReporter.AddSuccessMessageLog(response.Precheck.Applications.Success ? MigrationStatusCodes.CommonMigrationStatus.LoggedInUserAsNewMigration.ToString() : MigrationStatusCodes.CommonMigrationStatus.LoggedInUserAsDuplicateMigration.ToString());
             return response;
         }
 
         public static MigrationResponse CheckLocale(string locale)
         {
             MigrationResponse response = new MigrationResponse();
-            response.Data = new MigrationResponseHolder();
+            response.Precheck = new SystemInfo();
 
-            // Only the first configured locale whose Name matches ignoring case is used; a missing
+            // Only the first configured locale whose Code matches ignoring case is used; a missing
             // match yields StringHolder.Text.
-            var supportedLocales = ListTryCastHelper.TryCast(ConfigurationManager.GetSection("SupportedLocales")).FirstOrDefault(x => string.Equals(x.Name, locale, StringComparison.InvariantCultureIgnoreCase));
-            var supportedLocale = supportedLocales == null ? StringHolder.Text : supportedLocales.Name;
+            var supportedLocales = (ConfigurationManager.GetSection("SupportedLocales") as List<LocaleEntry> ?? new List<LocaleEntry>()).FirstOrDefault(x => string.Equals(x.Code, locale, StringComparison.InvariantCultureIgnoreCase));
+            var supportedLocale = supportedLocales == null ? StringHolder.Text : supportedLocales.Code;
             // Validity depends only on whether the resolved name is non-empty, so an empty
             // configured Name also counts as unsupported.
             bool isValid = !string.IsNullOrEmpty(supportedLocale);
 
-            response.Data.Locale = new MessageRecord
+            response.Precheck.Locale = new CheckResultBase
             {
-                IsValid = isValid,
-                Message = isValid ? string.Concat("Locale:", supportedLocale, ",First Phase supports only en-US") : string.Concat(SystemCheckMessages.Messages[ErrorCode.LocaleNotEnUs].ToString(), " Locale Detected: ", locale),
-                ErrorCode = isValid ? 0 : 2480
+                Success = isValid,
+                Details = isValid ? string.Concat("Locale:", supportedLocale, ",First Phase supports only en-US") : string.Concat(SystemCheckMessages.Messages[ErrorCode.LocaleNotEnUs].ToString(), " Locale Detected: ", locale),
+                FailureCode = isValid ? 0 : 2480
             };
 
-            StatusReporter.AddSuccessMessageLog(response.Data.Locale.IsValid ? MigrationStatusCodes.CommonMigrationStatus.LocaleSupported.ToString() : MigrationStatusCodes.CommonMigrationStatus.LocaleNotSupported.ToString());
+            StatusReporter.AddSuccessMessageLog(response.Precheck.Locale.Success ? MigrationStatusCodes.CommonMigrationStatus.LocaleSupported.ToString() : MigrationStatusCodes.CommonMigrationStatus.LocaleNotSupported.ToString());
             return response;
         }
 
-        public PreCheckResult CheckRunningApplications(IPreCheckService psUtilities)
+        public ApplicationListResult CheckRunningApplications(IPreCheckService psUtilities)
         {
             logger.Info(logType, "Precheck : Preparing Applications info");
             List<ProcessMessage> runningApplications = new List<ProcessMessage>();
@@ -117,62 +118,62 @@ namespace Migration
                 // psUtilities is dereferenced here even though the netstat call above tolerates
                 // null, so a null psUtilities throws here. That exception is not a Win32Exception
                 // and is not caught.
-                foreach (var appName in psUtilities.QueryRecords(Environment.ProcessorCount, false, output, adminStatus, processWatcher))
+                foreach (var appName in psUtilities.QueryRecords(MagicStrings.CDMPort, false, output, adminStatus, processWatcher))
                 {
                     // Comparisons ignore case, so "Chrome" and "chrome" both map to the friendly
                     // name. SystemSettings keeps its script name as shown.
-                    if (string.Equals(appName.Script, "iexplore", StringComparison.InvariantCultureIgnoreCase))
+                    if (string.Equals(appName.ProcessName, "iexplore", StringComparison.InvariantCultureIgnoreCase))
                     {
                         runningApplications.Add(new ProcessMessage
                         {
-                            ApplicationName = "Internet Explorer",
-                            HostName = appName.HostName,
-                            IsWarning = false
+                            Name = "Internet Explorer",
+                            MessageId = appName.ProcessName,
+                            Status = false
                         });
                     }
-                    else if (string.Equals(appName.Script, "chrome", StringComparison.InvariantCultureIgnoreCase))
+                    else if (string.Equals(appName.ProcessName, "chrome", StringComparison.InvariantCultureIgnoreCase))
                     {
                         runningApplications.Add(new ProcessMessage
                         {
-                            ApplicationName = "Google Chrome",
-                            HostName = appName.HostName,
-                            IsWarning = false
+                            Name = "Google Chrome",
+                            MessageId = appName.ProcessName,
+                            Status = false
                         });
                     }
-                    else if (string.Equals(appName.Script, "firefox", StringComparison.InvariantCultureIgnoreCase))
+                    else if (string.Equals(appName.ProcessName, "firefox", StringComparison.InvariantCultureIgnoreCase))
                     {
                         runningApplications.Add(new ProcessMessage
                         {
-                            ApplicationName = "Mozilla Firefox",
-                            HostName = appName.HostName,
-                            IsWarning = false
+                            Name = "Mozilla Firefox",
+                            MessageId = appName.ProcessName,
+                            Status = false
                         });
                     }
-                    else if (string.Equals(appName.Script, "SystemSettings", StringComparison.InvariantCultureIgnoreCase))
+                    else if (string.Equals(appName.ProcessName, "SystemSettings", StringComparison.InvariantCultureIgnoreCase))
                     {
                         runningApplications.Add(new ProcessMessage
                         {
-                            ApplicationName = appName.Script,
-                            HostName = appName.HostName,
-                            IsWarning = false
+                            Name = appName.ProcessName,
+                            MessageId = appName.ProcessName,
+                            Status = false
                         });
                     }
                     else
                     {
                         // Without a description, the name falls back to NormalizePath of the
                         // record; otherwise the description itself goes through SafeGetFullPath.
-                        string dscName = string.IsNullOrWhiteSpace(appName.ProcessDescription) ? NormalizePath(appName) : SafeGetFullPath(appName.ProcessDescription);
+                        string dscName = string.IsNullOrWhiteSpace(appName.ProcessFileDescription) ? NormalizePath(appName) : SafeGetFullPath(appName.ProcessFileDescription);
                         runningApplications.Add(new ProcessMessage
                         {
-                            ApplicationName = dscName,
-                            HostName = appName.HostName,
-                            IsWarning = false
+                            Name = dscName,
+                            MessageId = appName.ProcessName,
+                            Status = false
                         });
                     }
                     // Re-sorting inside the loop rebuilds the list on every record; the final
-                    // order is by ApplicationName, so moving the sort after the loop keeps the
+                    // order is by application name, so moving the sort after the loop keeps the
                     // same result.
-                    runningApplications = runningApplications.OrderBy(c => c.ApplicationName).ToList();
+                    runningApplications = runningApplications.OrderBy(c => c.Name).ToList();
                 }
             }
             catch (Win32Exception ex)
@@ -182,29 +183,29 @@ namespace Migration
                 logger.Error(logType, "Cannot get running applications", ex);
                 runningApplications.Add(new ProcessMessage
                 {
-                    WarningMessage = "RunningApplicationWarningText",
-                    IsWarning = true,
+                    MessageId = "RunningApplicationWarningText",
+                    Status = true,
                 });
             }
             logger.Info(logType, "Precheck : Application message formed");
             // Any entry with IsWarning false is a real running application and fails the check. If
             // only the Win32Exception placeholder is present, the check passes with an empty Items
             // list.
-            if (runningApplications.Any(x => x.IsWarning == false))
+            if (runningApplications.Any(x => x.Status == false))
             {
-                return new PreCheckResult
+                return new ApplicationListResult
                 {
-                    IsValid = false,
-                    ErrorCode = 2481,
-                    Message = SystemCheckMessages.Messages[ErrorCode.AppsRequiringClose].ToString(),
-                    Items = runningApplications.Select(x => x.HostName).Distinct().ToList()
+                    Success = false,
+                    FailureCode = 2481,
+                    Details = SystemCheckMessages.Messages[ErrorCode.AppsRequiringClose].ToString(),
+                    ApplicationsList = runningApplications.Select(x => x.MessageId).Distinct().ToList()
                 };
             }
-            return new PreCheckResult
+            return new ApplicationListResult
             {
-                IsValid = true,
-                Items = new List<string>(),
-                ErrorCode = 0
+                Success = true,
+                ApplicationsList = new List<string>(),
+                FailureCode = 0
             };
         }
     }

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using MimeLio.PreCheck.Out;
+using App.DataTransfer;
+using App.Markers;
 
 
 namespace Migration
@@ -17,17 +19,12 @@ namespace Migration
         [ExcludeFromCodeCoverage]
         private MigrationResponse RepairMigrationResponse(MigrationResponse response)
         {
-            response.Result.Messages = new MessageRecord();
-            response.Result.Processes = new ProcessMessage();
-            response.Result.Network = new NetworkMessage { Info = new NetworkInfo(), Status = new NetworkStatus() };
-            response.Result.Warnings = new MessageRecord();
-            response.Result.Storage = new StorageMessage();
-            response.HasErrors = false;
-            response.Result.NetworkSettings.IsSuccess = true;
-            response.Result.InboundRules.IsSuccess = true;
-            response.Result.SmartScreen.IsSuccess = true;
-            response.Result.FileSharing.IsSuccess = true;
-            response.Result.FirewallProfile.IsSuccess = true;
+            response.Precheck.Battery = new CheckResultBase();
+            response.Precheck.Network = new ConnectivityResult { Lan = new LanguageSetting(), Wifi = new WifiStatus() };
+            response.Precheck.LoggedInUserInfo = new LoggedInUser();
+            response.Precheck.Applications = new ApplicationListResult();
+            response.Precheck.Locale = new CheckResultBase();
+            response.Precheck.Firewall = new AntivirusResult { Success = true };
             return response;
         }
 
@@ -38,12 +35,13 @@ namespace Migration
         [ExcludeFromCodeCoverage]
         public MigrationResponse RunPreCheck(bool isStateCheck)
         {
-            MigrationResponse response = new MigrationResponse { Result = new MigrationResponseHolder() };
+            MigrationResponse response = new MigrationResponse { Precheck = new SystemInfo() };
             OsInfo osInfo = GetStatusSummary();
             // Only the operating system part of the inner result is kept; the response otherwise
             // starts empty.
-            response.Result.OperatingSystem = CheckOperatingSystem(isStateCheck, osInfo).Result.OperatingSystem;
-            if (!response.Result.OperatingSystem.IsSuccess)
+            response.Precheck.OS = CheckOperatingSystem(isStateCheck, osInfo).Precheck.OS;
+            response.PreCheckSuccess = response.Precheck.OS.Success;
+            if (!response.Precheck.OS.Success)
             {
                 // A failed operating system check clears every other message and marks the
                 // settings checks as passed, so only the operating system failure is reported.
@@ -90,21 +88,21 @@ namespace Migration
                 NetworkExceptionErrorManager.InboundBlockIPs = errorFirewallIps;
             }
 
-            MigrationResponse response = new MigrationResponse { Result = new MigrationResponseHolder() };
+            MigrationResponse response = new MigrationResponse { Precheck = new SystemInfo() };
 
-            FirewallRuleMessage firewallMachineResponse = new FirewallRuleMessage();
+            AntivirusResult firewallMachineResponse = new AntivirusResult();
             // The status flag is true when inbound connections are blocked, so success is its
             // inverse and the blocked message is chosen only then.
-            firewallMachineResponse.NetworkMessage = status ? SystemCheckMessages.Messages[ErrorCode.FirewallInboundBlocked].Message : "Firewall allowing inbound connections";
-            firewallMachineResponse.IsSuccess = !status;
+            firewallMachineResponse.Details = status ? SystemCheckMessages.Messages[ErrorCode.FirewallInboundBlocked].Message : "Firewall allowing inbound connections";
+            firewallMachineResponse.Success = !status;
             // A blocked firewall reports error code 2498; an open one reports 0, so callers can
             // test this field instead of the message text.
-            firewallMachineResponse.FirewallError = status ? 2498 : 0;
-            firewallMachineResponse.FirewallErrorIps = errorFirewallIps;
+            firewallMachineResponse.FailureCode = status ? 2498 : 0;
+            firewallMachineResponse.AntivirusApplications = errorFirewallIps;
 
-            response.Result.Firewall = firewallMachineResponse;
+            response.Precheck.Firewall = firewallMachineResponse;
 
-            logger.Info(logType, string.Format("Firewall message formed, firewall check success{0}", response.Result.Firewall.IsSuccess));
+            logger.Info(logType, string.Format("Firewall message formed, firewall check success{0}", response.Precheck.Firewall.Success));
             return response;
         }
 
@@ -114,19 +112,12 @@ namespace Migration
         [ExcludeFromCodeCoverage]
         private static void ResetMigrationId(bool isMigrationSuccess)
         {
-            // Resources are discarded only after a successful migration; a failed one leaves them
-            // in place.
-            if (isMigrationSuccess)
-            {
-                migrationResource?.Dispose();
-            }
-
             // The identifier is cleared and the result reported only when the status store shows a
             // started migration or an audit entry.
             if (IsMigrationStarted() || HasMigrationStatusAudit())
             {
                 logger.Info(logType, "Regenerating Migration ID");
-                MigrationConfig.Current.MigrationId = 0L;
+                MigrationInfo.Current.MigrationId = 0L;
                 StatusReporter.LastMigrationResultInfo(isMigrationSuccess);
             }
 
@@ -148,7 +139,7 @@ namespace Migration
                 logger.Info(logType, "End Implementation: IsMigrationStarted");
                 // A record counts when its status is None or it carries the current migration
                 // identifier.
-                return statusQuery.Get(ms => ms.Status == MigrationStatusCodes.CommonMigrationStatus.None.ToString() || ms.MigrationId == MigrationConfig.Current.MigrationId, null, "").Any();
+                return statusQuery.GetAll(ms => ms.Status == MigrationStatusCodes.CommonMigrationStatus.None.ToString() || ms.MigrationId == MigrationInfo.Current.MigrationId, null, "").Any();
             }
         }
     }

@@ -87,20 +87,20 @@ namespace Migration
 
                 if (version != null && architecture != null)
                 {
-                    systemInfo.SystemVersion = version;
-                    systemInfo.SystemArchitecture = architecture;
+                    systemInfo.OSName = version;
+                    systemInfo.OSArchitecture = architecture;
 
                     return systemInfo;
                 }
             }
             catch (Exception ex)
             {
-                logger.ErrorException(logType, "System Security Exception, failed to get OS infi", ex);
+                logger.Error(logType, "System Security Exception, failed to get OS infi", ex);
                 throw;
             }
 
-            systemInfo.SystemVersion = "Unknown Operating System";
-            systemInfo.SystemArchitecture = "Unknown OS Architecture";
+            systemInfo.OSName = "Unknown Operating System";
+            systemInfo.OSArchitecture = "Unknown OS Architecture";
 
             return systemInfo;
         }
@@ -140,7 +140,7 @@ namespace Migration
                         // Only a recognised profile name opens a slot; the slot index advances
                         // only when its "Firewall" policy line is read, so a header without a
                         // policy line is overwritten by the next header.
-                        profileObject[firewallCounter] = new FirewallRuleSetting { Profile = profiles[0] + "profile" };
+                        profileObject[firewallCounter] = new FirewallRuleSetting { ProfileName = profiles[0] + "profile" };
                     }
                 }
 
@@ -151,20 +151,20 @@ namespace Migration
                         // A "Firewall" line seen before any recognised header, or a fourth policy
                         // line, fails here, because the slot is still null or the index is past
                         // the three-element array.
-                        profileObject[firewallCounter].FirewallPolicy = profiles[2];
+                        profileObject[firewallCounter].ConnectionRule = profiles[2];
                         ++firewallCounter;
                     }
                 }
             }
 
             // Slots for profiles never seen stay null, so the loop below tests each element for
-            // null.
-            Array.Sort(profileObject);
+            // null. The profiles read are kept as the state to restore.
+            UDFireWallStatus.SetDefaultStat(profileObject.Where(t => t != null));
             foreach (var t in profileObject)
             {
                 // Any single profile reporting BlockInboundAlways is enough to report the firewall
                 // as blocking; the order of the profiles does not change the result.
-                if (t != null && t.FirewallPolicy != null && t.FirewallPolicy.Contains("BlockInboundAlways"))
+                if (t != null && t.ConnectionRule != null && t.ConnectionRule.Contains("BlockInboundAlways"))
                 {
                     logger.InfoFormat(logType, "Sending error details for firewall block");
                     return true;
@@ -214,7 +214,7 @@ namespace Migration
             }
             catch (SecurityException ex)
             {
-                logger.ErrorException(logType, "Error occured disabling firewall", ex);
+                logger.Error(logType, "Error occured disabling firewall", ex);
             }
 
             return false;
@@ -248,7 +248,7 @@ namespace Migration
             {
                 // Any failure is logged and turned into an empty string, so callers cannot tell a
                 // failed run from a command that printed nothing.
-                logger.ExceptionFormat(logType, "Exception occured:" + ex);
+                logger.Error(logType, "Exception occured:" + ex);
             }
             finally
             {
@@ -315,18 +315,18 @@ namespace Migration
                         // Profile and policy are joined straight into the netsh argument string,
                         // so each is run only when it holds letters, digits and commas; otherwise
                         // the command is skipped for that entry but still logged.
-                        if (caller != null && IsSafeCommandValue(u.Profile) && IsSafeCommandValue(u.FirewallPolicy))
+                        if (caller != null && IsSafeCommandValue(u.ProfileName) && IsSafeCommandValue(u.ConnectionRule))
                         {
-                            var result = caller.ResolveAlias(firewallPath, " advfirewall set " + u.Profile + " firewallpolicy " + u.FirewallPolicy);
+                            var result = caller.ResolveAlias(firewallPath, " advfirewall set " + u.ProfileName + " firewallpolicy " + u.ConnectionRule);
                         }
 
                         // This line is logged whether or not the command was run, and the command
                         // output is not checked.
-                        logger.InfoFormat(logType, "Running command to set firewall rules to original state: netsh advfirewall set " + u.Profile + " firewallpolicy " + u.FirewallPolicy + "");
+                        logger.InfoFormat(logType, "Running command to set firewall rules to original state: netsh advfirewall set " + u.ProfileName + " firewallpolicy " + u.ConnectionRule + "");
                     }
                     catch (SecurityException ex)
                     {
-                        logger.ErrorException(logType, "Failed to add firewallpolicy", ex);
+                        logger.Error(logType, "Failed to add firewallpolicy", ex);
                         // A SecurityException stops the restore at this entry; the entries after
                         // it are left unchanged.
                         return false;
@@ -407,26 +407,26 @@ namespace Migration
                 // any check.
                 if (!isAdminModeSkipped)
                 {
-                    preCheckRelatedInfo.UserName = HasPendingMigration(argument);
-                    preCheckRelatedInfo.IsAdmin = IsReady();
+                    preCheckRelatedInfo.IsUserAdmin = HasPendingMigration(argument);
+                    preCheckRelatedInfo.RunInAdmin = IsReady();
                     // AdminCheck passes only when the user is listed in the group and the process
                     // also runs with the Administrator role, so both the group membership and the
                     // elevated process are needed.
-                    preCheckRelatedInfo.AdminCheck = preCheckRelatedInfo.UserName && preCheckRelatedInfo.IsAdmin;
+                    preCheckRelatedInfo.IsAdmin = preCheckRelatedInfo.IsUserAdmin && preCheckRelatedInfo.RunInAdmin;
                 }
                 else
                 {
-                    preCheckRelatedInfo.UserName = true;
+                    preCheckRelatedInfo.IsUserAdmin = true;
+                    preCheckRelatedInfo.RunInAdmin = true;
                     preCheckRelatedInfo.IsAdmin = true;
-                    preCheckRelatedInfo.AdminCheck = true;
                 }
             }
             catch (SecurityException ex)
             {
-                logger.ErrorException(logType, "System security exception", ex);
+                logger.Error(logType, "System security exception", ex);
             }
 
-            logger.InfoFormat(logType, "Precheck : Admin check, User is Admin & running in admin mode:" + preCheckRelatedInfo.AdminCheck);
+            logger.InfoFormat(logType, "Precheck : Admin check, User is Admin & running in admin mode:" + preCheckRelatedInfo.IsAdmin);
             
             return preCheckRelatedInfo;
         }

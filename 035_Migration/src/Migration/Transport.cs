@@ -452,7 +452,7 @@ namespace Migration
     }
 
     /// <summary>The connected network interface's IPv4 and IPv6 details.</summary>
-    public sealed class NetworkRequest
+    public sealed partial class NetworkRequest
     {
         public IpDetail Ipv4 { get; set; } = new IpDetail();
 

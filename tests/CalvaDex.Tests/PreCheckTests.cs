@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using App.DataTransfer;
+using Migration;
+using MimeLio.PreCheck.Out;
+using Xunit;
+
+namespace CalvaDex.Tests
+{
+    /// <summary>
+    /// The pre-checks of this machine: the shell commands answered by the stand-in runner
+    /// (stubs/PreCheckShell), the OS from the registry / OS version, the locale from the culture.
+    /// </summary>
+    public sealed class PreCheckTests
+    {
+        public PreCheckTests()
+        {
+            Loggers.Ensure();
+            Database.Ensure();
+            // Windows names the user's home folder in HOMEDRIVE + HOMEPATH.
+            string home = Path.Combine(Path.GetTempPath(), "CalvaDexHome-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("HOMEDRIVE", string.Empty);
+            Environment.SetEnvironmentVariable("HOMEPATH", home);
+            MigrationStatusHelper.AddMigrationStatus("NewPC", Guid.NewGuid().ToString());
+        }
+
+        [Fact]
+        public void PreCheckFillsEveryPartFromThisMachine()
+        {
+            MigrationResponse response = new PreCheckService().RunPreCheck2(false);
+
+            var info = response.Precheck;
+            Assert.NotNull(info.Battery);
+            Assert.NotNull(info.Network);
+            Assert.NotNull(info.LoggedInUserInfo);
+            Assert.NotNull(info.Applications);
+            Assert.NotNull(info.Locale);
+            // The stand-in's netsh reports every profile allowing inbound connections.
+            Assert.True(info.Firewall.Success, info.Firewall.ToString());
+            // This machine is not Windows 8 or later: the OS check fails and with it the pre-check.
+            Assert.False(info.OS.Success);
+            Assert.Equal(0x9a9, info.OS.FailureCode);
+            Assert.False(response.PreCheckSuccess);
+        }
+
+        [Fact]
+        public void UnsupportedLocaleFails()
+        {
+            Assert.True(PreCheckService.CheckLocale("en-US").Precheck.Locale.Success);
+
+            var locale = PreCheckService.CheckLocale("fr-FR").Precheck.Locale;
+
+            Assert.False(locale.Success);
+            Assert.Equal(2480, locale.FailureCode);
+        }
+    }
+}
