@@ -54,5 +54,14 @@ namespace CalvaDex.Tests
             Assert.False(locale.Success);
             Assert.Equal(2480, locale.FailureCode);
         }
+
+        [Fact]
+        public void OldPcWithAnotherLocaleIsNotCompatible()
+        {
+            var result = CompatibilityMigrator.Instance.CheckLocaleCompatibility("xx-XX");
+
+            Assert.False(result.LocaleCompatibilityStatus);
+            Assert.Equal(2486, result.FailureCode);
+        }
     }
 }

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Management;
 using System.Runtime.InteropServices;
 using CdmMessaging.Error;
+using App.Markers;
 using CalvaDex.Packets.Compatibility;
 using Microsoft.Win32;
 
@@ -152,7 +153,7 @@ namespace Migration
             tracer.Info(logSourceType, "Sending message to OldPC ");
             // With no connection the status is still Compatibility Pending, but no request leaves
             // this machine.
-            RoutePolicy.GetConnection()?.ShutDown(CompatibilityRequestFactory.Create(), false);
+            RoutePolicy.GetConnection()?.ShutDown(new GetUserProfile(), false);
         }
 
         /// <summary>
@@ -185,25 +186,25 @@ namespace Migration
                 if (command == "UserProfilePacket")
                 {
                     tracer.Info(logSourceType, "Received User Details from OldPC");
-                    UserProfilePacket userProfilePacket = UserProfilePacketCaster.AsUserProfilePacket(packet);
+                    UserProfilePacket userProfilePacket = (UserProfilePacket)packet;
                     // The locale check runs before the profile check, and each one updates the
                     // status log on its own.
-                    LocaleCompatibilityResult localeResult = CheckLocaleCompatibility(userProfilePacket.Locale);
-                    ProfileCompatibilityResult profileResult = CheckProfileCompatibility(userProfilePacket.UserAccounts);
-                    BrowserAvailability.SetChromeInstalled(userProfilePacket.HasChrome);
-                    SentinelHolder118.SetFirefoxInstalled(userProfilePacket.HasFirefox);
+                    LocaleCompatibilityResult localeResult = CheckLocaleCompatibility(userProfilePacket.UserLocale);
+                    ProfileCompatibilityResult profileResult = CheckProfileCompatibility(userProfilePacket.UserProfileDetails);
+                    MigrationSettings.IsChromeInstalledOldPC = userProfilePacket.IsChromeInstalled;
+                    MigrationSettings.IsFireFoxInstalledOldPC = userProfilePacket.IsFireFoxInstalled;
                     MimeLio.Compatibility.Out.MigrationResponse migrationResponse = new MimeLio.Compatibility.Out.MigrationResponse();
-                    migrationResponse.IsLanguageCompatible = localeResult.IsCompatible;
+                    migrationResponse.CompatibilityStatus = localeResult.LocaleCompatibilityStatus;
                     migrationResponse.ProfileCompatibility = profileResult;
-                    migrationResponse.LanguageCompatibility = localeResult;
+                    migrationResponse.LocaleCompatibility = localeResult;
                     MimeLio.Compatibility.Out.MigrationResponse compatibilityResponseEvent = migrationResponse;
                     tracer.Info(logSourceType, "Sending Compatibility Migration Response");
                     MigrationResponded?.Invoke(compatibilityResponseEvent);
-                    // The status recorded here comes from the response's IsCompatible value, which
+                    // The status recorded here comes from the response's CompatibilityStatus value, which
                     // is read after the event handlers have run.
-                    StatusReporter.UpdateStatus(compatibilityResponseEvent.IsCompatible ? MigrationStatusCodes.NewPCMigrationStatus.CompatibilityChecked.ToString() : MigrationStatusCodes.NewPCMigrationStatus.CheckingCompatibilityFailed.ToString());
+                    StatusReporter.UpdateStatus(compatibilityResponseEvent.CompatibilityStatus ? MigrationStatusCodes.NewPCMigrationStatus.CompatibilityChecked.ToString() : MigrationStatusCodes.NewPCMigrationStatus.CheckingCompatibilityFailed.ToString());
 
-                    if (compatibilityResponseEvent.IsCompatible)
+                    if (compatibilityResponseEvent.CompatibilityStatus)
                     {
                         tracer.Info(logSourceType, "Sending PreparingOnSource to OldPC");
 
@@ -218,7 +219,7 @@ namespace Migration
                         connection.ShutDown(new CompatibilityResponse
                         {
                             PreparingOnSource = MigrationStateHolder.PreparingState,
-                            DestinationErrorMessage = ErrorHolder.ErrorDetails
+                            ErrorDetails = null
                         }, false);
                     }
 
@@ -229,9 +230,9 @@ namespace Migration
                         // errors travel inside ProfileCompatibility through the response event.
                         Details details = new Details
                         {
-                            message = localeResult.ErrorMessage,
+                            FailureCode = localeResult.FailureCode,
                         };
-                        details.details = localeResult.ErrorDetails;
+                        details.Description = localeResult.Details;
                         Details errorDetails = details;
 
                         IPeerConnection connection = RoutePolicy.GetConnection();
@@ -243,7 +244,7 @@ namespace Migration
                         connection.ShutDown(new CompatibilityResponse
                         {
                             PreparingOnSource = MigrationStateHolder.PreparingState,
-                            DestinationErrorMessage = errorDetails
+                            ErrorDetails = errorDetails
                         }, false);
                     }
                 }
@@ -263,7 +264,7 @@ namespace Migration
                     // The old PC sends its own profiles and also saves them locally before
                     // replying.
                     List<UserProfile> userAccounts = GetUserProfiles();
-                    LogRotator2.SaveSourceProfiles(userAccounts);
+                    MigrationSettings.OldPCUserAccounts = userAccounts;
                     tracer.InfoFormat(logSourceType, "OLD PC user Profile Details fetched:{0}", userAccounts.Count);
                     string userLocale = GetSystemLocale();
                     bool hasChrome = false, hasFirefox = false;
@@ -278,10 +279,10 @@ namespace Migration
                     }
 
                     UserProfilePacket userProfilePacket = new UserProfilePacket();
-                    userProfilePacket.UserAccounts = userAccounts;
-                    userProfilePacket.HasChrome = hasChrome;
-                    userProfilePacket.HasFirefox = hasFirefox;
-                    userProfilePacket.Locale = userLocale;
+                    userProfilePacket.UserProfileDetails = userAccounts;
+                    userProfilePacket.IsChromeInstalled = hasChrome;
+                    userProfilePacket.IsFireFoxInstalled = hasFirefox;
+                    userProfilePacket.UserLocale = userLocale;
 
                     connection.ShutDown(userProfilePacket, false);
                 }
@@ -290,18 +291,17 @@ namespace Migration
                     // response and compatibilityResponse refer to the same object. Setting
                     // PreparingOnSource here therefore replaces the value received from the new PC
                     // before it is passed to MigrationFailed.
-                    CompatibilityResponse response = CompatibilityResponseCaster.AsCompatibilityResponse(packet);
+                    CompatibilityResponse response = (CompatibilityResponse)packet;
                     IRecordSource deviceInfo = new DeviceInfoProvider();
-                    // Only configArchivePath from ReadPair is used. archive comes from GetLabel
-                    // instead of archivePath.
-                    deviceInfo.ReadPair(out string archivePath, out string configArchivePath);
+                    // Only the model from ReadPair is used; the host name comes from GetLabel.
+                    deviceInfo.ReadPair(out string manufacturer, out string model);
                     CompatibilityResponse compatibilityResponse = response;
                     MimeLio.MigrationInfo.Out.PreparingOnSource preparingOnSource = new MimeLio.MigrationInfo.Out.PreparingOnSource();
-                    preparingOnSource.archive = deviceInfo.GetLabel();
-                    preparingOnSource.destConfigArchivePath = configArchivePath;
+                    preparingOnSource.HostnameOfOldPC = deviceInfo.GetLabel();
+                    preparingOnSource.ModelOfOldPC = model;
                     compatibilityResponse.PreparingOnSource = preparingOnSource;
 
-                    MigrationFailed?.Invoke(response.PreparingOnSource, response.DestinationErrorMessage);
+                    MigrationFailed?.Invoke(response.PreparingOnSource, response.ErrorDetails);
                 }
                 else
                 {
@@ -381,10 +381,10 @@ namespace Migration
             {
                 // Only the first profile flagged as current user counts on each side. When there
                 // is none, the fixed text from StringHolder is used in place of a name.
-                string oldPcCurrentUser = sourceProfiles?.Where(profile => profile.IsCurrentUser).Select(profile => profile.UserName).FirstOrDefault();
-                oldPcUserName = oldPcCurrentUser == null ? StringHolder.Text : PathNormalizer2.Normalize(oldPcCurrentUser, DefaultCharProvider.GetSeparators());
-                string newPcCurrentUser = targetProfiles?.Where(profile => profile.IsCurrentUser).Select(profile => profile.UserName).FirstOrDefault();
-                newPcUserName = newPcCurrentUser == null ? StringHolder.Text : PathNormalizer2.Normalize(newPcCurrentUser, DefaultCharProvider.GetSeparators());
+                string oldPcCurrentUser = sourceProfiles?.Where(profile => profile.LoggedinUser).Select(profile => profile.UserName).FirstOrDefault();
+                oldPcUserName = oldPcCurrentUser == null ? StringHolder.Text : oldPcCurrentUser.Normalize();
+                string newPcCurrentUser = targetProfiles?.Where(profile => profile.LoggedinUser).Select(profile => profile.UserName).FirstOrDefault();
+                newPcUserName = newPcCurrentUser == null ? StringHolder.Text : newPcCurrentUser.Normalize();
             }
             catch (ArgumentException exception)
             {
@@ -395,43 +395,43 @@ namespace Migration
 
             // The source profiles are saved before the comparison, so they are stored whether or
             // not the check passes.
-            LogRotator2.SaveSourceProfiles(sourceProfiles);
-            TopicMatcher.SaveTargetProfiles(targetProfiles);
+            MigrationSettings.OldPCUserAccounts = sourceProfiles;
+            MigrationSettings.NewPCUserAccounts = targetProfiles;
 
             tracer.Debug(logSourceType, "Checking if the accounts are compatible started");
             bool isCompatible = CheckProfileStatus(oldPcUserName, newPcUserName);
             tracer.InfoFormat(logSourceType, "Checking if the accounts are compatible completed:ProfileCompatibilityStatus:{0}", isCompatible);
 
             ProfileCompatibilityResult result = new ProfileCompatibilityResult();
-            result.IsCompatible = isCompatible;
+            result.ProfileCompatibilityStatus = isCompatible;
             // errorCode and errorMessage are instance fields that earlier steps may have set, such
             // as GetUserProfiles or a rejected packet. A compatible result can therefore still
             // carry an old error. Nothing here resets them.
-            result.ErrorCode = errorCode;
-            result.ErrorMessage = errorMessage;
+            result.FailureCode = errorCode;
+            result.Details = errorMessage;
 
             // If sourceProfiles is null, this Select throws. The null-conditional operators above
             // guard only the name lookup.
-            result.SourceProfiles = sourceProfiles.Select(profile => new ProfileInfo
+            result.OldPCUserAccounts = sourceProfiles.Select(profile => new UserAccount
             {
-                Id = profile.Id,
+                ProfileId = profile.Id,
                 DisplayName = profile.DisplayName,
                 UserName = profile.UserName,
-                IsCurrentUser = profile.IsCurrentUser,
-                ProfilePath = profile.ProfilePath,
+                LoggedInUser = profile.LoggedinUser,
+                UserHomeLocation = profile.UserHomeLocation,
                 AccountPicture = profile.AccountPicture
             }).ToList();
-            result.TargetProfiles = targetProfiles.Select(profile => new ProfileInfo
+            result.NewPCUserAccounts = targetProfiles.Select(profile => new UserAccount
             {
-                Id = profile.Id,
+                ProfileId = profile.Id,
                 DisplayName = profile.DisplayName,
                 UserName = profile.UserName,
-                IsCurrentUser = profile.IsCurrentUser,
-                ProfilePath = profile.ProfilePath,
+                LoggedInUser = profile.LoggedinUser,
+                UserHomeLocation = profile.UserHomeLocation,
                 AccountPicture = profile.AccountPicture
             }).ToList();
 
-            StatusReporter.UpdateStatus(result.IsCompatible ? MigrationStatusCodes.NewPCMigrationStatus.ProfilesChecked.ToString() : MigrationStatusCodes.NewPCMigrationStatus.CheckingProfilesFailed.ToString());
+            StatusReporter.UpdateStatus(result.ProfileCompatibilityStatus ? MigrationStatusCodes.NewPCMigrationStatus.ProfilesChecked.ToString() : MigrationStatusCodes.NewPCMigrationStatus.CheckingProfilesFailed.ToString());
 
             tracer.Info(logSourceType, "Profile Compatibility Check completed");
             return result;
@@ -451,12 +451,12 @@ namespace Migration
             bool isCompatible = AreLocalesEqual(sourceLocale, targetLocale);
             tracer.InfoFormat(logSourceType, "Locale Compatibility:{0}", isCompatible);
             LocaleCompatibilityResult result = new LocaleCompatibilityResult();
-            result.IsCompatible = isCompatible;
-            result.ErrorCode = localeErrorCode;
-            result.ErrorDetails = localeErrorDetails;
-            result.TargetLocale = targetLocale;
-            result.SourceLocale = sourceLocale;
-            StatusReporter.UpdateStatus(result.IsCompatible ? MigrationStatusCodes.NewPCMigrationStatus.LanguageChecked.ToString() : MigrationStatusCodes.NewPCMigrationStatus.CheckingLanguageFailed.ToString());
+            result.LocaleCompatibilityStatus = isCompatible;
+            result.FailureCode = localeErrorCode;
+            result.Details = localeErrorDetails;
+            result.NewPCLocale = targetLocale;
+            result.OldPCLocale = sourceLocale;
+            StatusReporter.UpdateStatus(result.LocaleCompatibilityStatus ? MigrationStatusCodes.NewPCMigrationStatus.LanguageChecked.ToString() : MigrationStatusCodes.NewPCMigrationStatus.CheckingLanguageFailed.ToString());
             tracer.Info(logSourceType, "Locale Compatibility Check completed");
             return result;
         }
@@ -612,19 +612,19 @@ namespace Migration
                 foreach (UserProfile profile in profiles)
                 {
                     string userName = profile.UserName;
-                    string profilePath = profile.ProfilePath;
+                    string profilePath = profile.UserHomeLocation;
                     string accountPicture = GetAccountPicture(userName, profilePath);
                     profile.AccountPicture = accountPicture;
                     users.Add(userName);
-                    if (profile.IsCurrentUser)
+                    if (profile.LoggedinUser)
                     {
                         GetPrioritizedFolderPaths(profilePath, out string desktopPath, out string documentsPath, out string musicPath, out string picturesPath, out string videosPath, out string downloadsPath);
-                        profile.DesktopPath = desktopPath;
-                        profile.DocumentsPath = documentsPath;
-                        profile.DownloadsPath = downloadsPath;
-                        profile.MusicPath = musicPath;
-                        profile.PicturesPath = picturesPath;
-                        profile.VideosPath = videosPath;
+                        profile.DesktopLocation = desktopPath;
+                        profile.DocumentsLocation = documentsPath;
+                        profile.DownloadsLocation = downloadsPath;
+                        profile.MusicLocation = musicPath;
+                        profile.PicturesLocation = picturesPath;
+                        profile.VideosLocation = videosPath;
                     }
 
                     userProfiles.Add(profile);
@@ -656,9 +656,9 @@ namespace Migration
                                 {
                                     Id = Guid.NewGuid().ToString(),
                                     UserName = userObject["Name"].ToString(),
-                                    IsCurrentUser = false,
+                                    LoggedinUser = false,
                                     DisplayName = name,
-                                    ProfilePath = "",
+                                    UserHomeLocation = "",
                                     AccountPicture = "",
                                 });
                                 tracer.Info(logSourceType, "Added user to list");

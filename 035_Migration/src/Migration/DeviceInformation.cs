@@ -60,19 +60,19 @@ namespace Migration
 
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystem");
             using (searcher) {
-                // Only the first Win32_ComputerSystem row is read.
-                IEnumerable<ManagementObject> dtoCollection = searcher.Get().OfType<ManagementObject>();
-                if (dtoCollection != null && dtoCollection.Any()) {
-                    // A missing property makes ToString throw. Both outputs are reset together, so
-                    // callers never get a manufacturer without a model.
-                    try {
+                // A failed query or a missing property (ToString throws) resets both outputs
+                // together, so callers never get a manufacturer without a model.
+                try {
+                    // Only the first Win32_ComputerSystem row is read.
+                    IEnumerable<ManagementObject> dtoCollection = searcher.Get().OfType<ManagementObject>();
+                    if (dtoCollection != null && dtoCollection.Any()) {
                         manufacturer = dtoCollection.First().GetPropertyValue("Manufacturer").ToString();
                         model = dtoCollection.First().GetPropertyValue("Model").ToString();
-                    } catch (Exception ex) {
-                        LogManager.Instance.GetLogger(null).Error(typeof(DeviceInfoProvider), "GetDeviceManufacturerAndModel - caught exception", ex);
-                        manufacturer = "";
-                        model = "";
                     }
+                } catch (Exception ex) {
+                    LogManager.Instance.GetLogger(null).Error(typeof(DeviceInfoProvider), "GetDeviceManufacturerAndModel - caught exception", ex);
+                    manufacturer = "";
+                    model = "";
                 }
             }
         }

@@ -159,7 +159,7 @@ namespace Migration
 
             // Slots for profiles never seen stay null, so the loop below tests each element for
             // null. The profiles read are kept as the state to restore.
-            UDFireWallStatus.SetDefaultStat(profileObject.Where(t => t != null));
+            MigrationSettings.FirewallConnectionDetails = profileObject.Where(t => t != null).ToArray();
             foreach (var t in profileObject)
             {
                 // Any single profile reporting BlockInboundAlways is enough to report the firewall

@@ -20,7 +20,7 @@ namespace CalvaDex.Packets.Compatibility
 
         public PreparingOnSource PreparingOnSource { get; set; }
 
-        public MimeLio.MigrationInfo.Out.Details ErrorDetails { get; set; }
+        public CdmMessaging.Error.Details ErrorDetails { get; set; }
 
         public override string ToString()
         {
