@@ -11,7 +11,7 @@ namespace Shared
     /// <summary>
     ///  This class to execute a command.
     /// </summary>
-    public sealed class CommandProcessor : CommandBase
+    public sealed class CommandProcessor : CommandBase, ICommandRunner
     {
 
         private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);

@@ -7,7 +7,7 @@ namespace Migration
     /// These are plain data holders with no logic, so they are left out of coverage.
     /// </summary>
     [ExcludeFromCodeCoverage]
-    internal sealed class UserSettings
+    public sealed class UserSettings
     {
         public string SettingsName { get; set; }
 

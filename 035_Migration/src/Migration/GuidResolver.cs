@@ -18,9 +18,8 @@ namespace Migration
         static GuidResolver()
         {
             log = LogManager.Instance.GetLogger(StringHolder.Text);
-            // The type is read from a runtime handle and kept in a static field, so it is looked
-            // up once and then passed along with every log write.
-            logSourceType = Holder0522.GetTypeFromHandle(CastTargetTypeHandleProviderThirteen.GetTypeHandle());
+            // The type is kept in a static field and passed along with every log write.
+            logSourceType = typeof(GuidResolver);
         }
 
         #endregion
@@ -50,12 +49,12 @@ namespace Migration
                 case "47ca525a-6060-44c2-9a64-19515a3758c1":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2406));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2406].ToString());
                         result = ResultCode.Code2406;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2433));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2433].ToString());
                         result = ResultCode.Code2433;
                     }
 
@@ -63,12 +62,12 @@ namespace Migration
                 case "217d6d87-97f9-4418-ad7b-12df0cebf1a2":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2414));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2414].ToString());
                         result = ResultCode.Code2414;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2441));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2441].ToString());
                         result = ResultCode.Code2441;
                     }
 
@@ -76,12 +75,12 @@ namespace Migration
                 case "70ea8d47-595e-40f0-b66d-ddc0306fe012":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2415));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2415].ToString());
                         result = ResultCode.Code2415;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2442));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2442].ToString());
                         result = ResultCode.Code2442;
                     }
 
@@ -93,12 +92,12 @@ namespace Migration
                 case "45ed9f67-684t-50g0-d77b-bbd0508ee092":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2439));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2439].ToString());
                         result = ResultCode.Code2439;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2454));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2454].ToString());
                         result = ResultCode.Code2454;
                     }
 
@@ -106,12 +105,12 @@ namespace Migration
                 case "8929a36e-33e9-4b1d-a5cb-dca251ede039":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2408));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2408].ToString());
                         result = ResultCode.Code2408;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2435));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2435].ToString());
                         result = ResultCode.Code2435;
                     }
 
@@ -119,12 +118,12 @@ namespace Migration
                 case "5fcc69ce-bdc3-4be7-8053-66326f11c355":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2419));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2419].ToString());
                         result = ResultCode.Code2419;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2446));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2446].ToString());
                         result = ResultCode.Code2446;
                     }
 
@@ -135,12 +134,12 @@ namespace Migration
                 case "3rdf89be-dcb7-7eb4-9302-888247g22b466":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2453));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2453].ToString());
                         result = ResultCode.Code2453;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2412));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2412].ToString());
                         result = ResultCode.Code2412;
                     }
 
@@ -150,12 +149,12 @@ namespace Migration
                 case "3aaf69cc-nzk7-3af5-7685-777287g98b547":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2455));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2455].ToString());
                         result = ResultCode.Code2455;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2456));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2456].ToString());
                         result = ResultCode.Code2456;
                     }
 
@@ -163,12 +162,12 @@ namespace Migration
                 case "cc053712-344f-4d75-9888-39a63bc1ef07":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2407));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2407].ToString());
                         result = ResultCode.Code2407;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2434));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2434].ToString());
                         result = ResultCode.Code2434;
                     }
 
@@ -176,12 +175,12 @@ namespace Migration
                 case "4e21b816-8b53-4404-bf13-35ff1cbc0ccb":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2417));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2417].ToString());
                         result = ResultCode.Code2417;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2444));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2444].ToString());
                         result = ResultCode.Code2444;
                     }
 
@@ -189,12 +188,12 @@ namespace Migration
                 case "d9cd2a29-48ba-41ab-a758-d64292dc2b60":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2418));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2418].ToString());
                         result = ResultCode.Code2418;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2445));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2445].ToString());
                         result = ResultCode.Code2445;
                     }
 
@@ -202,12 +201,12 @@ namespace Migration
                 case "252d67e7-d7fa-4488-b0ad-f181cddd8c1b":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2416));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2416].ToString());
                         result = ResultCode.Code2416;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2443));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2443].ToString());
                         result = ResultCode.Code2443;
                     }
 
@@ -215,12 +214,12 @@ namespace Migration
                 case "b413bc99-d427-44fc-93e8-3189d1a30ec1":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2410));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2410].ToString());
                         result = ResultCode.Code2410;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2437));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2437].ToString());
                         result = ResultCode.Code2437;
                     }
 
@@ -228,12 +227,12 @@ namespace Migration
                 case "d10ecdfe-de19-46ba-a62a-372b3db9dc7c":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2409));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2409].ToString());
                         result = ResultCode.Code2409;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2436));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2436].ToString());
                         result = ResultCode.Code2436;
                     }
 
@@ -241,12 +240,12 @@ namespace Migration
                 case "e261db45-44d6-4aad-9f13-cbfb6df15363":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2413));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2413].ToString());
                         result = ResultCode.Code2413;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2440));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2440].ToString());
                         result = ResultCode.Code2440;
                     }
 
@@ -254,12 +253,12 @@ namespace Migration
                 case "9fbd1757-55fe-440f-ad3d-4bc61ad51385":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2421));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2421].ToString());
                         result = ResultCode.Code2421;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2447));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2447].ToString());
                         result = ResultCode.Code2447;
                     }
 
@@ -270,12 +269,12 @@ namespace Migration
                 case "8gfn9238-21gh-025m-ws7r-5cd72be62486":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2426));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2426].ToString());
                         result = ResultCode.Code2426;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2452));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2452].ToString());
                         result = ResultCode.Code2452;
                     }
 
@@ -283,12 +282,12 @@ namespace Migration
                 case "43bf13ed-e343-44ef-82a9-a8efa8f40e9b":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2423));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2423].ToString());
                         result = ResultCode.Code2423;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2449));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2449].ToString());
                         result = ResultCode.Code2449;
                     }
 
@@ -296,12 +295,12 @@ namespace Migration
                 case "83f7b817-5b7e-411d-851b-33b4b5f1f924":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2422));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2422].ToString());
                         result = ResultCode.Code2422;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2448));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2448].ToString());
                         result = ResultCode.Code2448;
                     }
 
@@ -309,12 +308,12 @@ namespace Migration
                 case "6c931d7e-ff11-4f78-9d32-fd5128540ea2":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2424));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2424].ToString());
                         result = ResultCode.Code2424;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2450));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2450].ToString());
                         result = ResultCode.Code2450;
                     }
 
@@ -322,12 +321,12 @@ namespace Migration
                 case "9c786475-3b49-4c53-9ffd-0d305b219c6f":
                     if (isExport)
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2425));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2425].ToString());
                         result = ResultCode.Code2425;
                     }
                     else
                     {
-                        LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2451));
+                        log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2451].ToString());
                         result = ResultCode.Code2451;
                     }
 
@@ -357,27 +356,27 @@ namespace Migration
                 // apply codes used by Resolve. They are listed in a different order from their
                 // numbers.
                 case "07b32a18-1cbf-4c58-9e4b-d0d377b6b51d":
-                    LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2427));
+                    log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2427].ToString());
                     result = ResultCode.Code2427;
                     break;
                 case "186e294a-1875-45ff-bf48-3e9d54a32fd2":
-                    LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2429));
+                    log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2429].ToString());
                     result = ResultCode.Code2429;
                     break;
                 case "498be22b-fb48-4c5e-9261-8308ef583fbf":
-                    LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2431));
+                    log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2431].ToString());
                     result = ResultCode.Code2431;
                     break;
                 case "373ac08b-effe-4e74-93c2-e30d355aa2d2":
-                    LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2430));
+                    log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2430].ToString());
                     result = ResultCode.Code2430;
                     break;
                 case "f0d1dd55-0caf-4444-8948-0d77805f16ab":
-                    LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2428));
+                    log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2428].ToString());
                     result = ResultCode.Code2428;
                     break;
                 case "68acf786-288c-4ec2-a4c9-cd6a2cc4bb53":
-                    LogWriter.Write(log, logSourceType, DataTableFormatter.Format(MigrationErrors.Errors, ResultCode.Code2432));
+                    log.Info(logSourceType, MigrationErrors.Errors[ResultCode.Code2432].ToString());
                     result = ResultCode.Code2432;
                     break;
             }

@@ -10,16 +10,16 @@ namespace Migration
 {
     public sealed class RegistryFileManager : IRegistryAccess
     {
-        private readonly HmacComputer _hmac = new HmacComputer();
+        private readonly SettingsEncryptor _hmac = new SettingsEncryptor();
         private readonly PathBuilder _pathBuilder = new PathBuilder();
-        private ICommandRunner _shell = new CommandRunner();
+        private ICommandRunner _shell = new CommandProcessor();
         /// <summary>
         /// The field initializer already creates a CommandRunner, and this constructor assigns a
         /// new one again.
         /// </summary>
         public RegistryFileManager()
         {
-            _shell = new CommandRunner();
+            _shell = new CommandProcessor();
         }
         /// <summary>
         /// The runner is used as given, with no null check, so a null one fails on the first
@@ -95,7 +95,7 @@ namespace Migration
                 string quotedsource = "\"" + sRegKeyPath.Replace("\"", "") + "\"";
                 string command = "/C reg query " + quotedsource + " /s";
                 string output = "";
-                int exit_code = _shell.ExecuteCommand(command, ref output);
+                int exit_code = _shell.RunCommandWithOutput(command, ref output);
 
                 //exit code 0 = SUCCESS
                 if (exit_code == 0)
@@ -104,11 +104,11 @@ namespace Migration
                     // The HMAC key is the first 32 characters of the profile key. If that key is
                     // missing or shorter, an empty key is used. VerifyChecksums derives its key
                     // the same way, so the two must stay in step.
-                    if (!String.IsNullOrEmpty(HmacComputer.ProfileKey))
+                    if (!String.IsNullOrEmpty(MigrationSettings.SharedSecret))
                     {
-                        if (HmacComputer.ProfileKey.Length >= (256 / 8))
+                        if (MigrationSettings.SharedSecret.Length >= (256 / 8))
                         {
-                            hash = HmacComputer.ProfileKey.Substring(0, (256 / 8));
+                            hash = MigrationSettings.SharedSecret.Substring(0, (256 / 8));
                         }
                     }
                     byte[] salt = Encoding.UTF8.GetBytes(hash);
@@ -167,7 +167,7 @@ namespace Migration
                     // The HMAC is taken over the final text after every edit. File.WriteAllText
                     // writes UTF-8 without a byte order mark, so these are the same bytes that
                     // VerifyChecksums later reads back from disk.
-                    Hmac = _hmac.ComputeHmac(salt, Encoding.UTF8.GetBytes(contents));
+                    Hmac = _hmac.CalculateHmac(salt, Encoding.UTF8.GetBytes(contents));
                     logger.Trace(classname, "Calculated Hmac for the export file");
 
                     File.WriteAllText(fileToExport, contents);
@@ -393,15 +393,15 @@ namespace Migration
                 // export causes a mismatch.
                 byte[] contents = File.ReadAllBytes(fileToImport);
                 string hash = "";
-                if (!String.IsNullOrEmpty(HmacComputer.ProfileKey))
+                if (!String.IsNullOrEmpty(MigrationSettings.SharedSecret))
                 {
-                    if (HmacComputer.ProfileKey.Length >= (256 / 8))
+                    if (MigrationSettings.SharedSecret.Length >= (256 / 8))
                     {
-                        hash = HmacComputer.ProfileKey.Substring(0, (256 / 8));
+                        hash = MigrationSettings.SharedSecret.Substring(0, (256 / 8));
                     }
                 }
                 byte[] salt = Encoding.UTF8.GetBytes(hash);
-                byte[] key = _hmac.ComputeHmac(salt, contents);
+                byte[] key = _hmac.CalculateHmac(salt, contents);
                 // keys must be non-null and hold no null entries, or this line throws.
                 if (keys.Any(arg => arg.SequenceEqual(key)))
                 {
@@ -409,7 +409,7 @@ namespace Migration
 
                     // Quotes are removed from the path so it stays a single quoted argument.
                     string command = "/C reg import \"" + fileToImport.Replace("\"", "") + "\"";
-                    int exit_code = _shell.ExecuteCommand(command);
+                    int exit_code = _shell.RunCommand(command);
                     //0 = Success
                     if (exit_code == 0)
                     {

@@ -78,7 +78,7 @@ namespace Migration {
       [ExcludeFromCodeCoverage]
     public static bool MigrateEncryptedSettings() {
             log.Info(logSourceType, "Starting encryption/decryption of Settings JSON files");
-            var fileEncryptDecrypt = new HmacComputer();
+            var fileEncryptDecrypt = new SettingsEncryptor();
             var settingFilePath = Path.Combine(
                PathProvider.GetPackageDirectory(),
                "SettingsInfo.json");
@@ -91,7 +91,7 @@ namespace Migration {
 
             log.Info(logSourceType, "System fingerprint obtained successful");
             var settingsExportBytes = File.ReadAllBytes(settingExportFilePath);
-            var hashOfSettingsExport = fileEncryptDecrypt.ComputeHmac(
+            var hashOfSettingsExport = fileEncryptDecrypt.CalculateHmac(
                 PathProvider.DefaultKey, settingsExportBytes);
 
             // The hash is taken with the default key over the file as stored, so it matches only
@@ -104,14 +104,14 @@ namespace Migration {
                 // Both files are decrypted with the default key before being encrypted again with
                 // the machine key.
                 var deviceKeyFromOldExportSettings =
-                    fileEncryptDecrypt.DecryptFile(PathProvider.DefaultKey, PathProvider.DefaultIV, settingFilePath, true);
+                    fileEncryptDecrypt.DecryptFileOrRethrow(PathProvider.DefaultKey, PathProvider.DefaultIV, settingFilePath, true);
                 var deviceKeyFromNewExportSettings =
-                    fileEncryptDecrypt.DecryptFile(PathProvider.DefaultKey, PathProvider.DefaultIV, settingExportFilePath, true);
+                    fileEncryptDecrypt.DecryptFileOrRethrow(PathProvider.DefaultKey, PathProvider.DefaultIV, settingExportFilePath, true);
                 log.Info(logSourceType, "Starting decryption of Settings JSON files for the first time completed");
                 log.Info(logSourceType, "Starting encryption of Settings JSON files using system-specific key started");
                 // Both files share the default IV; only the key changes.
-                fileEncryptDecrypt.EncryptFile(systemInfo, PathProvider.DefaultIV, settingFilePath);
-                fileEncryptDecrypt.EncryptFile(systemInfo, PathProvider.DefaultIV, settingExportFilePath);
+                fileEncryptDecrypt.EncryptSettingsJson(systemInfo, PathProvider.DefaultIV, settingFilePath);
+                fileEncryptDecrypt.EncryptSettingsJson(systemInfo, PathProvider.DefaultIV, settingExportFilePath);
                 log.Info(logSourceType, "Starting encryption of Settings JSON files using system-specific key completed");
             }
 
@@ -119,14 +119,14 @@ namespace Migration {
             // decrypt here rather than being re-encrypted again.
             log.Info(logSourceType, "Extracting Settings JSON files using system-specific key started");
             var newSettingsJsonText = Encoding.UTF8.GetString(
-                fileEncryptDecrypt.DecryptFile(
+                fileEncryptDecrypt.DecryptFileOrRethrow(
                     systemInfo, PathProvider.DefaultIV, settingExportFilePath, false));
             // A byte order mark at the start of the decrypted text is removed before the content
             // is checked.
             newSettingsJsonText =
                 newSettingsJsonText.Replace("\uFEFF", string.Empty);
             var oldSettingsJsonText = Encoding.UTF8.GetString(
-                fileEncryptDecrypt.DecryptFile(
+                fileEncryptDecrypt.DecryptFileOrRethrow(
                     systemInfo, PathProvider.DefaultIV, settingFilePath, false));
             oldSettingsJsonText =
                 oldSettingsJsonText.Replace("\uFEFF", string.Empty);

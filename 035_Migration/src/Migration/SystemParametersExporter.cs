@@ -1,3 +1,4 @@
+using System.Security.Principal;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -84,7 +85,7 @@ namespace Migration
 
         private readonly PathBuilder pathBuilder = new PathBuilder();
 
-        private ICommandRunner commandRunner = new CommandRunner();
+        private ICommandRunner commandRunner = new CommandProcessor();
 
         /// <summary>
         /// Each export method replaces or resets this dictionary before writing SPI.json.
@@ -100,7 +101,7 @@ namespace Migration
         /// </summary>
         public SystemParametersExporter()
         {
-            commandRunner = new CommandRunner();
+            commandRunner = new CommandProcessor();
             registryAccess = new RegistryFileManager();
         }
 
@@ -190,7 +191,7 @@ namespace Migration
                 {
                     // DoubleClickSpeed is stored as a string in the registry. The 550 fallback
                     // applies only when the key exists but the value does not.
-                    object clickSpeed = registryAccess.GetValue(mouseKey, "DoubleClickSpeed", 550);
+                    object clickSpeed = registryAccess.GetRegValue(mouseKey, "DoubleClickSpeed", 550);
                     settings["DoubleClickSpeed"] = clickSpeed;
                 }
                 else
@@ -206,7 +207,7 @@ namespace Migration
                 {
                     // A null value name reads the key's default value, which holds the cursor
                     // scheme name.
-                    object cursorScheme = registryAccess.GetValue(cursorsKey, null);
+                    object cursorScheme = registryAccess.GetRegValue(cursorsKey, null);
                     settings["MouseCursor"] = cursorScheme;
                     logger.DebugFormat(logSourceType, "Exporting additional cursor files if exist started.");
                     // Every named value under Cursors is checked. Only cursors whose path lies in
@@ -217,7 +218,7 @@ namespace Migration
                     Directory.CreateDirectory(exportFolder + "\\CursorFiles");
                     foreach (string valueName in valueNames)
                     {
-                        string cursorPath = registryAccess.GetValue(cursorsKey, valueName)?.ToString();
+                        string cursorPath = registryAccess.GetRegValue(cursorsKey, valueName)?.ToString();
                         if (cursorPath.Contains("\\Microsoft\\Windows\\Cursors"))
                         {
                             string sourcePath = cursorPath;
@@ -291,7 +292,7 @@ namespace Migration
                     // The value is read as an integer with InvariantCulture. The branches below
                     // handle 0 and 2 as picture wallpaper and 1 as solid colour; any other value
                     // writes nothing and returns false.
-                    int backgroundType = Convert.ToInt32(registryAccess.GetValue(wallpapersKey, "BackgroundType"), CultureInfo.InvariantCulture);
+                    int backgroundType = Convert.ToInt32(registryAccess.GetRegValue(wallpapersKey, "BackgroundType"), CultureInfo.InvariantCulture);
                     string wallpaperPath = "";
                     string transcodedWallpaper = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Windows\\Themes\\TranscodedWallpaper";
                     string cachedFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Windows\\Themes\\CachedFiles";
@@ -301,7 +302,7 @@ namespace Migration
                         // call writes the path into it, and the string is cut at the first NUL.
                         // For example, "C:\w.jpg" followed by NULs becomes "C:\w.jpg".
                         wallpaperPath = new string('\0', MaxPath);
-                        bool fetched = UserNativeMethods.SystemParametersInfo(SpiGetDeskWallpaper, (uint)wallpaperPath.Length, wallpaperPath, SpifUpdateIniFile);
+                        bool fetched = UserNativeMethods.SystemParametersInfo(SpiGetDeskWallpaper, wallpaperPath.Length, wallpaperPath, SpifUpdateIniFile);
                         wallpaperPath = wallpaperPath.Substring(0, wallpaperPath.IndexOf('\0'));
                         // If the live wallpaper path cannot be read or no longer exists, the
                         // newest file in Themes\CachedFiles is used. Failing that, the
@@ -356,8 +357,8 @@ namespace Migration
                             // WallpaperStyle and TileWallpaper are string registry values. They
                             // are passed through dynamic unchanged, so their JSON form matches
                             // what the registry holds.
-                            dynamic wallpaperStyle = registryAccess.GetValue(desktopKey, "WallpaperStyle");
-                            dynamic tileWallpaper = registryAccess.GetValue(desktopKey, "TileWallpaper");
+                            dynamic wallpaperStyle = registryAccess.GetRegValue(desktopKey, "WallpaperStyle");
+                            dynamic tileWallpaper = registryAccess.GetRegValue(desktopKey, "TileWallpaper");
                             if (!string.IsNullOrEmpty(wallpaperPath))
                             {
                                 logger.InfoFormat(logSourceType, "The wallpaper path is <{0}>", wallpaperPath);
@@ -415,7 +416,7 @@ namespace Migration
                         // This path contains a doubled backslash, which leaves an empty path
                         // segment in the key name.
                         RegistryKey colorsKey = registryAccess.OpenKey(users, Path.Combine(userSid, "Control Panel\\\\Colors"), false);
-                        string backgroundColor = registryAccess.GetValue(colorsKey, "Background")?.ToString();
+                        string backgroundColor = registryAccess.GetRegValue(colorsKey, "Background")?.ToString();
                         // "-1" marks a missing colour value, following the same convention as the
                         // other exporters.
                         if (backgroundColor == null)
@@ -571,7 +572,7 @@ namespace Migration
                 if (highContrastMode)
                 {
                     RegistryKey themesKey = registryAccess.OpenKey(Registry.Users, Path.Combine(userSid, "Software\\Microsoft\\Windows\\CurrentVersion\\Themes"), false);
-                    string currentTheme = registryAccess.GetValue(themesKey, "CurrentTheme")?.ToString();
+                    string currentTheme = registryAccess.GetRegValue(themesKey, "CurrentTheme")?.ToString();
                     if (currentTheme != null)
                     {
                         logger.DebugFormat(logSourceType, "The current theme is {0}", currentTheme);
@@ -786,7 +787,7 @@ namespace Migration
             {
                 // Import always targets the user running the process, taken from its SID, not the
                 // user who was exported.
-                string userSid = LogFormatter.GetCurrentUserSid();
+                string userSid = WindowsIdentity.GetCurrent().User.Value;
                 RegistryKey cursorsKey = registryAccess.OpenKey(Registry.Users, Path.Combine(userSid, "Control Panel\\Cursors"), true);
                 // Value names are captured before any writes. Only cursor entries whose name
                 // already exists under this user's Cursors key are written in the loop below.
@@ -798,7 +799,7 @@ namespace Migration
                 {
                     if (cursorScheme != "-1")
                     {
-                        registryAccess.SetValue(cursorsKey, "", cursorScheme, RegistryValueKind.String);
+                        registryAccess.SetRegValue(cursorsKey, "", cursorScheme, RegistryValueKind.String);
                     }
                 }
 
@@ -814,7 +815,7 @@ namespace Migration
                 string clickSpeed = setMouseValues["DoubleClickSpeed"].ToString();
                 if (clickSpeed != "-1")
                 {
-                    registryAccess.SetValue(mouseKey, "DoubleClickSpeed", clickSpeed, RegistryValueKind.String);
+                    registryAccess.SetRegValue(mouseKey, "DoubleClickSpeed", clickSpeed, RegistryValueKind.String);
                 }
 
                 setMouseValues.Remove("DoubleClickSpeed");
@@ -902,7 +903,7 @@ namespace Migration
                             // Each cursor is pointed at the same file name in this user's local
                             // Cursors folder. This assumes the files exported to CursorFiles are
                             // placed there before import.
-                            registryAccess.SetValue(cursorsKey, cursorSetting.Key.ToString(), Path.Combine(cursorsFolder, fileName), RegistryValueKind.String);
+                            registryAccess.SetRegValue(cursorsKey, cursorSetting.Key.ToString(), Path.Combine(cursorsFolder, fileName), RegistryValueKind.String);
                         }
                     }
 
@@ -1230,7 +1231,7 @@ namespace Migration
             try
             {
                 logger.DebugFormat(logSourceType, "Start Implementation: SetHighContrastSystemParametersInfo(highContrast)", CultureInfo.InvariantCulture);
-                string userSid = LogFormatter.GetCurrentUserSid();
+                string userSid = WindowsIdentity.GetCurrent().User.Value;
                 // HighContrast and HighContrastMode must both be present. IsMatchingPair writes
                 // them only when its native read succeeded, and a missing key throws into the
                 // catch below, which returns false.
@@ -1292,7 +1293,7 @@ namespace Migration
                             // command then point at that copy rather than at the old path.
                             if (theme.Contains("\\AppData\\Local\\Microsoft\\Windows\\Themes"))
                             {
-                                registryAccess.SetValue(themesKey, "CurrentTheme", themePath, RegistryValueKind.String);
+                                registryAccess.SetRegValue(themesKey, "CurrentTheme", themePath, RegistryValueKind.String);
                                 File.Copy(Path.Combine(importPath, "Themes\\CDMCustom.theme"), themePath, true);
                                 // The %LocalAppData% variable is expanded by the command processor
                                 // at run time, so it resolves for the user running the command.
@@ -1307,7 +1308,7 @@ namespace Migration
                                     // A zero exit code from the command runner counts as success.
                                     // Any other code is logged, but the method's result stays as
                                     // the SPI result.
-                                    if (commandRunner.Execute(command) == 0)
+                                    if (commandRunner.RunCommand(command) == 0)
                                     {
                                         logger.DebugFormat(logSourceType, "High Contrast theme applied successfully");
                                     }
@@ -1328,9 +1329,9 @@ namespace Migration
                                 // Themes outside the local Themes folder, such as built-in ones,
                                 // are expected to exist at the same path on this PC, so the
                                 // recorded path is used unchanged.
-                                registryAccess.SetValue(themesKey, "CurrentTheme", theme, RegistryValueKind.String);
+                                registryAccess.SetRegValue(themesKey, "CurrentTheme", theme, RegistryValueKind.String);
                                 command = "/C C:\\WINDOWS\\system32\\rundll32.exe C:\\WINDOWS\\system32\\themecpl.dll,OpenThemeAction " + theme;
-                                if (commandRunner.Execute(command) == 0)
+                                if (commandRunner.RunCommand(command) == 0)
                                 {
                                     logger.DebugFormat(logSourceType, "High Contrast theme applied successfully");
                                 }
