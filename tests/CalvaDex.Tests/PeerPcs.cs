@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -67,6 +68,7 @@ namespace CalvaDex.Tests
         private readonly BlockingCollection<string> received = new BlockingCollection<string>();
         private TlsSocketServer listener;
         private SecureNetworkTransport transport;
+        private SettingsMigrationController settings;
 
         public PeerPc()
         {
@@ -123,6 +125,37 @@ namespace CalvaDex.Tests
         public string WaitForResponse()
         {
             return received.TryTake(out string response, 30000) ? response : null;
+        }
+
+        /// <summary>As 025's migration worker does: the old PC waits on pairing, the new PC starts with the selection.</summary>
+        public void StartSettingsMigration(bool isNewPc, string[] selectedSettings)
+        {
+            settings = new SettingsMigrationController();
+            if (isNewPc)
+            {
+                MigrationStatusHelper.AddMigrationStatus("NewPC", Guid.NewGuid().ToString());
+                settings.StartSettingsMigration(new List<string>(selectedSettings));
+            }
+            else
+            {
+                settings.SettingsMigrationStartEvent += () => received.Add("SettingsMigrationStart");
+                settings.StartSettingsMigrationOnOldPC();
+            }
+        }
+
+        /// <summary>Waits until the settings migration reports 100 %, then gives each setting's recorded results.</summary>
+        public string[] WaitForSettingsMigration(string[] selectedSettings)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(30);
+            while (settings.GetSettingsMigrationProgress(new List<string>(selectedSettings)) < 100 && DateTime.UtcNow < until)
+            {
+                Thread.Sleep(100);
+            }
+
+            using (var repository = new SettingsImportContext())
+            {
+                return repository.GetAll(e => e.MigrationId == MigrationInfo.Current.MigrationId).Select(e => e.SettingName + " " + e.Status + " " + e.Result + " " + e.ErrorCode).ToArray();
+            }
         }
 
         /// <summary>Registers the terminate module on the control channel and records its events.</summary>

@@ -33,6 +33,7 @@ namespace Migration
                 // The session secret is derived only after round 2 verifies, so a rejected payload
                 // never yields keying material.
                 this.sessionSecret = this.participant.CalculateKeyingMaterial();
+                MigrationSettings.SharedSecret = this.sessionSecret.ToString(16);
                 log.Debug(LogSource, "ResponderPhase2PayloadHandler - sending round 3 payload");
                 // The phase moves to Round3 before the round 3 send, so the state already reflects
                 // the next round while that exchange runs.

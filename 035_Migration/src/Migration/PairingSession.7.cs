@@ -17,6 +17,8 @@ namespace Migration
                 // The keying material is computed before the peer's payload is checked, because
                 // the local round 3 payload is built from it.
                 sessionSecret = participant.CalculateKeyingMaterial();
+                // Both PCs derive the same secret: it keys the settings export's HMAC (RegistryFileManager).
+                MigrationSettings.SharedSecret = sessionSecret.ToString(16);
                 log.Debug(LogSource, "InitiatorPhase3PayloadHandler - creating round 3 payload");
                 JPakeRound3Payload round3Payload = participant.CreateRound3PayloadToSend(sessionSecret);
                 log.Debug(LogSource, "InitiatorPhase3PayloadHandler - verifying round 3 payload received");
