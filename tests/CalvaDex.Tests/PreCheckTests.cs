@@ -36,7 +36,7 @@ namespace CalvaDex.Tests
             Assert.NotNull(info.LoggedInUserInfo);
             Assert.NotNull(info.Applications);
             Assert.NotNull(info.Locale);
-            // The stand-in's netsh reports every profile allowing inbound connections.
+            // AutomaticallyAddFirewallRule (default true): the firewall part is the allowing rule the pre-check adds.
             Assert.True(info.Firewall.Success, info.Firewall.ToString());
             // This machine is not Windows 8 or later: the OS check fails and with it the pre-check.
             Assert.False(info.OS.Success);

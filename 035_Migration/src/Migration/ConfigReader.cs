@@ -52,7 +52,9 @@ namespace Migration
             { "FileChannelPort", "5312" },
             // Setting this PC's clock to the other PC's (kernel32 SetSystemTime) is Windows-only.
             { "AutoDateChangeEnabled", "false" },
-            // Pre-checks: battery level (percent) needed on battery power, McAfee firewall whitelisting and its tool's time-out.
+            // Pre-checks: firewall rules added after a passed pre-check, battery level (percent) needed on battery
+            // power, McAfee firewall whitelisting and its tool's time-out.
+            { "AutomaticallyAddFirewallRule", "true" },
             { "CriticalBatteryPercentage", "20" },
             { "McAfeeWhitelistingEnabled", "true" },
             { "WhiteListingTimeoutInMilliseconds", "300000" },
