@@ -56,6 +56,13 @@ namespace CalvaDex.Tests
         }
 
         [Fact]
+        public void LoggedInUsersMustBeAtLeastEightyPerCentSimilar()
+        {
+            Assert.True(CompatibilityMigrator.Instance.CheckProfileStatus("john.smith", "john.smith2"));
+            Assert.False(CompatibilityMigrator.Instance.CheckProfileStatus("alice", "robert"));
+        }
+
+        [Fact]
         public void OldPcWithAnotherLocaleIsNotCompatible()
         {
             var result = CompatibilityMigrator.Instance.CheckLocaleCompatibility("xx-XX");
