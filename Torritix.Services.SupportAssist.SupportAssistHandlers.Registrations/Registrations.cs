@@ -158,22 +158,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API
     {
     }
 
-    public interface ILaunchCDMApi
-    {
-    }
-
-    public class LaunchCDMApi : ILaunchCDMApi
-    {
-    }
-
-    public interface IBaseHandlerApi
-    {
-    }
-
-    public class BaseHandlerApi : IBaseHandlerApi
-    {
-    }
-
     public interface IPreCheckHandlerApi
     {
     }

@@ -187,7 +187,8 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
 
                 if (request.MetaData.MessageType == MessageType.Ack)
                 {
-                    RemoveItem(request);
+                    // removed before an ack that needs action is queued: a later removal could take that ack itself
+                    Controller.Remove(new QueueItem { Message = request });
                     if (!AckActionRequired.CheckForActionNeeded(request))
                         return;
                 }

@@ -18,7 +18,7 @@ namespace Torritix.Services.SupportAssist.SecurityUtility
 
         /// <summary>
         /// Path of the agent's web-socket server certificate (PKCS#12, empty password), made once as a self-signed
-        /// certificate for 127.0.0.1 with its public part beside it (.cer). The folder is appSetting
+        /// certificate named after this host (the CDM, 022 CdmClient, pins it to that name) for 127.0.0.1 with its public part beside it (.cer). The folder is appSetting
         /// "CertificateFolder" (default: Torritix\SupportAssistAgent\Certificates under the common application data).
         /// </summary>
         public static string GetCertificate()
@@ -31,7 +31,9 @@ namespace Torritix.Services.SupportAssist.SecurityUtility
                     folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "SupportAssistAgent", "Certificates");
                 }
                 string pfxPath = Path.Combine(folder, "SupportAssistAgent.pfx");
-                if (File.Exists(pfxPath))
+                string cerPath = Path.ChangeExtension(pfxPath, ".cer");
+                // one made for another host name (or before the certificate carried it) is made anew
+                if (File.Exists(pfxPath) && File.Exists(cerPath) && new System.Security.Cryptography.X509Certificates.X509Certificate2(cerPath).GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false) == System.Net.Dns.GetHostName())
                 {
                     return pfxPath;
                 }
@@ -42,7 +44,7 @@ namespace Torritix.Services.SupportAssist.SecurityUtility
                 keyGenerator.Init(new KeyGenerationParameters(random, 2048));
                 AsymmetricCipherKeyPair keys = keyGenerator.GenerateKeyPair();
 
-                var name = new X509Name("CN=127.0.0.1");
+                var name = new X509Name("CN=" + System.Net.Dns.GetHostName());
                 var generator = new X509V3CertificateGenerator();
                 generator.SetSerialNumber(BigInteger.ProbablePrime(120, random));
                 generator.SetIssuerDN(name);
@@ -61,7 +63,7 @@ namespace Torritix.Services.SupportAssist.SecurityUtility
                     store.Save(stream, new char[0], random);
                     File.WriteAllBytes(pfxPath, stream.ToArray());
                 }
-                File.WriteAllBytes(Path.ChangeExtension(pfxPath, ".cer"), certificate.GetEncoded());
+                File.WriteAllBytes(cerPath, certificate.GetEncoded());
                 return pfxPath;
             }
         }

@@ -17,7 +17,8 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Excalibur,
         SupportAssistExcalibur,
         SupportAssistServer,
-        CdmClient
+        // the CDM (041), under the name it gives itself on the wire
+        CDM
     }
 
     /// <summary>
@@ -32,7 +33,9 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         InProgress,
         Error,
         Terminate,
-        Close
+        Close,
+        // a request as the CDM (022) names it
+        New
     }
 
     /// <summary>

@@ -9,6 +9,7 @@ using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.SupportAssistHandlers;
+using Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution;
 using Torritix.Services.SupportAssist.SupportAssistWebServer;
@@ -57,6 +58,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
             container.RegisterType<IResolveHandler, ResolveHandler>(new ContainerControlledLifetimeManager(), new InjectionConstructor(container));
             container.RegisterInstance<IQueueController<BaseQueueItem>>(Queue);
             container.RegisterType<IAckActionRequired, AckActionRequiredList>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IBaseHandlerApi, BaseHandlerApi>(new ContainerControlledLifetimeManager());
+            container.RegisterType<ILaunchCDMApi, LaunchCDMApi>(new ContainerControlledLifetimeManager());
             container.RegisterType<ISupportAssistRemoteCommandProcessor, FixedRemoteCommandProcessor>(new ContainerControlledLifetimeManager());
             container.RegisterType<IWorkflowSessionManager, WorkflowSessionManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IDispatcher, UIDispatcher>(new ContainerControlledLifetimeManager());
