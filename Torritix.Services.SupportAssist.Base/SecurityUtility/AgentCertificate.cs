@@ -18,33 +18,41 @@ namespace Torritix.Services.SupportAssist.SecurityUtility
 
         /// <summary>
         /// Path of the agent's web-socket server certificate (PKCS#12, empty password), made once as a self-signed
-        /// certificate named after this host (the CDM, 022 CdmClient, pins it to that name) for 127.0.0.1 with its public part beside it (.cer). The folder is appSetting
-        /// "CertificateFolder" (default: Torritix\SupportAssistAgent\Certificates under the common application data).
+        /// certificate named after this host (the CDM, 022 CdmClient, pins it to that name) with its public part beside it
+        /// (.cer). The folder is appSetting "CertificateFolder" (default: Torritix\SupportAssistAgent\Certificates under the
+        /// common application data).
         /// </summary>
         public static string GetCertificate()
         {
+            string folder = ConfigurationManager.AppSettings["CertificateFolder"];
+            if (string.IsNullOrEmpty(folder))
+            {
+                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "SupportAssistAgent", "Certificates");
+            }
+            return GetCertificate(Path.Combine(folder, "SupportAssistAgent.pfx"), System.Net.Dns.GetHostName());
+        }
+
+        /// <summary>
+        /// A self-signed certificate for <paramref name="commonName"/> (127.0.0.1 and localhost as alternative names) at
+        /// <paramref name="pfxPath"/>, made anew when missing or made for another name.
+        /// </summary>
+        public static string GetCertificate(string pfxPath, string commonName)
+        {
             lock (CertificateLock)
             {
-                string folder = ConfigurationManager.AppSettings["CertificateFolder"];
-                if (string.IsNullOrEmpty(folder))
-                {
-                    folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "SupportAssistAgent", "Certificates");
-                }
-                string pfxPath = Path.Combine(folder, "SupportAssistAgent.pfx");
                 string cerPath = Path.ChangeExtension(pfxPath, ".cer");
-                // one made for another host name (or before the certificate carried it) is made anew
-                if (File.Exists(pfxPath) && File.Exists(cerPath) && new System.Security.Cryptography.X509Certificates.X509Certificate2(cerPath).GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false) == System.Net.Dns.GetHostName())
+                if (File.Exists(pfxPath) && File.Exists(cerPath) && new System.Security.Cryptography.X509Certificates.X509Certificate2(cerPath).GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false) == commonName)
                 {
                     return pfxPath;
                 }
-                Directory.CreateDirectory(folder);
+                Directory.CreateDirectory(Path.GetDirectoryName(pfxPath));
 
                 var random = new SecureRandom();
                 var keyGenerator = new RsaKeyPairGenerator();
                 keyGenerator.Init(new KeyGenerationParameters(random, 2048));
                 AsymmetricCipherKeyPair keys = keyGenerator.GenerateKeyPair();
 
-                var name = new X509Name("CN=" + System.Net.Dns.GetHostName());
+                var name = new X509Name("CN=" + commonName);
                 var generator = new X509V3CertificateGenerator();
                 generator.SetSerialNumber(BigInteger.ProbablePrime(120, random));
                 generator.SetIssuerDN(name);

@@ -1,5 +1,6 @@
 // Stand-in for the vendor's HTTPS file hosts: starts HttpsFileServer from the command line.
 using System;
+using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Torritix.Services.SupportAssist.SecurityUtility;
@@ -19,7 +20,7 @@ namespace FileServer
                 Console.Error.WriteLine("usage: FileServer.exe <folder> <port> [certificate.pfx]");
                 return 2;
             }
-            var certificate = new X509Certificate2(args.Length > 2 ? args[2] : CertificateUtility.GetCertificate(), string.Empty);
+            var certificate = new X509Certificate2(args.Length > 2 ? args[2] : CertificateUtility.GetCertificate(Path.Combine(Path.GetTempPath(), "file-server.pfx"), "127.0.0.1"), string.Empty);
             using (var server = new HttpsFileServer(args[0], certificate, int.Parse(args[1])))
             {
                 server.Start();

@@ -1,6 +1,7 @@
 // Stand-in for the vendor's web service hosts: runs the stand-in web services on https://127.0.0.1:<port>
 // (default 44300, the port the programs' AppSettings.config points at) with the agent's self-signed certificate.
 using System;
+using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using Torritix.Services.SupportAssist.SecurityUtility;
 
@@ -10,7 +11,7 @@ namespace TssWebServices
     {
         public static X509Certificate2 LoadCertificate()
         {
-            return new X509Certificate2(CertificateUtility.GetCertificate(), string.Empty, X509KeyStorageFlags.Exportable);
+            return new X509Certificate2(CertificateUtility.GetCertificate(Path.Combine(Path.GetTempPath(), "tss-web-services.pfx"), "127.0.0.1"), string.Empty, X509KeyStorageFlags.Exportable);
         }
 
         public static void Main(string[] args)

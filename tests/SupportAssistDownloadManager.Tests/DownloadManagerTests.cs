@@ -31,7 +31,7 @@ public class DownloadManagerTests : IDisposable
     public DownloadManagerTests()
     {
         Directory.CreateDirectory(_folder);
-        _server = new HttpsFileServer(_folder, new X509Certificate2(CertificateUtility.GetCertificate(), string.Empty));
+        _server = new HttpsFileServer(_folder, new X509Certificate2(CertificateUtility.GetCertificate(Path.Combine(Path.GetTempPath(), "file-server.pfx"), "127.0.0.1"), string.Empty));
         _server.Start();
         Constants.ProxyType = Constants.EProxyType.none;
         Constants.Proxy = null;
