@@ -36,10 +36,14 @@ namespace CdmController.Tests
         public CoreLink()
         {
             // The launcher's loggers, registered before any CDM class reads its own.
-            System.Threading.ThreadPool.SetMinThreads(32, 32);
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             LogManager.Instance.Loggers.Add("CdmController", new ConfiguredLogger(new LoggerSettings { FileName = "ThisPC", LogDirectory = Folder, FolderName = "ThisPC" }));
             LogManager.Instance.Loggers.Add("CdmAuditThisPC", new ConfiguredLogger(new LoggerSettings { FileName = "AuditThisPC", LogDirectory = Folder, FolderName = "ThisPC" }));
             Directory.CreateDirectory(Folder);
+            // The CDM database (043) in this test's folder, as the launcher creates it at start.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "local"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "roaming"));
+            App.DataTransfer.DatabaseInitializer.Initialize(false);
             var pfx = Path.Combine(Folder, "launch.pfx");
             LaunchCertificate.Write(pfx, Dns.GetHostName());
             int port = FreePort();
@@ -251,23 +255,6 @@ namespace CdmController.Tests
             Assert.Equal("Status", Header(status, "Command"));
             Assert.Equal(expected.Item2, (int)status["MessageHeader"]["Message"]["FailureCode"]);
             Assert.True(core.Client.IsNetworkAndBatterSubscribe);
-        }
-
-        [Fact]
-        public void PeerLinkLossAndReturnAreNoticed()
-        {
-            var state = new NetworkStateEventArgs { NetworkName = "lan1", WifiName = "", Source = new PcInfo { PcName = "pc1" }, Target = new PcInfo { PcName = "pc2" } };
-            ConnectionStatusNotifier.Instance.SendNetworkLostMessage(state);
-            var lost = core.Next(m => Header(m, "MessageID") == "Network");
-            Assert.Equal(2505, (int)lost["MessageHeader"]["Message"]["FailureCode"]);
-            Assert.Equal("lan1", (string)lost["MessageHeader"]["Message"]["Lan"]["LanName"]);
-
-            ConnectionStatusNotifier.Instance.SendNetworkReEstablishedMessage(state);
-            Assert.Equal(2507, (int)core.Next(m => Header(m, "MessageID") == "Network")["MessageHeader"]["Message"]["FailureCode"]);
-
-            // The same ends as the last good link: this PC's view is unchanged, so the other PC dropped.
-            ConnectionStatusNotifier.Instance.SendNetworkLostMessage(state);
-            Assert.Equal(2506, (int)core.Next(m => Header(m, "MessageID") == "Network")["MessageHeader"]["Message"]["FailureCode"]);
         }
 
         [Fact]

@@ -25,9 +25,16 @@ namespace CdmUtilities
     {
         private static readonly ILogger logger = LogManager.Instance.GetLogger(null);
 
+        /// <summary>One reader or writer of CdmController.dll.config at a time (status threads write it while messages read it).</summary>
+        internal static readonly object Gate = new object();
+
         public static string GetValue(SettingsSection section, string key, bool log)
         {
-            var setting = ConfigurationManager.OpenExeConfiguration(typeof(SettingsReader).Assembly.Location).AppSettings.Settings[key];
+            KeyValueConfigurationElement setting;
+            lock (Gate)
+            {
+                setting = ConfigurationManager.OpenExeConfiguration(typeof(SettingsReader).Assembly.Location).AppSettings.Settings[key];
+            }
             var value = setting != null ? setting.Value : ConfigurationManager.AppSettings[key];
             if (log)
             {
@@ -42,13 +49,16 @@ namespace CdmUtilities
     {
         public static void UpdateAppSetting(string key, bool? value)
         {
-            var config = ConfigurationManager.OpenExeConfiguration(typeof(AppSettings).Assembly.Location);
-            var settings = config.AppSettings.Settings;
-            if (settings[key] == null)
-                settings.Add(key, Convert.ToString(value));
-            else
-                settings[key].Value = Convert.ToString(value);
-            config.Save(ConfigurationSaveMode.Modified);
+            lock (SettingsReader.Gate)
+            {
+                var config = ConfigurationManager.OpenExeConfiguration(typeof(AppSettings).Assembly.Location);
+                var settings = config.AppSettings.Settings;
+                if (settings[key] == null)
+                    settings.Add(key, Convert.ToString(value));
+                else
+                    settings[key].Value = Convert.ToString(value);
+                config.Save(ConfigurationSaveMode.Modified);
+            }
         }
     }
 

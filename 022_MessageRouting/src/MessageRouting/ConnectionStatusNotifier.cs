@@ -29,6 +29,13 @@ namespace MessageRouting
 
         private ConnectionStatusNotifier()
         {
+            // The peer-link notices follow the control channel that pairing creates (035): it
+            // reports the other PC lost and back again, with this machine's network state.
+            Migration.PairingManager.Instance.TransportCreated += () =>
+            {
+                Migration.SecureNetworkTransport.Instance.DeviceConnectionLost += isNewPc => SendNetworkLostMessage(NetworkDBOperations.SelectActiveConnection());
+                Migration.SecureNetworkTransport.Instance.DeviceConnectionReEstablished += isNewPc => SendNetworkReEstablishedMessage(NetworkDBOperations.SelectActiveConnection());
+            };
         }
 
         /// <summary>True while a terminate (stop) is being processed: no link notices go out then.</summary>

@@ -110,7 +110,7 @@ namespace MessageRouting
 
         public static NetworkStateEventArgs SelectActiveConnection()
         {
-            var status = NetworkChecks.GetNetworkStatus();
+            var status = SelectNetworkDetails();
             var state = NetworkStateProvider.GetCurrentState();
             state.NetworkName = status.LanNetworkName ?? "";
             state.WifiName = status.Name ?? "";

@@ -41,6 +41,8 @@ namespace CdmController.Workers
             ProcessEvents.PcStateChanged += OnDockingStopNewPCImpl;
             ProcessEvents.OldPcCleanupRequested += OnDockingStopOldPCImpl;
             ProcessEvents.TerminateAckRequested += OnDockingTerminateNewPCImpl;
+            // The other PC's terminate packets arrive on the control channel that pairing creates.
+            Migration.PairingManager.Instance.TransportCreated += Migration.TerminateChannel.RegisterWithControlChannel;
         }
         #endregion
           #region Properties
