@@ -128,18 +128,12 @@ namespace App.DataTransfer
     }
 
     /// <summary>
-    /// The migration that the message being handled belongs to. Each thread (each handled
-    /// message) has its own; the router sets it before a worker runs.
+    /// The migration of this CDM process (one at a time), read by the workers and by the handlers of the other PC's
+    /// packets, which run on the control channel's threads.
     /// </summary>
     public sealed class MigrationInfo
     {
-        private static readonly ThreadLocal<MigrationInfo> current = new ThreadLocal<MigrationInfo>(() => new MigrationInfo());
-
-        public static MigrationInfo Current
-        {
-            get => current.Value;
-            set => current.Value = value;
-        }
+        public static MigrationInfo Current { get; set; } = new MigrationInfo();
 
         public long MigrationId { get; set; }
 

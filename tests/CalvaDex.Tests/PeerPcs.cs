@@ -168,6 +168,28 @@ namespace CalvaDex.Tests
             TerminateChannel.RegisterWithControlChannel();
         }
 
+        /// <summary>The system-information exchange: the old PC waits for the new PC's packet and answers it.</summary>
+        public void StartSystemInfo(bool isNewPc)
+        {
+            // each side's migration entry, as pairing leaves it: the new PC's session id goes to the old PC with its packet
+            MigrationStatusHelper.AddMigrationStatus(isNewPc ? "NewPC" : "OldPC", isNewPc ? Guid.NewGuid().ToString() : "");
+            var fetcher = new SystemInfoFetcher();
+            fetcher.Changed += (host, manufacturer, model, kind) => received.Add("SystemInfo " + host + " " + kind);
+            fetcher.Handle(isNewPc ? DeviceKind.IMPORT : DeviceKind.EXPORT);
+        }
+
+        /// <summary>Battery messages of the other PC, as the battery relay receives them.</summary>
+        public void ReceiveBatteryMessages()
+        {
+            BatteryMessenger.BatteryMessageReceived += message => received.Add("Battery " + message);
+            new BatteryMessenger().SetEnabled(true);
+        }
+
+        public void SendBatteryMessage(string message)
+        {
+            BatteryMessenger.SendBatteryMessage(message);
+        }
+
         /// <summary>Sends a packet of 035 (type name, members as JSON) to the other PC.</summary>
         public void Send(string packetType, string json)
         {

@@ -42,10 +42,7 @@ namespace Migration
             // The six actions run concurrently on the shared context and its Response, with no
             // ordering between them; each must write only its own part of the response, and any
             // exception from one surfaces as an AggregateException after all have finished.
-            // The actions run on pool threads: each takes this thread's migration (MigrationInfo is
-            // per thread) so the statuses they report are written to it.
-            var migration = MigrationInfo.Current;
-            Parallel.Invoke(actions.Select(action => (Action)(() => { MigrationInfo.Current = migration; action(); })).ToArray());
+            Parallel.Invoke(actions);
             response = context.Response;
 
             var checkResults = context.Response.Precheck;
