@@ -295,6 +295,12 @@ namespace MessageRouting
             return result;
         }
 
+        public void RestartPingTimer()
+        {
+            timer?.Dispose();
+            StartPingTimer();
+        }
+
         public void StartPingTimer()
         {
             string percentageValue = NetworkDBOperations.SelectBatteryInfo()?.BatteryPercentage;

@@ -9,7 +9,7 @@ namespace MessageRouting
     /// Process-wide singleton that tells the companion client when the link between source and
     /// target drops or returns, guarding each notice with one semaphore.
     /// </summary>
-    public sealed class ConnectionStatusNotifier : MessageSenderBase
+    public sealed class ConnectionStatusNotifier : MessageSenderBase, IResponseSender
     {
         // Save the client socket in this instance
         private IWebSocketClient _client;
@@ -86,6 +86,62 @@ namespace MessageRouting
             SendWithHeader(message, pCounter, pString, pchangedReadConfig, ComponentType.None);
         }
 
+
+        // 025's sends: its messages belong to the "Migration" component. The header's status
+        // follows the error info (none: true), as for every other message.
+        public void SendMessageToClient(CdmMessage message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
+        {
+            SendMessage(message, errorInfo, ComponentType.Migration, context, details);
+        }
+
+        public void SendResponse(CdmMessage message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
+        {
+            SendMessage(message, errorInfo, ComponentType.Migration, context, details);
+        }
+
+        public void SendMigrationInfoMessage(CdmMessage message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
+        {
+            SendMessage(message, errorInfo, ComponentType.Migration, context, details);
+        }
+
+        public void SendResponse(CdmMessage message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details)
+        {
+            SendMessage(message, errorInfo, ComponentType.Migration, context, details);
+        }
+
+        public void SendStatusMessage(CdmMessage message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details)
+        {
+            SendMessage(message, errorInfo, ComponentType.Migration, context, details);
+        }
+
+        public void SendError(CdmMessage message, int code, string description, bool recovery)
+        {
+            SendWithHeader(message, code, description, recovery, ComponentType.Migration);
+        }
+
+        /// <summary>The paired device lost (2506) or back (2507), with the device and network of the link.</summary>
+        public void SendDeviceLost(CdmMessage message, bool recovery)
+        {
+            SendWithHeader(message, 2506, "Device connection lost", recovery, ComponentType.Migration);
+        }
+
+        public void SendDeviceReconnected(CdmMessage message, bool recovery)
+        {
+            SendWithHeader(message, 2507, "Device connection re-established", recovery, ComponentType.Migration);
+        }
+
+        /// <summary>A fresh link status: no drop pending, no last status sent.</summary>
+        public void Reset()
+        {
+            _communicationWasBroken = false;
+            LastSentStatus = null;
+        }
+
+        /// <summary>Starts the core link's status timer again.</summary>
+        public void RestartStatusTimer()
+        {
+            (_client as CdmClient)?.RestartPingTimer();
+        }
 
         public void CloseClientSocket()
         {

@@ -215,7 +215,7 @@ namespace MessageRouting
             // to the concrete model type. The cast throws if "MessageHeader.Message" is not a
             // dictionary.
             dynamic serializedObject =
-                JsonConvert.DeserializeObject(((Dictionary<object, object>)requestMessage.GetValue("MessageHeader.Message")).ToJson());
+                JsonConvert.DeserializeObject(DictionaryExtensions.ToJson((Dictionary<object, object>)requestMessage.GetValue("MessageHeader.Message")));
             var classType = GetComponentType(messageId, command, messageType);
 
             // The return is dynamic and converts to IMessage at run time. If GetComponentType
@@ -228,7 +228,7 @@ namespace MessageRouting
             string messageType)
         {
             logger.Info(MessageRouterType, "Getting message");
-            string messageJson = ((Dictionary<object, object>)message.GetValue("MessageHeader.Message")).ToJson();
+            string messageJson = DictionaryExtensions.ToJson((Dictionary<object, object>)message.GetValue("MessageHeader.Message"));
             logger.Info(MessageRouterType, "Deserializing object");
             dynamic messageOb = JsonConvert.DeserializeObject(messageJson);
             logger.Info(MessageRouterType, "Getting ack type");

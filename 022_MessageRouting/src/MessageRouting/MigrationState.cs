@@ -104,6 +104,12 @@ namespace MessageRouting
         public bool IsConnectedToTrustedPC { get; set; }
         public bool IsJustTrusted { get; set; }
         public static bool GotStopNewPCAck { get; set; }
+        // Members 025 uses.
+        public bool PowerStatusIntialized { get; set; }
+        public bool SetUpinProgress { get; set; }
+        public bool IsMigrationInProgress { get; set; }
+        public bool IsInstalled { get; set; }
+        public string PairedSid { get; set; }
         public bool IsCdmBusy { get; private set; }
         public void SetCDMBusyStatus(bool busy) { IsCdmBusy = busy; }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using App.DataTransfer;
 using CdmController.Client.Validators;
 using CdmController.Server.Validators;
@@ -18,6 +19,19 @@ namespace MessageRouting
         Default,
         Bpm,
         Migration
+    }
+
+    /// <summary>Outcome a response is sent with (025).</summary>
+    public enum ResponseCode
+    {
+        Fail,
+        LAUNCHED
+    }
+
+    /// <summary>Sends a response with its outcome (025).</summary>
+    public interface IResponseSender
+    {
+        void SendResponse(CdmMessage message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details);
     }
 
     /// <summary>Ack processor: checks an incoming ack and gives the reason when it is refused.</summary>
@@ -105,7 +119,22 @@ namespace MessageRouting
 
         public static string ToJson(Dictionary<object, object> dictionary)
         {
-            return StringExtensions.ToJson(dictionary);
+            return StringExtensions.ToJson((Dictionary<object, object>)WithArrays(dictionary));
+        }
+
+        /// <summary>031's decoder keeps an array of objects as a map keyed "Array0".."ArrayN": each such map is a list again.</summary>
+        private static object WithArrays(object value)
+        {
+            var map = value as Dictionary<object, object>;
+            if (map == null)
+            {
+                return value;
+            }
+            if (map.Count > 0 && map.Keys.All(k => k is string && System.Text.RegularExpressions.Regex.IsMatch((string)k, "^Array[0-9]+$")))
+            {
+                return map.OrderBy(e => int.Parse(((string)e.Key).Substring("Array".Length))).Select(e => WithArrays(e.Value)).ToList();
+            }
+            return map.ToDictionary(e => e.Key, e => WithArrays(e.Value));
         }
     }
 
@@ -126,12 +155,22 @@ namespace MessageRouting
         }
     }
 
-    /// <summary>Sets the database context (043's per-thread MigrationInfo) for the message being worked on.</summary>
+    /// <summary>
+    /// Sets the database context (043's per-thread MigrationInfo) for the message being worked on:
+    /// its session and the migration recorded for that session; a "Migration" message of a session
+    /// without one records it (as the old or new PC).
+    /// </summary>
     public static class DbContext
     {
         public static void SetDbContext(string component, string tenantId)
         {
             MigrationInfo.Current.SessionId = tenantId;
+            var entry = MigrationStatusHelper.GetMigrationStatusBySessionId(tenantId ?? string.Empty);
+            MigrationInfo.Current.MigrationId = entry == null ? 0 : entry.Id;
+            if (entry == null && component == "Migration")
+            {
+                MigrationStatusHelper.AddMigrationStatus(MigrationState.Instance.IsNewPC ? "NewPC" : "OldPC", tenantId ?? string.Empty);
+            }
         }
     }
 

@@ -56,7 +56,7 @@ namespace CalvaDexController
         public void StopApplications()
         {
             logger.Info(declaringType, "Stopping migration applications");
-            EverythingUtilityFactory.Instance.StopEverything();
+            EverythingUtilityFactory.Instance.Refresh();
             IsPaired = false;
         }
     }

@@ -47,6 +47,12 @@ namespace Shared
 
                     return map;
                 case JTokenType.Array:
+                    // An empty array stays an empty list: as an empty map it would read back as an
+                    // empty object.
+                    if (!token.HasValues)
+                    {
+                        return new List<object>();
+                    }
                     var items = new Dictionary<object, object>();
                     int index = 0;
                     foreach (JToken item in (JArray)token)

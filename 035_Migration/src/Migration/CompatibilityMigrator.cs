@@ -74,6 +74,9 @@ namespace Migration
         /// </summary>
         private bool isNewPc;
 
+        /// <summary>The last compatibility response, sent again on a repeated request (025).</summary>
+        private MimeLio.Compatibility.Out.MigrationResponse lastResponse;
+
         /// <summary>
         /// Gets the error message
         /// </summary>
@@ -156,6 +159,15 @@ namespace Migration
             RoutePolicy.GetConnection()?.ShutDown(new GetUserProfile(), false);
         }
 
+        /// <summary>Raises the last compatibility response again (025: a repeated request).</summary>
+        public void ResendLastMigrationInfoMessage()
+        {
+            if (lastResponse != null)
+            {
+                MigrationResponded?.Invoke(lastResponse);
+            }
+        }
+
         /// <summary>
         /// Starts the compatibility migration on the old PC
         /// </summary>
@@ -199,6 +211,7 @@ namespace Migration
                     migrationResponse.LocaleCompatibility = localeResult;
                     MimeLio.Compatibility.Out.MigrationResponse compatibilityResponseEvent = migrationResponse;
                     tracer.Info(logSourceType, "Sending Compatibility Migration Response");
+                    lastResponse = compatibilityResponseEvent;
                     MigrationResponded?.Invoke(compatibilityResponseEvent);
                     // The status recorded here comes from the response's CompatibilityStatus value, which
                     // is read after the event handlers have run.

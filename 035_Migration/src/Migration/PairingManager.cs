@@ -793,6 +793,16 @@ namespace Migration
         }
 
         /// <summary>
+        /// Pairs again after a reconnect (025: Init with IsReconnect): the initiator's discovery
+        /// starts again; the device id is logged.
+        /// </summary>
+        public void ResumePairWithDevice(string deviceUid)
+        {
+            log.Info(logSourceType, "ResumePairWithDevice " + deviceUid);
+            Cancel(CancellationToken.None);
+        }
+
+        /// <summary>
         /// Start the responder so it can send discovery packets until a pairing code is received
         /// </summary>
         public void Start(CancellationToken cancellationToken)

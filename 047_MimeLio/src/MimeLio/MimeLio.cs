@@ -76,6 +76,28 @@ namespace MimeLio
     {
         namespace Out
         {
+            /// <summary>The paired device lost or back (025 pairing worker).</summary>
+            [ExcludeFromCodeCoverage]
+            public class DeviceConnectionMessage : MessageBase
+            {
+                public override string Command { get { return "DeviceConnection"; } }
+                public override string MessageID { get { return "Network"; } }
+                public DeviceConnectionDetails Device { get; set; }
+                public NetworkConnectionDetails Network { get; set; }
+            }
+
+            public class DeviceConnectionDetails
+            {
+                public string DeviceIdentifier { get; set; }
+                public string DeviceType { get; set; }
+            }
+
+            public class NetworkConnectionDetails
+            {
+                public string Address { get; set; }
+                public string ConnectionType { get; set; }
+            }
+
             /// <summary>
             /// A reply carrying Wi-Fi, wired and status data. It shares MessageID "Network" with
             /// Get, and only Command tells the two apart.
@@ -149,6 +171,10 @@ namespace MimeLio
                         _failureCode = value;
                     }
                 }
+                /// <summary>The device and network of the link to the paired PC (025).</summary>
+                public DeviceConnectionDetails Device { get; set; }
+                public NetworkConnectionDetails Network { get; set; }
+
                 private bool _networkStatus;
                 public bool NetworkStatus
                 {

@@ -34,6 +34,9 @@ namespace CdmMessaging.Error
             set { this.a_Description = value; }
         }
 
+        /// <summary>True when the error ends the migration (025, control channel errors).</summary>
+        public bool IsFatal { get; set; }
+
         /// <summary>
         /// Unlike the other message types, the output has no trailing separator after JobID.
         /// </summary>

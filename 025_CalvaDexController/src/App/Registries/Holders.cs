@@ -34,7 +34,7 @@ namespace App.Registries
         /// <summary>True once a stop was sent (the migration worker sets the flag, pairing and a new start clear it).</summary>
         internal static bool IsMigrationToBeStopped()
         {
-            return Migration.NativeMethods.CurrentStatus.Status;
+            return CalvaDexController.NativeMethods.CurrentStatus.Status;
         }
     }
 

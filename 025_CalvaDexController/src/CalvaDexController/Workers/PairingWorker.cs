@@ -1,5 +1,6 @@
 using App.Registries;
 using CdmController;
+using CdmController.Utils;
 using CdmMessaging.Error;
 using CalvaDex;
 using CalvaDex.Messaging.Network;
@@ -366,7 +367,7 @@ namespace CalvaDexController.Workers
         {
             log.Info(typeof(PairingWorker), "Start Implementation: SecureNetworkTransport_DeviceConnectionReEstablished");
 
-            DetailResponse details = NetworkDetailProvider.CreateDetailsResponse();
+            DetailResponse details = NetworkDetailProvider.CreateDetailResponse();
             DeviceConnectionMessage connectionMessage = new DeviceConnectionMessage();
             connectionMessage.Device = new DeviceConnectionDetails();
             connectionMessage.Network = new NetworkConnectionDetails();
@@ -386,7 +387,7 @@ namespace CalvaDexController.Workers
         {
             log.Info(typeof(PairingWorker), "Start Implementation: SecureNetworkTransport_DeviceConnectionLost");
 
-            DetailResponse details = NetworkDetailProvider.CreateDetailsResponse();
+            DetailResponse details = NetworkDetailProvider.CreateDetailResponse();
             DeviceConnectionMessage connectionMessage = new DeviceConnectionMessage();
             connectionMessage.Device = new DeviceConnectionDetails();
             connectionMessage.Network = new NetworkConnectionDetails();

@@ -42,14 +42,14 @@ namespace CalvaDexController.Workers
                 // started and the pre-check still runs.
                 try
                 {
-                    handler.UpdateEveryThingInitializationFile();
+                    handler.Reset();
                 }
                 catch(Exception ex)
                 {
                     _logger.Warn(_type, "Updation of Initialization file failed  on New PC due to exception={0}", ex);
                 }
                 _logger.Debug(_type, "Starting Everything utility on New PC");
-                Process EverythingProcess = handler.StartEverythingUtility();
+                Process EverythingProcess = handler.OpenShell();
             }
 
             obj = new MigrationService();
@@ -62,7 +62,7 @@ namespace CalvaDexController.Workers
                 // with InitFailure or a CdmException response.
                 MigrationLogger.StepCompleted(MigrationCommon.StepStatus.InitMigration.ToString());
 
-                MigrationResponse response = obj.Migrationprecheck(ConfigKeys.Instance.IsNewPC);
+                MigrationResponse response = obj.RunPreCheck2(ConfigKeys.Instance.IsNewPC);
 
                 // These flags are cleared only when the pre-check returns without an exception.
                 Settings.IsFreshInstallFlow = false;
@@ -106,7 +106,7 @@ namespace CalvaDexController.Workers
         {
             IApplicationCloser obj = null;
             obj = new MigrationService();
-            MigrationResponse response = obj.PromotionSuccessActivites(ConfigKeys.Instance.IsNewPC);
+            MigrationResponse response = obj.RunPreCheck(ConfigKeys.Instance.IsNewPC);
 
             MessageSender.Instance.SendResponse(response, null, null, MigrationItemHolder.Items);
         }
@@ -117,7 +117,7 @@ namespace CalvaDexController.Workers
             IMigrationService migrationService = new MigrationService();
             IApplicationCloser closer = new MigrationService();
             IFirewallRuleSet ruleSet = new FirewallRuleSet();
-            bool res = migrationService.DisableFirewallInbuiltConnections(ConfigKeys.Instance.IsNewPC, closer, ruleSet);
+            bool res = migrationService.ValidateMigration(ConfigKeys.Instance.IsNewPC, closer, ruleSet);
             // Success stays true unless disabling the inbound firewall connections returns false.
             response.Success = true;
             if (!res)
@@ -151,7 +151,7 @@ namespace CalvaDexController.Workers
             {
                 ApplicationCloseOptions serviceobj = new ApplicationCloseOptionsImpl();
 
-                applicationsNotClosed = obj1.CloseApplications(serviceobj, obj1, true);
+                applicationsNotClosed = obj1.GetPreCheckMessages(serviceobj, obj1, true);
 
                 response.Applications = applicationsNotClosed;
 

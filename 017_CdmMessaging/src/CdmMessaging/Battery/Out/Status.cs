@@ -49,6 +49,9 @@ namespace CdmMessaging.Battery.Out
             set { this.a_BatteryStatus = value; }
         }
 
+        /// <summary>True when the power status itself could not be read (025's battery worker).</summary>
+        public bool IsStatusFetchFailure { get; set; }
+
         /// <summary>
         /// The output ends with a trailing ", " after JobID.
         /// </summary>

@@ -37,6 +37,9 @@ namespace MimeLio.Compatibility.In
         }
         #endregion
 
+        /// <summary>True when the new PC starts the compatibility check at once (025).</summary>
+        public bool? autoPerform { get; set; }
+
         #region Overriden Methods
 
         public override string ToString()

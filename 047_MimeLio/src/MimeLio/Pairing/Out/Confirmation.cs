@@ -196,6 +196,14 @@ namespace MimeLio.Pairing.Out
             set { antivirusList = value; }
         }
 
+        /// <summary>Migration components offered when no device was found (025).</summary>
+        public List<string> ComponentList { get; set; }
+
+        /// <summary>Vendor and session id of the paired PC (025).</summary>
+        public string Vendor { get; set; }
+
+        public string Sid { get; set; }
+
         /// <summary>
         /// Detailed representation of the message.
         /// </summary>

@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using CalvaDexController.Workers;
+using Migration;
+
+namespace CalvaDexController.Tests
+{
+    /// <summary>
+    /// The old PC in an application domain of its own (035 keeps its control channel and migrators
+    /// in statics), paired with this domain (the new PC) over the control channel on loopback.
+    /// </summary>
+    public sealed class PairedOldPc : IDisposable
+    {
+        private readonly AppDomain domain;
+        private readonly SecureNetworkTransport newPc = new SecureNetworkTransport();
+        public readonly OldPc Pc;
+
+        public PairedOldPc(string folder)
+        {
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            domain = AppDomain.CreateDomain("OldPc-" + Guid.NewGuid().ToString("N"), null, setup);
+            Pc = (OldPc)domain.CreateInstanceAndUnwrap(typeof(OldPc).Assembly.FullName, typeof(OldPc).FullName);
+            Pc.Start(folder);
+
+            var generator = new SelfSignedCertificateGenerator();
+            string oldPfx = generator.GenerateCertificates(Path.Combine(folder, "old"), "127.0.0.1", "localhost", out string oldPassword, out string oldHash);
+            string newPfx = generator.GenerateCertificates(Path.Combine(folder, "new"), "127.0.0.1", "localhost", out string newPassword, out string newHash);
+            int port = CoreLink.FreePort();
+            Pc.Listen(port, oldPfx, oldPassword, newHash);
+            var client = new TlsTransport { ServerCertificateHashWhiteList = new List<string> { oldHash } };
+            client.Connect("127.0.0.1", newPfx, newPassword, port);
+            newPc.StartSession(null, client, "oldpc", AddressKind.IPAddress);
+            SecureNetworkTransport.Instance = newPc;
+            Pc.Accept();
+        }
+
+        public void Dispose()
+        {
+            SecureNetworkTransport.Instance = null;
+            newPc.Dispose();
+            Pc.Stop();
+            AppDomain.Unload(domain);
+        }
+    }
+
+    /// <summary>The old PC's side, in its own application domain.</summary>
+    public sealed class OldPc : MarshalByRefObject
+    {
+        private readonly CancellationTokenSource cts = new CancellationTokenSource();
+        private readonly BlockingCollection<IConnectionSettings> accepted = new BlockingCollection<IConnectionSettings>();
+        private TlsSocketServer listener;
+        private SecureNetworkTransport transport;
+
+        public override object InitializeLifetimeService() => null;
+
+        public void Start(string folder)
+        {
+            Loggers.Ensure(folder);
+            // The process's database (the test's domain made it).
+            App.DataTransfer.DatabaseInitializer.Initialize(false);
+        }
+
+        public void Listen(int port, string pfx, string password, string peerHash)
+        {
+            listener = new TlsSocketServer { Names = new List<string> { peerHash } };
+            listener.StatusChanged += connection => accepted.Add(connection);
+            listener.SendAsync(port, pfx, password, cts.Token, "127.0.0.1").Wait();
+        }
+
+        public void Accept()
+        {
+            if (!accepted.TryTake(out IConnectionSettings serverSide, 30000))
+            {
+                throw new TimeoutException("the old PC accepts the new PC");
+            }
+
+            transport = new SecureNetworkTransport();
+            transport.StartSession(listener, (IPeerSession)serverSide, "newpc", AddressKind.IPAddress);
+            SecureNetworkTransport.Instance = transport;
+        }
+
+        /// <summary>As the launcher and pairing leave the old PC: 025's compatibility worker, told of the pairing.</summary>
+        public void Paired()
+        {
+            new CompatibilityWorker();
+            AppEvents.RaisePairingCompleted(false);
+        }
+
+        public void Stop()
+        {
+            SecureNetworkTransport.Instance = null;
+            transport?.Dispose();
+            cts.Cancel();
+        }
+    }
+}
