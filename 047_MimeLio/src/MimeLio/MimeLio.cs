@@ -80,7 +80,7 @@ namespace MimeLio
             [ExcludeFromCodeCoverage]
             public class DeviceConnectionMessage : MessageBase
             {
-                public override string Command { get { return "DeviceConnection"; } }
+                public override string Command { get { return "DeviceConnectionMessage"; } }
                 public override string MessageID { get { return "Network"; } }
                 public DeviceConnectionDetails Device { get; set; }
                 public NetworkConnectionDetails Network { get; set; }
