@@ -42,11 +42,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
                 Assert.True(response.MessageHeader.Status);
                 Assert.Contains("<h1>Troubleshoot</h1>", (string)response.MessageHeader.Message["ClientRequest"]);
 
-                // the client's ack of the answer takes its request out of the queue
+                // the client's ack of the answer takes its request out of the queue (other tests' removals may come first)
                 client.Send("ClientRequest", "GetApiResponse", MessageType.Ack, 7);
                 BaseQueueItem removed;
-                Assert.True(Agent.Queue.Removed.TryTake(out removed, TimeSpan.FromSeconds(10)));
-                Assert.Equal(request.MetaData.SequenceNumber, ((QueueItem)removed).Message.MetaData.SequenceNumber);
+                do
+                {
+                    Assert.True(Agent.Queue.Removed.TryTake(out removed, TimeSpan.FromSeconds(10)));
+                }
+                while (((QueueItem)removed).Message.MetaData.SequenceNumber != request.MetaData.SequenceNumber);
                 Assert.False(Agent.Queue.Remove(new QueueItem { Message = request }));
             }
         }
