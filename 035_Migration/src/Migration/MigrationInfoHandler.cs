@@ -101,6 +101,9 @@ namespace Migration
                             break;
                         }
 
+#if TRANSFER_SPEED_ESTIMATOR
+                    // TransferSpeedEstimator copies through FileChannelClient (issue 24), left out of the
+                    // build until that compiles: define TRANSFER_SPEED_ESTIMATOR with it.
                     // The request and info cases log the same text, so the log alone cannot tell
                     // them apart.
                     case nameof(EstimateTransferSpeedRequestPacket):
@@ -114,6 +117,7 @@ namespace Migration
                             TransferSpeedEstimator.HandleEstimateTransferSpeedInfoPacket((EstimateTransferSpeedInfoPacket)packet);
                             break;
                         }
+#endif
 
                     case nameof(MigrationInfoPrepared):
                         TraceLog.Verbose(logSourceType, "Received: MigrationInfoPrepared");
