@@ -50,6 +50,17 @@ namespace Migration
             { "ControlChannelPort", "5311" },
             { "DiscoveryBroadcastIntervalInMilliseconds", "2000" },
             { "FileChannelPort", "5312" },
+            // File transfer (issue 24): the old PC's remote name and user of the transfer tool's server,
+            // status-line workers, stats interval in ms (ByteConvertFactor), error lines per file before
+            // it counts as failed, seconds without progress before the file channel counts as lost.
+            { "OldPCRemote", "OldPCRemote" },
+            { "UserName", "cdm" },
+            { "LogProcessingTaskCount", "2" },
+            { "ByteConvertFactor", "1000" },
+            { "MaxRetryAttempt", "3" },
+            { "FileChannelConnectivityLostInSeconds", "60" },
+            { "FileTransferUtilProcessExitWaitTimeoutInSeconds", "20" },
+            { "EnableFileTransferUtilMemoryMonitor", "false" },
             // Setting this PC's clock to the other PC's (kernel32 SetSystemTime) is Windows-only.
             { "AutoDateChangeEnabled", "false" },
             // Exclusion list (ExclusionList.json next to the assembly) and the version it must carry.

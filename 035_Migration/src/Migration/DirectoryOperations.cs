@@ -10,7 +10,7 @@ namespace Migration
 
         public DirectoryInfo GetDirectory(string path)
         {
-            return Holder0882.Execute(path);
+            return new DirectoryInfo(path);
         }
 
         /// <summary>
@@ -19,12 +19,12 @@ namespace Migration
         /// </summary>
         public void SetReadOnly(string path, bool readOnly)
         {
-            DefaultHolder11.Execute(path, readOnly);
+            new FileInfo(path).IsReadOnly = readOnly;
         }
 
         public bool Exists(string path)
         {
-            return InstanceHolder053.Execute(path);
+            return Directory.Exists(path);
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace Migration
         /// </summary>
         public string GetRootPath()
         {
-            return CurrentDirectoryHelper.Execute();
+            return Directory.GetCurrentDirectory();
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Migration
         /// <param name="selectedPaths">Selected paths for migration</param>
         /// <param name="unselectedPath">Paths that has been unselected for migration</param>
         /// <param name="fileMigrationStart">FileMigrationStart Messages from Event Distributor</param>
-        public void InitiateFileTransfer(List<string> selectedPaths, List<string> unselectedPath, List<DriveMapping> fileMigrationStart)
+        public void InitiateFileTransfer(List<string> selectedPaths, List<string> unselectedPath, List<App.DataTransfer.DriveMapping> fileMigrationStart)
         {
             Nullable<char> driveLetter = null;
             try
@@ -122,7 +122,7 @@ namespace Migration
                     // Prioritized folders are copied before the per-drive copy loop starts.
                     TransferPrioritizedFolders(fileMigrationStart, denyRules, subPaths);
 
-                    foreach (DriveMapping f in fileMigrationStart)
+                    foreach (App.DataTransfer.DriveMapping f in fileMigrationStart)
                     {
                         // Checked between drives. A break skips the remaining drives, but
                         // execution still reaches the completion block below.
@@ -165,7 +165,7 @@ namespace Migration
                             logger.Info(logType, "Waiting for skipped file processing tasks to be finished for the selected drives");
 
                             // Wait for skipped file processing tasks
-                            if (ServiceStatus.IsSkippedFileProcessingEnabled())
+                            if (RcloneSettings.IsSkippedListProcessingEnabled)
                             {
                                 // This wait comes before CompleteAdding so skipped-file processing
                                 // tasks can still add entries to the reporting queue while they
@@ -265,7 +265,7 @@ namespace Migration
 
             // Wait for remaining tasks to finish
 
-            List<Task> logProcessingTasks = migrationState.GetLogProcessingTasks();
+            List<Task> logProcessingTasks = migrationState.LogProcessingTasks;
             logger.InfoFormat(logType, "Waiting to finish all LogProcessingTasks.");
             // Null entries are filtered out because Task.WaitAll throws on a null element. If any
             // task faulted, WaitAll throws an AggregateException.
@@ -310,20 +310,20 @@ namespace Migration
             {
                 // Copied files are reported in parallel, so ReportEntry may run on several threads
                 // at once.
-                if (copiedFiles.Count > 0)
+                if (unProcessedFiles.Count > 0)
                 {
                     logger.Info(logType, "Removing copied file paths from the list");
 
                     // Remove the copies files
-                    copiedFiles.AsParallel().ForAll(ReportEntry);
+                    unProcessedFiles.AsParallel().ForAll(ReportEntry);
                 }
 
                 // Remove the partially transfered file
-                if (partialFiles.Count > 0)
+                if (filesCreated.Count > 0)
                 {
                     // Each delete failure is logged and skipped, so one locked file does not stop
                     // removal of the rest.
-                    foreach (KeyValuePair<string, int> pair in partialFiles)
+                    foreach (KeyValuePair<string, int> pair in filesCreated)
                     {
                         // Delete only if the file still exists
                         if (File.Exists(pair.Key) == true)
@@ -348,7 +348,7 @@ namespace Migration
                     }
 
                     // Clear all the files in the map. Thisll get cleaned anyways when the objecct is dispoeed, but at this level, its good to remove the files
-                    partialFiles.Clear();
+                    filesCreated.Clear();
                 }
                 else
                 {
@@ -357,10 +357,10 @@ namespace Migration
                 }
 
                 // All the necessary operations are complete at this stage. So its safe to clear this list.
-                if (copiedFiles.Count > 0)
+                if (unProcessedFiles.Count > 0)
                 {
                     // Cleared only after both the reporting and deletion steps have used the list.
-                    copiedFiles.Clear();
+                    unProcessedFiles.Clear();
                 }
             }
             catch (Exception ex)

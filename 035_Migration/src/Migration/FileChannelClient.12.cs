@@ -6,7 +6,7 @@ namespace Migration
 {
   public sealed partial class FileChannelClient : IDisposable
   {
-    private void ProcessFileMigrationStart(Dictionary<char, List<string>> allowRules, Dictionary<char, List<string>> denyRules, DriveMapping mapping)
+    private void ProcessFileMigrationStart(Dictionary<char, List<string>> allowRules, Dictionary<char, List<string>> denyRules, App.DataTransfer.DriveMapping mapping)
     {
       FileChannelClient.DriveContext driveContext = new FileChannelClient.DriveContext();
       if (cancellationToken.IsCancellationRequested)
@@ -15,13 +15,13 @@ namespace Migration
       }
       else
       {
-        string sourceDrive = mapping.OldPcDrive;
+        string sourceDrive = mapping.OldPCDrive;
         driveContext.ExpectedName = sourceDrive + ":\\";
         List<FileRecord> entries = (List<FileRecord>) null;
-        if (MigrationSettings.DriveEntries.TryGetValue(driveContext.ExpectedName, out entries))
+        if (MigrationSettings.DrivesLevel1Contents.TryGetValue(driveContext.ExpectedName, out entries))
         {
           char driveLetter = sourceDrive[0];
-          bool isOsDrive = string.Equals(sourceDrive, MigrationSettings.OsDriveLetter, StringComparison.InvariantCultureIgnoreCase);
+          bool isOsDrive = string.Equals(sourceDrive, MigrationSettings.OldPCOSDriveLetter, StringComparison.InvariantCultureIgnoreCase);
           List<string> selectedPaths = (List<string>) null;
           if (allowRules.TryGetValue(driveLetter, out selectedPaths))
           {
@@ -49,14 +49,14 @@ namespace Migration
             }
           }
           else
-            logger.InfoFormat(logType, "Drive letter <!{0}!> not found in selected list. Skipping drive", (object) mapping.OldPcDrive);
+            logger.InfoFormat(logType, "Drive letter <!{0}!> not found in selected list. Skipping drive", (object) mapping.OldPCDrive);
         }
         else
-          logger.Warn(logType, (object) ("No entry found for drive <" + mapping.OldPcDrive + ">"));
+          logger.Warn(logType, (object) ("No entry found for drive <" + mapping.OldPCDrive + ">"));
       }
     }
 
-    private void ProcessSelectedPathEntry(Dictionary<char, List<string>> allowRules, Dictionary<char, List<string>> denyRules, DriveMapping mapping, string sourceDrive, List<FileRecord> entries, char driveLetter, bool isOsDrive, string selectedPath, List<string> exclusions)
+    private void ProcessSelectedPathEntry(Dictionary<char, List<string>> allowRules, Dictionary<char, List<string>> denyRules, App.DataTransfer.DriveMapping mapping, string sourceDrive, List<FileRecord> entries, char driveLetter, bool isOsDrive, string selectedPath, List<string> exclusions)
     {
       if (cancellationToken.IsCancellationRequested)
       {
@@ -81,10 +81,10 @@ namespace Migration
                   logger.Info(logType, (object) "Cancellation requested. Skipping ProcessSelectedPathEntry");
                   return;
                 }
-                folderEntry.FolderPath = entry.FullPath;
-                if (entry.Kind == EntryKind.Directory)
+                folderEntry.FolderPath = entry.Path;
+                if (entry.FileSystemObjectType == EntryKind.Directory)
                 {
-                  logger.DebugFormat(logType, "Processing first level directory <!{0}!>", (object) entry.FullPath);
+                  logger.DebugFormat(logType, "Processing first level directory <!{0}!>", (object) entry.Path);
                   // A first-level directory is skipped when it falls within any excluded folder.
                   if (exclusions.Any<string>(folderEntry.IsInFolder))
                   {
@@ -111,16 +111,16 @@ namespace Migration
                     copiedPaths.Add(folderEntry.FolderPath + "\\");
                   }
                 }
-                else if (entry.Kind == EntryKind.File)
+                else if (entry.FileSystemObjectType == EntryKind.File)
                 {
-                  logger.DebugFormat(logType, "Processing first level file <!{0}!>", (object) entry.FullPath);
+                  logger.DebugFormat(logType, "Processing first level file <!{0}!>", (object) entry.Path);
                   ProcessSingleFile(mapping, entry, denyRules);
                   // Files are recorded without a trailing backslash, unlike directories.
                   copiedPaths.Add(folderEntry.FolderPath);
                 }
                 else
                 {
-                  logger.DebugFormat(logType, "Unknown file system object <!{0}!>", (object) entry.FullPath);
+                  logger.DebugFormat(logType, "Unknown file system object <!{0}!>", (object) entry.Path);
                 }
                 // Progress is updated for every first-level entry, including skipped and unknown
                 // ones.
@@ -134,7 +134,7 @@ namespace Migration
           }
           FileChannelClient.CopyCandidate candidate = new FileChannelClient.CopyCandidate();
           logger.DebugFormat(logType, "File path is not rooted drive letter. Checking if the folder <!{0}!> has to be copied", (object) selectedPath);
-          List<UserProfile> profiles = MigrationSettings.UserProfiles;
+          List<UserProfile> profiles = MigrationSettings.OldPCUserAccounts;
           // homeRoot is null when there are no profiles or none matches; homeFolder is then just a
           // backslash, which a full selected path will not start with.
           string homeRoot = profiles == null ? (string) null : profiles.Where<UserProfile>(FileChannelClient.DelegateCache.Instance.IsUserDrive).Select<UserProfile, string>(FileChannelClient.DelegateCache.Instance.GetRootPath).FirstOrDefault<string>();
@@ -169,7 +169,7 @@ namespace Migration
       }
     }
 
-    private void ProcessSingleFile(DriveMapping mapping, FileRecord entry, Dictionary<char, List<string>> denyRules)
+    private void ProcessSingleFile(App.DataTransfer.DriveMapping mapping, FileRecord entry, Dictionary<char, List<string>> denyRules)
     {
       FileChannelClient.FileEntryContext fileContext = new FileChannelClient.FileEntryContext();
       fileContext.Target = entry;
@@ -179,21 +179,21 @@ namespace Migration
       }
       else
       {
-        string[] array = fileContext.Target.FullPath.Replace("\\", "/").Split(new char[1]{ '/' }).Skip<string>(1).ToArray<string>();
+        string[] array = fileContext.Target.Path.Replace("\\", "/").Split(new char[1]{ '/' }).Skip<string>(1).ToArray<string>();
         string relativeUrl = string.Join("/", array);
         string relativePath = string.Join("\\", array);
-        string destinationRoot = mapping.NewPcDrive;
+        string destinationRoot = mapping.NewPCDrive;
         // Strips one trailing backslash from the destination drive so joining it with the relative
         // path does not produce a doubled separator.
-        if (mapping.NewPcDrive.EndsWith("\\", StringComparison.InvariantCultureIgnoreCase))
+        if (mapping.NewPCDrive.EndsWith("\\", StringComparison.InvariantCultureIgnoreCase))
           destinationRoot = destinationRoot.Substring(0, destinationRoot.LastIndexOf("\\", StringComparison.InvariantCultureIgnoreCase));
         // The first three characters are the drive root, for example C:\, which assumes FullPath
         // is an absolute drive path.
-        string sourceRoot = fileContext.Target.FullPath.Substring(0, 3);
+        string sourceRoot = fileContext.Target.Path.Substring(0, 3);
         List<string> stringList = (List<string>) null;
-        if (denyRules.TryGetValue(fileContext.Target.FullPath[0], out stringList) && stringList.Any<string>(fileContext.MatchesTarget))
+        if (denyRules.TryGetValue(fileContext.Target.Path[0], out stringList) && stringList.Any<string>(fileContext.MatchesTarget))
         {
-          logger.Info(logType, (object) ("Skipping the first level file <!" + fileContext.Target.FullPath + "!> as it is present in the exclusion list"));
+          logger.Info(logType, (object) ("Skipping the first level file <!" + fileContext.Target.Path + "!> as it is present in the exclusion list"));
         }
         else
         {

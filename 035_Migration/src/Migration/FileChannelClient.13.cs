@@ -17,7 +17,7 @@ namespace Migration
 		{
 			// The old-PC roots are fetched once and reused, while GetNewRootNodes is called again
 			// for every folder.
-			List<UserProfile> sourceRoots = FileSystemTreeBuilder.GetRootNodes();
+			List<FileRecord> sourceRoots = FileSystemTreeBuilder.GetRootNodes();
 
 			// OldPC Desktop folder path
 			string oldPcDesktopPath = null;
@@ -26,56 +26,56 @@ namespace Migration
 			oldPcDesktopPath = sourceRoots
 				.Where(n => n.Name == LibConstants.DesktopLibraryFolderName)
 				.Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "OldPC Desktop folder path = <" + oldPcDesktopPath + ">");
+			logger.Info(logType, "OldPC Desktop folder path = <" + oldPcDesktopPath + ">");
 
 			// NewPC Desktop folder path
 			string newPCDesktopPath = FileSystemTreeBuilder.GetNewRootNodes().Where(n => n.Name == LibConstants.DesktopLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "NewPC Desktop folder path = <" + newPCDesktopPath + ">");
+			logger.Info(logType, "NewPC Desktop folder path = <" + newPCDesktopPath + ">");
 
 			// OldPC Documents folder path
 			string oldPcDocumentsPath = null;
 			oldPcDocumentsPath = sourceRoots.Where(n => n.Name == LibConstants.DocumentsLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "OldPC Documents folder path = <" + oldPcDocumentsPath + ">");
+			logger.Info(logType, "OldPC Documents folder path = <" + oldPcDocumentsPath + ">");
 
 			// NewPC Documents folder path
 			string newPCDocumentsPath = FileSystemTreeBuilder.GetNewRootNodes().Where(n => n.Name == LibConstants.DocumentsLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "NewPC Documents folder path = <" + newPCDocumentsPath + ">");
+			logger.Info(logType, "NewPC Documents folder path = <" + newPCDocumentsPath + ">");
 
 			// OldPC Pictures folder path
 			string oldPcPicturesPath = null;
 			oldPcPicturesPath = sourceRoots.Where(n => n.Name == LibConstants.PicturesLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "OldPC Pictures folder path = <" + oldPcPicturesPath + ">");
+			logger.Info(logType, "OldPC Pictures folder path = <" + oldPcPicturesPath + ">");
 
 			// NewPC Pictures folder path 
 			string newPCPicturesPath = FileSystemTreeBuilder.GetNewRootNodes().Where(n => n.Name == LibConstants.PicturesLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "NewPC Pictures folder path = <" + newPCPicturesPath + ">");
+			logger.Info(logType, "NewPC Pictures folder path = <" + newPCPicturesPath + ">");
 
 			// OldPC Music folder path 
 			string oldPCMusicPath = null;
 			oldPCMusicPath = sourceRoots.Where(n => n.Name == LibConstants.MusicLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "OldPC Music folder path = <" + oldPCMusicPath + ">");
+			logger.Info(logType, "OldPC Music folder path = <" + oldPCMusicPath + ">");
 
 			// NewPC Music folder path
 			string newPCMusicPath = FileSystemTreeBuilder.GetNewRootNodes().Where(n => n.Name == LibConstants.MusicLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "NewPC Music folder path = <" + newPCMusicPath + ">");
+			logger.Info(logType, "NewPC Music folder path = <" + newPCMusicPath + ">");
 
 			// OldPC Videos folder path
 			string oldPCVideosPath = null;
 			oldPCVideosPath = sourceRoots.Where(n => n.Name == LibConstants.VideosLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "OldPC Videos folder path = <" + oldPCVideosPath + ">");
+			logger.Info(logType, "OldPC Videos folder path = <" + oldPCVideosPath + ">");
 
 			// NewPC Videos folder path
 			string newPCVideosPath = FileSystemTreeBuilder.GetNewRootNodes().Where(n => n.Name == LibConstants.VideosLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "NewPC Videos folder path = <" + newPCVideosPath + ">");
+			logger.Info(logType, "NewPC Videos folder path = <" + newPCVideosPath + ">");
 
 			// OldPC Downloads folder path 
 			string oldPCDownloadsPath = null;
 			oldPCDownloadsPath = sourceRoots.Where(n => n.Name == LibConstants.DownloadsLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "OldPC Downloads folder path = <" + oldPCDownloadsPath + ">");
+			logger.Info(logType, "OldPC Downloads folder path = <" + oldPCDownloadsPath + ">");
 
 			// NewPC Downloads folder path
 			string newPCDownloadsPath = FileSystemTreeBuilder.GetNewRootNodes().Where(n => n.Name == LibConstants.DownloadsLibraryFolderName).Select(n => n.Path).FirstOrDefault();
-			logger.InfoLevel(logType, "NewPC Downloads folder path = <" + newPCDownloadsPath + ">");
+			logger.Info(logType, "NewPC Downloads folder path = <" + newPCDownloadsPath + ">");
 
 			// A folder is mapped only when both machines report a non-blank path for it; a library
 			// missing on either side is left out silently, and only the log lines above show why.
@@ -126,7 +126,7 @@ namespace Migration
 		/// Copies each mapped folder in turn, refreshing the file count and live statistics after
 		/// every folder that finishes.
 		/// </summary>
-		void TransferPrioritizedFolders(List<DriveMapping> driveMappingList, Dictionary<char, List<string>> fileExtensionGroups, Dictionary<string, string> prioritisedFolderNames)
+		void TransferPrioritizedFolders(List<App.DataTransfer.DriveMapping> driveMappingList, Dictionary<char, List<string>> fileExtensionGroups, Dictionary<string, string> prioritisedFolderNames)
 		{
 			FileStatusReporter statusReporter = new FileStatusReporter();
 			try
@@ -144,17 +144,17 @@ namespace Migration
 					// runs to completion first.
 					if (cancellationToken.IsCancellationRequested)
 					{
-						logger.InfoLevel(logType, "Cancellation requested. Skipping TransferPrioritizedFolders");
+						logger.Info(logType, "Cancellation requested. Skipping TransferPrioritizedFolders");
 						// Returning here still runs the finally block, so the reporter is disposed
 						// on cancel, on an exception and on normal completion.
 						return;
 					}
 
-					logger.InfoLog(logType, "Copying prioritised folder <" + oldPCAndNewPCForldersPath.Key + "> to folder <" +
+					logger.Info(logType, "Copying prioritised folder <" + oldPCAndNewPCForldersPath.Key + "> to folder <" +
 										oldPCAndNewPCForldersPath.Value + ">.");
 					CopyPrioritisedFolders(oldPCAndNewPCForldersPath, fileExtensionGroups, driveMappingList);
 
-					logger.InfoLog(logType, "Copying prioritised folder <" + oldPCAndNewPCForldersPath.Key + "> to folder <" +
+					logger.Info(logType, "Copying prioritised folder <" + oldPCAndNewPCForldersPath.Key + "> to folder <" +
 										oldPCAndNewPCForldersPath.Value + "> complete.");
 					// Stats are refreshed only after a whole folder, so they do not move while one
 					// large folder is copying.

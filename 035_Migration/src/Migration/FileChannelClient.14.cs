@@ -12,7 +12,7 @@ namespace Migration
     public sealed partial class FileChannelClient : IDisposable
     {
         #region Private
-        private void CopyPrioritisedFolders(KeyValuePair<string, string> directoryDictionaryItem, Dictionary<char, List<string>> denyRules, List<DriveMapping> prioritisedPairs)
+        private void CopyPrioritisedFolders(KeyValuePair<string, string> directoryDictionaryItem, Dictionary<char, List<string>> denyRules, List<App.DataTransfer.DriveMapping> prioritisedPairs)
         {
             var sourceFolder = directoryDictionaryItem.Key;
 
@@ -27,7 +27,7 @@ namespace Migration
 
             #region Foreach prioritisedPath
             //Foreach prioritised Pair/Folder
-            foreach (DriveMapping prioritisedPair in prioritisedPairs)
+            foreach (App.DataTransfer.DriveMapping prioritisedPair in prioritisedPairs)
             {
                 #region Cancellation Condition
                 //Cancellation Condition
@@ -41,7 +41,7 @@ namespace Migration
                 #endregion
 
                 //If the prioritised drive is the drive of the current source
-                if ((directoryDictionaryItem.Key.Substring(0, directoryDictionaryItem.Key.IndexOf(':') + 2)).Contains(prioritisedPair.First))
+                if ((directoryDictionaryItem.Key.Substring(0, directoryDictionaryItem.Key.IndexOf(':') + 2)).Contains(prioritisedPair.OldPCDrive))
                 {
                     //Normalise the source and destination folders
                     var source = (directoryDictionaryItem.Key).Replace("\\", "/");
@@ -68,10 +68,10 @@ namespace Migration
 
                     //Check if prioritisedPair exclusion key exists
                     #region If Exists
-                    if (denyRules.Count > 0 && denyRules.ContainsKey(prioritisedPair.First[0]))
+                    if (denyRules.Count > 0 && denyRules.ContainsKey(prioritisedPair.OldPCDrive[0]))
                     {
                         //Get exclusions and make it a copy
-                        var inclusions = denyRules[prioritisedPair.First[0]].ToList();
+                        var inclusions = denyRules[prioritisedPair.OldPCDrive[0]].ToList();
                         #region Foreach Inclusion
                         //Add the other prioritised folders to the exclusions
 
@@ -142,10 +142,10 @@ namespace Migration
                                 // The filter file is shared across all folders. Deleting it first
                                 // stops rules left over from an earlier folder from leaking into
                                 // this copy.
-                                if (File.Exists(Constants.FilterPrioritisedFilePath)) File.Delete(Constants.FilterPrioritisedFilePath);
-                                Directory.CreateDirectory(Path.GetDirectoryName(Constants.FilterPrioritisedFilePath));
+                                if (File.Exists(RcloneSettings.FilterPrioritisedFilePath)) File.Delete(RcloneSettings.FilterPrioritisedFilePath);
+                                Directory.CreateDirectory(Path.GetDirectoryName(RcloneSettings.FilterPrioritisedFilePath));
 
-                                using (StreamWriter filterWriter = new StreamWriter(Constants.FilterPrioritisedFilePath))
+                                using (StreamWriter filterWriter = new StreamWriter(RcloneSettings.FilterPrioritisedFilePath))
                                 {
                                     foreach (var excludedPath in newIncludedFilePaths)
                                     {
@@ -178,10 +178,10 @@ namespace Migration
                                 logger.Info(logType, string.Format("Filter for prioritised folder <{0}>: \n<{1}>", sourceFolder, filterStringBuilder));
 
                                 //Get the drive of the prioritised pair
-                                var filteredDrive = prioritisedPair.First + @":\";
+                                var filteredDrive = prioritisedPair.OldPCDrive + @":\";
 
                                 //Copy with the exclusion filter
-                                CopyFolder(prioritisedPair.Second, newSource, newDestination, first, filteredDrive, Constants.FilterPrioritisedFilePath);
+                                CopyFolder(prioritisedPair.Id, newSource, newDestination, first, filteredDrive, RcloneSettings.FilterPrioritisedFilePath);
                                 // A filtered copy has been made for this pair, so the unfiltered
                                 // copy below must not run as well.
                                 continue;
@@ -190,10 +190,10 @@ namespace Migration
                             #endregion
 
                             //Copy without exclusions
-                            var drive = prioritisedPair.First + @":\";
+                            var drive = prioritisedPair.OldPCDrive + @":\";
                             // Exclusions exist for the drive, but none touch this folder, so it is
                             // copied whole.
-                            CopyFolder(prioritisedPair.Second, newSource, newDestination, first, drive, string.Empty);
+                            CopyFolder(prioritisedPair.Id, newSource, newDestination, first, drive, string.Empty);
                             continue;
                         }
                         else
@@ -203,8 +203,8 @@ namespace Migration
                             logger.Debug(logType, $@"No exclusions found for the folder <{sourceFolder}>. Starting copy");
 
                             //Get the drive of the prioritised pair
-                            var drive = prioritisedPair.First + @":\";
-                            CopyFolder(prioritisedPair.Second, newSource, newDestination, first, drive, string.Empty);
+                            var drive = prioritisedPair.OldPCDrive + @":\";
+                            CopyFolder(prioritisedPair.Id, newSource, newDestination, first, drive, string.Empty);
                             continue;
                         }
                     }
@@ -216,7 +216,7 @@ namespace Migration
                         logger.Info(logType, $@"No exclusions found for folder <{sourceFolder}>. Trying to check if any other prioritised folder is found within <{sourceFolder}>");
 
                         //Get the drive of the prioritised pair
-                        var drive = prioritisedPair.First + @":\";
+                        var drive = prioritisedPair.OldPCDrive + @":\";
                         // This branch only filters out other prioritised folders, not user
                         // exclusions.
                         if (prioritisedSubfolders != null)
@@ -229,7 +229,7 @@ namespace Migration
                                 CreateFilterFile(prioritisedSubfolders, sourceFolder);
 
                                 //Copy with all wrapper folders
-                                CopyFolder(prioritisedPair.Second, newSource, newDestination, first, drive, Constants.FilterPrioritisedFilePath);
+                                CopyFolder(prioritisedPair.Id, newSource, newDestination, first, drive, RcloneSettings.FilterPrioritisedFilePath);
                                 continue;
                             }
                         }
@@ -238,7 +238,7 @@ namespace Migration
                         logger.Info(logType, $@"No prioritised folders found within <{sourceFolder}>");
 
                         //Copy 
-                        CopyFolder(prioritisedPair.Second, newSource, newDestination, first, drive, string.Empty);
+                        CopyFolder(prioritisedPair.Id, newSource, newDestination, first, drive, string.Empty);
                         continue;
                     }
                 }
@@ -293,12 +293,12 @@ namespace Migration
             logger.Info(logType, string.Format("No unselections made for drive <{0}>. Filter for <{1}>: \n<{2}>", destinationPath[0], destinationPath, builder.ToString()));
             // WriteAllText replaces any earlier filter file at this path, so no explicit delete is
             // needed here.
-            File.WriteAllText(Constants.FilterPrioritisedFilePath, builder.ToString());
+            File.WriteAllText(RcloneSettings.FilterPrioritisedFilePath, builder.ToString());
 
             logger.Info(logType, "End Implementation: CreateFilterFileForPrioritisedFolder");
         }
 
-        private void CopyUnselectedFiles(Dictionary<char, List<string>> allowRules, Dictionary<char, List<string>> denyRules, char driveLetter, string folderPath, DriveMapping copyOptions, FileRecord target, bool strict = false)
+        private void CopyUnselectedFiles(Dictionary<char, List<string>> allowRules, Dictionary<char, List<string>> denyRules, char driveLetter, string folderPath, App.DataTransfer.DriveMapping copyOptions, FileRecord target, bool strict = false)
         {
             logger.Debug(logType, "Getting unselected files");
             //Get list of excluded files for drive in respective dictionary

@@ -16,7 +16,7 @@ namespace Migration
         /// Copies one selected folder from the mapped drive, or skips it when the logged-in user's
         /// home folder already covers it. Cancellation is checked before any path work starts.
         /// </summary>
-        private void CopyFolderForFileMigrationItem(DriveMapping driveMapping, string mounted_path, string selectedDrive, string[] folderName)
+        private void CopyFolderForFileMigrationItem(App.DataTransfer.DriveMapping driveMapping, string mounted_path, string selectedDrive, string[] folderName)
         {
 
             if (cancellationToken.IsCancellationRequested)
@@ -27,9 +27,9 @@ namespace Migration
             var sourceDirectoryName = string.Join("/", folderName);
             var parentFolder = "";
 
-            var loggedInUserHomelocation = ActiveUserContext.GetActiveLoggedInUserHomeLocation()?.Where(deviceUserHome => deviceUserHome.DisplayName == ActiveUserContext.GetActiveLoggedInUserid())?.Select(deviceUserHome => deviceUserHome.Location)?.FirstOrDefault();
+            var loggedInUserHomelocation = MigrationSettings.OldPCLoggedInUserHomeLocation;
 
-            string normalized = driveMapping.NewPCDrivePath;
+            string normalized = driveMapping.NewPCDrive;
 
             // Trim trailing backslash
             if (normalized.EndsWith("\\", StringComparison.InvariantCultureIgnoreCase))
@@ -48,13 +48,13 @@ namespace Migration
             if(folderName.SequenceEqual(loggedInUserHomelocation.Split('\\').Skip(1).ToArray()))
             {
                 logger.Trace(logType, "Encountered loggedInUserHomelocation path");
-                var parentFolderSource = ActiveUserContext.GetActiveLoggedInUserHomeLocation()?.Where(deviceUserHome => deviceUserHome.DisplayName == ActiveUserContext.GetActiveLoggedInUserid())?.Select(deviceUserHome => deviceUserHome.Location)?.FirstOrDefault();
+                var parentFolderSource = MigrationSettings.OldPCLoggedInUserHomeLocation;
                 parentFolder = string.Join("\\", parentFolderSource.Split('\\').Skip(1).ToArray());
                 // The destination root becomes the home location's drive, for example "C:", not
                 // the mapping's drive name.
                 normalized = parentFolderSource.Substring(0, 2);
                 // The last argument, mounted_path, fills CopyFolder's filterFilePath parameter.
-                CopyFolder(driveMapping.FileMigrationItemId, sourceDirectoryName, parentFolder, normalized, selectedDriveLetter, mounted_path);
+                CopyFolder(driveMapping.Id, sourceDirectoryName, parentFolder, normalized, selectedDriveLetter, mounted_path);
             }
             else if(selectedDrive.Equals(MigrationSettings.OldPCDriveRoot + "Users", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -69,7 +69,7 @@ namespace Migration
             else
             {
                 parentFolder = string.Join("\\", folderName);
-                CopyFolder(driveMapping.FileMigrationItemId, sourceDirectoryName, parentFolder, normalized, selectedDriveLetter, mounted_path);
+                CopyFolder(driveMapping.Id, sourceDirectoryName, parentFolder, normalized, selectedDriveLetter, mounted_path);
             }
         }
         /// <summary>
@@ -101,15 +101,16 @@ namespace Migration
 
             // A copy parameter is read only during a user restore that has a filter file.
             // Otherwise it stays empty.
-            if (Global.UserRestore())
+            if (File.Exists(ChunkMigration.FilterFilePath ?? ""))
             {
                 if (!string.IsNullOrEmpty(ChunkMigration.FilterFilePath))
                 {
-                    copyParameter = Migration.MigrationConstants.Chunk.Parameters.readParameter(ChunkMigration.FilterFilePath);
+                    copyParameter = File.ReadAllText(ChunkMigration.FilterFilePath);
                 }
             }
 
             RecordTransferredFile(ChunkMigration.Filter, fileMigrationItemId);
+            DestinationPath = DriveLetterMap.ToLocalPath(ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder);
 
             var task = Task.Run(new Action(ChunkMigration.CopyFolder));
 
@@ -123,7 +124,7 @@ namespace Migration
             copyProgress = 0;
             disposed2 = false;
 
-            IxviDex.FileOperationsController.StopFileReanming(this, false);
+            SetPaused(false);
             if (activeDrives2.Count > 0)
             {
                 activeDrives2.Clear();
@@ -138,17 +139,17 @@ namespace Migration
             // an empty parameter is reported.
             if (!string.IsNullOrEmpty(ChunkMigration.FilterFilePath))
             {
-                FensaBex.UpdateStatus(ChunkMigration.SourceRoot, ChunkMigration.RelativePath, ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder, copyParameter);
+                SendMigrationStatus(ChunkMigration.SourceRoot + ChunkMigration.RelativePath, ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder + copyParameter);
                 return;
             }
 
-            FensaBex.UpdateStatus(ChunkMigration.SourceRoot, ChunkMigration.RelativePath, ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder, "");
+            SendMigrationStatus(ChunkMigration.SourceRoot + ChunkMigration.RelativePath, ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder);
         }
         /// <summary>
         /// Same wait-and-reset sequence as CopyFolder, but for a single file, and it sends no
         /// status update.
         /// </summary>
-        private void CopyFile(DriveMapping driveMapping, string relativePath, string destinationSubfolder, string destinationRoot, string sourceRoot, string filterFilePath = null)
+        private void CopyFile(App.DataTransfer.DriveMapping driveMapping, string relativePath, string destinationSubfolder, string destinationRoot, string sourceRoot, string filterFilePath = null)
         {
             CopyFileContext ChunkMigration = new CopyFileContext()
             {
@@ -169,7 +170,7 @@ namespace Migration
 
             ChunkMigration.Filter = ChunkMigration.SourceRoot.Substring(0, 2);
 
-            RecordTransferredFile(ChunkMigration.Filter, ChunkMigration.CopyOptions.FileMigrationItemId);
+            RecordTransferredFile(ChunkMigration.Filter, ChunkMigration.CopyOptions.Id);
 
             var task = Task.Run(new Action(ChunkMigration.CopyFile));
 
@@ -181,7 +182,7 @@ namespace Migration
             copyProgress = 0;
             disposed2 = false;
 
-            IxviDex.FileOperationsController.StopFileReanming(this, false);
+            SetPaused(false);
             if (activeDrives2.Count > 0)
             {
                 activeDrives2.Clear();
@@ -217,8 +218,8 @@ namespace Migration
         {
             string content = BuildFilterContents(folderName, highlightedPaths, notHighlightedPathsForFolder, isOsDrive);
             logger.Trace(logType, "Filter for Parent Folder <!{0}!>:\n<!{1}!>", folderName, content.TrimEnd());
-            File.WriteAllText(DbManager.selExcludeFilterPath(), content.TrimEnd());
-            return DbManager.selExcludeFilterPath();
+            File.WriteAllText(RcloneSettings.ExcludeFilterFilePath, content.TrimEnd());
+            return RcloneSettings.ExcludeFilterFilePath;
         }
 
 
@@ -258,7 +259,7 @@ namespace Migration
             logger.Trace(logType, "Adding default exclusion list. Is OS drive {0}", isOsDrive);
             // Backslashes become forward slashes so the default exclusions use the same separator
             // as the other filter lines.
-            var defaultFilterPath = PatternExclusions.GetExclusions("RClone", isOsDrive ? Choice.OsDrive : Choice.DataDrive, PropertyStore.Properties).Replace("\\", "/");
+            var defaultFilterPath = PatternExclusions.GetExclusions("RClone", isOsDrive ? Choice.First : Choice.Second, PropertyStore.Properties).Replace("\\", "/");
 
             if (!String.IsNullOrEmpty(defaultFilterPath))
             {

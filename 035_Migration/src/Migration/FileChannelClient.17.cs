@@ -13,24 +13,24 @@ namespace Migration
         {
             List<string> deniedPaths;
             PrefixNameFilter filter = new PrefixNameFilter();
-            logger.Log(logType, "Start Implementation : AddFiltersForUserFolder");
+            logger.Info(logType, "Start Implementation : AddFiltersForUserFolder");
 
             // Each folder below is the first profile entry that passes its own test. Any of them
             // may be null if no entry matches.
-            List<UserProfile> profiles = InstanceHolder074.Get();
+            List<UserProfile> profiles = MigrationSettings.OldPCUserAccounts;
             string userHome = profiles.Where(DelegateCache.Instance.IsPathValid).Select(DelegateCache.Instance.GetDisplayName).FirstOrDefault();
-            string parentPath = InstanceHolder074.Get().Where(DelegateCache.Instance.IsDirectoryEntry).Select(DelegateCache.Instance.GetParentPath).FirstOrDefault();
-            string fileName = InstanceHolder074.Get().Where(DelegateCache.Instance.IsFileEntry).Select(DelegateCache.Instance.GetFileName).FirstOrDefault();
-            string remoteName = InstanceHolder074.Get().Where(DelegateCache.Instance.IsSkippedEntry).Select(DelegateCache.Instance.GetRemoteName).FirstOrDefault();
-            string entryPath = InstanceHolder074.Get().Where(DelegateCache.Instance.IsRetryEntry).Select(DelegateCache.Instance.GetEntryPath).FirstOrDefault();
-            string folderName = InstanceHolder074.Get().Where(DelegateCache.Instance.IsHiddenEntry).Select(DelegateCache.Instance.GetFolderName).FirstOrDefault();
-            string sourcePath = InstanceHolder074.Get().Where(DelegateCache.Instance.IsRemoteEntry).Select(DelegateCache.Instance.GetSourcePath).FirstOrDefault();
+            string parentPath = MigrationSettings.OldPCUserAccounts.Where(DelegateCache.Instance.IsDirectoryEntry).Select(DelegateCache.Instance.GetParentPath).FirstOrDefault();
+            string fileName = MigrationSettings.OldPCUserAccounts.Where(DelegateCache.Instance.IsFileEntry).Select(DelegateCache.Instance.GetFileName).FirstOrDefault();
+            string remoteName = MigrationSettings.OldPCUserAccounts.Where(DelegateCache.Instance.IsSkippedEntry).Select(DelegateCache.Instance.GetRemoteName).FirstOrDefault();
+            string entryPath = MigrationSettings.OldPCUserAccounts.Where(DelegateCache.Instance.IsRetryEntry).Select(DelegateCache.Instance.GetEntryPath).FirstOrDefault();
+            string folderName = MigrationSettings.OldPCUserAccounts.Where(DelegateCache.Instance.IsHiddenEntry).Select(DelegateCache.Instance.GetFolderName).FirstOrDefault();
+            string sourcePath = MigrationSettings.OldPCUserAccounts.Where(DelegateCache.Instance.IsRemoteEntry).Select(DelegateCache.Instance.GetSourcePath).FirstOrDefault();
 
             // The trailing backslash makes the prefix match only paths inside the home folder, not
             // sibling folders that share its name as a prefix. If userHome is null, the prefix is
             // just the backslash.
             filter.Prefix = userHome + "\\";
-            List<string> systemFiles = SharedHolder97.Get();
+            List<string> systemFiles = MigrationSettings.UserHomeLocationSystemExclusions;
 
             bool addToSelection = true;
             // The home folder is added to the selection unless some excluded path on this drive
@@ -40,17 +40,17 @@ namespace Migration
             {
                 if (deniedPaths.Any(filter.IsNamed))
                 {
-                    logger.Log(logType, "Special Handling for LoggedInUserHomeLocation: No neccessity to add <" + filter.Prefix + "> to selection List for OS Drive.");
+                    logger.Info(logType, "Special Handling for LoggedInUserHomeLocation: No neccessity to add <" + filter.Prefix + "> to selection List for OS Drive.");
                     addToSelection = false;
                 }
                 else
                 {
-                    logger.Log(logType, "Special Handling for LoggedInUserHomeLocation: Adding <" + filter.Prefix + "> to the selected list for OS Drive");
+                    logger.Info(logType, "Special Handling for LoggedInUserHomeLocation: Adding <" + filter.Prefix + "> to the selected list for OS Drive");
                 }
             }
             else
             {
-                logger.Log(logType, "Special Handling for LoggedInUserHomeLocation: No unselected paths are found for OS Drive. Adding UserHomeLocation to selected list.");
+                logger.Info(logType, "Special Handling for LoggedInUserHomeLocation: No unselected paths are found for OS Drive. Adding UserHomeLocation to selected list.");
             }
 
             if (addToSelection)
@@ -72,7 +72,7 @@ namespace Migration
                 }
             }
 
-            logger.Log(logType, string.Format("Adding Users, LoggedInUserHomeLocation/AppData, Prioritised folders to the unselectedPaths for drive: <{0}>", driveLetter));
+            logger.Info(logType, string.Format("Adding Users, LoggedInUserHomeLocation/AppData, Prioritised folders to the unselectedPaths for drive: <{0}>", driveLetter));
 
             if (denyRules.ContainsKey(driveLetter))
             {
@@ -98,14 +98,14 @@ namespace Migration
                 deniedForDrive.Add(userHome + "\\Favorites\\");
                 if (systemFiles != null && systemFiles.Count > 0)
                 {
-                    logger.Log(logType, string.Format("Adding system files of loggedinuserhomefolder to exclusion list for drive <{0}>", driveLetter));
+                    logger.Info(logType, string.Format("Adding system files of loggedinuserhomefolder to exclusion list for drive <{0}>", driveLetter));
                     foreach (string systemFile in systemFiles)
                     {
                         // System files already in the drive's exclusion list are skipped, so each
                         // one appears only once.
                         if (!deniedForDrive.Contains(systemFile))
                         {
-                            logger.Log(logType, string.Format("Adding system file <{0}> to exclusion list for drive <{1}>", systemFile, driveLetter));
+                            logger.Info(logType, string.Format("Adding system file <{0}> to exclusion list for drive <{1}>", systemFile, driveLetter));
                             deniedForDrive.Add(systemFile);
                         }
                     }
@@ -118,13 +118,13 @@ namespace Migration
             string[] prioritisedFolders = { parentPath, fileName, remoteName, entryPath, folderName, sourcePath };
             foreach (string folder in prioritisedFolders)
             {
-                if (!string.IsNullOrEmpty(folder) && RowMapper.Check(folder, filter.Prefix) && !deniedForDrive.Contains(folder + "\\"))
+                if (!string.IsNullOrEmpty(folder) && folder.StartsWith(filter.Prefix, System.StringComparison.InvariantCultureIgnoreCase) && !deniedForDrive.Contains(folder + "\\"))
                 {
                     deniedForDrive.Add(folder + "\\");
                 }
             }
 
-            logger.Log(logType, "End Implementation : AddFiltersForUserFolder");
+            logger.Info(logType, "End Implementation : AddFiltersForUserFolder");
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Migration
         {
             try
             {
-                string directory = Path.GetFullPath(folderPath);
+                string directory = Path.GetDirectoryName(Path.GetFullPath(folderPath));
                 
                 if (!string.IsNullOrEmpty(directory))
                 {
@@ -138,7 +138,7 @@ namespace Migration
         {
             int processCount;
             // The removed count is discarded. A missing key leaves the map unchanged.
-            connectionMap.TryRemove(entry.Key, out processCount);
+            filesCreated.TryRemove(entry.Key, out processCount);
         }
     }
 }

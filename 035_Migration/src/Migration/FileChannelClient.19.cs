@@ -23,9 +23,9 @@ namespace Migration
             public string OutputPrefix;
             public CopyContext2 Context;
 
-            internal void OnDataReceived(object sender, DataReceivedEventArgs e)
+            internal void OnDataReceived(string data)
             {
-                Context.Owner.OnRcloneOutputReceived(e, Context.Filter, Context.Destination, OutputPrefix, Context.Flags);
+                Context.Owner.OnRcloneOutputReceived(data, Context.Filter, Context.Destination, OutputPrefix, Context.Flags);
             }
         }
 
@@ -165,15 +165,15 @@ namespace Migration
             public string DestinationSubfolder;
             public FileChannelClient Owner;
             public string Filter;
-            public DriveMapping CopyOptions;
+            public App.DataTransfer.DriveMapping CopyOptions;
             public string FilterFilePath;
 
             internal void CopyFile()
             {
                 logger.Info(logType, "Copying the file <!" + SourceRoot + RelativePath + "!> to the file <!" + DestinationRoot + "\\" + DestinationSubfolder + "!>");
-                // The destination comes from CopyOptions.NewPcPath, not from DestinationRoot and
+                // The destination comes from CopyOptions.NewPCDrive, not from DestinationRoot and
                 // DestinationSubfolder, which are only logged.
-                Owner.RunRcloneCopyFile(SourceRoot, Filter, RelativePath, CopyOptions.NewPcPath, FilterFilePath, DestinationRoot, 0);
+                Owner.RunRcloneCopyFile(SourceRoot, Filter, RelativePath, CopyOptions.NewPCDrive, FilterFilePath, DestinationRoot, 0);
                 if (!string.IsNullOrEmpty(FilterFilePath))
                 {
                     if (File.Exists(FilterFilePath))

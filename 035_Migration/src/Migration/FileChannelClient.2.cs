@@ -5,19 +5,14 @@ using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 using App.DataTransfer;
 using System.Data;
 using Newtonsoft.Json;
 using System.Text;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Management;
 using CdmMessaging;
 using MimeLio;
-using System.Management.Automation;
-using System.Data.SQLite;
-using System.Diagnostics.Eventing.Reader;
 
 namespace Migration
 {
@@ -31,20 +26,20 @@ namespace Migration
         /// </summary>
         public void CleanUpFileChannelResource()
         {
-            logger.Log(logType, "Start Implementation : CleanUpFileChannelResource");
+            logger.Info(logType, "Start Implementation : CleanUpFileChannelResource");
             try
             {
                 // The old source is disposed before a new one is made; tokens handed out earlier
                 // stay tied to the old source and are not renewed by this reset.
                 if (cancellationSource != null)
                 {
-                    ResourceDisposer.Invoke(cancellationSource);
+                    cancellationSource.Dispose();
                 }
   
                 // The token is taken from the new source, so it must be read after the source is
                 // replaced, or it would still point at the disposed one.
-                cancellationSource = InstanceHolder132.Invoke();
-                cancellationToken = StreamBuffer.Execute(cancellationSource);
+                cancellationSource = new CancellationTokenSource();
+                cancellationToken = cancellationSource.Token;
  
                 ipAddress = "";
                 hostName = "";
@@ -60,10 +55,10 @@ namespace Migration
                 }
                 else
                 {
-                    bi = SharedHolder22.Invoke(bg) > 0;
+                    bi = bg.Count > 0;
                 }   
                 if (bi)
-                    TelemetryBuffer.Execute(migratedPaths);
+                    migratedPaths.Clear();
                 List<string> bj = copiedPaths;
                 bool bl;
                 if (bj == null)
@@ -72,11 +67,11 @@ namespace Migration
                 }
                 else
                 {
-                    bl = SharedHolder22.Invoke(bj) > 0;
+                    bl = bj.Count > 0;
                 }   
                 if (bl)
-                    TelemetryBuffer.Execute(copiedPaths);
-                ConcurrentDictionary<string, int> bm = ConnectionMapProvider.Invoke(this);
+                    copiedPaths.Clear();
+                ConcurrentDictionary<string, int> bm = filesCreated;
                 bool bo;
                 if (bm == null)
                 {
@@ -84,11 +79,11 @@ namespace Migration
                 }
                 else
                 {
-                    bo = DeviceQueue.Invoke(bm) > 0;
+                    bo = bm.Count > 0;
                 }   
                 if (bo)
-                    DictionaryClearer.Execute(ConnectionMapProvider.Invoke(this));
-                ConcurrentDictionary<string, int> bq = SharedHolder96.Invoke(this);
+                    filesCreated.Clear();
+                ConcurrentDictionary<string, int> bq = unProcessedFiles;
                 bool bs;
                 if (bq == null)
                 {
@@ -96,10 +91,10 @@ namespace Migration
                 }
                 else
                 {
-                    bs = DeviceQueue.Invoke(bq) > 0;
+                    bs = bq.Count > 0;
                 }   
                 if (bs)
-                    DictionaryClearer.Execute(SharedHolder96.Invoke(this));
+                    unProcessedFiles.Clear();
                 List<string> bu = exclusionPaths;
                 bool bw;
                 if (bu == null)
@@ -108,31 +103,31 @@ namespace Migration
                 }
                 else
                 {
-                    bw = SharedHolder22.Invoke(bu) > 0;
+                    bw = bu.Count > 0;
                 }   
                 if (bw)
-                    TelemetryBuffer.Execute(exclusionPaths);
+                    exclusionPaths.Clear();
                 // Marks the client as not yet cleaned up and able to accept work again for the
                 // next session.
                 isCleanedUp = false;
                 isAccepting = true;
-                ServiceHolder129.Invoke(this, "Migration_Backup");
+                BackupDirectory = "Migration_Backup";
                 // The drive letter returns to its empty default, so the next StartServerIfRequired
                 // call takes the first-start path instead of comparing against the previous
                 // session's drive.
-                NullableCharResetHelper.ResetToDefault(ref currentDriveLetter);
-                backupToken = Holder041.Invoke();
-                fileLock = Holder041.Invoke();
+                currentDriveLetter = null;
+                backupToken = new object();
+                fileLock = new object();
                 // The old semaphore is disposed before it is replaced with a fresh one allowing a
                 // single holder (initial 1, max 1), so copies stay serialized in the new session.
                 SemaphoreSlim cb = copySemaphore;
                 
                 if (cb != null)
                 {
-                    GateDisposer.Invoke(cb);
+                    cb.Dispose();
                 }
                 
-                copySemaphore = SemaphoreFactory.Invoke(1, 1);
+                copySemaphore = new SemaphoreSlim(1, 1);
                 
                 // The old shutdown event is disposed and replaced with an unsignaled one, so
                 // waiters in the new session block until shutdown is signaled again.
@@ -140,10 +135,10 @@ namespace Migration
                 
                 if (ce != null)
                 {
-                    ServiceHolder125.Invoke(ce);
+                    ce.Dispose();
                 }
   
-                shutdownEvent = WorkerFactory.Invoke(false);
+                shutdownEvent = new ManualResetEvent(false);
                 Dictionary<char, List<string>> ch = allowRules;
                 bool cj;
                 if (ch == null)
@@ -152,10 +147,10 @@ namespace Migration
                 }
                 else
                 {
-                    cj = SentinelHolder067.Invoke(ch) > 0;
+                    cj = ch.Count > 0;
                 }   
                 if (cj)
-                    InstanceHolder071.Execute(allowRules);
+                    allowRules.Clear();
                 Dictionary<char, List<string>> ck = denyRules;
                 bool cm;
                 if (ck == null)
@@ -164,16 +159,16 @@ namespace Migration
                 }
                 else
                 {
-                    cm = SentinelHolder067.Invoke(ck) > 0;
+                    cm = ck.Count > 0;
                 }   
                 if (cm)
-                    InstanceHolder071.Execute(denyRules);
+                    denyRules.Clear();
                 // Task lists, folder and file queues and the host, database-update and cleanup
                 // processes are reset only when this status check holds; otherwise they carry
                 // over.
-                if (ServiceStatus.Invoke())
+                if (RcloneSettings.IsSkippedListProcessingEnabled)
                 {
-                    List<Task> co = TaskListProvider.Invoke(this);
+                    List<Task> co = FileTransferListCommandTask;
                     bool cq;
                     if (co == null)
                     {
@@ -181,48 +176,48 @@ namespace Migration
                     }
                     else
                     {
-                        cq = SentinelHolder031.Invoke(co) > 0;
+                        cq = co.Count > 0;
                     }   
                     if (cq)
-                        TaskListClearer.Execute(TaskListProvider.Invoke(this));
+                        FileTransferListCommandTask.Clear();
                     
                     // Each queue is passed to Holder023 and then replaced with a new instance, so
                     // the field never refers to the handled queue afterward.
-                    Holder023.Execute(folderQueue);
-                    folderQueue = QueueFactory.Invoke();
+                    folderQueue.Dispose();
+                    folderQueue = new BlockingCollection<string>();
                     
-                    Holder023.Execute(fileQueue);
-                    fileQueue = QueueFactory.Invoke();
+                    fileQueue.Dispose();
+                    fileQueue = new BlockingCollection<string>();
                     
-                    if (BothHolder03.Execute(runningTasks) > 0)
+                    if (runningTasks.Count > 0)
                     {
-                        SentinelHolder108.Execute(runningTasks);
+                        runningTasks.Clear();
                     }
                     
-                    if (BothHolder03.Execute(completedTasks) > 0)
+                    if (completedTasks.Count > 0)
                     {
-                        SentinelHolder108.Execute(completedTasks);
+                        completedTasks.Clear();
                     }
                     
                     Process cy = hostProcess;
                     
                     if (cy != null)
                     {
-                        ProcessKiller.Invoke(cy);
+                        KillProcess(cy);
                     }
                     
                     Process cz = dbUpdateProcess;
                     
                     if (cz != null)
                     {
-                        ProcessKiller.Invoke(cz);
+                        KillProcess(cz);
                     }
                     
                     Process da = cleanupProcess;
                     
                     if (da != null)
                     {
-                        ProcessKiller.Invoke(da);
+                        KillProcess(da);
                     } 
    
                 }
@@ -232,79 +227,77 @@ namespace Migration
                 
                 if (db != null)
                 {
-                    ProcessKiller.Invoke(db);
+                    KillProcess(db);
                 }
                 
                 Process dc = fileCopyProcess;
                 
                 if (dc != null)
                 {
-                    ProcessKiller.Invoke(dc);
+                    KillProcess(dc);
                 }
                 
                 Process dd = restoreProcess;
                 
                 if (dd != null)
                 {
-                    ProcessKiller.Invoke(dd);
+                    KillProcess(dd);
                 }
                 
                 Process de = backupProcess;
                 
                 if (de != null)
                 {
-                    ProcessKiller.Invoke(de);
+                    KillProcess(de);
                 }
                 
-                ManualResetEvent df = ManualEventFactory.Invoke();
+                ManualResetEvent df = FileMigrationController.FileChannelReadyOnNewPCEvent;
                 
                 if (df != null)
                 {
-                    bool dg = Holder028.Invoke(df);
+                    bool dg = df.Reset();
                 }
                 
                 // Clears the old PC's drive root so no path from the previous session is reused.
                 MigrationSettings.OldPCDriveRoot = "";
                 
-                SharedInstanceHolder118.Invoke("");
+                MigrationSettings.OldPCOSDriveLetter = "";
                 
-                TokenRegistry.Invoke(WorkerPool.Invoke());
-                
-                InstanceHolder202.Invoke(WorkerPool.Invoke());
+                reportQueue.ResetQueue();
                 
                 // The dispose lock is replaced rather than reused, together with the backup token
                 // and file lock above.
-                disposeLock = Holder041.Invoke();
+                disposeLock = new object();
                 
                 isInitialized = false;
                 
-                ManualResetEvent dl = SentinelHolder044.Invoke(this);
+                ManualResetEvent dl = IsSettingsZipTransferCompleted;
                 
                 if (dl != null)
                 {
-                    ServiceHolder125.Invoke(dl);
+                    dl.Dispose();
                 }
                 
                 // Installs a new unsignaled event in place of the one disposed just before.
-                SentinelHolder119.Invoke(this, WorkerFactory.Invoke(false));
+                IsSettingsZipTransferCompleted = new ManualResetEvent(false);
                 
-                ManualResetEvent @do = HandleLookup.Invoke(this);
+                ManualResetEvent @do = IsDbUpdateCompleted;
                 
                 if (@do != null)
                 {
-                    bool dp = Holder028.Invoke(@do);
+                    bool dp = @do.Reset();
                 }
                 
                 copyProgress = 0;
                 
                 disposed2 = false;
                 
-                if (SentinelHolder121.Execute(activeDrives2) > 0)
+                if (activeDrives2.Count > 0)
                 {
-                    ChecksumVerifier.Execute(activeDrives2);
+                    activeDrives2.Clear();
                 }
                 
-                HashSet<string> dr = ProxyForwarder.Invoke();
+                HashSet<string> dr = MigrationSettings.OldPCAntivirusQuarantineLocation;
                 bool dt;
                 if (dr == null)
                 {
@@ -312,24 +305,24 @@ namespace Migration
                 }
                 else
                 {
-                    dt = SentinelHolder121.Invoke(dr) > 0;
+                    dt = dr.Count > 0;
                 }   
                 if (dt)
-                    ChecksumVerifier.Execute(ProxyForwarder.Invoke());
-                if (DeviceQueue.Execute(XmlConfigLoader.Invoke(this)) > 0)
-                    DictionaryClearer.Execute(XmlConfigLoader.Invoke(this));
+                    MigrationSettings.OldPCAntivirusQuarantineLocation.Clear();
+                if (processedFilePaths.Count > 0)
+                    processedFilePaths.Clear();
                 
-                if (ProtectedInstanceHolder103.Execute(activeDrives) > 0)
+                if (activeDrives.Count > 0)
                 {
-                    InstanceHolder005.Execute(activeDrives);
+                    activeDrives.Clear();
                 }
                 
-                StringBuilder dz = LicenseChecker.Execute(logBuilder);
+                StringBuilder dz = logBuilder.Clear();
                 
                 // Connection state is set back to Connecting for the next session.
-                InstanceHolder273.Invoke(ConnectionState.Connecting);
+                SetFileMigrationState(ConnectionState.Connecting);
                 
-                SubnetMap.Invoke(this, false);
+                SetPaused(false);
                 
                 folderCount = 0;
                 
@@ -337,14 +330,29 @@ namespace Migration
             }
             catch (Exception x)
             {
-                logger.Log(logType, $"Error caught in CleanUpFileChannelResource. Error Message: {Holder017.Execute(x)} Exception: {ProxyRoute.Execute(x)}");
-                throw new CdmException(2969, $"Error Details: {Holder017.Execute(x)}", false, StringArrayFactory.CreateArray(0));
+                logger.Info(logType, $"Error caught in CleanUpFileChannelResource. Error Message: {x.Message} Exception: {x.ToString()}");
+                throw new CdmException(2969, $"Error Details: {x.Message}", false, new string[0]);
             }
             finally
             {
-                logger.Log(logType, "End Implementation : CleanUpFileChannelResource");
+                logger.Info(logType, "End Implementation : CleanUpFileChannelResource");
             }
 
+        }
+
+        private static void KillProcess(Process process)
+        {
+            try
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill();
+                }
+            }
+            catch (InvalidOperationException)
+            {
+                // The process was never started or has been disposed.
+            }
         }
 
         /// <summary>
@@ -353,11 +361,11 @@ namespace Migration
         /// </summary>
         public static void CancelFileTransfer()
         {
-            logger.Log(logType, "Cancelling File Transfer");
+            logger.Info(logType, "Cancelling File Transfer");
             if (cancellationSource != null)
             {
-                logger.Log(logType, "File Transfer cancelled");
-                FrameBuffer.Execute(cancellationSource);
+                logger.Info(logType, "File Transfer cancelled");
+                cancellationSource.Cancel();
             }
         }
 
@@ -367,7 +375,7 @@ namespace Migration
         /// </summary>
         public bool StartServerIfRequired(char driveLetter, string sourcePath, string serverArguments = null)
         {
-            if (SharedInstanceHolder70.Invoke(driveLetter))
+            if (!char.IsLetter(driveLetter))
             {
                 logger.LogError(logType, "Cannot start server for drive: <{0}>", driveLetter);
 
@@ -377,14 +385,14 @@ namespace Migration
             
             // When no current drive is set, the server is started straight away without stopping
             // anything.
-            if (!IpRangeFilter.Invoke(ref currentDriveLetter))
+            if (!currentDriveLetter.HasValue)
             {
-                if (ServiceStatus.Invoke())
+                if (RcloneSettings.IsSkippedListProcessingEnabled)
                 {
                     // When the status check holds, a migration planner for this drive and source
                     // path is handed to InstanceHolder022 along with driveServers before the
                     // server starts.
-                    bool bn = InstanceHolder022.Execute(driveServers, StreamWriterPool.Invoke(driveLetter), new FileMigrationPlanner(driveLetter, Holder1052.Execute(sourcePath, 0))); 
+                    bool bn = driveServers.TryAdd(driveLetter, new FileMigrationPlanner(driveLetter, sourcePath[0])); 
                 }
                 return StartServer(driveLetter, serverArguments);
             }
@@ -395,9 +403,9 @@ namespace Migration
             {
                 bool bv = StopServer(currentDriveLetter);
                 
-                if (ServiceStatus.Invoke())
+                if (RcloneSettings.IsSkippedListProcessingEnabled)
                 {
-                    bool cb = InstanceHolder022.Execute(driveServers, StreamWriterPool.Invoke(driveLetter), new FileMigrationPlanner(driveLetter, Holder1052.Execute(sourcePath, 0))); 
+                    bool cb = driveServers.TryAdd(driveLetter, new FileMigrationPlanner(driveLetter, sourcePath[0])); 
                 }
                 return StartServer(driveLetter, serverArguments);
             }

@@ -13,9 +13,9 @@ namespace Migration
 		/// Start a server on given drive.
 		/// </summary>
 		/// <param name="driveName">char variable showing the drivename for the server to be started</param>
-		/// <param name="sessionId">string, which uniquely identifies this session</param>
+		/// <param name="dirCacheTime">the server's directory cache time</param>
 		/// <returns>TRUE / FALSE</returns>
-		private bool StartServer(char driveName, string sessionId = null)
+		private bool StartServer(char driveName, string dirCacheTime = null)
 		{
 			List<string> allowed;
 			List<string> denied;
@@ -25,9 +25,9 @@ namespace Migration
 				return false;
 			}
 			
-			// Drives with no entry in allowRules or denyRules use Holder011.Tags as their default
+			// Drives with no entry in allowRules or denyRules use new List<string>() as their default
 			// list.
-			var allowedPaths = Holder011.Tags;
+			var allowedPaths = new List<string>();
 			if (allowRules != null)
 			{
 				if (allowRules.TryGetValue(driveName, out allowed))
@@ -36,7 +36,7 @@ namespace Migration
 				}
 			}
 			
-			var deniedPaths = Holder011.Tags;
+			var deniedPaths = new List<string>();
 			if (denyRules != null)
 			{
 				if (denyRules.TryGetValue(driveName, out denied))
@@ -45,7 +45,7 @@ namespace Migration
 				}
 			}
 			//Build drive filter rule
-			var isSystemDrive = QosPolicy.GetSystemDriveLetter() == driveName;
+			var isSystemDrive = MigrationSettings.OldPCDriveRoot?.Length > 0 && MigrationSettings.OldPCDriveRoot[0] == driveName;
 			var filterRules = BuildFilterContents(driveName + ":\\", allowedPaths, deniedPaths, isSystemDrive);
 			var excludedNames = "";
 			foreach (var excludedFileName in excludedFileNames)
@@ -59,9 +59,9 @@ namespace Migration
 				filterRules = "- desktop.ini\n" + excludedNames + "\n" +
 					BuildExclusionLine(TransferSpeedEstimator.TestFileDirectory.Substring(3).Replace("\\", "/") + "/**", false) + "\n" +
 					BuildExclusionLine(AccountPictureHelper.OldPcPicturesPath.Substring(3).Replace("\\", "/") + "**", false) + "\n" +
-					BuildExclusionLine(AppFolders.WorkingDirectory.Substring(3).Replace("\\", "/") + "/**", false) + "\n" +
-					BuildExclusionLine(AppFolders.LogDirectory.Substring(3).Replace("\\", "/") + "/**", false) + "\n" +
-					BuildExclusionLine(InstanceHolder303.GetDataDirectory().Substring(3).Replace("\\", "/") + "/**", false) + "\n" +
+					BuildExclusionLine(PathProvider.GetPackageDirectory().Substring(3).Replace("\\", "/") + "/**", false) + "\n" +
+					BuildExclusionLine(RcloneSettings.WorkFolder.Substring(3).Replace("\\", "/") + "/**", false) + "\n" +
+					BuildExclusionLine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).Substring(3).Replace("\\", "/") + "/**", false) + "\n" +
 					filterRules;
 			}
 			else
@@ -89,14 +89,14 @@ namespace Migration
 						if (connection != null)
 						{
 							var packet = new ServerCommandPacket(ServerCommandPacket.CommandKind.Value0);
-							packet.SetDriveLetter(driveName);
-							var hostName = RoutePolicy.GetConnection()?.HostName;
+							packet.DriveLetter = driveName;
+							var hostName = RoutePolicy.GetConnection()?.AddressOfOtherPc;
 							
-							packet.SetHostName(hostName);
+							packet.IpAddress = hostName;
 						
 							//2- build the filter rule
-							packet.SetFilterRules(filterRules);
-							packet.SetSessionId(sessionId);
+							packet.FilterRules = filterRules;
+							packet.DirCacheTime = dirCacheTime;
 							connection.ShutDown(packet, false);
 						}
 					
@@ -138,9 +138,9 @@ namespace Migration
 			// is current.
 			while (driveName != null && driveName != currentDriveLetter)
 			{
-				throw new MigrationException(
+				throw new CdmException(2967,
 					"Trying to stop server for drive: " + driveName + ", but current server drive: " +
-					currentDriveLetter);
+					currentDriveLetter, false);
 			}
 			lock (fileLock)
 			{
@@ -152,12 +152,12 @@ namespace Migration
 						if (connection != null)
 						{
 							ServerCommandPacket packet = new ServerCommandPacket(ServerCommandPacket.CommandKind.Value1);
-							var hostName = RoutePolicy.GetConnection()?.HostName;
+							var hostName = RoutePolicy.GetConnection()?.AddressOfOtherPc;
 						
-							packet.SetHostName(hostName);
+							packet.IpAddress = hostName;
 							// Throws if currentDriveLetter is null, which is the case after
 							// ServerStopComplete has cleared it.
-							packet.SetDriveLetter(currentDriveLetter.Value);
+							packet.DriveLetter = currentDriveLetter.Value;
 							connection.ShutDown(packet, false);
 						}
 
@@ -183,7 +183,7 @@ namespace Migration
 		/// <summary>
 		/// Will be used to make migration wait, until the server start is completed
 		/// </summary>
-		public void ServerStartComplete(char driveName, string host, int port)
+		public void ServerStartComplete(char driveName, string password, int port)
 		{
 			if (!cancellationToken.IsCancellationRequested)
 			{
@@ -194,7 +194,7 @@ namespace Migration
 						if (!cancellationToken.IsCancellationRequested)
 						{
 							logger.Info(logType, "Initiating File Copy");
-							Instance.Initialize(driveName, host, port);
+							Instance.Initialize(driveName, password, port);
 							logger.InfoFormat(logType, "Server start complete for drive: <{0}>, currentDriveLetter: <{1}>", driveName, currentDriveLetter);
 							// Set only after Initialize returns. When it is set, StartServer takes
 							// the branch that returns true only for the same drive, so a second

@@ -60,12 +60,12 @@ namespace Migration
                         // recursive delete would fail.
                         CheckRunningRcloneProcess();
                         // Delete the config directory.
-                        if (Directory.Exists(LogRotator.GetConfigDirectory()))
+                        if (Directory.Exists(RcloneSettings.ClientFolder))
                         {
                             try
                             {
                                 logger.Info(logType, "Deleting the configuration folder as a part of filechannel cleanup");
-                                Directory.Delete(LogRotator.GetConfigDirectory(), true);
+                                Directory.Delete(RcloneSettings.ClientFolder, true);
                             }
                             catch (Exception e)
                             {
@@ -105,7 +105,7 @@ namespace Migration
 
             // Every Send method does nothing when RoutePolicy.GetConnection returns null. Callers
             // get no signal that the message was dropped.
-            connection.ShutDown(DefaultHolder18.Create(), false);
+            connection.ShutDown(new CalvaDex.Packets.Transport.AckPacket(), false);
         }
 
         /// <summary>Waits until no transfer process is running any more.</summary>
@@ -114,7 +114,7 @@ namespace Migration
             logger.Debug(logType, "Start Implementation: CheckRunningRcloneProcess");
             // Processes are matched by name across the whole machine, not only the ones this
             // client started.
-            var processes = Process.GetProcessesByName("TorritixFileTransferUtil");
+            var processes = Process.GetProcessesByName(RcloneSettings.ProcessName);
             if (processes != null && processes.Length > 0)
             {
                 // Wait for some time and check Rclone process status
@@ -139,7 +139,7 @@ namespace Migration
             try
             {
                 logger.Info(logType, "Start Implementation: KillRcloneProcess");
-                var processes = Process.GetProcessesByName("TorritixFileTransferUtil");
+                var processes = Process.GetProcessesByName(RcloneSettings.ProcessName);
                 // Every process that has not exited is killed. Failures are logged per process, so
                 // one failure does not stop the rest. Nothing from this method is rethrown.
                 if (processes != null)
@@ -185,8 +185,8 @@ namespace Migration
             }
 
             MigrationStatusPacket packet = new MigrationStatusPacket();
-            packet.Status = status;
-            packet.Details = details;
+            packet.MigrationStatus = status;
+            packet.MigrationProgress = details;
             connection.ShutDown(packet, false);
         }
 
@@ -209,8 +209,8 @@ namespace Migration
                     return;
                 }
                 MigrationCompletedPacket packet = new MigrationCompletedPacket();
-                packet.IsSuccessful = isSuccessful;
-                packet.IsCancelled = isCancelled;
+                packet.MigrationCompleted = isSuccessful;
+                packet.StopSent = isCancelled;
                 connection.ShutDown(packet, false);
             });
             logger.Info(logType, "End Implementation : Sending Migration Completed Message to the oldPC");
@@ -229,7 +229,7 @@ namespace Migration
             }
 
             CleanUpCompletedOnOldPCPacket packet = new CleanUpCompletedOnOldPCPacket();
-            packet.IsCleanUpSuccessful = isCleanUpSuccessful;
+            packet.StopSent = isCleanUpSuccessful;
             connection.ShutDown(packet, false);
         }
 
@@ -244,7 +244,7 @@ namespace Migration
                 return;
             }
 
-            connection.ShutDown(SentinelHolder033.Create(), false);
+            connection.ShutDown(new TerminatedOnOldPCPacket(), false);
         }
 
         /// <summary>Send ack for termination message.</summary>
@@ -258,7 +258,7 @@ namespace Migration
                 return;
             }
 
-            connection.ShutDown(VersionInfo2.Create(), false);
+            connection.ShutDown(new AckTerminatedOnOldPCPacket(), false);
         }
 
         /// <summary>Initializes the file channel client.</summary>
@@ -277,19 +277,19 @@ namespace Migration
                     // Any old config file is removed first, so the create command starts from an
                     // empty file. The parent directory is then created, which does nothing if it
                     // already exists.
-                    if (File.Exists(SingletonHolder83.GetConfigFilePath()))
+                    if (File.Exists(RcloneSettings.ConfigPath))
                     {
-                        File.Delete(SingletonHolder83.GetConfigFilePath());
+                        File.Delete(RcloneSettings.ConfigPath);
                     }
-                    Directory.GetParent(SingletonHolder83.GetConfigFilePath()).Create();
+                    Directory.GetParent(RcloneSettings.ConfigPath).Create();
                     // The connection is fetched again before each field is read. Each field falls
                     // back to an empty string on its own when no connection is present.
                     IPeerConnection connection = RoutePolicy.GetConnection();
-                    ipAddress = connection == null ? string.Empty : connection.RemoteIpAddress;
+                    ipAddress = connection == null ? string.Empty : connection.AddressOfOtherPc;
                     connection = RoutePolicy.GetConnection();
-                    hostName = connection == null ? string.Empty : connection.RemoteHostName;
+                    hostName = connection == null ? string.Empty : connection.HostnameOfOtherPc;
                     connection = RoutePolicy.GetConnection();
-                    addressType = connection == null ? string.Empty : connection.AddressType.ToString();
+                    addressType = connection == null ? string.Empty : connection.ConnectionMethod.ToString();
                     CreateConfiguration(driveLetter, password, port);
                 }
                 catch (ArgumentException ex)
@@ -350,7 +350,7 @@ namespace Migration
                     output = string.Format(
                                                       " config create OldPCHttps_{0} http --config \"{1}\"",
                                                       driveLetter,
-                                                      SingletonHolder83.GetConfigFilePath());
+                                                      RcloneSettings.ConfigPath);
 
                 }
                 else
@@ -364,34 +364,17 @@ namespace Migration
                     output = string.Format(
                                                       " config create OldPCHttps_{0} http --config \"{1}\"",
                                                       driveLetter,
-                                                      SingletonHolder83.GetConfigFilePath());
+                                                      RcloneSettings.ConfigPath);
                 }
                 // The process is also stored in copyProcess, but it is disposed in the finally
                 // block below, so that field points at a disposed object afterwards.
-                System.Diagnostics.Process process = copyProcess = new System.Diagnostics.Process();
+                System.Diagnostics.Process process = copyProcess = RcloneLauncher.Create(output, rcloneHttpUrl);
 
                 try
                 {
-                    process.StartInfo.FileName = PathProvider.GetRclonePath();
-                    process.StartInfo.Arguments = output;
-                    process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                    process.StartInfo.CreateNoWindow = true;
-                    process.StartInfo.UseShellExecute = false;
-                    process.StartInfo.RedirectStandardOutput = true;
-                    process.StartInfo.RedirectStandardError = true;
-                    process.StartInfo.RedirectStandardInput = true;
-
                     // The URL goes to the child only through the RCLONE_HTTP_URL environment
-                    // variable and not on the command line. Add throws if the variable is already
-                    // present in the inherited environment.
-                    process.StartInfo.EnvironmentVariables.Add("RCLONE_HTTP_URL", rcloneHttpUrl);
-
-                    ConsoleEncodingSetter.SetMode(PathProvider.GetRclonePath(), PriorityLevel.Normal);
-
-                    ConsoleEncodingSetter.Apply(PathProvider.GetRclonePath());
-
-                    bool bIsSuccess = process.Start();
-                    ProcessCloser.Track(process);
+                    // variable and not on the command line.
+                    RcloneLauncher.Start(process);
 
                     // Standard error is read to the end before WaitForExit. If the process filled
                     // the redirected pipe while this thread waited for exit, both sides would

@@ -29,9 +29,9 @@ namespace Migration
             logger.Trace(logType, "Cleaning up all the FileChannelClientResource");
             CleanUpFileChannelResource();
             logger.Trace(logType, "Clean up of all the FileChannelClientResource complete");
-            if (!Directory.Exists(FileUtility.sWorkDir))
+            if (!Directory.Exists(RcloneSettings.ClientFolder))
             {
-                Directory.CreateDirectory(FileUtility.sWorkDir);
+                Directory.CreateDirectory(RcloneSettings.ClientFolder);
             }
             else
             {
@@ -39,7 +39,7 @@ namespace Migration
                 logger.Trace(logType, "Rclone directory already exists");
                 // Every process with the transfer tool's image name is matched, not just the ones
                 // this client started, so any running instance on the machine is stopped.
-                var rcloneProcess = Process.GetProcessesByName("TorritixFileTransferUtil");
+                var rcloneProcess = Process.GetProcessesByName(RcloneSettings.ProcessName);
                 if (rcloneProcess != null && rcloneProcess.Length != 0)
                 {
                     // kill rclone process if its alive
@@ -93,9 +93,9 @@ namespace Migration
                 // Deleting the work folder only happens after the transfer processes above have
                 // exited, because their open handles would otherwise make the recursive delete
                 // throw.
-                Directory.Delete(FileUtility.sWorkDir, true);
+                Directory.Delete(RcloneSettings.ClientFolder, true);
                 logger.Trace(logType, "Rclone directory deleted");
-                Directory.CreateDirectory(FileUtility.sWorkDir);
+                Directory.CreateDirectory(RcloneSettings.ClientFolder);
                 logger.Trace(logType, "Rclone directory created");
             }
 
@@ -110,7 +110,7 @@ namespace Migration
             }
             else
             {
-                destinationIPAddress = destinationConnection.DestinationAddress;
+                destinationIPAddress = destinationConnection.AddressOfOtherPc;
             }
 
             string SourceIPAddress;
@@ -121,20 +121,20 @@ namespace Migration
             }
             else
             {
-                SourceIPAddress = sourceConnection.SourceAddress;
+                SourceIPAddress = sourceConnection.HostnameOfOtherPc;
             }
 
             // Unlike the two lookups above, this reads the connection without a null check, so a
             // null FileMigrationSenderProcess throws here before any packet is sent.
-            AddressKind addressKind = FileMigrationSenderProcess.AddressKind;
+            AddressKind addressKind = FileMigrationSenderProcess.ConnectionMethod;
 
             IPeerConnection senderConnection = FileMigrationSenderProcess;
             if (senderConnection != null)
             {
                 OldPCIPAddressPacket packet = new OldPCIPAddressPacket();
-                packet.DestinationIPAddress = destinationIPAddress;
-                packet.SourceIPAddress = SourceIPAddress;
-                packet.AddressKind = addressKind;
+                packet.IPAddress = destinationIPAddress;
+                packet.Hostname = SourceIPAddress;
+                packet.ConnectionMethod = addressKind;
                 // The packet carries both ends of the connection and the address kind, so the old
                 // computer learns which addresses to use.
                 senderConnection.ShutDown(packet, false);
@@ -212,38 +212,23 @@ namespace Migration
 
                         // Every call writes to this same log file, so later copies add to or
                         // replace earlier results.
-                        string rcloneLogsPath = Path.Combine(FileUtility.sWorkDir, "MetaDataTransferResult.txt");
+                        string rcloneLogsPath = Path.Combine(RcloneSettings.ClientFolder, "MetaDataTransferResult.txt");
                         
-                        string strCmd = " --config " + ResourceData.ConfigPath;
+                        string strCmd = " --config " + RcloneSettings.ConfigPath;
 
                         strCmd += " copy OldPCHttps_" + newPcMachineName + ":\"" + relativeRemotePath + "\" \"" +
-                                  localPath +
-                                  "\"" + " --client-cert " + BasePath.CertificatePath +
-                                  " --client-key " + BasePath.PrivateKeyPath + " --ca-cert " + BasePath.CaCertificatePath +
-                                  " " + ResourceData.AdditionalParams + " --log-file=" + rcloneLogsPath;
+                                  DriveLetterMap.ToLocalPath(localPath) +
+                                  "\"" + " --client-cert " + RcloneSettings.ClientCertPath +
+                                  " --client-key " + RcloneSettings.ClientKeyPath + " --ca-cert " + RcloneSettings.CaCertPath +
+                                  " " + RcloneSettings.ExtraArgsOne + " --log-file=" + rcloneLogsPath;
                         logger.Trace(logType, "Settings Migration Folder Copy command: " +
                                                          strCmd);
                         
-                        Process copyProcess = fileCopyProcess = new Process();
+                        //pass the local tcp https listner host and port to rclone process as an environment variable.
+                        Process copyProcess = fileCopyProcess = RcloneLauncher.Create(strCmd, rcloneHttpUrl);
                         try
                         {
-                            copyProcess.StartInfo.FileName = PathProvider.GetRclonePath();
-                            copyProcess.StartInfo.Arguments = strCmd;
-                            copyProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                            copyProcess.StartInfo.CreateNoWindow = true;
-                            copyProcess.StartInfo.UseShellExecute = false;
-                            copyProcess.StartInfo.RedirectStandardError = true;
-                            copyProcess.StartInfo.RedirectStandardOutput = true;
-                            copyProcess.StartInfo.RedirectStandardInput = true;
-                            //pass the local tcp https listner host and port to rclone process as an environment variable.
-                            copyProcess.StartInfo.EnvironmentVariables["RCLONE_HTTP_URL"] =
-                                rcloneHttpUrl;
-                            ConsoleEncodingSetter.SetMode(PathProvider.GetRclonePath(), PriorityLevel.High);
-                            ConsoleEncodingSetter.Apply(PathProvider.GetRclonePath());
-                            copyProcess.Start();
-                            // Registering the process lets it be closed from elsewhere while this
-                            // thread is blocked in WaitForExit below.
-                            ProcessCloser.Register(fileCopyProcess);
+                            RcloneLauncher.Start(copyProcess);
                             copyProcess.WaitForExit();
 
                             // Only exit code 0 counts as success; any other code sets ErrorEvent
@@ -304,7 +289,7 @@ namespace Migration
         [ExcludeFromCodeCoverage]
         private static void LogDebug(string message)
         {
-            if (logger.IsLogLevelDebugEnabled)
+            if (logger.IsDebugEnabled)
             {
                 logger.Debug(logType, message);
             }
@@ -324,14 +309,14 @@ namespace Migration
                     // Interlocked is used even inside the lock, so the counter stays consistent
                     // with other code that may bump it without taking stateLock.
                     int executionID = Interlocked.Increment(ref folderCount);
-                    var fileName = Path.Combine(FileUtility.sWorkDir,
+                    var fileName = Path.Combine(RcloneSettings.ClientFolder,
                         $"{"FileTransfer_FilterOldPC-" + executionID.ToString(CultureInfo.InvariantCulture) + ".txt"}");
                     File.WriteAllText(fileName, keyword);
                     return (fileName);
                 }
 
                 int id = Interlocked.Increment(ref errorCount);
-                var newFileName = Path.Combine(FileUtility.sWorkDir,
+                var newFileName = Path.Combine(RcloneSettings.ClientFolder,
                     $"{"FileTransfer_FilterNewPC-" + id.ToString(CultureInfo.InvariantCulture) + ".txt"}");
                 File.WriteAllText(newFileName, keyword);
                 return (newFileName);

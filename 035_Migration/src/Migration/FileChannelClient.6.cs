@@ -14,23 +14,23 @@ public sealed partial class FileChannelClient : IDisposable {
    /// closed, and an empty string is queued as the end marker. Consumers must therefore treat "" as
    /// a terminator rather than as a file name.
    /// </summary>
-   void HandleNewPcOutput(DataReceivedEventArgs e, string remoteDriveName, string parentPath, bool isNewPc) {
-      if (e.Data == null) {
+   void HandleNewPcOutput(string data, string remoteDriveName, string parentPath, bool isNewPc) {
+      if (data == null) {
          logger.Info(logType, "NewPCListCommandProcessHandler, empty string passed, command exited");
          folderQueue.Add("");
          return ;
       }
-      logger.Info(logType, string.Format("NewPCListCommandProcessHandler, remoteDriveName: {0}, parentPath: {1}, isNewPC: {2}, e.Data: {3}", new object[] { remoteDriveName, parentPath, isNewPc, e.Data }));
-      folderQueue.Add(new StringBuilder(e.Data).Append('|').Append(remoteDriveName).Append('|').Append(parentPath).Append('|').Append(isNewPc == true ? "true" : "false").ToString());
+      logger.Info(logType, string.Format("NewPCListCommandProcessHandler, remoteDriveName: {0}, parentPath: {1}, isNewPC: {2}, data: {3}", new object[] { remoteDriveName, parentPath, isNewPc, data }));
+      folderQueue.Add(new StringBuilder(data).Append('|').Append(remoteDriveName).Append('|').Append(parentPath).Append('|').Append(isNewPc == true ? "true" : "false").ToString());
    }
-   void HandleOldPcOutput(DataReceivedEventArgs e, string remoteDriveName, string parentPath, bool isNewPc) {
-      if (e.Data == null) {
+   void HandleOldPcOutput(string data, string remoteDriveName, string parentPath, bool isNewPc) {
+      if (data == null) {
          logger.Info(logType, "OldPCListCommandProcessHandler, empty string passed, command exited");
          fileQueue.Add("");
          return ;
       }
-      logger.Info(logType, string.Format("OldPCListCommandProcessHandler, remoteDriveName: {0}, parentPath: {1}, isNewPC: {2}, e.Data: {3}", new object[] { remoteDriveName, parentPath, isNewPc, e.Data }));
-      fileQueue.Add(new StringBuilder(e.Data).Append('|').Append(remoteDriveName).Append('|').Append(parentPath).Append('|').Append(isNewPc == true ? "true" : "false").ToString());
+      logger.Info(logType, string.Format("OldPCListCommandProcessHandler, remoteDriveName: {0}, parentPath: {1}, isNewPC: {2}, data: {3}", new object[] { remoteDriveName, parentPath, isNewPc, data }));
+      fileQueue.Add(new StringBuilder(data).Append('|').Append(remoteDriveName).Append('|').Append(parentPath).Append('|').Append(isNewPc == true ? "true" : "false").ToString());
    }
    /// <summary>
    /// Lists every file under relativeRemotePath on the old PC by running an external lsf process,
@@ -66,7 +66,7 @@ public sealed partial class FileChannelClient : IDisposable {
                   if (string.IsNullOrEmpty(filterContents)) {
                      string[] args = new string[14];
                      args[0] = " --config ";
-                     args[1] = SingletonHolder83.GetConfigPath();
+                     args[1] = RcloneSettings.ConfigPath;
                      args[2] = " lsf OldPCHttps_";
                      args[3] = driveLetter;
                      args[4] = ":\"";
@@ -74,13 +74,13 @@ public sealed partial class FileChannelClient : IDisposable {
                      // are escaped to keep it a single argument.
                      args[5] = relativeRemotePath.Replace("\"", "\\\"");
                      args[6] = "\" --client-cert ";
-                     args[7] = ClientCertPath.GetPath();
+                     args[7] = RcloneSettings.ClientCertPath;
                      args[8] = " --client-key ";
-                     args[9] = InstanceHolder56.GetClientKeyPath();
+                     args[9] = RcloneSettings.ClientKeyPath;
                      args[10] = " --ca-cert ";
-                     args[11] = ProbeRequest.GetCaCertPath();
+                     args[11] = RcloneSettings.CaCertPath;
                      args[12] = " -R --files-only --fast-list ";
-                     args[13] = ExtraArgsThree.GetArgs();
+                     args[13] = RcloneSettings.ExtraArgsThree;
                      command = string.Concat(args);
                   }
                   else {
@@ -89,55 +89,40 @@ public sealed partial class FileChannelClient : IDisposable {
                      filterFilePath = GetFilterFilePath(filterContents, false);
                      string[] filterArgs = new string[16];
                      filterArgs[0] = " --config ";
-                     filterArgs[1] = SingletonHolder83.GetConfigPath();
+                     filterArgs[1] = RcloneSettings.ConfigPath;
                      filterArgs[2] = " lsf OldPCHttps_";
                      filterArgs[3] = driveLetter;
                      filterArgs[4] = ":\"";
                      filterArgs[5] = relativeRemotePath.Replace("\"", "\\\"");
                      filterArgs[6] = "\" --client-cert ";
-                     filterArgs[7] = ClientCertPath.GetPath();
+                     filterArgs[7] = RcloneSettings.ClientCertPath;
                      filterArgs[8] = " --client-key ";
-                     filterArgs[9] = InstanceHolder56.GetClientKeyPath();
+                     filterArgs[9] = RcloneSettings.ClientKeyPath;
                      filterArgs[10] = " --ca-cert ";
-                     filterArgs[11] = ProbeRequest.GetCaCertPath();
+                     filterArgs[11] = RcloneSettings.CaCertPath;
                      filterArgs[12] = " --filter-from ";
                      filterArgs[13] = filterFilePath;
                      filterArgs[14] = " -R --files-only --fast-list ";
-                     filterArgs[15] = ExtraArgsThree.GetArgs();
+                     filterArgs[15] = RcloneSettings.ExtraArgsThree;
                      command = string.Concat(filterArgs);
                   }
                   logger.InfoFormat(logType, "RunRcloneListCommandOldPC Command: {0}", command);
                   // The process is kept in hostProcess as well as the local, so other members of
                   // this class can reach the running list command.
-                  using (var process = hostProcess = ServiceHolder113.CreateProcess()) {
+                  // The sync tool reads the endpoint for the remote from this environment
+                  // variable, not from the command line.
+                  using (var process = hostProcess = RcloneLauncher.Create(command, rcloneHttpUrl)) {
                      var handler = new OutputHandlerContext();
                      handler.Remote = context;
-                     hostProcess.StartInfo.StandardOutputEncoding = PathProvider.GetEncoding();
-                     hostProcess.StartInfo.Arguments = command;
-                     hostProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                     hostProcess.StartInfo.CreateNoWindow = true;
-                     hostProcess.StartInfo.UseShellExecute = false;
-                     hostProcess.StartInfo.RedirectStandardOutput = true;
-                     hostProcess.StartInfo.RedirectStandardError = true;
-                     hostProcess.StartInfo.RedirectStandardInput = true;
-                     // The sync tool reads the endpoint for the remote from this environment
-                     // variable, not from the command line.
-                     hostProcess.StartInfo.EnvironmentVariables["RCLONE_HTTP_URL"] = rcloneHttpUrl;
                      // Backslashes become forward slashes, so "C:\" plus "Users" gives "C:/Users".
                      // This value is used only in log messages.
                      handler.DestinationPath = string.Concat(handler.Remote.RemoteName.Replace("\\", "/"), relativeRemotePath);
-                     hostProcess.OutputDataReceived += new DataReceivedEventHandler(handler.HandleStandardOutput);
-                     ConsoleEncodingSetter.SetMode(PathProvider.GetEncoding(), PriorityLevel.Normal);
-                     ConsoleEncodingSetter.Apply(PathProvider.GetEncoding());
                      // Consumers are started before the process so that lines queued by the output
                      // handler are drained as they arrive.
                      StartListTasks(completedTasks, fileQueue);
-                     hostProcess.Start();
-                     // Standard error is redirected and read but has no handler attached, so its
-                     // lines are discarded. Reading it keeps the child from blocking on a full
-                     // error pipe.
-                     hostProcess.BeginOutputReadLine();
-                     hostProcess.BeginErrorReadLine();
+                     // Standard error is read but has no handler, so its lines are discarded.
+                     // Reading it keeps the child from blocking on a full error pipe.
+                     RcloneLauncher.Start(hostProcess, handler.HandleStandardOutput);
                      hostProcess.WaitForExit();
                      // Every outcome adds one empty string to fileQueue as an end-of-output
                      // marker. Exit codes 3 and 4 are only logged apart from other failures.
@@ -183,7 +168,7 @@ public sealed partial class FileChannelClient : IDisposable {
       }
    }
    /// <summary>
-   /// Starts ServiceHolder93.GetTaskCount() tasks that all share one consumer object and one queue.
+   /// Starts RcloneSettings.ListTaskCount tasks that all share one consumer object and one queue.
    /// Each task is recorded in tasks so callers can wait on them, and a count of zero or less
    /// starts none.
    /// </summary>
@@ -191,7 +176,7 @@ public sealed partial class FileChannelClient : IDisposable {
       var consumer = new ListCommandConsumer();
       consumer.ReportingQueue = queue;
       logger.InfoFormat(logType, "Start Implementation: StartTasksForProcessingListCommands", new object[0]);
-      consumer.ConsumerThreadId = ServiceHolder93.GetTaskCount();
+      consumer.ConsumerThreadId = RcloneSettings.ListTaskCount;
       // The post-decrement runs the loop exactly count times, and ConsumerThreadId ends at -1
       // while the tasks are still running.
       while (consumer.ConsumerThreadId-- > 0) {

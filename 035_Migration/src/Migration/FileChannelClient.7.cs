@@ -29,12 +29,12 @@ namespace Migration
 				{
 					// The class is sealed, so GetType().Name is always this class's own name.
 					targetPath = priverioLogFile + "\\" + this.GetType().Name;
-					backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+					backupDirectoryCommand = @"--backup-dir """ + DriveLetterMap.ToLocalPath(targetPath) + @""" ";
 				}
 				else
 				{
 					targetPath = @priverioLogFile + "\\" + this.GetType().Name + "\\" + relatedFileDirectory;
-					backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+					backupDirectoryCommand = @"--backup-dir """ + DriveLetterMap.ToLocalPath(targetPath) + @""" ";
 				}
 			}
             else if (string.IsNullOrEmpty(GetSharePointBackupType()))
@@ -46,7 +46,7 @@ namespace Migration
             else
 			{
 				targetPath = GetSharePointBackupType();
-				backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+				backupDirectoryCommand = @"--backup-dir """ + DriveLetterMap.ToLocalPath(targetPath) + @""" ";
 			}
 
 			LogDebug("Backup Directory Command:" + targetPath);
@@ -59,7 +59,7 @@ namespace Migration
 			if ("NA" == GetSharePointBackupType())
 			{
 				targetPath = @priverioLogFile + "\\" + this.GetType().Name;
-				backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+				backupDirectoryCommand = @"--backup-dir """ + DriveLetterMap.ToLocalPath(targetPath) + @""" ";
 			}
             else if (string.IsNullOrEmpty(GetSharePointBackupType()))
             {
@@ -68,7 +68,7 @@ namespace Migration
             else
 			{
 				targetPath = GetSharePointBackupType();
-				backupDirectoryCommand = @"--backup-dir """ + targetPath + @""" ";
+				backupDirectoryCommand = @"--backup-dir """ + DriveLetterMap.ToLocalPath(targetPath) + @""" ";
 			}
 
 			LogDebug("Backup Directory Command:" + targetPath);
@@ -140,7 +140,7 @@ namespace Migration
 
         [ExcludeFromCodeCoverage]
         private void ProcessOutputDataReceived(
-                        DataReceivedEventArgs e,
+                        string data,
                         string sPS_AGENT_1,
                         string sPS_AGENT_2,
                         string localPath,
@@ -150,64 +150,64 @@ namespace Migration
         ) {
             try
             {
-                if (e.Data != null)
+                if (data != null)
                 {
                     // Round-tripping through UTF-8 replaces any unpaired surrogate in the line
                     // with U+FFFD, so the queued log line is always encodable.
-                    var logContent = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(e.Data));
+                    var logContent = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(data));
 
                     var relativeFilePath = FetchRelativeFilePathFromLogLine(logContent);
-                    // Mode 0 records every reported path in transferredFiles; any other mode
+                    // Mode 0 records every reported path in processedFilePaths; any other mode
                     // queues a path only if mode 0 has not already recorded it, so each
                     // transferred file is reported once.
                     if (mode == 0)
                     {
-                        AppendLog(e.Data);
+                        AppendLog(data);
 
                         // Paths are recorded only when sAGENT_DETAIL_CREATION is positive;
                         // otherwise the later mode finds nothing recorded and queues every line.
-                        if (ScriptGlobals.sAGENT_DETAIL_CREATION > 0)
+                        if (RcloneSettings.CopyRetryCount > 0)
                         {
                             if (!string.IsNullOrEmpty(relativeFilePath))
                             {
-                                transferredFiles.TryAdd(relativeFilePath, 1);
+                                processedFilePaths.TryAdd(relativeFilePath, 1);
                             }
                         }
 
                         reportQueue.Add(
                             new MigrationSettings2
                             {
-                                DriveName = sPS_AGENT_1 + "/",
-                                ParentPath = sPS_AGENT_2 + "/",
-                                LocalPath = localPath.Length == 3
+                                OldPCDriveName = sPS_AGENT_1 + "/",
+                                OldPCSubdirectoryPath = sPS_AGENT_2 + "/",
+                                NewPCSubdirectoryPath = localPath.Length == 3
                                     ? localPath.Replace(@"\", "/")
                                     : localPath + @"/",
                                 LogLine = logContent,
-                                LogDirectory = priverioLogFile.Replace(@"\", "/") + "/",
-                                RemotePath = remotePath.Replace(@"\", "/") + "/"
+                                BackupDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                NewPCDriveName = remotePath.Replace(@"\", "/") + "/"
                             }
                         );
                     }
                     else
                     {
-                        AppendLog("R " + e.Data);
+                        AppendLog("R " + data);
 
                         // Lines without a file path carry no duplicate risk and are always queued.
                         if (!string.IsNullOrEmpty(relativeFilePath))
                         {
-                            if (!transferredFiles.ContainsKey(relativeFilePath))
+                            if (!processedFilePaths.ContainsKey(relativeFilePath))
                             {
                                 reportQueue.Add(
                                     new MigrationSettings2
                                     {
-                                        DriveName = sPS_AGENT_1 + "/",
-                                        ParentPath = sPS_AGENT_2 + "/",
-                                        LocalPath = localPath.Length == 3
+                                        OldPCDriveName = sPS_AGENT_1 + "/",
+                                        OldPCSubdirectoryPath = sPS_AGENT_2 + "/",
+                                        NewPCSubdirectoryPath = localPath.Length == 3
                                             ? localPath.Replace(@"\", "/")
                                             : localPath + @"/",
                                         LogLine = logContent,
-                                        LogDirectory = priverioLogFile.Replace(@"\", "/") + "/",
-                                        RemotePath = remotePath.Replace(@"\", "/") + "/"
+                                        BackupDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                        NewPCDriveName = remotePath.Replace(@"\", "/") + "/"
                                     }
                                 );
                             }
@@ -217,14 +217,14 @@ namespace Migration
                             reportQueue.Add(
                                 new MigrationSettings2
                                 {
-                                    DriveName = sPS_AGENT_1 + "/",
-                                    ParentPath = sPS_AGENT_2 + "/",
-                                    LocalPath = localPath.Length == 3
+                                    OldPCDriveName = sPS_AGENT_1 + "/",
+                                    OldPCSubdirectoryPath = sPS_AGENT_2 + "/",
+                                    NewPCSubdirectoryPath = localPath.Length == 3
                                         ? localPath.Replace(@"\", "/")
                                         : localPath + @"/",
                                     LogLine = logContent,
-                                    LogDirectory = priverioLogFile.Replace(@"\", "/") + "/",
-                                    RemotePath = remotePath.Replace(@"\", "/") + "/"
+                                    BackupDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                    NewPCDriveName = remotePath.Replace(@"\", "/") + "/"
                                 }
                             );
                         }

@@ -32,7 +32,7 @@ namespace Migration
 
             if (cancellationToken.IsCancellationRequested)
             {
-                logger.Information(logType, "Cancellation requested. Skipping RunRcloneCopyFile");
+                logger.Info(logType, "Cancellation requested. Skipping RunRcloneCopyFile");
                 return;
             }
 
@@ -44,15 +44,15 @@ namespace Migration
 
                     try
                     {
-                        if (ServiceStatus.Get())
+                        if (RcloneSettings.IsSkippedListProcessingEnabled)
                         {
-                            if (LogWriter.Get() == ConnectionState.Connected)
+                            if (MigrationSettings.fileMigrationState == ConnectionState.Connected)
                             {
                                 if (currentDriveLetter.HasValue)
                                 {
                                     if (currentDriveLetter != remoteDriveName[0])
                                     {
-                                        logger.Information(logType, string.Format("Waiting for skipped list processing tasks to be finished for drive {0}", currentDriveLetter));
+                                        logger.Info(logType, string.Format("Waiting for skipped list processing tasks to be finished for drive {0}", currentDriveLetter));
                                         WaitForListTasks();
                                     }
                                 }
@@ -69,7 +69,7 @@ namespace Migration
                                 CopyState2 outputState = new CopyState2();
                                 outputState.Context = copyContext;
 
-                                logger.Information(logType, "Starting RunRcloneCopyFile. BackupDirOverride: <{0}>", ServiceHolder56.Get());
+                                logger.Info(logType, "Starting RunRcloneCopyFile. BackupDirOverride: <{0}>", RcloneSettings.BackupDirOverride);
 
                                 SetPaused(false);
 
@@ -84,43 +84,30 @@ namespace Migration
                                 string quotedRemotePath = EscapeQuotedArgument(remotePath);
                                 if (string.IsNullOrEmpty(filterFilePath))
                                 {
-                                    command = " --config " + SingletonHolder83.Get() + " --size-only copy OldPCHttps_" + remoteName + ":\"" + quotedRemotePath + "\" " + localPath + " --client-cert " + ClientCertPath.Get() + " --client-key " + InstanceHolder56.Get() + " --ca-cert " + ProbeRequest.Get() + " " + backupDirCommand + "--bwlimit " + BandwidthLimit.Get() + " --transfers " + TransferCount.Get() + " --multi-thread-streams " + MultiThreadStreams.Get() + " --multi-thread-cutoff " + MultiThreadCutoff.Get() + " --stats " + StatsInterval.Get() + " --stats-one-line --retries " + SharedHolder59.Get() + " --copy-links --no-traverse --timeout " + SingletonHolder27.Get() + " --contimeout " + InstanceHolder0522.Get() + " --max-backlog " + SessionIndex.Get() + " --low-level-retries " + InstanceHolder552.Get() + " " + InstanceHolder0132.Get() + " " + Holder015.Get() + " " + ExtraArgsThree.Get();
+                                    command = " --config " + RcloneSettings.ConfigPath + " --size-only copy OldPCHttps_" + remoteName + ":\"" + quotedRemotePath + "\" \"" + DriveLetterMap.ToLocalPath(localPath) + "\" --client-cert " + RcloneSettings.ClientCertPath + " --client-key " + RcloneSettings.ClientKeyPath + " --ca-cert " + RcloneSettings.CaCertPath + " " + backupDirCommand + "--bwlimit " + RcloneSettings.BandwidthLimit + " --transfers " + RcloneSettings.TransferCount + " --multi-thread-streams " + RcloneSettings.MultiThreadStreams + " --multi-thread-cutoff " + RcloneSettings.MultiThreadCutoff + " --stats " + RcloneSettings.StatsInterval + " --stats-one-line --retries " + RcloneSettings.Retries + " --copy-links --no-traverse --timeout " + RcloneSettings.Timeout + " --contimeout " + RcloneSettings.ConnectTimeout + " --max-backlog " + RcloneSettings.MaxBacklog + " --low-level-retries " + RcloneSettings.LowLevelRetries + " " + RcloneSettings.ExtraArgsOne + " " + RcloneSettings.ExtraArgsTwo + " " + RcloneSettings.ExtraArgsThree;
                                 }
                                 else
                                 {
-                                    command = " --config " + SingletonHolder83.Get() + " --size-only copy OldPCHttps_" + remoteName + ":\"" + quotedRemotePath + "\" " + localPath + " --client-cert " + ClientCertPath.Get() + " --client-key " + InstanceHolder56.Get() + " --ca-cert " + ProbeRequest.Get() + " " + backupDirCommand + "--bwlimit " + BandwidthLimit.Get() + " --transfers " + TransferCount.Get() + " --multi-thread-streams " + MultiThreadStreams.Get() + " --multi-thread-cutoff " + MultiThreadCutoff.Get() + " --filter-from " + filterFilePath + " --stats " + StatsInterval.Get() + " --stats-one-line --retries " + SharedHolder59.Get() + " --copy-links --no-traverse --timeout " + SingletonHolder27.Get() + " --contimeout " + InstanceHolder0522.Get() + " --max-backlog " + SessionIndex.Get() + " --low-level-retries " + InstanceHolder552.Get() + " " + InstanceHolder0132.Get() + " " + Holder015.Get() + " " + ExtraArgsThree.Get();
+                                    command = " --config " + RcloneSettings.ConfigPath + " --size-only copy OldPCHttps_" + remoteName + ":\"" + quotedRemotePath + "\" \"" + DriveLetterMap.ToLocalPath(localPath) + "\" --client-cert " + RcloneSettings.ClientCertPath + " --client-key " + RcloneSettings.ClientKeyPath + " --ca-cert " + RcloneSettings.CaCertPath + " " + backupDirCommand + "--bwlimit " + RcloneSettings.BandwidthLimit + " --transfers " + RcloneSettings.TransferCount + " --multi-thread-streams " + RcloneSettings.MultiThreadStreams + " --multi-thread-cutoff " + RcloneSettings.MultiThreadCutoff + " --filter-from " + filterFilePath + " --stats " + RcloneSettings.StatsInterval + " --stats-one-line --retries " + RcloneSettings.Retries + " --copy-links --no-traverse --timeout " + RcloneSettings.Timeout + " --contimeout " + RcloneSettings.ConnectTimeout + " --max-backlog " + RcloneSettings.MaxBacklog + " --low-level-retries " + RcloneSettings.LowLevelRetries + " " + RcloneSettings.ExtraArgsOne + " " + RcloneSettings.ExtraArgsTwo + " " + RcloneSettings.ExtraArgsThree;
                                 }
 
-                                logger.Information(logType, "RunRcloneCopyFile Command:" + command);
+                                logger.Info(logType, "RunRcloneCopyFile Command:" + command);
 
-                                using (restoreProcess = new Process())
+                                // Passing the writeServerUrl via environment variable since the URL is very long and rclone copy fails with long URLs in commandline
+                                using (restoreProcess = RcloneLauncher.Create(command, rcloneHttpUrl))
                                 {
-                                    restoreProcess.StartInfo.FileName = PathProvider.GetRclonePath();
-                                    restoreProcess.StartInfo.Arguments = command;
-                                    restoreProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                                    restoreProcess.StartInfo.RedirectStandardInput = true;
-                                    restoreProcess.StartInfo.UseShellExecute = false;
-                                    restoreProcess.StartInfo.RedirectStandardError = true;
-                                    restoreProcess.StartInfo.RedirectStandardOutput = true;
-                                    restoreProcess.StartInfo.CreateNoWindow = true;
-                                    restoreProcess.StartInfo.EnvironmentVariables["RCLONE_HTTP_URL"] = rcloneHttpUrl;           // Passing the writeServerUrl via environment variable since the URL is very long and rclone copy fails with long URLs in commandline
+                                    RcloneLauncher.Start(restoreProcess, outputState.OnDataReceived, outputState.OnDataReceived, DriveLetterMap.ToLocalPath(localPath));
 
-                                    restoreProcess.ErrorDataReceived += new DataReceivedEventHandler(outputState.OnDataReceived);
-
-                                    ConsoleEncodingSetter.Configure(PathProvider.GetRclonePath(), PriorityLevel.Normal);
-                                    ConsoleEncodingSetter.Apply(PathProvider.GetRclonePath());
-
-                                    bool started = restoreProcess.Start();
-                                    ProcessCloser.Register(restoreProcess);
-
-                                    if (PayloadMarker.Get() > 0)
+                                    if (RcloneSettings.CopyRetryCount > 0)
                                     {
-                                        FensaBex.WatchCancellation(restoreProcess, cancellationToken);
+                                        Process copy = restoreProcess;
+                                        cancellationToken.Register(() => KillProcess(copy));
                                     }
 
-                                    if (Holder075.Get())
+                                    if (RcloneSettings.IsProgressTrackingEnabled)
                                     {
-                                        FensaBex.WatchProgress(restoreProcess);
+                                        Process copy = restoreProcess;
+                                        FileStatusReporter.ConnectionLost += () => { SetPaused(true); KillProcess(copy); };
                                     }
 
                                     restoreProcess.WaitForExit();
@@ -134,18 +121,16 @@ namespace Migration
                                         logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
                                     }
 
-                                    restoreProcess.Dispose();
-
                                     AppendLog(FileCopyCompletedMessage);
 
                                     WorkQueue queue = reportQueue;
                                     MigrationSettings2 message = new MigrationSettings2();
-                                    message.DestServiceName = "";
-                                    message.DestDNSName = "";
-                                    message.DestIPPort = "";
-                                    message.SourceNodeId = FileCopyCompletedMessage;
-                                    message.SourceDNSName = "";
-                                    message.SourceIPPort = "";
+                                    message.OldPCDriveName = "";
+                                    message.OldPCSubdirectoryPath = "";
+                                    message.NewPCSubdirectoryPath = "";
+                                    message.LogLine = FileCopyCompletedMessage;
+                                    message.BackupDirectory = "";
+                                    message.NewPCDriveName = "";
                                     queue.Add(message);
 
                                     if (restoreProcess.HasExited && restoreProcess.ExitCode == 0)
@@ -160,7 +145,7 @@ namespace Migration
                                             logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
                                         }
                                         disposed2 = false;
-                                        logger.Information(logType, "File copy completed for <!" + remoteDriveName + remotePath + "!>");
+                                        logger.Info(logType, "File copy completed for <!" + remoteDriveName + remotePath + "!>");
                                         // File copy completed
                                     }
                                     else if (restoreProcess.HasExited && restoreProcess.ExitCode == 5)
@@ -182,14 +167,14 @@ namespace Migration
                                         // In case of any internal error we will mark the file as Error and continue the migration for other files.
                                         try
                                         {
-                                            logger.Information(logType, "FileTransferUtil exited with exit code: " + restoreProcess.ExitCode);
+                                            logger.Info(logType, "FileTransferUtil exited with exit code: " + restoreProcess.ExitCode);
                                             if (restoreProcess.HasExited && (restoreProcess.ExitCode == 7 || restoreProcess.ExitCode == 4))
                                             {
                                                 DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option5, true);
                                             }
-                                            else if (PayloadMarker.Get() > 0 && !cancellationToken.IsCancellationRequested && IsRetryAllowed && restoreProcess.HasExited && restoreProcess.ExitCode == -1)
+                                            else if (RcloneSettings.CopyRetryCount > 0 && !cancellationToken.IsCancellationRequested && IsRetryAllowed && restoreProcess.HasExited && restoreProcess.ExitCode == -1)
                                             {
-                                                logger.Information(logType, "Copy restart for the file <!" + remoteDriveName + remotePath + "!> needed. FileTransferUtil exited with exit code -1");
+                                                logger.Info(logType, "Copy restart for the file <!" + remoteDriveName + remotePath + "!> needed. FileTransferUtil exited with exit code -1");
                                                 DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option6, true);
                                             }
                                             else
@@ -210,7 +195,7 @@ namespace Migration
                         }
                         else
                         {
-                            logger.Information(logType, "Not copying the file as cancellation is requested!");
+                            logger.Info(logType, "Not copying the file as cancellation is requested!");
                         }
 
                         return;
@@ -223,11 +208,11 @@ namespace Migration
                     finally
                     {
                         copySemaphore.Release();
-                        logger.Information(logType, "End RunRcloneCopyFile");
+                        logger.Info(logType, "End RunRcloneCopyFile");
 
                         try
                         {
-                            if (PayloadMarker.Get() > 0)
+                            if (RcloneSettings.CopyRetryCount > 0)
                             {
                                 if (!cancellationToken.IsCancellationRequested)
                                 {
@@ -238,15 +223,15 @@ namespace Migration
                                         copyContext.Flags++;
                                         if (activeDrives2.Remove(remoteFilePath))
                                         {
-                                            if (copyContext.Flags <= TrafficShaper.Get())
+                                            if (copyContext.Flags <= RcloneSettings.MaxCopyRetries)
                                             {
-                                                logger.Information(logType, "Retrying the copy of the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!>.");
+                                                logger.Info(logType, "Retrying the copy of the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!>.");
                                                 RunRcloneCopyFile(remoteDriveName, copyContext.Filter, remotePath, localPath, filterFilePath, copyContext.Destination, copyContext.Flags);
-                                                logger.Information(logType, "Copy retry of the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!> complete.");
+                                                logger.Info(logType, "Copy retry of the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!> complete.");
                                             }
                                             else
                                             {
-                                                logger.Information(logType, "Not attempting copy retry for the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!> since copy retries has exceeded max retry limit!");
+                                                logger.Info(logType, "Not attempting copy retry for the file <!" + remoteDriveName.Replace("\\", "/") + remotePath + "!> since copy retries has exceeded max retry limit!");
                                                 DriveMigrationStatistics.Instance.UpdateLevel1ContentsCopyStatus(remoteDriveName, remotePath, OptionKind.Option3, true);
                                             }
                                         }
@@ -256,7 +241,7 @@ namespace Migration
                         }
                         catch (Exception e)
                         {
-                            logger.Exception(logType, "Exception while retrying the copy of the file", e);
+                            logger.Error(logType, "Exception while retrying the copy of the file", e);
                         }
                     }
                 }

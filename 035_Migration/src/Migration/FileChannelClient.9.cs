@@ -41,67 +41,67 @@ namespace Migration
             // The timer restarts before the buffer is written, so the next interval is measured
             // from this flush.
             defaultStartTime = DateTime.UtcNow;
-            diagnosticsLogger.AddDebugLog(logType, logBuilder.ToString().TrimEnd(pathSeparators));
+            diagnosticsLogger.Debug(logType, logBuilder.ToString().TrimEnd(pathSeparators));
             logBuilder.Clear();
         }
 
         [ExcludeFromCodeCoverage]
-        private void OnRcloneOutputReceived(DataReceivedEventArgs e,
+        private void OnRcloneOutputReceived(string data,
             string sourcePath, string destinationPath, string remoteDrivePath, int migrationType)
         {
             try
             {
                 // A null Data marks the end of the redirected stream, so nothing is logged or
                 // queued for it.
-                if (e.Data != null)
+                if (data != null)
                 {
                     // Round-trips the text through UTF-8 bytes; the result goes to the report
-                    // queue while the raw e.Data goes to the debug log.
-                    string logEntry = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(e.Data));
+                    // queue while the raw data goes to the debug log.
+                    string logEntry = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(data));
 
                     string relativeFilePath = FetchRelativeFilePathFromLogLine(logEntry);
-                    // For type 0, files named in output are recorded in TransferredFiles (only
+                    // For type 0, files named in output are recorded in processedFilePaths (only
                     // once PayloadMarker has entries) and every line is queued; for other types,
                     // lines naming a file already recorded there are not queued again, which
                     // filters duplicates against the type 0 pass.
                     if (migrationType == 0)
                     {
-                        AppendLog(e.Data);
-                        if (PayloadMarker.Count > 0)
+                        AppendLog(data);
+                        if (RcloneSettings.CopyRetryCount > 0)
                         {
                             if (!string.IsNullOrEmpty(relativeFilePath))
                             {
-                                TransferredFiles.TryAdd(relativeFilePath, 1);
+                                processedFilePaths.TryAdd(relativeFilePath, 1);
                             }
                         }
 
                         reportQueue.Add(new MigrationSettings2
                         {
-                            SourcePath = sourcePath + "/",
-                            Status = "",
-                            DestinationPath = destinationPath + "/",
+                            OldPCDriveName = sourcePath + "/",
+                            OldPCSubdirectoryPath = "",
+                            NewPCSubdirectoryPath = destinationPath + "/",
                             LogLine = logEntry,
-                            RemotePath = remoteDrivePath.Replace("\\", "/") + "/",
-                            TargetPath = destinationPath + "/"
+                            BackupDirectory = remoteDrivePath.Replace("\\", "/") + "/",
+                            NewPCDriveName = destinationPath + "/"
                         });
                     }
                     else
                     {
                         // The "R " prefix separates these lines from type 0 output in the shared
                         // debug buffer.
-                        AppendLog("R " + e.Data);
+                        AppendLog("R " + data);
                         if (!string.IsNullOrEmpty(relativeFilePath))
                         {
-                            if (!TransferredFiles.ContainsKey(relativeFilePath))
+                            if (!processedFilePaths.ContainsKey(relativeFilePath))
                             {
                                 reportQueue.Add(new MigrationSettings2
                                 {
-                                    SourcePath = sourcePath + "/",
-                                    Status = "",
-                                    DestinationPath = destinationPath + "/",
+                                    OldPCDriveName = sourcePath + "/",
+                                    OldPCSubdirectoryPath = "",
+                                    NewPCSubdirectoryPath = destinationPath + "/",
                                     LogLine = logEntry,
-                                    RemotePath = remoteDrivePath.Replace("\\", "/") + "/",
-                                    TargetPath = destinationPath + "/"
+                                    BackupDirectory = remoteDrivePath.Replace("\\", "/") + "/",
+                                    NewPCDriveName = destinationPath + "/"
                                 });
                             }
                         }
@@ -109,12 +109,12 @@ namespace Migration
                         {
                             reportQueue.Add(new MigrationSettings2
                             {
-                                SourcePath = sourcePath + "/",
-                                Status = "",
-                                DestinationPath = destinationPath + "/",
+                                OldPCDriveName = sourcePath + "/",
+                                OldPCSubdirectoryPath = "",
+                                NewPCSubdirectoryPath = destinationPath + "/",
                                 LogLine = logEntry,
-                                RemotePath = remoteDrivePath.Replace("\\", "/") + "/",
-                                TargetPath = destinationPath + "/"
+                                BackupDirectory = remoteDrivePath.Replace("\\", "/") + "/",
+                                NewPCDriveName = destinationPath + "/"
                             });
                         }
                     }
@@ -122,7 +122,7 @@ namespace Migration
             }
             catch (InvalidOperationException ex)
             {
-                logger.AddDebugLog(logType, "Exception while adding to reportingQueue", ex);
+                logger.Debug(logType, "Exception while adding to reportingQueue", ex);
             }
         }
 
@@ -150,7 +150,7 @@ namespace Migration
             // process.
             if (cancellationToken.IsCancellationRequested)
             {
-                logger.AddDebugLog(logType, "Cancellation requested: Skipping FolderCopyOver for estimated speed");
+                logger.Debug(logType, "Cancellation requested: Skipping FolderCopyOver for estimated speed");
                 return null;
             }
 
@@ -169,7 +169,7 @@ namespace Migration
 
                     if (!cancellationToken.IsCancellationRequested)
                     {
-                        logger.AddDebugLog(logType, "Starting FolderCopyOver for estimated speed");
+                        logger.Debug(logType, "Starting FolderCopyOver for estimated speed");
 
                         // The remote name in the config is built from letters only, e.g. "D:"
                         // gives "D", giving section "OldPCHttps_D".
@@ -197,18 +197,18 @@ namespace Migration
                         // earlier --stats value.
                         if (string.IsNullOrEmpty(relativeRemotePath))
                         {
-                            logFilename = Path.Combine(DirectoryLocator.DownloadsDirectory,
+                            logFilename = Path.Combine(RcloneSettings.ClientFolder,
                                 "MetaDataTransferResult.txt");
 
 
 
-                            syncCommand = " --config " + RcloneConfigurationService.GetRcloneConfigurationPath() + @" copy OldPCHttps_" +
-                                          rcloneConfigName + ": \"" + localPath + "\" --client-cert " +
-                                          RcloneGlobalArguments.ClientCertFile + " --client-key " +
-                                          RcloneGlobalArguments.ClientKeyFile + " --ca-cert " +
-                                          RcloneGlobalArguments.CaCertFile + " --stats  " +
-                                          RcloneGlobalArguments.StatsArguments + " --stats-one-line  " +
-                                          RcloneGlobalArguments.ExtraUploadArguments + " --log-file=" +
+                            syncCommand = " --config " + RcloneSettings.ConfigPath + @" copy OldPCHttps_" +
+                                          rcloneConfigName + ": \"" + DriveLetterMap.ToLocalPath(localPath) + "\" --client-cert " +
+                                          RcloneSettings.ClientCertPath + " --client-key " +
+                                          RcloneSettings.ClientKeyPath + " --ca-cert " +
+                                          RcloneSettings.CaCertPath + " --stats  " +
+                                          RcloneSettings.StatsInterval + " --stats-one-line  " +
+                                          RcloneSettings.ExtraArgsOne + " --log-file=" +
                                           logFilename + " --stats 5s";
 
 
@@ -221,18 +221,18 @@ namespace Migration
 
                             // The remote side expects forward slashes, e.g. "a\b" becomes "a/b".
                             relativeRemotePath = relativeRemotePath.Replace("\\", "/");
-                            logFilename = Path.Combine(DirectoryLocator.DownloadsDirectory,
+                            logFilename = Path.Combine(RcloneSettings.ClientFolder,
                                 "MetaDataTransferResult.txt");
 
 
-                            syncCommand = " --config " + RcloneConfigurationService.GetRcloneConfigurationPath() + @" copy OldPCHttps_" +
+                            syncCommand = " --config " + RcloneSettings.ConfigPath + @" copy OldPCHttps_" +
                                           rcloneConfigName + @":""" + relativeRemotePath + @""" """ +
-                                          localPath + "\" --client-cert " +
-                                          RcloneGlobalArguments.ClientCertFile + " --client-key " +
-                                          RcloneGlobalArguments.ClientKeyFile + " --ca-cert " +
-                                          RcloneGlobalArguments.CaCertFile + " --stats " +
-                                          RcloneGlobalArguments.StatsArguments + " --stats-one-line  " +
-                                          RcloneGlobalArguments.ExtraUploadArguments +
+                                          DriveLetterMap.ToLocalPath(localPath) + "\" --client-cert " +
+                                          RcloneSettings.ClientCertPath + " --client-key " +
+                                          RcloneSettings.ClientKeyPath + " --ca-cert " +
+                                          RcloneSettings.CaCertPath + " --stats " +
+                                          RcloneSettings.StatsInterval + " --stats-one-line  " +
+                                          RcloneSettings.ExtraArgsOne +
                                           " --log-file=" + logFilename;
 
                             LogDebug(@"Rclone Command for Estimated transfer speed: " +
@@ -240,34 +240,16 @@ namespace Migration
                         }
 
 
-                        Process rcloneProcess = new Process();
-                        rcloneProcess.StartInfo.FileName = PathProvider.GetRcloneExecutablePath();
-
-                        rcloneProcess.StartInfo.Arguments = syncCommand;
-                        rcloneProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                        rcloneProcess.StartInfo.CreateNoWindow = true;
-                        rcloneProcess.StartInfo.UseShellExecute = false;
-                        rcloneProcess.StartInfo.RedirectStandardOutput = true;
-                        rcloneProcess.StartInfo.RedirectStandardError = true;
-                        rcloneProcess.StartInfo.RedirectStandardInput = true;
-
                         // The remote endpoint is supplied through the environment, not the command
-                        // line, so it does not appear in the logged command.
-                        rcloneProcess.StartInfo.EnvironmentVariables.Add(
-                            "RCLONE_HTTP_URL", rcloneHttpUrl);
-                        // Console encoding is set for the tool before Start so its redirected
-                        // output decodes correctly.
-                        ConsoleEncodingSetter.Register(PathProvider.GetRcloneExecutablePath(), OutputMode.Hidden);
-                        ConsoleEncodingSetter.Apply(PathProvider.GetRcloneExecutablePath());
-                        rcloneProcess.Start();
-                        // The returned process has already been started; callers attach their own
-                        // handling for its output.
-                        ProcessCloser.Close(rcloneProcess);
+                        // line, so it does not appear in the logged command. The returned process has
+                        // already been started; callers attach their own handling for its output.
+                        Process rcloneProcess = RcloneLauncher.Create(syncCommand, rcloneHttpUrl);
+                        RcloneLauncher.Start(rcloneProcess);
                         return rcloneProcess;
                     }
                     else
                     {
-                        logger.AddDebugLog(logType,
+                        logger.Debug(logType,
                             "Not copying the folder for estimated speed as cancellation is requested!");
                         return null;
                     }
@@ -275,7 +257,7 @@ namespace Migration
                 }
                 else
                 {
-                    logger.AddDebugLog(logType,
+                    logger.Debug(logType,
                         "Not copying the folder for estimated speed as cancellation is requested!");
                     return null;
                 }
@@ -283,12 +265,12 @@ namespace Migration
             }
             catch (CdmException cdmEx)
             {
-                logger.AddErrorLog(logType, "CDM Exception", cdmEx);
+                logger.Error(logType, "CDM Exception", cdmEx);
                 throw;
             }
             catch (Exception ex)
             {
-                logger.AddErrorLog(logType, "Unknown exception", ex);
+                logger.Error(logType, "Unknown exception", ex);
                 throw;
             }
             finally

@@ -1,15 +1,11 @@
 using System;
 using System.Diagnostics;
-using System.Windows.Forms;
 using System.Text.RegularExpressions;
-using System.Management.Automation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Data.SQLite;
 using Microsoft.Win32;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.NetworkInformation;
-using System.Management;
 using System.Security.Cryptography;
 using CdmMessaging;
 using App.DataTransfer;
@@ -26,7 +22,7 @@ public sealed partial class FileChannelClient : IDisposable
 		/// Copies one top-level folder from the old computer with the external transfer tool and
 		/// records its copy status. remoteDriveName, driveName and newPCDriveMap must not be null.
 		/// An empty folderPath or localPath skips the copy and marks the folder Option3. retryCount
-		/// counts the attempts already made and is compared with MigrationConfig.MaxCopyRetries
+		/// counts the attempts already made and is compared with RcloneSettings.MaxCopyRetries
 		/// after each run.
 		/// </summary>
 		public void CopyFolderWithRetry(
@@ -72,9 +68,9 @@ public sealed partial class FileChannelClient : IDisposable
                     copySemaphore.Wait();
 					try
 					{
-                        if (MigrationConfig.IsSkippedListProcessingEnabled)
+                        if (RcloneSettings.IsSkippedListProcessingEnabled)
                         {
-                            if (MigrationConfig.ServerConnectionState == ConnectionState.Connected)
+                            if (MigrationSettings.fileMigrationState == ConnectionState.Connected)
                             {
                                 if (currentDriveLetter.HasValue)
                                 {
@@ -101,14 +97,14 @@ public sealed partial class FileChannelClient : IDisposable
                             shutdownEvent.Reset();
                             if (cancellationToken.IsCancellationRequested == false)
                             {
-                                logger.InfoFormat(logType, "Starting RunRcloneCopyFolder. BackupDirOverride: <{0}>", MigrationConfig.BackupDirOverride);
-                                SubnetMap.Update(this, false);
+                                logger.InfoFormat(logType, "Starting RunRcloneCopyFolder. BackupDirOverride: <{0}>", RcloneSettings.BackupDirOverride);
+                                SetPaused(false);
                                 // Every character that is not a letter is removed, so "C:\"
                                 // becomes "C". The remote name is then "OldPCHttps_C".
                                 string drive_letter = Regex.Replace(remoteDriveName, "[^A-Za-z]+", "");
                                 string rclone_command = "";
                                 string backupDirectory = "";
-                                string destination_str = FormatPathArgument(localPath);
+                                string destination_str = FormatPathArgument(DriveLetterMap.ToLocalPath(localPath));
                                 // backupDirectory is filled through ref so that HandleRetryOutput
                                 // can be given the same directory the command uses.
                                 string backup_dir_str = GetBackupDirectoryCommand(localPath, newPCDriveMap, ref backupDirectory);
@@ -143,41 +139,24 @@ public sealed partial class FileChannelClient : IDisposable
                                 }
 
                                 logger.Info(logType, "RunCopyFolder command:" + rclone_command);
-                                using (backupProcess = new Process())
+                                // The server URL goes to the child process through an environment
+                                // variable, not through the command line.
+                                using (backupProcess = RcloneLauncher.Create(rclone_command, rcloneHttpUrl))
                                 {
-                                    backupProcess.StartInfo.FileName = PathProvider.GetExecutablePath();
-                                    backupProcess.StartInfo.Arguments = rclone_command;
-                                    backupProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                                    backupProcess.StartInfo.CreateNoWindow = true;
-                                    backupProcess.StartInfo.UseShellExecute = false;
-                                    backupProcess.StartInfo.RedirectStandardOutput = true;
-                                    backupProcess.StartInfo.RedirectStandardError = true;
-                                    backupProcess.StartInfo.RedirectStandardInput = true;
+                                    // Each line of the tool's output goes to the handler with the
+                                    // converted folderPath and the current retryCount.
+                                    Action<string> handler = line => ProcessOutputDataReceived(line, driveName, folderPath, localPath, newPCDriveMap, backupDirectory, retryCount);
+                                    RcloneLauncher.Start(backupProcess, handler, handler, DriveLetterMap.ToLocalPath(localPath));
+                                    // Monitoring is started only when retries are configured.
+                                    Process copy = backupProcess;
+                                    if (RcloneSettings.CopyRetryCount > 0)
                                     {
-                                        // The server URL goes to the child process through this
-                                        // environment variable, not through the command line.
-                                        backupProcess.StartInfo.EnvironmentVariables["RCLONE_HTTP_URL"] = rcloneHttpUrl;
+                                        cancellationToken.Register(() => KillProcess(copy));
                                     }
-                                    // The handler is attached before Start and BeginOutputReadLine
-                                    // so that no output line is missed. It captures the converted
-                                    // folderPath and the current retryCount.
-                                    backupProcess.OutputDataReceived += (sender, e) => HandleRetryOutput(sender, e, driveName, folderPath, localPath, newPCDriveMap, retryCount, backupDirectory);
-                                    ConsoleEncodingSetter.Configure(PathProvider.GetExecutablePath(), PriorityLevel.Normal);
-                                    ConsoleEncodingSetter.Apply(PathProvider.GetExecutablePath());
-
-                                    backupProcess.Start();
-                                    ProcessCloser.Register(backupProcess);
-                                    // Monitoring is started only when retries are configured, and
-                                    // it runs before output reading begins.
-                                    if (MigrationConfig.CopyRetryCount > 0)
+                                    if (RcloneSettings.IsProgressTrackingEnabled)
                                     {
-                                        FensaBex.StartMonitoring(backupProcess, cancellationToken);
+                                        FileStatusReporter.ConnectionLost += () => { SetPaused(true); KillProcess(copy); };
                                     }
-                                    if (MigrationConfig.IsProgressTrackingEnabled)
-                                    {
-                                        FensaBex.TrackProgress(backupProcess);
-                                    }
-                                    backupProcess.BeginOutputReadLine();
 
                                     try
                                     {
@@ -203,12 +182,12 @@ public sealed partial class FileChannelClient : IDisposable
                                     // every run, whatever the exit code.
                                     WorkQueue errorReportQueue = reportQueue;
                                     MigrationSettings2 dbErrorReportData = new MigrationSettings2();
-                                    dbErrorReportData.ReportHeader = "";
-                                    dbErrorReportData.Source = "";
-                                    dbErrorReportData.Category = "";
-                                    dbErrorReportData.Message = FolderCopyCompletedMessage;
-                                    dbErrorReportData.Details = "";
-                                    dbErrorReportData.Resolution = "";
+                                    dbErrorReportData.OldPCDriveName = "";
+                                    dbErrorReportData.OldPCSubdirectoryPath = "";
+                                    dbErrorReportData.NewPCSubdirectoryPath = "";
+                                    dbErrorReportData.LogLine = FolderCopyCompletedMessage;
+                                    dbErrorReportData.BackupDirectory = "";
+                                    dbErrorReportData.NewPCDriveName = "";
                                     errorReportQueue.Add(dbErrorReportData);
 
                                     if (backupProcess.HasExited)
@@ -280,9 +259,9 @@ public sealed partial class FileChannelClient : IDisposable
                                                 OptionKind.Option5,
                                                 false);
                                         }
-                                        else if (MigrationConfig.CopyRetryCount > 0 &&
+                                        else if (RcloneSettings.CopyRetryCount > 0 &&
                                                  cancellationToken.IsCancellationRequested == false &&
-                                                 DeviceGroup.IsRetryRequired(this) &&
+                                                 IsRetryAllowed &&
                                                  backupProcess.HasExited &&
                                                  backupProcess.ExitCode == -1)
                                         {
@@ -337,11 +316,11 @@ public sealed partial class FileChannelClient : IDisposable
 						logger.Info(logType, "End RunRcloneCopyFolder");
 						try
 						{
-							if (MigrationConfig.CopyRetryCount > 0)
+							if (RcloneSettings.CopyRetryCount > 0)
 							{
 								if (cancellationToken.IsCancellationRequested == false)
 								{
-									if (disposed2 || DeviceGroup.IsRetryRequired(this))
+									if (disposed2 || IsRetryAllowed)
 									{
                                         // The key has the form "C:/" plus the folder path. It is
                                         // added just before the Contains check, so that check
@@ -355,7 +334,7 @@ public sealed partial class FileChannelClient : IDisposable
 										retryCount++;
 										if (activeDrives2.Contains(key))
 										{
-											if (retryCount <= MigrationConfig.MaxCopyRetries)
+											if (retryCount <= RcloneSettings.MaxCopyRetries)
 											{
                                                 logger.Info(logType, "Retrying the copy of folder <" + remoteDriveName.Replace("\\", "/") + folderPath + ">");
 												// The retry is a recursive call inside finally, so

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.IO;
 
 namespace Migration
 {
@@ -20,7 +21,7 @@ namespace Migration
         private static readonly Type logType = typeof(FileChannelClient);
         private static readonly Logger2 diagnosticsLogger = LogManager.Instance.GetLogger("FileTransfer");
         private static readonly StringBuilder logBuilder = new StringBuilder();
-        private static DateTime defaultStartTime = PairingStatus.DefaultStartTime;
+        private static DateTime defaultStartTime = DateTime.UtcNow;
         /// <summary>
         /// Lazy&lt;T&gt; with the default thread-safety mode runs the private constructor at most
         /// once, even when several threads read Instance at the same moment, so every caller shares
@@ -35,9 +36,9 @@ namespace Migration
         /// again.
         /// </summary>
         private static CancellationToken cancellationToken = cancellationSource.Token;
-        private static readonly char[] pathSeparators = Holder057.Invoke(SingletonHolder30.Create());
+        private static readonly char[] pathSeparators = Environment.NewLine.ToCharArray();
         private static bool isInitialized = false;
-        private static Task initialTask = TaskHolder.PendingTask;
+        private static Task initialTask = null;
 
         private int folderCount;
 
@@ -103,7 +104,7 @@ namespace Migration
         private BlockingCollection<string> folderQueue = new BlockingCollection<string>();
         private BlockingCollection<string> fileQueue = new BlockingCollection<string>();
 
-        private List<DriveMapping> activeDrives = new List<DriveMapping>();
+        private List<App.DataTransfer.DriveMapping> activeDrives = new List<App.DataTransfer.DriveMapping>();
 
         private readonly WorkQueue reportQueue = WorkQueue.Instance;
 
@@ -244,5 +245,144 @@ namespace Migration
         }
 
         #endregion Properties
+
+        /// <summary>Name of the transfer log (stamped with the start time in InitiateFileTransfer).</summary>
+        private string LogFileName = "FileTransfer";
+
+        /// <summary>The new PC folder a copy writes into (empty parents of removed partial files are removed up to it).</summary>
+        private string DestinationPath;
+
+        private readonly List<string> FilterFileLocations = new List<string>();
+
+        /// <summary>Set when a copy of the settings folder fails.</summary>
+        private readonly ManualResetEvent ErrorEvent = new ManualResetEvent(false);
+
+        /// <summary>A stopped (paused) copy ends with exit code -1 and is started again.</summary>
+        private bool IsRetryAllowed;
+
+        private static int LogFlushIntervalMilliseconds { get { return RcloneSettings.LogFlushIntervalMilliseconds; } }
+
+        private static IPeerConnection FileMigrationSenderProcess { get { return RoutePolicy.GetConnection(); } }
+
+        private void SetPaused(bool paused)
+        {
+            IsRetryAllowed = paused;
+        }
+
+        private static void SetFileMigrationState(ConnectionState state)
+        {
+            MigrationSettings.fileMigrationState = state;
+        }
+
+        private static string GetSharePointBackupType()
+        {
+            return RcloneSettings.BackupDirOverride;
+        }
+
+        private static void HandleFinished(Task delay)
+        {
+            WriteLogBuffer();
+        }
+
+        /// <summary>Waits for the settings migration (when selected) to have sent its files.</summary>
+        private bool AreUserBasedSettingsMigrated()
+        {
+            return !MigrationSettings.IsSettingsMigrationSelected || IsSettingsZipTransferCompleted.WaitOne();
+        }
+
+        private static bool IsMigrationCenterPage1Complete()
+        {
+            return MigrationSettings.PairingConfirmed;
+        }
+
+        /// <summary>Copies the files that the listings left to copy (FileMigrationPlanner) for the drive.</summary>
+        private void RetrySkippedFilesForDrive(char? driveLetter)
+        {
+            FileMigrationPlanner planner;
+            if (driveLetter == null || !driveServers.TryGetValue(driveLetter.Value, out planner))
+            {
+                return;
+            }
+
+            App.DataTransfer.DriveMapping mapping = activeDrives.Find(d => d.OldPCDrive != null && d.OldPCDrive[0] == driveLetter.Value);
+            foreach (string file in planner.ToBeCopiedFileList.GetAll())
+            {
+                string remotePath = file.TrimStart('/');
+                string localPath = planner.NewPCDrive + ":\\" + Path.GetDirectoryName(remotePath.Replace("/", "\\"));
+                RunRcloneCopyFile(driveLetter + ":\\", driveLetter + ":", remotePath, localPath, null, mapping == null ? planner.NewPCDrive + ":" : mapping.NewPCDrive, 0);
+            }
+        }
+
+        /// <summary>The user profile folders the copy treats apart (logged-in user's home and libraries).</summary>
+        private sealed class DelegateCache
+        {
+            public static readonly DelegateCache Instance = new DelegateCache();
+
+            internal bool IsUserDrive(UserProfile profile) { return profile.LoggedinUser; }
+            internal string GetRootPath(UserProfile profile) { return profile.UserHomeLocation; }
+            internal bool IsPathValid(UserProfile profile) { return profile.LoggedinUser; }
+            internal string GetDisplayName(UserProfile profile) { return profile.UserHomeLocation; }
+            internal bool IsDirectoryEntry(UserProfile profile) { return profile.LoggedinUser; }
+            internal string GetParentPath(UserProfile profile) { return profile.DesktopLocation; }
+            internal bool IsFileEntry(UserProfile profile) { return profile.LoggedinUser; }
+            internal string GetFileName(UserProfile profile) { return profile.DocumentsLocation; }
+            internal bool IsSkippedEntry(UserProfile profile) { return profile.LoggedinUser; }
+            internal string GetRemoteName(UserProfile profile) { return profile.PicturesLocation; }
+            internal bool IsRetryEntry(UserProfile profile) { return profile.LoggedinUser; }
+            internal string GetEntryPath(UserProfile profile) { return profile.MusicLocation; }
+            internal bool IsHiddenEntry(UserProfile profile) { return profile.LoggedinUser; }
+            internal string GetFolderName(UserProfile profile) { return profile.VideosLocation; }
+            internal bool IsRemoteEntry(UserProfile profile) { return profile.LoggedinUser; }
+            internal string GetSourcePath(UserProfile profile) { return profile.DownloadsLocation; }
+        }
+
+        /// <summary>One listing command of the old PC.</summary>
+        private sealed class ListCommandContext
+        {
+            public FileChannelClient Owner;
+            public string RemoteName;
+        }
+
+        /// <summary>Queues each line the listing prints (fileQueue).</summary>
+        private sealed class OutputHandlerContext
+        {
+            public ListCommandContext Remote;
+            public string DestinationPath;
+
+            internal void HandleStandardOutput(string data)
+            {
+                Remote.Owner.HandleOldPcOutput(data, Remote.RemoteName, DestinationPath, false);
+            }
+        }
+
+        /// <summary>Takes "file|remote|parent|isNewPC" lines off a listing queue into the drive's FileMigrationPlanner until the end marker "".</summary>
+        private sealed class ListCommandConsumer
+        {
+            public BlockingCollection<string> ReportingQueue;
+            public int ConsumerThreadId;
+
+            internal void ProcessListCommandQueue()
+            {
+                try
+                {
+                    string line;
+                    while ((line = ReportingQueue.Take()) != "")
+                    {
+                        string[] parts = line.Split(FieldSeparator);
+                        FileMigrationPlanner planner;
+                        if (parts.Length == 4 && driveServers.TryGetValue(parts[1][0], out planner))
+                        {
+                            planner.AddFile(parts[0], parts[2], parts[3] == "true");
+                        }
+                    }
+
+                    ReportingQueue.Add("");
+                }
+                catch (InvalidOperationException)
+                {
+                    // The queue was completed or replaced by a clean-up.
+                }
+            }
+        }
     }
 }

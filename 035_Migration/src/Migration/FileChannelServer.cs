@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CalvaDex.Packets.FileMigration;
@@ -42,6 +45,14 @@ namespace Migration {
         private static CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
         private static CancellationToken cancellationToken = cancellationTokenSource.Token;
 
+        private static string GeneratePassword(int length) {
+            var bytes = new byte[length];
+            using (var random = RandomNumberGenerator.Create()) {
+                random.GetBytes(bytes);
+            }
+            return new string(bytes.Select(b => AllowedCharacters[b % AllowedCharacters.Length]).ToArray());
+        }
+
         private char DriveLetter {
             get { return currentDriveLetter; }
             set { currentDriveLetter = value; }
@@ -58,35 +69,28 @@ namespace Migration {
                     Log.Debug(logSourceType, "Cancellation requested: Skipping Init");
                     return;
                 }
-                var configDirectory = Path.GetDirectoryName(SentinelHolder093.GetConfigFilePath());
+                var configDirectory = Path.GetDirectoryName(RcloneSettings.ServerConfigPath);
                 if (!Directory.Exists(configDirectory)) {
                     Directory.CreateDirectory(configDirectory);
                 }
                 // The old file is deleted and a fresh empty one is created, so "config create"
                 // always starts from a blank config instead of one left over from an earlier run.
-                if (File.Exists(SentinelHolder093.GetConfigFilePath())) {
-                    File.Delete(SentinelHolder093.GetConfigFilePath());
+                if (File.Exists(RcloneSettings.ServerConfigPath)) {
+                    File.Delete(RcloneSettings.ServerConfigPath);
                 }
-                File.Create(SentinelHolder093.GetConfigFilePath()).Close();
+                File.Create(RcloneSettings.ServerConfigPath).Close();
                 // Keyed by the first character of the root name, so "C:\" is stored under 'C'. If
                 // two entries share a first character, the later one wins instead of throwing.
                 foreach (var drive in DriveInfo.GetDrives()) {
                     drives[drive.Name[0]] = drive;
                 }
-                var arguments = " config create " + oldPcRemote + " local copy_links true --config " + SentinelHolder093.GetConfigFilePath();
-                using (var process = new Process()) {
-                    process.StartInfo.FileName = PathProvider.GetFileTransferUtilPath();
-                    process.StartInfo.Arguments = arguments;
-                    process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    process.StartInfo.CreateNoWindow = true;
-                    process.StartInfo.UseShellExecute = false;
-                    process.StartInfo.RedirectStandardOutput = true;
-                    process.StartInfo.RedirectStandardInput = true;
-                    process.StartInfo.RedirectStandardError = true;
-                    ConsoleEncodingSetter.SetMode(PathProvider.GetFileTransferUtilPath(), PriorityLevel.Normal);
-                    ConsoleEncodingSetter.Apply(PathProvider.GetFileTransferUtilPath());
-                    process.Start();
-                    ProcessCloser.Register(process);
+                // Drive letters given as folders of this machine (setting DriveLetterFolders) are served from the drive that holds the folder.
+                foreach (var letter in DriveLetterMap.Folders) {
+                    drives[letter.Key[0]] = DriveInfo.GetDrives().Where(d => letter.Value.StartsWith(d.Name, StringComparison.Ordinal)).OrderBy(d => d.Name.Length).Last();
+                }
+                var arguments = " config create " + oldPcRemote + " local copy_links true --config " + RcloneSettings.ServerConfigPath;
+                using (var process = RcloneLauncher.Create(arguments)) {
+                    RcloneLauncher.Start(process);
                     // Standard output is read to the end before WaitForExit so a full redirected
                     // pipe cannot block the child. Standard error is redirected but never read.
                     var output = process.StandardOutput.ReadToEnd().Trim();
@@ -138,12 +142,12 @@ namespace Migration {
             string password;
             DriveInfo drive;
             try {
-                if (SharedInstanceHolder70.IsUnassigned(driveLetter)) {
-                    driveLetter = QosPolicy.GetDefaultDriveLetter();
+                if (driveLetter == '\0') {
+                    driveLetter = ConfigReader.GetValue(SettingScope.Default, "WindowsFolder", false)[0];
                 }
                 // The password is built from the 67 characters in AllowedCharacters. It reaches
                 // the peer only inside the success packet sent by HttpServerStartUpForDrive.
-                password = RandomStringGenerator.Generate(32, AllowedCharacters);
+                password = GeneratePassword(32);
                 DriveLetter = driveLetter;
                 if (drives.TryGetValue(driveLetter, out drive)) {
                     if (drive.IsReady) {
@@ -156,7 +160,7 @@ namespace Migration {
                             // If cancellation happens inside the startup, it returns 1 as a marker
                             // value rather than a port. The cancellation check right after this
                             // call stops that 1 from being recorded as a real port.
-                            var port = HttpServerStartUpForDrive(false, out serverProcess, driveLetter, drive.Name, password, ipAddress, filterRules, dirCacheTime);
+                            var port = HttpServerStartUpForDrive(false, out serverProcess, driveLetter, DriveLetterMap.ToLocalPath(driveLetter + ":\\"), password, ipAddress, filterRules, dirCacheTime);
                             if (cancellationToken.IsCancellationRequested) {
                                 Log.Debug(logSourceType, "Cancellation requested : Skipping StartHttpServer");
                                 return;
@@ -179,7 +183,7 @@ namespace Migration {
                     if (connection != null) {
                         var packet = new ServerCommandPacket(ServerCommandPacket.CommandKind.Value2);
                         packet.DriveLetter = driveLetter;
-                        packet.IsSuccess = false;
+                        packet.Success = false;
                         packet.ErrorMessage = message;
                         connection.ShutDown(packet, false);
                     }
@@ -190,7 +194,7 @@ namespace Migration {
                 if (connection != null) {
                     var packet = new ServerCommandPacket(ServerCommandPacket.CommandKind.Value2);
                     packet.DriveLetter = driveLetter;
-                    packet.IsSuccess = false;
+                    packet.Success = false;
                     packet.ErrorMessage = ex.Message;
                     connection.ShutDown(packet, false);
                 }
@@ -203,7 +207,7 @@ namespace Migration {
                 if (connection != null) {
                     var packet = new ServerCommandPacket(ServerCommandPacket.CommandKind.Value2);
                     packet.DriveLetter = driveLetter;
-                    packet.IsSuccess = false;
+                    packet.Success = false;
                     packet.ErrorMessage = ex.Message;
                     connection.ShutDown(packet, false);
                 }
@@ -214,7 +218,7 @@ namespace Migration {
                 if (connection != null) {
                     var packet = new ServerCommandPacket(ServerCommandPacket.CommandKind.Value2);
                     packet.DriveLetter = driveLetter;
-                    packet.IsSuccess = false;
+                    packet.Success = false;
                     packet.ErrorMessage = ex.Message;
                     connection.ShutDown(packet, false);
                 }
@@ -254,7 +258,7 @@ namespace Migration {
                 if (connection != null) {
                     var packet = new ServerCommandPacket(ServerCommandPacket.CommandKind.Value3);
                     packet.DriveLetter = DriveLetter;
-                    packet.IsSuccess = true;
+                    packet.Success = true;
                     connection.ShutDown(packet, false);
                 }
             }
@@ -269,7 +273,7 @@ namespace Migration {
             Log.Debug(logSourceType, "Start Implementation : Terminate");
             try {
                 lock (syncLock) {
-                    if (Directory.Exists(ServiceHolder63.GetConfigFolder())) {
+                    if (Directory.Exists(RcloneSettings.ServerFolder)) {
                         Log.Debug(logSourceType, "Stopping FileChannelServer");
                         // Cancellation comes first, so any startup still running in another thread
                         // bails out at its next check instead of starting a server that is about
@@ -281,7 +285,7 @@ namespace Migration {
                         Log.Debug(logSourceType, "CleanUp control channel resource for FileMigration");
                         FileMigrationController.CleanUpControlChannelResources();
                         Log.Debug(logSourceType, "Deleting the configuration folder as a part of cleanup");
-                        Directory.Delete(ServiceHolder63.GetConfigFolder(), true);
+                        Directory.Delete(RcloneSettings.ServerFolder, true);
                     } else {
                         Log.Debug(logSourceType, "Cleanup logic already called on FileChannelServer");
                     }
@@ -302,7 +306,7 @@ namespace Migration {
         /// </summary>
         private void CheckRunningRcloneProcess() {
             Log.Debug(logSourceType, "Start Implementation: CheckRunningRcloneProcess");
-            var processes = Process.GetProcessesByName("TorritixFileTransferUtil");
+            var processes = Process.GetProcessesByName(RcloneSettings.ProcessName);
             if (processes != null && processes.Length != 0) {
                 Log.Debug(logSourceType, "Rclone process still hasn't exited. Waiting for 1 second!");
                 Task.Delay(1000).Wait();
@@ -335,7 +339,7 @@ namespace Migration {
         /// </summary>
         private void KillRcloneProcess() {
             Log.Debug(logSourceType, "Start Implementation : KillRcloneProcess");
-            var processes = Process.GetProcessesByName("TorritixFileTransferUtil");
+            var processes = Process.GetProcessesByName(RcloneSettings.ProcessName);
             if (processes != null) {
                 if (processes.Length != 0) {
                     foreach (var process in processes) {
@@ -366,26 +370,26 @@ namespace Migration {
                 // A null filterRules leaves any earlier filter file on disk, but the argument list
                 // below then omits --filter-from, so that old file is ignored.
                 if (filterRules != null) {
-                    if (File.Exists(SnmpAgent.GetFilterFilePath())) {
-                        Log.DebugFormat(logSourceType, "Deleting the filter file <{0}> since it already exists", SnmpAgent.GetFilterFilePath());
-                        File.Delete(SnmpAgent.GetFilterFilePath());
+                    if (File.Exists(RcloneSettings.ServerFilterFilePath)) {
+                        Log.DebugFormat(logSourceType, "Deleting the filter file <{0}> since it already exists", RcloneSettings.ServerFilterFilePath);
+                        File.Delete(RcloneSettings.ServerFilterFilePath);
                     }
-                    Log.DebugFormat(logSourceType, "Writing new filter file <{0}>", SnmpAgent.GetFilterFilePath());
-                    File.WriteAllText(SnmpAgent.GetFilterFilePath(), filterRules.Trim());
-                    Log.DebugFormat(logSourceType, "Write complete for new filter file <{0}>", SnmpAgent.GetFilterFilePath());
+                    Log.DebugFormat(logSourceType, "Writing new filter file <{0}>", RcloneSettings.ServerFilterFilePath);
+                    File.WriteAllText(RcloneSettings.ServerFilterFilePath, filterRules.Trim());
+                    Log.DebugFormat(logSourceType, "Write complete for new filter file <{0}>", RcloneSettings.ServerFilterFilePath);
                 }
                 // The per-drive log is deleted before the start because the success check reads
                 // its first line. Leftover text from an earlier run would be taken for this run's
                 // result.
-                if (File.Exists(Path.Combine(ServiceHolder63.GetConfigFolder(), string.Format("serverlog{0}.txt", driveLetter)))) {
+                if (File.Exists(Path.Combine(RcloneSettings.ServerFolder, string.Format("serverlog{0}.txt", driveLetter)))) {
                     Log.Debug(logSourceType, "Server log file for drive " + driveEntity + " already exists. Deleting it");
-                    File.Delete(Path.Combine(ServiceHolder63.GetConfigFolder(), string.Format("serverlog{0}.txt", driveLetter)));
+                    File.Delete(Path.Combine(RcloneSettings.ServerFolder, string.Format("serverlog{0}.txt", driveLetter)));
                 }
                 Log.Info(logSourceType, "Starting HTTP server for drive :<" + driveEntity + ">");
                 // Ports are only assigned on the first start. A restart must keep the same port,
                 // because the peer already holds it from the success packet.
                 if (!isRestart) {
-                    PortAssigner.Assign(PortGenerator.Generate(SharedHolder49.GetMinimumPort(), MaximumPortProvider.GetMaximumPort()));
+                    FileChannelPortProvider.Assign(FileChannelPortProvider.Generate(RcloneSettings.MinimumPort, RcloneSettings.MaximumPort));
                     Log.Debug(logSourceType, "Generated ControlChannelPort, FileChannelPort");
                 }
                 if (cancellationToken.IsCancellationRequested) {
@@ -395,68 +399,56 @@ namespace Migration {
                 }
                 var arguments = string.Concat(new string[] {
                     " serve http --config ",
-                    SentinelHolder093.GetConfigFilePath(),
+                    RcloneSettings.ServerConfigPath,
                     " ",
                     oldPcRemote,
                     ":",
                     driveEntity,
                     " --cert ",
-                    Path.Combine(SharedInstanceHolder27.GetCertificateFolder(), CertificateFileProvider.GetCertificateFileName()),
+                    RcloneSettings.ServerCertificatePath,
                     " --key ",
-                    Path.Combine(SharedInstanceHolder27.GetCertificateFolder(), SessionTicket.GetKeyFileName()),
+                    RcloneSettings.ServerKeyPath,
                     " --client-ca ",
-                    Path.Combine(SharedInstanceHolder27.GetCertificateFolder(), SingletonHolder28.GetClientCaFileName()),
+                    RcloneSettings.ClientCaPath,
                     " --dir-cache-time ",
-                    dirCacheTime != null ? dirCacheTime : SingletonHolder34.GetDefaultDirCacheTime(),
-                    filterRules != null ? " --filter-from " + SnmpAgent.GetFilterFilePath() : "",
+                    dirCacheTime != null ? dirCacheTime : RcloneSettings.DirCacheTime,
+                    filterRules != null ? " --filter-from " + RcloneSettings.ServerFilterFilePath : "",
                     " --log-file=\"",
-                    Path.Combine(ServiceHolder63.GetConfigFolder(), string.Format("serverlog{0}.txt", driveLetter)),
+                    Path.Combine(RcloneSettings.ServerFolder, string.Format("serverlog{0}.txt", driveLetter)),
                     "\" ",
-                    InstanceHolder0132.GetServeOptions(),
+                    RcloneSettings.ExtraArgsOne,
                     " ",
-                    Holder015.GetAdditionalOptions()
+                    RcloneSettings.ExtraArgsTwo
                 });
                 var port = FileChannelPortProvider.GetPort();
                 var portText = port.ToString(CultureInfo.InvariantCulture);
                 var firewallRule = new FirewallRule();
                 firewallRule.Name = "Torritix Data Manager File Transfer";
-                firewallRule.ApplicationName = Path.Combine(InstallDirectoryProvider.GetInstallDirectory(), "TorritixFileTransferUtil.exe");
+                firewallRule.ApplicationPath = RcloneSettings.ExecutablePath;
                 firewallRule.Description = "Torritix Data Manager inbound rule to allow access to file transfer server.";
                 firewallRule.Direction = "in";
-                firewallRule.LocalPorts = portText;
-                firewallRule.Protocol = SharedInstanceHolder121.GetProtocol();
-                firewallRule.Action = SentinelHolder051.GetAction();
-                firewallRule.Profiles = FirewallProfileProvider.GetProfiles();
+                firewallRule.Ports = portText;
+                firewallRule.Protocol = 6;
                 firewallRule.LocalAddresses = ipAddress;
                 IPeerConnection connection = RoutePolicy.GetConnection();
                 // With no peer connection, the rule falls back to StringHolder.Text for its remote
                 // addresses.
-                firewallRule.RemoteAddresses = connection == null ? StringHolder.Text : connection.RemoteAddress;
+                firewallRule.RemoteAddresses = connection == null ? StringHolder.Text : connection.AddressOfOtherPc;
                 ((FirewallOptions)new FirewallManager()).AddRule(firewallRule);
                 Log.Debug(logSourceType, "Added firewall inbound rule to allow access to file transfer server at port");
-                var process = new Process();
-                process.StartInfo.FileName = PathProvider.GetFileTransferUtilPath();
-                process.StartInfo.Arguments = arguments;
-                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.RedirectStandardError = true;
-                process.StartInfo.RedirectStandardOutput = true;
+                var process = RcloneLauncher.Create(arguments);
                 // The user name and password go in environment variables rather than arguments, so
                 // they do not appear in the command line.
                 process.StartInfo.EnvironmentVariables["RCLONE_USER"] = userName;
                 process.StartInfo.EnvironmentVariables["RCLONE_PASS"] = password;
                 process.StartInfo.EnvironmentVariables["RCLONE_ADDR"] = ipAddress + ":" + FileChannelPortProvider.GetPort().ToString(CultureInfo.InvariantCulture);
-                ConsoleEncodingSetter.SetMode(PathProvider.GetFileTransferUtilPath(), PriorityLevel.Normal);
-                ConsoleEncodingSetter.Apply(PathProvider.GetFileTransferUtilPath());
-                process.Start();
+                RcloneLauncher.Start(process);
                 // Waits one second before registering the process and recording its id. processId
                 // holds only the most recently started server, whichever drive it serves.
                 Thread.Sleep(1000);
-                ProcessCloser.Register(process);
                 processId = process == null ? (int?)null : process.Id;
                 Log.Info(logSourceType, string.Format("Process Id for drive <{0}> = <{1}>", driveLetter, processId));
-                var serverLogPath = Path.Combine(ServiceHolder63.GetConfigFolder(), string.Format("serverlog{0}.txt", driveLetter));
+                var serverLogPath = Path.Combine(RcloneSettings.ServerFolder, string.Format("serverlog{0}.txt", driveLetter));
                 if (!string.IsNullOrEmpty(serverLogPath)) {
                     // There is no timeout here: if the utility exits before it creates its log
                     // file, this loop never ends.
@@ -470,9 +462,9 @@ namespace Migration {
                     return 1;
                 }
                 string message;
-                using (var reader = new StreamReader(new FileStream(serverLogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Holder0302.GetEncoding())) {
+                using (var reader = new StreamReader(new FileStream(serverLogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8)) {
                     message = reader.ReadLine();
-                    var remainingAttempts = Holder025.GetMaxReadAttempts();
+                    var remainingAttempts = RcloneSettings.ServerLogReadAttempts;
                     // Tries at most 1 + GetMaxReadAttempts() reads, one second apart. For example,
                     // with 5 attempts that is up to 6 reads over about 5 seconds. A log that is
                     // still empty after that leaves message null, which counts as a failure below.
@@ -498,7 +490,7 @@ namespace Migration {
                         if (failureConnection != null) {
                             var packet = new ServerCommandPacket(ServerCommandPacket.CommandKind.Value2);
                             packet.DriveLetter = driveLetter;
-                            packet.IsSuccess = false;
+                            packet.Success = false;
                             packet.ErrorMessage = reason;
                             failureConnection.ShutDown(packet, false);
                         }
@@ -535,7 +527,7 @@ namespace Migration {
                         // The plain password goes into the success packet, which the peer needs in
                         // order to log in to this server.
                         packet.Password = password;
-                        packet.IsSuccess = true;
+                        packet.Success = true;
                         startupConnection.ShutDown(packet, false);
                     }
                     if (cancellationToken.IsCancellationRequested) {
@@ -547,7 +539,16 @@ namespace Migration {
                         // The monitor gets everything it needs to restart this same drive,
                         // password included, and so it presumably comes back through
                         // RestartHttpServerForDrive.
-                        FensaBex.StartMonitoring(process, driveLetter, driveEntity, password, ipAddress, filterRules);
+                        Task.Run(() => {
+                            var watched = process;
+                            while (watched != null && !watched.HasExited) {
+                                Thread.Sleep(5000);
+                                watched.Refresh();
+                                if (watched.WorkingSet64 > RcloneSettings.MemoryLimitInBytes) {
+                                    watched = RestartHttpServerForDrive(watched, driveLetter, driveEntity, password, ipAddress, filterRules);
+                                }
+                            }
+                        });
                     }
                     // On a first start the process is not handed back. Only the monitor and the
                     // recorded processId keep track of it.

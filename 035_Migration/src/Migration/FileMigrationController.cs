@@ -44,7 +44,7 @@ namespace Migration
         /// </summary>
         public static void RegisterControlChannel()
         {
-            IPeerConnection connection = DataChannelManager.Instance;
+            IPeerConnection connection = RoutePolicy.GetConnection();
 
             // An empty id marks an unregistered channel. DeregisterControlChannel relies on this
             // to warn and skip.
@@ -66,7 +66,7 @@ namespace Migration
                 _logger.Warning(_class, "Trying to DeRegisterControlChannel for FileMigration but it was never registered before.");
                 return;
             }
-            DataChannelManager.Instance?.SendCommand(_controlChannelId);
+            RoutePolicy.GetConnection()?.SendCommand(_controlChannelId);
             // Clearing the id makes a second deregistration only log a warning.
             _controlChannelId = "";
             _logger.Trace(_class, "Successfully deregistered with control channel for " + _componentName);
@@ -78,7 +78,7 @@ namespace Migration
         private static void CheckRunningRcloneProcess()
         {
             _logger.Trace(_class, "Start Implementation: " + nameof(CheckRunningRcloneProcess));
-            Process[] AllProcesses = Process.GetProcessesByName("TorritixFileTransferUtil");
+            Process[] AllProcesses = Process.GetProcessesByName(RcloneSettings.ProcessName);
             if (AllProcesses?.Length > 0)
             {
                 _logger.Trace(_class, "Rclone process still hasn't exited. Waiting for 1 second!");
@@ -119,7 +119,7 @@ namespace Migration
                 // default case.
                 throw new ArgumentNullException(nameof(packet));
             }
-            string type = CalvaDex.Packets.PacketTypeHelper.GetPacketType(packet);
+            string type = packet.Command;
 
             switch (type)
             {
@@ -132,15 +132,15 @@ namespace Migration
                         _logger.Trace(_class, "Received NewPCCertificatePacket.");
 
                         NewPCCertificatePacket newPCCertificatePacket = (NewPCCertificatePacket)packet;
-                        string newPcCertificate = newPCCertificatePacket.NewPcCertificate;
+                        string newPcCertificate = newPCCertificatePacket.Certificate;
 
-                        File.WriteAllText(ProtectedData.NewPCCertificateFilePath,
+                        File.WriteAllText(RcloneSettings.ClientCaPath,
                             Encoding.UTF8.GetString(Convert.FromBase64String(newPcCertificate)));
                         _newPCCertificateReceivedEvent.Set();
                         // The event is set before the file check, so a waiter on the old PC can
                         // proceed even when this branch then throws. That is why the start-server
                         // command checks the file again after its waits.
-                        if (HelperFunctions.IsFileExist(ProtectedData.NewPCCertificateFilePath))
+                        if (File.Exists(RcloneSettings.ClientCaPath))
                         {
                             _logger.Trace(_class, "Received Client CA certificate from NewPC.");
                         }
@@ -151,7 +151,7 @@ namespace Migration
                             // failure in this handler.
                             throw new CdmException(2970,
                                 "Failed to receive NewPC certificate",
-                                retry: false);
+                                false);
                         }
                         // Reached only on success. An exception above leaves the flag set.
                         _receivedNewPCCertificateDuringMigration = false;
@@ -166,16 +166,16 @@ namespace Migration
                     _logger.Trace(_class, "Received OldPCCertificatePacket.");
                     OldPCCertificatePacket oldPCCertificatePacket = (OldPCCertificatePacket)packet;
 
-                    string oldPcCertificate = oldPCCertificatePacket.OldPcCertificate;
-                    MigrationSettings.OldPCDriveRoot = oldPCCertificatePacket.DriveRoot;
-                    ProtectedData.OldPcUserHomeFolder = oldPCCertificatePacket.UserHomeFolder;
-                    ProtectedData.OldPcNtUserFiles = oldPCCertificatePacket.NtUserFiles;
-                    ProtectedData.OldPcCopyStatus = oldPCCertificatePacket.CopyStatus;
+                    string oldPcCertificate = oldPCCertificatePacket.Certificate;
+                    MigrationSettings.OldPCDriveRoot = oldPCCertificatePacket.OldPCOSDrive;
+                    MigrationSettings.OldPCLoggedInUserHomeLocation = oldPCCertificatePacket.OldPCLoggedInUserHomeLocation;
+                    MigrationSettings.NtUserExclusions = oldPCCertificatePacket.NtUserExclusion;
+                    MigrationSettings.OldPCAntivirusQuarantineLocation = oldPCCertificatePacket.OldPCAntivirusQuarantineLocation;
 
-                    File.WriteAllText(ProtectedData.ServerCertificateFilePath,
+                    File.WriteAllText(RcloneSettings.CaCertPath,
                         Encoding.UTF8.GetString(Convert.FromBase64String(oldPcCertificate)));
 
-                    if (HelperFunctions.IsFileExist(ProtectedData.ServerCertificateFilePath))
+                    if (File.Exists(RcloneSettings.CaCertPath))
                     {
                         _logger.Trace(_class, "Received CA certificate from OldPC");
                     }
@@ -184,7 +184,7 @@ namespace Migration
                         _logger.Error(_class, "Failed to receive CA certificate from OldPC");
                         throw new CdmException(2970,
                              "Failed to receive OldPC certificate",
-                             retry: false);
+                             false);
                     }
 
                     // This releases whatever waits on FileChannelReadyOnNewPCEvent. It is only
@@ -199,27 +199,27 @@ namespace Migration
                 case "NewPCIPAddressPacket":
                     NewPCIPAddressPacket newPCIPAddressPacket = (NewPCIPAddressPacket)packet;
 
-                    string newPCIPAddress = newPCIPAddressPacket.GetNewPCIPV4 ();
-                    string oldPCIPAddress = newPCIPAddressPacket.GetOldPCIPV4 ();
+                    string newPCIPAddress = newPCIPAddressPacket.IPAddress;
+                    string oldPCIPAddress = newPCIPAddressPacket.Hostname;
 
-                    CertificateWriter.CreateCertificate(CloudManagedEnvironment.GetCertificateDirectoryPath(), newPCIPAddress, oldPCIPAddress);
+                    CertificateWriter.CreateCertificate(RcloneSettings.ClientCertificateFolder, newPCIPAddress, oldPCIPAddress);
 
                     _logger.Trace(_class, "Certificate generated successfully on NewPC");
 
-                    if (HelperFunctions.IsFileExist(ServerCommunication.ClientCertificatePemFilePath))
+                    if (File.Exists(RcloneSettings.ClientCertPath))
                     {
-                        IPeerConnection connection = DataChannelManager.Instance;
+                        IPeerConnection connection = RoutePolicy.GetConnection();
                         if (connection != null)
                         {
                             var newPCCertificatePacketv2 = new NewPCCertificatePacket();
                             // Encodes the PEM as base64 of its UTF-8 bytes, the same format the
                             // NewPCCertificatePacket branch decodes.
-                            newPCCertificatePacketv2.NewPcCertificate = Convert.ToBase64String(
-                                Encoding.UTF8.GetBytes(File.ReadAllText(ServerCommunication.ClientCertificatePemFilePath)));
-                            IPeerConnection addressSource = DataChannelManager.Instance;
-                            newPCCertificatePacketv2.RemoteAddress = addressSource == null
+                            newPCCertificatePacketv2.Certificate = Convert.ToBase64String(
+                                Encoding.UTF8.GetBytes(File.ReadAllText(RcloneSettings.ClientCertPath)));
+                            IPeerConnection addressSource = RoutePolicy.GetConnection();
+                            newPCCertificatePacketv2.IPAddress = addressSource == null
                                 ? string.Empty
-                                : addressSource.RemoteAddress;
+                                : addressSource.AddressOfOtherPc;
                             // Packets are sent through ShutDown with false. The same call sends
                             // every reply in this class.
                             connection.ShutDown(newPCCertificatePacketv2, false);
@@ -232,7 +232,7 @@ namespace Migration
                         _logger.Error(_class, "Certificate file doesn't exist");
                         throw new CdmException(2970,
                              "NewPC certificate file doesn't exist",
-                             retry: false);
+                             false);
                     }
                     break;
                 // Process OldPCIPAddressPacket on OldPC
@@ -241,10 +241,10 @@ namespace Migration
                     {
                         _receivedOldPCIPAddressDuringMigration = true;
 
-                        string certWriteLocation = CloudManagedEnvironment.GetRcloneUtilityPath();
+                        string certWriteLocation = RcloneSettings.ServerCertificateFolder;
                         if (Directory.Exists(certWriteLocation))
                         {
-                            Process[] processes = Process.GetProcessesByName("TorritixFileTransferUtil");
+                            Process[] processes = Process.GetProcessesByName(RcloneSettings.ProcessName);
                             if (processes != null)
                             {
                                 if (processes.Length > 0)
@@ -270,39 +270,39 @@ namespace Migration
                             Directory.Delete(certWriteLocation, true);
                         }
 
-                        IPeerConnection remoteSource = DataChannelManager.Instance;
-                        string remoteAddress = remoteSource == null ? string.Empty : remoteSource.RemoteAddress;
-                        IPeerConnection localSource = DataChannelManager.Instance;
-                        string localAddress = localSource == null ? string.Empty : localSource.LocalAddress;
+                        IPeerConnection remoteSource = RoutePolicy.GetConnection();
+                        string remoteAddress = remoteSource == null ? string.Empty : remoteSource.AddressOfOtherPc;
+                        IPeerConnection localSource = RoutePolicy.GetConnection();
+                        string localAddress = localSource == null ? string.Empty : localSource.HostnameOfOtherPc;
                         // Unlike the lines above it, this reads Instance without a null check.
-                        AddressKind addressKind = DataChannelManager.Instance.AddressKind;
-                        IPeerConnection sender = DataChannelManager.Instance;
+                        AddressKind addressKind = RoutePolicy.GetConnection().ConnectionMethod;
+                        IPeerConnection sender = RoutePolicy.GetConnection();
                         if (sender != null)
                         {
                             var newPCIPAddressPacketv2 = new NewPCIPAddressPacket();
                             // From the old PC, the remote end is the new PC and the local end is
                             // the old PC. The reply maps them that way.
-                            newPCIPAddressPacketv2.SetNewPCIPV4(remoteAddress);
-                            newPCIPAddressPacketv2.SetOldPCIPV4(localAddress);
-                            newPCIPAddressPacketv2.SetAddressKind(addressKind);
+                            newPCIPAddressPacketv2.IPAddress = remoteAddress;
+                            newPCIPAddressPacketv2.Hostname = localAddress;
+                            newPCIPAddressPacketv2.ConnectionMethod = addressKind;
                             sender.ShutDown(newPCIPAddressPacketv2, false);
                         }
                         _logger.Trace(_class, "Successfully sent NewPCIPAddressPacket from OldPC to NewPC");
 
                         OldPCIPAddressPacket oldPCIPAddressPacket = (OldPCIPAddressPacket)packet;
 
-                        string oldPCIPAddress1 = oldPCIPAddressPacket.GetOldPCIPV4();
-                        string newPCIPAddress1 = oldPCIPAddressPacket.GetNewPCIPV4();
+                        string oldPCIPAddress1 = oldPCIPAddressPacket.IPAddress;
+                        string newPCIPAddress1 = oldPCIPAddressPacket.Hostname;
 
                         // The certificate is regenerated into the same rclone path that was
                         // deleted above, so it always starts from an empty directory.
-                        CertificateWriter.CreateCertificate(CloudManagedEnvironment.GetRcloneUtilityPath(), oldPCIPAddress1, newPCIPAddress1);
+                        CertificateWriter.CreateCertificate(RcloneSettings.ServerCertificateFolder, oldPCIPAddress1, newPCIPAddress1);
                         // Set before checking that the old-PC certificate file exists. A pending
                         // start-server command can proceed even if this branch then throws.
                         _oldPCCertificateReceivedEvent.Set();
                         _logger.Trace(_class, "Certificate generated successfully on OldPC");
 
-                        if (HelperFunctions.IsFileExist(ProtectedData.OldPCCertificateFilePath))
+                        if (File.Exists(RcloneSettings.ServerCertificatePath))
                         {
                             List<string> ntUserFiles = new List<string>();
                             // The list is fetched a second time when it is non-empty. When nothing
@@ -313,16 +313,16 @@ namespace Migration
                                 ntUserFiles = AccountPictureHelper.ListNtUserFiles();
                             }
 
-                            IPeerConnection certificateSender = DataChannelManager.Instance;
+                            IPeerConnection certificateSender = RoutePolicy.GetConnection();
                             if (certificateSender != null)
                             {
                                 var oldPCCertificatePacketv2 = new OldPCCertificatePacket();
-                                oldPCCertificatePacketv2.OldPcCertificate = Convert.ToBase64String(
-                                    Encoding.UTF8.GetBytes(File.ReadAllText(ProtectedData.OldPCCertificateFilePath)));
-                                oldPCCertificatePacketv2.DriveRoot = SystemDriveHelper.GetSystemDriveRoot();
-                                oldPCCertificatePacketv2.UserHomeFolder = AccountPictureHelper.GetUserHomeFolder();
-                                oldPCCertificatePacketv2.NtUserFiles = ntUserFiles;
-                                oldPCCertificatePacketv2.CopyStatus = FensaBex.GetCopyStatus();
+                                oldPCCertificatePacketv2.Certificate = Convert.ToBase64String(
+                                    Encoding.UTF8.GetBytes(File.ReadAllText(RcloneSettings.ServerCertificatePath)));
+                                oldPCCertificatePacketv2.OldPCOSDrive = ConfigReader.GetValue(SettingScope.Default, "WindowsFolder", false).Substring(0, 3);
+                                oldPCCertificatePacketv2.OldPCLoggedInUserHomeLocation = AccountPictureHelper.GetUserHomeFolder();
+                                oldPCCertificatePacketv2.NtUserExclusion = ntUserFiles;
+                                oldPCCertificatePacketv2.OldPCAntivirusQuarantineLocation = AntivirusUnifier.GetQuarantineLocations();
                                 certificateSender.ShutDown(oldPCCertificatePacketv2, false);
                             }
                             _logger.Trace(_class, "Certificate sent successfully to NewPC");
@@ -332,7 +332,7 @@ namespace Migration
                             _logger.Error(_class, "Certificate file doesn't exist");
                             throw new CdmException(2970,
                                  "OldPC certificate file doesn't exist",
-                                 retry: false);
+                                 false);
                         }
                         // Reached only on success. A throw above leaves the flag true.
                         _receivedOldPCIPAddressDuringMigration = false;
@@ -347,7 +347,7 @@ namespace Migration
 
                     // Value0 and Value1 start and stop the servers on the old PC. Value2 and
                     // Value3 are the completion notices handled by the client.
-                    switch (serverCommandPacket.GetServerCommand())
+                    switch (serverCommandPacket.ServerCommand)
                     {
                         case ServerCommandPacket.CommandKind.Value0:
                             // Blocks the control-packet handler with no timeout until both
@@ -358,70 +358,70 @@ namespace Migration
                             _oldPCCertificateReceivedEvent.WaitOne();
                             _newPCCertificateReceivedEvent.WaitOne();
 
-                            if (!HelperFunctions.IsFileExist(ProtectedData.NewPCCertificateFilePath))
+                            if (!File.Exists(RcloneSettings.ClientCaPath))
                             {
-                                _logger.Error(_class, "New PC certificate did not exist on Old PC: <{0}>", ProtectedData.NewPCCertificateFilePath);
+                                _logger.Error(_class, "New PC certificate did not exist on Old PC: <{0}>", RcloneSettings.ClientCaPath);
                                 // Code 2967 is used for file-channel server failures, as distinct
                                 // from 2970 for the certificate exchange.
                                 throw new CdmException(2967,
                                      "NewPC certificate file doesn't exist",
-                                     retry: false);
+                                     false);
                             }
-                            if (!HelperFunctions.IsFileExist(ProtectedData.OldPCCertificateFilePath))
+                            if (!File.Exists(RcloneSettings.ServerCertificatePath))
                             {
-                                _logger.Error(_class, "Old PC certificate did not exist on Old PC: <{0}>", ProtectedData.OldPCCertificateFilePath);
+                                _logger.Error(_class, "Old PC certificate did not exist on Old PC: <{0}>", RcloneSettings.ServerCertificatePath);
                                 throw new CdmException(2967,
                                      "OldPC certificate file doesn't exist",
-                                     retry: false);
+                                     false);
                             }
                             _logger.Trace(_class, "Initializing file channel server");
                             // Initialize is called again on every start command, once per drive
                             // letter received.
                             FileChannelServer.Instance.Initialize();
                             _logger.Trace(_class, "Starting file channel server");
-                            FileChannelServer.Instance.StartHttpServer(serverCommandPacket.GetServerAddress(), serverCommandPacket.GetDriveLetter(),
-                            serverCommandPacket.GetCharmingPort(), serverCommandPacket.GetRemoteLogPort());
-                            _logger.Trace(_class, "File channel servers starting for DriveLetter: {0}", serverCommandPacket.GetDriveLetter());
+                            FileChannelServer.Instance.StartHttpServer(serverCommandPacket.IpAddress, serverCommandPacket.DriveLetter,
+                            serverCommandPacket.FilterRules, serverCommandPacket.DirCacheTime);
+                            _logger.Trace(_class, "File channel servers starting for DriveLetter: {0}", serverCommandPacket.DriveLetter);
                             break;
 
                         case ServerCommandPacket.CommandKind.Value1:
                             FileChannelServer.Instance.StopHttpServers(false);
-                            _logger.Trace(_class, "File channel servers stopping for DriveLetter: {0}", serverCommandPacket.GetDriveLetter());
+                            _logger.Trace(_class, "File channel servers stopping for DriveLetter: {0}", serverCommandPacket.DriveLetter);
                             break;
 
                         case ServerCommandPacket.CommandKind.Value2:
                             // If the server certificate from the old PC has not arrived yet, the
                             // start-complete notice is only traced and dropped, not queued.
-                            if (HelperFunctions.IsFileExist(ProtectedData.ServerCertificateFilePath))
+                            if (File.Exists(RcloneSettings.CaCertPath))
                             {
-                                if (serverCommandPacket.GetServerCertificateExists())
+                                if (serverCommandPacket.Success)
                                 {
-                                    FileChannelClient.Instance.ServerStartComplete(serverCommandPacket.GetDriveLetter(),
-                                        serverCommandPacket.GetServerHostName(),
-                                        serverCommandPacket.GetServicePort());
-                                    _logger.Trace(_class, "File channel servers start complete for DriveLetter: {0}", serverCommandPacket.GetDriveLetter());
+                                    FileChannelClient.Instance.ServerStartComplete(serverCommandPacket.DriveLetter,
+                                        serverCommandPacket.Password,
+                                        serverCommandPacket.Port);
+                                    _logger.Trace(_class, "File channel servers start complete for DriveLetter: {0}", serverCommandPacket.DriveLetter);
                                 }
                                 else
                                 {
                                     _logger.Error(_class, "Failed to start server for DriveLetter: {0}, Reason: {1}",
-                                        serverCommandPacket.GetDriveLetter(),
-                                        serverCommandPacket.GetFailureReason());
+                                        serverCommandPacket.DriveLetter,
+                                        serverCommandPacket.ErrorMessage);
                                     throw new CdmException(2967,
                                         string.Format("Failed to start server for Drive {0}. Reason: {1}",
-                                            serverCommandPacket.GetDriveLetter(),
-                                            serverCommandPacket.GetFailureReason()), retry: false);
+                                            serverCommandPacket.DriveLetter,
+                                            serverCommandPacket.ErrorMessage), false);
                                 }
                             }
                             else
                             {
                                 _logger.Trace(_class, "Server certificate does not exist on the client: {0} for serverCommand: {1}",
-                                    ProtectedData.ServerCertificateFilePath, serverCommandPacket);
+                                    RcloneSettings.CaCertPath, serverCommandPacket);
                             }
                             break;
 
                         case ServerCommandPacket.CommandKind.Value3:
-                            FileChannelClient.Instance.ServerStopComplete(serverCommandPacket.GetDriveLetter());
-                            _logger.Trace(_class, "File channel servers stop complete for DriveLetter: {0}", serverCommandPacket.GetDriveLetter());
+                            FileChannelClient.Instance.ServerStopComplete(serverCommandPacket.DriveLetter);
+                            _logger.Trace(_class, "File channel servers stop complete for DriveLetter: {0}", serverCommandPacket.DriveLetter);
                             break;
                     }
                     break;
@@ -430,7 +430,7 @@ namespace Migration
                     MigrationStatusPacket migrationStatusPacket = (MigrationStatusPacket)packet;
                     // Signal registered events
                     MigrationProgressHandler migrationProgress = MigrationProgress;
-                    migrationProgress?.Invoke(migrationStatusPacket.Status, migrationStatusPacket.Progress);
+                    migrationProgress?.Invoke(migrationStatusPacket.MigrationStatus, migrationStatusPacket.MigrationProgress);
                     break;
                 case "MigrationStoppedPacket":
                     // The cast has no use beyond this point. An unexpected type still throws

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
 
 namespace Migration
@@ -12,7 +13,7 @@ namespace Migration
     /// </summary>
     internal sealed class FileMigrationPlanner
     {
-        static readonly Logger2 logger = LogManager.GetInstance(Logger2.E_Category.SYSTEMS);
+        static readonly Logger2 logger = LogManager.Instance.GetLogger(null);
         static readonly Type _type = MethodBase.GetCurrentMethod().DeclaringType;
 
         readonly char oldPCDrive;
@@ -33,8 +34,8 @@ namespace Migration
 
         public void AddFile(string oldFilePath, string oldCommonPartFilePath, bool newPCRegistryCheck)
         {
-            logger.Security(_type, "Start Implementation: Add. FileName = <!{0}!>. NewPC: {1}", oldFilePath, newPCRegistryCheck);
-            String fileName = Utils.GetFileNameFromFilePath(oldFilePath);
+            logger.Debug(_type, "Start Implementation: Add. FileName = <!{0}!>. NewPC: {1}", oldFilePath, newPCRegistryCheck);
+            String fileName = Path.GetFileName(oldFilePath);
 
             bool temp = default;
             // The key is the file name alone, so two paths with the same name count as one entry.
@@ -45,15 +46,15 @@ namespace Migration
                 // is never queued.
                 if (!newPCRegistryCheck)
                 {
-                    logger.Security(_type, "<!{0}!> not present in registry. Adding to ToBeCopied list.", oldFilePath);
-                    ToBeCopiedFileList.Register(fileName, Utils_String.Join(oldCommonPartFilePath, "/", oldFilePath));
+                    logger.Debug(_type, "<!{0}!> not present in registry. Adding to ToBeCopied list.", oldFilePath);
+                    ToBeCopiedFileList.Register(fileName, string.Join("/", oldCommonPartFilePath, oldFilePath));
                 }
             }
             else
             {
                 if (newPCRegistryCheck)
                 {
-                    logger.Security(_type, "Old PC had added the entry: <!{0}!> to registry first. New PC entry found now hence removing from ToBeCopied list", oldFilePath);
+                    logger.Debug(_type, "Old PC had added the entry: <!{0}!> to registry first. New PC entry found now hence removing from ToBeCopied list", oldFilePath);
                     ToBeCopiedFileList.Unregister(fileName);
                 }
                 logger.Debug(_type, "Removing <!{0}!> from registry", oldFilePath);

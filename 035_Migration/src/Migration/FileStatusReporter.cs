@@ -16,14 +16,14 @@ namespace Migration
     public sealed class FileStatusReporter : IStatusSink, IDisposable
     {
         #region Variabls Declarations and Event Handlers
-        static FileCountRecord fileCountRecord;
+        static MigrationFileCount fileCountRecord;
         public static event ConnectionLostHandler ConnectionLost;
         public static event CopyResumedHandler CopyResumed;
         public List<Task> LogProcessingTasks { get; set; } = null;
 
-        private readonly FileSystemAccess fileSystemAccess = new FileSystemAccess();
+        private readonly MigrationHistoryContext fileSystemAccess = new MigrationHistoryContext();
         private readonly DriveMigrationStatistics driveMigrationStatistics = DriveMigrationStatistics.Instance;
-        private readonly RecordStore recordStore = new RecordStore();
+        private readonly FileRecordRepository recordStore = new FileRecordRepository();
         readonly string reconnectAttempt = @"Attempting reconnect.";
 
         readonly string fileBeingUsed = "The process cannot access the file because it is being used by another process";
@@ -32,7 +32,7 @@ namespace Migration
         readonly string wrongDisk = "The wrong diskette is in the drive";
         readonly string externalFileAltered = "The volume for a file has been externally altered so that the opened file is no longer valid";
 
-        private readonly int logProcessingTaskCount = Convert.ToInt32(ConfigurationManager.AppSettings["LogProcessingTaskCount"], CultureInfo.InvariantCulture);
+        private readonly int logProcessingTaskCount = Convert.ToInt32(ConfigReader.GetValue(SettingScope.AppSettings, "LogProcessingTaskCount", true), CultureInfo.InvariantCulture);
 
         private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(FileStatusReporter);
@@ -71,14 +71,14 @@ namespace Migration
 
         private static TransferSpeedConverter transferSpeedConverter = new TransferSpeedConverter(CultureInfo.CurrentCulture);
 
-        private static decimal byteConvertFactor = Convert.ToDecimal(ConfigurationManager.AppSettings["ByteConvertFactor"]) / Convert.ToDecimal(1000);
+        private static decimal byteConvertFactor = Convert.ToDecimal(ConfigReader.GetValue(SettingScope.AppSettings, "ByteConvertFactor", true), CultureInfo.InvariantCulture) / Convert.ToDecimal(1000);
 
         private static string newPCDrivePathMapString = ":";
         private static string newPCDrivePathMapHash = ",";
         private static string dotString = ".";
         private static string slashString = "/";
 
-        private static int maxRetryAttempt = Convert.ToInt32(ConfigurationManager.AppSettings["MaxRetryAttempt"], CultureInfo.InvariantCulture);
+        private static int maxRetryAttempt = Convert.ToInt32(ConfigReader.GetValue(SettingScope.AppSettings, "MaxRetryAttempt", true), CultureInfo.InvariantCulture);
         public static ConcurrentDictionary<string, int> logFailureAttempts = new ConcurrentDictionary<string, int>();
         #endregion
 
@@ -86,16 +86,15 @@ namespace Migration
         public void CreateFileCountRecord2()
         {
             logger.Trace(logSourceType, "Start Implementation: CreateFileCountRecord()");
-            var updatedAtTimestamp = MigrationIdHolder.Instance.GetCurrentTimestamp();
-            FileCountRecord fileCountRecordForCentralDB = new FileCountRecord();
-            fileCountRecordForCentralDB.UpdatedAtTimestamp = updatedAtTimestamp;
-            fileCountRecordForCentralDB.CopiedCount = copiedCount;
-            fileCountRecordForCentralDB.ReplacedCount = replacedCount;
-            fileCountRecordForCentralDB.SkippedCount = skippedFilesCount;
-            fileCountRecordForCentralDB.AlreadyExistingCount = alreadyExistingCount;
+            MigrationFileCount fileCountRecordForCentralDB = new MigrationFileCount();
+            fileCountRecordForCentralDB.MigrationId = MigrationInfo.Current.MigrationId;
+            fileCountRecordForCentralDB.SuccessFilesCount = copiedCount;
+            fileCountRecordForCentralDB.BackedupFilesCount = replacedCount;
+            fileCountRecordForCentralDB.SkippedFilesCount = skippedFilesCount;
+            fileCountRecordForCentralDB.AlreadyExistingFilesCount = alreadyExistingCount;
             // The created record is kept in the static field, and UpdateFileCountRecord2 is a
             // no-op until this has run.
-            fileCountRecord = ((IRecordStore<FileCountRecord>)recordStore).Create(fileCountRecordForCentralDB);
+            fileCountRecord = recordStore.Insert(fileCountRecordForCentralDB);
             logger.Trace(logSourceType, "End Implementation: CreateFileCountRecord()");
         }
         public void UpdateFileCountRecord2()
@@ -108,11 +107,11 @@ namespace Migration
                 if (fileCountRecord != null)
                 {
                     logger.Trace(logSourceType, "Copied Files={0}, Replaced Files={1}, Skipped Files={2}, AlreadyExisting Files={3}", copiedCount, replacedCount, skippedFilesCount, alreadyExistingCount);
-                    fileCountRecord.CopiedCount = copiedCount;
-                    fileCountRecord.ReplacedCount = replacedCount;
-                    fileCountRecord.SkippedCount = skippedFilesCount;
-                    fileCountRecord.AlreadyExistingCount = alreadyExistingCount;
-                    fileCountRecord = ((IRecordStore<FileCountRecord>)recordStore).Update(fileCountRecord);
+                    fileCountRecord.SuccessFilesCount = copiedCount;
+                    fileCountRecord.BackedupFilesCount = replacedCount;
+                    fileCountRecord.SkippedFilesCount = skippedFilesCount;
+                    fileCountRecord.AlreadyExistingFilesCount = alreadyExistingCount;
+                    fileCountRecord = recordStore.Update(fileCountRecord);
                 }
                 logger.Debug(logSourceType, "End Implementation: UpdateFileCountRecord()");
             }
@@ -145,7 +144,7 @@ namespace Migration
                     }
                     catch (Exception ex)
                     {
-                        IPeerConnection _ravenClient = SentryClient.SentryClientInstance;
+                        IPeerConnection _ravenClient = RoutePolicy.GetConnection();
                         if (_ravenClient != null)
                         {
                             _ravenClient.ReportError(ex);
@@ -166,10 +165,10 @@ namespace Migration
             long currentFileSize = 0;
             int skippingReason = 0;
             int failureAttempt = 0;
-            DateTime fileTransferStatsLastUpdateTimestamp = PairingStatus.Timestamp;
+            DateTime fileTransferStatsLastUpdateTimestamp = DateTime.Now;
             if (index == 0)
             {
-                DateTime tempTime = PairingStatus.Timestamp;
+                DateTime tempTime = DateTime.Now;
                 fileTransferStatsLastUpdateTimestamp = tempTime.AddSeconds(60);
             }
             while (!migrationTerminated)
@@ -177,10 +176,10 @@ namespace Migration
                 try
                 {
                     MigrationSettings2 logObject = reportingQueue.Take();
-                    driveName = logObject.DriveName;
-                    subdirectoryName = logObject.SubdirectoryName;
+                    driveName = logObject.OldPCDriveName;
+                    subdirectoryName = logObject.OldPCSubdirectoryPath;
                     logLine = logObject.LogLine;
-                    newPCDrivePath = logObject.NewPCDrivePath;
+                    newPCDrivePath = logObject.NewPCSubdirectoryPath;
                     backupDirectory = logObject.BackupDirectory;
                     newPCDriveName = logObject.NewPCDriveName;
                     if (logger.IsDebugEnabled)
@@ -273,7 +272,7 @@ namespace Migration
                             filePath = filePath.Replace("/", "\\");
                             // Paths use backslashes so they match the key that the "Copied" branch
                             // looks up; TryAdd ignores duplicates.
-                            bool isAdded = fileChannelClient.InProgressPaths.TryAdd(filePath, 1);
+                            bool isAdded = fileChannelClient.filesCreated.TryAdd(filePath, 1);
                         }
                         else if (temp[0].Contains(InfoLevel) && (temp[3].Contains(CopiedStatus) || temp[3].Contains(SizesIdenticalStatus)))
                         {
@@ -289,15 +288,15 @@ namespace Migration
                                 // A copy with no earlier "Copy started" line goes into
                                 // UnprocessedPaths, so the two dictionaries together cover every
                                 // copied file.
-                                if (fileChannelClient.InProgressPaths.ContainsKey(copiedPath))
+                                if (fileChannelClient.filesCreated.ContainsKey(copiedPath))
                                 {
                                     int removedValue;
-                                    bool isRemoved = fileChannelClient.InProgressPaths.TryRemove(copiedPath, out removedValue);
+                                    bool isRemoved = fileChannelClient.filesCreated.TryRemove(copiedPath, out removedValue);
                                 }
                                 else
                                 {
                                     logger.Info(logSourceType, "UnProcessed path : <!" + copiedPath + "!>");
-                                    bool isAdded = fileChannelClient.UnprocessedPaths.TryAdd(copiedPath, 1);
+                                    bool isAdded = fileChannelClient.unProcessedFiles.TryAdd(copiedPath, 1);
                                 }
                             }
                             else
@@ -477,7 +476,7 @@ namespace Migration
                                 statsReporter.UpdateFileCountRecord2();
                                 statsReporter.UpdateRealTimeStatsRecord2();
                             }
-                            currentTime = PairingStatus.Timestamp;
+                            currentTime = DateTime.Now;
                             fileTransferStatsLastUpdateTimestamp = currentTime.AddSeconds(60);
                         }
                     }
@@ -640,7 +639,6 @@ namespace Migration
             logger.Trace(logSourceType, "Start Implementation: PrepareFileTransferResultTree(currentFilePath=<!{0}!>, currentFileSize={1}, currentFileTransferStatus={2}, skippingReason={3})", absolutePath, fileSize, fileTransferStatus, errorMessage);
             try
             {
-                var updatedAtTimestamp = MigrationIdHolder.Instance.GetCurrentTimestamp();
                 if (!string.IsNullOrEmpty(absolutePath))
                 {
                     // The text up to and including the first backslash is treated as the root, and
@@ -656,26 +654,26 @@ namespace Migration
                     {
                         string[] splitString = currentPath.Split('\\');
                         splitString = splitString.Take(splitString.Length - 1).ToArray();
-                        FileSystemEntry tempNodeValue = new FileSystemEntry();
-                        tempNodeValue.UpdatedAtTimestamp = updatedAtTimestamp;
-                        tempNodeValue.AbsolutePath = currentPath;
+                        FileTransferResult tempNodeValue = new FileTransferResult();
+                        tempNodeValue.MigrationId = MigrationInfo.Current.MigrationId;
+                        tempNodeValue.Path = currentPath;
                         // A prefix with one segment before its trailing slash is the root
                         // directory; its size is stored as 0.
-                        tempNodeValue.ItemType = (splitString.Length == 1) ? "RootDirectory" : "Directory";
-                        tempNodeValue.Size = (splitString.Length == 1) ? 0 : fileSystemAccess.GetDirectorySize(parentPath);
+                        tempNodeValue.Entity = (splitString.Length == 1) ? "RootDirectory" : "Directory";
+                        tempNodeValue.Parent = (splitString.Length == 1) ? 0 : fileSystemAccess.FindIdByPath(parentPath);
                         tempNodeValue = UpdateCurrentPathSizeAndType2(tempNodeValue, fileTransferStatus, fileSize);
                         tempNodeValue.SkippingReason = StringHolder.Text;
-                        tempNodeValue.SkippingCode = null;
-                        FileSystemEntry filesTransferInformationRecordParentNode =
-                        fileSystemAccess.GetParentNode(tempNodeValue.AbsolutePath);
+                        tempNodeValue.ErrorCode = null;
+                        FileTransferResult filesTransferInformationRecordParentNode =
+                        fileSystemAccess.FindByPath(tempNodeValue.Path);
                         if (filesTransferInformationRecordParentNode == null)
                         {
-                            filesTransferInformationRecordParentNode = ((IRecordStore<FileSystemEntry>)fileSystemAccess).Create(tempNodeValue);
+                            filesTransferInformationRecordParentNode = fileSystemAccess.Insert(tempNodeValue);
                         }
                         else
                         {
                             filesTransferInformationRecordParentNode = UpdateCurrentPathSizeAndType2(filesTransferInformationRecordParentNode, fileTransferStatus, fileSize);
-                            var isUpdated = ((IRecordStore<FileSystemEntry>)fileSystemAccess).Update(filesTransferInformationRecordParentNode);
+                            var isUpdated = fileSystemAccess.Update(filesTransferInformationRecordParentNode);
                         }
                         parentPath = currentPath;
                         currentPath = subPath.IndexOf("\\", StringComparison.InvariantCulture) != -1
@@ -684,20 +682,20 @@ namespace Migration
                         subPath = subPath.Substring(subPath.IndexOf("\\", StringComparison.InvariantCulture) + 1);
                     }
 
-                    FileSystemEntry tempNode = new FileSystemEntry();
-                    tempNode.UpdatedAtTimestamp = updatedAtTimestamp;
-                    tempNode.AbsolutePath = currentPath;
-                    tempNode.FilesSkippedSize = (fileTransferStatus == 2) ? fileSize : 0;
-                    tempNode.FilesFailedToAccessSize = (fileTransferStatus == 3) ? fileSize : 0;
+                    FileTransferResult tempNode = new FileTransferResult();
+                    tempNode.MigrationId = MigrationInfo.Current.MigrationId;
+                    tempNode.Path = currentPath;
+                    tempNode.ReplacedSize = (fileTransferStatus == 2) ? fileSize : 0;
+                    tempNode.SkippedSize = (fileTransferStatus == 3) ? fileSize : 0;
                     // The leaf is a directory only when the path ends in a backslash.
-                    tempNode.ItemType = tempNode.AbsolutePath.EndsWith("\\", StringComparison.InvariantCulture) ? "Directory" : "File";
-                    tempNode.Size = fileSystemAccess.GetDirectorySize(parentPath);
-                    tempNode.IsSkipped = fileTransferStatus == 2;
-                    tempNode.IsAccessFailed = fileTransferStatus == 3;
+                    tempNode.Entity = tempNode.Path.EndsWith("\\", StringComparison.InvariantCulture) ? "Directory" : "File";
+                    tempNode.Parent = fileSystemAccess.FindIdByPath(parentPath);
+                    tempNode.IsReplaced = fileTransferStatus == 2;
+                    tempNode.IsSkipped = fileTransferStatus == 3;
                     tempNode.SkippingReason = !string.IsNullOrEmpty(errorMessage) ? errorMessage : StringHolder.Text;
                     // Only failed entries (status 3) carry a skipping code; others store null.
-                    tempNode.SkippingCode = fileTransferStatus != 3 ? (long?)null : skippingReason;
-                    FileSystemEntry fileTransferStaterecord = ((IRecordStore<FileSystemEntry>)fileSystemAccess).Create(tempNode);
+                    tempNode.ErrorCode = fileTransferStatus != 3 ? (long?)null : skippingReason;
+                    FileTransferResult fileTransferStaterecord = fileSystemAccess.Insert(tempNode);
                 }
 
             }
@@ -709,19 +707,19 @@ namespace Migration
         }
 
         #region Database Utilities
-        public static FileSystemEntry UpdateCurrentPathSizeAndType2(FileSystemEntry dbNode, int currentFileTransferStatus, long currentFileSize)
+        public static FileTransferResult UpdateCurrentPathSizeAndType2(FileTransferResult dbNode, int currentFileTransferStatus, long currentFileSize)
         {
             logger.Debug(logSourceType, "Start Implementation: UpdateCurrentPathSizeAndType(currentFileTransferStatus={0}, currentFileSize={1})", currentFileTransferStatus, currentFileSize);
             // Only statuses 2 and 3 add to node totals; others return the node as it is.
             if (dbNode != null && currentFileTransferStatus == 2)
             {
-                dbNode.FilesSkippedSize = dbNode.FilesSkippedSize + currentFileSize;
-                dbNode.IsSkipped = true;
+                dbNode.ReplacedSize = dbNode.ReplacedSize + currentFileSize;
+                dbNode.IsReplaced = true;
             }
             else if (dbNode != null && currentFileTransferStatus == 3)
             {
-                dbNode.FilesFailedToAccessSize = dbNode.FilesFailedToAccessSize + currentFileSize;
-                dbNode.IsAccessFailed = true;
+                dbNode.SkippedSize = dbNode.SkippedSize + currentFileSize;
+                dbNode.IsSkipped = true;
             }
             logger.Debug(logSourceType, "End Implementation: UpdateCurrentPathSizeAndType(currentFileTransferStatus={0}, currentFileSize={1})", currentFileTransferStatus, currentFileSize);
             return dbNode;
