@@ -326,18 +326,19 @@ namespace Migration
                     foreach (KeyValuePair<string, int> pair in filesCreated)
                     {
                         // Delete only if the file still exists
-                        if (File.Exists(pair.Key) == true)
+                        string partialFile = DriveLetterMap.ToLocalPath(pair.Key);
+                        if (File.Exists(partialFile) == true)
                         {
                             try
                             {
                                 // Delete the file
                                 logger.Info(logType, "Deleting the partially transferred file: <!" + pair.Key + "!>");
-                                File.Delete(pair.Key);
+                                File.Delete(partialFile);
 
                                 logger.Debug(logType, "Removing empty directories in the filepath: <!" + pair.Key + "!>");
                                 // After a delete, the directories emptied by it are removed as
                                 // well.
-                                RemoveEmptyDirectories(pair.Key);
+                                RemoveEmptyDirectories(partialFile);
                                 logger.Debug(logType, "Removing empty directories in the filepath: <!" + pair.Key + "!> complete");
                             }
                             catch (Exception ex)

@@ -411,7 +411,7 @@ namespace Migration {
                     " --client-ca ",
                     RcloneSettings.ClientCaPath,
                     " --dir-cache-time ",
-                    dirCacheTime != null ? dirCacheTime : RcloneSettings.DirCacheTime,
+                    !string.IsNullOrEmpty(dirCacheTime) ? dirCacheTime : RcloneSettings.DirCacheTime,
                     filterRules != null ? " --filter-from " + RcloneSettings.ServerFilterFilePath : "",
                     " --log-file=\"",
                     Path.Combine(RcloneSettings.ServerFolder, string.Format("serverlog{0}.txt", driveLetter)),

@@ -83,11 +83,11 @@ namespace Migration
                 // The field is stored before the existence check, so the new value is kept even if
                 // the access-rights call that follows throws.
                 _oldPCDriveRoot = value;
-                if (!Directory.Exists(_oldPCDriveRoot))
+                // An empty value clears the root (the file channel's clean-up between sessions).
+                if (!string.IsNullOrEmpty(_oldPCDriveRoot) && !Directory.Exists(_oldPCDriveRoot))
                 {
                     // A missing root is not created here; only the first character of the value is
-                    // passed on, so the value must be non-empty or indexing throws. A null value
-                    // passes Directory.Exists as false and then throws on the index.
+                    // passed on.
                     DirectoryAclSetup.AddDirectoryAcl(_oldPCDriveRoot[0].ToString());
                     logger.Debug(typeof(MigrationSettings), "OldPCLoggedInUserHomeLocation Is Not Set/Earliest Lets Create It To avoid usage in Directory.Exist() !" + "\n");
                 }

@@ -55,6 +55,7 @@ namespace Migration
             }
         }
 
+        /// <summary>A JSON log line of the tool in the vendor's line form (other lines as they are).</summary>
         public static string ToLine(string data, string destination)
         {
             if (!data.StartsWith("{", StringComparison.Ordinal))
@@ -90,7 +91,15 @@ namespace Migration
 
             string copy = destination == null ? null : Path.Combine(destination, item);
             long size = copy != null && File.Exists(copy) ? new FileInfo(copy).Length : 0;
-            return prefix + item + ": " + size.ToString(CultureInfo.InvariantCulture) + ": " + entry.Value<string>("msg");
+            string message = entry.Value<string>("msg");
+            // rclone says at debug level (-vv) that it starts a copy; the vendor's build says "Copy started".
+            if (message.StartsWith("Need to transfer", StringComparison.Ordinal))
+            {
+                message = "Copy started";
+                prefix = prefix.Replace("DEBUG ", "INFO  ");
+            }
+
+            return prefix + item + ": " + size.ToString(CultureInfo.InvariantCulture) + ": " + message;
         }
     }
 }

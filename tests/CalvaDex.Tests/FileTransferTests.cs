@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using App.DataTransfer;
+using Migration;
+using Xunit;
+
+namespace CalvaDex.Tests
+{
+    /// <summary>
+    /// File transfer through the transfer tool (rclone) between an old PC and a new PC, each in its
+    /// own application domain (035 keeps one control channel and one file channel per process),
+    /// paired over TLS on loopback. Old PC drive D and new PC drive E are folders of a temp folder.
+    /// </summary>
+    public sealed class FileTransferTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "CalvaDexTransfer-" + Guid.NewGuid().ToString("N"));
+        private readonly AppDomain oldDomain;
+        private readonly AppDomain newDomain;
+        private readonly TransferPc oldPc;
+        private readonly TransferPc newPc;
+
+        public FileTransferTests()
+        {
+            Loggers.Ensure();
+            // The old PC's user home (its Windows variables; WMI is not there).
+            Directory.CreateDirectory(Path.Combine(root, "old", "C", "Users", "user"));
+            Environment.SetEnvironmentVariable("HOMEDRIVE", "");
+            Environment.SetEnvironmentVariable("HOMEPATH", Path.Combine(root, "old", "C", "Users", "user"));
+            oldDomain = Create("old", "C=" + Path.Combine(root, "old", "C") + ";D=" + Path.Combine(root, "old", "D"), out oldPc);
+            newDomain = Create("new", "E=" + Path.Combine(root, "new", "E"), out newPc);
+
+            var generator = new SelfSignedCertificateGenerator();
+            string oldPfx = generator.GenerateCertificates(Path.Combine(root, "certs-old"), "127.0.0.1", "localhost", out string oldPassword, out string oldHash);
+            string newPfx = generator.GenerateCertificates(Path.Combine(root, "certs-new"), "127.0.0.1", "localhost", out string newPassword, out string newHash);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            oldPc.Listen(port, oldPfx, oldPassword, newHash);
+            newPc.Connect(port, newPfx, newPassword, oldHash);
+            oldPc.Accept();
+            Assert.True(newPc.ExchangeCertificates(), "the PCs exchange the file channel's certificates");
+        }
+
+        private string Write(string windowsPath, int size)
+        {
+            string path = Path.Combine(root, "old", windowsPath.Substring(0, 1), windowsPath.Substring(3).Replace('\\', '/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var bytes = new byte[size];
+            new Random(size).NextBytes(bytes);
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        private string Copied(string relativePath) => Path.Combine(root, "new", "E", relativePath.Replace('\\', '/'));
+
+        [Fact]
+        public void OldPcServesTheDriveOnRequestAndStopsIt()
+        {
+            Assert.True(newPc.StartServer('D'), "the new PC asks the old PC for a server of drive D");
+            Assert.Contains(RunningTools(), line => line.Contains("serve http") && line.Contains("--client-ca"));
+
+            Assert.True(newPc.StopServer(), "the old PC stops the server");
+            Assert.DoesNotContain(RunningTools(), line => line.Contains("serve http"));
+        }
+
+        [Fact]
+        public void NewPcCopiesTheSelectedFoldersByteForByte()
+        {
+            string a = Write(@"D:\Data\a.txt", 1000);
+            string b = Write(@"D:\Data\sub\b.bin", 300000);
+            Write(@"D:\Data\Skip\c.txt", 10);
+
+            newPc.Transfer(new[] { @"D:\Data\" }, new[] { @"D:\Data\Skip\" }, "Data");
+
+            Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(Copied(@"Data\a.txt")));
+            Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(Copied(@"Data\sub\b.bin")));
+            Assert.False(File.Exists(Copied(@"Data\Skip\c.txt")), "unselected folders stay on the old PC");
+            Assert.Equal(2, newPc.CopiedFilesInDatabase());
+            Assert.Equal(300000 + 1000, newPc.CompletedBytesInDatabase("D:/"));
+        }
+
+        [Fact]
+        public void CancelledTransferStopsTheToolAndRemovesThePartialFile()
+        {
+            Write(@"D:\Big\big.bin", 20 * 1024 * 1024);
+            Task transfer = Task.Run(() => newPc.Transfer(new[] { @"D:\Big\" }, new string[0], "Big"));
+            string partial = Copied(@"Big\big.bin");
+            DateTime until = DateTime.UtcNow.AddSeconds(60);
+            while (!File.Exists(partial) && DateTime.UtcNow < until)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(File.Exists(partial), "the copy starts");
+            newPc.Cancel();
+
+            Assert.True(transfer.Wait(60000), "the transfer ends after the cancel");
+            Assert.False(File.Exists(partial), "the partially copied file is removed");
+            Assert.DoesNotContain(RunningTools(), line => line.Contains(" copy "));
+        }
+
+        private static string[] RunningTools()
+        {
+            using (var ps = Process.Start(new ProcessStartInfo("ps", "-eo args") { RedirectStandardOutput = true, UseShellExecute = false }))
+            {
+                string[] lines = ps.StandardOutput.ReadToEnd().Split('\n');
+                ps.WaitForExit();
+                return lines.Where(l => l.StartsWith("/usr/bin/rclone", StringComparison.Ordinal)).ToArray();
+            }
+        }
+
+        private AppDomain Create(string pc, string drives, out TransferPc instance)
+        {
+            XDocument config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            XElement settings = config.Root.Element("appSettings");
+            foreach (var setting in new Dictionary<string, string>
+            {
+                { "DriveLetterFolders", drives },
+                { "FileTransferWorkFolder", Path.Combine(root, pc, "work") },
+            })
+            {
+                settings.Elements("add").Where(e => (string)e.Attribute("key") == setting.Key).Remove();
+                settings.Add(new XElement("add", new XAttribute("key", setting.Key), new XAttribute("value", setting.Value)));
+            }
+
+            string file = Path.Combine(root, pc + ".config");
+            Directory.CreateDirectory(root);
+            config.Save(file);
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = file };
+            AppDomain domain = AppDomain.CreateDomain("CalvaDexTransfer-" + pc, null, setup);
+            instance = (TransferPc)domain.CreateInstanceAndUnwrap(typeof(TransferPc).Assembly.FullName, typeof(TransferPc).FullName);
+            return domain;
+        }
+
+        public void Dispose()
+        {
+            oldPc.Stop();
+            newPc.Stop();
+            AppDomain.Unload(newDomain);
+            AppDomain.Unload(oldDomain);
+        }
+    }
+
+    /// <summary>One PC of the file transfer, in its own application domain.</summary>
+    public sealed class TransferPc : MarshalByRefObject
+    {
+        private readonly CancellationTokenSource cts = new CancellationTokenSource();
+        private readonly BlockingCollection<IConnectionSettings> accepted = new BlockingCollection<IConnectionSettings>();
+        private TlsSocketServer listener;
+        private SecureNetworkTransport transport;
+        private bool isNewPc;
+
+        public TransferPc()
+        {
+            Loggers.Ensure();
+            new CalvaDex.Exceptions.MigrationErrorCodes();
+        }
+
+        public override object InitializeLifetimeService() => null;
+
+        public void Listen(int port, string pfx, string password, string peerHash)
+        {
+            listener = new TlsSocketServer { Names = new List<string> { peerHash } };
+            listener.StatusChanged += connection => accepted.Add(connection);
+            listener.SendAsync(port, pfx, password, cts.Token, "127.0.0.1").Wait();
+        }
+
+        /// <summary>The old PC takes the new PC's connection and registers its file migration module.</summary>
+        public void Accept()
+        {
+            Assert.True(accepted.TryTake(out IConnectionSettings serverSide, 30000), "the old PC accepts the new PC");
+            transport = new SecureNetworkTransport();
+            transport.StartSession(listener, (IPeerSession)serverSide, "newpc", AddressKind.IPAddress);
+            SecureNetworkTransport.Instance = transport;
+            FileMigrationController.RegisterControlChannel();
+        }
+
+        public void Connect(int port, string pfx, string password, string peerHash)
+        {
+            isNewPc = true;
+            Database.Ensure();
+            MigrationStatusHelper.AddMigrationStatus("NewPC", Guid.NewGuid().ToString());
+            var client = new TlsTransport { ServerCertificateHashWhiteList = new List<string> { peerHash } };
+            client.Connect("127.0.0.1", pfx, password, port);
+            transport = new SecureNetworkTransport();
+            transport.StartSession(null, client, "oldpc", AddressKind.IPAddress);
+            SecureNetworkTransport.Instance = transport;
+        }
+
+        /// <summary>The new PC resets its file channel, which sends the addresses; certificates come back.</summary>
+        public bool ExchangeCertificates()
+        {
+            try
+            {
+                FileChannelClient.Instance.Dispose5();
+            }
+            catch (Exception e)
+            {
+                throw new InvalidOperationException(e.ToString());
+            }
+            return FileMigrationController.FileChannelReadyOnNewPCEvent.WaitOne(60000);
+        }
+
+        public bool StartServer(char drive) => FileChannelClient.Instance.StartServerIfRequired(drive, @"E:\", "2s");
+
+        public bool StopServer() => FileChannelClient.Instance.StopServer();
+
+        /// <summary>Copies the selected paths of old drive D (first-level folder given) to new drive E.</summary>
+        public void Transfer(string[] selected, string[] unselected, string folder)
+        {
+            MigrationSettings.DrivesLevel1Contents = new Dictionary<string, List<FileRecord>>
+            {
+                { @"D:\", new List<FileRecord> { new FileRecord { Name = folder, Path = @"D:\" + folder, FileSystemObjectType = EntryKind.Directory } } },
+            };
+            var mapping = new App.DataTransfer.DriveMapping { Id = 1, OldPCDrive = "D", NewPCDrive = @"E:\", Selected = true, MigrationId = MigrationInfo.Current.MigrationId };
+            FileChannelClient.Instance.InitiateFileTransfer(selected.ToList(), unselected.ToList(), new List<App.DataTransfer.DriveMapping> { mapping });
+        }
+
+        public void Cancel() => FileChannelClient.CancelFileTransfer();
+
+        public long CopiedFilesInDatabase()
+        {
+            using (var files = new FileRecordRepository())
+            {
+                return files.FindByMigrationId(MigrationInfo.Current.MigrationId).SuccessFilesCount;
+            }
+        }
+
+        public long CompletedBytesInDatabase(string drive)
+        {
+            using (var statistics = new TransferSizeCalculator())
+            {
+                long migrationId = MigrationInfo.Current.MigrationId;
+                return statistics.GetAll(s => s.MigrationId == migrationId && s.Drive == drive).Single().CompletedTransferSizePerDrive;
+            }
+        }
+
+        public void Stop()
+        {
+            try
+            {
+                if (isNewPc)
+                {
+                    FileChannelClient.Instance.TerminateFileChannel();
+                }
+                else
+                {
+                    FileChannelServer.Instance.Terminate();
+                }
+            }
+            finally
+            {
+                SecureNetworkTransport.Instance = null;
+                transport?.Dispose();
+                cts.Cancel();
+            }
+        }
+    }
+}
