@@ -76,15 +76,17 @@ namespace CalvaDex.Tests
         [Fact]
         public void NewPcCopiesTheSelectedFoldersByteForByte()
         {
-            string a = Write(@"D:\Data\a.txt", 1000);
-            string b = Write(@"D:\Data\sub\b.bin", 300000);
-            Write(@"D:\Data\Skip\c.txt", 10);
+            // The selection comes in upper case (FileChannelClient groups paths upper-cased, as Windows
+            // paths compare), so the selected folders are named so on this machine.
+            string a = Write(@"D:\DATA\a.txt", 1000);
+            string b = Write(@"D:\DATA\sub\b.bin", 300000);
+            Write(@"D:\DATA\SKIP\c.txt", 10);
 
-            newPc.Transfer(new[] { @"D:\Data\" }, new[] { @"D:\Data\Skip\" }, "Data");
+            newPc.Transfer(new[] { @"D:\DATA\" }, new[] { @"D:\DATA\SKIP\" }, "DATA");
 
-            Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(Copied(@"Data\a.txt")));
-            Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(Copied(@"Data\sub\b.bin")));
-            Assert.False(File.Exists(Copied(@"Data\Skip\c.txt")), "unselected folders stay on the old PC");
+            Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(Copied(@"DATA\a.txt")));
+            Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(Copied(@"DATA\sub\b.bin")));
+            Assert.False(File.Exists(Copied(@"DATA\SKIP\c.txt")), "unselected folders stay on the old PC");
             Assert.Equal(2, newPc.CopiedFilesInDatabase());
             Assert.Equal(300000 + 1000, newPc.CompletedBytesInDatabase("D:/"));
         }
@@ -92,9 +94,9 @@ namespace CalvaDex.Tests
         [Fact]
         public void CancelledTransferStopsTheToolAndRemovesThePartialFile()
         {
-            Write(@"D:\Big\big.bin", 20 * 1024 * 1024);
-            Task transfer = Task.Run(() => newPc.Transfer(new[] { @"D:\Big\" }, new string[0], "Big"));
-            string partial = Copied(@"Big\big.bin");
+            Write(@"D:\BIG\big.bin", 20 * 1024 * 1024);
+            Task transfer = Task.Run(() => newPc.Transfer(new[] { @"D:\BIG\" }, new string[0], "BIG"));
+            string partial = Copied(@"BIG\big.bin");
             DateTime until = DateTime.UtcNow.AddSeconds(60);
             while (!File.Exists(partial) && DateTime.UtcNow < until)
             {
