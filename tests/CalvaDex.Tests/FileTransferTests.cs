@@ -19,35 +19,20 @@ namespace CalvaDex.Tests
     /// File transfer through the transfer tool (rclone) between an old PC and a new PC, each in its
     /// own application domain (035 keeps one control channel and one file channel per process),
     /// paired over TLS on loopback. Old PC drive D and new PC drive E are folders of a temp folder.
+    /// The domains live as long as the test class (Mono does not survive unloading them with the
+    /// transfer's threads); each test starts a new session of the file channel.
     /// </summary>
-    public sealed class FileTransferTests : IDisposable
+    public sealed class FileTransferTests : IClassFixture<TransferPcs>, IDisposable
     {
-        private readonly string root = Path.Combine(Path.GetTempPath(), "CalvaDexTransfer-" + Guid.NewGuid().ToString("N"));
-        private readonly AppDomain oldDomain;
-        private readonly AppDomain newDomain;
+        private readonly string root;
         private readonly TransferPc oldPc;
         private readonly TransferPc newPc;
 
-        public FileTransferTests()
+        public FileTransferTests(TransferPcs pcs)
         {
-            Loggers.Ensure();
-            // The old PC's user home (its Windows variables; WMI is not there).
-            Directory.CreateDirectory(Path.Combine(root, "old", "C", "Users", "user"));
-            Environment.SetEnvironmentVariable("HOMEDRIVE", "");
-            Environment.SetEnvironmentVariable("HOMEPATH", Path.Combine(root, "old", "C", "Users", "user"));
-            oldDomain = Create("old", "C=" + Path.Combine(root, "old", "C") + ";D=" + Path.Combine(root, "old", "D"), out oldPc);
-            newDomain = Create("new", "E=" + Path.Combine(root, "new", "E"), out newPc);
-
-            var generator = new SelfSignedCertificateGenerator();
-            string oldPfx = generator.GenerateCertificates(Path.Combine(root, "certs-old"), "127.0.0.1", "localhost", out string oldPassword, out string oldHash);
-            string newPfx = generator.GenerateCertificates(Path.Combine(root, "certs-new"), "127.0.0.1", "localhost", out string newPassword, out string newHash);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            oldPc.Listen(port, oldPfx, oldPassword, newHash);
-            newPc.Connect(port, newPfx, newPassword, oldHash);
-            oldPc.Accept();
+            root = pcs.Root;
+            oldPc = pcs.OldPc;
+            newPc = pcs.NewPc;
             Assert.True(newPc.ExchangeCertificates(), "the PCs exchange the file channel's certificates");
         }
 
@@ -98,17 +83,24 @@ namespace CalvaDex.Tests
             Task transfer = Task.Run(() => newPc.Transfer(new[] { @"D:\BIG\" }, new string[0], "BIG"));
             string partial = Copied(@"BIG\big.bin");
             DateTime until = DateTime.UtcNow.AddSeconds(60);
-            while (!File.Exists(partial) && DateTime.UtcNow < until)
+            // The tool reports the files it copies every second (bandwidth limit 2 MB/s).
+            while (!(File.Exists(partial) && new FileInfo(partial).Length > 4 * 1024 * 1024) && DateTime.UtcNow < until)
             {
                 Thread.Sleep(100);
             }
 
-            Assert.True(File.Exists(partial), "the copy starts");
+            Assert.True(File.Exists(partial), "the copy runs");
             newPc.Cancel();
 
             Assert.True(transfer.Wait(60000), "the transfer ends after the cancel");
             Assert.False(File.Exists(partial), "the partially copied file is removed");
             Assert.DoesNotContain(RunningTools(), line => line.Contains(" copy "));
+        }
+
+        /// <summary>The session's file channel ends (its tool processes, folder and registration).</summary>
+        public void Dispose()
+        {
+            newPc.EndSession();
         }
 
         private static string[] RunningTools()
@@ -120,36 +112,63 @@ namespace CalvaDex.Tests
                 return lines.Where(l => l.StartsWith("/usr/bin/rclone", StringComparison.Ordinal)).ToArray();
             }
         }
+    }
 
-        private AppDomain Create(string pc, string drives, out TransferPc instance)
+    /// <summary>The old PC and the new PC of the file transfer tests, paired once.</summary>
+    public sealed class TransferPcs : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "CalvaDexTransfer-" + Guid.NewGuid().ToString("N"));
+        public readonly TransferPc OldPc;
+        public readonly TransferPc NewPc;
+
+        public TransferPcs()
+        {
+            Loggers.Ensure();
+            // The old PC's user home (its Windows variables; WMI is not there).
+            Directory.CreateDirectory(Path.Combine(Root, "old", "C", "Users", "user"));
+            Environment.SetEnvironmentVariable("HOMEDRIVE", "");
+            Environment.SetEnvironmentVariable("HOMEPATH", Path.Combine(Root, "old", "C", "Users", "user"));
+            Create("old", "C=" + Path.Combine(Root, "old", "C") + ";D=" + Path.Combine(Root, "old", "D"), out OldPc);
+            Create("new", "E=" + Path.Combine(Root, "new", "E"), out NewPc);
+
+            var generator = new SelfSignedCertificateGenerator();
+            string oldPfx = generator.GenerateCertificates(Path.Combine(Root, "certs-old"), "127.0.0.1", "localhost", out string oldPassword, out string oldHash);
+            string newPfx = generator.GenerateCertificates(Path.Combine(Root, "certs-new"), "127.0.0.1", "localhost", out string newPassword, out string newHash);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            OldPc.Listen(port, oldPfx, oldPassword, newHash);
+            NewPc.Connect(port, newPfx, newPassword, oldHash);
+            OldPc.Accept();
+        }
+
+        private void Create(string pc, string drives, out TransferPc instance)
         {
             XDocument config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
             XElement settings = config.Root.Element("appSettings");
             foreach (var setting in new Dictionary<string, string>
             {
                 { "DriveLetterFolders", drives },
-                { "FileTransferWorkFolder", Path.Combine(root, pc, "work") },
+                { "FileTransferWorkFolder", Path.Combine(Root, pc, "work") },
             })
             {
                 settings.Elements("add").Where(e => (string)e.Attribute("key") == setting.Key).Remove();
                 settings.Add(new XElement("add", new XAttribute("key", setting.Key), new XAttribute("value", setting.Value)));
             }
 
-            string file = Path.Combine(root, pc + ".config");
-            Directory.CreateDirectory(root);
+            string file = Path.Combine(Root, pc + ".config");
+            Directory.CreateDirectory(Root);
             config.Save(file);
             var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = file };
             AppDomain domain = AppDomain.CreateDomain("CalvaDexTransfer-" + pc, null, setup);
             instance = (TransferPc)domain.CreateInstanceAndUnwrap(typeof(TransferPc).Assembly.FullName, typeof(TransferPc).FullName);
-            return domain;
         }
 
         public void Dispose()
         {
-            oldPc.Stop();
-            newPc.Stop();
-            AppDomain.Unload(newDomain);
-            AppDomain.Unload(oldDomain);
+            OldPc.Stop();
+            NewPc.Stop();
         }
     }
 
@@ -191,7 +210,6 @@ namespace CalvaDex.Tests
         {
             isNewPc = true;
             Database.Ensure();
-            MigrationStatusHelper.AddMigrationStatus("NewPC", Guid.NewGuid().ToString());
             var client = new TlsTransport { ServerCertificateHashWhiteList = new List<string> { peerHash } };
             client.Connect("127.0.0.1", pfx, password, port);
             transport = new SecureNetworkTransport();
@@ -220,6 +238,7 @@ namespace CalvaDex.Tests
         /// <summary>Copies the selected paths of old drive D (first-level folder given) to new drive E.</summary>
         public void Transfer(string[] selected, string[] unselected, string folder)
         {
+            MigrationStatusHelper.AddMigrationStatus("NewPC", Guid.NewGuid().ToString());
             MigrationSettings.DrivesLevel1Contents = new Dictionary<string, List<FileRecord>>
             {
                 { @"D:\", new List<FileRecord> { new FileRecord { Name = folder, Path = @"D:\" + folder, FileSystemObjectType = EntryKind.Directory } } },
@@ -229,6 +248,8 @@ namespace CalvaDex.Tests
         }
 
         public void Cancel() => FileChannelClient.CancelFileTransfer();
+
+        public void EndSession() => FileChannelClient.Instance.TerminateFileChannel();
 
         public long CopiedFilesInDatabase()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -44,8 +45,8 @@ namespace Migration
         public static void Start(Process process, Action<string> onOutput = null, Action<string> onError = null, string destination = null)
         {
             ConsoleEncodingSetter.Apply(process.StartInfo.FileName);
-            process.OutputDataReceived += (sender, e) => { if (e.Data != null && onOutput != null) onOutput(ToLine(e.Data, destination)); };
-            process.ErrorDataReceived += (sender, e) => { if (e.Data != null && onError != null) onError(ToLine(e.Data, destination)); };
+            process.OutputDataReceived += (sender, e) => { if (e.Data != null && onOutput != null) ToLines(e.Data, destination).ForEach(onOutput); };
+            process.ErrorDataReceived += (sender, e) => { if (e.Data != null && onError != null) ToLines(e.Data, destination).ForEach(onError); };
             process.Start();
             ProcessCloser.Attach(process);
             if (onOutput != null || onError != null)
@@ -55,12 +56,18 @@ namespace Migration
             }
         }
 
-        /// <summary>A JSON log line of the tool in the vendor's line form (other lines as they are).</summary>
-        public static string ToLine(string data, string destination)
+        /// <summary>
+        /// A JSON log line of the tool in the vendor's line form (other lines as they are). A progress
+        /// line also gives "path: size: Copy started" for each file being copied, as the vendor's build
+        /// reports the start of each copy.
+        /// </summary>
+        public static List<string> ToLines(string data, string destination)
         {
+            var lines = new List<string>();
             if (!data.StartsWith("{", StringComparison.Ordinal))
             {
-                return data;
+                lines.Add(data);
+                return lines;
             }
 
             JObject entry;
@@ -70,7 +77,8 @@ namespace Migration
             }
             catch (Newtonsoft.Json.JsonException)
             {
-                return data;
+                lines.Add(data);
+                return lines;
             }
 
             DateTime time = entry.Value<DateTime?>("time") ?? DateTime.Now;
@@ -80,26 +88,26 @@ namespace Migration
             {
                 long bytes = stats.Value<long>("bytes");
                 long total = stats.Value<long>("totalBytes");
-                return string.Format(CultureInfo.InvariantCulture, "{0}{1} / {2}, {3}%, {4:0.0}, <|ETA|> {5}", prefix, bytes, total, total > 0 ? bytes * 100 / total : 0, stats.Value<double>("speed"), stats["eta"]?.ToString() ?? "-");
+                foreach (JToken file in stats["transferring"] ?? new JArray())
+                {
+                    lines.Add(prefix + file.Value<string>("name") + ": " + file.Value<long>("size").ToString(CultureInfo.InvariantCulture) + ": Copy started");
+                }
+
+                lines.Add(string.Format(CultureInfo.InvariantCulture, "{0}{1} / {2}, {3}%, {4:0.0}, <|ETA|> {5}", prefix, bytes, total, total > 0 ? bytes * 100 / total : 0, stats.Value<double>("speed"), stats["eta"]?.ToString() ?? "-"));
+                return lines;
             }
 
             string item = entry.Value<string>("object");
             if (item == null)
             {
-                return prefix + entry.Value<string>("msg");
+                lines.Add(prefix + entry.Value<string>("msg"));
+                return lines;
             }
 
             string copy = destination == null ? null : Path.Combine(destination, item);
             long size = copy != null && File.Exists(copy) ? new FileInfo(copy).Length : 0;
-            string message = entry.Value<string>("msg");
-            // rclone says at debug level (-vv) that it starts a copy; the vendor's build says "Copy started".
-            if (message.StartsWith("Need to transfer", StringComparison.Ordinal))
-            {
-                message = "Copy started";
-                prefix = prefix.Replace("DEBUG ", "INFO  ");
-            }
-
-            return prefix + item + ": " + size.ToString(CultureInfo.InvariantCulture) + ": " + message;
+            lines.Add(prefix + item + ": " + size.ToString(CultureInfo.InvariantCulture) + ": " + entry.Value<string>("msg"));
+            return lines;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Migration
         /// <summary>Options for every command and the server / for every command / for the copies and listings.</summary>
         public static string ExtraArgsOne { get { return Get("FileTransferExtraArgsOne", "-v"); } }
         public static string ExtraArgsTwo { get { return Get("FileTransferExtraArgsTwo", ""); } }
-        public static string ExtraArgsThree { get { return Get("FileTransferExtraArgsThree", "-vv --use-json-log"); } }
+        public static string ExtraArgsThree { get { return Get("FileTransferExtraArgsThree", "--use-json-log"); } }
 
         public static string BackupDirOverride { get { return Get("FileTransferBackupDirOverride", "NA"); } }
         public static int CopyRetryCount { get { return GetInt("FileTransferCopyRetryCount", 0); } }
