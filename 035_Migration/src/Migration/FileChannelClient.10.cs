@@ -127,7 +127,7 @@ namespace Migration
                                                               "Constructing filter file for parent <!{0}!>. Getting lines for unselected paths",
                                                               parentFolder);
                 
-                    lines = BuildLinesForPaths(parentFolder, unselectedPaths, true);
+                    lines.AddRange(BuildLinesForPaths(parentFolder, unselectedPaths, true));
                 }
             }
 

@@ -443,7 +443,7 @@ namespace Migration {
                 process.StartInfo.EnvironmentVariables["RCLONE_PASS"] = password;
                 process.StartInfo.EnvironmentVariables["RCLONE_ADDR"] = ipAddress + ":" + FileChannelPortProvider.GetPort().ToString(CultureInfo.InvariantCulture);
                 RcloneLauncher.Start(process);
-                // Waits one second before registering the process and recording its id. processId
+                // Waits one second before recording its id. processId
                 // holds only the most recently started server, whichever drive it serves.
                 Thread.Sleep(1000);
                 processId = process == null ? (int?)null : process.Id;
