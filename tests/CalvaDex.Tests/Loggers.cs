@@ -10,7 +10,7 @@ namespace CalvaDex.Tests
     /// <summary>Registers the launcher's loggers once, as the launcher does before 035's classes read theirs.</summary>
     internal static class Loggers
     {
-        internal static readonly string Directory = Path.Combine(Path.GetTempPath(), "CalvaDexTests-" + Guid.NewGuid().ToString("N"));
+        internal static readonly string Directory = (string)AppDomain.CurrentDomain.GetData("LogDirectory") ?? Path.Combine(Path.GetTempPath(), "CalvaDexTests-" + Guid.NewGuid().ToString("N"));
 
         private static readonly object Gate = new object();
 

@@ -187,7 +187,7 @@ namespace Migration
             Logger.DebugFormat("User Home from environment variables: <{0}>", userHome);
 
             // HOMEDRIVE and HOMEPATH are not set for all users.
-            if (string.IsNullOrEmpty(userHome) || !Directory.Exists(userHome))
+            if (string.IsNullOrEmpty(userHome) || !Directory.Exists(DriveLetterMap.ToLocalPath(userHome)))
             {
                 var loggedOnUserSid = MigrationSettings.CurrentLoggedinUserSID?.Replace("\\", "\\\\").Replace("'", "\\'");
                 // The SID is escaped for the WQL string literal: each backslash is doubled and

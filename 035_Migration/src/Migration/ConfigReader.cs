@@ -47,6 +47,19 @@ namespace Migration
             { "PairingTimeoutInMilliseconds", "60000" },
             { "DuplicateCheckPerPairTimeoutInSeconds", "30" },
             { "DuplicateCheckPerPairMaxTimeoutInSeconds", "300" },
+            { "DuplicateCheckMinDepth", "3" },
+            { "MaxNumberOfDriveConcurrentTasks", "4" },
+            { "FileSearchLineProcessBatchSize", "1000" },
+            { "FileSearchTimeoutInMilliSeconds", "30000" },
+            // Drive list and mapping: network drives (registry), removable drives, space kept free on
+            // each new PC drive (percent of its free space, capped), folder name for a drive mapped
+            // into another drive ({0} = the old PC's drive letter).
+            { "FetchNetworkDrives", "true" },
+            { "FetchRemovableDrives", "true" },
+            { "MigrateRemovableDrives", "false" },
+            { "PercentDriveSpaceBuffer", "10" },
+            { "MaxDriveSpaceBufferInBytes", "21474836480" },
+            { "MigrationCombinedDriveString", "Old PC Drive {0}" },
             { "ControlChannelPort", "5311" },
             { "DiscoveryBroadcastIntervalInMilliseconds", "2000" },
             { "FileChannelPort", "5312" },

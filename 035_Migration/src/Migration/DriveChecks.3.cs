@@ -235,7 +235,7 @@ namespace Migration
                     // this only finds it when it runs on the old PC or when both PCs use the same
                     // letter.
                     var lOsDriveOldPCDrivesInfo = pOldPCDrivesInfo.FirstOrDefault(row => string.Equals(row.Name,
-                        Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Windows)), StringComparison.OrdinalIgnoreCase));
+                        MigrationEvents.GetOSDrive(), StringComparison.OrdinalIgnoreCase));
 
                     if (lOsDriveOldPCDrivesInfo == null)
                     {

@@ -157,7 +157,7 @@ namespace Migration
                     logger.LogWarning(logSource, "Setting drive details for drive: " + drive.Name);
                     // If fileEntries is null, or a drive has no entry with the same path, that
                     // drive's space used is left unchanged.
-                    FileRecord foundEntry = fileEntries?.FirstOrDefault(e => e.Path == drive.Name);
+                    FileRecord foundEntry = fileEntries?.FirstOrDefault(e => e.Path == drive.Name.TrimEnd('\\'));
                     if (foundEntry != null)
                     {
                         drive.TransferSize = foundEntry.Size;

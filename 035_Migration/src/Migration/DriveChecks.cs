@@ -53,6 +53,11 @@ namespace Migration
             // DriveInfo names look like "E:\" but Win32_LogicalDisk DeviceID looks like "E:", so
             // the trailing backslash is trimmed before comparing.
             driveLetter = driveLetter.Trim('\\');
+            // A drive letter mapped to a folder (setting DriveLetterFolders) has no disk behind it.
+            if (DriveLetterMap.Folders.ContainsKey(driveLetter))
+            {
+                return false;
+            }
             ManagementObjectSearcher deviceCollection = new ManagementObjectSearcher("select DeviceID, MediaType,InterfaceType from Win32_DiskDrive");
 
             foreach (ManagementObject drive in deviceCollection.Get())
@@ -149,7 +154,7 @@ namespace Migration
                         if (cachedDrives == null)
                         {
                             string installDrive = MigrationEvents.GetOSDrive();
-                            var driveInfoList = DriveInfo.GetDrives();
+                            var driveInfoList = DriveLetterMap.GetDrives();
                             
                             cachedDrives = new List<DriveData>();
 

@@ -31,6 +31,26 @@ namespace Migration
             }
         }
 
+        /// <summary>The drives of this machine: the mapped drive letters when DriveLetterFolders is set, else <see cref="DriveInfo.GetDrives"/>.</summary>
+        public static MappedDrive[] GetDrives()
+        {
+            Dictionary<string, string> folders = Folders;
+            if (folders.Count == 0)
+            {
+                return DriveInfo.GetDrives().Select(d => new MappedDrive(d)).ToArray();
+            }
+
+            var capacities = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
+            string setting = ConfigReader.GetValue(SettingScope.Default, "DriveLetterCapacities", false) ?? string.Empty;
+            foreach (string entry in setting.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] pair = entry.Split('=');
+                capacities[pair[0].Trim().TrimEnd(':') + ":"] = long.Parse(pair[1].Trim());
+            }
+
+            return folders.OrderBy(f => f.Key).Select(f => new MappedDrive(f.Key, f.Value, capacities.TryGetValue(f.Key, out long size) ? size : 0)).ToArray();
+        }
+
         /// <summary>"C:\Users\a" -> the folder of this machine it stands for.</summary>
         public static string ToLocalPath(string windowsPath)
         {

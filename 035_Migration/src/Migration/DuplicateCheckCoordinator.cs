@@ -230,8 +230,10 @@ namespace Migration
                                 // parent.
                                 DuplicateSizeContainer.DuplicateSizes.TryAdd(permutationId, Tuple.Create(permutation, 0L));
 
+                                // PermutationDuplicateCheck takes the pair as (new PC path, old PC path): it
+                                // sends Item2 to the old PC's file search and searches Item1 here.
                                 PermutationDuplicateCheck searchHelper = new PermutationDuplicateCheck(permutationId,
-                                    new PermutationRunner(_isNewPC, permutationId), permutation, fileRegistry);
+                                    new PermutationRunner(_isNewPC, permutationId), Tuple.Create(permutation.Item2, permutation.Item1), fileRegistry);
 
                                 if (permutation.Item1.Length > 4)
                                 {

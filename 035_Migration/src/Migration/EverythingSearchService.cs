@@ -833,9 +833,7 @@ namespace Migration
                 if (string.IsNullOrEmpty(loggedInUserHomeLocation))
                 {
                     debugLogger.LogVerbose(idType, "Found LoggedInUserHomeLocation=<{0}> to be empty", loggedInUserHomeLocation);
-                    // AccountPictureHelper.GetUserHomeFolder (HOMEDRIVE/HOMEPATH, else WMI) is out of the build with
-                    // the settings migration; the profile folder stands for it.
-                    loggedInUserHomeLocation = DriveLetterMap.ToWindowsPath(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
+                    loggedInUserHomeLocation = AccountPictureHelper.GetUserHomeFolder();
                     if (string.IsNullOrEmpty(loggedInUserHomeLocation))
                     {
                         debugLogger.LogWarning(idType, "Failed to fetch LoggedInUserHomeLocation=<{0}>", loggedInUserHomeLocation);
@@ -849,16 +847,16 @@ namespace Migration
 
                 if (string.IsNullOrEmpty(exclusions))
                 {
-                    if (Directory.Exists(driveName + "\\" + loggedInUserHomeLocation + "\\AppData"))
+                    if (Directory.Exists(DriveLetterMap.ToLocalPath(driveName + "\\" + loggedInUserHomeLocation + "\\AppData")))
                     {
                         exclusionList.Add(loggedInUserHomeLocation + "\\AppData");
                     }
-                    if (Directory.Exists(driveName + "\\" + loggedInUserHomeLocation + "\\Favorites"))
+                    if (Directory.Exists(DriveLetterMap.ToLocalPath(driveName + "\\" + loggedInUserHomeLocation + "\\Favorites")))
                     {
                         exclusionList.Add(loggedInUserHomeLocation + "\\Favorites");
                     }
 
-                    var ntUserFiles = Directory.GetFiles(driveName + "\\" + loggedInUserHomeLocation)
+                    var ntUserFiles = Directory.GetFiles(DriveLetterMap.ToLocalPath(driveName + "\\" + loggedInUserHomeLocation))
                         .Where(file => file.Substring(file.LastIndexOf("\\", StringComparison.InvariantCulture) + 1).StartsWith("ntuser.", StringComparison.InvariantCultureIgnoreCase))
                         .Select(file => file.Substring(file.IndexOf("\\", StringComparison.InvariantCulture) + 1))
                         .ToList();

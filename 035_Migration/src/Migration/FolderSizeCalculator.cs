@@ -245,8 +245,8 @@ namespace Migration
             Logger.Info(logSourceType, "Start Implementation: FindInclusionSizeForEntireDrive(OSDrive=<{0}>)", osDrive);
 
             Dictionary<string, long> driveSizes = new Dictionary<string, long>();
-            DriveInfo[] drives = DriveInfo.GetDrives();
-            foreach (DriveInfo drive in drives)
+            MappedDrive[] drives = DriveLetterMap.GetDrives();
+            foreach (MappedDrive drive in drives)
             {
                 // DriveInfo.Name has the form "C:\", so the first two characters give the key "C:"
                 // used throughout this class.
@@ -282,7 +282,7 @@ namespace Migration
         /// <param name="osDrive">OS drive, e.g. C:</param>
         /// <param name="driveSizes">Inclusion size by drive name</param>
         /// <param name="drives">All drives</param>
-        private async Task UpdateDriveInclusionSizeAsync(string osDrive, Dictionary<string, long> driveSizes, DriveInfo[] drives)
+        private async Task UpdateDriveInclusionSizeAsync(string osDrive, Dictionary<string, long> driveSizes, MappedDrive[] drives)
         {
             Logger.Info(logSourceType, "Start Implementation: UpdateDriveInclusionSize(OSDrive=<{0}>)", osDrive);
 
@@ -290,7 +290,7 @@ namespace Migration
             {
                 List<string> exclusions = new List<string>();
                 List<string> defaultExcludedPaths = new List<string>();
-                foreach (DriveInfo drive in drives)
+                foreach (MappedDrive drive in drives)
                 {
                     string driveLetter = drive.Name.Substring(0, 2);
                     // On the OS drive, the "Users" entry is dropped from the default exclusions

@@ -129,9 +129,12 @@ namespace Migration
         public static string GetOSDrive()
         {
             TraceLog.Debug(logSourceType, "Start Implementation: GetOSDrive");
-            // Empty when the Windows folder cannot be resolved, which gives IndexOf -1 and
-            // Substring(0, 0), so the result is an empty string.
+            // Off Windows the Windows folder is empty: the setting WindowsFolder stands in for it.
             var osPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            if (string.IsNullOrEmpty(osPath))
+            {
+                osPath = ConfigReader.GetValue(SettingScope.Defaults, "WindowsFolder", true);
+            }
             // Keeps the text up to and including the first backslash, e.g. "C:\Windows" gives
             // "C:\".
             var osDrive = osPath.Substring(0, osPath.IndexOf("\\", StringComparison.Ordinal) + 1);

@@ -85,7 +85,9 @@ namespace Migration
                     case nameof(DriveNamePacket):
                         {
                             TraceLog.Verbose(logSourceType, "Received: DriveNamePacket");
-                            DriveChecks.HandleDriveNamePacket((DriveNamePacket)packet);
+                            // The duplicate check inside waits for the old PC's file search answers,
+                            // which arrive on this channel: it must not hold up the channel's reads.
+                            await Task.Run(() => DriveChecks.HandleDriveNamePacket((DriveNamePacket)packet)).ConfigureAwait(false);
                             break;
                         }
 

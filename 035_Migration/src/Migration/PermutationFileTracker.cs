@@ -21,8 +21,6 @@ namespace Migration
         {
             newPCInclusionList = newPcInclusion;
             oldPCInclusionList = oldPcInclusion;
-            // PermutationId is still default here because the constructor never sets it; assigning
-            // it later does not update the inclusion lists.
             newPCInclusionList.PermutationId = PermutationId;
             oldPCInclusionList.PermutationId = PermutationId;
             this.duplicateFileSizeAggregator = duplicateFileSizeAggregator;
@@ -46,7 +44,7 @@ namespace Migration
         public Counter DuplicateFolderSizeAggregatorPrevious { get; }
 
         public int Depth { get; private set; }
-        public Guid PermutationId { get; set; }
+        public Guid PermutationId { get; set; } = Guid.NewGuid();
 
 
         /// <summary>

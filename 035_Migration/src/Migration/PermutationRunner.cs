@@ -35,7 +35,7 @@ namespace Migration {
 
         private bool disposed;
 
-        private readonly String windowsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+        private readonly String windowsFolder = MigrationEvents.GetOSDrive();
 
         private readonly AutoResetEvent firstSignal = new AutoResetEvent(false);
 

@@ -35,7 +35,9 @@ namespace Migration
     {
         public static List<ProfileFolder> GetUserProfiles()
         {
-            string own = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            // The user's home as Windows gives it (HOMEDRIVE + HOMEPATH, on a drive letter of DriveLetterFolders), else the profile folder.
+            string home = Environment.GetEnvironmentVariable("HOMEDRIVE") + Environment.GetEnvironmentVariable("HOMEPATH");
+            string own = home.Length > 0 ? DriveLetterMap.ToLocalPath(home) : Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             string parent = Path.GetDirectoryName(own);
             var folders = new List<string> { own };
             if (!string.IsNullOrEmpty(parent) && Directory.Exists(parent))
