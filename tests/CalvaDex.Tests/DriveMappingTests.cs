@@ -23,5 +23,53 @@ namespace CalvaDex.Tests
                 Assert.Equal(new[] { "C=100", "D=1000" }, pcs.NewPc.WaitForOldPcDriveSpace());
             }
         }
+
+        [Fact]
+        public void OldPcDrivesAreMappedOntoTheNewPcDrives()
+        {
+            using (var pcs = new PairedPcs(new[] { "C", "D" }, new Dictionary<string, long> { { "C", 0 }, { "E", 0 } }))
+            {
+                pcs.Write("old", @"C:\Data\doc.txt", 100);
+                pcs.Write("old", @"D:\Data\big.bin", 1000);
+                pcs.Pair();
+
+                pcs.NewPc.RequestDriveInformation();
+
+                Assert.Equal(new[] { "C=C:\\", "D=E:\\" }, pcs.NewPc.WaitForDriveMapping());
+            }
+        }
+
+        [Fact]
+        public void FilesAlreadyOnTheNewPcAreCountedAsDuplicates()
+        {
+            using (var pcs = new PairedPcs(new[] { "C", "D" }, new Dictionary<string, long> { { "C", 0 }, { "E", 0 } }))
+            {
+                pcs.Write("old", @"D:\Data\big.bin", 1000);
+                pcs.Write("old", @"D:\Data\other.bin", 30);
+                pcs.Write("new", @"E:\Data\big.bin", 1000);
+                pcs.Pair();
+
+                pcs.NewPc.RequestDriveInformation();
+
+                Assert.NotNull(pcs.NewPc.WaitForDriveMapping());
+                Assert.Equal(1000, pcs.NewPc.DuplicateSizes()[@"D:\|E:\"]);
+            }
+        }
+
+        [Fact]
+        public void ADriveThatDoesNotFitGoesOntoTheNewPcDriveWithRoom()
+        {
+            using (var pcs = new PairedPcs(new[] { "C", "D" }, new Dictionary<string, long> { { "C", 100000 }, { "E", 2000 } }))
+            {
+                pcs.Write("old", @"C:\Data\doc.txt", 100);
+                pcs.Write("old", @"D:\Data\big.bin", 5000);
+                pcs.Pair();
+
+                pcs.NewPc.RequestDriveInformation();
+
+                // D: (5000 bytes) does not fit on E: (2000 bytes): it goes onto C: next to C:.
+                Assert.Equal(new[] { "C=C:\\", "D=C:\\" }, pcs.NewPc.WaitForDriveMapping());
+            }
+        }
     }
 }

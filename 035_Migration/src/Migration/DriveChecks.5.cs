@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using CalvaDex.Packets.MigrationInfo;
 
@@ -136,6 +137,9 @@ namespace Migration
             try
             {
                 pendingDrives = oldPCDrivesInfo.DrivesInformation;
+                // The duplicate check below compares paths with the old PC's OS drive root, which
+                // was set only later, with the file transfer.
+                MigrationSettings.OldPCDriveRoot = pendingDrives.First(drive => drive.IsOsDrive).Name;
                 currentDrives = FetchDriveInfoList(true);
                 MigrationSettings.NewPCDriveRoot = MigrationEvents.GetOSDrive();
                 List<DriveData> oldDrives;

@@ -230,8 +230,9 @@ namespace Migration
                                 // parent.
                                 DuplicateSizeContainer.DuplicateSizes.TryAdd(permutationId, Tuple.Create(permutation, 0L));
 
-                                // PermutationDuplicateCheck takes the pair as (new PC path, old PC path): it
-                                // sends Item2 to the old PC's file search and searches Item1 here.
+                                // PermutationDuplicateCheck takes the pair as (new PC path, old PC path) here and
+                                // in StartDuplicateCheckTask: it sends Item2 to the old PC's file search and
+                                // searches Item1 on this PC.
                                 PermutationDuplicateCheck searchHelper = new PermutationDuplicateCheck(permutationId,
                                     new PermutationRunner(_isNewPC, permutationId), Tuple.Create(permutation.Item2, permutation.Item1), fileRegistry);
 
@@ -463,7 +464,7 @@ namespace Migration
             int currentLevel = 0;
             if (!MigrationSettings.MigrationStopSent)
             {
-                currentLevel = searchHelper.StartDuplicateCheckTask(permutation, fileRegistry, oldPcInclusionList, newPcInclusionList);
+                currentLevel = searchHelper.StartDuplicateCheckTask(Tuple.Create(permutation.Item2, permutation.Item1), fileRegistry, oldPcInclusionList, newPcInclusionList);
                 Logger.Trace(logSourceType, "Exited from StartDuplicateCheckTask");
             }
 

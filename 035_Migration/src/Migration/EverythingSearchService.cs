@@ -442,11 +442,13 @@ namespace Migration
             if (StartNewProcess)
             {
                 debugLogger.LogInfo(idType, "Everything utility stopped. Returning from GetFolderAndFile");
+                esCompletionEvent.Set();
                 return new List<FileRecord>();
             }
             if (MigrationManager.GetNamedPipeServerStopReceived())
             {
                 debugLogger.LogInfo(idType, "Migration stop sent. Skipping everything call.");
+                esCompletionEvent.Set();
                 return new List<FileRecord>();
             }
             // A parallel caller may already have finished the same key while this job sat in the
@@ -454,6 +456,7 @@ namespace Migration
             if (queryLevelCache.TryGetValue(key, out results) && results != QUERY_INPROGRESS)
             {
                 debugLogger.LogVerbose(idType, "Found cached fileSytemEntry. Returning: path=<{0}>, cse={1}, isf={2}, key={3}, shortKey: <!{4}!>", path, matchCase, isFolderSearch, key, shortKey);
+                esCompletionEvent.Set();
                 return results;
             }
 
