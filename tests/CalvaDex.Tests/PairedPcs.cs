@@ -220,6 +220,35 @@ namespace CalvaDex.Tests
             return null;
         }
 
+        /// <summary>The new PC asks the old PC for the folder tree of a folder; "path=size" of its entries once received (null on timeout).</summary>
+        public string[] FolderTree(string folder)
+        {
+            FileNavigationHandler.RequestFolderInformation(new List<string> { folder });
+            DateTime until = DateTime.UtcNow.AddSeconds(30);
+            while (FileNavigationHandler.FolderTreeDetails.Count == 0 && DateTime.UtcNow < until)
+            {
+                Thread.Sleep(100);
+            }
+
+            FolderTreeInfo tree = FileNavigationHandler.FolderTreeDetails.FirstOrDefault();
+            return tree == null ? null : new[] { tree.Path }.Concat(tree.FolderDetails.Select(e => e.Path + "=" + e.TotalFileSize)).ToArray();
+        }
+
+        private readonly ManualResetEventSlim prepared = new ManualResetEventSlim();
+
+        /// <summary>Listens for the migration info prepared on the other PC (025 forwards it to the core).</summary>
+        public void ListenForPreparedOnSource()
+        {
+            MigrationEvents.PreparedOnSource += preparedOnSource => prepared.Set();
+        }
+
+        public void SendMigrationInfoPrepared(string purpose)
+        {
+            transport.ShutDown(new MigrationInfoPrepared { Purpose = purpose }, false);
+        }
+
+        public bool WaitForPreparedOnSource(int seconds) => prepared.Wait(TimeSpan.FromSeconds(seconds));
+
         public Dictionary<string, long> DuplicateSizes()
         {
             return DriveChecks.GetDuplicateDrives().ToDictionary(d => d.Value.Item1.Item1 + "|" + d.Value.Item1.Item2, d => d.Value.Item2);
