@@ -442,11 +442,13 @@ namespace Migration
             if (StartNewProcess)
             {
                 debugLogger.LogInfo(idType, "Everything utility stopped. Returning from GetFolderAndFile");
+                esCompletionEvent.Set();
                 return new List<FileRecord>();
             }
             if (MigrationManager.GetNamedPipeServerStopReceived())
             {
                 debugLogger.LogInfo(idType, "Migration stop sent. Skipping everything call.");
+                esCompletionEvent.Set();
                 return new List<FileRecord>();
             }
             // A parallel caller may already have finished the same key while this job sat in the
@@ -454,6 +456,7 @@ namespace Migration
             if (queryLevelCache.TryGetValue(key, out results) && results != QUERY_INPROGRESS)
             {
                 debugLogger.LogVerbose(idType, "Found cached fileSytemEntry. Returning: path=<{0}>, cse={1}, isf={2}, key={3}, shortKey: <!{4}!>", path, matchCase, isFolderSearch, key, shortKey);
+                esCompletionEvent.Set();
                 return results;
             }
 
@@ -833,9 +836,7 @@ namespace Migration
                 if (string.IsNullOrEmpty(loggedInUserHomeLocation))
                 {
                     debugLogger.LogVerbose(idType, "Found LoggedInUserHomeLocation=<{0}> to be empty", loggedInUserHomeLocation);
-                    // AccountPictureHelper.GetUserHomeFolder (HOMEDRIVE/HOMEPATH, else WMI) is out of the build with
-                    // the settings migration; the profile folder stands for it.
-                    loggedInUserHomeLocation = DriveLetterMap.ToWindowsPath(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
+                    loggedInUserHomeLocation = AccountPictureHelper.GetUserHomeFolder();
                     if (string.IsNullOrEmpty(loggedInUserHomeLocation))
                     {
                         debugLogger.LogWarning(idType, "Failed to fetch LoggedInUserHomeLocation=<{0}>", loggedInUserHomeLocation);
@@ -849,16 +850,16 @@ namespace Migration
 
                 if (string.IsNullOrEmpty(exclusions))
                 {
-                    if (Directory.Exists(driveName + "\\" + loggedInUserHomeLocation + "\\AppData"))
+                    if (Directory.Exists(DriveLetterMap.ToLocalPath(driveName + "\\" + loggedInUserHomeLocation + "\\AppData")))
                     {
                         exclusionList.Add(loggedInUserHomeLocation + "\\AppData");
                     }
-                    if (Directory.Exists(driveName + "\\" + loggedInUserHomeLocation + "\\Favorites"))
+                    if (Directory.Exists(DriveLetterMap.ToLocalPath(driveName + "\\" + loggedInUserHomeLocation + "\\Favorites")))
                     {
                         exclusionList.Add(loggedInUserHomeLocation + "\\Favorites");
                     }
 
-                    var ntUserFiles = Directory.GetFiles(driveName + "\\" + loggedInUserHomeLocation)
+                    var ntUserFiles = Directory.GetFiles(DriveLetterMap.ToLocalPath(driveName + "\\" + loggedInUserHomeLocation))
                         .Where(file => file.Substring(file.LastIndexOf("\\", StringComparison.InvariantCulture) + 1).StartsWith("ntuser.", StringComparison.InvariantCultureIgnoreCase))
                         .Select(file => file.Substring(file.IndexOf("\\", StringComparison.InvariantCulture) + 1))
                         .ToList();
