@@ -27,10 +27,12 @@ namespace CalvaDex.Tests
         [Fact]
         public void OldPcDrivesAreMappedOntoTheNewPcDrives()
         {
-            using (var pcs = new PairedPcs(new[] { "C", "D" }, new Dictionary<string, long> { { "C", 0 }, { "E", 0 } }))
+            using (var pcs = new PairedPcs(new[] { "C", "D" }, new Dictionary<string, long> { { "C", 100000 }, { "E", 200000 } }))
             {
                 pcs.Write("old", @"C:\Data\doc.txt", 100);
                 pcs.Write("old", @"D:\Data\big.bin", 1000);
+                // D goes where most of its data already is
+                pcs.Write("new", @"E:\Data\big.bin", 1000);
                 pcs.Pair();
 
                 pcs.NewPc.RequestDriveInformation();

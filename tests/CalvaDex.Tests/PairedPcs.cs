@@ -167,6 +167,11 @@ namespace CalvaDex.Tests
         private void Join(bool isNewPc)
         {
             SecureNetworkTransport.Instance = transport;
+            if (isNewPc)
+            {
+                // the new PC's migration entry, as 022's router makes it for the session
+                MigrationStatusHelper.AddMigrationStatus("NewPC", Guid.NewGuid().ToString());
+            }
             EverythingSearchService.Instance.OpenShell();
             MigrationEvents.RegisterCallbacks();
             MigrationEvents.SetNewPc(isNewPc);
