@@ -43,6 +43,10 @@ namespace CalvaDexController.Tests
             var config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
             config.AppSettings.Settings["DiscoveryPort"].Value = FreePort().ToString();
             config.AppSettings.Settings["ControlChannelPort"].Value = FreePort().ToString();
+            // This machine's drive C: a folder of this test (both PCs of the tests see it).
+            config.AppSettings.Settings.Add("DriveLetterFolders", "C=" + Path.Combine(Folder, "C"));
+            Directory.CreateDirectory(Path.Combine(Folder, "C", "Data"));
+            File.WriteAllBytes(Path.Combine(Folder, "C", "Data", "doc.txt"), new byte[100]);
             config.Save();
             // Mono's ConfigurationManager keeps the file it read first (RefreshSection does not read it
             // again): its copy is dropped so that the ports written above are read.

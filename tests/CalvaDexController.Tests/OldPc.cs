@@ -59,6 +59,9 @@ namespace CalvaDexController.Tests
         public void Start(string folder)
         {
             Loggers.Ensure(folder);
+            // The error texts, as the launcher loads them per module.
+            new IxviDex.Exceptions.CommonErrorCodes();
+            new CalvaDex.Exceptions.MigrationErrorCodes();
             // The process's database (the test's domain made it).
             App.DataTransfer.DatabaseInitializer.Initialize(false);
         }
@@ -86,6 +89,16 @@ namespace CalvaDexController.Tests
         public void Paired()
         {
             new CompatibilityWorker();
+            AppEvents.RaisePairingCompleted(false);
+        }
+
+        /// <summary>As the launcher and pairing leave the old PC: 025's migration info worker, the CDM started (it gathers the drives), then paired.</summary>
+        public void MigrationInfoPaired()
+        {
+            new MigrationInfoWorker();
+            // The old PC's migration, as the router records it from the core's first message.
+            App.DataTransfer.MigrationStatusHelper.AddMigrationStatus("OldPC", string.Empty);
+            typeof(MessageRouting.HostEventHub).GetMethod("ScheduleStartedNotification", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
             AppEvents.RaisePairingCompleted(false);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using CalvaDexController.Workers;
 using MessageRouting;
 using Migration;
 using Newtonsoft.Json.Linq;
@@ -109,6 +110,31 @@ namespace CalvaDexController.Tests
             core.Send("New", 331, "Network", "Get", Migration(new JObject()));
             var detail = (JObject)Reply("Network", "DetailResponse")["MessageHeader"]["Message"];
             Assert.Equal(DetailResponseFactory.CreateDetailResponse().NetworkStatus, (bool)detail["NetworkStatus"]);
+        }
+
+        [Fact]
+        public void MigrationInfoInitAnswersTheDrivesOfThePairedPcs()
+        {
+            using (var oldPc = new PairedOldPc(core.Folder))
+            {
+                oldPc.Pc.MigrationInfoPaired();
+                new MigrationInfoWorker();
+                try
+                {
+                    // Paired as the new PC: it asks the old PC for its drive names and drives.
+                    AppEvents.RaisePairingCompleted(true);
+                    core.Send("New", 341, "MigrationInfo", "Init", Migration(new JObject { ["Details"] = new JArray("DriveSpaceInfo", "DriveMapping") }));
+                    var details = (JObject)Reply("MigrationInfo", "Details")["MessageHeader"]["Message"];
+                    Assert.Equal("C", (string)details["DriveSpaceInfo"]["IndividualDriveInfoOldPC"][0]["DriveLetterOnOldPC"]);
+                    Assert.Equal(100, (long)details["DriveSpaceInfo"]["IndividualDriveInfoOldPC"][0]["SpaceNeededForMigrationInBytes"]);
+                    Assert.NotEmpty((JArray)details["DriveMapping"]);
+                }
+                finally
+                {
+                    MigrationState.Instance.IsPaired = false;
+                    MigrationState.Instance.IsNewPC = false;
+                }
+            }
         }
 
         [Fact]

@@ -114,6 +114,12 @@ namespace MessageRouting
             SendMessage(message, errorInfo, ComponentType.Migration, context, details);
         }
 
+        /// <summary>A "Migration" message with its progress (status messages of the migration info and migration workers).</summary>
+        public void Send(CdmMessage message, ErrorInfo errorInfo, ProgressInfo progress, List<ErrorDetail> details)
+        {
+            SendMessage(message, errorInfo, ComponentType.Migration, null, details, progress);
+        }
+
         public void SendError(CdmMessage message, int code, string description, bool recovery)
         {
             SendWithHeader(message, code, description, recovery, ComponentType.Migration);

@@ -35,11 +35,12 @@ namespace MessageRouting
                               ErrorInfo errorInfo, 
                               ComponentType componentType, 
                               RoutingContext routingContext = null, 
-                              List<ErrorDetail> errorDetails = null)
+                              List<ErrorDetail> errorDetails = null,
+                              ProgressInfo progress = null)
         {
             // Type and action are passed as empty, so only typed messages end up with a
             // MessageType and MessageAction in the fields.
-            var messageRequest = CreateMessage(message, errorInfo, componentType, routingContext, errorDetails, "", "");
+            var messageRequest = CreateMessage(message, errorInfo, componentType, routingContext, errorDetails, "", "", progress);
             var json = JsonConvert.SerializeObject(messageRequest, Formatting.None, _settings);
 
             Log.DebugFormat(ThisType, "Sending {0}.{1}", messageRequest.MessageHeader.Command, messageRequest.MessageHeader.MessageID);
@@ -105,13 +106,14 @@ namespace MessageRouting
                                                        RoutingContext routingContext = null, 
                                                        List<ErrorDetail> errorDetails = null, 
                                                        string messageType = "", 
-                                                       string messageAction = "")
+                                                       string messageAction = "",
+                                                       ProgressInfo progress = null)
         {
             // Every new message consumes the next sequence value; acks take theirs from the
             // message they answer.
             var messageId = SequenceGenerator.Instance.NextValue();
 
-            return CreateMessageRequest(message, errorInfo, "New", messageId, true, componentType, routingContext, messageType, messageAction, errorDetails, null);
+            return CreateMessageRequest(message, errorInfo, "New", messageId, true, componentType, routingContext, messageType, messageAction, errorDetails, null, progress);
         }
 
         private static SerializedRequest CreateMessageRequest(CdmMessage message, 
@@ -124,7 +126,8 @@ namespace MessageRouting
                                                               string messageType = "", 
                                                               string messageAction = "", 
                                                               List<ErrorDetail> errorDetails = null, 
-                                                              bool? isValidResponse = null)
+                                                              bool? isValidResponse = null,
+                                                              ProgressInfo progress = null)
         {
             // 017's meta data: the CDM sends as ExpectedTarget to ExpectedSource, signed with the
             // session secret.
@@ -151,6 +154,7 @@ namespace MessageRouting
                 Message = message,
                 MessageID = isTypedMessage || string.IsNullOrEmpty(messageType) ? message.MessageID : messageType,
                 ErrorDetails = errorInfo,
+                Progress = progress,
                 Status = isValidResponse.HasValue ? isValidResponse.GetValueOrDefault() : ReferenceEquals(errorInfo, InstanceHolder135.Content)
             };
             string messageUid = null;

@@ -93,6 +93,8 @@ namespace MessageRouting
         public bool IsMigrationActive { get; set; }
         public bool IsMigrated { get; set; }
         public bool? IsValid { get; set; }
+        /// <summary>True while the control channel to the paired PC is lost (025's pairing worker sets it).</summary>
+        public bool IsConnectionLost { get; set; }
         /// <summary>Sender and receiver names of the core link: the core sends as Source "Core" to Target "CDM".</summary>
         public string ExpectedSource { get; set; } = "Core";
         public string ExpectedTarget { get; set; } = "CDM";

@@ -44,3 +44,20 @@ namespace App.Registries
     {
     }
 }
+
+namespace App.Registries
+{
+    /// <summary>The logged-in user's settings list of the migration info.</summary>
+    internal static class SettingsLocation
+    {
+        /// <summary>
+        /// The list comes from 035's SettingsInfoProvider, which reads the encrypted settings
+        /// definitions; it is left out of the build (their keys are not in the tree), so there is
+        /// no list and RunInit answers a request for UserSettings with 2600.
+        /// </summary>
+        internal static System.Collections.Generic.List<App.Markers.ProfileSetting> GetPath()
+        {
+            return null;
+        }
+    }
+}

@@ -75,7 +75,7 @@ namespace CalvaDexController.Workers
             if (ConfigKeys.Instance.IsNewPC)
             {
                 log.InfoFormat(loggingType, "Sending DriveNameRequestPacket.", new object[0]);
-                EverythingUtilityFactory.Instance.Acquire();
+                EverythingUtilityFactory.Instance.OpenShell();
                 SecureNetworkTransport.Instance.ShutDown(new CalvaDex.Packets.MigrationInfo.DriveNameRequestPacket(), false);
 
                 log.InfoFormat(loggingType, "Sending DriveInfoRequestPacket for MigrationInfo.", new object[0]);
@@ -93,7 +93,7 @@ namespace CalvaDexController.Workers
             {
                 try
                 {
-                    everythingUtility.StopEverything();
+                    everythingUtility.Refresh();
                 }
                 catch (Exception ex)
                 {
@@ -108,7 +108,7 @@ namespace CalvaDexController.Workers
 
             try
             {
-                EverythingUtilityFactory.Instance.Initialize();
+                EverythingUtilityFactory.Instance.ValidateEverything();
             }
             catch (CdmException uncaught)
             {
@@ -125,7 +125,7 @@ namespace CalvaDexController.Workers
                 log.Info(loggingType, "Trying to update the Everything.ini file for non ntfs/refs volumes on Old PC");
                 try
                 {
-                    everythingUtility.UpdateIniFile();
+                    everythingUtility.Reset();
                 }
                 catch (Exception ex)
                 {
@@ -134,7 +134,7 @@ namespace CalvaDexController.Workers
                 }
 
                 log.Info(loggingType, "Starting Everything utility on Old PC");
-                Process everythingProcess = everythingUtility.StartEverything();
+                Process everythingProcess = everythingUtility.OpenShell();
             }
 
             log.Info(loggingType, "Checking if Another TorritixDataManager is running");
@@ -153,7 +153,7 @@ namespace CalvaDexController.Workers
             }
 
             log.Info(loggingType, "Valid OS Check");
-            if (!SourceOsVersion.IsSupported())
+            if (!new MigrationService().RunPreCheck(ConfigKeys.Instance.IsNewPC).PreCheckSuccess)
             {
                 log.Info(loggingType, "Found Unssupported OS version, sending message to CORE");
                 PreCheckWorker.SendPreCheckResponse();
@@ -161,7 +161,7 @@ namespace CalvaDexController.Workers
 
             if (!ConfigKeys.Instance.IsNewPC)
             {
-                StatusPublisher.Reset();
+                DriveInformationUtils.ClearAllDrives();
                 try
                 {
                     // The gathering task is not awaited, so the catches here only see exceptions
@@ -345,14 +345,14 @@ namespace CalvaDexController.Workers
                 }
                 // RunInit releases the Everything utility on every exit, normal or failing; the
                 // matching acquire is made in OnDevicePaired.
-                EverythingUtilityFactory.Instance.Release();
+                EverythingUtilityFactory.Instance.Refresh();
                 return retValue;
             }
             catch (Exception)
             {
                 // Any failure also stops the status loop before the exception is rethrown
                 // unchanged.
-                EverythingUtilityFactory.Instance.Release();
+                EverythingUtilityFactory.Instance.Refresh();
                 stopStatusMessages = true;
                 throw;
             }
@@ -394,7 +394,7 @@ namespace CalvaDexController.Workers
                     if (MilestoneRegistry.IsMigrationToBeStopped())
                         break;
 
-                    if (FolderTreeCollector.ErrorCode == 2952)
+                    if (FolderTreeCollector.RequestState == 2952)
                     {
                         throw new CdmException(2952, "Access Denied to folder", false, new string[0]);
                     }
@@ -410,7 +410,14 @@ namespace CalvaDexController.Workers
                 if (!MilestoneRegistry.IsMigrationToBeStopped())
                 {
                     log.Info(loggingType, "Execution of FolderTreeDetailsResponse started");
-                    retValue.FolderTreeInfo = FolderTreeCollector.FolderTreeDetails;
+                    retValue.FolderTreeInfo = FolderTreeCollector.FolderTreeDetails.Select(tree => new App.Markers.DirectoryDetails
+                    {
+                        RootDirectory = tree.Path,
+                        SizeInBytes = tree.FolderDetails.Sum(entry => entry.TotalFileSize),
+                        FolderDetails = tree.FolderDetails.Select(entry => entry.Path.EndsWith("\\", StringComparison.Ordinal)
+                            ? new App.Markers.FolderInfo { Folder = entry.Path, SizeInBytes = entry.TotalFileSize }
+                            : new App.Markers.FolderInfo { File = entry.Path, SizeInBytes = entry.TotalFileSize }).ToList()
+                    }).ToList();
                     MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.FolderMigrationComplete.ToString());
                     log.Info(loggingType, "Execution of FolderTreeDetailsResponse Completed");
                 }
@@ -431,7 +438,7 @@ namespace CalvaDexController.Workers
         public RecalculateSpaceInformationResponse RunRecalculateSpaceInformation(MigrationMessage message)
         {
             RecalculateSpaceInformationResponse retValue = new RecalculateSpaceInformationResponse();
-            EverythingUtilityFactory.Instance.Acquire();
+            EverythingUtilityFactory.Instance.OpenShell();
 
             bool lockTaken = false;
             // Entry gate held just long enough to test and take the recalculation lock, so the
@@ -586,7 +593,7 @@ namespace CalvaDexController.Workers
                 // Runs on every exit, including the early returns, so the Everything utility
                 // acquired on entry is released exactly once and the new PC always gets a prepared
                 // packet tagged "RecalculateSpaceInfo".
-                EverythingUtilityFactory.Instance.Release();
+                EverythingUtilityFactory.Instance.Refresh();
                 CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared migrationInfoPrepared = new CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared();
                 migrationInfoPrepared.Purpose = "RecalculateSpaceInfo";
                 SecureNetworkTransport.Instance.ShutDown(migrationInfoPrepared, false);

@@ -379,6 +379,7 @@ namespace CalvaDexController.Workers
             connectionMessage.Network.Address = (details == null || details.Network == null) ? TextHolder.Text : details.Network.Address;
             connectionMessage.Network.ConnectionType = (details == null || details.Network == null) ? TextHolder.Text : details.Network.ConnectionType;
 
+            MigrationState.Instance.IsConnectionLost = false;
             MessageSender.Instance.SendDeviceReconnected(connectionMessage, false);
             log.Info(typeof(PairingWorker), "End Implementation: SecureNetworkTransport_DeviceConnectionReEstablished");
         }
@@ -397,6 +398,7 @@ namespace CalvaDexController.Workers
             connectionMessage.Network.Address = (details == null || details.Network == null) ? TextHolder.Text : details.Network.Address;
             connectionMessage.Network.ConnectionType = (details == null || details.Network == null) ? TextHolder.Text : details.Network.ConnectionType;
 
+            MigrationState.Instance.IsConnectionLost = isLost;
             MessageSender.Instance.SendDeviceLost(connectionMessage, false);
             AppEvents.RaiseDeviceConnectionLost(isLost);
             log.Info(typeof(PairingWorker), "End Implementation: SecureNetworkTransport_DeviceConnectionLost");
