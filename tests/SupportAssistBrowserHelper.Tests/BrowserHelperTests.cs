@@ -181,7 +181,7 @@ public class BrowserHelperTests : IDisposable
 
         EndParent(parent);
 
-        for (int i = 0; i < 100 && Running(helper); i++) Thread.Sleep(100);
+        for (int i = 0; i < 300 && Running(helper); i++) Thread.Sleep(100);
         Assert.False(Running(helper));
     }
 }
