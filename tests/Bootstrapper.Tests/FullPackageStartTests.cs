@@ -80,7 +80,8 @@ public class FullPackageStartTests : AgentTestBase
             "<Alert TrapId=\"FanSpeed\" EventId=\"1003\"/></Alerts>");
         File.Move(file, Path.ChangeExtension(file, ".xml"));
         string filtered = Path.ChangeExtension(file, ".xml") + ": 1 alerts after the alert policies";
-        for (int i = 0; i < 600 && !Log().Contains(filtered); i++)
+        Func<bool> sent = () => Log().Contains(filtered) && Log().Substring(Log().IndexOf(filtered)).Contains("Inside SendHeartBeat");
+        for (int i = 0; i < 600 && !sent(); i++)
         {
             Thread.Sleep(50);
         }
