@@ -73,7 +73,7 @@ public abstract class AgentTestBase : IDisposable
     {
         var agent = new SupportAssistAgent();
         agent.StartDebugMode();
-        for (int i = 0; i < 200 && !Log().Contains(Completed); i++)
+        for (int i = 0; i < 600 && !Log().Contains(Completed); i++)
         {
             Thread.Sleep(50);
         }

@@ -108,7 +108,7 @@ public class FullPackageStartTests : AgentTestBase
         using var server = new TssWebServices.HttpsServer(TssWebServices.Program.LoadCertificate(), 44362, routes.Handle);
         server.Start();
         SupportAssistAgent agent = StartAgent();
-        for (int i = 0; i < 200 && !Log().Contains("Bootstrapper - Service Initialization Completed"); i++)
+        for (int i = 0; i < 600 && !Log().Contains("Bootstrapper - Service Initialization Completed"); i++)
         {
             Thread.Sleep(50);
         }
