@@ -47,6 +47,12 @@ namespace CalvaDexController.Tests
             config.AppSettings.Settings.Add("DriveLetterFolders", "C=" + Path.Combine(Folder, "C"));
             Directory.CreateDirectory(Path.Combine(Folder, "C", "Data"));
             File.WriteAllBytes(Path.Combine(Folder, "C", "Data", "doc.txt"), new byte[100]);
+            // The file transfer tool (rclone) under a name of this test run: the file channel ends
+            // every process of the tool's name, so other test runs' copies are left alone.
+            string tool = Path.Combine(Folder, "cdx" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            System.Diagnostics.Process.Start("ln", "-s /usr/bin/rclone " + tool).WaitForExit();
+            config.AppSettings.Settings.Add("FileTransferUtilPath", tool);
+            config.AppSettings.Settings.Add("FileTransferWorkFolder", Path.Combine(Folder, "work"));
             config.Save();
             // Mono's ConfigurationManager keeps the file it read first (RefreshSection does not read it
             // again): its copy is dropped so that the ports written above are read.
@@ -104,6 +110,19 @@ namespace CalvaDexController.Tests
         }
 
         public string Secret => MigrationState.Instance.SecretGuid;
+
+        private bool migrationWorkers;
+
+        /// <summary>025's migration-info and migration workers of this PC, registered once (the router keeps one per message).</summary>
+        public void EnsureMigrationWorkers()
+        {
+            if (!migrationWorkers)
+            {
+                migrationWorkers = true;
+                new MigrationInfoWorker();
+                new MigrationWorker();
+            }
+        }
 
         public static int FreePort()
         {

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using CalvaDexController.Workers;
 using Migration;
 
@@ -16,11 +18,29 @@ namespace CalvaDexController.Tests
     {
         private readonly AppDomain domain;
         private readonly SecureNetworkTransport newPc = new SecureNetworkTransport();
+        private readonly bool unload;
         public readonly OldPc Pc;
 
-        public PairedOldPc(string folder)
+        /// <summary>
+        /// With drives given, the old PC has drive letters of its own (DriveLetterFolders) and its own
+        /// file transfer folder; its domain then stays loaded (Mono does not survive unloading it with
+        /// the file transfer's threads).
+        /// </summary>
+        public PairedOldPc(string folder, string drives = null)
         {
-            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            string configuration = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            unload = drives == null;
+            if (drives != null)
+            {
+                var config = XDocument.Load(configuration);
+                var settings = config.Root.Element("appSettings");
+                settings.Elements("add").Where(e => (string)e.Attribute("key") == "DriveLetterFolders" || (string)e.Attribute("key") == "FileTransferWorkFolder").Remove();
+                settings.Add(new XElement("add", new XAttribute("key", "DriveLetterFolders"), new XAttribute("value", drives)));
+                settings.Add(new XElement("add", new XAttribute("key", "FileTransferWorkFolder"), new XAttribute("value", Path.Combine(folder, "old-work-" + Guid.NewGuid().ToString("N")))));
+                configuration = Path.Combine(folder, "old-" + Guid.NewGuid().ToString("N") + ".config");
+                config.Save(configuration);
+            }
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configuration };
             domain = AppDomain.CreateDomain("OldPc-" + Guid.NewGuid().ToString("N"), null, setup);
             Pc = (OldPc)domain.CreateInstanceAndUnwrap(typeof(OldPc).Assembly.FullName, typeof(OldPc).FullName);
             Pc.Start(folder);
@@ -42,7 +62,10 @@ namespace CalvaDexController.Tests
             SecureNetworkTransport.Instance = null;
             newPc.Dispose();
             Pc.Stop();
-            AppDomain.Unload(domain);
+            if (unload)
+            {
+                AppDomain.Unload(domain);
+            }
         }
     }
 
@@ -100,6 +123,56 @@ namespace CalvaDexController.Tests
             App.DataTransfer.MigrationStatusHelper.AddMigrationStatus("OldPC", string.Empty);
             typeof(MessageRouting.HostEventHub).GetMethod("ScheduleStartedNotification", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
             AppEvents.RaisePairingCompleted(false);
+        }
+
+        /// <summary>
+        /// As the launcher and pairing leave the old PC for a migration: its core link (recorded here),
+        /// 025's migration-info and migration workers, the CDM started, the terminate channel joined
+        /// (022's TerminateWorker does so when pairing creates the control channel), then paired.
+        /// </summary>
+        public void MigrationPaired()
+        {
+            MessageRouting.ConnectionStatusNotifier.Instance.SetClientSocket(core);
+            new MigrationInfoWorker();
+            new MigrationWorker();
+            App.DataTransfer.MigrationStatusHelper.AddMigrationStatus("OldPC", string.Empty);
+            typeof(MessageRouting.HostEventHub).GetMethod("ScheduleStartedNotification", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+            TerminateChannel.RegisterWithControlChannel();
+            AppEvents.RaisePairingCompleted(false);
+        }
+
+        /// <summary>The first message with the command that the old PC sent to its core (JSON), waiting up to 60 s.</summary>
+        public string Sent(string command)
+        {
+            string marker = "\"Command\":\"" + command + "\"";
+            for (var until = DateTime.UtcNow.AddSeconds(60); ;)
+            {
+                if (!core.Messages.TryTake(out string message, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
+                {
+                    throw new TimeoutException("the old PC sends " + command + " to its core");
+                }
+                if (message.Contains(marker))
+                {
+                    return message;
+                }
+            }
+        }
+
+        private readonly CoreRecorder core = new CoreRecorder();
+
+        /// <summary>The old PC's link to its core: keeps what the CDM sends.</summary>
+        private sealed class CoreRecorder : MessageRouting.IWebSocketClient
+        {
+            public readonly BlockingCollection<string> Messages = new BlockingCollection<string>();
+            public event EventHandler<IxviDex.Events.AppCloseEventArgs> AppClosed;
+            public WebSocket4Net.WebSocket WebSocket => null;
+            public bool IsNetworkAndBatterSubscribe { get; set; }
+            public void Connect() { }
+            public void Send(string message) => Messages.Add(message);
+            public void Disconnect() { }
+            public void Open() { }
+            public void Reconnect() { }
+            public void Close() { }
         }
 
         public void Stop()

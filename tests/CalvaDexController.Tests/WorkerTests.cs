@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using CalvaDexController.Workers;
@@ -118,7 +119,7 @@ namespace CalvaDexController.Tests
             using (var oldPc = new PairedOldPc(core.Folder))
             {
                 oldPc.Pc.MigrationInfoPaired();
-                new MigrationInfoWorker();
+                core.EnsureMigrationWorkers();
                 try
                 {
                     // Paired as the new PC: it asks the old PC for its drive names and drives.
@@ -135,6 +136,105 @@ namespace CalvaDexController.Tests
                     MigrationState.Instance.IsNewPC = false;
                 }
             }
+        }
+
+        [Fact]
+        public void MigrationStartCopiesTheSelectedFoldersAndReportsThem()
+        {
+            // The old PC's drive C: a folder of its own (the upper-case names as Windows paths compare).
+            string oldC = Path.Combine(core.Folder, "old", "C");
+            byte[] a = Write(Path.Combine(oldC, "MIGDATA", "a.txt"), 1000);
+            byte[] b = Write(Path.Combine(oldC, "MIGDATA", "sub", "b.bin"), 300000);
+            Write(Path.Combine(oldC, "MIGDATA", "SKIP", "c.txt"), 10);
+            string copied = Path.Combine(core.Folder, "C", "MIGDATA");
+            using (var oldPc = new PairedOldPc(core.Folder, "C=" + oldC))
+            {
+                oldPc.Pc.MigrationPaired();
+                core.EnsureMigrationWorkers();
+                try
+                {
+                    // Paired as the new PC: it sets up the file channel with the old PC.
+                    AppEvents.RaisePairingCompleted(true);
+                    string session = Guid.NewGuid().ToString();
+                    core.Send("New", 351, "MigrationInfo", "Init", Migration(new JObject { ["SessionId"] = session, ["Details"] = new JArray("DriveSpaceInfo", "DriveMapping") }));
+                    // The core selects the old PC's drive C of the proposed mapping.
+                    var details = (JObject)Reply("MigrationInfo", "Details")["MessageHeader"]["Message"];
+                    var mapping = (JArray)details["DriveMapping"];
+                    mapping[0]["Selected"] = true;
+                    core.Send("New", 352, "MigrationInfo", "SetDriveMapping", Migration(new JObject { ["SessionId"] = session, ["DriveMapping"] = mapping }));
+                    core.Send("New", 353, "Migration", "Start", Migration(new JObject
+                    {
+                        ["SessionId"] = session,
+                        ["DriveMapping"] = mapping,
+                        ["UserSettings"] = new JArray(new JObject { ["ProfileId"] = "user", ["Settings"] = new JArray() }),
+                        ["CommonFolder"] = new JObject { ["SelectedPath"] = new JArray(@"C:\MIGDATA\"), ["UnselectedPath"] = new JArray(@"C:\MIGDATA\SKIP\") },
+                    }));
+
+                    Reply("Migration", "CompleteOnTarget");
+                    Assert.Equal(a, File.ReadAllBytes(Path.Combine(copied, "a.txt")));
+                    Assert.Equal(b, File.ReadAllBytes(Path.Combine(copied, "sub", "b.bin")));
+                    Assert.False(Directory.Exists(Path.Combine(copied, "SKIP")), "unselected folders stay on the old PC");
+                    Assert.True((bool)JObject.Parse(oldPc.Pc.Sent("CompleteOnSource"))["MessageHeader"]["Message"]["MigrationCompleted"]);
+
+                    // Without an id the report names the migration; with it, its files.
+                    core.Send("New", 354, "Migration", "Report", Migration(new JObject { ["SessionId"] = session }));
+                    string id = (string)Reply("Migration", "ReportResponse")["MessageHeader"]["Message"]["MigrationId"];
+                    core.Send("New", 355, "Migration", "Report", Migration(new JObject { ["SessionId"] = session, ["MigrationId"] = id }));
+                    var report = (JObject)Reply("Migration", "ReportResponse")["MessageHeader"]["Message"];
+                    Assert.Equal(2, (long)report["CommonFiles"]["SuccessFileCount"]);
+
+                    core.Send("New", 356, "Migration", "DetailedReport", Migration(new JObject { ["SessionId"] = session, ["MigrationId"] = id, ["Details"] = new JArray("UserSettings"), ["ReportFolderTreeDetails"] = new JObject { ["RootDirectory"] = new JArray(@"C:\MIGDATA\") } }));
+                    var detailed = (JObject)Reply("Migration", "DetailedReportResponse")["MessageHeader"]["Message"];
+                    Assert.Equal(id, (string)detailed["MigrationId"]);
+
+                    core.Send("New", 357, "Migration", "EstimatedTime", Migration(new JObject { ["SessionId"] = session }));
+                    // The size the migration-info step measured of old drive C.
+                    Assert.Equal((long)details["DriveSpaceInfo"]["IndividualDriveInfoOldPC"][0]["SpaceNeededForMigrationInBytes"], (long)Reply("Migration", "EstimatedTimeResponse")["MessageHeader"]["Message"]["TotalSize"]);
+                }
+                finally
+                {
+                    // This PC's drive C is the other tests' old PC drive.
+                    if (Directory.Exists(copied))
+                    {
+                        Directory.Delete(copied, true);
+                    }
+                    MigrationState.Instance.IsPaired = false;
+                    MigrationState.Instance.IsNewPC = false;
+                }
+            }
+        }
+
+        [Fact]
+        public void MigrationStopIsAcknowledgedAndEndsTheMigrationOnTheOldPc()
+        {
+            using (var oldPc = new PairedOldPc(core.Folder, "C=" + Path.Combine(core.Folder, "old", "C")))
+            {
+                oldPc.Pc.MigrationPaired();
+                core.EnsureMigrationWorkers();
+                try
+                {
+                    AppEvents.RaisePairingCompleted(true);
+                    core.Send("New", 361, "Migration", "Stop", Migration(new JObject { ["SessionId"] = Guid.NewGuid().ToString() }));
+                    var ack = core.Next(m => (long)m["MetaData"]["SequenceNumber"] == 361 && (string)m["MetaData"]["MessageType"] == "Ack" && Header(m, "Command") == "Stop");
+                    Assert.True((bool)ack["MessageHeader"]["Status"]);
+                    // The old PC hears of the stop: the migration ended there without completing.
+                    Assert.False((bool)JObject.Parse(oldPc.Pc.Sent("CompleteOnSource"))["MessageHeader"]["Message"]["MigrationCompleted"]);
+                }
+                finally
+                {
+                    MigrationState.Instance.IsPaired = false;
+                    MigrationState.Instance.IsNewPC = false;
+                }
+            }
+        }
+
+        private static byte[] Write(string path, int size)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var bytes = new byte[size];
+            new Random(size).NextBytes(bytes);
+            File.WriteAllBytes(path, bytes);
+            return bytes;
         }
 
         [Fact]

@@ -8,5 +8,14 @@ namespace CalvaDexController
         {
             internal static bool Status;
         }
+
+        /// <summary>Whether the settings migration of the current run has finished (the old PC reported its end).</summary>
+        internal static bool m_blnFinishFound => Migration.SettingsMigrationController.IsCompleted;
+
+        /// <summary>Whether the current migration has finished; cleared when a migration starts.</summary>
+        internal static bool IsMigrationFinished;
+
+        /// <summary>Whether the migration was aborted on this computer; cleared when a stop is processed.</summary>
+        internal static bool IsAbortedComputer;
     }
 }

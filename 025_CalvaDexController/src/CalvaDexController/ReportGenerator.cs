@@ -65,22 +65,35 @@ namespace CalvaDexController
     /// <summary>Builds the detailed report of a migration.</summary>
     public interface IDetailedReportGenerator
     {
-        TransferSummary ResponseHelper(List<string> selection, long transferSize, string migrationId);
+        List<FileMigrationReport> ResponseHelper(List<string> selection, string migrationId);
     }
 
-    /// <summary>The detailed report: the file summary of the selected categories.</summary>
+    /// <summary>The detailed report: per selected folder, the files the transfer recorded as copied, skipped or replaced.</summary>
     public sealed class DetailedReportGenerator : IDetailedReportGenerator, IDisposable
     {
-        private readonly ReportGenerator reports = new ReportGenerator();
+        private readonly MigrationHistoryContext records = new MigrationHistoryContext();
 
-        public TransferSummary ResponseHelper(List<string> selection, long transferSize, string migrationId)
+        public List<FileMigrationReport> ResponseHelper(List<string> selection, string migrationId)
         {
-            return reports.GetReportContents(migrationId);
+            long id;
+            long.TryParse(migrationId, NumberStyles.Integer, CultureInfo.InvariantCulture, out id);
+            List<FileTransferResult> files = records.GetAll(record => record.MigrationId == id && record.Entity == "File").ToList();
+            return (selection ?? new List<string>()).Select(root =>
+            {
+                List<FileTransferResult> inRoot = files.Where(file => file.Path.StartsWith(root, StringComparison.OrdinalIgnoreCase)).ToList();
+                return new FileMigrationReport
+                {
+                    RootDirectory = root,
+                    SkippedFiles = inRoot.Where(file => file.IsSkipped).Select(file => new FileEntry { File = file.Path, SizeInBytes = file.SkippedSize }).ToList(),
+                    BackedUpFiles = inRoot.Where(file => file.IsReplaced).Select(file => new FileEntry { File = file.Path, SizeInBytes = file.ReplacedSize }).ToList(),
+                    SuccessFiles = inRoot.Where(file => !file.IsSkipped && !file.IsReplaced).Select(file => new FileEntry { File = file.Path }).ToList(),
+                };
+            }).ToList();
         }
 
         public void Dispose()
         {
-            reports.Dispose();
+            records.Dispose();
         }
     }
 

@@ -10,10 +10,10 @@ namespace Migration {
             if (driveMapping != null) {
                 using (App.DataTransfer.MigrationHistoryRepository repository = new App.DataTransfer.MigrationHistoryRepository())
                 {
-                    // With no stored rows every entry is inserted, otherwise existing rows are
+                    // With no stored rows of the current migration every entry is inserted, otherwise its rows are
                     // only updated; an incoming mapping whose old drive has no stored row is never
                     // inserted in this path.
-                    List<App.DataTransfer.DriveMapping> existingMappings = repository.GetList();
+                    List<App.DataTransfer.DriveMapping> existingMappings = repository.GetHistoryByContext();
                     if (existingMappings.Count == 0) {
                         logger.Info(logSource, "No existing drive mapping found. Inserting the entries to database");
                         foreach (var mapping in driveMapping) {

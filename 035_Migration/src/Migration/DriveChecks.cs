@@ -19,7 +19,7 @@ namespace Migration
         private static bool removableFetched = false;
         private static Dictionary<string, List<FileRecord>> driveLookup;
         /// <summary>Level 1 contents of the old PC drives, as received with its drive info.</summary>
-        public static Dictionary<string, List<FileRecord>> DrivesLevel1Contents;
+        public static Dictionary<string, List<FileRecord>> DrivesLevel1Contents { get => MigrationSettings.DrivesLevel1Contents; set => MigrationSettings.DrivesLevel1Contents = value; }
         private static List<DriveData> cachedDrives;
         private static List<DriveData> cachedNetworkDrives;
 

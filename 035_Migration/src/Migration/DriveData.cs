@@ -64,6 +64,12 @@ namespace Migration
         /// </value>
         public long TotalSize { get; set; }
 
+        /// <summary>Size to transfer in KB.</summary>
+        public long GetDriveSizeKB()
+        {
+            return TransferSize / 1024;
+        }
+
         /// <summary>Volume label of the drive.</summary>
         public string VolumeName { get; set; }
 

@@ -248,6 +248,9 @@ namespace Migration
                 if (FileStatusReporter.logFailureAttempts?.Count > 0) { FileStatusReporter.logFailureAttempts.Clear(); }
                 logger.Info(logType, "Clearing the failed files map complete");
 
+                // The run's records are in the database: the report (025 RunReport) waits for this.
+                IsDbUpdateCompleted.Set();
+
             }
         }
 

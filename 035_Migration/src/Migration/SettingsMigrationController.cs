@@ -26,14 +26,18 @@ namespace Migration
 
         private long migrationId;
 
-        private bool completed;
+        private static bool completed;
 
         public event SettingsMigrationStartEventHandler SettingsMigrationStartEvent;
+
+        /// <summary>True once the old PC reported the end of the settings migration of this PC's current run.</summary>
+        public static bool IsCompleted => completed;
 
         /// <summary>New PC: records the selection and sends it to the old PC.</summary>
         public void StartSettingsMigration(List<string> selectedSettings)
         {
             migrationId = MigrationInfo.Current.MigrationId;
+            completed = false;
             StatusReporter.Report(MigrationStatusCodes.NewPCMigrationStatus.SettingsMigrationStarted.ToString());
             foreach (string settingId in selectedSettings)
             {
@@ -94,6 +98,56 @@ namespace Migration
                     entry.RunTime = timeTakenInMilliseconds.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     repository.Update(entry);
                 }
+            }
+        }
+
+        /// <summary>Counts of the migration's settings: imported or exported successfully, and the others.</summary>
+        public App.Markers.TransferCounters GetReportContents(string migrationId)
+        {
+            var counters = new App.Markers.TransferCounters();
+            foreach (var setting in Results(migrationId))
+            {
+                if (setting.Value)
+                {
+                    counters.SuccessSettingsCount++;
+                }
+                else
+                {
+                    counters.SkippedSettingsCount++;
+                }
+            }
+
+            return counters;
+        }
+
+        /// <summary>The migration's settings that did not migrate (comma-separated) and the time its status entry was last written (Unix seconds).</summary>
+        public List<string> GetReportResponse(string migrationId)
+        {
+            string issue = string.Join(",", Results(migrationId).Where(setting => !setting.Value).Select(setting => setting.Key));
+            long id;
+            MigrationStatus status = long.TryParse(migrationId, out id) ? MigrationStatusHelper.GetMigrationStatusById(id) : null;
+            DateTime time = status == null ? DateTime.MinValue : (status.TimeUpdated > status.TimeCreated ? status.TimeUpdated : status.TimeCreated);
+            string lastUpdated = status == null ? string.Empty : new DateTimeOffset(DateTime.SpecifyKind(time, DateTimeKind.Utc)).ToUnixTimeSeconds().ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return new List<string> { issue, lastUpdated };
+        }
+
+        /// <summary>The migration's settings of this PC's user, each selected with its result.</summary>
+        public List<App.Markers.UserProfile> ResponseHelper(string migrationId)
+        {
+            var settings = Results(migrationId).Select(setting => new App.Markers.ProfileSetting { Name = setting.Key, IsSelected = setting.Value, Items = new List<App.Markers.ProfileSetting>() }).ToList();
+            return new List<App.Markers.UserProfile> { new App.Markers.UserProfile { ProfileId = MigrationSettings.CurrentLoggedinUserSID, Settings = settings } };
+        }
+
+        /// <summary>Each selected setting of the migration and whether it was exported or imported successfully.</summary>
+        private static Dictionary<string, bool> Results(string migrationId)
+        {
+            long id;
+            long.TryParse(migrationId, out id);
+            using (var repository = new SettingsImportContext())
+            {
+                var entries = repository.GetAll(e => e.MigrationId == id).ToList();
+                return entries.Where(e => e.Status == "Selected").Select(e => e.SettingName).Distinct()
+                    .ToDictionary(name => name, name => entries.Any(e => e.SettingName == name && (e.Status == "Export" || e.Status == "Import") && e.Result == "Success"));
             }
         }
 

@@ -51,6 +51,12 @@ namespace App.Registries
         internal static FileMigrationStatus GetCurrentMigrationStatus()
         {
             App.DataTransfer.MigrationStatus status = MigrationStatusHelper.GetCurrentMigrationStatus();
+            // 035's file transfer ends its run with FileMigrationEnded (FileMigrationNotSelected when no folder was chosen).
+            if (status != null && (status.MigrationState == Migration.MigrationStatusCodes.NewPCMigrationStatus.FileMigrationEnded.ToString()
+                || status.MigrationState == Migration.MigrationStatusCodes.NewPCMigrationStatus.FileMigrationNotSelected.ToString()))
+            {
+                return FileMigrationStatus.Success;
+            }
             FileMigrationStatus value;
             return status != null && Enum.TryParse(status.MigrationState, out value) ? value : FileMigrationStatus.None;
         }

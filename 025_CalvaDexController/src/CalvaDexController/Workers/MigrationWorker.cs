@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Registries;
+using CdmController.Utils;
 using CdmMessaging.Error;
 using MimeLio.Common;
 using MimeLio.Migration.In;
@@ -52,8 +53,8 @@ namespace CalvaDexController.Workers
             // in place by each pass of the status loop.
             m_Status = new Status()
             {
-                Files = new List<MigrationFile>(),
-                SettingsMigration = new CompleteSettingsState()
+                SettingMigrationProgress = new List<MigrationFile>(),
+                CommonFileProgress = new CompleteSettingsState() { Progress = new FileProgress() }
             };
 
             m_MigratedFile = new MigrationFile()
@@ -73,10 +74,9 @@ namespace CalvaDexController.Workers
             ControlChannelEvents.MigrationCompleted += new ControlChannelEvents.MigrationCompletedHandler(FileMigrationControlChannelIntegration_MigrationCompletedOnSourceEvent);
             ControlChannelEvents.CleanUpCompleted += new ControlChannelEvents.CleanUpCompletedHandler(FileMigrationControlChannelIntegration_CleanUpCompletedOnOldPCEvent);
             ControlChannelEvents.Terminated += new ControlChannelEvents.TerminatedHandler(ControlChannelEvents_MigrationStoppedOnOldPC);
-            MigrationService.PrecheckCleanupRequested += new MigrationService.PrecheckCleanupRequestedEventHandler(MigrationService_PrecheckCleanupRequested);
+            MigrationService.StatusChanged += new MigrationService.MigrationResource(MigrationService_PrecheckCleanupRequested);
             FileMigration.FileChannelConnectivityLost += new FileMigration.FileChannelConnectionLostEventHandler(ProcessFileTransfer_FileChannelConnectionLostEvent);
             FileMigration.FileConnectivityReestablished += new FileMigration.FileChannelConnectionReestablishedEventHandler(ProcessFileTransfer_FileChannelConnectionReestablisedEvent);
-            ReverseConnectIntegration.ErrorOccurred += new ReverseConnectIntegration.ErrorOccurredEventHandler(ErrorOccurred);
             sm_logger.Info(sm_type, "End Implementation: MigrationWorker");
         }
 
@@ -102,23 +102,23 @@ namespace CalvaDexController.Workers
         {
             sm_logger.Info(sm_type, "Start Implementation ProcessFileTransfer_FileChannelConnectionReestablisedEvent");
             sm_logger.Info(sm_type, "FileChannelConnectivity Reestablised. Sending message to CORE");
-            DetailResponse networkDetails = NetworkDetailProvider.GetNetworkDetails();
-            var networkStatus = new NetworkStatusDetail()
+            NetworkStateEventArgs networkDetails = NetworkStateProvider.GetCurrentState();
+            var networkStatus = new NetworkStateEventArgs()
             {
-                Source = new SourceNetworkInfo(),
-                Destination = new DestinationNetworkInfo()
+                Source = new PcInfo(),
+                Target = new PcInfo()
             };
             // Missing network details become empty strings, so the reconnection message is always
             // sent, even when the addresses are unknown.
             networkStatus.Source.IpAddress = (networkDetails == null || networkDetails.Source == null)
                 ? string.Empty : networkDetails.Source.IpAddress;
-            networkStatus.Source.HostName = (networkDetails == null || networkDetails.Source == null)
-                ? string.Empty : networkDetails.Source.HostName;
-            networkStatus.Destination.IpAddress = (networkDetails == null || networkDetails.Destination == null)
-                ? string.Empty : networkDetails.Destination.IpAddress;
-            networkStatus.Destination.HostName = (networkDetails == null || networkDetails.Destination == null)
-                ? string.Empty : networkDetails.Destination.HostName;
-            MessageSender.Instance.SendNetworkConnected(networkStatus, false);
+            networkStatus.Source.PcName = (networkDetails == null || networkDetails.Source == null)
+                ? string.Empty : networkDetails.Source.PcName;
+            networkStatus.Target.IpAddress = (networkDetails == null || networkDetails.Target == null)
+                ? string.Empty : networkDetails.Target.IpAddress;
+            networkStatus.Target.PcName = (networkDetails == null || networkDetails.Target == null)
+                ? string.Empty : networkDetails.Target.PcName;
+            MessageSender.Instance.SendNetworkReEstablishedMessage(networkStatus, false);
             sm_logger.Info(sm_type, "End Implementation ProcessFileTransfer_FileChannelConnectionReestablisedEvent");
         }
 
@@ -130,23 +130,23 @@ namespace CalvaDexController.Workers
             sm_logger.Info(sm_type, "Start Implementation ProcessFileTransfer_FileChannelConnectionLostEvent");
             sm_logger.Error(sm_type, "FileChannelConnectivity lost. Sending message to CORE");
 
-            DetailResponse networkDetails = NetworkDetailProvider.GetNetworkDetails();
-            var networkStatus = new NetworkStatusDetail()
+            NetworkStateEventArgs networkDetails = NetworkStateProvider.GetCurrentState();
+            var networkStatus = new NetworkStateEventArgs()
             {
-                Source = new SourceNetworkInfo(),
-                Destination = new DestinationNetworkInfo()
+                Source = new PcInfo(),
+                Target = new PcInfo()
             };
             // Missing network details become empty strings, so the disconnect message is still
             // sent when the addresses cannot be read.
             networkStatus.Source.IpAddress = (networkDetails == null || networkDetails.Source == null)
                 ? string.Empty : networkDetails.Source.IpAddress;
-            networkStatus.Source.HostName = (networkDetails == null || networkDetails.Source == null)
-                ? string.Empty : networkDetails.Source.HostName;
-            networkStatus.Destination.IpAddress = (networkDetails == null || networkDetails.Destination == null)
-                ? string.Empty : networkDetails.Destination.IpAddress;
-            networkStatus.Destination.HostName = (networkDetails == null || networkDetails.Destination == null)
-                ? string.Empty : networkDetails.Destination.HostName;
-            MessageSender.Instance.SendNetworkDisconnected(networkStatus, false);
+            networkStatus.Source.PcName = (networkDetails == null || networkDetails.Source == null)
+                ? string.Empty : networkDetails.Source.PcName;
+            networkStatus.Target.IpAddress = (networkDetails == null || networkDetails.Target == null)
+                ? string.Empty : networkDetails.Target.IpAddress;
+            networkStatus.Target.PcName = (networkDetails == null || networkDetails.Target == null)
+                ? string.Empty : networkDetails.Target.PcName;
+            MessageSender.Instance.SendNetworkLostMessage(networkStatus, false);
             sm_logger.Info(sm_type, "End Implementation ProcessFileTransfer_FileChannelConnectionLostEvent");
         }
 
@@ -185,7 +185,7 @@ namespace CalvaDexController.Workers
                 errorDetails.Description = "Migration Stopped on Old PC";
                 MessageSender.Instance.Send(errorDetails, null, null, null);
             }
-            FileMigrationManager.StopFileMigration();
+            FileMigrationManager.CancelFileTransfer();
             sm_logger.Info(sm_type, "Cleaning Up Resources started");
             // The stop flag is set before cleanup so that the status loop and the estimate wait
             // stop, and a later precheck does not clean up again.
@@ -257,7 +257,7 @@ namespace CalvaDexController.Workers
                 if (ConfigKeys.Instance.IsNewPC)
                 {
                     sm_logger.Info(sm_type, "Cleanup New PC FileChannelClient");
-                    FileMigrationManager.Instance.CleanupFileChannelClient();
+                    FileMigrationManager.Instance.TerminateFileChannel();
                     sm_logger.Info(sm_type, "Cleanup New PC FileChannelClient successful");
                     return;
                 }
@@ -275,8 +275,8 @@ namespace CalvaDexController.Workers
                 // a new one before reuse.
                 using (var dbContext = new MigrationDbContext())
                 {
-                    if (((IRepository<MigrationStatusEntry>)dbContext)
-                        .Get(ms => ms.Status == NewPCMigrationStatus.SettingsMigrationStarted.ToString() &&
+                    if (dbContext
+                        .GetAll(ms => ms.Status == NewPCMigrationStatus.SettingsMigrationStarted.ToString() &&
                                    ms.MigrationId == MigrationData.Current.MigrationId, null, "")
                         .Any())
                     {
@@ -301,9 +301,6 @@ namespace CalvaDexController.Workers
         {
             sm_logger.Info(sm_type, "Start Implementation: CdmLifecycleEvents_CdmClosing");
 
-            MigrationService migrationService = new MigrationService();
-            IApplicationCloser applicationCloser = new MigrationService();
-            bool isClosing = ((IMigrationService)migrationService).IsApplicationClosing(applicationCloser);
             sm_logger.Info(sm_type, "CdmClosing event raised");
 
             sm_logger.Info(sm_type, "Calling cleanup");
@@ -338,9 +335,7 @@ namespace CalvaDexController.Workers
             var completeOnSourcePacket = new CompleteOnSource();
             completeOnSourcePacket.MigrationCompleted = migrationCompleted;
             ResponseSender.Instance.Send(completeOnSourcePacket, null, null, null);
-            FileMigrationManager.SetPresentUpSellScreenFlagForBatteryCondition(isStopSent);
             MigrationLogger.LogStatus(OldPCMigrationStatus.OldPCMigrationCompleted.ToString());
-            MessageSender.Instance.CacheMigrationCompletePacket();
             sm_logger.Info(sm_type, "End Implementation: FileMigrationControlChannelIntegration_MigrationCompletedOnSourceEvent");
         }
 
@@ -375,18 +370,7 @@ namespace CalvaDexController.Workers
             if (isPairedOnTarget)
             {
                 sm_logger.Info(sm_type, "New PC: triggering File channel setup");
-                FileMigrationManager.Instance.StartFileChannelConnectionHandler();
-                // The resume check waits on a background task, because the resume signal may be
-                // set long after pairing. Blocking here would stall the pairing event. RunStop
-                // resets this signal.
-                Task.Factory.StartNew(() =>
-                {
-                    var resume = MigrationSignals.ResumeEvent.WaitOne();
-
-                    //Resume migration if necessary
-                    if (!Utility.IsMigrationResumed())
-                        MigrationProgress.ResumeMigration();
-                });
+                FileMigrationManager.Instance.Dispose5();
             }
             else
             {
@@ -411,11 +395,8 @@ namespace CalvaDexController.Workers
         private void Controller_SettingsMigrationStartEvent()
         {
             sm_logger.Info(sm_type, "Start Implementation: Controller_SettingsMigrationStartEvent");
-            //Instrument
-            ResponseSender.Instance.Send(InstrumentResponseBuilder.Finish(), null, null, null);
-
             sm_logger.Info(sm_type, "Calling everything stop on old PC as migration is about to start");
-            EverythingUtilityFactory.Instance.EverythingStop();
+            EverythingUtilityFactory.Instance.Refresh();
             MigrationLogger.LogStatus(OldPCMigrationStatus.OldPCMigrationStarting.ToString());
             sm_logger.Info(sm_type, "End Implementation: Controller_SettingsMigrationStartEvent");
         } // End of event Controller_SettingsMigrationStartEvent
@@ -445,7 +426,7 @@ namespace CalvaDexController.Workers
             {
                 // Stop all subserives
                 sm_logger.Info(sm_type, "Stopping Everything Utility on New PC as migration is about to start");
-                ((EverythingUtility)EverythingUtilityFactory.Instance).EverythingStop();
+                ((EverythingUtility)EverythingUtilityFactory.Instance).Refresh();
                 sm_logger.Info(sm_type, "Stopped Everything Utility on New PC as migration has started");
             }
             catch (Exception ex)
@@ -457,7 +438,7 @@ namespace CalvaDexController.Workers
             // defaults to true when missing. Network drives are always excluded. For example,
             // local drives of 500 and 200 KB plus a 64 KB removable drive give 764, or 700 when
             // the value is false.
-            if (!Convert.ToBoolean(RegistryHelper.GetValue(RegistryRoot.LocalMachine, "MigrateRemovableDrives", true)))
+            if (!Convert.ToBoolean(Migration.ConfigReader.GetValue(SettingScope.Default, "MigrateRemovableDrives", true)))
             {
                 MigrationContext.Instance.TotalTransferSize = (from drive in SessionState.Current.Drives
                                                                where drive.DriveType != PCDriveType.Network &&
@@ -480,13 +461,13 @@ namespace CalvaDexController.Workers
                 Start startRequest = message as Start;
 
                 //Set selected data
-                MigrationContext.Instance.SetSelectedDrives(startRequest.SelectedData.Drives);
+                MigrationContext.Instance.SetSelectedDrives(startRequest.DriveMapping.Where(mapping => mapping.Selected).Select(mapping => mapping.OldPCDriveLetter).ToList());
 
                 // Maps each profile to the names of its selected items, taken only from selected
                 // categories. A duplicate profile name makes ToDictionary throw.
-                Dictionary<string, List<string>> profileSettingsMap = startRequest.ProfileSettings.ToDictionary(
-                    x => x.UserProfile,
-                    x => x.Categories
+                Dictionary<string, List<string>> profileSettingsMap = startRequest.UserSettings.ToDictionary(
+                    x => x.ProfileId,
+                    x => x.Settings
                           .Where(category => category.IsSelected == true)
                           .SelectMany(category => category.Items)
                           .Where(item => item.IsSelected == true)
@@ -534,28 +515,21 @@ namespace CalvaDexController.Workers
                     sm_logger.Info(sm_type, "Settings have not been selected, setting the event for Settings migration zipped file tranfer complete");
                     // With no settings selected, the completion signal is set at once so that file
                     // migration does not wait for a settings archive that will never arrive.
-                    bool isRetVal = FileMigrationManager.Instance.SettingsMigrationZippedFileTranferCompleteEvent.Set();
+                    bool isRetVal = FileMigrationManager.Instance.IsSettingsZipTransferCompleted.Set();
                 }
 
-                List<string> categories = startRequest.SelectedData.Categories;
-                List<string> drives = startRequest.SelectedData.Drives;
-                // Only selected folders are migrated. Path and drive name are normalized, and the
-                // drive type is looked up by the drive name as given in the request, before
-                // normalization.
-                List<MigrationFolder> folders = startRequest.Folders
-                    .Where(folder => folder.IsSelected)
-                    .Select(folder => new MigrationFolder()
-                    {
-                        Path = Utility.NormalizePath(folder.Path),
-                        DriveName = Utility.NormalizePath(folder.DriveName),
-                        DriveType = SessionState.Current.Drives.FirstOrDefault(drive => drive.Name == folder.DriveName).DriveType
-                    })
-                    .ToList();
+                // The selected and unselected folders of the old PC are copied over the drive
+                // mapping that the migration-info step stored for this migration.
+                List<App.DataTransfer.DriveMapping> mappings;
+                using (var history = new App.DataTransfer.MigrationHistoryRepository())
+                {
+                    mappings = history.GetHistoryByContext().Where(mapping => mapping.Selected).ToList();
+                }
 
                 //Triggering file migration on new pc
                 FileMigrationManager fileMigration = FileMigrationManager.Instance;
                 MigrationLogger.LogStep(StepStatus.FileMigrationStarting.ToString());
-                fileMigration.StartFileMigration(categories, drives, folders);
+                fileMigration.InitiateFileTransfer(startRequest.CommonFolder.SelectedPath, startRequest.CommonFolder.UnselectedPath, mappings);
                 MigrationLogger.LogStep(StepStatus.FileMigrationStarted.ToString());
                 sm_logger.Info(sm_type, "RunStart -END");
             }
@@ -680,7 +654,7 @@ namespace CalvaDexController.Workers
                 {
                     // The settings transfer completion signal is set so that any wait on it is
                     // released during stop.
-                    bool isSettingsTransferSet = FileMigrationManager.Instance.SettingsMigrationZippedFileTranferCompleteEvent.Set();
+                    bool isSettingsTransferSet = FileMigrationManager.Instance.IsSettingsZipTransferCompleted.Set();
                     MigrationLogger.LogStatus(CommonMigrationStatus.MigrationStopRequested.ToString());
                     bool isEstimateReset = MigrationProgress.EstimatedTimeAvailableEvent.Reset();
                     ServerProcessIntegration.Stop();
@@ -697,7 +671,7 @@ namespace CalvaDexController.Workers
                             if (ConfigKeys.Instance.IsPaired)
                             {
                                 sm_logger.Info(sm_type, "Setting status to migration aborted");
-                                FileMigrationManager.SetMigrationStatus(false, true);
+                                FileMigrationManager.SendMigrationCompleted(false, true);
                                 MigrationLogger.LogStatus(CommonMigrationStatus.MigrationAborted.ToString());
                                 MigrationLogger.LogStep(StepStatus.MigrationAborted.ToString());
                             }
@@ -714,7 +688,7 @@ namespace CalvaDexController.Workers
                         {
                             m_stopWatch.Stop();
                             var migrationTimeTakenInMilliSec = m_stopWatch.ElapsedMilliseconds;
-                            string driveLetter = ConfigKeys.Instance.OsDriveLetter;
+                            string driveLetter = MigrationInfoEvents.GetOSDrive();
                             SettingsMigrationController.LogMigrationTimeForNewPc(migrationTimeTakenInMilliSec, driveLetter);
                         }
                         SendCompleteOnTarget();
@@ -745,7 +719,6 @@ namespace CalvaDexController.Workers
                         }
                         finally
                         {
-                            MessageSender.Instance.CacheMigrationCompletePacket();
                             sm_logger.Info(sm_type, "End Implementation: RunStop");
                         }
                     }
@@ -766,12 +739,12 @@ namespace CalvaDexController.Workers
                     notifyCompletedMessage = new ErrorDetails();
                     notifyCompletedMessage.ErrorNumber = cdmEx.ErrorCode;
                     notifyCompletedMessage.Description = cdmEx.Message;
-                    notifyCompletedMessage.IsAborted = false;
+                    notifyCompletedMessage.Recovery = false;
                 }
                 else
                 {
                     sm_logger.Error(sm_type, "Cdmexception occurred while processing stop, sending completed message", cdmEx);
-                    FileMigrationManager.SetMigrationStatus(false, true);
+                    FileMigrationManager.SendMigrationCompleted(false, true);
                 }
             }
             catch (Exception ex)
@@ -787,15 +760,15 @@ namespace CalvaDexController.Workers
                 notifyCompletedMessage = new ErrorDetails();
                 notifyCompletedMessage.Description = GetAllInnerExceptionDetail(ex);
                 notifyCompletedMessage.ErrorNumber = 2468;
-                notifyCompletedMessage.IsAborted = false;
+                notifyCompletedMessage.Recovery = false;
                 sm_logger.Error(sm_type, "Unknown Exception Occured", ex);
             }
             finally
             {
                 //Send message to core irrespective of the outcome of MigrationStop
                 sm_logger.Info(sm_type, "RunStop Completed, Sending Ack");
-                ((IResponseSender)MessageSender.Instance).SendAck(MessageContext.CurrentMessage, notifyCompletedMessage, true,
-                    Convert.ToString(GetType(), CultureInfo.InvariantCulture), "Migration", "Stop", ResponseCode.Completed);
+                MessageSender.Instance.SendAck(new StopAck(), notifyCompletedMessage, true,
+                    Convert.ToInt64(SequenceNumber, CultureInfo.InvariantCulture), "Migration", "Stop", ComponentType.Migration);
             }
             // The acknowledgement is sent from the finally block, so core receives one for every
             // stop request. Null is returned because the response travels in that acknowledgement.
@@ -841,7 +814,7 @@ namespace CalvaDexController.Workers
                     sm_logger.Warn(sm_type, "Received empty MigrationID, returning empty response");
                     return response;
                 }
-                sm_logger.InfoFormat(sm_type, "Detailed report is not null. Deatiled report for: {0}", string.Join(", ", newpcDetailReport.Categories));
+                sm_logger.InfoFormat(sm_type, "Detailed report is not null. Deatiled report for: {0}", string.Join(", ", newpcDetailReport.Details));
 
                 //Utilising the Migration Id in the message to fetch the report
                 migrationId = newpcDetailReport.MigrationId;
@@ -854,27 +827,27 @@ namespace CalvaDexController.Workers
                     try
                     {
                         response.MigrationId = migrationId;
-                        response.ResponseContents = detailedgenerator.ResponseHelper(newpcDetailReport.Options.Selection, newpcDetailReport.Options.TransferSize, migrationId);
+                        response.ReportFolderTreeDetails = detailedgenerator.ResponseHelper(newpcDetailReport.ReportFolderTreeDetails.RootDirectory, migrationId);
 
                         //Fetching User Detail Report
-                        if (newpcDetailReport.Categories.Contains("UserAccounts"))
+                        if (newpcDetailReport.Details.Contains("UserAccounts"))
                         {
                             response.UserAccounts = DataCollector.GetUserAccountsCollection().Select(
                                                                                         x => new UserAccountDetails
                                                                                         {
-                                                                                            SID         = x.SID,
-                                                                                            Name        = x.Name,
-                                                                                            ProfilePath = x.ProfilePath,
+                                                                                            ProfileId   = x.SID,
+                                                                                            UserName    = x.Name,
+                                                                                            UserHomeLocation = x.ProfilePath,
                                                                                             HasData     = x.HasData,
                                                                                             IsAdmin     = x.IsAdmin,
-                                                                                            IsSelected  = x.IsSelected,
+                                                                                            Selected    = x.IsSelected,
                                                                                         }).ToList();
                         }
 
                         //Fetching User Application Report
-                        if (newpcDetailReport.Categories.Contains("UserSettings"))
+                        if (newpcDetailReport.Details.Contains("UserSettings"))
                         {
-                            response.UserSettingsReport = generator.ResponseHelper(migrationId);
+                            response.UserSettings = generator.ResponseHelper(migrationId);
                         }
                     }
                     finally
@@ -930,17 +903,17 @@ namespace CalvaDexController.Workers
             sm_logger.Info(sm_type, "Waiting for Db updates to complete");
             // The report waits without a timeout until file migration has finished writing to the
             // database, so the contents are complete.
-            bool isDbUpdated = FileMigrationManager.Instance.DbUpdatedEvent.WaitOne();
+            bool isDbUpdated = FileMigrationManager.Instance.IsDbUpdateCompleted.WaitOne();
             sm_logger.Info(sm_type, "Db updates completed");
 
             using (ReportGenerator reportGenerator = new ReportGenerator())
             using (SettingsMigrationController generator = new SettingsMigrationController())
             {
                 reportResponse.MigrationId = migrationId;
-                reportResponse.ResponseContents = reportGenerator.GetReportContents(migrationId);
-                reportResponse.SettingsResponseContents = generator.GetReportContents(migrationId);
-                reportResponse.Phase = "Apply Settings";
-                reportResponse.ErrorDescription = "System needs to be rebooted to apply settings";
+                reportResponse.CommonFiles = reportGenerator.GetReportContents(migrationId);
+                reportResponse.UserSettings = generator.GetReportContents(migrationId);
+                reportResponse.ReasonForRebootKey = "Apply Settings";
+                reportResponse.ReasonForRebootValue = "System needs to be rebooted to apply settings";
                 reportResponse.IsReportRendered = false;
                 List<string> reportResponseFromTheGenerator = generator.GetReportResponse(migrationId);
                 // The generator's list must hold at least two entries: the first is the issue
@@ -985,7 +958,7 @@ namespace CalvaDexController.Workers
 
             if (!string.IsNullOrEmpty(userProfile))
             {
-                m_MigratedFile.UserProfile = userProfile;
+                m_MigratedFile.ProfileId = userProfile;
             }
 
             // This loop runs on a background task started by RunStart. It ends only through one of
@@ -995,7 +968,7 @@ namespace CalvaDexController.Workers
             {
                 // The session id is refreshed on every pass so that status sent after a
                 // reconnection carries the current session.
-                m_Status.SessionId = ConfigKeys.Instance.SessionId;
+                m_Status.SessionId = MigrationData.Current.SessionId;
                 if (!ConfigKeys.Instance.IsConnectionLost)
                 {
                     if (!string.IsNullOrEmpty(userProfile))
@@ -1007,21 +980,21 @@ namespace CalvaDexController.Workers
                         // percentage below.
                         if (m_progressToBeUpdated <= 100)
                         {
-                            m_MigratedFile.Progress.Percent = m_progressToBeUpdated;
+                            m_MigratedFile.Progress.CurrValue = m_progressToBeUpdated;
                         }
                         else
                         {
                             sm_logger.Info(sm_type, "The settings progress value is greater than max value");
-                            m_MigratedFile.Progress.Percent = 100L;
+                            m_MigratedFile.Progress.CurrValue = 100L;
                         }
 
-                        if (m_Status.Files.Count == 0 || !m_Status.Files.Exists(x => x.UserProfile == userProfile))
+                        if (m_Status.SettingMigrationProgress.Count == 0 || !m_Status.SettingMigrationProgress.Exists(x => x.ProfileId == userProfile))
                         {
-                            m_Status.Files.Add(m_MigratedFile);
+                            m_Status.SettingMigrationProgress.Add(m_MigratedFile);
                         }
                         else
                         {
-                            m_Status.Files.FirstOrDefault().Progress = m_MigratedFile.Progress;
+                            m_Status.SettingMigrationProgress.FirstOrDefault().Progress = m_MigratedFile.Progress;
                         }
                     }
 
@@ -1032,20 +1005,20 @@ namespace CalvaDexController.Workers
                         FileMigration.SetTransferredSize(0L);
                     }
 
-                    m_Status.SettingsMigration.TransferRate = context.GetTransferRate();
-                    m_Status.SettingsMigration.ElapsedTime = context.ElapsedTime;
-                    m_Status.SettingsMigration.TransferredSize = context.TransferredSize;
-                    m_Status.SettingsMigration.RemainingTime = context.RemainingTime;
-                    m_Status.SettingsMigration.FilesProcessed = context.FilesCopied + context.FilesSkipped;
-                    m_Status.SettingsMigration.TotalTransferSize = context.TotalTransferSize;
+                    m_Status.CommonFileProgress.AverageTransferSpeed = context.GetTransferRate();
+                    m_Status.CommonFileProgress.ElapsedTime = context.ElapsedTime;
+                    m_Status.CommonFileProgress.CurrentDataTransferredSize = context.TransferredSize;
+                    m_Status.CommonFileProgress.RemainingTimeInSeconds = context.RemainingTime;
+                    m_Status.CommonFileProgress.FilesProcessed = context.FilesCopied + context.FilesSkipped;
+                    m_Status.CommonFileProgress.TotalDataTransferSize = context.TotalTransferSize;
                     // The file progress is capped at 99 while the loop runs, so 100 is reported
                     // only once IsMigrationEnded has confirmed that both settings and files are
                     // finished.
-                    if (m_Status.SettingsMigration.Progress.Percent >= 100L)
+                    if (m_Status.CommonFileProgress.Progress.CurrValue >= 100L)
                     {
-                        m_Status.SettingsMigration.Progress.Percent = 99L;
+                        m_Status.CommonFileProgress.Progress.CurrValue = 99L;
                     }
-                    fileProgress = (int)m_Status.SettingsMigration.Progress.Percent;
+                    fileProgress = (int)m_Status.CommonFileProgress.Progress.CurrValue;
                     // The settings percent and the file percent are averaged with equal weight, so
                     // 80 for settings and 40 for files reports 60. The file side is held at 99
                     // until the end is detected, so this value reaches 100 only on graceful
@@ -1060,13 +1033,13 @@ namespace CalvaDexController.Workers
                     if (m_isInProgress && !m_blnStopSent)
                     {
                         sm_logger.Info(sm_type, String.Format("Migration has ended, stop is not sent. Gracefull completion of migration, Migration Id : {0}", MigrationData.Current.MigrationId));
-                        m_Status.SettingsMigration.Progress.Percent = 100L;
+                        m_Status.CommonFileProgress.Progress.CurrValue = 100L;
                         m_SettingsProgress.CurrValue = 100;
                         sm_logger.Info(sm_type, "Stopping migration timer");
                         m_stopWatch.Stop();
                         ServerProcessIntegration.Stop();
                         var timeTakenInMilliSec = m_stopWatch.ElapsedMilliseconds;
-                        var driveLetter = ConfigKeys.Instance.OsDriveLetter;
+                        var driveLetter = MigrationInfoEvents.GetOSDrive();
                         SettingsMigrationController.LogMigrationTimeForNewPc(timeTakenInMilliSec, driveLetter);
 
                         string statusInString = JsonConvert.SerializeObject(m_Status);
@@ -1074,8 +1047,8 @@ namespace CalvaDexController.Workers
 
                         SendCompleteOnTarget();
                         sm_logger.Info(sm_type, String.Format("Sending SendMigrationStatusMessage to Old PC, Migration Id : {0}", MigrationData.Current.MigrationId));
-                        FileMigrationManager.SendMigrationStatusMessage(statusInString, messageData);
-                        FileMigrationManager.SetMigrationStatus(true, true);
+                        FileMigrationManager.SendMigrationStatus(statusInString, messageData);
+                        FileMigrationManager.SendMigrationCompleted(true, true);
                         break;
                     }
 
@@ -1094,7 +1067,7 @@ namespace CalvaDexController.Workers
                             break;
                         }
                         sm_logger.Info(sm_type, "Migration has ended and also stop was sent simultaneously");
-                        FileMigrationManager.SetMigrationStatus(true, true);
+                        FileMigrationManager.SendMigrationCompleted(true, true);
                         break;
                     }
                 }
@@ -1130,7 +1103,7 @@ namespace CalvaDexController.Workers
                 {
                     sm_logger.Info(sm_type, String.Format("Sending to New PC Complete on target, Migration Id : {0}", MigrationData.Current.MigrationId));
                     var completeOnTarget = new CompleteOnTarget();
-                    completeOnTarget.SessionId = ConfigKeys.Instance.SessionId;
+                    completeOnTarget.SessionId = MigrationData.Current.SessionId;
 
                     ResponseSender.Instance.Send(completeOnTarget, null, m_SettingsProgress, null);
                     m_blnMigrationEnded = true;
@@ -1170,8 +1143,8 @@ namespace CalvaDexController.Workers
                 sm_logger.Info(sm_type, "End Implementation: IsMigrationStarted");
                 // The migration counts as started once a NewPCMigrationStarting record exists for
                 // the current migration id. RunStart writes that record.
-                return ((IRepository<MigrationStatusEntry>)dbContext)
-                    .Get(ms => ms.Status == NewPCMigrationStatus.NewPCMigrationStarting.ToString() &&
+                return dbContext
+                    .GetAll(ms => ms.Status == NewPCMigrationStatus.NewPCMigrationStarting.ToString() &&
                                ms.MigrationId == MigrationData.Current.MigrationId, null, "")
                     .Any();
             }
@@ -1183,8 +1156,8 @@ namespace CalvaDexController.Workers
             using (var dbContext = new MigrationDbContext())
             {
                 sm_logger.Info(sm_type, "End Implementation: IsMigrationStarted");
-                return ((IRepository<MigrationStatusEntry>)dbContext)
-                    .Get(ms => ms.Status == CommonMigrationStatus.MigrationAborted.ToString() &&
+                return dbContext
+                    .GetAll(ms => ms.Status == CommonMigrationStatus.MigrationAborted.ToString() &&
                                ms.MigrationId == MigrationData.Current.MigrationId, null, "")
                     .Any();
             }
@@ -1196,8 +1169,8 @@ namespace CalvaDexController.Workers
             using (var dbContext = new MigrationDbContext())
             {
                 sm_logger.Info(sm_type, "End Implementation: IsMigrationStartedOnOldPC");
-                return ((IRepository<MigrationStatusEntry>)dbContext)
-                    .Get(ms => ms.Status == OldPCMigrationStatus.OldPCMigrationStarting.ToString() &&
+                return dbContext
+                    .GetAll(ms => ms.Status == OldPCMigrationStatus.OldPCMigrationStarting.ToString() &&
                                ms.MigrationId == MigrationData.Current.MigrationId, null, "")
                     .Any();
             }
@@ -1226,8 +1199,8 @@ namespace CalvaDexController.Workers
             using (var dbContext = new MigrationDbContext())
             {
                 sm_logger.Info(sm_type, "End Implementation: IsMigrationEndedOnOldPC");
-                return ((IRepository<MigrationStatusEntry>)dbContext)
-                    .Get(ms => ms.Status == OldPCMigrationStatus.OldPCMigrationCompleted.ToString() &&
+                return dbContext
+                    .GetAll(ms => ms.Status == OldPCMigrationStatus.OldPCMigrationCompleted.ToString() &&
                                ms.MigrationId == MigrationData.Current.MigrationId, null, "")
                     .Any();
             }

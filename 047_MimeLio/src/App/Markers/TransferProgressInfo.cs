@@ -92,6 +92,10 @@ namespace App.Markers
             }
         }
 
+        public long ElapsedTime { get; set; }
+
+        public long FilesProcessed { get; set; }
+
         /// <summary>
         /// Builds a single line with no separators between fields, e.g. "Progress:
         /// nullTransferSpeed: 0AverageTransferSpeed: 0...". Parsers of this text must split on the

@@ -64,6 +64,8 @@ using Newtonsoft.Json.Converters;
         /// Gets or sets whether profile existed at logon time.
         /// </summary>
         public Boolean? ProfileCreated { get; set; }
+        public Boolean? HasData { get; set; }
+        public Boolean? IsAdmin { get; set; }
         /// <summary>
         /// Gets or sets profile user name.
         /// </summary>

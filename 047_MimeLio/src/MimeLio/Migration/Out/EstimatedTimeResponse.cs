@@ -35,6 +35,8 @@ namespace MimeLio.Migration.Out
 			}
 		}
 
+		public long TotalSize { get; set; }
+
 		public override string ToString()
 		{
 			// Same field order as the other Migration replies, with the speed placed after

@@ -89,6 +89,14 @@ namespace MimeLio.Migration.Out
             set { _commonFiles = value; }
         }
 
+        public bool IsReportRendered { get; set; }
+
+        public string Issue { get; set; }
+
+        public int PercentComplete { get; set; }
+
+        public long LastUpdatedTime { get; set; }
+
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
