@@ -215,8 +215,12 @@ namespace CalvaDexController.Tests
                 {
                     AppEvents.RaisePairingCompleted(true);
                     core.Send("New", 361, "Migration", "Stop", Migration(new JObject { ["SessionId"] = Guid.NewGuid().ToString() }));
-                    var ack = core.Next(m => (long)m["MetaData"]["SequenceNumber"] == 361 && (string)m["MetaData"]["MessageType"] == "Ack" && Header(m, "Command") == "Stop");
-                    Assert.True((bool)ack["MessageHeader"]["Status"]);
+                    // The router acknowledges the message, the worker the completed stop.
+                    for (int i = 0; i < 2; i++)
+                    {
+                        var ack = core.Next(m => (long)m["MetaData"]["SequenceNumber"] == 361 && (string)m["MetaData"]["MessageType"] == "Ack" && Header(m, "Command") == "Stop");
+                        Assert.True((bool)ack["MessageHeader"]["Status"]);
+                    }
                     // The old PC hears of the stop: the migration ended there without completing.
                     Assert.False((bool)JObject.Parse(oldPc.Pc.Sent("CompleteOnSource"))["MessageHeader"]["Message"]["MigrationCompleted"]);
                 }
