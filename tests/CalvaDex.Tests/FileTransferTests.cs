@@ -97,6 +97,21 @@ namespace CalvaDex.Tests
             Assert.DoesNotContain(RunningTools(), line => line.Contains(" copy "));
         }
 
+        [Fact]
+        public void TransferSpeedIsEstimatedFromACopyOfTheOldPcTestFile()
+        {
+            // The old PC keeps a test file it finds (else it writes one of 500 MiB).
+            string testFile = Path.Combine(root, "old", "C", "ProgramData", "DDA", "MigrationInfo", "TestFile", "TestFile.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(testFile));
+            File.WriteAllBytes(testFile, new byte[20 * 1024 * 1024]);
+
+            long[] estimate = newPc.EstimateTransferSpeed();
+
+            Assert.True(estimate[1] > 0, "a speed is measured from the copy's progress lines");
+            Assert.Equal(estimate[2], estimate[1]);
+            Assert.Equal(Math.Max(estimate[1], 512 * 1024), estimate[0]);
+        }
+
         /// <summary>The session's file channel ends (its tool processes, folder and registration).</summary>
         public void Dispose()
         {
@@ -129,7 +144,7 @@ namespace CalvaDex.Tests
             Environment.SetEnvironmentVariable("HOMEDRIVE", "");
             Environment.SetEnvironmentVariable("HOMEPATH", Path.Combine(Root, "old", "C", "Users", "user"));
             Create("old", "C=" + Path.Combine(Root, "old", "C") + ";D=" + Path.Combine(Root, "old", "D"), out OldPc);
-            Create("new", "E=" + Path.Combine(Root, "new", "E"), out NewPc);
+            Create("new", "C=" + Path.Combine(Root, "new", "C") + ";E=" + Path.Combine(Root, "new", "E"), out NewPc);
 
             var generator = new SelfSignedCertificateGenerator();
             string oldPfx = generator.GenerateCertificates(Path.Combine(Root, "certs-old"), "127.0.0.1", "localhost", out string oldPassword, out string oldHash);
@@ -151,6 +166,7 @@ namespace CalvaDex.Tests
             {
                 { "DriveLetterFolders", drives },
                 { "FileTransferWorkFolder", Path.Combine(Root, pc, "work") },
+                { "ProgramDataFolder", @"C:\ProgramData" },
             })
             {
                 settings.Elements("add").Where(e => (string)e.Attribute("key") == setting.Key).Remove();
@@ -204,6 +220,7 @@ namespace CalvaDex.Tests
             transport.StartSession(listener, (IPeerSession)serverSide, "newpc", AddressKind.IPAddress);
             SecureNetworkTransport.Instance = transport;
             FileMigrationController.RegisterControlChannel();
+            MigrationInfoHandler.RegisterCallback();
         }
 
         public void Connect(int port, string pfx, string password, string peerHash)
@@ -215,6 +232,7 @@ namespace CalvaDex.Tests
             transport = new SecureNetworkTransport();
             transport.StartSession(null, client, "oldpc", AddressKind.IPAddress);
             SecureNetworkTransport.Instance = transport;
+            MigrationInfoHandler.RegisterCallback();
         }
 
         /// <summary>The new PC resets its file channel, which sends the addresses; certificates come back.</summary>
@@ -248,6 +266,28 @@ namespace CalvaDex.Tests
         }
 
         public void Cancel() => FileChannelClient.CancelFileTransfer();
+
+        /// <summary>
+        /// The new PC estimates the transfer speed (the old PC names its test file); once done: the
+        /// estimate, the measured speed and the highest speed in the copy's log lines.
+        /// </summary>
+        public long[] EstimateTransferSpeed()
+        {
+            // A copy on loopback ends before the tool reports a speed: its bandwidth limit makes it a network's.
+            Environment.SetEnvironmentVariable("RCLONE_BWLIMIT", "4M");
+            TransferSpeedEstimator.StartEstimateTransferSpeed();
+            DateTime until = DateTime.UtcNow.AddSeconds(120);
+            while (TransferSpeedEstimator.EstimatedTransferTime == -1 && DateTime.UtcNow < until)
+            {
+                Thread.Sleep(200);
+            }
+
+            Environment.SetEnvironmentVariable("RCLONE_BWLIMIT", null);
+
+            long logged = File.ReadAllLines(Path.Combine(RcloneSettings.ClientFolder, "MetaDataTransferResult.txt"))
+                .Where(line => line.Contains(FileStatusReporter.EtaSeparator)).Select(FileStatusReporter.ParseBytesPerSecond).DefaultIfEmpty().Max();
+            return new[] { TransferSpeedEstimator.EstimatedTransferTime, TransferSpeedEstimator.LastTransferSpeed, logged };
+        }
 
         public void EndSession() => FileChannelClient.Instance.TerminateFileChannel();
 

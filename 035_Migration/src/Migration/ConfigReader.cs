@@ -89,6 +89,8 @@ namespace Migration
             { "AntivirusQuarantineLocations", "" },
             // Stands in for the Windows folder where the OS gives none (its first two letters name the OS drive).
             { "WindowsFolder", "C:\\Windows" },
+            // Longest run in seconds of the transfer speed estimate's test copy.
+            { "TestFileTransferTime", "30" },
             { "CommitEverythingDatabaseToFileSystem", "false" },
             { "MaximumRetriesForDeletingEverythingDatabaseFile", "5" },
             { "SleepTimeBeforeNextTryToDeleteEverythingDatabaseFile", "200" },

@@ -14,8 +14,8 @@ namespace Migration
         {
             internal static class ProgramDataFolder
             {
-                /// <summary>Logs folder next to TransferSpeedEstimator.MigrationInfoDirectory.</summary>
-                internal static readonly string LogsDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\DDA\Logs";
+                /// <summary>Folder of the log the speed estimate's copy writes (FileChannelClient.StartFolderCopyProcess).</summary>
+                internal static readonly string LogsDirectory = RcloneSettings.ClientFolder;
             }
 
             internal static class CdmRetryConstants

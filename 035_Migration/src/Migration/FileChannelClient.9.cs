@@ -208,8 +208,8 @@ namespace Migration
                                           RcloneSettings.ClientKeyPath + " --ca-cert " +
                                           RcloneSettings.CaCertPath + " --stats  " +
                                           RcloneSettings.StatsInterval + " --stats-one-line  " +
-                                          RcloneSettings.ExtraArgsOne + " --log-file=" +
-                                          logFilename + " --stats 5s";
+                                          RcloneSettings.ExtraArgsOne + " " +
+                                          RcloneSettings.ExtraArgsThree + " --stats 5s";
 
 
 
@@ -233,7 +233,7 @@ namespace Migration
                                           RcloneSettings.CaCertPath + " --stats " +
                                           RcloneSettings.StatsInterval + " --stats-one-line  " +
                                           RcloneSettings.ExtraArgsOne +
-                                          " --log-file=" + logFilename;
+                                          " " + RcloneSettings.ExtraArgsThree;
 
                             LogDebug(@"Rclone Command for Estimated transfer speed: " +
                                                 syncCommand);
@@ -242,9 +242,10 @@ namespace Migration
 
                         // The remote endpoint is supplied through the environment, not the command
                         // line, so it does not appear in the logged command. The returned process has
-                        // already been started; callers attach their own handling for its output.
+                        // already been started; its log lines (on the error stream) go to logFilename
+                        // in the tool's line form, where the speed estimate reads them.
                         Process rcloneProcess = RcloneLauncher.Create(syncCommand, rcloneHttpUrl);
-                        RcloneLauncher.Start(rcloneProcess);
+                        RcloneLauncher.Start(rcloneProcess, null, line => File.AppendAllText(logFilename, line + Environment.NewLine));
                         return rcloneProcess;
                     }
                     else

@@ -113,7 +113,9 @@ namespace Migration
                     case nameof(EstimateTransferSpeedInfoPacket):
                         {
                             TraceLog.Verbose(logSourceType, "Received: EstimateTransferSpeedPacket");
-                            TransferSpeedEstimator.HandleEstimateTransferSpeedInfoPacket((EstimateTransferSpeedInfoPacket)packet);
+                            // The test copy waits for the old PC's server start, which arrives on this
+                            // channel: it must not hold up the channel's reads.
+                            await Task.Run(() => TransferSpeedEstimator.HandleEstimateTransferSpeedInfoPacket((EstimateTransferSpeedInfoPacket)packet)).ConfigureAwait(false);
                             break;
                         }
 

@@ -18,8 +18,10 @@ namespace Migration
         private static readonly Type logSourceType = typeof(TransferSpeedEstimator);
 
         public static long EstimatedTransferTime = -1;
-        public static readonly string MigrationInfoDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\DDA\MigrationInfo";
-        public static readonly string SupportAssistMigrationInfoPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\SupportAssist\Client\CDM\MigrationInfo";
+        /// <summary>The common application data folder in its Windows form ("C:\ProgramData"); off Windows the setting ProgramDataFolder gives it (its drive letter as in DriveLetterFolders).</summary>
+        private static readonly string ProgramDataFolder = ConfigReader.GetValue(SettingScope.Application, "ProgramDataFolder", false) ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+        public static readonly string MigrationInfoDirectory = ProgramDataFolder + @"\DDA\MigrationInfo";
+        public static readonly string SupportAssistMigrationInfoPath = ProgramDataFolder + @"\SupportAssist\Client\CDM\MigrationInfo";
 
         public static readonly string TestFileDirectory = MigrationInfoDirectory + @"\TestFile";
         public static readonly string SupportAssistTestFileDirectory = SupportAssistMigrationInfoPath + @"\TestFile";
@@ -43,28 +45,28 @@ namespace Migration
             Logger.Debug(logSourceType, "Start Implementation: CreateTestFile");
             try
             {
-                if (!Directory.Exists(MigrationInfoDirectory))
+                if (!Directory.Exists(DriveLetterMap.ToLocalPath(MigrationInfoDirectory)))
                 {
                     Logger.Debug(logSourceType, "Creating MigrationInfo Directory");
-                    DirectoryInfo createTestFileDir = Directory.CreateDirectory(MigrationInfoDirectory);
+                    DirectoryInfo createTestFileDir = Directory.CreateDirectory(DriveLetterMap.ToLocalPath(MigrationInfoDirectory));
                 }
-                if (!Directory.Exists(TestFileDirectory))
+                if (!Directory.Exists(DriveLetterMap.ToLocalPath(TestFileDirectory)))
                 {
                     Logger.Debug(logSourceType, "Creating TestFile Directory");
-                    DirectoryInfo createTestFileDir = Directory.CreateDirectory(TestFileDirectory);
+                    DirectoryInfo createTestFileDir = Directory.CreateDirectory(DriveLetterMap.ToLocalPath(TestFileDirectory));
                 }
 
                 // regardless of whether the file already exists, we will want to first make sure delete it so it can try again
-                if (File.Exists(TestFilePath))
+                if (File.Exists(DriveLetterMap.ToLocalPath(TestFilePath)))
                 {
                     Logger.Debug(logSourceType, "Deleting testfile.txt");
-                    File.Delete(TestFilePath);
+                    File.Delete(DriveLetterMap.ToLocalPath(TestFilePath));
                 }
 
                 const int blockSize = 8192;
                 var data = new byte[blockSize];
                 using (var rng = new RNGCryptoServiceProvider())
-                using (var file = File.OpenWrite(TestFilePath))
+                using (var file = File.OpenWrite(DriveLetterMap.ToLocalPath(TestFilePath)))
                 {
                     const int sizeInMb = 500;
                     // The loop writes 500 * 128 blocks of 8192 bytes, which is 524,288,000 bytes
@@ -92,16 +94,16 @@ namespace Migration
             Logger.Debug(logSourceType, "Start Implementation: DeleteTestFile");
             try
             {
-                if (File.Exists(TestFilePath))
+                if (File.Exists(DriveLetterMap.ToLocalPath(TestFilePath)))
                 {
                     Logger.Debug(logSourceType, "Deleting testfile.txt");
-                    File.Delete(TestFilePath);
+                    File.Delete(DriveLetterMap.ToLocalPath(TestFilePath));
                 }
 
-                if (File.Exists(SupportAssistTestFilePath))
+                if (File.Exists(DriveLetterMap.ToLocalPath(SupportAssistTestFilePath)))
                 {
                     Logger.Debug(logSourceType, "Deleting testfile.txt");
-                    File.Delete(SupportAssistTestFilePath);
+                    File.Delete(DriveLetterMap.ToLocalPath(SupportAssistTestFilePath));
                 }
             }
             catch (Exception exception)
@@ -133,19 +135,19 @@ namespace Migration
 
                 var maximumTimeInSecond = Convert.ToInt32(SettingsReader.GetSetting(SettingScope.Application, "TestFileTransferTime", true));
 
-                if (!Directory.Exists(SupportAssistMigrationInfoPath))
+                if (!Directory.Exists(DriveLetterMap.ToLocalPath(SupportAssistMigrationInfoPath)))
                 {
                     Logger.Debug(logSourceType, "Creating MigrationInfo Directory");
-                    Directory.CreateDirectory(SupportAssistMigrationInfoPath);
+                    Directory.CreateDirectory(DriveLetterMap.ToLocalPath(SupportAssistMigrationInfoPath));
                 }
 
-                if (!Directory.Exists(SupportAssistMigrationInfoPath + @"\TestFile"))
+                if (!Directory.Exists(DriveLetterMap.ToLocalPath(SupportAssistMigrationInfoPath + @"\TestFile")))
                 {
                     Logger.Debug(logSourceType, "Creating TestFile Directory");
-                    Directory.CreateDirectory(SupportAssistMigrationInfoPath + @"\TestFile");
+                    Directory.CreateDirectory(DriveLetterMap.ToLocalPath(SupportAssistMigrationInfoPath + @"\TestFile"));
                 }
 
-                var watcher = new FileSystemWatcher(SupportAssistMigrationInfoPath + @"\TestFile");
+                var watcher = new FileSystemWatcher(DriveLetterMap.ToLocalPath(SupportAssistMigrationInfoPath + @"\TestFile"));
 
                 watcher.EnableRaisingEvents = true;
                 watcher.Created += FileSystemWatcher_Created;
@@ -372,7 +374,7 @@ namespace Migration
             Logger.Debug(logSourceType, "Start Implementation: HandleEstimateTransferSpeedRequestPacket");
             // An existing test file is reused, so the 500 MiB file is only written when it is
             // missing.
-            if (!File.Exists(TestFilePath))
+            if (!File.Exists(DriveLetterMap.ToLocalPath(TestFilePath)))
             {
                 CreateTestFile();
             }
@@ -383,8 +385,8 @@ namespace Migration
             var response = new EstimateTransferSpeedInfoPacket();
             response.OldPCDrive = oldPcDriveLetter;
 
-            // The receiver uses this folder's root to build the source path of the test file.
-            response.AppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            // The receiver builds the test file's folder on the old PC's drive from this folder's path below its root.
+            response.AppDataPath = ProgramDataFolder;
 
             var result = response;
             RoutePolicy.GetConnection()?.ShutDown(result, false);
@@ -402,14 +404,14 @@ namespace Migration
             Logger.Debug(logSourceType, "Start Implementation: HandleEstimateTransferSpeedInfoPacket");
             // An unrooted folder skips the measurement, so EstimatedTransferTime stays at whatever
             // it held before.
-            if (Path.IsPathRooted(estimateTransferSpeedInfo.AppDataPath))
+            if (Path.IsPathRooted(DriveLetterMap.ToLocalPath(estimateTransferSpeedInfo.AppDataPath)))
             {
                 if (!Environment.HasShutdownStarted)
                 {
                     Logger.DebugFormat(logSourceType, "Path is rooted");
                     EstimatedTransferTime = GetFileTransferSpeedEstimate(
                         estimateTransferSpeedInfo.OldPCDrive,
-                        estimateTransferSpeedInfo.AppDataPath.Substring(0, 3) + @"\DDA\MigrationInfo\TestFile");
+                        estimateTransferSpeedInfo.AppDataPath.Substring(3) + @"\DDA\MigrationInfo\TestFile");
                 }
             }
 
