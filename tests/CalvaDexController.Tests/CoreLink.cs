@@ -37,22 +37,18 @@ namespace CalvaDexController.Tests
         public readonly System.Threading.ManualResetEventSlim Started = new System.Threading.ManualResetEventSlim();
         public readonly JObject Init;
 
-        public CoreLink()
+        public CoreLink() : this(false)
         {
-            // Free ports for discovery and the control channel (both PCs of the tests run here).
-            var config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
-            config.AppSettings.Settings["DiscoveryPort"].Value = FreePort().ToString();
-            config.AppSettings.Settings["ControlChannelPort"].Value = FreePort().ToString();
-            // This machine's drive C: a folder of this test (both PCs of the tests see it).
-            config.AppSettings.Settings.Add("DriveLetterFolders", "C=" + Path.Combine(Folder, "C"));
-            Directory.CreateDirectory(Path.Combine(Folder, "C", "Data"));
-            File.WriteAllBytes(Path.Combine(Folder, "C", "Data", "doc.txt"), new byte[100]);
-            config.Save();
-            // Mono's ConfigurationManager keeps the file it read first (RefreshSection does not read it
-            // again): its copy is dropped so that the ports written above are read.
-            var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null);
-            system?.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(system, null);
-            ConfigurationManager.RefreshSection("appSettings");
+        }
+
+        /// <param name="otherPc">The other PC's CDM (OtherCdm): it keeps this process's config file and environment.</param>
+        internal CoreLink(bool otherPc)
+        {
+            if (!otherPc)
+            {
+                Configure();
+            }
+
             // The error texts, as the launcher loads them per module; the CDM's texts of its coded
             // errors (24xx) are not in the tree: the one the tests meet is registered here.
             new IxviDex.Exceptions.CommonErrorCodes();
@@ -60,13 +56,6 @@ namespace CalvaDexController.Tests
             new CdmErrorTexts();
             Loggers.Ensure(Folder);
             Directory.CreateDirectory(Folder);
-            // Windows names the user's home folder in HOMEDRIVE + HOMEPATH (the pre-checks read it).
-            Directory.CreateDirectory(Path.Combine(Folder, "home"));
-            Environment.SetEnvironmentVariable("HOMEDRIVE", string.Empty);
-            Environment.SetEnvironmentVariable("HOMEPATH", Path.Combine(Folder, "home"));
-            // The CDM database (043) in this test's folder, as the launcher creates it at start.
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "local"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "roaming"));
             App.DataTransfer.DatabaseInitializer.Initialize(false);
             var pfx = Path.Combine(Folder, "launch.pfx");
             LaunchCertificate.Write(pfx, Dns.GetHostName());
@@ -101,6 +90,31 @@ namespace CalvaDexController.Tests
             // The core answers the init; the ack carries the client settings and the CDM secret.
             Send("Ack", 1, "Init", "CDM", new JObject { ["Component"] = "", ["Context"] = "ctx", ["Locale"] = "de-DE", ["CDMSecretGuid"] = Guid.NewGuid().ToString() });
             Assert.True(Started.Wait(TimeSpan.FromSeconds(20)), "no started notification after Init.In.CDMAck");
+        }
+
+        private void Configure()
+        {
+            // Free ports for discovery and the control channel (both PCs of the tests run here).
+            var config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
+            config.AppSettings.Settings["DiscoveryPort"].Value = FreePort().ToString();
+            config.AppSettings.Settings["ControlChannelPort"].Value = FreePort().ToString();
+            // This machine's drive C: a folder of this test (both PCs of the tests see it).
+            config.AppSettings.Settings.Add("DriveLetterFolders", "C=" + Path.Combine(Folder, "C"));
+            Directory.CreateDirectory(Path.Combine(Folder, "C", "Data"));
+            File.WriteAllBytes(Path.Combine(Folder, "C", "Data", "doc.txt"), new byte[100]);
+            config.Save();
+            // Mono's ConfigurationManager keeps the file it read first (RefreshSection does not read it
+            // again): its copy is dropped so that the ports written above are read.
+            var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null);
+            system?.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(system, null);
+            ConfigurationManager.RefreshSection("appSettings");
+            // Windows names the user's home folder in HOMEDRIVE + HOMEPATH (the pre-checks read it).
+            Directory.CreateDirectory(Path.Combine(Folder, "home"));
+            Environment.SetEnvironmentVariable("HOMEDRIVE", string.Empty);
+            Environment.SetEnvironmentVariable("HOMEPATH", Path.Combine(Folder, "home"));
+            // The CDM database (043) in this test's folder, as the launcher creates it at start.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "local"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "roaming"));
         }
 
         public string Secret => MigrationState.Instance.SecretGuid;
@@ -180,6 +194,62 @@ namespace CalvaDexController.Tests
             {
                 store.Save(file, new char[0], new Org.BouncyCastle.Security.SecureRandom());
             }
+        }
+    }
+
+    /// <summary>
+    /// The other PC's CDM, in an application domain of its own (the CDM keeps its state in statics)
+    /// with a core of its own and the first CDM's config (discovery and control channel ports), run
+    /// from a program folder of its own: the CDM writes its settings beside its assemblies.
+    /// </summary>
+    public sealed class OtherCdm : MarshalByRefObject
+    {
+        private CoreLink core;
+
+        public override object InitializeLifetimeService() => null;
+
+        public static OtherCdm Start()
+        {
+            // Beside the program folder (hard links stay on one file system); removed at the stop.
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OtherCdm-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            // Settings files are copied, the others linked (one native SQLite library per process).
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                string copy = Path.Combine(folder, Path.GetFileName(file));
+                if (file.EndsWith(".config", StringComparison.Ordinal))
+                {
+                    File.Copy(file, copy);
+                }
+                else
+                {
+                    Assert.Equal(0, link(file, copy));
+                }
+            }
+
+            var setup = new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = Path.Combine(folder, Path.GetFileName(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)) };
+            var cdm = (OtherCdm)AppDomain.CreateDomain("OtherCdm-" + Guid.NewGuid().ToString("N"), null, setup).CreateInstanceAndUnwrap(typeof(OtherCdm).Assembly.FullName, typeof(OtherCdm).FullName);
+            cdm.Connect();
+            return cdm;
+        }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int link(string existing, string created);
+
+        public void Connect() => core = new CoreLink(true);
+
+        public void Send(long sequence, string messageId, string command, string message) => core.Send("New", sequence, messageId, command, JObject.Parse(message));
+
+        public string Next(string messageId, string command) => core.Next(m => (string)m["MessageHeader"]["MessageID"] == messageId && (string)m["MessageHeader"]["Command"] == command).ToString();
+
+        /// <summary>Once paired (the pairing completed event follows the confirmation), whether as the new PC.</summary>
+        public bool PairedAsNewPc() => System.Threading.SpinWait.SpinUntil(() => MigrationState.Instance.IsPaired, 30000) && MigrationState.Instance.IsNewPC;
+
+        public void Stop()
+        {
+            AppEvents.SetMigrationAborted(true);
+            core.Dispose();
+            Directory.Delete(AppDomain.CurrentDomain.BaseDirectory, true);
         }
     }
 

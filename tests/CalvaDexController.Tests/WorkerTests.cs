@@ -31,35 +31,34 @@ namespace CalvaDexController.Tests
         }
 
         [Fact]
-        public void PairingInitShowsTheCodeThatPairsTheOtherPc()
+        public void PairingInitOnBothPcsPairsTheNewPcThatEntersTheShownCode()
         {
-            // The other PC: 035's pairing manager as initiator (its discovery start is named Cancel).
-            var initiator = (PairingManager)Activator.CreateInstance(typeof(PairingManager), true);
-            var requested = new ManualResetEventSlim();
-            var paired = new TaskCompletionSource<IPeerConnection>();
-            initiator.VerificationCodeRequested += () => requested.Set();
-            initiator.PairingFinished += (connection, attempts, delay, kind, lost, entered) => { if (connection != null) paired.TrySetResult(connection); };
-            using (var cts = new CancellationTokenSource())
+            // The other PC's CDM, driven by its own core; this CDM is the old PC.
+            var newPc = OtherCdm.Start();
+            try
             {
-                core.Send("New", 301, "Pairing", "Init", Migration(new JObject { ["IsReconnect"] = false }));
-                initiator.Cancel(cts.Token);
-                var display = Reply("Pairing", "VerificationCodeDisplay");
-                string code = (string)display["MessageHeader"]["Message"]["VerificationCode"];
+                core.Send("New", 301, "Pairing", "Init", Migration(new JObject { ["IsReconnect"] = false, ["NewPC"] = false }));
+                newPc.Send(301, "Pairing", "Init", Migration(new JObject { ["IsReconnect"] = false, ["NewPC"] = true }).ToString());
+                string code = (string)Reply("Pairing", "VerificationCodeDisplay")["MessageHeader"]["Message"]["VerificationCode"];
                 Assert.Matches("^[0-9]{6}$", code);
-                Assert.Equal("Migration", (string)display["MessageHeader"]["Message"]["Component"]);
 
-                Assert.True(requested.Wait(TimeSpan.FromSeconds(30)), "the other PC asks for the code");
-                initiator.SetPriority(uint.Parse(code));
-                Assert.True(paired.Task.Wait(TimeSpan.FromSeconds(30)), "the other PC pairs with the shown code");
-                for (var until = DateTime.UtcNow.AddSeconds(30); SecureNetworkTransport.Instance == null && DateTime.UtcNow < until;)
-                    Thread.Sleep(50);
-                Assert.NotNull(SecureNetworkTransport.Instance);
-                cts.Cancel();
-                paired.Task.Result.Dispose();
+                Assert.Equal(6, (int)JObject.Parse(newPc.Next("Pairing", "VerificationCodeRequest"))["MessageHeader"]["Message"]["VerificationCodeLength"]);
+                newPc.Send(302, "Pairing", "VerificationCodeResponse", Migration(new JObject { ["JobID"] = "7", ["VerificationCode"] = code }).ToString());
+
+                Assert.True((bool)JObject.Parse(newPc.Next("Pairing", "Confirmation"))["MessageHeader"]["Message"]["PairingStatus"]);
+                Assert.True((bool)Reply("Pairing", "Confirmation")["MessageHeader"]["Message"]["PairingStatus"]);
+                Assert.True(newPc.PairedAsNewPc(), "the PC that entered the code is the new PC");
+                Assert.True(SpinWait.SpinUntil(() => MigrationState.Instance.IsPaired, 30000), "the PC that showed it is paired");
+                Assert.False(MigrationState.Instance.IsNewPC, "the PC that showed it is the old PC");
             }
-            // A stop ends the pairing worker's discovery and control channel.
-            AppEvents.SetMigrationAborted(true);
-            SecureNetworkTransport.Instance = null;
+            finally
+            {
+                // A stop ends each pairing worker's discovery and control channel.
+                newPc.Stop();
+                AppEvents.SetMigrationAborted(true);
+                SecureNetworkTransport.Instance = null;
+                MigrationState.Instance.IsPaired = false;
+            }
         }
 
         [Fact]

@@ -159,8 +159,15 @@ namespace CalvaDexController.Workers
                         {
                             PairingManager.Instance.ResumePairWithDevice(NetworkManager.Instance.Discovery.DeviceUid);
                         }
+                        else if (initMessage.NewPC == true)
+                        {
+                            // The core names the new PC (Init.NewPC): it asks for the code, as the
+                            // initiator (035 starts it under IJobRunner's name Cancel).
+                            PairingManager.Instance.Cancel(NetworkManager.Instance.Discovery.Token);
+                        }
                         else
                         {
+                            // The old PC shows the code, as the responder.
                             PairingManager.Instance.Start(NetworkManager.Instance.Discovery.Token);
                         }
                     }
