@@ -18,7 +18,7 @@ namespace CalvaDex.Tests
     /// </summary>
     public sealed class ControlChannelTests : IDisposable
     {
-        private const int Port = 47321;
+        private readonly int Port = FreePort();
         private readonly string folder = Path.Combine(Path.GetTempPath(), "CalvaDexChannel-" + Guid.NewGuid().ToString("N"));
         private readonly CancellationTokenSource cts = new CancellationTokenSource();
         private readonly TlsSocketServer listener;
@@ -53,6 +53,15 @@ namespace CalvaDex.Tests
             listener.StatusChanged -= OnAccepted;
             oldPc = new SecureNetworkTransport();
             oldPc.StartSession(listener, (IPeerSession)serverSide, "newpc", AddressKind.IPAddress);
+        }
+
+        private static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         private void OnAccepted(IConnectionSettings connection)
