@@ -97,19 +97,32 @@ namespace CalvaDex.Tests
             Assert.DoesNotContain(RunningTools(), line => line.Contains(" copy "));
         }
 
+        /// <summary>The old PC keeps a test file it finds (else it writes one of 500 MiB).</summary>
+        private void WriteTestFile(int size)
+        {
+            string testFile = Path.Combine(root, "old", "C", "ProgramData", "DDA", "MigrationInfo", "TestFile", "TestFile.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(testFile));
+            File.WriteAllBytes(testFile, new byte[size]);
+        }
+
         [Fact]
         public void TransferSpeedIsEstimatedFromACopyOfTheOldPcTestFile()
         {
-            // The old PC keeps a test file it finds (else it writes one of 500 MiB).
-            string testFile = Path.Combine(root, "old", "C", "ProgramData", "DDA", "MigrationInfo", "TestFile", "TestFile.txt");
-            Directory.CreateDirectory(Path.GetDirectoryName(testFile));
-            File.WriteAllBytes(testFile, new byte[20 * 1024 * 1024]);
+            WriteTestFile(20 * 1024 * 1024);
 
             long[] estimate = newPc.EstimateTransferSpeed();
 
             Assert.True(estimate[1] > 0, "a speed is measured from the copy's progress lines");
             Assert.Equal(estimate[2], estimate[1]);
             Assert.Equal(Math.Max(estimate[1], 512 * 1024), estimate[0]);
+        }
+
+        [Fact]
+        public void CopyWithoutASpeedGivesTheDefaultSpeed()
+        {
+            WriteTestFile(0);
+
+            Assert.Equal(new[] { TransferSpeedEstimator.DefaultSpeedBytes, 0, 0 }, newPc.EstimateTransferSpeed());
         }
 
         /// <summary>The session's file channel ends (its tool processes, folder and registration).</summary>
@@ -167,6 +180,7 @@ namespace CalvaDex.Tests
                 { "DriveLetterFolders", drives },
                 { "FileTransferWorkFolder", Path.Combine(Root, pc, "work") },
                 { "ProgramDataFolder", @"C:\ProgramData" },
+                { "TestFileTransferTime", "5" },
             })
             {
                 settings.Elements("add").Where(e => (string)e.Attribute("key") == setting.Key).Remove();
