@@ -19,7 +19,12 @@ namespace CalvaDexController
 
         public List<string> SelectedDrives { get; private set; } = new List<string>();
         public long TotalTransferSize { get; set; }
-        public long TransferredSize { get; set; }
+        /// <summary>KB copied so far, as the file transfer counts it (035's statistics).</summary>
+        public long TransferredSize
+        {
+            get { return DriveMigrationStatistics.Instance.CurrentMigrationCompletedTransferSize / 1024; }
+            set { DriveMigrationStatistics.Instance.CurrentMigrationCompletedTransferSize = value * 1024; }
+        }
         public long FilesCopied { get; set; }
         public long FilesSkipped { get; set; }
 
@@ -61,7 +66,8 @@ namespace CalvaDexController
 
         public static int RetryCount { get; set; }
 
-        public List<DriveData> Drives { get; set; } = new List<DriveData>();
+        /// <summary>The old PC's drives, as its drive information reached this PC (035).</summary>
+        public List<DriveData> Drives => DriveChecks.OldPCDrives;
 
         /// <summary>Starts a new session (after a stop).</summary>
         public static void Reset()

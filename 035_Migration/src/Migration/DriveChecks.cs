@@ -12,6 +12,8 @@ namespace Migration
     {
         private static List<DriveData> pendingDrives;
         private static List<DriveData> currentDrives;
+        /// <summary>The old PC's drives, as its drive information arrived (empty before).</summary>
+        public static List<DriveData> OldPCDrives => pendingDrives ?? new List<DriveData>();
         public static List<DriveMap> DriveList;
         public static DriveSettings DriveSettingsInstance;
         public static bool DrivesCached = false;
