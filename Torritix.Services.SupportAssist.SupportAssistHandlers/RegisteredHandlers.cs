@@ -24,8 +24,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
     public class HwRemediationHandler : IRequestHandler { }
 
-    public class InitHandler : IRequestHandler { }
-
     public class InternetHandler : IRequestHandler { }
 
     public class LaunchPcDrHandler : IRequestHandler { }

@@ -14,6 +14,9 @@ namespace SupportAssistUIClient
     /// Example UI client: SupportAssistUIClient [MessageID Command [payload-json]]. Without arguments it sends
     /// ClientRequest/GetApiResponse asking for the agent's troubleshoot page. The payload goes under
     /// Message[MessageID]. Prints every reply until the response, acknowledges it, and exits (1 on failure).
+    /// With "-" as the only argument the session stays open: each line of standard input, "MessageID Command
+    /// [message-json]" (the JSON is the whole Message, as the CDM's messages carry their fields there), is sent,
+    /// and the replies print as they come, until the input ends.
     /// </summary>
     public static class Program
     {
@@ -55,29 +58,60 @@ namespace SupportAssistUIClient
                 Console.Error.WriteLine("Could not connect to the agent's web socket on port " + launchArgs.WSPort);
                 return 1;
             }
-            var request = new BaseModel
+            void Send(string id, string cmd, Dictionary<string, object> message, long sequence)
             {
-                MetaData = new MetaData { Source = ClientSource.UIClient, Target = ClientSource.SupportAssistServer, MessageType = MessageType.Request, Version = "1.0.0", SequenceNumber = 1, AckRequired = true, SessionSignature = launchArgs.SessionSignature },
-                MessageHeader = new MessageHeader { MessageID = messageId, Command = command, Status = true, Message = new Dictionary<string, object> { { messageId, payload } } }
-            };
-            client.SendMessage(JsonConvert.SerializeObject(request, new StringEnumConverter()));
-            Console.WriteLine("sent " + messageId + "/" + command);
+                var request = new BaseModel
+                {
+                    MetaData = new MetaData { Source = ClientSource.UIClient, Target = ClientSource.SupportAssistServer, MessageType = MessageType.Request, Version = "1.0.0", SequenceNumber = sequence, AckRequired = true, SessionSignature = launchArgs.SessionSignature },
+                    MessageHeader = new MessageHeader { MessageID = id, Command = cmd, Status = true, Message = message }
+                };
+                client.SendMessage(JsonConvert.SerializeObject(request, new StringEnumConverter()));
+                Console.WriteLine("sent " + id + "/" + cmd);
+            }
 
+            // Prints a reply; a response is acknowledged (its status is the outcome), anything else gives null.
+            bool? Print(string reply)
+            {
+                Console.WriteLine(reply);
+                var model = JsonConvert.DeserializeObject<BaseModel>(reply);
+                if (model?.MetaData?.MessageType != MessageType.Response)
+                {
+                    return null;
+                }
+                model.MetaData.MessageType = MessageType.Ack;
+                model.MetaData.Source = ClientSource.UIClient;
+                model.MetaData.Target = ClientSource.SupportAssistServer;
+                model.MetaData.SessionSignature = launchArgs.SessionSignature;
+                model.MessageHeader.Message = null;
+                client.SendMessage(JsonConvert.SerializeObject(model, new StringEnumConverter()));
+                return model.MessageHeader.Status;
+            }
+
+            if (args.Length == 1 && args[0] == "-")
+            {
+                new Thread(() => { foreach (var r in replies.GetConsumingEnumerable()) Print(r); }) { IsBackground = true }.Start();
+                string line;
+                for (long sequence = 1; (line = Console.ReadLine()) != null; sequence++)
+                {
+                    var parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length > 1)
+                    {
+                        Send(parts[0], parts[1], parts.Length > 2 ? JObject.Parse(parts[2]).ToObject<Dictionary<string, object>>() : new Dictionary<string, object>(), sequence);
+                    }
+                }
+                client.Disconnect();
+                return 0;
+            }
+
+            Send(messageId, command, new Dictionary<string, object> { { messageId, payload } }, 1);
             string reply;
             int exitCode = 1;
             while (replies.TryTake(out reply, TimeSpan.FromSeconds(30)))
             {
-                Console.WriteLine(reply);
-                var model = JsonConvert.DeserializeObject<BaseModel>(reply);
-                if (model?.MetaData?.MessageType == MessageType.Response)
+                bool? status = Print(reply);
+                if (status.HasValue)
                 {
-                    model.MetaData.MessageType = MessageType.Ack;
-                    model.MetaData.Source = ClientSource.UIClient;
-                    model.MetaData.Target = ClientSource.SupportAssistServer;
-                    model.MetaData.SessionSignature = launchArgs.SessionSignature;
-                    model.MessageHeader.Message = null;
-                    client.SendMessage(JsonConvert.SerializeObject(model, new StringEnumConverter()));
-                    exitCode = model.MessageHeader.Status ? 0 : 1;
+                    exitCode = status.Value ? 0 : 1;
                     Thread.Sleep(500);
                     break;
                 }

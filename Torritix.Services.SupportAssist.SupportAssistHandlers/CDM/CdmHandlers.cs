@@ -34,6 +34,23 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
         }
     }
 
+    /// <summary>Init/CDM: the CDM's first message; the agent, its core, acks it with the client settings and the CDM's secret (its session signature).</summary>
+    public class InitHandler : IRequestHandler
+    {
+        [Dependency]
+        public IWorkflowEngineManager WorkflowEngineManager { get; set; }
+
+        public void CDM(BaseModel message)
+        {
+            string secret = WorkflowEngineManager.SessionManager.GetSessionSignature(UtilityFiles.ClientSource.CDM);
+            WorkflowEngineManager.SendResponse(new BaseModel
+            {
+                MetaData = new MetaData { Source = message.MetaData.Target, Target = message.MetaData.Source, MessageType = UtilityFiles.MessageType.Ack, Version = message.MetaData.Version, SequenceNumber = message.MetaData.SequenceNumber, SessionSignature = secret },
+                MessageHeader = new MessageHeader { MessageID = message.MessageHeader.MessageID, Command = message.MessageHeader.Command, Status = true, Message = new Dictionary<string, object> { { "Component", "" }, { "Locale", System.Globalization.CultureInfo.CurrentUICulture.Name }, { "CDMSecretGuid", secret } } }
+            });
+        }
+    }
+
     /// <summary>Relay of one CDM MessageID (the class name does not end in "Handler": no message resolves to it).</summary>
     public abstract class CdmRelay : IRequestHandler
     {
@@ -81,6 +98,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
         public PairingUIHandler() : base("Pairing") { }
         public void Init(BaseModel message) => Relay(message);
         public void RegenerateVerificationCode(BaseModel message) => Relay(message);
+        public void VerificationCodeResponse(BaseModel message) => Relay(message);
     }
 
     public class CompatibilityHandler : CdmRelay
@@ -147,6 +165,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
     {
         public BatteryHandler() : base("Battery") { }
         public void Status(BaseModel message) => Relay(message);
+    }
+
+    /// <summary>The UI's app close: Terminate/CDM to the CDM.</summary>
+    public class TerminateUIHandler : CdmRelay
+    {
+        public TerminateUIHandler() : base("Terminate") { }
+        public void CDM(BaseModel message) => Relay(message);
     }
 
     /// <summary>The UI's migration commands, to the CDM as Migration messages.</summary>

@@ -40,6 +40,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
             {
                 cdm.Send("Init", "CDM", MessageType.New, 1); // the CDM's first message ties it to its session
                 Assert.True(WaitForCdmSession(30));
+                BaseModel init = cdm.Next(30); // the agent, its core, acks it with the CDM's secret
+                Assert.Equal(MessageType.Ack, init.MetaData.MessageType);
+                Assert.Equal(cdm.Signature, (string)init.MessageHeader.Message["CDMSecretGuid"]);
 
                 ui.Send("PreCheckUI", "Migration", sequence: 11, payload: "check");
                 BaseModel request = cdm.Next(30);

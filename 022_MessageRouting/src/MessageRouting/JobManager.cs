@@ -86,9 +86,9 @@ namespace MessageRouting
                         {
                             // Each whole tag is compared with the segment between the first and
                             // second underscore of context, so "A_42_3" gives "42". A context
-                            // without an underscore gives null and matches nothing, and a null
-                            // context throws here.
-                            if (job == context.Split(new char[] { '_' }).Skip(1).FirstOrDefault())
+                            // without an underscore, or none (a message sent outside a job), gives
+                            // null and matches nothing.
+                            if (job == context?.Split(new char[] { '_' }).Skip(1).FirstOrDefault())
                             {
                                 completedJobKeys.Add(job);
 

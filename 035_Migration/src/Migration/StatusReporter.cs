@@ -18,9 +18,18 @@ namespace Migration
             MigrationStatusHelper.UpdateMigrationStatus(status);
         }
 
-        /// <summary>Adds an audit row with the status.</summary>
+        /// <summary>
+        /// Adds an audit row with the status. Before a migration is recorded (the pre-check the CDM runs at its
+        /// start) there is no row to add it to: the status is only logged.
+        /// </summary>
         public static void Report(string status)
         {
+            if (MigrationInfo.Current.MigrationId == 0)
+            {
+                logger.Info(logType, "Migration status (no migration recorded yet): " + status);
+                return;
+            }
+
             MigrationStatusHelper.AuditMigrationStatus(status);
         }
 
