@@ -416,7 +416,7 @@ namespace Migration
         public static List<string> ListNtUserFiles()
         {
             Logger.Debug("Start Implementation: GetNtUserExclusionsInUserHomeFolder");
-            var listOfFilesAndFolders = System.IO.Directory.GetFiles(GetUserHomeFolder());
+            var listOfFilesAndFolders = System.IO.Directory.GetFiles(DriveLetterMap.ToLocalPath(GetUserHomeFolder()));
             // The match ignores case, so "NTUSER.DAT" and "ntuser.dat.LOG1" are both kept. Only
             // file names are returned, not full paths.
             var ntUserFiles = listOfFilesAndFolders
