@@ -16,7 +16,7 @@ namespace SupportAssistUIClient
     /// Message[MessageID]. Prints every reply until the response, acknowledges it, and exits (1 on failure).
     /// With "-" as the only argument the session stays open: each line of standard input, "MessageID Command
     /// [message-json]" (the JSON is the whole Message, as the CDM's messages carry their fields there), is sent,
-    /// and the replies print as they come, until the input ends.
+    /// and every reply prints as it comes, until the input ends.
     /// </summary>
     public static class Program
     {
@@ -58,60 +58,47 @@ namespace SupportAssistUIClient
                 Console.Error.WriteLine("Could not connect to the agent's web socket on port " + launchArgs.WSPort);
                 return 1;
             }
-            void Send(string id, string cmd, Dictionary<string, object> message, long sequence)
-            {
-                var request = new BaseModel
-                {
-                    MetaData = new MetaData { Source = ClientSource.UIClient, Target = ClientSource.SupportAssistServer, MessageType = MessageType.Request, Version = "1.0.0", SequenceNumber = sequence, AckRequired = true, SessionSignature = launchArgs.SessionSignature },
-                    MessageHeader = new MessageHeader { MessageID = id, Command = cmd, Status = true, Message = message }
-                };
-                client.SendMessage(JsonConvert.SerializeObject(request, new StringEnumConverter()));
-                Console.WriteLine("sent " + id + "/" + cmd);
-            }
-
-            // Prints a reply; a response is acknowledged (its status is the outcome), anything else gives null.
-            bool? Print(string reply)
-            {
-                Console.WriteLine(reply);
-                var model = JsonConvert.DeserializeObject<BaseModel>(reply);
-                if (model?.MetaData?.MessageType != MessageType.Response)
-                {
-                    return null;
-                }
-                model.MetaData.MessageType = MessageType.Ack;
-                model.MetaData.Source = ClientSource.UIClient;
-                model.MetaData.Target = ClientSource.SupportAssistServer;
-                model.MetaData.SessionSignature = launchArgs.SessionSignature;
-                model.MessageHeader.Message = null;
-                client.SendMessage(JsonConvert.SerializeObject(model, new StringEnumConverter()));
-                return model.MessageHeader.Status;
-            }
-
             if (args.Length == 1 && args[0] == "-")
             {
-                new Thread(() => { foreach (var r in replies.GetConsumingEnumerable()) Print(r); }) { IsBackground = true }.Start();
+                client.OnServerMessageReceived += (s, message) => Console.WriteLine(message);
                 string line;
                 for (long sequence = 1; (line = Console.ReadLine()) != null; sequence++)
                 {
                     var parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
-                    if (parts.Length > 1)
+                    client.SendMessage(JsonConvert.SerializeObject(new BaseModel
                     {
-                        Send(parts[0], parts[1], parts.Length > 2 ? JObject.Parse(parts[2]).ToObject<Dictionary<string, object>>() : new Dictionary<string, object>(), sequence);
-                    }
+                        MetaData = new MetaData { Source = ClientSource.UIClient, Target = ClientSource.SupportAssistServer, MessageType = MessageType.Request, Version = "1.0.0", SequenceNumber = sequence, AckRequired = true, SessionSignature = launchArgs.SessionSignature },
+                        MessageHeader = new MessageHeader { MessageID = parts[0], Command = parts[1], Status = true, Message = parts.Length > 2 ? JObject.Parse(parts[2]).ToObject<Dictionary<string, object>>() : new Dictionary<string, object>() }
+                    }, new StringEnumConverter()));
+                    Console.WriteLine("sent " + parts[0] + "/" + parts[1]);
                 }
                 client.Disconnect();
                 return 0;
             }
 
-            Send(messageId, command, new Dictionary<string, object> { { messageId, payload } }, 1);
+            var request = new BaseModel
+            {
+                MetaData = new MetaData { Source = ClientSource.UIClient, Target = ClientSource.SupportAssistServer, MessageType = MessageType.Request, Version = "1.0.0", SequenceNumber = 1, AckRequired = true, SessionSignature = launchArgs.SessionSignature },
+                MessageHeader = new MessageHeader { MessageID = messageId, Command = command, Status = true, Message = new Dictionary<string, object> { { messageId, payload } } }
+            };
+            client.SendMessage(JsonConvert.SerializeObject(request, new StringEnumConverter()));
+            Console.WriteLine("sent " + messageId + "/" + command);
+
             string reply;
             int exitCode = 1;
             while (replies.TryTake(out reply, TimeSpan.FromSeconds(30)))
             {
-                bool? status = Print(reply);
-                if (status.HasValue)
+                Console.WriteLine(reply);
+                var model = JsonConvert.DeserializeObject<BaseModel>(reply);
+                if (model?.MetaData?.MessageType == MessageType.Response)
                 {
-                    exitCode = status.Value ? 0 : 1;
+                    model.MetaData.MessageType = MessageType.Ack;
+                    model.MetaData.Source = ClientSource.UIClient;
+                    model.MetaData.Target = ClientSource.SupportAssistServer;
+                    model.MetaData.SessionSignature = launchArgs.SessionSignature;
+                    model.MessageHeader.Message = null;
+                    client.SendMessage(JsonConvert.SerializeObject(model, new StringEnumConverter()));
+                    exitCode = model.MessageHeader.Status ? 0 : 1;
                     Thread.Sleep(500);
                     break;
                 }
