@@ -86,8 +86,8 @@ namespace MessageRouting
                         {
                             // Each whole tag is compared with the segment between the first and
                             // second underscore of context, so "A_42_3" gives "42". A context
-                            // without an underscore, or none (a message sent outside a job), gives
-                            // null and matches nothing.
+                            // without an underscore, or none (a message a worker sends on its own,
+                            // without a job id), matches nothing.
                             if (job == context?.Split(new char[] { '_' }).Skip(1).FirstOrDefault())
                             {
                                 completedJobKeys.Add(job);
