@@ -14,6 +14,9 @@ namespace SupportAssistUIClient
     /// Example UI client: SupportAssistUIClient [MessageID Command [payload-json]]. Without arguments it sends
     /// ClientRequest/GetApiResponse asking for the agent's troubleshoot page. The payload goes under
     /// Message[MessageID]. Prints every reply until the response, acknowledges it, and exits (1 on failure).
+    /// With "-" as the only argument the session stays open: each line of standard input, "MessageID Command
+    /// [message-json]" (the JSON is the whole Message, as the CDM's messages carry their fields there), is sent,
+    /// and every reply prints as it comes, until the input ends.
     /// </summary>
     public static class Program
     {
@@ -55,6 +58,24 @@ namespace SupportAssistUIClient
                 Console.Error.WriteLine("Could not connect to the agent's web socket on port " + launchArgs.WSPort);
                 return 1;
             }
+            if (args.Length == 1 && args[0] == "-")
+            {
+                client.OnServerMessageReceived += (s, message) => Console.WriteLine(message);
+                string line;
+                for (long sequence = 1; (line = Console.ReadLine()) != null; sequence++)
+                {
+                    var parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+                    client.SendMessage(JsonConvert.SerializeObject(new BaseModel
+                    {
+                        MetaData = new MetaData { Source = ClientSource.UIClient, Target = ClientSource.SupportAssistServer, MessageType = MessageType.Request, Version = "1.0.0", SequenceNumber = sequence, AckRequired = true, SessionSignature = launchArgs.SessionSignature },
+                        MessageHeader = new MessageHeader { MessageID = parts[0], Command = parts[1], Status = true, Message = parts.Length > 2 ? JObject.Parse(parts[2]).ToObject<Dictionary<string, object>>() : new Dictionary<string, object>() }
+                    }, new StringEnumConverter()));
+                    Console.WriteLine("sent " + parts[0] + "/" + parts[1]);
+                }
+                client.Disconnect();
+                return 0;
+            }
+
             var request = new BaseModel
             {
                 MetaData = new MetaData { Source = ClientSource.UIClient, Target = ClientSource.SupportAssistServer, MessageType = MessageType.Request, Version = "1.0.0", SequenceNumber = 1, AckRequired = true, SessionSignature = launchArgs.SessionSignature },
