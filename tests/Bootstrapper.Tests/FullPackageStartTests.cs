@@ -125,7 +125,7 @@ public class FullPackageStartTests : AgentTestBase
         }
         Assert.True(failed.Count == 0, string.Join("\n", failed));
         // A single handler stays single when ResolveHandler resolves it by its class.
-        Assert.Same(container.Resolve<Torritix.Services.SupportAssist.SupportAssistHandlers.InitHandler>(), container.Resolve<Torritix.Services.SupportAssist.SupportAssistHandlers.InitHandler>());
+        Assert.Same(container.Resolve<Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.InitHandler>(), container.Resolve<Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.InitHandler>());
         Assert.Contains("Service start initialization", Log());
 
         // A session change reaches the full package's processor, which re-shows the queued notifications.
