@@ -135,15 +135,15 @@ namespace Migration
                 FilterFileLocations.Clear();
             }
 
-            // The status carries the copy parameter only when a filter file was given. Otherwise
-            // an empty parameter is reported.
+            // The copied folder's status (this PC's log) carries the copy parameter only when a
+            // filter file was given.
             if (!string.IsNullOrEmpty(ChunkMigration.FilterFilePath))
             {
-                SendMigrationStatus(ChunkMigration.SourceRoot + ChunkMigration.RelativePath, ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder + copyParameter);
+                logger.Info(logType, "Copied " + ChunkMigration.SourceRoot + ChunkMigration.RelativePath + " to " + ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder + " " + copyParameter);
                 return;
             }
 
-            SendMigrationStatus(ChunkMigration.SourceRoot + ChunkMigration.RelativePath, ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder);
+            logger.Info(logType, "Copied " + ChunkMigration.SourceRoot + ChunkMigration.RelativePath + " to " + ChunkMigration.DestinationRoot + "\\" + ChunkMigration.DestinationSubfolder);
         }
         /// <summary>
         /// Same wait-and-reset sequence as CopyFolder, but for a single file, and it sends no
