@@ -513,6 +513,11 @@ namespace Migration {
                     throw new CdmException(2967, "Restart failed for drive " + driveEntity, false);
                 }
                 Log.Debug(logSourceType, "Server started for drive <" + driveEntity + ">");
+                // The tool writes its first log line before it listens: its port is awaited as long
+                // as the log was (one try a second).
+                for (int attempt = RcloneSettings.ServerLogReadAttempts; attempt > 0 && !PortAccepts(ipAddress, FileChannelPortProvider.GetPort()); attempt--) {
+                    Thread.Sleep(1000);
+                }
                 if (!isRestart) {
                     if (cancellationToken.IsCancellationRequested) {
                         Log.Debug(logSourceType, "Cancellation requested : Skipping HttpServerStartUpForDrive");
@@ -596,6 +601,19 @@ namespace Migration {
             HttpServerStartUpForDrive(true, out newProcess, driveLetter, driveEntity, password, ipAddress, filterRules, StringHolder.Text);
             processId = newProcess == null ? (int?)null : newProcess.Id;
             return newProcess;
+        }
+    
+
+        private static bool PortAccepts(string ipAddress, int port) {
+            try {
+                using (var client = new System.Net.Sockets.TcpClient()) {
+                    client.Connect(ipAddress, port);
+                    return true;
+                }
+            }
+            catch (System.Net.Sockets.SocketException) {
+                return false;
+            }
         }
     }
 }
