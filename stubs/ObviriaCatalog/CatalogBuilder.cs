@@ -21,7 +21,8 @@ namespace Stubs.ObviriaCatalog
         public string SystemId { get; set; }
         public bool Isv { get; set; }
         public string Criticality { get; set; } = "Recommended";
-        public byte[] Content { get; set; } = Encoding.ASCII.GetBytes("MZ stand-in installer");
+        /// <summary>The installer; by default a copy of this program, which as an installer only records that it ran.</summary>
+        public byte[] Content { get; set; } = File.ReadAllBytes(typeof(StubPackage).Assembly.Location);
     }
 
     public sealed class CatalogBuilder

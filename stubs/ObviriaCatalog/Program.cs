@@ -1,5 +1,7 @@
 // Stands in for the vendor's catalog and download servers and its telemetry endpoint, on this
 // machine: builds signed catalogs for this machine with two example packages and serves them.
+// It also stands in for the packages' installers: the packages are copies of this program, and a
+// copy run with /s (a silent install) records that it ran in <copy>.log and ends with code 0.
 using System;
 using System.IO;
 using System.Linq;
@@ -13,9 +15,15 @@ namespace Stubs.ObviriaCatalog
         /// Usage: ObviriaCatalogServer [--folder=DIR] [--port=8732] [--telemetry-port=8733] [--system-id=ID] [--trust=FILE] [--serve-only]
         /// --trust copies the signer certificate to FILE (the service's Catalog/TrustedSignerCertificate);
         /// --serve-only serves the folder as it is, without building catalogs into it.
+        /// A package's copy of this program run with /s is its installer.
         /// </summary>
         public static int Main(string[] args)
         {
+            if (args.Contains("/s"))
+            {
+                File.AppendAllText(Path.ChangeExtension(typeof(Program).Assembly.Location, ".log"), $"installed {DateTime.Now:o}\n");
+                return 0;
+            }
             string Arg(string name, string fallback) =>
                 args.Where(a => a.StartsWith("--" + name + "=")).Select(a => a.Substring(name.Length + 3)).LastOrDefault() ?? fallback;
 

@@ -100,7 +100,10 @@ namespace Torritix.Obviria.Update.Tests
             }
         }
 
-        /// <summary>Builds this machine's catalogs: two updates for it, one for another model, one ISV update.</summary>
+        /// <summary>
+        /// Builds this machine's catalogs: two updates for it, one for another model, one ISV update.
+        /// Their installers run and record that they ran, except the ISV update's, which cannot run here.
+        /// </summary>
         public void Build(CatalogBuilder builder) =>
             builder.Build(CatalogUrl, SystemId, Environment.OSVersion.Platform == PlatformID.Unix ? "Linux" : "Microsoft",
                 Environment.OSVersion.Version.ToString(2), Environment.Is64BitOperatingSystem ? "x64" : "x86",
@@ -109,7 +112,7 @@ namespace Torritix.Obviria.Update.Tests
                     new StubPackage { Id = "DRV-0001", Name = "Chipset", Version = "2.1", Criticality = "Urgent" },
                     new StubPackage { Id = "DRV-0002", Name = "Network", Version = "1.4" },
                     new StubPackage { Id = "DRV-0099", Name = "Other model", SystemId = "FFFF" },
-                    new StubPackage { Id = "ISV-0001", Name = "Audio", Version = "5.0", Isv = true }
+                    new StubPackage { Id = "ISV-0001", Name = "Audio", Version = "5.0", Isv = true, Content = System.Text.Encoding.ASCII.GetBytes("MZ no program") }
                 });
 
         /// <summary>Waits for the operation to end and returns its result.</summary>

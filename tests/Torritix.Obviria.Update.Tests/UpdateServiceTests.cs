@@ -87,19 +87,35 @@ namespace Torritix.Obviria.Update.Tests
         }
 
         [Fact]
-        public void DownloadsAreRealAndWindowsInstallersEndInAnErrorResult()
+        public void DownloadsAreRealAndInstalledUpdatesAreNoLongerOffered()
         {
-            var packages = ((UpdatesResult) _Fixture.Wait(_Update.GetApplicableUpdatesData(App))).Updates
-                .Where(u => u.PackageId == "DRV-0002").ToList();
+            _Update.UnlockAllISVComponents();
+            var offered = ((UpdatesResult) _Fixture.Wait(_Update.GetApplicableUpdatesIncludeIsvIgnoreData(App))).Updates;
+            var packages = offered.Where(u => u.PackageId == "DRV-0002").ToList();
             Assert.Null(_Fixture.Wait(_Update.DownloadUpdates(App, packages)).Error);
-            Assert.True(File.Exists(Path.Combine(_Fixture.Root, "data", "Temp", "Downloads", "DRV-0002_DRV-0002.exe")));
+            var downloads = Path.Combine(_Fixture.Root, "data", "Temp", "Downloads");
+            Assert.True(File.Exists(Path.Combine(downloads, "DRV-0002_DRV-0002.exe")));
             var located = packages.Select(p => new TorritixUpdatePackageInfo { PackageId = "LOC", Name = p.Name, Path = p.Path, HashMD5 = p.HashMD5 }).ToList();
             Assert.Null(_Fixture.Wait(_Update.DownloadUpdates(App, located, null, new Uri(_Fixture.CatalogUrl + "CatalogPC.cab"))).Error);
 
-            var applied = (ApplyOperationResult) _Fixture.Wait(_Update.ApplyUpdates(App, packages));
-            Assert.Equal("DRV-0002", Assert.Single(applied.Failed).PackageId);
-            Assert.Empty(applied.Installed);
-            Assert.NotNull(applied.Error);
+            try
+            {
+                // The two drivers' installers run; the ISV update's cannot run here.
+                var applied = (ApplyOperationResult) _Fixture.Wait(_Update.ApplyUpdates(App, offered));
+                Assert.Equal(new[] { "DRV-0001", "DRV-0002" }, applied.Installed.Select(p => p.PackageId).ToArray());
+                Assert.Equal("ISV-0001", Assert.Single(applied.Failed).PackageId);
+                Assert.StartsWith("Audio was not installed", applied.Error);
+                Assert.All(applied.Installed, p => Assert.True(File.Exists(Path.Combine(downloads, $"{p.PackageId}_{p.PackageId}.log"))));
+
+                var inventory = XElement.Parse(((InventoryResult) _Fixture.Wait(_Update.GetInventoryData(App))).InventoryXml);
+                Assert.Equal(new[] { "DRV-0001 2.1", "DRV-0002 1.4" },
+                    inventory.Elements("Package").Select(p => p.Attribute("packageID").Value + " " + p.Attribute("version").Value).OrderBy(p => p).ToArray());
+                Assert.Equal(new[] { "ISV-0001" }, Ids(_Fixture.Wait(_Update.GetApplicableUpdatesIncludeIsvIgnoreData(App))));
+            }
+            finally
+            {
+                File.Delete(Path.Combine(_Fixture.Root, "data", "InstalledPackages.xml"));
+            }
             Assert.NotNull(_Fixture.Wait(_Update.ApplyDriverRestore(App)).Error);
 
             var corrupt = packages.Select(p => new TorritixUpdatePackageInfo
@@ -110,7 +126,8 @@ namespace Torritix.Obviria.Update.Tests
         [Fact]
         public void OneOperationAtATimeAndTheOwnerCanCancelIt()
         {
-            File.WriteAllBytes(Path.Combine(_Fixture.CatalogFolder, "slow.bin"), new byte[4096]);
+            // Sent 16 bytes every 100 ms, this file takes minutes: the download runs until it is canceled.
+            File.WriteAllBytes(Path.Combine(_Fixture.CatalogFolder, "slow.bin"), new byte[65536]);
             var slow = new TorritixUpdatePackageInfo { PackageId = "SLOW", Name = "Slow", Path = "slow.bin", BaseLocation = _Fixture.CatalogUrl };
             var id = _Update.DownloadUpdates(App, new[] { slow }.ToList());
 
@@ -152,8 +169,13 @@ namespace Torritix.Obviria.Update.Tests
             _Update.GetLastCheck(app);
             _Update.GetLastCheck(app);
             _Update.GetLastCheck(new ApplicationInfo { Name = "NoConsent", Version = "1.0", TelemetryConsent = false });
+            // Each call has posted its events when it returns, and the stand-in prints them in order:
+            // a last client's ping shows that the events of the calls before it are printed.
+            _Update.GetLastCheck(new ApplicationInfo { Name = "LastClient", Version = "1.0", TelemetryConsent = true });
 
-            Thread.Sleep(1500); // the stand-in prints what it received twice a second
+            var until = DateTime.UtcNow.AddSeconds(30);
+            while (!_Fixture.TelemetryPosts.Any(p => p.Contains("LastClient")) && DateTime.UtcNow < until)
+                Thread.Sleep(50);
             var posts = _Fixture.TelemetryPosts.ToArray();
             Assert.Single(posts, p => p.Contains("ApplicationOneTimePing") && p.Contains("TelemetryClient"));
             Assert.Single(posts, p => p.Contains("RingIdAssigned"));

@@ -60,6 +60,8 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         progress?.Invoke(done, total);
                     }
                 }
+                // An aborted response can end as if it were complete: a canceled download is not kept.
+                Updates.AbortIfCanceled(appName, cancellationToken);
                 File.Delete(localPath);
                 File.Move(temporary, localPath);
                 return true;

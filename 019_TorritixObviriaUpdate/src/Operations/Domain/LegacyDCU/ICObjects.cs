@@ -157,6 +157,10 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ICObjects
             string systemId = ServiceCfg.Inventory.SystemId;
             if (string.IsNullOrEmpty(systemId) && File.Exists(DmiSkuPath))
                 systemId = File.ReadAllText(DmiSkuPath).Trim();
+            var installed = new Dictionary<string, string>();
+            if (File.Exists(InstalledFilePath))
+                using (var stream = File.OpenRead(InstalledFilePath))
+                    installed = (Dictionary<string, string>) new DataContractSerializer(typeof(Dictionary<string, string>)).ReadObject(stream);
             return new ScanInventory
             {
                 SystemId = string.IsNullOrEmpty(systemId) ? "0" : systemId,
@@ -166,10 +170,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common.ICObjects
                     Version = Environment.OSVersion.Version.ToString(2),
                     Arch = Environment.Is64BitOperatingSystem ? "x64" : "x86"
                 },
-                InstalledVersions = File.Exists(InstalledFilePath)
-                    ? (Dictionary<string, string>) new DataContractSerializer(typeof(Dictionary<string, string>))
-                        .ReadObject(File.OpenRead(InstalledFilePath))
-                    : new Dictionary<string, string>()
+                InstalledVersions = installed
             };
         }
 
