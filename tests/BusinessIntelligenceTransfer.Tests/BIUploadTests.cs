@@ -87,15 +87,10 @@ namespace BusinessIntelligenceTransfer.Tests
             }
         }
 
+        /// <summary>Waits until the upload task's last step, the control config's save, has written a config that loads.</summary>
         private static void WaitFor(string file)
         {
-            for (int i = 0; i < 300 && !File.Exists(file); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            Thread.Sleep(200);
-            Assert.True(File.Exists(file), file);
+            Assert.True(SpinWait.SpinUntil(() => new ConfigUtils().LoadConfig(Path.GetDirectoryName(file), BIServerFixture.SN), 60000), file);
         }
 
         [Fact]
@@ -206,12 +201,7 @@ namespace BusinessIntelligenceTransfer.Tests
 
                 // The returned status is the scan's, or the upload's when that ends first (shared variable).
                 await manager.SendBIReportAsync(uap, desktop);
-                for (int i = 0; i < 300 && File.GetLastWriteTimeUtc(cfg) < start; i++)
-                {
-                    Thread.Sleep(100);
-                }
-
-                Thread.Sleep(200);
+                Assert.True(SpinWait.SpinUntil(() => File.GetLastWriteTimeUtc(cfg) >= start && new ConfigUtils().LoadConfig(uap, BIServerFixture.SN), 60000), cfg);
                 // Within the period nothing is sent; after it, this device's model is refused and its record dropped.
                 Assert.Equal(!periodPassed, File.Exists(record));
             }

@@ -283,7 +283,8 @@ namespace CdmController.Tests
             Assert.Null(MigrationState.Instance.MigrationJobId);
             Assert.False(MigrationState.GotStopNewPCAck);
             Assert.Empty(ClientSettings.Instance.Tags);
-            Assert.False(MigrationState.Instance.IsCdmBusy);
+            // The busy flag is cleared on the cleanup's thread after CleanupCompleted is raised.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => !MigrationState.Instance.IsCdmBusy, 20000), "the busy flag stays set after the cleanup");
             Assert.False(CdmController.Utils.OperationsHelper.FeatureVersionVerifyResult);
         }
     }

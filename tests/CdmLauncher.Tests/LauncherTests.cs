@@ -117,9 +117,6 @@ namespace CdmLauncher.Tests
 
                     // The core acks the init; a request then reaches the worker the launcher registered.
                     Send("Ack", 1, "Init", "CDM", new JObject { ["Component"] = "", ["Context"] = "ctx", ["Locale"] = "en-US", ["CDMSecretGuid"] = secret }, secret);
-                    // 022 rewrites CdmController.dll.config right after the first message; a request read while
-                    // Mono saves it sees no VERSION (022's read/save race), so the request waits for that moment.
-                    System.Threading.Thread.Sleep(3000);
                     Send("New", 2, "CDMJobStatus", "Get", new JObject { ["Component"] = "", ["CurrentTask"] = "CDM_CDMJobStatus_2" }, secret);
                     var reply = Next(m => (long?)m["MetaData"]["SequenceNumber"] == 2 && m["MessageHeader"]["Message"]?["JobStatus"] != null);
                     Assert.Equal("Running", (string)reply["MessageHeader"]["Message"]["JobStatus"]);

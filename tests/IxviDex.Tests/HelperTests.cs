@@ -62,23 +62,24 @@ namespace IxviDex.Tests
         public void ItemsAddedOneAfterAnotherExpireAfterTheirTime()
         {
             Loggers.Ensure();
-            using (var items = new ExpiryDictionary<string, int>(20, System.TimeSpan.FromMilliseconds(200)))
+            using (var items = new ExpiryDictionary<string, int>(20, System.TimeSpan.FromMilliseconds(1000)))
             {
+                // Started before the adds: neither item may be gone before its expiration on this clock.
+                var clock = System.Diagnostics.Stopwatch.StartNew();
                 Assert.True(items.AddWithExpiry("first", 1));
                 System.Threading.Thread.Sleep(5);
                 Assert.True(items.AddWithExpiry("second", 2));
                 int value;
                 Assert.True(items.TryGetValue("second", out value));
 
-                var clock = System.Diagnostics.Stopwatch.StartNew();
-                while ((items.TryGetValue("first", out value) || items.TryGetValue("second", out value)) && clock.ElapsedMilliseconds < 5000)
+                while ((items.TryGetValue("first", out value) || items.TryGetValue("second", out value)) && clock.ElapsedMilliseconds < 30000)
                 {
                     System.Threading.Thread.Sleep(20);
                 }
 
                 Assert.False(items.TryGetValue("first", out value));
                 Assert.False(items.TryGetValue("second", out value));
-                Assert.True(clock.ElapsedMilliseconds >= 100);
+                Assert.True(clock.ElapsedMilliseconds >= 1000);
             }
         }
     }

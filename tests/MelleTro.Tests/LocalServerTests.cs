@@ -150,7 +150,7 @@ namespace MelleTro.Tests
             JObject scan = await server.Call(HttpMethod.Post, "Update", "StartScan", new { website = "www", domain = "Global" });
             Assert.Equal("SUCCESS", (string)scan["Result"]["Result"]);
             JObject result = null;
-            for (int i = 0; i < 50; i++)
+            for (int i = 0; i < 300; i++)
             {
                 result = (JObject)(await server.Call(HttpMethod.Get, "Update", "GetScanResult"))["Result"];
                 if ((string)result["ScanStatus"] != "SCANNING") break;

@@ -166,8 +166,9 @@ public class BrowserHelperTests : IDisposable
 
         string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), product,
             "Client", "Agent", "logs", "ApplicationLogs", "SupportAssistAgent", "SupportAssistBrowserHelper.log");
-        for (int i = 0; i < 100 && Running(helper); i++) Thread.Sleep(100);
-        Assert.Contains("Data received from SignalR server:https://site.example/api/Log" + uid, File.ReadAllText(log));
+        string line = "Data received from SignalR server:https://site.example/api/Log" + uid;
+        for (int i = 0; i < 300 && (Running(helper) || !File.Exists(log) || !File.ReadAllText(log).Contains(line)); i++) Thread.Sleep(100);
+        Assert.Contains(line, File.ReadAllText(log));
     }
 
     [Fact]

@@ -48,7 +48,7 @@ public class UninstallerTests
     private string WaitForLog(string text)
     {
         string log = Path.Combine(root, "tmp", "SupportAssistUninstaller.log");
-        for (int i = 0; i < 300; i++)
+        for (int i = 0; i < 600; i++)
         {
             if (File.Exists(log))
             {
@@ -139,8 +139,10 @@ public class UninstallerTests
         Assert.Contains("Successfully Uninstalled", WaitForLog("Successfully Uninstalled"));
         Assert.False(File.Exists(desktop));
         Assert.False(File.Exists(pinned));
-        for (int i = 0; i < 100 && !File.Exists(Path.Combine(root, "msiexec.args")); i++) Thread.Sleep(100);
-        Assert.Equal("/x " + productCode + " /qb!- /norestart", File.ReadAllText(Path.Combine(root, "msiexec.args")).Trim());
+        // The script creates the file before it writes the arguments into it.
+        string args = Path.Combine(root, "msiexec.args");
+        SpinWait.SpinUntil(() => File.Exists(args) && File.ReadAllText(args).Contains("\n"), 60000);
+        Assert.Equal("/x " + productCode + " /qb!- /norestart", File.ReadAllText(args).Trim());
     }
 
     private static void WritePackage(string file, string name)

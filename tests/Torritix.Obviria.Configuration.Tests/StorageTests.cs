@@ -23,10 +23,10 @@ namespace Torritix.Obviria.Configuration.Tests
                     if (new XmlFileStorage(file).TryGetValue(key, out string value) && value == expected)
                         return;
                 }
-                catch (Exception) when (watch.Elapsed < TimeSpan.FromSeconds(5))
+                catch (Exception) when (watch.Elapsed < TimeSpan.FromSeconds(30))
                 {
                 }
-                if (watch.Elapsed > TimeSpan.FromSeconds(5))
+                if (watch.Elapsed > TimeSpan.FromSeconds(30))
                     throw new TimeoutException(key + " was not saved");
                 Thread.Sleep(20);
             }

@@ -49,7 +49,9 @@ namespace Torritix.ServiceOS.Tests
 
             Assert.Equal(new[] { first, second }, ir.ListSnapshots().Select(s => s.ID.ToString()));
             Assert.Equal(2, ir.GetSnapshotsCount());
-            Assert.True(_notified.TryTake(out var note, 5000));
+            // Each creation is notified from a thread of its own: the second one may come first.
+            string note = null;
+            while (note != $"CreateSnapshot|ID:{first}, Succeeded:0" && _notified.TryTake(out note, 30000)) { }
             Assert.Equal($"CreateSnapshot|ID:{first}, Succeeded:0", note);
 
             Assert.Equal($"ID:{second}, Succeeded:0", ir.DeleteLatestSnapshot());

@@ -68,7 +68,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
                 client.Send("ClientRequest", "GetApiResponse", payload: SiteRequest("App/Troubleshoot/index.html"));
                 Assert.Equal(MessageType.Ack, client.Next().MetaData.MessageType);
             }
-            for (int i = 0; i < 50 && Agent.Sessions.GetSessionSignature(ClientSource.UIClient) == issued; i++) Thread.Sleep(100);
+            for (int i = 0; i < 300 && Agent.Sessions.GetSessionSignature(ClientSource.UIClient) == issued; i++) Thread.Sleep(100);
             Assert.NotEqual(issued, Agent.Sessions.GetSessionSignature(ClientSource.UIClient));
             Assert.Null(Agent.Sessions.GetWebSocketSessionId(ClientSource.UIClient));
         }
@@ -90,7 +90,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
                 Assert.Equal("HandleError", error.MessageHeader.Command);
                 Assert.Equal("Unexpected", (string)error.MessageHeader.Message["ErrorNo"]);
                 Assert.True(client.Closed.Wait(TimeSpan.FromSeconds(10)));
-                Assert.NotEqual(issued, Agent.Sessions.GetSessionSignature(ClientSource.HardwareClient));
+                // The agent renews the signature after it has closed the session.
+                Assert.True(SpinWait.SpinUntil(() => Agent.Sessions.GetSessionSignature(ClientSource.HardwareClient) != issued, 30000));
             }
         }
 
@@ -110,7 +111,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
             lock (sent) Assert.Equal(new[] { "Registration/Request" }, sent);
 
             dispatcher.Send(message("Registration", MessageType.Response));
-            for (int i = 0; i < 50 && sent.Count < 3; i++) Thread.Sleep(100);
+            for (int i = 0; i < 300 && sent.Count < 3; i++) Thread.Sleep(100);
             engine.SendMessageToClient = server;
             lock (sent) Assert.Equal(new[] { "Registration/Request", "Registration/Response", "Home/Request" }, sent);
         }

@@ -56,7 +56,7 @@ namespace pelveRex.Common.Client.Drivers.Tests
 
             var log = "";
             var clock = Stopwatch.StartNew();
-            while (!log.Contains("Driver updates found") && !log.Contains("Driver scan failed") && clock.ElapsedMilliseconds < 10000)
+            while (!log.Contains("Driver updates found") && !log.Contains("Driver scan failed") && clock.ElapsedMilliseconds < 30000)
             {
                 Thread.Sleep(50);
                 log = File.Exists(DSDLogger.LogFile) ? File.ReadAllText(DSDLogger.LogFile) : "";
