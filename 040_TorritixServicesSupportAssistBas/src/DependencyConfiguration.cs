@@ -124,6 +124,8 @@ namespace Torritix.Services.SupportAssist.BaseUnityConfiguration
                 // Registrations without a lifetime manager create a new object on every resolve.
                 _container.RegisterType<UtilityFiles.ILaunchProcessArguments, LaunchProcessArguments>();
                 _container.RegisterType<UtilityFiles.IServiceWindowLauncher, ServiceWindowLauncher>();
+                // The notification command takes the local web API client from this container too (as from 011's).
+                _container.RegisterType<Notification.IWebApiClient, Notification.WebApiClient>(new ContainerControlledLifetimeManager(), new InjectionConstructor(new ResolvedParameter<IKeyProvider>("SupportAssist"), AppSettings.HostName, AppSettings.KatanaPort));
                 _container.RegisterType<DriverManager.ICsvReader, DriverManager.CsvReader>();
                 _container.RegisterType<DriverManager.IDriverManager, DriverManager.DriverManager>();
                 _container.RegisterType<DriverManager.ICsvReader, DriverManager.CsvReader>();

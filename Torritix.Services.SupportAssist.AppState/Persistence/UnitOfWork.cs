@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data.SQLite;
 using System.IO;
+using Torritix.Services.SupportAssist.DomainModel;
 
 namespace Torritix.Services.SupportAssist.Persistence.Helpers
 {
@@ -81,6 +82,16 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
                     using (var command = new SQLiteCommand(Schema, connection))
                     {
                         command.ExecuteNonQuery();
+                    }
+                    // The features the notifications ask for (type + "Notification"): each available, none admin-only.
+                    foreach (ESupportAssistFeatures feature in Enum.GetValues(typeof(ESupportAssistFeatures)))
+                    {
+                        if (feature == ESupportAssistFeatures.None) continue;
+                        using (var command = new SQLiteCommand("INSERT OR IGNORE INTO Feature (Name, IsAvailable, AdminOnly) VALUES (@name, 1, 0)", connection))
+                        {
+                            command.Parameters.AddWithValue("@name", feature.ToString());
+                            command.ExecuteNonQuery();
+                        }
                     }
                     _created = true;
                 }
