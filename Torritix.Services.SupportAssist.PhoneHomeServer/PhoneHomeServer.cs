@@ -2,15 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Torritix.Services.SupportAssist.ApplicationSettings;
+using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
+using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.PhoneHomeServer
 {
     /// <summary>
     /// The phone-home client the agent's container (011) registers with the SecureBasic binding and the four
-    /// phone-home addresses. The phone-home service contract is not part of this code base, so every call ends in
-    /// NotSupportedException (its callers' error handling takes over).
+    /// phone-home addresses. The vendor's phone-home contract is not part of this code base; the requests the agent makes
+    /// are defined here, as JSON through 006's rest client at the PhoneHomeServerRest address, each with its 006 access key
+    /// (header "apikey") and the device's stored details:
+    /// POST {PhoneHomeServerRest}DeRegister, body {ServiceTag, InstallID, ProfileId, RegistrationId}, answer ServiceResponse;
+    /// GET {PhoneHomeServerRest}Warranty/{ServiceTag}, answer the device's warranties [{Status, ExpiryDate, DisplayName}].
+    /// The members that nothing calls end in NotSupportedException (their callers' error handling takes over).
     /// </summary>
     public class PhoneHomeServer : IPhoneHomeServer
     {
@@ -19,7 +26,21 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
             BindingProvider = bindingProvider;
             ChannelFactory = channelFactory;
             Url = phoneHomeServer;
+            RestUrl = phoneHomeServerRest;
         }
+
+        [Dependency]
+        public IRestClient RestClient { get; set; }
+
+        [Dependency]
+        public IETorritixApiKeyProvider ETorritixApiKeyProvider { get; set; }
+
+        [Dependency]
+        public IDataAccess DataAccess { get; set; }
+
+        protected string RestUrl { get; private set; }
+
+        private static Dictionary<string, string> ApiKey(string key) => new Dictionary<string, string> { { "apikey", key } };
 
         protected IBindingProvider BindingProvider { get; private set; }
 
@@ -36,7 +57,12 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
 
         public string Register(CustomerContact customer, CustomerContact secondaryContact, string accessToken, bool isOneToOne, DeviceDetails deviceDetails, bool isTechDirectUser, string providerType = "", string deviceGroupName = "") => throw NoContract();
 
-        public bool DeRegister(string myAccountProfileId, string phoneHomeServerRegistrationId, DeviceDetails deviceDetails) => throw NoContract();
+        public bool DeRegister(string myAccountProfileId, string phoneHomeServerRegistrationId, DeviceDetails deviceDetails)
+        {
+            var request = new { deviceDetails.ServiceTag, deviceDetails.InstallID, ProfileId = myAccountProfileId, RegistrationId = phoneHomeServerRegistrationId };
+            ServiceResponse response = RestClient.PerformAction<object, ServiceResponse>(HttpRestVerb.POST, RestUrl + "DeRegister", ApiKey(ETorritixApiKeyProvider.GetPhoneHomeETorritixApiKey()), request);
+            return response != null && response.IsSuccess;
+        }
 
         public TorritixConnectDetails GetTorritixConnectPasscode(string registrionId, DeviceDetails deviceDetails, string accessToken) => throw NoContract();
 
@@ -48,7 +74,13 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
 
         public string UpdateContacts(CustomerContact primaryContact, CustomerContact secondaryContact, string prevCompany, string prevEmail, string prevPhoneNumber, string accessToken, DeviceDetails deviceDetails, string registrationId, string profileID, string providerType = "") => throw NoContract();
 
-        public List<Warranty> WarrantyCheck(bool withTimeStamp = true) => throw NoContract();
+        /// <summary>
+        /// The stored device's warranties (the caller keeps the date of the check).
+        /// </summary>
+        public List<Warranty> WarrantyCheck(bool withTimeStamp = true)
+        {
+            return RestClient.GetResponse<List<Warranty>>(RestUrl + "Warranty/" + Uri.EscapeDataString(DataAccess.GetDeviceDetails().ServiceTag), ApiKey(ETorritixApiKeyProvider.GetWarrantyETorritixApiKey()));
+        }
 
         public IEnumerable<Alert> GetRecommendation(IEnumerable<Alert> alerts, string batchId, string accessToken, string registrationId, DeviceDetails deviceDetails, string fusId, bool isAnonymousUpload, out ResponseDetails response) => throw NoContract();
 

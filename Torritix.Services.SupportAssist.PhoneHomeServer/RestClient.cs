@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json;
+using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 
@@ -10,6 +11,7 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
 {
     /// <summary>
     /// JSON over HTTP(S): the request object is sent as the body (POST/PUT), the response body is read as TResponseDto.
+    /// The server certificate is checked as the agent's other clients check it.
     /// </summary>
     public class RestClient : IRestClient
     {
@@ -40,6 +42,7 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
             var request = (HttpWebRequest)WebRequest.Create(requestUriString);
             request.Method = verb.ToString();
             request.UserAgent = ApplicationConstant.UserAgentValue;
+            request.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, ".torritix.com");
             if (requestHeaders != null)
             {
                 foreach (var header in requestHeaders)

@@ -29,6 +29,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
                 DeviceModelType = device.Model,
                 SystemName = device.Name,
                 OperatingSystem = device.OperatingSystem,
+                BiosVersion = device.biosVersion,
                 Entitlement = warranty?.DisplayName,
                 WarrantyExpiration = warranty?.ExpiryDate.ToShortDateString(),
                 SupportAssistVersion = _dataAccess.GetInstalledVersion()

@@ -1,8 +1,12 @@
+using System;
 using System.Configuration;
 using Torritix.Services.SupportAssist.DataAccessLayer;
+using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
+using Torritix.Services.SupportAssist.SystemDetailsProvider;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {
@@ -66,14 +70,24 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         }
     }
 
+    /// <summary>
+    /// The full package's first start stores the device details, which the agent's jobs read from then on; their
+    /// InstallID names this install (the stored one when there is one, so it stays the same across starts).
+    /// </summary>
     public class FirstServiceConfiguration : ServiceStartFlags, IFirstServiceConfiguration
     {
         public FirstServiceConfiguration(IDataAccess dataAccess) : base(dataAccess)
         {
         }
 
+        [Dependency]
+        public IDeviceDetailsProvider DeviceDetailsProvider { get; set; }
+
         public void Initialization()
         {
+            DeviceDetails device = DeviceDetailsProvider.GetDeviceDetails();
+            device.InstallID = DataAccess.GetDeviceDetails()?.InstallID ?? Guid.NewGuid().ToString();
+            DataAccess.SaveDeviceDetails(device);
             SaveFlags(false, false);
         }
     }

@@ -1,8 +1,10 @@
 // Stand-in for the WMI queries (Win32_OperatingSystem, Win32_ComputerSystem, Win32_BIOS, MSSmBios_RawSMBiosTables)
 // behind 014's IDeviceDetailsProvider: WMI throws under Mono, so this provider reads the same facts of this
-// machine from /sys/class/dmi/id, /proc and /etc/os-release.
+// machine from /sys/class/dmi/id, /proc and /etc/os-release; where the machine has no firmware serial (no DMI data, as
+// on many virtual machines), the service tag is the appSetting "ServiceTag" (the setting pelveRex's client reads).
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -45,6 +47,7 @@ namespace Torritix.Services.SupportAssist.SystemDetailsProvider.Stubs
                 serviceTag = code + "-" + serial;
                 manufacturerCode = code;
             }
+            if (string.IsNullOrEmpty(serial)) serviceTag = ConfigurationManager.AppSettings["ServiceTag"];
             Dictionary<string, string> osRelease = ReadKeyValues("etc/os-release", '=');
             string hostName = Read("proc/sys/kernel/hostname") ?? Environment.MachineName;
             return new DeviceDetails

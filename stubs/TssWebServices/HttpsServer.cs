@@ -43,6 +43,7 @@ namespace TssWebServices
         private readonly X509Certificate2 _certificate;
         private readonly Func<HttpRequestData, HttpResponseData> _handler;
         private volatile bool _running;
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<TcpClient, bool> _clients = new System.Collections.Concurrent.ConcurrentDictionary<TcpClient, bool>();
 
         public HttpsServer(X509Certificate2 certificate, int port, Func<HttpRequestData, HttpResponseData> handler)
         {
@@ -75,6 +76,7 @@ namespace TssWebServices
 
         private void Serve(TcpClient client)
         {
+            _clients[client] = true;
             using (client)
             using (var ssl = new SslStream(client.GetStream(), false))
             {
@@ -100,6 +102,10 @@ namespace TssWebServices
                 catch (Exception)
                 {
                     // connection closed or broken: nothing to answer
+                }
+                finally
+                {
+                    _clients.TryRemove(client, out _);
                 }
             }
         }
@@ -173,6 +179,9 @@ namespace TssWebServices
         {
             _running = false;
             _listener.Stop();
+            // open keep-alive connections end with the server (a client's next request must not reach this instance)
+            foreach (TcpClient client in _clients.Keys)
+                client.Close();
         }
     }
 }

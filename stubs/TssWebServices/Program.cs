@@ -1,5 +1,7 @@
 // Stand-in for the vendor's web service hosts: runs the stand-in web services on https://127.0.0.1:<port>
 // (default 44300, the port the programs' AppSettings.config points at) with the agent's self-signed certificate.
+// A second argument names a JSON file of the warranties the phone-home service knows:
+// {"<ServiceTag>": [{"Status": "InWarranty", "ExpiryDate": "2027-06-30", "DisplayName": ".."}]}.
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
@@ -18,6 +20,11 @@ namespace TssWebServices
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 44300;
             var routes = new TssRoutes();
+            if (args.Length > 1)
+            {
+                foreach (var warranty in Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(args[1])).Properties())
+                    routes.Warranties[warranty.Name] = (Newtonsoft.Json.Linq.JArray)warranty.Value;
+            }
             using (var server = new HttpsServer(LoadCertificate(), port, routes.Handle))
             {
                 server.Start();

@@ -1,6 +1,7 @@
 // Stand-in for the vendor's web services that the agent's clients call (heartbeat, MyAccount REST, account SOAP
-// service, remote-command API, file upload). Every answer is computed from the request and from what earlier
-// requests stored; keys are not checked against any value (the stand-in holds none), only required to be present.
+// service, remote-command API, file upload, phone-home deregistration and warranty check). Every answer is computed
+// from the request, from what earlier requests stored and from the warranties the run gives; keys are not checked
+// against any value (the stand-in holds none), only required to be present.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -39,6 +40,12 @@ namespace TssWebServices
         /// <summary>Heartbeat bodies received, by install id.</summary>
         public ConcurrentDictionary<string, JObject> Heartbeats { get; } = new ConcurrentDictionary<string, JObject>();
 
+        /// <summary>Devices known to the phone-home service: install id by the service tag a heartbeat carried.</summary>
+        public ConcurrentDictionary<string, string> Devices { get; } = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Warranties by service tag ([{Status, ExpiryDate, DisplayName}]), as the run gives them.</summary>
+        public ConcurrentDictionary<string, JArray> Warranties { get; } = new ConcurrentDictionary<string, JArray>(StringComparer.OrdinalIgnoreCase);
+
         /// <summary>Uploaded files, by the file token handed back.</summary>
         public ConcurrentDictionary<string, byte[]> Uploads { get; } = new ConcurrentDictionary<string, byte[]>();
 
@@ -57,6 +64,10 @@ namespace TssWebServices
                 return RemoteCommand(request, segments[command + 1]);
             if (request.Method == "POST" && last == "info" && segments.Length >= 2)
                 return HeartBeat(request, segments[segments.Length - 2]);
+            if (request.Method == "POST" && last == "DeRegister")
+                return DeRegister(request);
+            if (request.Method == "GET" && segments.Length >= 2 && segments[segments.Length - 2] == "Warranty")
+                return Warranty(request, HttpUtility.UrlDecode(last));
             if (request.Method == "POST" && (last == "GetTokens" || last == "Tokens"))
                 return IssueTokens(Form(request.BodyText), last == "Tokens");
             if (last == "Validate")
@@ -98,6 +109,9 @@ namespace TssWebServices
                 return new HttpResponseData { Body = Json(new { Code = 20, Message = "InstallID of the body (" + sentId + ") differs from the url (" + installId + ")" }) };
             bool known = Heartbeats.ContainsKey(installId);
             Heartbeats[installId] = message;
+            string serviceTag = (string)message.SelectToken("MetaData.ServiceTag");
+            if (!string.IsNullOrEmpty(serviceTag))
+                Devices[serviceTag] = installId;
             // The entitlement is (re)computed on the first heartbeat of an install: its date is that day.
             return new HttpResponseData
             {
@@ -109,6 +123,28 @@ namespace TssWebServices
                     Payload = new { }
                 })
             };
+        }
+
+        // POST {PhoneHomeServerRest}DeRegister with apikey header, body {ServiceTag, InstallID, ProfileId, RegistrationId}:
+        // a device known by its service tag leaves the service (and is unknown from then on)
+        private HttpResponseData DeRegister(HttpRequestData request)
+        {
+            if (string.IsNullOrEmpty(request.Header("apikey")))
+                return new HttpResponseData { Status = 401, Body = Json(new { IsSuccess = false, ErrorMessage = "apikey header is required" }) };
+            string serviceTag = (string)JObject.Parse(request.BodyText)["ServiceTag"] ?? string.Empty;
+            string installId;
+            if (!Devices.TryRemove(serviceTag, out installId))
+                return new HttpResponseData { Body = Json(new { IsSuccess = false, ErrorMessage = "Unknown service tag " + serviceTag }) };
+            return new HttpResponseData { Body = Json(new { IsSuccess = true, Id = installId }) };
+        }
+
+        // GET {PhoneHomeServerRest}Warranty/{serviceTag} with apikey header: the warranties given for that service tag
+        private HttpResponseData Warranty(HttpRequestData request, string serviceTag)
+        {
+            if (string.IsNullOrEmpty(request.Header("apikey")))
+                return new HttpResponseData { Status = 401, Body = Json(new { Message = "apikey header is required" }) };
+            JArray warranties;
+            return new HttpResponseData { Body = Warranties.TryGetValue(serviceTag, out warranties) ? warranties.ToString(Formatting.None) : "[]" };
         }
 
         private HttpResponseData Grant(string user)

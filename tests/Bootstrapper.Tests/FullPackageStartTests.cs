@@ -148,12 +148,12 @@ public class FullPackageStartTests : AgentTestBase
         WebJobsRunThroughTheAgentsContainer(container, routes);
         MyAccountRunsThroughTheAgentsEngine(container);
 
-        // The uninstaller's deregistration over the agent's pipe removes the notifications; the phone-home contract
-        // is not in the code base, so the deregistration itself answers with an error text.
+        // The uninstaller's deregistration over the agent's pipe removes the notifications; the phone-home stand-in does
+        // not know the device (its heartbeats went out in the opt-out form, without the service tag).
         var pipe = new Torritix.Services.SupportAssist.CommunicationPipe.CommunicationPipeClientHelper(new Torritix.Services.SupportAssist.CommunicationPipe.CommunicationPipeClient());
         string answer = pipe.SendRequest("{\"RequestType\":\"DeRegisterWithPhomeServer\"}");
         pipe.ClosePipe();
-        Assert.StartsWith("Error", answer);
+        Assert.Equal("Failure", answer);
         Assert.Contains("DeleteNotificationWhileUninstall", Log());
 
         agent.StopDebugMode();
