@@ -43,7 +43,8 @@ tree() {
 
 setup() {   # $1 = pc, $2 = troubleshoot site port
     local d=$RUN/$1
-    mkdir -p "$d"/{tmp,temp,reg,DDA,SupportAssist,C/Windows,C/Users/user}
+    # the user's profile has an AppData folder, as every Windows profile has (the size of drive C leaves it out)
+    mkdir -p "$d"/{tmp,temp,reg,DDA,SupportAssist,C/Windows,C/Users/user/AppData}
     tree "$AGENT" "$d/agent"
     sed -i "s|\"KatanaPort\" value=\"[0-9]*\"|\"KatanaPort\" value=\"$2\"|; s|</appSettings>|  <add key=\"CdmDirectory\" value=\"$d/cdm\" />\n  <add key=\"CertificateFolder\" value=\"$d/certificates\" />\n  <add key=\"AppStateDatabase\" value=\"$d/agent.db\" />\n</appSettings>|" "$d/agent/AppSettings.config"
     tree "$CDM" "$d/cdm"
@@ -75,7 +76,9 @@ start() {   # the agent of PC $1 in its own mount namespace; then its UI client 
         unshare -m sh -c "mount --bind '$d/DDA' /usr/share/DDA && mount --bind '$d/SupportAssist' /usr/share/SupportAssist && exec mono-service -l:'$d/agent.lock' -d:'$d/agent' SupportAssistAgent.exe"
     for i in $(seq 120); do grep -q "Communication pipe server started" "$d/temp/SupportAssistAgent/SupportAssistAgent.log" 2>/dev/null && break; sleep 1; done
     mkfifo "$d/ui.in"
-    (cd "$d" && TMPDIR="$d/tmp" exec mono "$CLIENT" - < "$d/ui.in" > "$d/ui.out" 2>&1) &
+    # the session's output exists before the client starts (send counts its lines at once)
+    : > "$d/ui.out"
+    (cd "$d" && TMPDIR="$d/tmp" exec mono "$CLIENT" - < "$d/ui.in" >> "$d/ui.out" 2>&1) &
     CLIENT_PID[$1]=$!
 }
 

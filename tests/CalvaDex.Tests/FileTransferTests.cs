@@ -152,8 +152,9 @@ namespace CalvaDex.Tests
         public TransferPcs()
         {
             Loggers.Ensure();
-            // The old PC's user home (its Windows variables; WMI is not there).
-            Directory.CreateDirectory(Path.Combine(Root, "old", "C", "Users", "user"));
+            // The old PC's user home (its Windows variables; WMI is not there), with the AppData folder
+            // every Windows profile has.
+            Directory.CreateDirectory(Path.Combine(Root, "old", "C", "Users", "user", "AppData"));
             Environment.SetEnvironmentVariable("HOMEDRIVE", "");
             Environment.SetEnvironmentVariable("HOMEPATH", Path.Combine(Root, "old", "C", "Users", "user"));
             Create("old", "C=" + Path.Combine(Root, "old", "C") + ";D=" + Path.Combine(Root, "old", "D"), out OldPc);

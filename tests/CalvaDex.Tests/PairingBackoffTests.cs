@@ -54,8 +54,12 @@ namespace CalvaDex.Tests
                 }
 
                 Assert.Throws<CalvaDexException>(() => initiator.SetPriority(newCode));
-                Thread.Sleep(5500);
-                initiator.SetPriority(newCode);
+                // Code entry opens again once the back-off has passed.
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    try { initiator.SetPriority(newCode); return true; }
+                    catch (CalvaDexException) { Thread.Sleep(200); return false; }
+                }, 30000), "code entry opens again after the back-off");
                 Assert.True(results.TryTake(out var paired, 30000), "the new PC hears the outcome");
                 Assert.NotNull(paired.Item1);
                 Assert.True(responderDone.Task.Wait(30000), "the old PC finishes pairing");

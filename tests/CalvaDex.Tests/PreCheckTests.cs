@@ -17,9 +17,9 @@ namespace CalvaDex.Tests
         {
             Loggers.Ensure();
             Database.Ensure();
-            // Windows names the user's home folder in HOMEDRIVE + HOMEPATH.
+            // Windows names the user's home folder in HOMEDRIVE + HOMEPATH; its profile has an AppData folder.
             string home = Path.Combine(Path.GetTempPath(), "CalvaDexHome-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
+            Directory.CreateDirectory(Path.Combine(home, "AppData"));
             Environment.SetEnvironmentVariable("HOMEDRIVE", string.Empty);
             Environment.SetEnvironmentVariable("HOMEPATH", home);
             MigrationStatusHelper.AddMigrationStatus("NewPC", Guid.NewGuid().ToString());

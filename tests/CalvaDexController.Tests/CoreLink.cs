@@ -114,8 +114,9 @@ namespace CalvaDexController.Tests
             var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null);
             system?.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(system, null);
             ConfigurationManager.RefreshSection("appSettings");
-            // Windows names the user's home folder in HOMEDRIVE + HOMEPATH (the pre-checks read it).
-            Directory.CreateDirectory(Path.Combine(Folder, "home"));
+            // Windows names the user's home folder in HOMEDRIVE + HOMEPATH (the pre-checks read it); a
+            // Windows profile always has an AppData folder.
+            Directory.CreateDirectory(Path.Combine(Folder, "home", "AppData"));
             Environment.SetEnvironmentVariable("HOMEDRIVE", string.Empty);
             Environment.SetEnvironmentVariable("HOMEPATH", Path.Combine(Folder, "home"));
             // The CDM database (043) in this test's folder, as the launcher creates it at start.

@@ -121,7 +121,7 @@ namespace CalvaDexController.Tests
             new MigrationInfoWorker();
             // The old PC's migration, as the router records it from the core's first message.
             App.DataTransfer.MigrationStatusHelper.AddMigrationStatus("OldPC", string.Empty);
-            typeof(MessageRouting.HostEventHub).GetMethod("ScheduleStartedNotification", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+            Started();
             AppEvents.RaisePairingCompleted(false);
         }
 
@@ -136,9 +136,24 @@ namespace CalvaDexController.Tests
             new MigrationInfoWorker();
             new MigrationWorker();
             App.DataTransfer.MigrationStatusHelper.AddMigrationStatus("OldPC", string.Empty);
-            typeof(MessageRouting.HostEventHub).GetMethod("ScheduleStartedNotification", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+            Started();
             TerminateChannel.RegisterWithControlChannel();
             AppEvents.RaisePairingCompleted(false);
+        }
+
+        /// <summary>
+        /// The CDM started (022's notification after the core's Init ack), long before a pairing: returns once
+        /// its handlers ran (the migration info worker gathers the drives there).
+        /// </summary>
+        private static void Started()
+        {
+            var started = new ManualResetEventSlim();
+            MessageRouting.HostEventHub.Started += () => started.Set();
+            typeof(MessageRouting.HostEventHub).GetMethod("ScheduleStartedNotification", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+            if (!started.Wait(60000))
+            {
+                throw new TimeoutException("the old PC's CDM starts");
+            }
         }
 
         /// <summary>The first message with the command that the old PC sent to its core (JSON), waiting up to 60 s.</summary>

@@ -93,6 +93,8 @@ namespace CalvaDexController.Tests
         [Fact]
         public void CompatibilityOfThePairedPcsIsAnswered()
         {
+            // The machine key Windows always has: the registered application paths (the old PC's browser check).
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths").Dispose();
             using (var oldPc = new PairedOldPc(core.Folder))
             {
                 oldPc.Pc.Paired();
@@ -115,7 +117,11 @@ namespace CalvaDexController.Tests
         [Fact]
         public void MigrationInfoInitAnswersTheDrivesOfThePairedPcs()
         {
-            using (var oldPc = new PairedOldPc(core.Folder))
+            // The old PC's drive C: a folder of its own, with no file that this PC's drive C has too
+            // (the space needed does not depend on how far the duplicate check got).
+            string oldC = Path.Combine(core.Folder, "info", "C");
+            Write(Path.Combine(oldC, "INFO", "notes.txt"), 100);
+            using (var oldPc = new PairedOldPc(core.Folder, "C=" + oldC))
             {
                 oldPc.Pc.MigrationInfoPaired();
                 core.EnsureMigrationWorkers();
@@ -128,6 +134,29 @@ namespace CalvaDexController.Tests
                     Assert.Equal("C", (string)details["DriveSpaceInfo"]["IndividualDriveInfoOldPC"][0]["DriveLetterOnOldPC"]);
                     Assert.Equal(100, (long)details["DriveSpaceInfo"]["IndividualDriveInfoOldPC"][0]["SpaceNeededForMigrationInBytes"]);
                     Assert.NotEmpty((JArray)details["DriveMapping"]);
+                }
+                finally
+                {
+                    MigrationState.Instance.IsPaired = false;
+                    MigrationState.Instance.IsNewPC = false;
+                }
+            }
+        }
+
+        [Fact]
+        public void MigrationInfoInitAskingForUserSettingsEndsInTheMissingSettingsDefinitions()
+        {
+            using (var oldPc = new PairedOldPc(core.Folder))
+            {
+                oldPc.Pc.MigrationInfoPaired();
+                core.EnsureMigrationWorkers();
+                try
+                {
+                    AppEvents.RaisePairingCompleted(true);
+                    core.Send("New", 345, "MigrationInfo", "Init", Migration(new JObject { ["Details"] = new JArray("UserSettings") }));
+                    // The logged-in user's profile is named; its settings definitions are not in the tree.
+                    var details = Reply("MigrationInfo", "Details");
+                    Assert.Equal(2600, (int)details["MessageHeader"]["ErrorDetails"]["ErrorNumber"]);
                 }
                 finally
                 {
@@ -181,6 +210,7 @@ namespace CalvaDexController.Tests
                     core.Send("New", 355, "Migration", "Report", Migration(new JObject { ["SessionId"] = session, ["MigrationId"] = id }));
                     var report = (JObject)Reply("Migration", "ReportResponse")["MessageHeader"]["Message"];
                     Assert.Equal(2, (long)report["CommonFiles"]["SuccessFileCount"]);
+                    Assert.Equal(100, (int)report["PercentComplete"]);
 
                     core.Send("New", 356, "Migration", "DetailedReport", Migration(new JObject { ["SessionId"] = session, ["MigrationId"] = id, ["Details"] = new JArray("UserSettings"), ["ReportFolderTreeDetails"] = new JObject { ["RootDirectory"] = new JArray(@"C:\MIGDATA\") } }));
                     var detailed = (JObject)Reply("Migration", "DetailedReportResponse")["MessageHeader"]["Message"];

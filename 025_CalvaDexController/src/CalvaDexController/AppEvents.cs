@@ -26,11 +26,11 @@ namespace CalvaDexController
         public static event PcChangedHandler MigrationStopped;
         public static event PcChangedHandler CdmOnMigrationStopped;
 
-        /// <summary>Pairing done: records the role and tells every subscriber.</summary>
+        /// <summary>Pairing done: records the role (before the pairing, so whoever sees this PC paired sees its role) and tells every subscriber.</summary>
         public static void RaisePairingCompleted(bool isNewPc)
         {
-            MigrationState.Instance.IsPaired = true;
             MigrationState.Instance.IsNewPC = isNewPc;
+            MigrationState.Instance.IsPaired = true;
             NewPcChanged?.Invoke(isNewPc);
             DevicePaired?.Invoke(isNewPc);
             MigrationLifecycleEvents_DevicePaired?.Invoke(isNewPc);

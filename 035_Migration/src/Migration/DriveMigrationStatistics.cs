@@ -101,11 +101,16 @@ namespace Migration
             AggregatedCompletedTransferSize = CurrentMigrationCompletedTransferSize;
         }
 
+        /// <summary>
+        /// Resets the counters and rates of the ended transfer. The size it copied stays: the
+        /// migration's status and report read it after the transfer (025's migration context),
+        /// and the next migration's start sets it to 0.
+        /// </summary>
         public void CleanupStatistics()
         {
             drives.Clear();
             PendingTransferSize = UnaccountedTransferSize = ReservedTransferSize = PartialTransferSize = 0;
-            AggregatedCompletedTransferSize = CurrentMigrationTotalTransferSize = CurrentMigrationCompletedTransferSize = QueuedTransferSize = 0;
+            AggregatedCompletedTransferSize = CurrentMigrationTotalTransferSize = QueuedTransferSize = 0;
         }
     }
 }

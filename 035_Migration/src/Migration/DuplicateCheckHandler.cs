@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
 using CalvaDex.Packets.DuplicateCheck;
 
 namespace Migration
@@ -51,7 +52,11 @@ namespace Migration
         {
           ResponseFileSearchPacket response = (ResponseFileSearchPacket)packet;
           logger.Info(logSourceType, "Received: ResponseFileSearchPacket. PermutationId:" + response.PermutationId);
-          DuplicateCheckCoordinator.HandleResponseFileSearchPacket(response);
+          // Recording the results goes on to the next level, which may wait for this PC's own
+          // search: it must not hold up the channel's reads (an error is reported as the channel
+          // reports a callback's).
+          Task.Run(() => DuplicateCheckCoordinator.HandleResponseFileSearchPacket(response))
+            .ContinueWith(failed => RoutePolicy.GetConnection()?.ReportError(failed.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
         }
         else
         if (packetType == "StopDuplicateCheckPacket")

@@ -1245,6 +1245,9 @@ namespace Migration
                     log.Trace(logSourceType, "No device is alive");
                 }
 
+                // Marked before the event goes out: a code entered on hearing it starts the next
+                // round, whose own failure must be raised again.
+                pairingFailedEventRaised = true;
                 Task.Factory.StartNew(() =>
                 {
                     log.Trace(logSourceType, "PairingStrategy_PairingCompleted - START: raising event for pairing failed");
@@ -1257,7 +1260,6 @@ namespace Migration
                         "");
                     log.Trace(logSourceType, "PairingStrategy_PairingCompleted - END: raising event for pairing failed");
                 });
-                pairingFailedEventRaised = true;
             }
             else if (!pairingCompleted)
             {

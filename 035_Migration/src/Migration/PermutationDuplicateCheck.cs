@@ -101,6 +101,18 @@ namespace Migration
         public readonly ManualResetEvent newPcFinished = new ManualResetEvent(false);
 
         /// <summary>
+        /// Guards the two levels and the stop. A side that waits for the other reads the other's level
+        /// under it, so a level finished between the check and the wait (its event set and reset again
+        /// at once) is not missed.
+        /// </summary>
+        private readonly object levelLock = new object();
+
+        /// <summary>
+        /// Set by Stop: no side waits for the other any more.
+        /// </summary>
+        private bool stopped;
+
+        /// <summary>
         /// The file search batch size. File search batch size, file search timeout are set by
         /// external application, explicitly set as readonly.
         /// </summary>
@@ -334,10 +346,45 @@ namespace Migration
             bool dummydupCheckCompleted = this.duplicateCheckCompleted.Set();
             bool dummyOldPCFinished = this.oldPcFinished.Set();
             bool dummyNewPCFinished = this.newPcFinished.Set();
+            lock (this.levelLock)
+            {
+                this.stopped = true;
+                Monitor.PulseAll(this.levelLock);
+            }
+
             // Unsubscribes using a new delegate instance. Removal matches on target and method, so
             // this detaches the handler added in the first constructor.
             MigrationEvents.PowerStateChanged -= new PcChangedHandler(this.MigrationInfo_MigrationStopped);
             TraceLog.Info(logSourceType, "End Implementation: Stop. PermutationId: " + this.permutationId);
+        }
+
+        /// <summary>
+        /// Moves one side to its next level and wakes the other side if it waits for that.
+        /// </summary>
+        /// <param name="level">The side's level.</param>
+        private void NextLevel(ref int level)
+        {
+            lock (this.levelLock)
+            {
+                level++;
+                Monitor.PulseAll(this.levelLock);
+            }
+        }
+
+        /// <summary>
+        /// Waits while the other side is behind (it has not moved past the level this side just
+        /// finished) until the check stops.
+        /// </summary>
+        /// <param name="behind">Whether the other side is behind.</param>
+        private void WaitWhile(Func<bool> behind)
+        {
+            lock (this.levelLock)
+            {
+                while (behind() && !this.stopped)
+                {
+                    Monitor.Wait(this.levelLock);
+                }
+            }
         }
 
         /// <summary>
@@ -357,9 +404,10 @@ namespace Migration
                     // The level is incremented before any wait or request, so it already names the
                     // depth about to be searched. The first call moves it from 0 to 1 and takes
                     // the depth 1 branch below.
-                    this.currentOldPCLevel++;
-                    // Resetting before the wait keeps the new PC side blocked until this level's
-                    // results arrive and HandleResponseFileSearchPacket sets the event again.
+                    this.NextLevel(ref this.currentOldPCLevel);
+                    // The event stays reset until this level's results arrive and
+                    // HandleResponseFileSearchPacket sets it again; the new PC side waits for this
+                    // side's level, which moves only after those results are recorded.
                     bool dummy = this.oldPcFinished.Reset();
                     TraceLog.Info(logSourceType, "Requesting for filesearch for depth: " + this.currentOldPCLevel + " on old PC. PermutationId: " + this.permutationId);
 
@@ -371,7 +419,7 @@ namespace Migration
                         if (this.currentNewPCLevel < this.currentOldPCLevel)
                         {
                             TraceLog.InfoFormat(logSourceType, "Waiting for New PC to finish. New PC Level: {0}; Old PC Level: {1}; PermutationId: {2} ", this.currentNewPCLevel, this.currentOldPCLevel, this.permutationId);
-                            bool waitResult = this.newPcFinished.WaitOne();
+                            this.WaitWhile(() => this.currentNewPCLevel < this.currentOldPCLevel);
                         }
                         else
                         {
@@ -452,11 +500,10 @@ namespace Migration
                     TraceLog.Info(logSourceType, "BEFORE: Requesting for filesearch for depth: " + this.currentNewPCLevel + " on new PC. PermutationId: " + this.permutationId);
                     // Unlike the old PC branch, this logs the level before incrementing it, so the
                     // BEFORE message shows the previous depth.
-                    this.currentNewPCLevel++;
+                    this.NextLevel(ref this.currentNewPCLevel);
 
-                    // Reset before the wait for the same reason as on the old PC side.
-                    // FilesFoundImpl sets this event again once the local results for the level
-                    // have been recorded.
+                    // Reset as on the old PC side. FilesFoundImpl sets this event again once the
+                    // local results for the level have been recorded.
                     bool dummy = this.newPcFinished.Reset();
                     TraceLog.Info(logSourceType, "AFTER: Requesting for filesearch for depth: " + this.currentNewPCLevel + " on new PC. PermutationId: " + this.permutationId);
                     if (this.currentNewPCLevel > 1)
@@ -464,7 +511,7 @@ namespace Migration
                         if (this.currentOldPCLevel < this.currentNewPCLevel)
                         {
                             TraceLog.InfoFormat(logSourceType, "Waiting for old PC to finish. New PC Level: {0}; Old PC Level: {1}; PermutationId: {2} ", this.currentNewPCLevel, this.currentOldPCLevel, this.permutationId);
-                            bool waitResult = this.oldPcFinished.WaitOne();
+                            this.WaitWhile(() => this.currentOldPCLevel < this.currentNewPCLevel);
                         }
                         else
                         {
@@ -711,8 +758,9 @@ namespace Migration
                     // Process files on new pc.
                     TraceLog.InfoFormat(logSourceType, "Entering new PC block. files.Count: {0}, depth: {1}, PermutationId: {2}", (files?.Count ?? 0), depth, this.permutationId);
                     this.FileRegistryAdd(files, fromDestination, depth);
-                    // The event is set after the files are added to the registry, so a waiting old
-                    // PC side sees this level's entries before it goes on.
+                    // The event is set after the files are added to the registry, and the level a
+                    // waiting old PC side waits for moves after that too, so it sees this level's
+                    // entries before it goes on.
                     bool dummy = this.newPcFinished.Set();
                     // This starts the next new PC level on the same thread. It may block there
                     // until the old PC catches up.
@@ -753,8 +801,8 @@ namespace Migration
                     // fromDestination set to false.
                     this.FileRegistryAdd(responseFileSearchPacket.FilesInfo, false, responseFileSearchPacket.Level);
 
-                    // Set before requesting the next level, so a new PC side waiting on this level
-                    // can continue.
+                    // Set before requesting the next level, which moves this side's level so a new
+                    // PC side waiting for it can continue.
                     bool dummy = this.oldPcFinished.Set();
                     this.RequestForFileSearch(this.sourceAndDestination.Item2, false);
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Principal;
 
 namespace Migration
 {
@@ -15,6 +16,7 @@ namespace Migration
             {
                 new UserProfile
                 {
+                    Id = GetUserId(),
                     UserName = Environment.UserName,
                     DisplayName = Environment.UserName,
                     LoggedinUser = true,
@@ -26,6 +28,26 @@ namespace Migration
                     VideosLocation = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos),
                 },
             };
+        }
+
+        /// <summary>
+        /// The profile's id, its SID: Windows gives it with the process's identity; Mono has no SID
+        /// there, and its identity's token is the Unix user id, named in SID form as Unix user ids
+        /// are (S-1-22-1-uid).
+        /// </summary>
+        private static string GetUserId()
+        {
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+            {
+                try
+                {
+                    return identity.User.Value;
+                }
+                catch (NotImplementedException)
+                {
+                    return "S-1-22-1-" + identity.Token.ToInt64();
+                }
+            }
         }
     }
 }
