@@ -42,8 +42,8 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.Dispatcher
         private Queue<BaseModel> messageQueue = new Queue<BaseModel>();
 
         /// <summary>
-        /// The pending-message loop starts here and runs for the life of the process, because it
-        /// never exits.
+        /// The pending-message loop starts here and runs for the life of the process (or its
+        /// domain): only the thread's abort ends it.
         /// </summary>
         public UIDispatcher()
         {
@@ -104,10 +104,10 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.Dispatcher
                         Send(newMessage);
 
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is ThreadAbortException))
                 {
                     // Errors are logged and the loop continues, so one failure does not stop later
-                    // dispatches.
+                    // dispatches; the abort that ends the process (or its domain) ends the loop.
                     Logger.Error("Retrying again since error occurred during fetching pending item : ", ex);
                 }
             }

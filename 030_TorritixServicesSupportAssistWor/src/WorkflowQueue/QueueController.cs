@@ -118,8 +118,9 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.WorkflowQueue
 
                 return item;
             }
-            catch(Exception ex)
+            catch(Exception ex) when (!(ex is ThreadAbortException))
             {
+                // The abort that ends the process (or its domain) is left to end the consumer's loop.
                 Logger.Error("Error occurred while fetching the request from the queue : ", ex);
                 return null;
             }
