@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -74,11 +73,7 @@ public class DeviceDetailsTests : AgentTestBase
         SetAgentValue("FullPackageInstalled", "True");
         SetAgentValue("FirstServiceStart", "True");
         SetAgentValue("IsEulaAccepted", "True");
-        // Under Mono, System.Web's first URL encoding swaps the configuration system (see FullPackageStartTests).
-        var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-        object original = configSystem?.GetValue(null);
-        System.Web.HttpUtility.UrlEncode("+");
-        configSystem?.SetValue(null, original);
+        FullPackageStartTests.KeepTestConfiguration();
         string ddvFolder = Path.Combine(Path.GetTempPath(), "ddv-" + Guid.NewGuid().ToString("N"));
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Torritix Inc.\TorritixDataVault"))
         {

@@ -89,16 +89,21 @@ public class FullPackageStartTests : AgentTestBase
         Assert.Contains("Inside SendHeartBeat", Log().Substring(Log().IndexOf(filtered)));
     }
 
-    [Fact]
-    public void FullPackageStartReachesTheFullContainerAndGetsTheSessionChanges()
+    // Under Mono, System.Web's first URL encoding swaps the configuration system for its web one, which in a test
+    // AppDomain no longer reads this project's App.config: keep the original.
+    internal static void KeepTestConfiguration()
     {
-        SetAgentValue("FullPackageInstalled", "True");
-        // Under Mono, System.Web's first URL encoding swaps the configuration system for its web one, which in a test
-        // AppDomain no longer reads this project's App.config: keep the original.
         var configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
         object original = configSystem?.GetValue(null);
         System.Web.HttpUtility.UrlEncode("+");
         configSystem?.SetValue(null, original);
+    }
+
+    [Fact]
+    public void FullPackageStartReachesTheFullContainerAndGetsTheSessionChanges()
+    {
+        SetAgentValue("FullPackageInstalled", "True");
+        KeepTestConfiguration();
         string ddvFolder = Path.Combine(Path.GetTempPath(), "ddv-" + Guid.NewGuid().ToString("N"));
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Torritix Inc.\TorritixDataVault"))
         {

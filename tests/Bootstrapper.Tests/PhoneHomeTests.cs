@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Reflection;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Torritix.Services.SupportAssist.CommunicationPipe;
@@ -51,11 +50,7 @@ public class PhoneHomeTests : AgentTestBase
         SetAgentValue("FullPackageInstalled", "True");
         SetAgentValue("FirstServiceStart", "True");
         SetAgentValue("IsEulaAccepted", "True");
-        // Under Mono, System.Web's first URL encoding swaps the configuration system (see FullPackageStartTests).
-        var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-        object original = configSystem?.GetValue(null);
-        System.Web.HttpUtility.UrlEncode("+");
-        configSystem?.SetValue(null, original);
+        FullPackageStartTests.KeepTestConfiguration();
         var data = new DataAccess(null);
         data.SaveWarranty(null); // what earlier runs stored
         data.SaveAppSettingValue(EAppSetting.LastQueriedEntitlementDate, null);
