@@ -304,7 +304,7 @@ namespace Torritix.ServiceOS
             try
             {
                 result = ParseApplySnapshotResultData(wcfClient?.InstantRestoreSvc.GetApplySnapshotCompleteResult());
-                if (result == null) throw new CommunicationException();
+                if (result == null && wcfClient == null) throw new CommunicationException();
             }
             catch (CommunicationException e) when (!(e is FaultException))
             {
@@ -320,9 +320,9 @@ namespace Torritix.ServiceOS
                     result = ProcessGetApplySnapshotResult(wcfClient?.InstantRestoreSvc.GetApplySnapshotResult());
                 }
 
-                // A null here means either the fallback also gave nothing or a plain communication
-                // failure happened. Both go to reconnect and retry.
-                if (result == null)
+                // A null here after a plain communication failure goes to reconnect and retry; a
+                // null from the fallback means no snapshot was ever applied.
+                if (result == null && !(e is ActionNotSupportedException))
                 {
                     MethodCommException();
                     result = GetApplySnapshotResult();
@@ -1059,7 +1059,7 @@ namespace Torritix.ServiceOS
                 {
                     var task = wcfClient?.InstantRestoreSvc.GetApplySnapshotCompleteResultAsync();
                     result = ParseApplySnapshotResultData(await task);
-                    if (result == null) throw new CommunicationException();
+                    if (result == null && wcfClient == null) throw new CommunicationException();
                     LogLatestApplySnapshotResult(result);
                     resultCallback?.Invoke(context, result);
                 }
@@ -1068,15 +1068,23 @@ namespace Torritix.ServiceOS
                     if (e is ActionNotSupportedException)
                     {
                         wcfClient = null;
-                        Init();
+                        if (!Init(context, exceptionCallback)) return;
                         _logger.Warn("GetApplySnapshotCompleteResultAsync not supported, will use GetApplySnapshotResultAsync.");
-                        var task = wcfClient?.InstantRestoreSvc.GetApplySnapshotResultAsync();
-                        result = ProcessGetApplySnapshotResult(await task);
+                        try
+                        {
+                            var task = wcfClient?.InstantRestoreSvc.GetApplySnapshotResultAsync();
+                            result = ProcessGetApplySnapshotResult(await task);
+                        }
+                        catch (Exception ex)
+                        {
+                            HandleOperationExceptions(ex, context, exceptionCallback);
+                            return;
+                        }
                     }
 
                     // Reached after the fallback or after a plain communication failure. Null
-                    // means retry; otherwise the fallback result is delivered.
-                    if (result == null)
+                    // after a communication failure means retry; otherwise the result is delivered.
+                    if (result == null && !(e is ActionNotSupportedException))
                     {
                         MethodCommException();
                         GetApplySnapshotResult(context, resultCallback, exceptionCallback);
@@ -1102,7 +1110,7 @@ namespace Torritix.ServiceOS
             {
                 var task = wcfClient?.InstantRestoreSvc.GetApplySnapshotCompleteResultAsync();
                 result = ParseApplySnapshotResultData(await task);
-                if (result == null) throw new CommunicationException();
+                if (result == null && wcfClient == null) throw new CommunicationException();
             }
             catch (CommunicationException e) when (!(e is FaultException))
             {
@@ -1115,7 +1123,7 @@ namespace Torritix.ServiceOS
                     result = ProcessGetApplySnapshotResult(await task);
                 }
 
-                if (result == null)
+                if (result == null && !(e is ActionNotSupportedException))
                 {
                     MethodCommException();
                     result = await GetApplySnapshotResultAsync();
