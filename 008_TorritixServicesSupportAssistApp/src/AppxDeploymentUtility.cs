@@ -92,6 +92,7 @@ namespace Torritix.Services.SupportAssist.AppxPackageUtilities
                     }
 
                     //Process when launched as a service
+                    bool stagingFailed = deployStatus == DeploymentStatus.Failed;
                     WindowsIdentity identity = new ServiceWindowLauncher().GetImpersonatedIdentity();
                     // A null identity skips the per-user step and keeps the staging or
                     // provisioning status.
@@ -111,6 +112,10 @@ namespace Torritix.Services.SupportAssist.AppxPackageUtilities
                             // Reverts to the service identity before the context is disposed, and
                             // Dispose would also undo it.
                             context.Undo();
+                        }
+                        if (stagingFailed)
+                        {
+                            deployStatus = DeploymentStatus.Failed;
                         }
                     }
                 }

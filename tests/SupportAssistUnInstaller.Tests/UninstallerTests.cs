@@ -169,8 +169,10 @@ public class UninstallerTests
         Assert.Equal(DeploymentStatus.Failed, utility.InstallAppxPackage(folder).Result);
 
         WritePackage(Path.Combine(folder, "Dependencies", "Runtime.appx"), "Test.Runtime");
-        Assert.Equal(DeploymentStatus.Succeeded, utility.InstallAppxPackage(folder).Result);
-        Assert.Equal(DeploymentStatus.Succeeded, utility.InstallAppxPackage(folder, isUpdate: true).Result);
+        // Provisioning is for the product's family, which this package is not: the per-user add
+        // succeeds, but the install still reports the failed provisioning.
+        Assert.Equal(DeploymentStatus.Failed, utility.InstallAppxPackage(folder).Result);
+        Assert.Equal(DeploymentStatus.Failed, utility.InstallAppxPackage(folder, isUpdate: true).Result);
 
         // Only the product's own package family counts; none is installed here.
         Assert.False(utility.IsAppxPackageInstalled());
