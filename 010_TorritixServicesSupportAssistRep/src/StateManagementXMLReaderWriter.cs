@@ -106,8 +106,9 @@ namespace Torritix.Services.SupportAssist.Repository
                         }
                         catch (AbandonedMutexException abandonedMutEx)
                         {
-                            // An abandoned mutex is only logged, and the read ends with the empty
-                            // default.
+                            // An abandoned mutex is owned by this thread, so it is logged and
+                            // released, and the read ends with the empty default.
+                            mutexFlag = true;
                             Logger.Info("Mutex Exception Handling ", abandonedMutEx);
                         }
                         finally
