@@ -1387,9 +1387,9 @@ namespace Torritix.Obviria.Configuration
                     return false;
                 }
 
-                // This StreamReader reads ahead and buffers from the stream; it works here only
-                // because a fresh reader is built on every view and then dropped, so the buffer
-                // never carries over into another read.
+                // This StreamReader reads ahead and buffers from the stream, and one reader serves
+                // every read within a view, so its buffer is discarded before each read.
+                _Sr.DiscardBufferedData();
                 value = _Sr.ReadLine();
                 return true;
             }

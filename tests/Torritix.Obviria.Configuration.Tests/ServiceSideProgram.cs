@@ -30,6 +30,9 @@ namespace Torritix.Obviria.Configuration.Tests
                         monitor.ProgressItemName = parts[1];
                         monitor.ProgressCompletion = float.Parse(parts[2], CultureInfo.InvariantCulture);
                         break;
+                    case "stage":
+                        monitor.ProgressStage = parts[1];
+                        break;
                     case "beat":
                         monitor.SignalHeartbeat();
                         break;

@@ -80,6 +80,17 @@ namespace Torritix.Obviria.Configuration.Tests
         }
 
         [Fact]
+        public void ProgressStageReadInTheSamePollAsTheItemNameComesBackIntact()
+        {
+            Send("state Starting");
+            Send("state Ready");
+            Send("busy Operation=Scan,Owner=test");
+            Send("stage Download");
+            Send("progress catalog 10");
+            Expect<OperationProgressChangedEventArgs>(e => e.ProgressItemName == "catalog" && e.Stage == "Download");
+        }
+
+        [Fact]
         public void StoppingServiceRefusesToGoBackToAvailable()
         {
             Send("state Starting");
