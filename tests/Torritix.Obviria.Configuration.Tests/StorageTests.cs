@@ -77,6 +77,33 @@ namespace Torritix.Obviria.Configuration.Tests
         }
 
         [Fact]
+        public void XmlFileStorageSavesAgainAfterTwoFailedSaves()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            var counter = typeof(XmlFileStorage).GetField("_SaveCounter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            try
+            {
+                // A folder in place of the side file makes each save throw.
+                Directory.CreateDirectory(file + ".tmp");
+                var storage = new XmlFileStorage(file);
+                for (int i = 0; i < 2; i++)
+                {
+                    storage.SetValue("General", "Last", "failed" + i);
+                    SpinWait.SpinUntil(() => (int) counter.GetValue(storage) == 0, 5000);
+                }
+                Directory.Delete(file + ".tmp");
+
+                storage.SetValue("General", "Last", "saved");
+                ReadBack(file, "General\\Last", "saved");
+            }
+            finally
+            {
+                File.Delete(file);
+                if (Directory.Exists(file + ".tmp")) Directory.Delete(file + ".tmp");
+            }
+        }
+
+        [Fact]
         public void XmlFileStorageRefusesTypesItCannotStoreAndMalformedValues()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");

@@ -378,6 +378,7 @@ namespace Torritix.Obviria.Configuration.Storage
 					await _SaveSync.EnterAsync()
 					.ConfigureAwait(continueOnCapturedContext: false)
 				)
+				try
 				{
 					XDocument document;
 					lock (_Document)
@@ -399,10 +400,18 @@ namespace Torritix.Obviria.Configuration.Storage
 					File.Delete(_FilePathName);
 					File.Move(_TemporaryPathName, _FilePathName);
 				}
+				finally
+				{
+					// Decremented while the lock is still held, so a change made after the next
+					// save's snapshot is never dropped.
+					Interlocked.Decrement(ref _SaveCounter);
+				}
 			}
-
-			// Every call decrements, including dropped ones, so the counter returns to zero.
-			Interlocked.Decrement(ref _SaveCounter);
+			else
+			{
+				// Every call decrements, including dropped ones, so the counter returns to zero.
+				Interlocked.Decrement(ref _SaveCounter);
+			}
 		}
 	}
 }
