@@ -170,9 +170,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistWmiProvider
                         caseObject["Status"] = CheckCaseStatus(info.Status);
                         caseObject["CaseCreationTime"] = ManagementDateTimeConverter.ToDmtfDateTime(Convert.ToDateTime(info.CreatedOn));
                         var alertDetails = DataAccess.GetAlertDetailsforWMICase(info.CaseId);
-                        // When a case has no alerts, AlertDetails is not assigned. Because the
-                        // instance object is reused, the array from the previous case would then
+                        // When a case has no alerts, AlertDetails is cleared. Because the
+                        // instance object is reused, the array from the previous case must not
                         // be written again with this case.
+                        caseObject["AlertDetails"] = null;
                         if (alertDetails.Count != 0)
                         {
                             foreach (var AlertInfo in alertDetails)
