@@ -128,10 +128,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistUninstaller
                     return false;
                 }
 
-                if (!Directory.Exists(destination))
+                // A folder left in the shared temp folder is removed, so that only freshly copied
+                // files are present for the relaunched copy.
+                if (Directory.Exists(destination))
                 {
-                    Directory.CreateDirectory(destination);
+                    Directory.Delete(destination, true);
                 }
+                Directory.CreateDirectory(destination);
 
                 // Only top-level files are copied. Subfolders are ignored, despite the method
                 // name.
