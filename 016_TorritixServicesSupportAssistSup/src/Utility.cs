@@ -92,9 +92,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistUninstaller
             }
             catch (AbandonedMutexException ex)
             {
-                // An abandoned mutex is treated as not acquired. No wait call returns true here,
-                // so nothing is released in finally.
+                // An abandoned mutex is treated as not acquired. The wait still gave this thread
+                // ownership, so it is released here rather than in finally.
                 Console.WriteLine("AbandonedMutexException access: {0}", ex.Message);
+                mutex.ReleaseMutex();
                 isAcquireMutex = false;
             }
             finally
