@@ -93,8 +93,9 @@ namespace Installer
             string renamedPath = Path.Combine(
                 Path.GetTempPath(),
                 "PCDr",
-                Path.GetTempFileName()
+                Path.GetRandomFileName()
             );
+            Directory.CreateDirectory(Path.GetDirectoryName(renamedPath));
 
             Log.Info($"Directory '{path}' will be renamed to '{renamedPath}' and marked for deletion on reboot.");
 
