@@ -18,7 +18,7 @@ namespace Installer
         private static NLog.Logger Log = LogManager.GetCurrentClassLogger();
 
         // Gets all files in the specified directory and its subdirectories
-        // Returns empty list if file read fails
+        // Returns null if file read fails
         private static IEnumerable<string> getFiles(string dirName)
         {
             try
@@ -30,7 +30,7 @@ namespace Installer
                 string msg = "Failed to get files";
                 Log.Error(e, msg);
                 TelemetryHelper.pushTelemetryExceptionRecord(e, msg.makeOptional());
-                return Enumerable.Empty<string>();
+                return null;
             }
         }
 
@@ -311,7 +311,7 @@ namespace Installer
                         {
                             using (FileStream deltaFileStream = new FileStream(deltaFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                             {
-                                using (FileStream finalFile = File.OpenWrite(newPathFull))
+                                using (FileStream finalFile = new FileStream(newPathFull, FileMode.Create, FileAccess.Write))
                                 {
                                     byte[] basePathData = new byte[baseFile.Length];
                                     byte[] deltaFileData = new byte[deltaFileStream.Length];
@@ -387,8 +387,13 @@ namespace Installer
                     }
                 }
 
+                IEnumerable<string> allDeltaFiles = getFiles(deltaDir);
+                if (allDeltaFiles == null)
+                {
+                    return false;
+                }
                 // Strip the leading directory off of the delta files
-                IEnumerable<string> deltaFiles = stripLeadingDirectory(getFiles(deltaDir), deltaDir);
+                IEnumerable<string> deltaFiles = stripLeadingDirectory(allDeltaFiles, deltaDir);
                 // deltaFiles is evaluated lazily, so the paths are enumerated again when patching
                 // runs.
                 Log.Info("Found {0} delta files to be applied", deltaFiles.Count());
@@ -422,7 +427,10 @@ namespace Installer
         private static bool extractDeltaCompressedPayload(string outputDir, string resourceName)
         {
             Log.Trace("extractDeltaCompressedPayload");
-            extractCompressedPayload(outputDir, resourceName);
+            if (!extractCompressedPayload(outputDir, resourceName))
+            {
+                return false;
+            }
             (string oldPath, string newPath) = parseOldNewName(outputDir, resourceName);
             return applyDelta(oldPath, newPath);
         }

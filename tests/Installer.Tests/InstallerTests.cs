@@ -125,6 +125,20 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
+    public void DeltaPayloadReplacesALongerFileLeftInTheNewBuild()
+    {
+        var output = Sandbox.NewDir();
+        WriteFiles(Path.Combine(output, "old1"), ("a.txt", "version one"));
+        WriteFiles(Path.Combine(output, "new1"), ("a.txt", "a much longer file left by an earlier attempt"));
+        var delta = Sandbox.NewDir();
+        File.WriteAllBytes(Path.Combine(delta, "a.txt"), Sandbox.BsDiff(System.Text.Encoding.ASCII.GetBytes("version one"), System.Text.Encoding.ASCII.GetBytes("version two")));
+        var payload = new Dictionary<string, byte[]> { ["Installer.payload.old1_DELTA_new1.delta_compressed"] = Sandbox.FullPayload(delta, "old1_DELTA_new1") };
+
+        Assert.Equal(0, Sandbox.Install(payload, output, extractOnly: true).exitCode);
+        Assert.Equal("version two", File.ReadAllText(Path.Combine(output, "new1", "a.txt")));
+    }
+
+    [Fact]
     public void CombinedInstallerRunsEachEmbeddedInstallerSilently()
     {
         var output = Sandbox.NewDir();
