@@ -32,7 +32,15 @@ namespace Installer.Views
                 {
                     Log.Info("Install actions complete, closing installer");
                     // RunWorkerCompleted runs on the UI thread; if DoWork threw, reading Result
-                    // throws here.
+                    // would throw, so the error is handled first.
+                    if (e1.Error != null)
+                    {
+                        var msg = "General failure when running installation worker";
+                        Log.Error(e1.Error, msg);
+                        TelemetryHelper.pushTelemetryExceptionRecord(e1.Error, optionalString.makeOptional(msg));
+                        System.Windows.Application.Current.Shutdown(1);
+                        return;
+                    }
                     int returnCode = (int)(ExitCode)e1.Result;
                     TelemetryHelper.pushTelemetryInstallRecord("run_install", string.Format("Completed gracefully with exit code: {0}", returnCode));
                     System.Windows.Application.Current.Shutdown(returnCode);
