@@ -29,6 +29,7 @@ namespace Torritix.Obviria.Update
         private int _BytesPerCharacter;
         private ProcessingState _ProcessingState;
         private readonly StringBuilder _XmlStringBuilder;
+        private int _PendingByte = -1; // Second byte of a UTF-16 character split by an odd read count
         private readonly FileStream _XmlStream; // Used to initialize the XML tolerant reader
         private readonly FileStream _PlainStream; // Used to read the raw file data when the reader has failed
         private readonly XmlReader _XmlReader;
@@ -326,6 +327,12 @@ namespace Torritix.Obviria.Update
                 // Read the number of bytes requested, or log entries (when filtering applies) until the end of the file is reached
                 var count1 = 0;
                 var index = offset;
+                if (_PendingByte >= 0 && count > 0)
+                {
+                    buffer[index++] = (byte)_PendingByte;
+                    count1 = 1;
+                    _PendingByte = -1;
+                }
                 // Each pass first drains pending text into the caller's buffer, then produces more
                 // text for the current state. The loop ends only when the buffer is full or the
                 // end state has been drained.
@@ -347,10 +354,10 @@ namespace Torritix.Obviria.Update
                     switch (_ProcessingState)
                     {
                         case ProcessingState.EndOfFile:
-                            // Return with zero count
-                            _Logger.Debug(String.Format("Activity log stream read request: Returning count = 0"));
+                            // Return with zero count, or one when a pending byte was just copied
+                            _Logger.Debug(String.Format("Activity log stream read request: Returning count = {0}", count1));
                             // Zero is the end-of-stream signal for callers of Stream.Read.
-                            return 0;
+                            return count1;
 
                         case ProcessingState.LogEntriesElementStartNode:
                             _XmlStringBuilder.Append(GetLogEntriesElementStartNode());
@@ -443,7 +450,18 @@ namespace Torritix.Obviria.Update
             // Fill up the output buffer up to the count requested
             var charactersToConvert = countToBeRead / _BytesPerCharacter;
             _GetBytesHandler(_XmlStringBuilder.ToString(), 0, charactersToConvert, buffer, bufferIndex);
-            bufferCount = bufferCount + countToBeRead;
+            bufferCount = bufferCount + charactersToConvert * _BytesPerCharacter;
+            if (countToBeRead % _BytesPerCharacter != 0)
+            {
+                // An odd count splits the next UTF-16 character: its first byte is copied now and
+                // its second at the start of the next read.
+                var split = new byte[_BytesPerCharacter];
+                _GetBytesHandler(_XmlStringBuilder.ToString(), charactersToConvert, 1, split, 0);
+                buffer[bufferIndex + charactersToConvert * _BytesPerCharacter] = split[0];
+                _PendingByte = split[1];
+                bufferCount = bufferCount + 1;
+                charactersToConvert = charactersToConvert + 1;
+            }
             // When the pending text fits exactly, everything has been converted, so the builder is
             // emptied instead of trimmed.
             if (countToBeRead == sizeOfStringBuilder) // Edge case because UTF-16 results in an even number of bytes
