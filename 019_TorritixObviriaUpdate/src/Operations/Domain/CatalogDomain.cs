@@ -342,11 +342,16 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                             // index 3 must be Manifest. Only a Hash sitting
                                             // exactly at
                                             // Manifest/InventoryComponent/Cryptography/Hash
-                                            // records its algorithm; `continue` moves straight on
-                                            // to the next node.
-                                            if (levelArray.Length != 4 || !levelArray[3].Equals(MANIFEST) || !levelArray[2].Equals(INVENTORY_COMPONENT) || !levelArray[1].Equals(CRYPTOGRAPHY)) continue;
+                                            // records its algorithm; any other Hash leaves it
+                                            // unset.
+                                            if (levelArray.Length != 4 || !levelArray[3].Equals(MANIFEST) || !levelArray[2].Equals(INVENTORY_COMPONENT) || !levelArray[1].Equals(CRYPTOGRAPHY)) break;
                                             algorithm = reader.GetAttribute("algorithm");
                                             break;
+                                    }
+                                    // An empty element has no end node, so its name is popped here.
+                                    if (reader.IsEmptyElement && INVENTORY_COMPONENT.Equals(levels.Pop()))
+                                    {
+                                        return pdkCatalog;
                                     }
                                     break;
                                 case XmlNodeType.Text:
