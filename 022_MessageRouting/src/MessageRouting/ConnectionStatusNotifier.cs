@@ -203,9 +203,11 @@ namespace MessageRouting
         public void SendNetworkLostMessage(NetworkStateEventArgs networkState, bool force = false)
         {
             Logger.Trace(LoggerType, "Start Implementation: SendNetworkLostMessage");
-            // Release is not in a finally block, so an exception between Wait and Release leaves
-            // the semaphore held and later notices block.
+            // Release is in a finally block, so an exception between Wait and Release does not
+            // leave the semaphore held.
             _semaphoreSlim.Wait();
+            try
+            {
             Logger.Trace(LoggerType, string.Format("isWindowsEvent: {0}", force));
             // A forced call leaves the broken flag alone, so a later forced re-established notice
             // still gets through.
@@ -254,7 +256,11 @@ namespace MessageRouting
             // stopped.
             MigrationState.Instance.PortPoolingIsActive = false;
             MigrationState.Instance.ConnectStopSent = true;
-            var temp = _semaphoreSlim.Release();
+            }
+            finally
+            {
+                var temp = _semaphoreSlim.Release();
+            }
             Logger.Trace(LoggerType, "End Implementation: SendNetworkLostMessage");
         }
 
@@ -263,6 +269,8 @@ namespace MessageRouting
         {
             Logger.Trace(LoggerType, "Start Implementation: SendNetworkReEstablishedMessage");
             _semaphoreSlim.Wait();
+            try
+            {
             Logger.Trace(LoggerType, string.Format("CommunicationBroken: {0} , isWindowsEvent: {1}", _communicationWasBroken, force));
             // Reads as: always when not forced; when forced, only if no non-forced drop is still
             // pending. A forced call after a non-forced drop does nothing but release the
@@ -294,7 +302,11 @@ namespace MessageRouting
                 _communicationWasBroken = false;
             }
 
-            var temp = _semaphoreSlim.Release();
+            }
+            finally
+            {
+                var temp = _semaphoreSlim.Release();
+            }
             Logger.Trace(LoggerType, "End Implementation: SendNetworkReEstablishedMessage");
         }
 
