@@ -298,9 +298,10 @@ namespace MessageRouting
 			client.Session = mySession;
 			// The handler is copied before the call so that a concurrent unsubscribe cannot change
 			// it between reading and invoking. With no subscriber to StatusChanged, binEvent is
-			// null and this call throws.
+			// null and the call is skipped.
 			var binEvent = BIScommonEvent;
-			binEvent(this, EventArgs.Empty);
+			if (binEvent != null)
+				binEvent(this, EventArgs.Empty);
 
 		}
 
