@@ -22,8 +22,8 @@ namespace MessageRouting {
     private void RegisterProcessors()
     {
       // Keeps the first namespace segment minus "Cdm" and "Controller"; "CdmFooController.X" gives
-      // "Foo". A namespace without a dot makes IndexOf return -1 and Substring throw.
-      var prefix = this.GetType().Namespace.Substring(0, this.GetType().Namespace.IndexOf(".")).Replace("Cdm", "").Replace("Controller", "");
+      // "Foo", and a namespace without a dot is kept whole.
+      var prefix = this.GetType().Namespace.Split('.')[0].Replace("Cdm", "").Replace("Controller", "");
       var className = this.GetType().FullName.Substring(this.GetType().FullName.LastIndexOf(".") + 1);
 
       if (className.Contains("AckProcessor"))

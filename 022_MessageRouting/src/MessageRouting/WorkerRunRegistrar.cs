@@ -15,7 +15,7 @@ namespace MessageRouting
     private void RegisterWorkers()
     {
       // Same key prefix rule as the processor registrar: "CdmFooController.X" gives "Foo".
-      var prefix = this.GetType().Namespace.Substring(0, this.GetType().Namespace.IndexOf(".")).Replace("Cdm", "").Replace("Controller", "");
+      var prefix = this.GetType().Namespace.Split('.')[0].Replace("Cdm", "").Replace("Controller", "");
       var className = this.GetType().FullName.Substring(this.GetType().FullName.LastIndexOf(".") + 1);
 
       if (className.EndsWith("Worker"))
