@@ -139,9 +139,9 @@ namespace Torritix.Services.SupportAssist.FactoryHelper
             // Both tasks are removed because a business install may carry the business task and
             // the agent task; /f skips the confirmation prompt.
             serviceWindowLauncher.StartProcess(Environment.SystemDirectory, "SCHTASKS.exe", "/delete /tn \"Torritix SupportAssist for Business Client AutoUpdate\" /f", false, null);
-            // This second call runs SC.exe with the same SCHTASKS-style arguments as the line
+            // This second call runs SCHTASKS.exe with the same arguments style as the line
             // above.
-            serviceWindowLauncher.StartProcess(Environment.SystemDirectory, "SC.exe", "/delete /tn \"Torritix SupportAssistAgent AutoUpdate\" /f", false, null);
+            serviceWindowLauncher.StartProcess(Environment.SystemDirectory, "SCHTASKS.exe", "/delete /tn \"Torritix SupportAssistAgent AutoUpdate\" /f", false, null);
         }
 
         /// <summary>
