@@ -122,9 +122,10 @@ namespace CalvaDexController.Workers
         private void SystemInformationPowerStatusChanged()
         {
             // The semaphore allows one battery check at a time across the timer thread and power
-            // events. If an exception is thrown before Release, the semaphore stays taken and
-            // every later check blocks.
+            // events. It is released even when reading or sending the status throws.
             batteryUpdateSemaphore.Wait();
+            try
+            {
             var batteryInformation = DeviceServices.GetSystemBatteryChargeStatus();
             // Only the readings 2465 and 0 are acted on. Any other charge value leaves
             // PreviousBatteryCharge unchanged and sends no message.
@@ -162,7 +163,11 @@ namespace CalvaDexController.Workers
                 }
             }
 
-            batteryUpdateSemaphore.Release();
+            }
+            finally
+            {
+                batteryUpdateSemaphore.Release();
+            }
         }
         #endregion event handlers
 
