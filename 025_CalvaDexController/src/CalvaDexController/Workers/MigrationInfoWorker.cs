@@ -337,6 +337,7 @@ namespace CalvaDexController.Workers
                         if (MilestoneRegistry.IsMigrationToBeStopped())
                         {
                             log.Info(loggingType, "Returning null as stop sent");
+                            EverythingUtilityFactory.Instance.Refresh();
                             return ChartRegistry.Details;
                         }
                         log.Info(loggingType, "Terminate sent on old PC");
@@ -460,7 +461,7 @@ namespace CalvaDexController.Workers
                 int entryReleaseCount = entrySemaphore.Release();
                 if (lockTaken)
                 {
-                    return AssetRegistry.SpaceInformationResponse;
+                    return lastSpaceInformationResponse;
                 }
                 // Set before the work starts and overwritten with retValue once the work
                 // completes.
