@@ -378,6 +378,8 @@ namespace CalvaDexController.Workers
                 FileMigrationControlChannelIntegration.RegisterControlChannel();
 
                 sm_logger.Info(sm_type, "Calling StartSettingsMigrationOnOldPC");
+                // A fresh controller is created because Cleanup disposes the previous one.
+                m_objSettingsMigration = new SettingsMigrationController();
                 m_objSettingsMigration.StartSettingsMigrationOnOldPC();
 
                 sm_logger.Info(sm_type, "Received SettingsMigrationStartEvent");
