@@ -136,6 +136,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
 
                 Logger.Info($"Starting Download of : " + url);
 
+                if (_downLoader.ContentLength < 0)
+                {
+                    Logger.Error("Content length not available for : " + url);
+                    result = WebExceptionStatus.UnknownError;
+                    return WebExceptionStatus.UnknownError;
+                }
+
                 ////// Determine the number of segment for the given content.
                 this.DetermineSegment();
 
@@ -284,8 +291,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
         /// </summary>
         private void DetermineSegment()
         {
-            // DetermineSegment needs the first response's Content-Length; a missing length of -1
-            // yields a negative total and no full segments.
+            // DetermineSegment needs the first response's Content-Length; DownLoad refuses a
+            // missing length of -1 before calling it.
             Logger.Info($"Determining the number of segment. Content length is : {_downLoader.ContentLength} bytes");
 
             var segmentSize = this.DetermineSegmentDefaultSize(_downLoader.ContentLength);
