@@ -128,7 +128,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
             // otherwise the proxy is used without credentials.
             if (!string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(ExtensionUtility.SecureStrToString(password)))
             {
-                credentials = string.IsNullOrEmpty(ProxyList.ProxyDomain)
+                credentials = string.IsNullOrEmpty(domain)
                                ? new NetworkCredential(userName, ExtensionUtility.SecureStrToString(password))
                                : new NetworkCredential(userName, ExtensionUtility.SecureStrToString(password), domain);
             }
