@@ -39,7 +39,7 @@ namespace Torritix.Services.SupportAssist.Notification
 						mappedClickFeedLogs.Append(string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}\t{12}\t{13}",
 							GetProperValues(deviceDetails.ServiceTag),			// service_tag
 							GetProperValues(deviceDetails.Model),				// platform
-							DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture), // utc_timestamp
+							DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture), // utc_timestamp
 							GetProperValues(deviceDetails.Version),				// full_version_number
 							clickFeedLog.page,									// page
 							clickFeedLog.pageSection,							// page_section
@@ -129,7 +129,7 @@ namespace Torritix.Services.SupportAssist.Notification
                             , Environment.NewLine)
                             , Encoding.UTF8);
                     }
-                    streamWriter.WriteLine(jsonData, Encoding.UTF8);
+                    streamWriter.WriteLine(jsonData);
                     streamWriter.Close();
 					streamWriter.Dispose();
                 }

@@ -102,6 +102,17 @@ public class NotificationManagerTests : IDisposable
     }
 
     [Fact]
+    public void ClickFeedRowsWithBracesAreWritten()
+    {
+        string clickFeedFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SupportAssist", "Client", "Agent", "logs", "ClickStream");
+        Directory.CreateDirectory(clickFeedFolder);
+        File.Delete(Path.Combine(clickFeedFolder, "ClickFeed.txt"));
+
+        Assert.True(NotificationUtility.WriteCoreClickFeedData("TAG1234\t{\"page\":\"Home\"}", false));
+        Assert.Equal("TAG1234\t{\"page\":\"Home\"}", File.ReadAllLines(Path.Combine(clickFeedFolder, "ClickFeed.txt"))[1]);
+    }
+
+    [Fact]
     public void NotificationOfAnUnavailableFeatureIsDropped()
     {
         SetFeature(ESupportAssistFeatures.WarrantyStatusNotification, false);
