@@ -41,6 +41,8 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.Dispatcher
 
         private Queue<BaseModel> messageQueue = new Queue<BaseModel>();
 
+        private readonly object syncRoot = new object();
+
         /// <summary>
         /// The pending-message loop starts here and runs for the life of the process (or its
         /// domain): only the thread's abort ends it.
@@ -52,34 +54,37 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.Dispatcher
 
         public void Send(BaseModel message)
         {
-            // A non-matching message is queued only while a priority request is outstanding, so it
-            // cannot overtake the pending answer.
-            if (CurrentOperation != message.MessageHeader.MessageID &&
-                priorityOpeartion.Contains(this.CurrentOperation) &&
-                this.OperationStatus == MessageType.Request)
+            lock (syncRoot)
             {
-                messageQueue.Enqueue(message);
-                // Wakes the loop if it is blocked on an empty queue.
-                countEvent.Set();
-            }
-            else
-            {
-                SendResponse(message, SessionManager.GetWebSocketSessionId(ClientSource.UIClient));
-                // Only priority IDs change the state, so ordinary messages never block later ones.
-                if (this.priorityOpeartion.Contains(message.MessageHeader.MessageID) &&
-                    message.MetaData.MessageType == MessageType.Request)
+                // A non-matching message is queued only while a priority request is outstanding, so it
+                // cannot overtake the pending answer.
+                if (CurrentOperation != message.MessageHeader.MessageID &&
+                    priorityOpeartion.Contains(this.CurrentOperation) &&
+                    this.OperationStatus == MessageType.Request)
                 {
-                    this.CurrentOperation = message.MessageHeader.MessageID;
-                    this.OperationStatus = message.MetaData.MessageType;
+                    messageQueue.Enqueue(message);
+                    // Wakes the loop if it is blocked on an empty queue.
+                    countEvent.Set();
                 }
-                else if (this.priorityOpeartion.Contains(message.MessageHeader.MessageID) &&
-                    message.MetaData.MessageType == MessageType.Response)
+                else
                 {
-                    // Clearing the operation ends the hold, and the Set releases a loop that is
-                    // waiting for this response.
-                    this.CurrentOperation = null;
-                    this.OperationStatus = MessageType.Acknowledge;
-                    resetEvent.Set();
+                    SendResponse(message, SessionManager.GetWebSocketSessionId(ClientSource.UIClient));
+                    // Only priority IDs change the state, so ordinary messages never block later ones.
+                    if (this.priorityOpeartion.Contains(message.MessageHeader.MessageID) &&
+                        message.MetaData.MessageType == MessageType.Request)
+                    {
+                        this.CurrentOperation = message.MessageHeader.MessageID;
+                        this.OperationStatus = message.MetaData.MessageType;
+                    }
+                    else if (this.priorityOpeartion.Contains(message.MessageHeader.MessageID) &&
+                        message.MetaData.MessageType == MessageType.Response)
+                    {
+                        // Clearing the operation ends the hold, and the Set releases a loop that is
+                        // waiting for this response.
+                        this.CurrentOperation = null;
+                        this.OperationStatus = MessageType.Acknowledge;
+                        resetEvent.Set();
+                    }
                 }
             }
         }
@@ -90,18 +95,24 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.Dispatcher
             {
                 try
                 {
-                    if (messageQueue.Count == 0)
+                    while (messageQueue.Count == 0)
                         countEvent.WaitOne();
 
                     // Waits again if the head message would still be held, so queued messages
                     // leave in the order they arrived.
-                    if (messageQueue.Peek().MessageHeader.MessageID != this.CurrentOperation && priorityOpeartion.Contains(this.CurrentOperation) && this.OperationStatus == MessageType.Request)
+                    bool held;
+                    lock (syncRoot)
+                        held = messageQueue.Peek().MessageHeader.MessageID != this.CurrentOperation && priorityOpeartion.Contains(this.CurrentOperation) && this.OperationStatus == MessageType.Request;
+                    if (held)
                         resetEvent.WaitOne();
 
-                    var newMessage = messageQueue.Dequeue();
+                    lock (syncRoot)
+                    {
+                        var newMessage = messageQueue.Dequeue();
                         // Resending through Send applies the hold check again, so a message
                         // dequeued while a new priority request is open is queued again.
                         Send(newMessage);
+                    }
 
                 }
                 catch (Exception ex) when (!(ex is ThreadAbortException))
