@@ -100,9 +100,13 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.WorkflowQueue
                     count = List.FindAll(x => x.Status == MessageType.Request).Count;
                 }
 
-                if (count == 0)
+                while (count == 0)
                 {
                     resetEvent.WaitOne();
+                    lock (locker)
+                    {
+                        count = List.FindAll(x => x.Status == MessageType.Request).Count;
+                    }
                 }
 
                 lock(locker)
