@@ -94,11 +94,10 @@ namespace Shared
                     case Toggle.Enabled:
                         try
                         {
-                            // DecryptConfigFile throws if the section is not protected, so it is
-                            // only called after this check. Decrypting writes plain text to disk
-                            // at once, and the finally block below puts the protection back.
-                            if (IsConfigFileEncrypted(objConfigFile))
-                                DecryptConfigFile(objConfigFile); //decrypt the section if it is already encrypted
+                            // A protected section is decrypted in memory when read and encrypted
+                            // again when saved, so it is never written to disk in plain text. An
+                            // unprotected section is encrypted before any change is saved.
+                            EncryptConfigFileIfDecrypted(objConfigFile); //encrypt the section if it is not yet encrypted
 
                             // The file must declare encryptedAppSettings as an AppSettingsSection.
                             // If the type is different, the cast throws. If the section is
@@ -113,13 +112,13 @@ namespace Shared
                                 {
                                     AppSettingsManager.logger.FormatInfo(currentType, "Key:{0} already exists in encryptedAppSettings section of the config file. Call UpdateSettings method ", key);
                                     // This break still passes through the finally block, so the
-                                    // section is re-encrypted even when nothing was added.
+                                    // section's protection is ensured even when nothing was added.
                                     break;
                                 }
                             }
 
-                            // This saves while the section is still unprotected. The finally block
-                            // then encrypts it and saves a second time.
+                            // The section is already protected here, so this save writes the new
+                            // setting encrypted.
                             encryptedAppSettings.Settings.Add(key, value); //if the key doesnt exist add it
                             objConfigFile.Save(ConfigurationSaveMode.Modified); //save the updated file
                             ConfigurationManager.RefreshSection("encryptedAppSettings");
@@ -232,11 +231,10 @@ namespace Shared
                     case Toggle.Enabled:
                         try
                         {
-                            // This is the same decrypt, change, re-encrypt cycle as AddSettings.
-                            // The file is written up to three times: once to decrypt, once with
-                            // the new value, and once to encrypt again.
-                            if (IsConfigFileEncrypted(objConfigFile))
-                                DecryptConfigFile(objConfigFile); //decrypt the section if it is already encrypted
+                            // This uses the same protection handling as AddSettings. The file is
+                            // written at most twice: once to encrypt an unprotected section, and
+                            // once with the new value.
+                            EncryptConfigFileIfDecrypted(objConfigFile); //encrypt the section if it is not yet encrypted
 
                             AppSettingsSection encryptedAppSettings = (AppSettingsSection)objConfigFile.GetSection("encryptedAppSettings");
                             string[] keys = encryptedAppSettings.Settings.AllKeys;
@@ -245,8 +243,8 @@ namespace Shared
                             {
                                 if (Array.Exists(keys, c => c.Equals(key))) //if the key already exists in the config file, update it
                                 {
-                                    // The value is written into the decrypted section. The finally
-                                    // block protects it again before the method returns.
+                                    // The value is written into the protected section, which is
+                                    // encrypted again when it is saved.
                                     encryptedAppSettings.Settings[key].Value = value;
                                     objConfigFile.Save(ConfigurationSaveMode.Modified); //save the updated file
                                     ConfigurationManager.RefreshSection("encryptedAppSettings");
@@ -372,11 +370,9 @@ namespace Shared
                     case Toggle.Enabled:
                         try
                         {
-                            // The section is decrypted before the key list is read, because the
-                            // settings of a protected section are only visible once it has been
-                            // decrypted.
-                            if (IsConfigFileEncrypted(objConfigFile))
-                                DecryptConfigFile(objConfigFile); //decrypt the section if it is already encrypted
+                            // The section is protected before the key list is read; the settings
+                            // of a protected section are decrypted in memory when they are read.
+                            EncryptConfigFileIfDecrypted(objConfigFile); //encrypt the section if it is not yet encrypted
 
                             AppSettingsSection appSettings = (AppSettingsSection)objConfigFile.GetSection("encryptedAppSettings");
 
@@ -388,8 +384,8 @@ namespace Shared
                                 if (Array.Exists(keys, c => c.Equals(key))) //if the key already exists in the config file, remove it
                                 {
                                     
-                                    // Like the other changes, the removal is saved in plain text
-                                    // first and then encrypted again in the finally block.
+                                    // Like the other changes, the removal is saved with the
+                                    // section still encrypted.
                                     appSettings.Settings.Remove(key); //remove the item
 
                                     objConfigFile.Save(ConfigurationSaveMode.Modified);
@@ -523,10 +519,9 @@ namespace Shared
                     case Toggle.Enabled:
                         try
                         {
-                            // Even a read decrypts the section on disk and encrypts it again. That
-                            // means every call writes the file twice and needs write access to it.
-                            if (IsConfigFileEncrypted(objConfigFile))
-                                DecryptConfigFile(objConfigFile); //decrypt the section if it is already encrypted
+                            // A read only writes the file when the section is not yet encrypted;
+                            // a protected section is decrypted in memory when it is read.
+                            EncryptConfigFileIfDecrypted(objConfigFile); //encrypt the section if it is not yet encrypted
 
                             AppSettingsSection appSettings = (AppSettingsSection)objConfigFile.GetSection("encryptedAppSettings");
 
