@@ -28,6 +28,16 @@ namespace IxviDex.Tests
                 "{\"MetaData\":{\"Source\":\"Core\",\"Version\":2},\"MessageHeader\":{\"Command\":\"Get\",\"Items\":[\"a\",\"b\"],\"Status\":\"Done\"},\"MessageDetails\":{\"Note\":\"x\"}}",
                 message.ToTypeNameString());
         }
+
+        [Fact]
+        public void SameNamedLevelsAndEmptyArraysAreReadAndWrittenByPath()
+        {
+            const string json = "{\"Data\":{\"Data\":\"x\"},\"Items\":[\"a\"],\"None\":[]}";
+            Dictionary<object, object> message = json.ToFlatDictionary();
+
+            Assert.Equal("x", message.GetByPath("Data.Data"));
+            Assert.Equal(json, message.ToTypeNameString());
+        }
     }
 }
 

@@ -11,7 +11,7 @@ namespace Shared
     public static class DictionaryPathExtensions
     {
         /// <summary>
-        /// Static, so every SetByPath call on any thread writes this one shared field.
+        /// Static shared field; SetByPath keeps its own per-call value in a local.
         /// </summary>
         private static bool isLastSegment;
 
@@ -28,6 +28,7 @@ namespace Shared
             }
 
             var firstKey = key.Split('.').First();
+            var isLastSegment = key.Split('.').Length == 1;
             // Without a dot, IndexOf gives -1, so key stays whole and equals firstKey. Later
             // checks use that to detect the last segment, e.g. "a.b" leaves "b" but "a" leaves
             // "a".
@@ -36,7 +37,7 @@ namespace Shared
 
             if (dictionary.ContainsKey(firstKey))
             {
-                if (key == firstKey)
+                if (key == firstKey && isLastSegment)
                 {
                     return dictionary[firstKey];
                 }
@@ -76,7 +77,7 @@ namespace Shared
             // Tracks whether the path has one segment, because for "a.a" the remainder equals
             // firstKey even though one level is left. Comparing the strings alone would stop too
             // early.
-            isLastSegment = key.Split('.').Length == 1;
+            var isLastSegment = key.Split('.').Length == 1;
             key = key.Substring(
                 key.IndexOf('.') + 1);
 
@@ -113,9 +114,9 @@ namespace Shared
 
             if (json.Contains("Array0"))
             {
-                // Placeholder maps become arrays, e.g. {"Array0":1,"Array1":2} turns into [1,2}.
-                // The closing brace is fixed afterwards.
-                json = json.Replace(@"{""Array0"":", "[");
+                // Placeholder maps become arrays, e.g. {"Array0":1,"Array1":2} turns into an
+                // opening marker followed by 1,2}. The brackets are fixed afterwards.
+                json = json.Replace(@"{""Array0"":", "\u0001");
                 // Strips the remaining "ArrayN": keys so only the element values stay.
                 json = Regex.Replace(json, "\"Array+\\d*\":", "");
                 json = RestoreArrayBrackets(json);
@@ -126,7 +127,7 @@ namespace Shared
         private static string RestoreArrayBrackets(string json, int index = 0, int openCount = 0, int closeCount = 0, bool inArray = false)
         {
             // Each pass marks one bracket pair with '*' and '%' so it is not counted again. Then
-            // it recurses on the marked text until no '[' or ']' is left.
+            // it recurses on the marked text until no opening marker is left.
             var builder = new StringBuilder(json);
 
             if (HasBrackets(json))
@@ -156,7 +157,7 @@ namespace Shared
                             break;
                         }
                     }
-                    else if (json[index] == '[')
+                    else if (json[index] == '\u0001')
                     {
                         builder = builder.Remove(index, 1).Insert(index, "*");
                         inArray = true;
@@ -173,10 +174,10 @@ namespace Shared
 
         private static bool HasBrackets(string json)
         {
-            var openBrackets = json.Count(c => c == '[');
+            var openBrackets = json.Count(c => c == '\u0001');
             var closeBrackets = json.Count(c => c == ']');
-            // True whenever any '[' or ']' remains unmarked.
-            return openBrackets != closeBrackets || !(openBrackets == 0 && closeBrackets == 0);
+            // True whenever any opening marker remains unmarked.
+            return openBrackets > 0;
         }
     }
 }
