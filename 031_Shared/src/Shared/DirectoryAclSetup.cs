@@ -33,9 +33,8 @@ namespace Shared
             {
                 if (!Directory.Exists(path))
                 {
-                    // This only builds a DirectoryInfo and never creates the folder, so a missing
-                    // path still fails in GetAccessControl.
-                    var d = new DirectoryInfo(path);
+                    // Create the folder so GetAccessControl has a directory to read.
+                    Directory.CreateDirectory(path);
                 }
                 var directorySecurity = Directory.GetAccessControl(path);
 
