@@ -104,9 +104,8 @@ namespace Shared
                         {
                             if (token.Any())
                             {
-                                // Array of simple values (strings or integers)
-                                if ((token != null && token.Children().FirstOrDefault().Type == Newtonsoft.Json.Linq.JTokenType.String) ||
-                                    (token != null && token.Children().FirstOrDefault().Type == Newtonsoft.Json.Linq.JTokenType.Integer))
+                                // Array of simple values (any first item that is not an object)
+                                if (token != null && token.Children().FirstOrDefault().Type != Newtonsoft.Json.Linq.JTokenType.Object)
                                 {
                                     InnerArrayCount = 0;
                                     jArrayValue = token.ToObject<System.Collections.Generic.List<object>>();
@@ -147,7 +146,7 @@ namespace Shared
                                         // Array entries are dropped and only named nodes are kept.
                                         // The last key of the first kept node is then removed
                                         // before that node is stored alone.
-                                        if (!key.Contains("Array"))
+                                        if (!System.Text.RegularExpressions.Regex.IsMatch(key, @"^Array\d+$"))
                                         { entries.Add(key, currentDictionary[key]); }
                                     }
                                     currentDictionary = new System.Collections.Generic.Dictionary<object, object>();
@@ -157,7 +156,7 @@ namespace Shared
                                     break;
                                 }
 
-                                // Any array that is not string or integer first is read as a list
+                                // Any array whose first item is an object is read as a list
                                 // of JObject.
                                 jArrayValue = token.ToObject<System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject>>();
 
@@ -259,15 +258,16 @@ namespace Shared
         {
             // Creating dictionary structure for each of the collections = per array values
             string rootKey = key.Split('.').First();
+            bool isLastSegment = key.IndexOf('.') < 0;
             // mapping an existinsion ref. key of a potential array with the same child key values with different values ordered by index
             key = key.Substring(key.IndexOf('.') + 1); // Removing superclass of the key
 
             // Splitting works one segment at a time. For "a.b.c" the root is "a" and the rest is
             // "b.c". With no dot left, IndexOf gives -1, so Substring(0) keeps the whole key and
-            // key == rootKey marks the last segment.
+            // isLastSegment marks the last segment.
             if (mapping.ContainsKey(rootKey)) // Containing a same key as an array
             {
-                if (key == rootKey) // Last key of the dictionary, will be creating an array with parent/key array index
+                if (isLastSegment) // Last key of the dictionary, will be creating an array with parent/key array index
                 {
                     var arrays = mapping[rootKey] as System.Collections.Generic.Dictionary<object, object>;
                     // The first entry gathered in flatDictionary is carried into the element's
@@ -303,14 +303,15 @@ namespace Shared
         {
             // Creating dictionary structure for each of the collections = per array values
             string rootKey = key.Split('.').First();
+            bool isLastSegment = key.IndexOf('.') < 0;
             // mapping an existinsion ref. key of a potential array with the same child key values with different values ordered by index
             key = key.Substring(key.IndexOf('.') + 1); // Removing superclass of the key
 
-            // The segment rules are the same as in AddArrayEntry. "a.b" resolves to root "a", then
+            // Segments are read one at a time as in AddArrayEntry. "a.b" resolves to root "a", then
             // "b", which is the last segment.
             if (mapping.ContainsKey(rootKey)) // Containing a same key as an array
             {
-                if (key == rootKey) // Last key of the dictionary
+                if (isLastSegment) // Last key of the dictionary
                 {
                     var target = mapping[rootKey] as System.Collections.Generic.Dictionary<object, object>;
 
@@ -330,7 +331,7 @@ namespace Shared
             }
             else
             {
-                if (key == rootKey) // Lst element of the object
+                if (isLastSegment) // Lst element of the object
                 {
                     // A new last node stores currentDictionary by reference, not by copy.
                     mapping.Add(rootKey, currentDictionary);
@@ -357,6 +358,7 @@ namespace Shared
         {
             // Creating dictionary structure for each of the collections = per array values
             string rootKey = key.Split('.').First();
+            bool isLastSegment = key.IndexOf('.') < 0;
             // mapping an existinsion ref. key of a potential array with the same child key values with different values ordered by index
             key = key.Substring(key.IndexOf('.') + 1); // Removing superclass of the key
 
@@ -364,7 +366,7 @@ namespace Shared
             {
                 // Unlike MergeIntoHierarchy, an existing node is replaced by currentDictionary
                 // rather than merged into.
-                if (key == rootKey) // Last key of the dictionary
+                if (isLastSegment) // Last key of the dictionary
                 {
                     (mapping)[rootKey] = currentDictionary;
                 }
@@ -373,7 +375,7 @@ namespace Shared
             }
             else
             {
-                if (key == rootKey)
+                if (isLastSegment)
                 { mapping.Add(rootKey, currentDictionary); }
                 else
                 {
