@@ -30,9 +30,9 @@ namespace Shared
         
         public object GetFormat(Type formatType)
         {
-            // Returns itself only when asked for an IEnumerable formatter; every other format type
+            // Returns itself only when asked for a custom formatter; every other format type
             // gets null.
-            if (typeof(System.Collections.IEnumerable).Equals(formatType))
+            if (typeof(ICustomFormatter).Equals(formatType))
             {
                 return this;
             }
