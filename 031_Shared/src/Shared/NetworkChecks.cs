@@ -237,7 +237,7 @@ namespace Shared
             {
                 // On battery, a level at or above the configured CriticalBatteryPercentage gives
                 // code 2464. A level below it falls through to 2465.
-                if (int.Parse(powerStatusInfo.BatteryPercentage, CultureInfo.InvariantCulture) >= int.Parse(AppSettingsManager.GetSettings(Toggle.Disabled, "CriticalBatteryPercentage", true), CultureInfo.InvariantCulture))
+                if (Math.Round(double.Parse(powerStatusInfo.BatteryPercentage, CultureInfo.InvariantCulture)) >= int.Parse(AppSettingsManager.GetSettings(Toggle.Disabled, "CriticalBatteryPercentage", true), CultureInfo.InvariantCulture))
                 {
                     return new Tuple<string, int>("System is not plugged to AC Power source", 2464);
                 }
