@@ -306,8 +306,10 @@ namespace Torritix.Services.SupportAssist.MyAccount
             return _service.Invoke(service =>
             {
                 Logger.Info("Requesting for new refresh token in exchange of the old refresh token");
-                SetHeaderContents(service, RefresTokenType, _refreshToken);
-                return service.RenewRefreshToken(deviceDetails.ServiceTag);
+                using (SetHeaderContents(service, RefresTokenType, _refreshToken))
+                {
+                    return service.RenewRefreshToken(deviceDetails.ServiceTag);
+                }
             });
 
         }
@@ -455,10 +457,10 @@ namespace Torritix.Services.SupportAssist.MyAccount
         }
 
         /// <summary>
-        /// The scope is left undisposed so the header stays on the channel context until the
-        /// following call in this Invoke.
+        /// The scope is returned open so the header stays on the channel context for the
+        /// following call in this Invoke; the caller disposes it after that call.
         /// </summary>
-        private void SetHeaderContents(IWebMyAccount webMyAccount, string tokenType, string token)
+        private OperationContextScope SetHeaderContents(IWebMyAccount webMyAccount, string tokenType, string token)
         {
             var contextChannel = webMyAccount as IContextChannel;
             if (contextChannel != null)
@@ -469,7 +471,9 @@ namespace Torritix.Services.SupportAssist.MyAccount
                     WebOperationContext.Current.OutgoingRequest.Headers.Add(HttpRequestHeader.Authorization, $"{tokenType}:{token}");
                     WebOperationContext.Current.OutgoingRequest.UserAgent = ApplicationConstant.UserAgentValue;
                 }
+                return ocs;
             }
+            return null;
         }
 
         public MyAccountToken GetTokensByOtp(string otp,string serviceTag)

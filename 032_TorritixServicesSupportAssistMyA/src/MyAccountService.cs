@@ -22,6 +22,9 @@ namespace Torritix.Services.SupportAssist.MyAccount
         private readonly IWebServiceChannel<AccountService_SOAP11HTTPS_client_Interface> _service;
         private readonly string _url;
 
+        [ThreadStatic]
+        private static OperationContextScope _headerScope;
+
         [Dependency]
         public IETorritixApiKeyProvider ETorritixApiKeyProvider { get; set; }
 
@@ -49,7 +52,18 @@ namespace Torritix.Services.SupportAssist.MyAccount
                 CreateAccountResponse result = _service.Invoke(service =>
                 {
                     SetHeaderContents(service);
-                    return service.CreateAccount(new CreateAccountRequest(customerContact.ToAccountDetails()));
+                    try
+                    {
+                        return service.CreateAccount(new CreateAccountRequest(customerContact.ToAccountDetails()));
+                    }
+                    finally
+                    {
+                        if (_headerScope != null)
+                        {
+                            _headerScope.Dispose();
+                            _headerScope = null;
+                        }
+                    }
                 });
                 serviceResponse.IsSuccess = true;
                 serviceResponse.Id = Convert.ToString(result.CreateAccountResult.ID);
@@ -102,6 +116,7 @@ namespace Torritix.Services.SupportAssist.MyAccount
                     // The scope must stay open until the CreateAccount call runs, so it is not
                     // disposed here.
                     OperationContextScope ocs = new OperationContextScope(contextChannel);
+                    _headerScope = ocs;
                     if (WebOperationContext.Current != null)
                     {
                         WebOperationContext.Current.OutgoingRequest.Headers.Add($"apikey:{apikey}");
