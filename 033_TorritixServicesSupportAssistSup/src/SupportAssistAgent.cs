@@ -75,7 +75,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
                 if (string.IsNullOrEmpty(_bootStrapper.IdentityName) ||
                     identity == null || !_bootStrapper.IdentityName.Equals(identity.Name))
                 {
+                    if (this.timer != null)
+                    {
+                        this.timer.Dispose();
+                    }
+
                     this.timer = new Timer();
+                    this.timer.AutoReset = false;
                     this.timer.Interval = 300000;
                     this.timer.Elapsed += new ElapsedEventHandler(InitializeDSDOnTimerElapsed);
                     timer.Start();
