@@ -14,10 +14,15 @@ namespace CalvaDex.Common
         {
             var localeList = new System.Collections.Generic.List<LocaleEntry>();
 
-            // Every child node must carry both "location" and "code" attributes; otherwise the
-            // indexer returns null and reading Value throws.
+            // Every child element must carry both "location" and "code" attributes; otherwise the
+            // indexer returns null and reading Value throws. Non-element nodes are skipped.
             foreach (System.Xml.XmlNode node in section?.ChildNodes)
             {
+                if (node.NodeType != System.Xml.XmlNodeType.Element)
+                {
+                    continue;
+                }
+
                 localeList.Add(new LocaleEntry()
                 {
                     location = node.Attributes["location"].Value,
