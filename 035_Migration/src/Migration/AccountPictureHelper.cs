@@ -37,7 +37,7 @@ namespace Migration
         /// <summary>
         /// Folder for the pictures of the old PC
         /// </summary>
-        public static readonly string OldPcPicturesPath = LegacyProfilePhotosPath + "OldPCPictures\\";
+        public static readonly string OldPcPicturesPath = ProfilePhotosPath + "OldPCPictures\\";
 
         /// <summary>
         /// Path of the old PC pictures relative to the system drive
@@ -402,8 +402,7 @@ namespace Migration
             {
                 if (Directory.Exists(LegacyProfilePhotosPath))
                 {
-                    // The delete is recursive. LegacyProfilePhotosPath also contains
-                    // OldPcPicturesPath, so the old PC pictures are removed too.
+                    // The delete is recursive.
                     Directory.Delete(LegacyProfilePhotosPath, true);
                 }
             }
