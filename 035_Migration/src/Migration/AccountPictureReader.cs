@@ -26,7 +26,7 @@ namespace Migration
         /// </summary>
         public static System.Drawing.Bitmap LoadBitmapFromFile(System.String path)
         {
-            System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open);
+            System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try
             {
                 // The search begins at the stream's current position, which is the start of the
@@ -69,7 +69,7 @@ namespace Migration
             char[] pattern = search != null ? search.ToCharArray() : SearchSeparators.Separators;
             long result = -1L;
             long matched = 0L;
-            long candidate = (long)startPosition;
+            long candidate = -1L;
             long originalPosition = fs.Position;
             int current;
             while ((current = fs.ReadByte()) != -1)
