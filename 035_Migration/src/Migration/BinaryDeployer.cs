@@ -40,7 +40,7 @@ namespace Migration
                 {
                     log.Info(classType, "Found higher bit machine");
                     nameSpace = "CalvaDex.Binaries.Binaries64bit.";
-                    string tempDir = Path.GetTempPath();
+                    string tempDir = Path.Combine(Path.GetTempPath(), "Binaries64bit") + Path.DirectorySeparatorChar;
                     DirectoryHelper.DeleteDirectory(tempDir);
                     contentBottomDir = tempDir;
                 }
