@@ -48,7 +48,9 @@ namespace Migration
                 process.StartInfo.RedirectStandardInput = true;
                 ConsoleEncodingSetter.Apply(WhiteListToolPath, PriorityLevel.High);
                 process.Start();
-                process.WaitForExit();
+                process.StandardInput.Close();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 logger.Debug(logType, "White Listing Process started");
                 process.WaitForExit(intProcessTimeoutInMinutes);
                 if (process.HasExited)
