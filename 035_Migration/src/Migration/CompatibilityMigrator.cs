@@ -390,6 +390,7 @@ namespace Migration
             tracer.Debug(logSourceType, "Fetching NewPC Current User Name and Old PC Current User Name from result set");
             string oldPcUserName = "";
             string newPcUserName = "";
+            bool namesFetched = true;
             try
             {
                 // Only the first profile flagged as current user counts on each side. When there
@@ -402,6 +403,7 @@ namespace Migration
             catch (ArgumentException exception)
             {
                 tracer.Error(logSourceType, "Failed to fetch UserName", exception);
+                namesFetched = false;
             }
 
             tracer.Info(logSourceType, "Fetching NewPC Current User Name and Old PC Current User Name from result set completed");
@@ -412,7 +414,7 @@ namespace Migration
             MigrationSettings.NewPCUserAccounts = targetProfiles;
 
             tracer.Debug(logSourceType, "Checking if the accounts are compatible started");
-            bool isCompatible = CheckProfileStatus(oldPcUserName, newPcUserName);
+            bool isCompatible = namesFetched && CheckProfileStatus(oldPcUserName, newPcUserName);
             tracer.InfoFormat(logSourceType, "Checking if the accounts are compatible completed:ProfileCompatibilityStatus:{0}", isCompatible);
 
             ProfileCompatibilityResult result = new ProfileCompatibilityResult();
