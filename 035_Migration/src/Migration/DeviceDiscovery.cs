@@ -622,13 +622,17 @@ namespace Migration
         {
             Logger.Info(logSourceType, "DiscoverCdmTcpServers - START");
             externalToken = cancellationToken;
-            // Both sources are disposed as soon as DiscoverServersAsync returns its first pending
-            // task, while the loop keeps running on discoveryToken.
-            using (var internalTokenSource = discoveryTokenSource = new CancellationTokenSource())
-            using (var combinedCts = CancellationTokenSource.CreateLinkedTokenSource(discoveryTokenSource.Token, cancellationToken))
+            // The loop runs on a background task on discoveryToken; both sources are disposed
+            // once it has finished.
+            var internalTokenSource = discoveryTokenSource = new CancellationTokenSource();
+            var combinedCts = CancellationTokenSource.CreateLinkedTokenSource(discoveryTokenSource.Token, cancellationToken);
             {
                 discoveryToken = combinedCts.Token;
-                var discoveryTask = DiscoverServersAsync();
+                var discoveryTask = Task.Run(() => DiscoverServersAsync()).ContinueWith(task =>
+                {
+                    combinedCts.Dispose();
+                    internalTokenSource.Dispose();
+                });
             }
         }
 
