@@ -20,8 +20,8 @@ namespace Migration
         }
         /// <summary>
         /// Loops until a listen call returns without PortInUseException or the token is cancelled.
-        /// The port is read once before the loop and never changed, so a busy port is retried as
-        /// the same number, with no delay between attempts.
+        /// After each PortInUseException it waits the retry delay (or until cancelled) before the
+        /// same port is tried again.
         /// </summary>
         public static int StartListenerOnDiscoveryPort(string address, IRequestSender transport, CancellationToken token)
         {
@@ -47,6 +47,7 @@ namespace Migration
                 catch (PortInUseException ex)
                 {
                     Log.Error(logSourceType, (object)"StartListenerOnDiscoveryPort - Port is in use", (Exception)(ex));
+                    token.WaitHandle.WaitOne(ConfigReader.GetInt("RetryDelayBaseInSeconds") * 1000);
                 }
             }
             return port;
@@ -111,14 +112,14 @@ namespace Migration
             return transports;
         }
         /// <summary>
-        /// Nothing here is awaited, so this completes synchronously. Unlike the listener above it
-        /// takes no cancellation check in the loop, so a port that stays in use retries forever.
+        /// Nothing here is awaited, so this completes synchronously. Like the listener above it
+        /// checks cancellation in the loop and waits the retry delay after each PortInUseException.
         /// </summary>
         public static async Task<int> BindListenerAsync(string address, string interfaceName, IChannel transport, CancellationToken token)
         {
             bool bound = false;
             int port = ConfigReader.GetInt("ControlChannelPort");
-            while (!bound)
+            while (!bound && !(token.IsCancellationRequested))
             {
                 try
                 {
@@ -132,6 +133,7 @@ namespace Migration
                 catch (PortInUseException ex)
                 {
                     Log.Error(logSourceType, (object)" - caught PortInUseException", (Exception)(ex));
+                    token.WaitHandle.WaitOne(ConfigReader.GetInt("RetryDelayBaseInSeconds") * 1000);
                 }
             }
             return port;
