@@ -151,8 +151,8 @@ namespace Migration
                 // TransferSize is reduced without a lower bound, so an amount larger than the
                 // current transfer size leaves it negative.
                 driveSpaceInfo.SpaceNeededForMigrationInBytes = driveSpaceInfo.SpaceNeededForMigrationInBytes - valueTuple.Item2;
-                // FreeSpace is set to the reduction amount itself, not adjusted by it.
-                driveSpaceInfo.FreeSpace = valueTuple.Item2;
+                // The reduction amount is recorded as the drive's duplicate size.
+                driveSpaceInfo.DuplicateSizeInBytes = valueTuple.Item2;
                 UpdateOldPCDriveSpaceInfo(driveSpaceInfo, driveSpaceInfoIndex);
             }
         }
