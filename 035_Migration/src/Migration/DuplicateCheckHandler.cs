@@ -82,7 +82,11 @@ namespace Migration
     {
       logger.Info(logSourceType, "Deregistering callback for duplicate check");
       // This uses whatever id RegisterCallback stored, so RegisterCallback must run first.
-      RoutePolicy.GetConnection().SendCommand(callbackId);
+      IPeerConnection connection = RoutePolicy.GetConnection();
+      if (connection != null)
+      {
+        connection.SendCommand(callbackId);
+      }
     }
   }
 }
