@@ -45,7 +45,7 @@ namespace Migration
 
             // For OS drive, will be users/<logged in user>
             // The root folder though should be users/<logged in user> and not users
-            if(folderName.SequenceEqual(loggedInUserHomelocation.Split('\\').Skip(1).ToArray()))
+            if(loggedInUserHomelocation != null && folderName.SequenceEqual(loggedInUserHomelocation.Split('\\').Skip(1).ToArray()))
             {
                 logger.Trace(logType, "Encountered loggedInUserHomelocation path");
                 var parentFolderSource = MigrationSettings.OldPCLoggedInUserHomeLocation;
@@ -61,7 +61,7 @@ namespace Migration
                 logger.Trace(logType, "Encountered Users folder path of OS Drive. Not copying");
                 return;
             }
-            else if(selectedDrive.StartsWith(loggedInUserHomelocation, StringComparison.InvariantCultureIgnoreCase))
+            else if(loggedInUserHomelocation != null && selectedDrive.StartsWith(loggedInUserHomelocation, StringComparison.InvariantCultureIgnoreCase))
             {
                 logger.Trace(logType, "Encountered folders inside loggedInUserHomelocation. Not copying as its parent folder is already copied");
                 return;
