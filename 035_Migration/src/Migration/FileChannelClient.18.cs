@@ -108,13 +108,13 @@ namespace Migration
                 if (disposing)
                 {
                 if (this.copyProcess != null) 
-                    copyProcess.Kill();
+                    KillProcess(copyProcess);
                 if (this.fileCopyProcess != null)
-                    fileCopyProcess.Kill();
+                    KillProcess(fileCopyProcess);
                 if (this.restoreProcess != null)
-                    restoreProcess.Kill();
+                    KillProcess(restoreProcess);
                 if (this.backupProcess != null)
-                    backupProcess.Kill();
+                    KillProcess(backupProcess);
                 if (this.shutdownEvent != null)
                     shutdownEvent.Dispose();
                 if (this.copySemaphore != null)
