@@ -55,6 +55,7 @@ public sealed partial class FileChannelClient : IDisposable {
          return ;
       }
       string filterFilePath = "";
+      bool endMarkerPending = false;
       try {
          if (!string.IsNullOrEmpty(context.RemoteName)) {
             if (!string.IsNullOrEmpty(relativeRemotePath)) {
@@ -72,7 +73,7 @@ public sealed partial class FileChannelClient : IDisposable {
                      args[4] = ":\"";
                      // The path sits inside double quotes on the command line, so embedded quotes
                      // are escaped to keep it a single argument.
-                     args[5] = relativeRemotePath.Replace("\"", "\\\"");
+                     args[5] = relativeRemotePath.Replace("\"", "\\\"") + new string('\\', relativeRemotePath.Length - relativeRemotePath.TrimEnd('\\').Length);
                      args[6] = "\" --client-cert ";
                      args[7] = RcloneSettings.ClientCertPath;
                      args[8] = " --client-key ";
@@ -93,7 +94,7 @@ public sealed partial class FileChannelClient : IDisposable {
                      filterArgs[2] = " lsf OldPCHttps_";
                      filterArgs[3] = driveLetter;
                      filterArgs[4] = ":\"";
-                     filterArgs[5] = relativeRemotePath.Replace("\"", "\\\"");
+                     filterArgs[5] = relativeRemotePath.Replace("\"", "\\\"") + new string('\\', relativeRemotePath.Length - relativeRemotePath.TrimEnd('\\').Length);
                      filterArgs[6] = "\" --client-cert ";
                      filterArgs[7] = RcloneSettings.ClientCertPath;
                      filterArgs[8] = " --client-key ";
@@ -120,10 +121,12 @@ public sealed partial class FileChannelClient : IDisposable {
                      // Consumers are started before the process so that lines queued by the output
                      // handler are drained as they arrive.
                      StartListTasks(completedTasks, fileQueue);
+                     endMarkerPending = true;
                      // Standard error is read but has no handler, so its lines are discarded.
                      // Reading it keeps the child from blocking on a full error pipe.
                      RcloneLauncher.Start(hostProcess, handler.HandleStandardOutput);
                      hostProcess.WaitForExit();
+                     endMarkerPending = false;
                      // Every outcome adds one empty string to fileQueue as an end-of-output
                      // marker. Exit codes 3 and 4 are only logged apart from other failures.
                      if (hostProcess.HasExited && hostProcess.ExitCode == 0) {
@@ -150,6 +153,9 @@ public sealed partial class FileChannelClient : IDisposable {
       }
       catch (Exception ex) {
          logger.Error(logType, "Exception while running ls:", ex);
+         if (endMarkerPending) {
+            fileQueue.Add("");
+         }
          return ;
       }
       finally {
