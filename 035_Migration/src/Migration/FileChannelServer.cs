@@ -450,9 +450,9 @@ namespace Migration {
                 Log.Info(logSourceType, string.Format("Process Id for drive <{0}> = <{1}>", driveLetter, processId));
                 var serverLogPath = Path.Combine(RcloneSettings.ServerFolder, string.Format("serverlog{0}.txt", driveLetter));
                 if (!string.IsNullOrEmpty(serverLogPath)) {
-                    // There is no timeout here: if the utility exits before it creates its log
-                    // file, this loop never ends.
-                    while (!File.Exists(serverLogPath)) {
+                    // There is no timeout here, but the loop also ends if the utility exits before
+                    // it creates its log file.
+                    while (!File.Exists(serverLogPath) && !process.HasExited) {
                         Thread.Sleep(100);
                     }
                 }
@@ -593,9 +593,11 @@ namespace Migration {
             if (serverProcess != null) {
                 serverProcess.Kill();
             }
-            // The wait covers every server process, not just this one. Any other drive served at
-            // the same time will be killed by this wait if it outlives the timeout.
-            CheckRunningRcloneProcess();
+            // The wait covers only this server process, so other drives served at the same time
+            // keep running.
+            if (serverProcess != null) {
+                serverProcess.WaitForExit();
+            }
             Log.Debug(logSourceType, "Current server process with id: " + (serverProcess == null ? null : serverProcess.Id.ToString(CultureInfo.InvariantCulture)) + " killed successfully for server restart");
             Process newProcess;
             HttpServerStartUpForDrive(true, out newProcess, driveLetter, driveEntity, password, ipAddress, filterRules, StringHolder.Text);
