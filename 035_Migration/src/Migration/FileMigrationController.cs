@@ -45,6 +45,7 @@ namespace Migration
         public static void RegisterControlChannel()
         {
             IPeerConnection connection = RoutePolicy.GetConnection();
+            _receivedMigrationStopped = false;
 
             // An empty id marks an unregistered channel. DeregisterControlChannel relies on this
             // to warn and skip.
@@ -101,6 +102,7 @@ namespace Migration
             // Disposes and replaces both certificate events so a later migration starts with both
             // unsignaled. A thread already blocked in WaitOne on a disposed handle is not released
             // by this.
+            _receivedMigrationStopped = false;
             _oldPCCertificateReceivedEvent?.Dispose();
             _oldPCCertificateReceivedEvent = new ManualResetEvent(initialState: false);
             _newPCCertificateReceivedEvent?.Dispose();
@@ -353,10 +355,14 @@ namespace Migration
                             // Blocks the control-packet handler with no timeout until both
                             // certificate events have been set. The old-PC event is set only by
                             // the OldPCIPAddressPacket branch and the new-PC event only by the
-                            // NewPCCertificatePacket branch, so if either packet never arrives
-                            // this thread waits forever.
+                            // NewPCCertificatePacket branch; a MigrationStoppedPacket sets both,
+                            // so a stop releases this thread if either packet never arrives.
                             _oldPCCertificateReceivedEvent.WaitOne();
                             _newPCCertificateReceivedEvent.WaitOne();
+                            if (_receivedMigrationStopped)
+                            {
+                                break;
+                            }
 
                             if (!File.Exists(RcloneSettings.ClientCaPath))
                             {
@@ -437,6 +443,10 @@ namespace Migration
                     // InvalidCastException before any handler runs.
                     CalvaDex.Packets.MigrationStop.MigrationStoppedPacket migrationStoppedPacket =
                         (CalvaDex.Packets.MigrationStop.MigrationStoppedPacket)packet;
+
+                    _receivedMigrationStopped = true;
+                    _oldPCCertificateReceivedEvent.Set();
+                    _newPCCertificateReceivedEvent.Set();
 
                     // Signal registered events
                     MigrationStoppedHandler migrationStopped = MigrationStopped;
