@@ -40,7 +40,8 @@ namespace Migration
             bool temp = default;
             // The key is the file name alone, so two paths with the same name count as one entry.
             // TryAdd succeeds only on the first sighting of a name.
-            if(registry.TryAdd(fileName, true))
+            lock (registry)
+            if(registry.TryAdd(fileName, newPCRegistryCheck))
             {
                 // A name the new PC lists first is only recorded, so a later old-PC sighting of it
                 // is never queued.
@@ -50,7 +51,7 @@ namespace Migration
                     ToBeCopiedFileList.Register(fileName, string.Join("/", oldCommonPartFilePath, oldFilePath));
                 }
             }
-            else
+            else if (registry.TryGetValue(fileName, out temp) && temp != newPCRegistryCheck)
             {
                 if (newPCRegistryCheck)
                 {
@@ -58,8 +59,8 @@ namespace Migration
                     ToBeCopiedFileList.Unregister(fileName);
                 }
                 logger.Debug(_type, "Removing <!{0}!> from registry", oldFilePath);
-                // The second sighting always clears the key, whichever PC it came from, so a third
-                // sighting counts as a first one again.
+                // A sighting from the other PC clears the key, so a later sighting counts as a
+                // first one again; a repeat from the same PC is ignored.
                 bool y = registry.TryRemove(fileName, out temp);
             }
             logger.Debug(_type, "End Implementation: Add. FileName = <!{0}!>", oldFilePath);
