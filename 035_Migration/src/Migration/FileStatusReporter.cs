@@ -444,7 +444,7 @@ namespace Migration
                             if (IsFileChannelConnectionLost && !fileChannelConnectivityTimerStarted)
                             {
                                 logger.Info(logSourceType, "File channel connectivity lost. Starting the timer");
-                                fileChannelConnectivityStopWatch.Start();
+                                fileChannelConnectivityStopWatch.Restart();
                                 fileChannelConnectivityTimerStarted = true;
                                 // This snapshot is the baseline that the resume check compares
                                 // against.
