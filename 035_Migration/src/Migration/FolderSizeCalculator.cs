@@ -38,6 +38,11 @@ namespace Migration
         private static long usersInclusionSize = 0L;
 
         /// <summary>
+        /// True while the user folders are being measured, so their listed sizes stay measured
+        /// </summary>
+        private bool isComputingUsersInclusionSize;
+
+        /// <summary>
         /// Initializes a new instance of the FolderSizeCalculator class
         /// </summary>
         /// <param name="workspace">Access to the file system and settings</param>
@@ -142,12 +147,20 @@ namespace Migration
             Logger.Info(logSourceType, "Start Implementation: SetUsersInclusionSizeAsync(driveName=<{0}>)", driveName);
 
             long usersSize = 0L;
-            // ReadSetting gives one user path per line. Split always returns at least one element,
-            // so an empty setting still yields a one-item list holding an empty string.
-            List<string> userPaths = this.workspace.ReadSetting(driveName, false).Split('\n').ToList();
+            // ReadSetting gives one user path per line. Empty lines are dropped, so an empty
+            // setting yields an empty list.
+            List<string> userPaths = this.workspace.ReadSetting(driveName, false).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (userPaths != null && userPaths.Count > 0)
             {
-                usersSize += await this.RemoveDefaultExcludedPathsForSizeAsync(driveName, true, userPaths, true).ConfigureAwait(false);
+                this.isComputingUsersInclusionSize = true;
+                try
+                {
+                    usersSize += await this.RemoveDefaultExcludedPathsForSizeAsync(driveName, true, userPaths, true).ConfigureAwait(false);
+                }
+                finally
+                {
+                    this.isComputingUsersInclusionSize = false;
+                }
             }
 
             // This field is static, so every instance shares it, and the last call wins.
@@ -410,7 +423,7 @@ namespace Migration
             // The Users folder and the logged-in user's home folder are shown with the separately
             // computed user-data size instead of their measured size. This happens when listing
             // the OS drive root or its Users folder, or whenever system exclusions are captured.
-            if (captureSystemExclusions || (isOSDrive && (String.Equals(pathToParentDirectory, driveName, StringComparison.InvariantCultureIgnoreCase) || String.Equals(pathToParentDirectory, driveName + @"\Users", StringComparison.InvariantCultureIgnoreCase))))
+            if (!this.isComputingUsersInclusionSize && (captureSystemExclusions || (isOSDrive && (String.Equals(pathToParentDirectory, driveName, StringComparison.InvariantCultureIgnoreCase) || String.Equals(pathToParentDirectory, driveName + @"\Users", StringComparison.InvariantCultureIgnoreCase)))))
             {
                 foreach (FileRecord folderInformation in nextLevelFileSystemEntries.Where(folder => String.Equals("Users", folder.Name, StringComparison.InvariantCultureIgnoreCase) || String.Equals(userHomeLocation, folder.Name, StringComparison.InvariantCulture)))
                 {
