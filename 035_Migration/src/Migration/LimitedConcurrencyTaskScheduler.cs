@@ -109,12 +109,15 @@ namespace Migration
                     Logger.Info(Type, "Releasing taskSchedulingSemaphore");
                     semaphoreReleaseRetVal = this.taskSchedulingSemaphore.Release();
                     // The semaphore is released before waiting so other callers and completions
-                    // are not blocked; a pulse sent between the release and this wait is lost, and
-                    // the caller then waits for the next completion.
+                    // are not blocked; the count is checked again under the lock, so a completion
+                    // between the release and this wait is not missed.
                     lock (this.taskSchedulingSemaphore)
                     {
-                        Logger.Info(Type, "Waiting for taskSchedulingSemaphore");
-                        waitForTaskSchedulingSemaphore = Monitor.Wait(this.taskSchedulingSemaphore);
+                        if (this.taskDictionary.Count >= this.maxNumberOfConcurrentTasks)
+                        {
+                            Logger.Info(Type, "Waiting for taskSchedulingSemaphore");
+                            waitForTaskSchedulingSemaphore = Monitor.Wait(this.taskSchedulingSemaphore);
+                        }
                     }
 
                     Logger.Info(Type, "Got taskSchedulingSemaphore");
