@@ -67,7 +67,11 @@ namespace Migration
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_GetOffset")]
 		public static extern uint EverythingGetOffset();
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "Everything_GetSearch")]
-		public static extern string EverythingGetSearch();
+		private static extern System.IntPtr EverythingGetSearchPtr();
+		public static string EverythingGetSearch()
+		{
+			return System.Runtime.InteropServices.Marshal.PtrToStringUni(EverythingGetSearchPtr());
+		}
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_GetLastError")]
 		public static extern int EverythingGetLastError();
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "Everything_Query")]
@@ -99,9 +103,17 @@ namespace Migration
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "Everything_GetResultFullPathName")]
 		public static extern void EverythingGetResultFullPathName(uint index, System.Text.StringBuilder buffer, uint bufferSize);
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "Everything_GetResultPath")]
-		public static extern string EverythingGetResultPath(uint index);
+		private static extern System.IntPtr EverythingGetResultPathPtr(uint index);
+		public static string EverythingGetResultPath(uint index)
+		{
+			return System.Runtime.InteropServices.Marshal.PtrToStringUni(EverythingGetResultPathPtr(index));
+		}
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "Everything_GetResultFileName")]
-		public static extern string EverythingGetResultFileName(uint index);
+		private static extern System.IntPtr EverythingGetResultFileNamePtr(uint index);
+		public static string EverythingGetResultFileName(uint index)
+		{
+			return System.Runtime.InteropServices.Marshal.PtrToStringUni(EverythingGetResultFileNamePtr(index));
+		}
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_Reset")]
 		public static extern void EverythingReset();
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_CleanUp")]
@@ -151,7 +163,11 @@ namespace Migration
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_GetResultListRequestFlags")]
 		public static extern uint EverythingGetResultListRequestFlags();
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "Everything_GetResultExtension")]
-		public static extern string EverythingGetResultExtension(uint index);
+		private static extern System.IntPtr EverythingGetResultExtensionPtr(uint index);
+		public static string EverythingGetResultExtension(uint index)
+		{
+			return System.Runtime.InteropServices.Marshal.PtrToStringUni(EverythingGetResultExtensionPtr(index));
+		}
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_GetResultSize")]
 		public static extern bool EverythingGetResultSize(uint index, out long fileSize);
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_GetResultDateCreated")]
@@ -163,7 +179,11 @@ namespace Migration
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_GetResultAttributes")]
 		public static extern uint EverythingGetResultAttributes(uint index);
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "Everything_GetResultFileListFileName")]
-		public static extern string EverythingGetResultFileListFileName(uint index);
+		private static extern System.IntPtr EverythingGetResultFileListFileNamePtr(uint index);
+		public static string EverythingGetResultFileListFileName(uint index)
+		{
+			return System.Runtime.InteropServices.Marshal.PtrToStringUni(EverythingGetResultFileListFileNamePtr(index));
+		}
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_GetResultRunCount")]
 		public static extern uint EverythingGetResultRunCount(uint index);
 		[System.Runtime.InteropServices.DllImport("Everything64.dll", EntryPoint = "Everything_GetResultDateRun")]
