@@ -598,6 +598,7 @@ namespace Migration
                     pairingFirstPartComplete = true;
                     log.TraceFormat(logSourceType, "PairingStrategy_PairingCompleted - pairing for {0} succeeded. Sending OK", pairingDevices[sessionId].Hostname);
                     peerConnection = new SecureNetworkTransport();
+                    latestPairedHostname = sessionId;
                     peerConnection.StartSession(tlsChannel, peerSession, latestPairedHostname, AddressKind.IPAddress);
                     SecureNetworkTransport.Instance = (SecureNetworkTransport)peerConnection;
                     this.TransportCreated?.Invoke();
@@ -629,8 +630,15 @@ namespace Migration
                     _ = pairingCompletedSemaphore.Release();
                     return;
                 }
-                log.TraceFormat(logSourceType, "PairingStrategy_PairingCompleted - pairing for {0} failed", pairingDevices[sessionId].Hostname);
-                pairingDevices[sessionId].State = PairingState.Expired;
+                try
+                {
+                    log.TraceFormat(logSourceType, "PairingStrategy_PairingCompleted - pairing for {0} failed", pairingDevices[sessionId].Hostname);
+                    pairingDevices[sessionId].State = PairingState.Expired;
+                }
+                catch (KeyNotFoundException e)
+                {
+                    log.ErrorFormat(logSourceType, "PairingStrategy_PairingCompleted - caught key not found exception - {0}", e);
+                }
                 log.Trace(logSourceType, "PairingStrategy_PairingCompleted - sending bye");
                 var goAwayPacket = new PairingPacket();
                 goAwayPacket.PayloadType = "GoAway";
@@ -696,6 +704,7 @@ namespace Migration
         )
         {
             PairingSession2 device;
+            bool connectionCreated = false;
             if (peerSession != null)
             {
                 log.TraceFormat(logSourceType, "PairingStrategy_PairingCompleted - starting TLS listener");
@@ -707,6 +716,7 @@ namespace Migration
                     PairedDeviceStore.Invoke(deviceId);
                     latestPairedHostname = sessionId;
                     peerConnection = new SecureNetworkTransport();
+                    connectionCreated = true;
                     SecureNetworkTransport.Instance = (SecureNetworkTransport)peerConnection;
                     this.TransportCreated?.Invoke();
                     // The packet handler is registered before the session starts, so the peer's
@@ -718,8 +728,11 @@ namespace Migration
                 {
                     log.ErrorFormat(logSourceType, "ProcessPairingCompletedEventForInitiator - caught key not found exception {0}", e);
                     RaisePairingFailedEvent();
-                    peerConnection.SendCommand(pairingRequestId);
-                    peerConnection.Dispose();
+                    if (connectionCreated)
+                    {
+                        peerConnection.SendCommand(pairingRequestId);
+                        peerConnection.Dispose();
+                    }
                 }
             }
             else
