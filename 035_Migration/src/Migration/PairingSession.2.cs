@@ -157,7 +157,7 @@ namespace Migration
             log.Debug (LogSource, "DecryptPacket - END: GetKey");
 
             IMessageAuthenticator hmacSha256 = new HmacSha256 ();
-            if (hmacSha256.ComputeHash (key, encryptedPayload).SequenceEqual(mac))
+            if (Org.BouncyCastle.Utilities.Arrays.ConstantTimeAreEqual (hmacSha256.ComputeHash (key, encryptedPayload), mac))
             {
                 log.Debug (LogSource, "DecryptPacket - START: Decrypt");
                 byte[] decryptedPayload = cipher.DecryptPacket (encryptedPayload, key, ivBytes);
