@@ -38,7 +38,7 @@ namespace Migration
         /// <summary>
         /// The source and destination
         /// </summary>
-        private readonly Tuple<string, string> sourceAndDestination;
+        private Tuple<string, string> sourceAndDestination;
 
         /// <summary>
         /// The current inclusion list
@@ -78,7 +78,7 @@ namespace Migration
         /// <summary>
         /// The file registry
         /// </summary>
-        private readonly PermutationFileTracker fileRegistryInstace;
+        private PermutationFileTracker fileRegistryInstace;
 
         /// <summary>
         /// The dispose completed
@@ -177,8 +177,8 @@ namespace Migration
             }
 
             // This overload leaves sourceAndDestination and the registry null. Methods that read
-            // them will fail until they are set some other way, and StartDuplicateCheckTask does
-            // not set them.
+            // them will fail until they are set some other way, such as by
+            // StartDuplicateCheckTask.
             this.fileSearch = fileSearchInstance;
         }
 
@@ -315,6 +315,8 @@ namespace Migration
             {
                 if (currentFileRegistryInstance != null && newPCInclusionList != null && oldPCInclusionList != null)
                 {
+                    this.sourceAndDestination = currentSourceAndDestination;
+                    this.fileRegistryInstace = currentFileRegistryInstance;
                     this.currentInclusionListOnOldPC = oldPCInclusionList;
                     this.currentInclusionListOnNewPC = newPCInclusionList;
 
