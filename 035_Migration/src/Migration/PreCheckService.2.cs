@@ -223,7 +223,7 @@ namespace Migration
             try
             {
                 // Falls back to the process name when there is no main window title.
-                var process = osTaskObj.FindById(processId);
+                var process = osTaskObj != null ? osTaskObj.FindById(processId) : Process.GetProcessById(processId);
                 var procname = !String.IsNullOrWhiteSpace(process.MainWindowTitle) ? process.MainWindowTitle : process.ProcessName;
                 processName = procname;
                 logger.DebugFormat(logType, "GetProcessMainWindowTitle - found proc name - <#{0}#>", processName);
@@ -252,7 +252,7 @@ namespace Migration
             string procFileDescription;
             try
             {
-                var process = osTaskObj.FindById(processId);
+                var process = osTaskObj != null ? osTaskObj.FindById(processId) : Process.GetProcessById(processId);
                 // Uses the product name when the file has no description; reading another
                 // process's main module can throw Win32Exception, which yields an empty string.
                 procFileDescription = String.IsNullOrEmpty(process.MainModule.FileVersionInfo.FileDescription)
