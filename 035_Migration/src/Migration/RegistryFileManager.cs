@@ -264,7 +264,7 @@ namespace Migration
                                     expContents.Append(("\"" + line.Substring(4, typeIndex - 8) + "\"=\"").Replace(@"\", @"\\"));
                                     if (line.Length > (typeIndex + type.Length + 4))
                                     {
-                                        expContents.Append((line.Substring(typeIndex + type.Length + 4) + "\"").Replace(@"\", @"\\"));
+                                        expContents.Append(line.Substring(typeIndex + type.Length + 4).Replace(@"\", @"\\").Replace("\"", "\\\"") + "\"");
                                     }
                                     else
                                     {
@@ -277,11 +277,10 @@ namespace Migration
                                     if (line.Length > (typeIndex + type.Length + 4))
                                     {
                                         check = line.Substring(typeIndex + type.Length + 4);
-                                        // ASCII bytes are widened to UTF-16LE by putting a 00
-                                        // after each byte. The tail closes the last character and
-                                        // adds a two-byte null, e.g. "ab" becomes
+                                        // The text is encoded as UTF-16LE bytes. The tail adds a
+                                        // two-byte null, e.g. "ab" becomes
                                         // "61,00,62,00,00,00".
-                                        check = BitConverter.ToString(Encoding.ASCII.GetBytes(check)).ToLower().Replace("-", ",00,") + ",00,00,00";
+                                        check = BitConverter.ToString(Encoding.Unicode.GetBytes(check)).ToLower().Replace("-", ",") + ",00,00";
                                     }
                                     else
                                     {
@@ -312,9 +311,11 @@ namespace Migration
                                     if (line.Length > (typeIndex + type.Length + 4))
                                     {
                                         maystring = line.Substring(typeIndex + type.Length + 4);
+                                        // The query shows entry separators as a literal "\0".
+                                        maystring = maystring.Replace(@"\0", "\0");
                                         // Encoded the same way as REG_EXPAND_SZ, but it ends with
                                         // two null characters, as a multi-string needs.
-                                        maystring = BitConverter.ToString(Encoding.ASCII.GetBytes(maystring)).ToLower().Replace("-", ",00,") + ",00,00,00,00,00";
+                                        maystring = BitConverter.ToString(Encoding.Unicode.GetBytes(maystring)).ToLower().Replace("-", ",") + ",00,00,00,00";
                                     }
                                     else
                                     {
