@@ -429,7 +429,7 @@ namespace Migration
                             // In solid-colour mode the newest cached wallpaper is still copied as
                             // CachedFile.JPG, so the previous picture can be restored in the
                             // CachedFiles folder during import.
-                            string latestFile = new DirectoryInfo(cachedFilesFolder).GetFiles().OrderByDescending(file => file.LastWriteTime).First().ToString();
+                            string latestFile = new DirectoryInfo(cachedFilesFolder).GetFiles().OrderByDescending(file => file.LastWriteTime).FirstOrDefault()?.ToString() ?? string.Empty;
                             string cachedFile = Path.Combine(cachedFilesFolder, latestFile);
                             if (File.Exists(cachedFile))
                             {
@@ -792,7 +792,7 @@ namespace Migration
                 // Value names are captured before any writes. Only cursor entries whose name
                 // already exists under this user's Cursors key are written in the loop below.
                 string[] cursorNames = cursorsKey.GetValueNames();
-                string cursorScheme = setMouseValues["MouseCursor"].ToString();
+                string cursorScheme = setMouseValues["MouseCursor"]?.ToString();
                 // "-1" means the scheme could not be read on the source PC, so the existing scheme
                 // is left alone.
                 if (cursorScheme != null)
@@ -879,14 +879,14 @@ namespace Migration
                 int[] mouseValues = thresholds.ToArray();
                 // The three values go back in the order SPI_GETMOUSE returned them: thresholds
                 // first, then the acceleration flag. This call and the wheel-routing call pass
-                // only send-change (2), so they are not saved to the profile.
-                bool precisionApplied = UserNativeMethods.SystemParametersInfo(SpiSetMouse, 0u, mouseValues, 2u);
+                // update-ini-file and send-change (3), so they are saved to the profile.
+                bool precisionApplied = UserNativeMethods.SystemParametersInfo(SpiSetMouse, 0u, mouseValues, 3u);
                 setMouseValues.Remove("MouseThreshold1");
                 setMouseValues.Remove("MouseThreshold2");
                 setMouseValues.Remove("MouseSpeed");
 
                 uint wheelRouting = Convert.ToUInt32(setMouseValues["MouseWheelRouting"], CultureInfo.InvariantCulture);
-                bool wheelRoutingApplied = UserNativeMethods.SystemParametersInfo(SpiSetMouseWheelRouting, 0, wheelRouting, 2u);
+                bool wheelRoutingApplied = UserNativeMethods.SystemParametersInfo(SpiSetMouseWheelRouting, 0, wheelRouting, 3u);
                 setMouseValues.Remove("MouseWheelRouting");
 
                 bool cursorsApplied;
