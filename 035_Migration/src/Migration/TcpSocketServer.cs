@@ -98,6 +98,12 @@ namespace Migration
                         catch (ObjectDisposedException objectDisposedException)
                         {
                             Logger.Trace(logSourceType, "StartListening - connection closed: " + objectDisposedException.Message);
+                            break;
+                        }
+                        catch (InvalidOperationException invalidOperationException)
+                        {
+                            Logger.Trace(logSourceType, "StartListening - listener stopped: " + invalidOperationException.Message);
+                            break;
                         }
                         catch (Exception exception)
                         {
