@@ -123,6 +123,8 @@ namespace Migration
                 {
                     throw new InvalidOperationException();
                 }
+
+                throw;
             }
 
             // This task is not awaited, so SendAsync returns as soon as the listener has started,
@@ -249,8 +251,8 @@ namespace Migration
                 // Keep waiting for and accepting connections until the service is stopped
                 while (!cancellationToken.IsCancellationRequested && !_stopping)
                 {
-                    // Each pass accepts and authenticates one client before the next accept
-                    // begins, so a slow handshake delays every later connection.
+                    // Each pass accepts one client and hands its authentication to a background
+                    // task, so a slow handshake does not delay later connections.
                     await Task.Run(new Func<Task>(AcceptClientAsync), cancellationToken).ConfigureAwait(false);
                 }
             }
@@ -276,7 +278,7 @@ namespace Migration
             // This logs the TcpClient object itself, not its remote address.
             Logger.DebugFormat(logSourceType, "Accepted client connection for client: {0}", client);
 
-            ProcessTcpClient(client);
+            var processTask = Task.Run(() => ProcessTcpClient(client));
         }
 
         /// <summary>
