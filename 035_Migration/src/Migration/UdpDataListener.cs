@@ -159,6 +159,10 @@ namespace Migration
                 this.StopListening();
                 logger.Info(logSourceType, "ListenForData - END: StopListening");
             }
+            catch (SocketException ex)
+            {
+                logger.Warn(logSourceType, "ListenForData - Caught socket exception ", ex);
+            }
         }
 
         private void RemoveTaskFromList(int taskId)
@@ -299,7 +303,7 @@ namespace Migration
                         logger.Debug(logSourceType, "StartListener - END: ListenForData");
                     }, cancellationToken);
                     logger.Debug(logSourceType, "StartListener - cancellation requested {0}", cancellationToken.IsCancellationRequested);
-                    if (cancellationToken.IsCancellationRequested)
+                    if (cancellationToken.IsCancellationRequested || this.isDisposed)
                     {
                         logger.Info(logSourceType, "StartListener - START: StopListening");
                         this.StopListening();
