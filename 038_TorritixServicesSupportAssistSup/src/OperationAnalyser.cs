@@ -25,13 +25,13 @@ namespace Torritix.Services.SupportAssist.SupportAssist
                     }
                     else if (args.Length > 2 && !string.IsNullOrEmpty(args[1]) && !string.IsNullOrEmpty(args[2]))
                     {
-                        // With three arguments the verb is dropped, so Second and Third are passed
-                        // on, leaving Third and Fourth empty.
-                        return new OperationArgument(EOperation.InvokeWebAPICall, true, args[1], args[2], "", "");
+                        // With three arguments the verb is kept as the first value, as above,
+                        // leaving Fourth empty.
+                        return new OperationArgument(EOperation.InvokeWebAPICall, true, args[0], args[1], args[2], "");
                     }
                     else if (args.Length > 1 && !string.IsNullOrEmpty(args[1]))
                     {
-                        return new OperationArgument(EOperation.InvokeWebAPICall, true, args[1]);
+                        return new OperationArgument(EOperation.InvokeWebAPICall, true, args[0], args[1], "", "");
                     }
                 }
             }

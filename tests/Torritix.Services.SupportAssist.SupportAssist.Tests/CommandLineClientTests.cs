@@ -51,5 +51,13 @@ namespace Torritix.Services.SupportAssist.SupportAssist.Tests
             Assert.Equal(EOperation.InvokeWebAPICall, full.OperationValue);
             Assert.Equal(new[] { "a", "b", "c" }, new[] { full.SecondArgumentValue, full.ThirdArgumentValue, full.FourthArgumentValue });
         }
+
+        [Fact]
+        public void OperationAnalyser_WithoutBodyOrVerb_SendsTheAddressAsSecondArgument()
+        {
+            OperationArgument noBody = OperationAnalyser.Analyse(new[] { "InvokeWebAPICall", "App/Troubleshoot/index.html", "GET" });
+            Assert.Equal(new[] { "App/Troubleshoot/index.html", "GET", "" }, new[] { noBody.SecondArgumentValue, noBody.ThirdArgumentValue, noBody.FourthArgumentValue });
+            Assert.Equal("App/Troubleshoot/index.html", OperationAnalyser.Analyse(new[] { "InvokeWebAPICall", "App/Troubleshoot/index.html" }).SecondArgumentValue);
+        }
     }
 }
