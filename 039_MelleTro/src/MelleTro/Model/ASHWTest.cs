@@ -198,7 +198,7 @@ namespace MelleTro.Model
         static extern int ClientGetPCType2();
 
         [DllImport("ASHWTestWin32.dll")]
-        static extern int ClientGetUWPAppLaunchValue([Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder keyName);
+        static extern int ClientGetUWPAppLaunchValue([In, MarshalAs(UnmanagedType.LPWStr)] StringBuilder keyName);
 
         [DllImport("ASHWTestWin32.dll")]
         static extern int ClientSetUWPAppLaunchValue([MarshalAs(UnmanagedType.LPWStr)] [In] StringBuilder keyName, [In] int keyValue);
@@ -519,6 +519,7 @@ namespace MelleTro.Model
             {
                 pLocalDiskArray = null;
                 pLocalDiskArray = new ClientLocalDiskInfo[localDiskCount];
+                ClientLocalDiskInfoEnum(localDiskCount, pLocalDiskArray, symptomCode);
             }
             // The loop is bounded by the returned count, not by the array length. It stops at the
             // first disk whose DiskID equals localDiskID. If no disk matches, the method returns
