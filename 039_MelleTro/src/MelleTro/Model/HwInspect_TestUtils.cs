@@ -260,7 +260,7 @@ namespace MelleTro.Model
         {
             try
             {
-                var task = Windows.System.Threading.ThreadPool.RunAsync(async (workItem) =>
+                var task = Task.Run(async () =>
                 {
                     // Set first so timer ticks cancel themselves; the one-second delay lets a tick
                     // already running finish before items are stopped.
@@ -309,6 +309,8 @@ namespace MelleTro.Model
             }
             catch (Exception ex)
             {
+                LogManager.WriteLine(className, "CheckIfAllTestStop Exception, msg = " + ex.Message);
+                HwTestStop?.Invoke();
             }
         }
 
