@@ -176,7 +176,7 @@ namespace MelleTro.Model.HwTest
                         if (resultData2.batteryTest2.SymptomCode == ErrorCode.BATTERY_CODE_BAD)
                         {
                             // Integer math truncates; a design capacity of zero throws and the
-                            // catch below reports success.
+                            // catch below reports failure.
                             int lifecap = (resultData2.batteryInfo2.FullChargedCapacity * 100) / resultData2.batteryInfo2.DesignedCapacity;
                             if (lifecap >= 50)
                                 return true;
@@ -212,7 +212,7 @@ namespace MelleTro.Model.HwTest
             }
             catch (Exception)
             {
-                return true;
+                return false;
             }
         }
 
