@@ -28,8 +28,7 @@ namespace MelleTro.Model.HwTest
         {
             try
             {
-                // Judged on the code set in Start; if it is null, Contains throws and the catch
-                // leaves status unchanged.
+                // Judged on the code set in Start; a null code is treated as an error.
                 if (IsResultSuccess(symptomCode))
                 {
                     result = HwTestItem.ResultStatus.Normal;
@@ -38,7 +37,7 @@ namespace MelleTro.Model.HwTest
                 {
                     // Codes containing "SW_" are software issues, shown as a suggestion rather
                     // than a hardware error.
-                    if (symptomCode.Contains("SW_"))
+                    if (symptomCode != null && symptomCode.Contains("SW_"))
                         result = HwTestItem.ResultStatus.Suggestion;
                     else
                         result = HwTestItem.ResultStatus.Error;
