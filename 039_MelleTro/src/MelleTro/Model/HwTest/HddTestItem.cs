@@ -159,9 +159,17 @@ namespace MelleTro.Model.HwTest
                         }
                         else
                         {
-                            // The item reports only the last disk's symptom code, while pass or
-                            // fail is judged across all disks.
+                            // The item reports the first failing disk's symptom code, or the last
+                            // disk's when all pass, while pass or fail is judged across all disks.
                             symptomCode = rTHDDTest.SymptomCode;
+                            foreach (var item in ResultList)
+                            {
+                                if (item.rtHDDTest.SymptomCode != ErrorCode.SUCCESS_CODE)
+                                {
+                                    symptomCode = item.rtHDDTest.SymptomCode;
+                                    break;
+                                }
+                            }
                             Complete();
                         }
                     }

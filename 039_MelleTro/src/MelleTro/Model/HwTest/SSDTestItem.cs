@@ -106,9 +106,17 @@ namespace MelleTro.Model.HwTest
                         }
                         else
                         {
-                            // Only the last drive's symptom code is kept, even when an earlier
-                            // drive failed.
+                            // The first failing drive's symptom code is kept, or the last
+                            // drive's when all pass.
                             symptomCode = rtSSDTest.SymptomCode;
+                            foreach (RTSSDTestData data in ResultList)
+                            {
+                                if (data.rtSSDTest.SymptomCode != ErrorCode.SUCCESS_CODE && !string.IsNullOrEmpty(data.rtSSDTest.SymptomCode))
+                                {
+                                    symptomCode = data.rtSSDTest.SymptomCode;
+                                    break;
+                                }
+                            }
                             Complete();
                         }
                     }
