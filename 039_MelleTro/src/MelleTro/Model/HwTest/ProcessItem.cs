@@ -68,9 +68,9 @@ namespace MelleTro.Model.HwTest
 
 
                 list.Sort((ASRTProcessPerf x, ASRTProcessPerf y) => { return -x.CPUUsage.CompareTo(y.CPUUsage); });
-                // Reads a fixed ten entries, so fewer than ten processes throw and the catch
-                // leaves extraInfo unset. Filtered names also mean fewer than ten can be kept.
-                for (int i = 0; i < 10; i++)
+                // Reads at most ten entries, fewer when fewer processes were collected.
+                // Filtered names also mean fewer than ten can be kept.
+                for (int i = 0; i < 10 && i < list.Count; i++)
                 {
                     ASRTProcessPerf it = list[i];
                     ProcessInfo processInfo = new ProcessInfo()
