@@ -128,6 +128,15 @@ namespace MelleTro.Tests
         }
 
         [Fact]
+        public async Task Diagnosis_UnknownTestItemsAreRefused_AndTheManagerStaysReady()
+        {
+            await Ready();
+            JObject start = await server.Inspect(StartTest("SCENARIO_CUSTOMIZED", "TESTITEM_NONE"));
+            Assert.Equal("FAIL_WrongParamter", (string)start["Result"]["Action"]);
+            Assert.Equal("SUCCESS", (string)(await server.Inspect(new { Method = "GetScenarios" }))["Result"]["Action"]);
+        }
+
+        [Fact]
         public async Task Diagnosis_RefusesWhileAnotherClientOccupiesTheService()
         {
             const string occupancy = "/tmp/ASHWTestWin32.occupied"; // the stand-in's cross-process lock

@@ -226,11 +226,11 @@ namespace SolveZa.DiagnosisService
                                     }
                                 }
 
-                                // If no requested name matched, the request fails. The state stays
-                                // Testing, because it was set above before the item lists were
-                                // built.
+                                // If no requested name matched, the request fails and the state
+                                // returns to ReadyForTest.
                                 if (specifiedTestItemColle.Count() == 0)
                                 {
+                                    _currentState = State.ReadyForTest;
                                     result = ActionResult.FAIL_WrongParamter;
                                     break;
                                 }
@@ -467,13 +467,13 @@ namespace SolveZa.DiagnosisService
             InitDiagInfo();
             GetPCModelName();
             GetPcType();
-            UpdateSysInfo();
             // The product name is read only for PC type "3" when the service number is above 2030.
             // Otherwise it keeps its earlier value.
             if (g_pcTypeHex.Equals("3") && g_serVersionInt > 2030)
             {
                 GetOemstring2andProductname();
             }
+            UpdateSysInfo();
             // At 2030 and above, the presence of Bluetooth and WLAN is asked directly. These
             // fields are set only when the answer is 1, so a missing device keeps the earlier
             // value.
