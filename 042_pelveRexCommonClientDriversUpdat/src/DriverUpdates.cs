@@ -219,10 +219,10 @@ namespace pelveRex.Common.Client.Drivers.Updates
                         var driver = XmlToDriverObject(possibleDriver);
                         driver.TorritixVersion = matchedDeviceCatalogNode.Attributes["Version"].Value;
 
-                        // A candidate wins on a higher version or on a later release date alone,
-                        // so the final choice can depend on catalog order; for example 2.0 from
-                        // 2019 after 3.0 from 2018 replaces 3.0.
-                        if (newestDriverFound == null || VersionCompare(driver.TorritixVersion, newestDriverFound.TorritixVersion) > 0 || driver.Released > newestDriverFound.Released)
+                        // A candidate wins on a higher version, or on a later release date when
+                        // the versions are equal; for example 2.0 from 2019 after 3.0 from 2018
+                        // does not replace 3.0.
+                        if (newestDriverFound == null || VersionCompare(driver.TorritixVersion, newestDriverFound.TorritixVersion) > 0 || (VersionCompare(driver.TorritixVersion, newestDriverFound.TorritixVersion) == 0 && driver.Released > newestDriverFound.Released))
                         {
                             newestDriverFound = driver;
                         }
@@ -251,7 +251,7 @@ namespace pelveRex.Common.Client.Drivers.Updates
                             var driver = XmlToDriverObject(possibleDriver);
                             driver.TorritixVersion = matchedPackageCatalog.Attributes["Version"].Value;
 
-                            if (newestDriverFound == null || VersionCompare(driver.TorritixVersion, newestDriverFound.TorritixVersion) > 0 || driver.Released > newestDriverFound.Released)
+                            if (newestDriverFound == null || VersionCompare(driver.TorritixVersion, newestDriverFound.TorritixVersion) > 0 || (VersionCompare(driver.TorritixVersion, newestDriverFound.TorritixVersion) == 0 && driver.Released > newestDriverFound.Released))
                             {
                                 newestDriverFound = driver;
                             }
