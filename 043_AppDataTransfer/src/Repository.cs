@@ -73,9 +73,10 @@ namespace App.DataTransfer
         /// </summary>
         public virtual void Delete(object key1)
         {
-            // A key with no matching row makes Find return null, which is then handed to the
-            // entity overload.
+            // A key with no matching row makes Find return null, and then nothing is deleted.
             TEntity entity = Set.Find(key1);
+            if (entity == null)
+                return;
             Delete(entity);
         }
 
