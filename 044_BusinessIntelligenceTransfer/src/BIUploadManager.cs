@@ -28,8 +28,8 @@ namespace BusinessIntelligenceTransfer
         /// </summary>
         private const int _maxConcurrency = 1;
         /// <summary>
-        /// Static, so every BIUploadManager shares this one semaphore, and disposing any manager
-        /// disposes it for all the others.
+        /// Static, so every BIUploadManager shares this one semaphore, and no single manager
+        /// disposes it.
         /// </summary>
         private static readonly SemaphoreSlim _concurrencySemaphore = new SemaphoreSlim(_maxConcurrency, _maxConcurrency);
         private const string RCD = ".rcd";
@@ -117,7 +117,7 @@ namespace BusinessIntelligenceTransfer
             // this run as disabled when that folder is over its size limit.
             _isDisable = ManageDataCollection(false);
 
-            return await Task.Run(() =>
+            return await Task.Run(async () =>
             {
                 // 1. Get all of TrackIds and their corresponding records path(s) in registry dictionary
                 Dictionary<string, string> rtRecordPathMap = GetAllTrackIdAndPath();
@@ -126,11 +126,11 @@ namespace BusinessIntelligenceTransfer
                     return funcRunStatus;
                 }
 
+                List<Task> uploadTasks = new List<Task>();
                 foreach (KeyValuePair<string, string> pathPair in rtRecordPathMap)
                 {
-                    // These tasks are started but never awaited, so the status returned below is
-                    // usually still Fail before any upload has finished.
-                    Task.Factory.StartNew(async () =>
+                    // These tasks are collected and awaited below before the status is returned.
+                    uploadTasks.Add(Task.Run(async () =>
                     {
                         try
                         {
@@ -157,9 +157,10 @@ namespace BusinessIntelligenceTransfer
                         {
                             _concurrencySemaphore.Release();
                         }
-                    });
+                    }));
                 }
 
+                await Task.WhenAll(uploadTasks);
                 return funcRunStatus;
             });
         }
@@ -186,7 +187,7 @@ namespace BusinessIntelligenceTransfer
             // Passing true picks the MyBRIVERIA data-collection folder.
             _isDisable = ManageDataCollection(true);
 
-            return await Task.Run(() =>
+            return await Task.Run(async () =>
             {
                 _uapBISource = UapBISource;
                 _desktopBISource = DesktopBISource;
@@ -198,9 +199,8 @@ namespace BusinessIntelligenceTransfer
                     return funcRunStatus;
                 }
 
-                // This task is not awaited either, so the value returned below is the status of
-                // the file scan, not of the upload.
-                Task.Factory.StartNew(async () =>
+                // This task is awaited, so the value returned below is the status of the upload.
+                await Task.Run(async () =>
                 {
                     try
                     {
@@ -223,15 +223,13 @@ namespace BusinessIntelligenceTransfer
         #endregion // PUBLIC METHODS
 
         /// <summary>
-        /// Dispose the _concurrencySemaphore if it has been initialized.
+        /// The shared static _concurrencySemaphore is left for the other instances.
         /// </summary>
         public void Dispose()
         {
             try
             {
-                // The semaphore is static, so after this call the next upload from any instance
-                // throws ObjectDisposedException.
-                _concurrencySemaphore.Dispose();
+                // The semaphore is static and shared by every instance, so it is not disposed here.
             }
             catch (Exception)
             {
@@ -316,12 +314,12 @@ namespace BusinessIntelligenceTransfer
 
                 // 1. Collect All ABI and BIDB files
                 List<string> tmpFileList = new List<string>();
-                if (Directory.Exists(_uapBISource))
+                if (Directory.Exists(_uapBISource) && !CommonUtils.IsSymbolicDir(_uapBISource))
                 {
                     tmpFileList = Directory.GetFiles(_uapBISource, "*" + RCD).ToList();
                 }
 
-                if (Directory.Exists(_desktopBISource))
+                if (Directory.Exists(_desktopBISource) && !CommonUtils.IsSymbolicDir(_desktopBISource))
                 {
                     tmpFileList.AddRange(Directory.GetFiles(_desktopBISource, "*" + RCD).ToList());
                 }
@@ -343,8 +341,8 @@ namespace BusinessIntelligenceTransfer
 
                 if (Directory.Exists(_uapBISource))
                 {
-                    // Folders that are reparse points are not scanned at all, but the .rcd rename
-                    // above has already run in them.
+                    // Folders that are reparse points are not scanned at all, and the .rcd rename
+                    // above skips them as well.
                     if (!CommonUtils.IsSymbolicDir(_uapBISource))
                     {
                         fnAllAbiFileList.AddRange(Directory.GetFiles(_uapBISource, "*" + ABI).ToList());

@@ -281,5 +281,33 @@ namespace BusinessIntelligenceTransfer.Tests
             File.WriteAllBytes(Path.Combine(_dir, "bidata_" + thisMonth + "_3.db"), new byte[1]);
             Assert.False(CommonUtils.CheckCollectionSize(_dir));
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SendReport_AfterAnotherManagerIsDisposed_ReturnsWhenTheUploadHasEnded()
+        {
+            string uap = Path.Combine(_dir, "uap"), desktop = Path.Combine(_dir, "desktop");
+            Directory.CreateDirectory(uap);
+            WriteAbi(Path.Combine(uap, "a.abi"), DateTime.UtcNow);
+            BusinessIntelligenceUploader.Context.CreateBIUploadManager().Dispose();
+
+            await BusinessIntelligenceUploader.Context.CreateBIUploadManager().SendBIReportAsync(uap, desktop);
+
+            // The upload's last step saves the control config, so it is there when the call returns.
+            Assert.True(new ConfigUtils().LoadConfig(uap, BIServerFixture.SN));
+        }
+
+        [Fact]
+        public void DataCollection_APastMonthThatCannotBeZippedIsKept()
+        {
+            string past = Path.Combine(_dir, "bidata_" + DateTime.UtcNow.AddMonths(-2).ToString("yyyyMM") + "_5.db");
+            File.WriteAllText(past, "collected");
+            // Its writer still holds it open, so it cannot be read into the zip.
+            using (new FileStream(past, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                CommonUtils.CompressOldDbFile(_dir, DateTime.UtcNow.ToString("yyyyMM"));
+            }
+
+            Assert.True(File.Exists(past));
+        }
     }
 }
