@@ -597,9 +597,9 @@ namespace BusinessIntelligenceTransfer.Uploader
                         if (currentMonth - TimeSpan.FromDays(1) > tgMonth)
                         {
                             CompressFile(fileName, fileName.Replace(DataCollectionDbSubTitle, ".zip"));
-                            // The .db file is deleted even if compression failed, because
+                            // The .db file is deleted only when the zip file was written, because
                             // CompressFile swallows its own errors.
-                            if (File.Exists(fileName))
+                            if (File.Exists(fileName.Replace(DataCollectionDbSubTitle, ".zip")) && File.Exists(fileName))
                             {
                                 File.Delete(fileName);
                             }
@@ -628,6 +628,16 @@ namespace BusinessIntelligenceTransfer.Uploader
             }
             catch (Exception)
             {
+                try
+                {
+                    if (File.Exists(zipPath))
+                    {
+                        File.Delete(zipPath);
+                    }
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
