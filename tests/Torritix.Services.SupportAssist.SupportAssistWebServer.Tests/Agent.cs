@@ -157,9 +157,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
                 return new DeviceOverviewAndServiceInformation { ServiceTag = "TAG1234", SystemName = Environment.MachineName, OperatingSystemLanguage = "en" };
             }
 
+            /// <summary>What the first scan status request of a session gets.</summary>
+            public static RemoteCommandExecutionStatus FirstStatus { get; set; } = RemoteCommandExecutionStatus.RemoteCommandQueryInProgress;
+
             public RemoteCommandExecutionStatus ProcessSupportAssistTechDirectRemoteCommands(RemoteCommandExecutionModeEnum mode)
             {
-                return RemoteCommandExecutionStatus.RemoteCommandQueryInProgress;
+                return FirstStatus;
             }
 
             public ActiveTroubleshootSessionStatus GetActiveTroubleshootSessionRunStatus()

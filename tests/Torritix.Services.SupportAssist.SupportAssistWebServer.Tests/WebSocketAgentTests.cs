@@ -131,5 +131,33 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer.Tests
                 Assert.Contains("completedSuccessfully: true", status);
             }
         }
+
+        [Fact]
+        public void TroubleshootSite_ScanStatusFollowsTheRunWhileUpdatesAreChecked()
+        {
+            GC.KeepAlive(Agent.Container);
+            Agent.FixedRemoteCommandProcessor.FirstStatus = RemoteCommandExecutionStatus.CheckForUpdatesInprogress;
+            try
+            {
+                using (var web = new WebClient())
+                {
+                    string site = "http://127.0.0.1:" + Agent.SitePort + "/App/Troubleshoot/";
+                    web.DownloadString(site);
+                    Assert.Contains("REMOTECOMMANDEXECUTIONCOMPLETEDSUCCESSFULLY", web.DownloadString(site + "Home/View/ScanStatus.html"));
+                }
+            }
+            finally
+            {
+                Agent.FixedRemoteCommandProcessor.FirstStatus = RemoteCommandExecutionStatus.RemoteCommandQueryInProgress;
+            }
+        }
+
+        [Fact]
+        public void Restart_KeepsOneResponseSender()
+        {
+            var engine = Agent.Container.Resolve<IWorkflowEngineManager>();
+            Assert.True(Agent.Container.Resolve<IWebSocketServerManager>().Restart("test"));
+            Assert.Single(engine.SendMessageToClient.GetInvocationList());
+        }
     }
 }

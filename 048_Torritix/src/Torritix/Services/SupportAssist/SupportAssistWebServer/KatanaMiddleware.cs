@@ -226,7 +226,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer
                 WriteHomePageData(content, remoteCommandExecutionStatus, context.Request.Uri.LocalPath.ToString());
                 
                 if (remoteCommandExecutionStatus == RemoteCommandExecutionStatus.RemoteCommandQueryInProgress ||
-                   remoteCommandExecutionStatus == RemoteCommandExecutionStatus.RemoteCommandExecutionInProgress)
+                   remoteCommandExecutionStatus == RemoteCommandExecutionStatus.RemoteCommandExecutionInProgress ||
+                   remoteCommandExecutionStatus == RemoteCommandExecutionStatus.CheckForUpdatesInprogress)
                 {
                     UpdateActiveTroubleshootSessionRunStatus(context.Request.Uri.LocalPath.ToString());
                 }
