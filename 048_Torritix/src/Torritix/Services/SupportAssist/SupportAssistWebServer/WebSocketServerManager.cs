@@ -156,6 +156,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistWebServer
                             socketSession.Close(CloseReason.ServerShutdown);
                             Logger.Debug("Socket server session disposed with remote endpoint: " + remoteEndPoint);
                         }
+                        WorkflowEngineManager.SendMessageToClient -= SendResponseToClient;
                         WebSocketServer.Stop();
                         WebSocketServer.Dispose();
                         WebSocketServer = null;
