@@ -63,7 +63,7 @@ namespace Migration
             { "ControlChannelPort", "5311" },
             { "DiscoveryBroadcastIntervalInMilliseconds", "2000" },
             { "FileChannelPort", "5312" },
-            // File transfer (issue 24): the old PC's remote name and user of the transfer tool's server,
+            // File transfer: the old PC's remote name and user of the transfer tool's server,
             // status-line workers, stats interval in ms (ByteConvertFactor), error lines per file before
             // it counts as failed, seconds without progress before the file channel counts as lost.
             { "OldPCRemote", "OldPCRemote" },

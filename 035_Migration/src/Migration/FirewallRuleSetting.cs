@@ -4,7 +4,7 @@ namespace Migration
 {
     /// <summary>
     /// Profile rule entity read by MigrationSettings.FirewallConnectionDetails. The same class stands at the
-    /// end of CdmWhiteListing.cs, which is left out with the rest of PreCheckService (issue 23): when that
+    /// end of CdmWhiteListing.cs, which is left out with the rest of PreCheckService: when that
     /// file compiles, leave this copy out of the build.
     /// </summary>
     [ExcludeFromCodeCoverage]

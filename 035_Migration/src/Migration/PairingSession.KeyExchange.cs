@@ -23,7 +23,7 @@ namespace Migration
 
 #if DECOMPILED_STATE_MACHINE_WRAPPERS
 		// These wrappers start state-machine types that are not in the tree and have no callers:
-		// the handlers in PairingSession.6-.10 do the same work as plain async methods.
+		// the Initiator and Responder handlers in the other PairingSession pieces do the same work as plain async methods.
 		[AsyncStateMachine(typeof(GoAwayHandlerStateMachine))]
 		private Task StartPairingAsync(string payload)
 		{

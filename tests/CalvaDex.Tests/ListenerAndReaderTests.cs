@@ -14,8 +14,8 @@ using Xunit;
 
 namespace CalvaDex.Tests
 {
-    /// <summary>Discovery, control channel, file channel and profile helpers (issue 40, group A1).</summary>
-    public class MendsA1Tests
+    /// <summary>Discovery, control channel, file channel and profile helpers.</summary>
+    public class ListenerAndReaderTests
     {
         private static int FreePort()
         {

@@ -16,13 +16,13 @@ using Xunit;
 namespace CalvaDex.Tests
 {
     /// <summary>
-    /// Mends of issue 40 in 035 (group A2): the TCP listener's stop, the registry export of
+    /// The TCP listener's stop, the registry export of
     /// multi-strings and non-ASCII expandable strings, the port scan without a process watcher,
     /// a migration stop while the start-server command waits, and the user-data size.
     /// </summary>
-    public sealed class MendsA2Tests
+    public sealed class ServerAndExportTests
     {
-        public MendsA2Tests()
+        public ServerAndExportTests()
         {
             Loggers.Ensure();
         }
