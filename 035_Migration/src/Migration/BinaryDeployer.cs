@@ -12,7 +12,7 @@ namespace Migration
     /// </summary>
     public static class BinaryDeployer
     {
-        private static readonly Logger2 log = LogManager.Instance.GetLogger(string.Empty);
+        private static readonly ILogger log = LogManager.Instance.GetLogger(string.Empty);
         private static readonly Type classType = MethodBase.GetCurrentMethod().DeclaringType;
         private static readonly List<string> fileNames = new List<string>()
         {

@@ -24,7 +24,7 @@ namespace Migration
         private const string IssuerName = "CN=CdmCA";
         private const string certificateFile = "certificate.cer";
         private const string privateKeyFile = "privatekey.key";
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(null);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(null);
         private static readonly Type caller = typeof(CertificateWriter);
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace Migration
         /// <summary>
         /// The _tracer
         /// </summary>
-        private static readonly Logger2 tracer = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger tracer = LogManager.Instance.GetLogger(StringHolder.Text);
 
         /// <summary>
         /// The type

@@ -922,7 +922,7 @@ namespace Migration
         private static IProviderLocator networkListenerFactory = new TcpTlsTransportFactory();
         private static readonly int ProtocolVersion = ConfigReader.GetInt("ProtocolVersion");
         private static readonly string ListenerAddress = ConfigReader.GetValue(SettingScope.Application, "DiscoveryBroadcastAddress", true);
-        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(null);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(null);
         private static readonly Type logSourceType = typeof(DeviceDiscovery);
     }
 }

@@ -8,7 +8,7 @@ namespace Migration
 {
     internal static class DiscoveryListeners
     {
-        private static readonly Logger2 Log = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger Log = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(DiscoveryListeners);
         private static readonly List<string> activeLocalEndpoints = new List<string>();
         public static List<string> ActiveLocalEndpoints

@@ -25,7 +25,7 @@ namespace Migration
         private static List<DriveData> cachedDrives;
         private static List<DriveData> cachedNetworkDrives;
 
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSource = typeof(DriveChecks);
         /// <summary>
         /// Both flags are read once, when the class is first used, so a configuration change only

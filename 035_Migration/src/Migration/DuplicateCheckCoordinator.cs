@@ -26,7 +26,7 @@ namespace Migration
         private static string UserHomeFolder;
         private static int MaxNumberOfDriveConcurrentTasks; // Maximum number of concurrent tasks to run for drive permutations
 
-        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(StringHolder.Text);
 
         private static readonly Type logSourceType = typeof(DuplicateCheckCoordinator);
 

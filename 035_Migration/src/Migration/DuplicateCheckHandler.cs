@@ -10,7 +10,7 @@ namespace Migration
   {
     
     private static string callbackId;
-    private static readonly Logger2 logger = LogManager.Instance.GetLogger(string.Empty);
+    private static readonly ILogger logger = LogManager.Instance.GetLogger(string.Empty);
     private static readonly System.Type logSourceType = typeof(DuplicateCheckHandler);
     /// <summary>
     /// Registers HandlePacket for "DuplicateCheck" messages on the current peer connection.

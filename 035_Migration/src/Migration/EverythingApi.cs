@@ -65,7 +65,7 @@ namespace Migration
         internal const int Mode3 = 3;
 
         private static Exception loadException;
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logType = typeof(EverythingApi);
         /// <summary>
         /// Runs during static initialization, so the library is chosen and checked once, the first

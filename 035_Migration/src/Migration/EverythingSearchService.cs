@@ -18,7 +18,7 @@ namespace Migration
     {
         #region "Member Variables"
 
-        private static readonly Logger2 debugLogger = LogManager.Instance.GetLogger(null);
+        private static readonly ILogger debugLogger = LogManager.Instance.GetLogger(null);
         private static readonly System.Type idType = typeof(EverythingSearchService);
 
         #endregion "Member Variables"

@@ -17,9 +17,9 @@ namespace Migration
     {
         #region Private Class Variables
 
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logType = typeof(FileChannelClient);
-        private static readonly Logger2 diagnosticsLogger = LogManager.Instance.GetLogger("FileTransfer");
+        private static readonly ILogger diagnosticsLogger = LogManager.Instance.GetLogger("FileTransfer");
         private static readonly StringBuilder logBuilder = new StringBuilder();
         private static DateTime defaultStartTime = DateTime.UtcNow;
         /// <summary>

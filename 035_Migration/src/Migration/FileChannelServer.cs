@@ -24,7 +24,7 @@ namespace Migration {
 
         public static FileChannelServer Instance { get { return lazyInstance.Value; } }
 
-        private static readonly Logger2 Log = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger Log = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(FileChannelServer);
         private int? processId;
         private const string AllowedCharacters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890.!-_=";

@@ -15,7 +15,7 @@ namespace Migration
     {
         #region Private Members
         private static string _controlChannelId;
-        private static readonly Logger2 _logger = LogManager.Instance.GetLogger(string.Empty);
+        private static readonly ILogger _logger = LogManager.Instance.GetLogger(string.Empty);
         private static readonly Type _class = typeof(FileMigrationController);
         private static readonly string _componentName = "FileMigration";
         private static bool _receivedNewPCCertificateDuringMigration = false;

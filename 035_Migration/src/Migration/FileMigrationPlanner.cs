@@ -13,7 +13,7 @@ namespace Migration
     /// </summary>
     internal sealed class FileMigrationPlanner
     {
-        static readonly Logger2 logger = LogManager.Instance.GetLogger(null);
+        static readonly ILogger logger = LogManager.Instance.GetLogger(null);
         static readonly Type _type = MethodBase.GetCurrentMethod().DeclaringType;
 
         readonly char oldPCDrive;

@@ -29,7 +29,7 @@ namespace Migration
         /// </summary>
         public static int RequestState = -1;
         private static readonly Lazy<FileNavigationHandler> MsInstance = new Lazy<FileNavigationHandler>(() => new FileNavigationHandler());
-        private static readonly Logger2 _log = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger _log = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type _CurrentClassType = typeof(FileNavigationHandler);
         /// <summary>
         /// Returns the instance of FileNavigationHandler

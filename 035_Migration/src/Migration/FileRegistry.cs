@@ -21,7 +21,7 @@ namespace Migration
             this.m_dicFileCopyRegistry = new ConcurrentDictionary<string, string>();
         }
 
-        static readonly Logger2 Logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        static readonly ILogger Logger = LogManager.Instance.GetLogger(StringHolder.Text);
 
         static readonly Type logSourceType = typeof(FileRegistry);
 

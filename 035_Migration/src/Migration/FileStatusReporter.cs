@@ -34,7 +34,7 @@ namespace Migration
 
         private readonly int logProcessingTaskCount = Convert.ToInt32(ConfigReader.GetValue(SettingScope.AppSettings, "LogProcessingTaskCount", true), CultureInfo.InvariantCulture);
 
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(FileStatusReporter);
 
         public static readonly string InfoLevel = "INFO";

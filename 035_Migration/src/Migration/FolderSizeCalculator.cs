@@ -28,7 +28,7 @@ namespace Migration
         private readonly string unrestrictedOverrideForAllFiles = PatternExclusions.GetExclusions("Everything", Choice.First, PropertyStore.Properties);
         private readonly string unrestrictedOverrideForFiles = PatternExclusions.GetExclusions("Everything", Choice.Second, PropertyStore.Properties);
 
-        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(null);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(null);
 
         private static readonly Type logSourceType = typeof(FolderSizeCalculator);
 

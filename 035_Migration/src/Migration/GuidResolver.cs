@@ -391,7 +391,7 @@ namespace Migration
         /// Static and shared by all instances. The class has no instance state, so any instance
         /// gives the same results as any other.
         /// </summary>
-        static readonly Logger2 log;
+        static readonly ILogger log;
         static readonly Type logSourceType;
 
         #endregion

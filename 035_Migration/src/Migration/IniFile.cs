@@ -12,7 +12,7 @@ namespace Migration
     public sealed class IniFile
     { 
         private readonly string _path = PathProvider.GetIniFilePath();  
-        private static readonly Logger2 _logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger _logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(IniFile);
 
         public IniFile()

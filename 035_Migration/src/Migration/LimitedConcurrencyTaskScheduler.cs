@@ -25,7 +25,7 @@ namespace Migration
         /// <summary>
         /// The logger.
         /// </summary>
-        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(StringHolder.Text);
 
         /// <summary>
         /// The type of this instance.

@@ -13,7 +13,7 @@ namespace Migration
         /// <summary>
         /// The log.
         /// </summary>
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
 
         /// <summary>
         /// Gets the _domainType.

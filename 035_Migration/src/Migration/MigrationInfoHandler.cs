@@ -20,7 +20,7 @@ namespace Migration
         /// </summary>
         private static string guid;
 
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
 
         private static readonly Type logSourceType = typeof(MigrationInfoHandler);
 

@@ -18,7 +18,7 @@ namespace Migration
     [ExcludeFromCodeCoverage]
     public static class MigrationSettings
     {
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(StringHolder.Text);
         /// <summary>
         ///Device Identifier specific to Old PC
         /// </summary>

@@ -11,7 +11,7 @@ namespace Migration
     static class PacketCodec
     {
         private const char FieldSeparator = ':';
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(PacketCodec);
 
         public static string ConstructHello(int version)

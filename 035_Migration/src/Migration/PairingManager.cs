@@ -32,7 +32,7 @@ namespace Migration
         #endregion
 
         #region Singleton
-        private static readonly Logger2 log = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger log = LogManager.Instance.GetLogger(StringHolder.Text);
 
         private static readonly Type logSourceType = typeof(PairingManager);
 

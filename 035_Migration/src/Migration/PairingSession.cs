@@ -88,7 +88,7 @@ namespace Migration
             cipher = new DefaultMacProvider();
         }
 
-        private static readonly Logger2 log = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger log = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type LogSource = typeof(PairingSession);
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace Migration
         /// <summary>
         /// Provider for Logs
         /// </summary>
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
         /// <summary>
         /// Var holder for the type of the class
         /// </summary>

@@ -18,7 +18,7 @@ namespace Migration
         /// <summary>
         /// The logger.
         /// </summary>
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
 
         /// <summary>
         /// The log source type.

@@ -33,7 +33,7 @@ namespace Migration
             this.fileSizeDictionary = new ConcurrentDictionary<string, long>();
         }
         private const long DefaultSize = 0;
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(PermutationFileTracker);
         public InclusionList newPCInclusionList { get; }
         public InclusionList oldPCInclusionList { get; }

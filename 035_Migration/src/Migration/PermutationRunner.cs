@@ -17,7 +17,7 @@ namespace Migration {
         /// <summary>
         /// Logging object
         /// </summary>
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
 
         private static readonly Type logSourceType = typeof(PermutationRunner);
 

@@ -13,7 +13,7 @@ namespace Migration
     public sealed partial class PreCheckService : IMigrationPreCheck, IPreCheckService
     {
         //Logger object
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(string.Empty);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(string.Empty);
 
         private static readonly Type logType = typeof(PreCheckService);
 

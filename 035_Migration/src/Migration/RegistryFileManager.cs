@@ -29,7 +29,7 @@ namespace Migration
         {
             _shell = arg;
         }
-        static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        static readonly ILogger logger = LogManager.Instance.GetLogger(StringHolder.Text);
         static readonly Type classname = typeof(RegistryFileManager);
 
         #region IRegistryAccess

@@ -56,7 +56,7 @@ namespace Migration
 
         #region Singleton Instance
 
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(RemoteLogForwarder);
 
         private static readonly Lazy<RemoteLogForwarder> s_instance =
@@ -215,7 +215,7 @@ namespace Migration
             // Lines without a logger name are ignored since no logger can be looked up for them.
             if (!string.IsNullOrWhiteSpace(logMessage.NewPCLoggerKey))
             {
-                Logger2 logger = LogManager.Instance.GetLogger(logMessage.NewPCLoggerKey);
+                ILogger logger = LogManager.Instance.GetLogger(logMessage.NewPCLoggerKey);
                 logger?.Log(logMessage.LogType, logMessage.Line);
             }
         }

@@ -25,7 +25,7 @@ namespace Migration
     /// <summary>Writes a line that another PC logged at its level, through the logger's log4net log.</summary>
     public static class ForwardedLogWriter
     {
-        public static void Log(this Logger2 logger, string level, string line)
+        public static void Log(this ILogger logger, string level, string line)
         {
             var log = logger.Logger;
             if (log == null || string.IsNullOrWhiteSpace(line))

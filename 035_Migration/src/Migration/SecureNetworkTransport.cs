@@ -114,9 +114,9 @@ namespace Migration
 
         private static readonly Type logSourceType = typeof(SecureNetworkTransport);
 
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger((string)null);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger((string)null);
 
-        private static readonly Logger2 AuditTrace = LogManager.Instance.GetLogger("CdmAuditThisPC");
+        private static readonly ILogger AuditTrace = LogManager.Instance.GetLogger("CdmAuditThisPC");
 
         #region Constructor / Initialization
 

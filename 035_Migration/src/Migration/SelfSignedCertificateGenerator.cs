@@ -36,7 +36,7 @@ namespace Migration
         private const string publicKeyFileName = "certificate.cer";
         private const string privateKeyFileName = "privatekey.key";
 
-        private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(SelfSignedCertificateGenerator);
 
         public string GenerateCertificates(string outputDirectory, string ipAddress, string hostName, out string passphrase, out string certificateHash)

@@ -11,7 +11,7 @@ namespace Migration {
     /// <summary>
     /// The log
     /// </summary>
-    private static readonly Logger2 log =
+    private static readonly ILogger log =
         LogManager.Instance.GetLogger(StringHolder.Text);
 
     /// <summary>

@@ -16,7 +16,7 @@ namespace Migration
     /// </summary>
     public sealed class SettingsMigrationController : ISettingsMigrationController, IDisposable
     {
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(string.Empty);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(string.Empty);
 
         private static readonly Type logType = typeof(SettingsMigrationController);
 

@@ -8,7 +8,7 @@ namespace Migration
     /// </summary>
     public static class StatusReporter
     {
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(string.Empty);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(string.Empty);
 
         private static readonly Type logType = typeof(StatusReporter);
 

@@ -23,7 +23,7 @@ namespace Migration
     {
         #region Private
         #region Variables
-        private static readonly Logger2 log = LogManager.Instance.GetLogger(string.Empty);
+        private static readonly ILogger log = LogManager.Instance.GetLogger(string.Empty);
         private static readonly Type classType = MethodBase.GetCurrentMethod().DeclaringType;
         #endregion
         #endregion

@@ -16,7 +16,7 @@ namespace Migration
   /// </summary>
   public sealed class SystemInfoFetcher : IEventSource, IDisposable
   {
-    static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+    static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
     static readonly Type logSourceType = typeof(SystemInfoFetcher);
 
     DeviceKind deviceKind;

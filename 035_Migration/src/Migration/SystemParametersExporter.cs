@@ -111,7 +111,7 @@ namespace Migration
             this.registryAccess = registryAccess;
         }
 
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(null);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(null);
 
         private static readonly Type logSourceType = typeof(SystemParametersExporter);
 

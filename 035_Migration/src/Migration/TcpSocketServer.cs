@@ -12,7 +12,7 @@ namespace Migration
     /// </summary>
     public sealed class TcpSocketServer : IRequestSender
     {
-        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(nameof(TcpListener));
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(nameof(TcpListener));
         private static readonly Type logSourceType = typeof(TcpSocketServer);
 
         private int _port;

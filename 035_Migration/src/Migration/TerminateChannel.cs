@@ -16,7 +16,7 @@ namespace Migration
         public delegate void CleanUpCompletedHandler(bool StopSent);
         public delegate void MigrationCompletedHandler(bool MigrationCompleted, bool StopSent);
 
-        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(StringHolder.Text);
 
         public static event CleanUpCompletedHandler CleanUpCompleted;
         public static event TerminatedHandler Terminated;

@@ -15,7 +15,7 @@ namespace Migration
     public sealed class TlsSocketServer : IChannel, IRequestSender
     {
         #region Static Instance Variables
-        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(StringHolder.Text);
 
         private static readonly Type logSourceType = typeof(TlsSocketServer);
 

@@ -40,7 +40,7 @@ namespace Migration
                 _acceptAllRemember = true;
             }
 
-            private static readonly Logger2 TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
+            private static readonly ILogger TraceLog = LogManager.Instance.GetLogger(StringHolder.Text);
             private static readonly Type logSourceType = typeof(TlsTransport);
 
             public override string Address

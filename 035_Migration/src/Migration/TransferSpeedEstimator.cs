@@ -14,7 +14,7 @@ namespace Migration
         /// </summary>
         public const long DefaultSpeedBytes = 1048576; // Default transfer speed in bytes per second. It is about one MB.
         public static long LastTransferSpeed = 0;
-        private static readonly Logger2 Logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(TransferSpeedEstimator);
 
         public static long EstimatedTransferTime = -1;

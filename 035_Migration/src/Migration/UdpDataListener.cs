@@ -29,7 +29,7 @@ namespace Migration
         private int maximumTaskCount = 10;
         private readonly ConcurrentDictionary<int, Task> taskList = new ConcurrentDictionary<int, Task>();
 
-        private static readonly Logger2 logger = LogManager.Instance.GetLogger(StringHolder.Text);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(StringHolder.Text);
         private static readonly Type logSourceType = typeof(UdpDataListener);
 
         #endregion

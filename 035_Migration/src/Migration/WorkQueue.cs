@@ -17,7 +17,7 @@ namespace Migration
 
         }
 
-        static readonly Logger2 trace = LogManager.Instance.GetLogger(StringHolder.Text);
+        static readonly ILogger trace = LogManager.Instance.GetLogger(StringHolder.Text);
         static readonly Type DeclaringType = typeof(WorkQueue);
 
         /// <summary>
