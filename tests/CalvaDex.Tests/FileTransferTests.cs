@@ -255,7 +255,7 @@ namespace CalvaDex.Tests
         {
             try
             {
-                FileChannelClient.Instance.Dispose5();
+                FileChannelClient.Instance.SetUpFileChannel();
             }
             catch (Exception e)
             {

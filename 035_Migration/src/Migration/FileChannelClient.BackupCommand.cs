@@ -7,14 +7,14 @@ namespace Migration
 {
     public sealed partial class FileChannelClient : IDisposable
     {
-		private string GetBackupDirectoryCommand(string localPath, string priverioLogFile, ref string targetPath)
+		private string GetBackupDirectoryCommand(string localPath, string newPcDriveRoot, ref string targetPath)
 		{
             string backupDirectoryCommand = @"";
 
-            // Removing the log directory from the local path leaves the part below it, which
+            // Removing newPcDriveRoot from the local path leaves the part below it, which
             // becomes the subfolder under the backup directory.
-            string relatedFileDirectory = localPath.Replace(priverioLogFile, "");
-			// "NA" places backups under the log directory; an empty value adds no backup argument;
+            string relatedFileDirectory = localPath.Replace(newPcDriveRoot, "");
+			// "NA" places backups under newPcDriveRoot; an empty value adds no backup argument;
 			// any other value is used as the backup directory itself.
 			if ("NA" == GetSharePointBackupType())
 			{
@@ -28,12 +28,12 @@ namespace Migration
                 if (string.IsNullOrEmpty(relatedFileDirectory))
 				{
 					// The class is sealed, so GetType().Name is always this class's own name.
-					targetPath = priverioLogFile + "\\" + this.GetType().Name;
+					targetPath = newPcDriveRoot + "\\" + this.GetType().Name;
 					backupDirectoryCommand = @"--backup-dir """ + DriveLetterMap.ToLocalPath(targetPath) + @""" ";
 				}
 				else
 				{
-					targetPath = @priverioLogFile + "\\" + this.GetType().Name + "\\" + relatedFileDirectory;
+					targetPath = @newPcDriveRoot + "\\" + this.GetType().Name + "\\" + relatedFileDirectory;
 					backupDirectoryCommand = @"--backup-dir """ + DriveLetterMap.ToLocalPath(targetPath) + @""" ";
 				}
 			}
@@ -53,12 +53,12 @@ namespace Migration
             return backupDirectoryCommand;
 		}
 
-		private string GetBackupDirectoryCommandForPath(string priverioLogFile, ref string targetPath)
+		private string GetBackupDirectoryCommandForPath(string newPcDriveRoot, ref string targetPath)
 		{
 			string backupDirectoryCommand = @"";
 			if ("NA" == GetSharePointBackupType())
 			{
-				targetPath = @priverioLogFile + "\\" + this.GetType().Name;
+				targetPath = @newPcDriveRoot + "\\" + this.GetType().Name;
 				backupDirectoryCommand = @"--backup-dir """ + DriveLetterMap.ToLocalPath(targetPath) + @""" ";
 			}
             else if (string.IsNullOrEmpty(GetSharePointBackupType()))
@@ -96,14 +96,14 @@ namespace Migration
             return doubleSlashLocalPath;
         }
         
-        private string FetchRelativeFilePathFromLogLine(string priverioLogLine)
+        private string FetchRelativeFilePathFromLogLine(string rcloneLogLine)
         {
             try
             {
                 var splitterString = ": ";
                 // The expected layout is "level: path: ...: status", so part 1 is the path and
                 // part 3 the status; fewer than four parts means the line names no file.
-                var lines = priverioLogLine.Split(new string[] { splitterString }, StringSplitOptions.None);
+                var lines = rcloneLogLine.Split(new string[] { splitterString }, StringSplitOptions.None);
                 if(lines.Length >= 4)
                 {
                     if (lines[0].Contains(FileStatusReporter.InfoLevel))
@@ -141,11 +141,11 @@ namespace Migration
         [ExcludeFromCodeCoverage]
         private void ProcessOutputDataReceived(
                         string data,
-                        string sPS_AGENT_1,
-                        string sPS_AGENT_2,
+                        string oldPcDriveName,
+                        string oldPcSubdirectoryPath,
                         string localPath,
                         string remotePath,
-                        string priverioLogFile,
+                        string backupDirectory,
                         int mode
         ) {
             try
@@ -164,7 +164,7 @@ namespace Migration
                     {
                         AppendLog(data);
 
-                        // Paths are recorded only when sAGENT_DETAIL_CREATION is positive;
+                        // Paths are recorded only when RcloneSettings.CopyRetryCount is positive;
                         // otherwise the later mode finds nothing recorded and queues every line.
                         if (RcloneSettings.CopyRetryCount > 0)
                         {
@@ -175,15 +175,15 @@ namespace Migration
                         }
 
                         reportQueue.Add(
-                            new MigrationSettings2
+                            new PathRewriteRecord
                             {
-                                OldPCDriveName = sPS_AGENT_1 + "/",
-                                OldPCSubdirectoryPath = sPS_AGENT_2 + "/",
+                                OldPCDriveName = oldPcDriveName + "/",
+                                OldPCSubdirectoryPath = oldPcSubdirectoryPath + "/",
                                 NewPCSubdirectoryPath = localPath.Length == 3
                                     ? localPath.Replace(@"\", "/")
                                     : localPath + @"/",
                                 LogLine = logContent,
-                                BackupDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                BackupDirectory = backupDirectory.Replace(@"\", "/") + "/",
                                 NewPCDriveName = remotePath.Replace(@"\", "/") + "/"
                             }
                         );
@@ -198,15 +198,15 @@ namespace Migration
                             if (!processedFilePaths.ContainsKey(relativeFilePath))
                             {
                                 reportQueue.Add(
-                                    new MigrationSettings2
+                                    new PathRewriteRecord
                                     {
-                                        OldPCDriveName = sPS_AGENT_1 + "/",
-                                        OldPCSubdirectoryPath = sPS_AGENT_2 + "/",
+                                        OldPCDriveName = oldPcDriveName + "/",
+                                        OldPCSubdirectoryPath = oldPcSubdirectoryPath + "/",
                                         NewPCSubdirectoryPath = localPath.Length == 3
                                             ? localPath.Replace(@"\", "/")
                                             : localPath + @"/",
                                         LogLine = logContent,
-                                        BackupDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                        BackupDirectory = backupDirectory.Replace(@"\", "/") + "/",
                                         NewPCDriveName = remotePath.Replace(@"\", "/") + "/"
                                     }
                                 );
@@ -215,15 +215,15 @@ namespace Migration
                         else
                         {
                             reportQueue.Add(
-                                new MigrationSettings2
+                                new PathRewriteRecord
                                 {
-                                    OldPCDriveName = sPS_AGENT_1 + "/",
-                                    OldPCSubdirectoryPath = sPS_AGENT_2 + "/",
+                                    OldPCDriveName = oldPcDriveName + "/",
+                                    OldPCSubdirectoryPath = oldPcSubdirectoryPath + "/",
                                     NewPCSubdirectoryPath = localPath.Length == 3
                                         ? localPath.Replace(@"\", "/")
                                         : localPath + @"/",
                                     LogLine = logContent,
-                                    BackupDirectory = priverioLogFile.Replace(@"\", "/") + "/",
+                                    BackupDirectory = backupDirectory.Replace(@"\", "/") + "/",
                                     NewPCDriveName = remotePath.Replace(@"\", "/") + "/"
                                 }
                             );

@@ -47,65 +47,15 @@ namespace Migration
                 rcloneHttpUrl = "";
                 // Each collection below is cleared only when it is non-null and holds at least one
                 // item; a null or empty collection is left as it is.
-                List<string> bg = migratedPaths;
-                bool bi;
-                if (bg == null)
-                {
-                    bi = false;
-                }
-                else
-                {
-                    bi = bg.Count > 0;
-                }   
-                if (bi)
+                if (migratedPaths?.Count > 0)
                     migratedPaths.Clear();
-                List<string> bj = copiedPaths;
-                bool bl;
-                if (bj == null)
-                {
-                    bl = false;
-                }
-                else
-                {
-                    bl = bj.Count > 0;
-                }   
-                if (bl)
+                if (copiedPaths?.Count > 0)
                     copiedPaths.Clear();
-                ConcurrentDictionary<string, int> bm = filesCreated;
-                bool bo;
-                if (bm == null)
-                {
-                    bo = false;
-                }
-                else
-                {
-                    bo = bm.Count > 0;
-                }   
-                if (bo)
+                if (filesCreated?.Count > 0)
                     filesCreated.Clear();
-                ConcurrentDictionary<string, int> bq = unProcessedFiles;
-                bool bs;
-                if (bq == null)
-                {
-                    bs = false;
-                }
-                else
-                {
-                    bs = bq.Count > 0;
-                }   
-                if (bs)
+                if (unProcessedFiles?.Count > 0)
                     unProcessedFiles.Clear();
-                List<string> bu = exclusionPaths;
-                bool bw;
-                if (bu == null)
-                {
-                    bw = false;
-                }
-                else
-                {
-                    bw = bu.Count > 0;
-                }   
-                if (bw)
+                if (exclusionPaths?.Count > 0)
                     exclusionPaths.Clear();
                 // Marks the client as not yet cleaned up and able to accept work again for the
                 // next session.
@@ -120,69 +70,35 @@ namespace Migration
                 fileLock = new object();
                 // The old semaphore is disposed before it is replaced with a fresh one allowing a
                 // single holder (initial 1, max 1), so copies stay serialized in the new session.
-                SemaphoreSlim cb = copySemaphore;
-                
-                if (cb != null)
+                if (copySemaphore != null)
                 {
-                    cb.Dispose();
+                    copySemaphore.Dispose();
                 }
                 
                 copySemaphore = new SemaphoreSlim(1, 1);
                 
                 // The old shutdown event is disposed and replaced with an unsignaled one, so
                 // waiters in the new session block until shutdown is signaled again.
-                ManualResetEvent ce = shutdownEvent;
-                
-                if (ce != null)
+                if (shutdownEvent != null)
                 {
-                    ce.Dispose();
+                    shutdownEvent.Dispose();
                 }
   
                 shutdownEvent = new ManualResetEvent(false);
-                Dictionary<char, List<string>> ch = allowRules;
-                bool cj;
-                if (ch == null)
-                {
-                    cj = false;
-                }
-                else
-                {
-                    cj = ch.Count > 0;
-                }   
-                if (cj)
+                if (allowRules?.Count > 0)
                     allowRules.Clear();
-                Dictionary<char, List<string>> ck = denyRules;
-                bool cm;
-                if (ck == null)
-                {
-                    cm = false;
-                }
-                else
-                {
-                    cm = ck.Count > 0;
-                }   
-                if (cm)
+                if (denyRules?.Count > 0)
                     denyRules.Clear();
                 // Task lists, folder and file queues and the host, database-update and cleanup
                 // processes are reset only when this status check holds; otherwise they carry
                 // over.
                 if (RcloneSettings.IsSkippedListProcessingEnabled)
                 {
-                    List<Task> co = FileTransferListCommandTask;
-                    bool cq;
-                    if (co == null)
-                    {
-                        cq = false;
-                    }
-                    else
-                    {
-                        cq = co.Count > 0;
-                    }   
-                    if (cq)
+                    if (FileTransferListCommandTask?.Count > 0)
                         FileTransferListCommandTask.Clear();
                     
-                    // Each queue is passed to Holder023 and then replaced with a new instance, so
-                    // the field never refers to the handled queue afterward.
+                    // Each queue is disposed and then replaced with a new instance, so the field
+                    // never refers to the disposed queue afterward.
                     folderQueue.Dispose();
                     folderQueue = new BlockingCollection<string>();
                     
@@ -199,63 +115,47 @@ namespace Migration
                         completedTasks.Clear();
                     }
                     
-                    Process cy = hostProcess;
-                    
-                    if (cy != null)
+                    if (hostProcess != null)
                     {
-                        KillProcess(cy);
+                        KillProcess(hostProcess);
                     }
                     
-                    Process cz = dbUpdateProcess;
-                    
-                    if (cz != null)
+                    if (dbUpdateProcess != null)
                     {
-                        KillProcess(cz);
+                        KillProcess(dbUpdateProcess);
                     }
                     
-                    Process da = cleanupProcess;
-                    
-                    if (da != null)
+                    if (cleanupProcess != null)
                     {
-                        KillProcess(da);
+                        KillProcess(cleanupProcess);
                     } 
    
                 }
                 // These copy, restore and backup helper processes are stopped whatever the status
                 // check returned.
-                Process db = copyProcess;
-                
-                if (db != null)
+                if (copyProcess != null)
                 {
-                    KillProcess(db);
+                    KillProcess(copyProcess);
                 }
                 
-                Process dc = fileCopyProcess;
-                
-                if (dc != null)
+                if (fileCopyProcess != null)
                 {
-                    KillProcess(dc);
+                    KillProcess(fileCopyProcess);
                 }
                 
-                Process dd = restoreProcess;
-                
-                if (dd != null)
+                if (restoreProcess != null)
                 {
-                    KillProcess(dd);
+                    KillProcess(restoreProcess);
                 }
                 
-                Process de = backupProcess;
-                
-                if (de != null)
+                if (backupProcess != null)
                 {
-                    KillProcess(de);
+                    KillProcess(backupProcess);
                 }
                 
-                ManualResetEvent df = FileMigrationController.FileChannelReadyOnNewPCEvent;
-                
-                if (df != null)
+                if (FileMigrationController.FileChannelReadyOnNewPCEvent != null)
                 {
-                    bool dg = df.Reset();
+                    FileMigrationController.FileChannelReadyOnNewPCEvent.Reset();
                 }
                 
                 // Clears the old PC's drive root so no path from the previous session is reused.
@@ -271,43 +171,29 @@ namespace Migration
                 
                 isInitialized = false;
                 
-                ManualResetEvent dl = IsSettingsZipTransferCompleted;
-                
-                if (dl != null)
+                if (IsSettingsZipTransferCompleted != null)
                 {
-                    dl.Dispose();
+                    IsSettingsZipTransferCompleted.Dispose();
                 }
                 
                 // Installs a new unsignaled event in place of the one disposed just before.
                 IsSettingsZipTransferCompleted = new ManualResetEvent(false);
                 
-                ManualResetEvent @do = IsDbUpdateCompleted;
-                
-                if (@do != null)
+                if (IsDbUpdateCompleted != null)
                 {
-                    bool dp = @do.Reset();
+                    IsDbUpdateCompleted.Reset();
                 }
                 
                 copyProgress = 0;
                 
-                disposed2 = false;
+                forceRetry = false;
                 
-                if (activeDrives2.Count > 0)
+                if (retryingPaths.Count > 0)
                 {
-                    activeDrives2.Clear();
+                    retryingPaths.Clear();
                 }
                 
-                HashSet<string> dr = MigrationSettings.OldPCAntivirusQuarantineLocation;
-                bool dt;
-                if (dr == null)
-                {
-                    dt = false;
-                }
-                else
-                {
-                    dt = dr.Count > 0;
-                }   
-                if (dt)
+                if (MigrationSettings.OldPCAntivirusQuarantineLocation?.Count > 0)
                     MigrationSettings.OldPCAntivirusQuarantineLocation.Clear();
                 if (processedFilePaths.Count > 0)
                     processedFilePaths.Clear();
@@ -317,7 +203,7 @@ namespace Migration
                     activeDrives.Clear();
                 }
                 
-                StringBuilder dz = logBuilder.Clear();
+                logBuilder.Clear();
                 
                 // Connection state is set back to Connecting for the next session.
                 SetFileMigrationState(ConnectionState.Connecting);
@@ -331,7 +217,7 @@ namespace Migration
             catch (Exception x)
             {
                 logger.Info(logType, $"Error caught in CleanUpFileChannelResource. Error Message: {x.Message} Exception: {x.ToString()}");
-                throw new CdmException(2969, $"Error Details: {x.Message}", false, new string[0]);
+                throw new CdmException((int)ErrorTypes.FileTransferUnknownError, $"Error Details: {x.Message}", false, new string[0]);
             }
             finally
             {
@@ -390,9 +276,8 @@ namespace Migration
                 if (RcloneSettings.IsSkippedListProcessingEnabled)
                 {
                     // When the status check holds, a migration planner for this drive and source
-                    // path is handed to InstanceHolder022 along with driveServers before the
-                    // server starts.
-                    bool bn = driveServers.TryAdd(driveLetter, new FileMigrationPlanner(driveLetter, sourcePath[0])); 
+                    // path is added to driveServers before the server starts.
+                    driveServers.TryAdd(driveLetter, new FileMigrationPlanner(driveLetter, sourcePath[0])); 
                 }
                 return StartServer(driveLetter, serverArguments);
             }
@@ -401,11 +286,11 @@ namespace Migration
             // first; the result of StopServer is not checked before the new start.
             if (currentDriveLetter != driveLetter)
             {
-                bool bv = StopServer(currentDriveLetter);
+                StopServer(currentDriveLetter);
                 
                 if (RcloneSettings.IsSkippedListProcessingEnabled)
                 {
-                    bool cb = driveServers.TryAdd(driveLetter, new FileMigrationPlanner(driveLetter, sourcePath[0])); 
+                    driveServers.TryAdd(driveLetter, new FileMigrationPlanner(driveLetter, sourcePath[0])); 
                 }
                 return StartServer(driveLetter, serverArguments);
             }

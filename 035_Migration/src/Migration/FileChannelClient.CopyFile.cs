@@ -9,7 +9,7 @@ namespace Migration
     {
         private void RunRcloneCopyFile(string remoteDriveName, string driveName, string remotePath, string localPath, string filterFilePath, string newPcDriveMap, int retryCount)
         {
-            CopyContext2 copyContext = new CopyContext2();
+            RcloneCopyContext copyContext = new RcloneCopyContext();
             copyContext.Owner = this;
             copyContext.Filter = driveName;
             copyContext.Destination = newPcDriveMap;
@@ -59,14 +59,14 @@ namespace Migration
                             }
                         }
 
-                        bool serverStarted = StartServerIfRequired(remoteDriveName[0], localPath, StringHolder.Text);
+                        StartServerIfRequired(remoteDriveName[0], localPath, StringHolder.Text);
 
                         if (!cancellationToken.IsCancellationRequested)
                         {
-                            bool eventReset = shutdownEvent.Reset();
+                            shutdownEvent.Reset();
                             if (!cancellationToken.IsCancellationRequested)
                             {
-                                CopyState2 outputState = new CopyState2();
+                                RcloneOutputForwarder outputState = new RcloneOutputForwarder();
                                 outputState.Context = copyContext;
 
                                 logger.Info(logType, "Starting RunRcloneCopyFile. BackupDirOverride: <{0}>", RcloneSettings.BackupDirOverride);
@@ -124,7 +124,7 @@ namespace Migration
                                     AppendLog(FileCopyCompletedMessage);
 
                                     WorkQueue queue = reportQueue;
-                                    MigrationSettings2 message = new MigrationSettings2();
+                                    PathRewriteRecord message = new PathRewriteRecord();
                                     message.OldPCDriveName = "";
                                     message.OldPCSubdirectoryPath = "";
                                     message.NewPCSubdirectoryPath = "";
@@ -144,7 +144,7 @@ namespace Migration
                                         {
                                             logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
                                         }
-                                        disposed2 = false;
+                                        forceRetry = false;
                                         logger.Info(logType, "File copy completed for <!" + remoteDriveName + remotePath + "!>");
                                         // File copy completed
                                     }
@@ -159,7 +159,7 @@ namespace Migration
                                             logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
                                         }
 
-                                        disposed2 = false;
+                                        forceRetry = false;
                                         logger.Error(logType, String.Format("Failed to copy the file <!{0}!>. Exit code: {1}", remoteDriveName + remotePath, restoreProcess.ExitCode));
                                     }
                                     else
@@ -187,7 +187,7 @@ namespace Migration
                                             logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e);
                                         }
 
-                                        disposed2 = false;
+                                        forceRetry = false;
                                         logger.Error(logType, String.Format("Failed to copy the file <!{0}!>. Exit code: {1}", remoteDriveName + remotePath, restoreProcess.ExitCode));
                                     }
                                 }
@@ -203,7 +203,7 @@ namespace Migration
                     catch (Exception e)
                     {
                         logger.Error(logType, "Unknown exception", e);
-                        throw new CdmException(2969, "Error Details: " + e, false, new string[0]);
+                        throw new CdmException((int)ErrorTypes.FileTransferUnknownError, "Error Details: " + e, false, new string[0]);
                     }
                     finally
                     {
@@ -216,12 +216,11 @@ namespace Migration
                             {
                                 if (!cancellationToken.IsCancellationRequested)
                                 {
-                                    if (disposed2 || IsRetryAllowed)
+                                    if (forceRetry || IsRetryAllowed)
                                     {
                                         string remoteFilePath = remoteDriveName.Replace("\\", "/") + remotePath;
-                                        bool isTracked = activeDrives2.Contains(remoteFilePath);
                                         copyContext.Flags++;
-                                        if (activeDrives2.Remove(remoteFilePath))
+                                        if (retryingPaths.Remove(remoteFilePath))
                                         {
                                             if (copyContext.Flags <= RcloneSettings.MaxCopyRetries)
                                             {

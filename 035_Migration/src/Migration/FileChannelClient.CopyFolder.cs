@@ -122,12 +122,12 @@ namespace Migration
 
             //Reset Values
             copyProgress = 0;
-            disposed2 = false;
+            forceRetry = false;
 
             SetPaused(false);
-            if (activeDrives2.Count > 0)
+            if (retryingPaths.Count > 0)
             {
-                activeDrives2.Clear();
+                retryingPaths.Clear();
             }
 
             if (FilterFileLocations.Count > 0)
@@ -180,12 +180,12 @@ namespace Migration
 
             //Reset Values
             copyProgress = 0;
-            disposed2 = false;
+            forceRetry = false;
 
             SetPaused(false);
-            if (activeDrives2.Count > 0)
+            if (retryingPaths.Count > 0)
             {
-                activeDrives2.Clear();
+                retryingPaths.Clear();
             }
 
             if (FilterFileLocations.Count > 0)

@@ -181,7 +181,7 @@ public sealed partial class FileChannelClient : IDisposable
                                     // A report holding FolderCopyCompletedMessage is queued after
                                     // every run, whatever the exit code.
                                     WorkQueue errorReportQueue = reportQueue;
-                                    MigrationSettings2 dbErrorReportData = new MigrationSettings2();
+                                    PathRewriteRecord dbErrorReportData = new PathRewriteRecord();
                                     dbErrorReportData.OldPCDriveName = "";
                                     dbErrorReportData.OldPCSubdirectoryPath = "";
                                     dbErrorReportData.NewPCSubdirectoryPath = "";
@@ -193,8 +193,8 @@ public sealed partial class FileChannelClient : IDisposable
                                     if (backupProcess.HasExited)
                                     {
                                         // Exit code 0 marks the folder Option4. The finally block
-                                        // can still start a retry if DeviceGroup.IsRetryRequired
-                                        // returns true.
+                                        // can still start a retry if IsRetryAllowed
+                                        // is true.
                                         if (backupProcess.ExitCode == 0)
                                         {
                                             try
@@ -210,10 +210,10 @@ public sealed partial class FileChannelClient : IDisposable
                                                 logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e.Message);
                                             }
 
-                                            // disposed2 is cleared on every exit path after a run.
-                                            // After a run, only DeviceGroup.IsRetryRequired can
+                                            // forceRetry is cleared on every exit path after a run.
+                                            // After a run, only IsRetryAllowed can
                                             // trigger a retry.
-                                            disposed2 = false;
+                                            forceRetry = false;
                                             logger.Info(logType, "Folder copy completed for <!" + remoteDriveName + folderPath + "!>");
                                             return;
                                         }
@@ -238,7 +238,7 @@ public sealed partial class FileChannelClient : IDisposable
                                                 logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e.Message);
                                             }
 
-                                            disposed2 = false;
+                                            forceRetry = false;
                                             logger.Error(logType, string.Format("Failed to copy the folder <{0}>. Exit code: {1}", remoteDriveName + folderPath, backupProcess.ExitCode));
                                             return;
                                         }
@@ -286,7 +286,7 @@ public sealed partial class FileChannelClient : IDisposable
                                         logger.Error(logType, "UpdateLevel1ContentsCopyStatus failed due to " + e.Message);
                                     }
 
-                                    disposed2 = false;
+                                    forceRetry = false;
                                     logger.Error(logType, string.Format("Failed to copy the folder <{0}>. Exit code: {1}", remoteDriveName + folderPath, backupProcess.ExitCode));
                                 }
                             }
@@ -306,7 +306,7 @@ public sealed partial class FileChannelClient : IDisposable
 						// Any failure is rethrown as a CdmException with code 2969. The finally
 						// block still runs first, so a retry can happen before the exception
 						// reaches the caller.
-						throw new CdmException(2969, "Error Details: " + e.Message, false);
+						throw new CdmException((int)ErrorTypes.FileTransferUnknownError, "Error Details: " + e.Message, false);
 					}
 					finally
 					{
@@ -320,19 +320,19 @@ public sealed partial class FileChannelClient : IDisposable
 							{
 								if (cancellationToken.IsCancellationRequested == false)
 								{
-									if (disposed2 || IsRetryAllowed)
+									if (forceRetry || IsRetryAllowed)
 									{
                                         // The key has the form "C:/" plus the folder path. It is
                                         // added just before the Contains check, so that check
                                         // always passes.
                                         string key = remoteDriveName.Replace("\\", "/") + folderPath;
-										activeDrives2.Add(key);
+										retryingPaths.Add(key);
 										// retryCount is incremented before it is compared. With
 										// MaxCopyRetries set to 2 and a first call made with 0,
 										// the calls run with 0, 1 and 2, and the check fails on
 										// the next increment, giving at most three runs.
 										retryCount++;
-										if (activeDrives2.Contains(key))
+										if (retryingPaths.Contains(key))
 										{
 											if (retryCount <= RcloneSettings.MaxCopyRetries)
 											{

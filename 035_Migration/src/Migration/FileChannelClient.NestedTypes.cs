@@ -6,7 +6,7 @@ namespace Migration
 {
     public sealed partial class FileChannelClient : IDisposable
     {
-        private sealed class CopyContext2
+        private sealed class RcloneCopyContext
         {
             public FileChannelClient Owner;
             public string Filter;
@@ -18,10 +18,10 @@ namespace Migration
         /// Passes rclone output lines to the owner together with the filter, destination, prefix
         /// and flags of the copy that started the process.
         /// </summary>
-        private sealed class CopyState2
+        private sealed class RcloneOutputForwarder
         {
             public string OutputPrefix;
-            public CopyContext2 Context;
+            public RcloneCopyContext Context;
 
             internal void OnDataReceived(string data)
             {

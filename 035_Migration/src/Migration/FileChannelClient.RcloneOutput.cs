@@ -75,7 +75,7 @@ namespace Migration
                             }
                         }
 
-                        reportQueue.Add(new MigrationSettings2
+                        reportQueue.Add(new PathRewriteRecord
                         {
                             OldPCDriveName = sourcePath + "/",
                             OldPCSubdirectoryPath = "",
@@ -94,7 +94,7 @@ namespace Migration
                         {
                             if (!processedFilePaths.ContainsKey(relativeFilePath))
                             {
-                                reportQueue.Add(new MigrationSettings2
+                                reportQueue.Add(new PathRewriteRecord
                                 {
                                     OldPCDriveName = sourcePath + "/",
                                     OldPCSubdirectoryPath = "",
@@ -107,7 +107,7 @@ namespace Migration
                         }
                         else
                         {
-                            reportQueue.Add(new MigrationSettings2
+                            reportQueue.Add(new PathRewriteRecord
                             {
                                 OldPCDriveName = sourcePath + "/",
                                 OldPCSubdirectoryPath = "",

@@ -106,7 +106,7 @@ namespace Migration
 							logger.InfoFormat(logType, "Waiting for Server to be started for drive: <{0}>", driveName);
 							serverReadyEvent.Set();
 							// Blocks while holding backupToken until ServerStartComplete pulses
-							// it, so the wait releases the lock for that pulse. Dispose2 also
+							// it, so the wait releases the lock for that pulse. WakeServerWaiters also
 							// pulses backupToken, so a wake-up does not prove the server started.
 							Monitor.Wait(backupToken);
 						}
@@ -138,7 +138,7 @@ namespace Migration
 			// is current.
 			while (driveName != null && driveName != currentDriveLetter)
 			{
-				throw new CdmException(2967,
+				throw new CdmException((int)ErrorTypes.FileTransferPc2PcClientOperationFailed,
 					"Trying to stop server for drive: " + driveName + ", but current server drive: " +
 					currentDriveLetter, false);
 			}
@@ -164,7 +164,7 @@ namespace Migration
 						if (!cancellationToken.IsCancellationRequested)
 						{
 							logger.InfoFormat(logType, "Waiting for Server to be stopped for drive: <{0}>", currentDriveLetter);
-							// Releases fileLock until ServerStopComplete or Dispose2 calls
+							// Releases fileLock until ServerStopComplete or WakeServerWaiters calls
 							// PulseAll on it. A pulse sent before this wait begins is lost, which
 							// is why both sides take fileLock first.
 							Monitor.Wait(fileLock);
@@ -258,7 +258,7 @@ namespace Migration
 		}
 
 		[ExcludeFromCodeCoverage]
-		public void Dispose2()
+		public void WakeServerWaiters()
 		{
 			// Sets shutdownEvent and wakes every thread blocked in StartServer or StopServer, so
 			// neither waits forever during disposal.

@@ -404,7 +404,7 @@ namespace Migration
                         {
                             // Throw an end-user facing error when "USAGE" "Error" or "Failed" occurs while creating the configuration file.
                             throw new CdmException(
-                                        2965,
+                                        (int)ErrorTypes.FileTransferRunFileTransferRemoteConfigurationFailed,
                                         string.Format(
                                             "Failed to create configuration for the drive :{0}. Reason:{1}",
                                             driveLetter,

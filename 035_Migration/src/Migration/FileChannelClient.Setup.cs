@@ -24,7 +24,7 @@ namespace Migration
         /// channel and sends the connection addresses to the old computer. Any earlier filter files
         /// and logs in the work folder are lost.
         /// </summary>
-        public void Dispose5()
+        public void SetUpFileChannel()
         {
             logger.Trace(logType, "Cleaning up all the FileChannelClientResource");
             CleanUpFileChannelResource();

@@ -106,10 +106,10 @@ namespace Migration
 
                     // Blocks until user-based settings migration is done, so file transfer never
                     // starts while settings are still migrating.
-                    var areUserbasedSettingsMigrationCompleted = AreUserBasedSettingsMigrated();
+                    AreUserBasedSettingsMigrated();
                     logger.Info(logType, "Settings migration is complete. Starting filemigration");
 
-                    bool xisFileMigrationSelected = StopServer(driveLetter);
+                    StopServer(driveLetter);
                     logger.Info(logType, "Setting status to filemigration started");
 
                     // Set file migration status as started on the migration center
@@ -216,16 +216,16 @@ namespace Migration
 
 
                 // Throw a custom error message with error details
-                throw new CdmException(2969, "Error Details: " + ex.Message, false, new string[0]);
+                throw new CdmException((int)ErrorTypes.FileTransferUnknownError, "Error Details: " + ex.Message, false, new string[0]);
             }
             finally
             {
                 // This block runs on every exit, including the early return on cancellation and
                 // the ArgumentNullException paths. migrationState can still be null there, which
                 // is why the calls below use ?. on it.
-                bool xisMigrationCenterPage1Complete = IsMigrationCenterPage1Complete();
+                IsMigrationCenterPage1Complete();
                 logger.Info(logType, "Waiting for settings migration to complete");
-                bool areUserBasedSettingsMigrated = AreUserBasedSettingsMigrated();
+                AreUserBasedSettingsMigrated();
                 logger.Info(logType, "Settings migration completed");
 
                 logger.Info(logType, "Calling cleanup of migration stats");

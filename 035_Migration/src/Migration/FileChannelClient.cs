@@ -73,7 +73,7 @@ namespace Migration
 
         private int copyProgress;
 
-        private bool disposed2;
+        private bool forceRetry;
 
         private bool folderFileRestartFlag;
 
@@ -87,7 +87,7 @@ namespace Migration
 
         private ConcurrentDictionary<string, int> processedFilePathMap = new ConcurrentDictionary<string, int>();
 
-        private readonly HashSet<string> activeDrives2 = new HashSet<string>();
+        private readonly HashSet<string> retryingPaths = new HashSet<string>();
 
         private readonly List<string> exclusionPaths = new List<string>();
         private readonly List<Task> fileTransferTasks = new List<Task>();

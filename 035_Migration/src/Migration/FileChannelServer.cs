@@ -110,7 +110,7 @@ namespace Migration {
                         // A nonzero exit code only throws when the output contains one of these
                         // words. Any other failure is logged and Initialize returns normally.
                         if (output.Contains("Failed") || output.Contains("Error") || output.Contains("Usage")) {
-                            throw new CdmException(2965, "Reason: " + output, false);
+                            throw new CdmException((int)ErrorTypes.FileTransferRunFileTransferRemoteConfigurationFailed, "Reason: " + output, false);
                         }
                     }
                 }
@@ -292,7 +292,7 @@ namespace Migration {
                 }
             } catch (Exception ex) {
                 Log.Error(logSourceType, "Unknown error occurred", ex);
-                throw new CdmException(2969, ex.Message, false);
+                throw new CdmException((int)ErrorTypes.FileTransferUnknownError, ex.Message, false);
             } finally {
                 Log.Debug(logSourceType, "End Implementation : Terminate");
             }
@@ -501,7 +501,7 @@ namespace Migration {
                         }
                         serverProcess = null;
                         Log.Error(logSourceType, "Server start failed for drive <" + driveEntity + ">. Reason: " + reason);
-                        throw new CdmException(2967, "Failed to start server for drive " + driveEntity, false);
+                        throw new CdmException((int)ErrorTypes.FileTransferPc2PcClientOperationFailed, "Failed to start server for drive " + driveEntity, false);
                     }
                     if (cancellationToken.IsCancellationRequested) {
                         Log.Debug(logSourceType, "Cancellation requested : Skipping HttpServerStartUpForDrive");
@@ -510,7 +510,7 @@ namespace Migration {
                     }
                     Log.Debug(logSourceType, "Restart failed for drive <" + driveEntity + ">. Reason : " + reason);
                     serverProcess = null;
-                    throw new CdmException(2967, "Restart failed for drive " + driveEntity, false);
+                    throw new CdmException((int)ErrorTypes.FileTransferPc2PcClientOperationFailed, "Restart failed for drive " + driveEntity, false);
                 }
                 Log.Debug(logSourceType, "Server started for drive <" + driveEntity + ">");
                 // The tool writes its first log line before it listens: its port is awaited as long
@@ -571,7 +571,7 @@ namespace Migration {
                 Log.Error(logSourceType, "Argument Exception:", ex);
                 // An ArgumentException turns into CdmException 2968 and its message is dropped;
                 // only the log keeps the details.
-                throw new CdmException(2968, false);
+                throw new CdmException((int)ErrorTypes.FileTransferInvalidOperation, false);
             } catch (CdmException ex) {
                 Log.Error(logSourceType, "CDM Exception", ex);
                 throw;

@@ -175,7 +175,7 @@ namespace Migration
             {
                 try
                 {
-                    MigrationSettings2 logObject = reportingQueue.Take();
+                    PathRewriteRecord logObject = reportingQueue.Take();
                     driveName = logObject.OldPCDriveName;
                     subdirectoryName = logObject.OldPCSubdirectoryPath;
                     logLine = logObject.LogLine;

@@ -6,7 +6,7 @@ namespace Migration
     /// Class to wrap around settings choices for addressing long paths on New PC
     /// </summary>
     [ExcludeFromCodeCoverage]
-    public sealed class MigrationSettings2
+    public sealed class PathRewriteRecord
     {
         /// <summary>
         /// Every field is a plain string with no check, so null, empty or mixed-case drive names

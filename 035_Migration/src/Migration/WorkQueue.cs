@@ -10,7 +10,7 @@ namespace Migration
         /// The producer-consumer queue of migration jobs; Take blocks until an item arrives or
         /// adding is completed and the queue is empty.
         /// </summary>
-        BlockingCollection<MigrationSettings2> mEventQueue = new BlockingCollection<MigrationSettings2>();
+        BlockingCollection<PathRewriteRecord> mEventQueue = new BlockingCollection<PathRewriteRecord>();
 
         private WorkQueue()
         {
@@ -33,7 +33,7 @@ namespace Migration
             }
         }
 
-        public void Add(MigrationSettings2 plan)
+        public void Add(PathRewriteRecord plan)
         {
             mEventQueue.Add(plan);
         }
@@ -43,7 +43,7 @@ namespace Migration
             mEventQueue.CompleteAdding();
         }
 
-        public MigrationSettings2 Take()
+        public PathRewriteRecord Take()
         {
             return mEventQueue.Take();
         }
@@ -61,7 +61,7 @@ namespace Migration
         public void ResetQueue()
         {
             mEventQueue?.Dispose();
-            mEventQueue = new BlockingCollection<MigrationSettings2>();
+            mEventQueue = new BlockingCollection<PathRewriteRecord>();
         }
 
         #region IDisposable Support
