@@ -28,7 +28,7 @@ namespace CalvaDex.Tests
         [Fact]
         public void PreCheckFillsEveryPartFromThisMachine()
         {
-            MigrationResponse response = new PreCheckService().RunPreCheck2(false);
+            MigrationResponse response = new PreCheckService().RunAllPreChecks(false);
 
             var info = response.Precheck;
             Assert.NotNull(info.Battery);

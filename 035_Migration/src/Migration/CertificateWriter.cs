@@ -123,7 +123,7 @@ namespace Migration
         /// </summary>
         private static void addDNSAndEventuallyIPAlternativeNames(X509V3CertificateGenerator certificateGenerator, string clientHostNameOrIP, string storeIP)
         {
-            IPeerConnection peerConnection = RoutePolicy.GetInstance();
+            IPeerConnection peerConnection = RoutePolicy.GetConnection();
             AddressKind addressKind = peerConnection.ConnectionMethod;
             Asn1Encodable[] subjectAlternativeNames;
             // The kind is compared by its name text, so renaming the enum member silently sends

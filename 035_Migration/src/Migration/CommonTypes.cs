@@ -109,12 +109,6 @@ namespace Migration
 
 namespace Migration
 {
-    /// <summary>A pairing event without data (PairingManager.Faulted).</summary>
-    public delegate void VoidHandler2();
-}
-
-namespace Migration
-{
     using System;
 
     /// <summary>A failure of the migration engine reported with its text (pairing start-up).</summary>

@@ -265,7 +265,7 @@ namespace Migration
                 {
                     tracer.Warn(logSourceType, "Failed to retrive packet");
                     errorCode = 2490;
-                    errorMessage = LocaleErrorMessages.Messages[ErrorCode2.Unavailable].Message;
+                    errorMessage = LocaleErrorMessages.Messages[LocaleErrorCode.Unavailable].Message;
                 }
             }
             else
@@ -320,7 +320,7 @@ namespace Migration
                 {
                     tracer.Warn(logSourceType, "Failed to retrive packet");
                     errorCode = 2490;
-                    errorMessage = LocaleErrorMessages.Messages[ErrorCode2.Unavailable].Message;
+                    errorMessage = LocaleErrorMessages.Messages[LocaleErrorCode.Unavailable].Message;
                 }
             }
         }
@@ -512,7 +512,7 @@ namespace Migration
                     // earlier error in place.
                     isCompatible = false;
                     errorCode = 2493;
-                    errorMessage = LocaleErrorMessages.Messages[ErrorCode2.Unknown].Message;
+                    errorMessage = LocaleErrorMessages.Messages[LocaleErrorCode.Unknown].Message;
                     tracer.Info(logSourceType, "Logged In User Profiles dont match");
                 }
             }
@@ -521,14 +521,14 @@ namespace Migration
                 isCompatible = false;
                 tracer.Error(logSourceType, "Similar accounts could not be fetched", exception);
                 errorCode = 2489;
-                errorMessage = LocaleErrorMessages.Messages[ErrorCode2.Throttled].Message;
+                errorMessage = LocaleErrorMessages.Messages[LocaleErrorCode.Throttled].Message;
             }
             catch (InvalidOperationException exception)
             {
                 isCompatible = false;
                 tracer.Error(logSourceType, "Failed to get the account with max similarity", exception);
                 errorCode = 2489;
-                errorMessage = LocaleErrorMessages.Messages[ErrorCode2.Throttled].Message;
+                errorMessage = LocaleErrorMessages.Messages[LocaleErrorCode.Throttled].Message;
             }
 
             tracer.Info(logSourceType, "Profile Compatibility STATUS Check completed");
@@ -552,25 +552,25 @@ namespace Migration
             {
                 tracer.Error(logSourceType, "Cannot fetch current locale from Win32_OperatingSystem info:{0}", exception.Message);
                 localeErrorCode = 2485;
-                localeErrorDetails = LocaleErrorMessages.Messages[ErrorCode2.Timeout].Message;
+                localeErrorDetails = LocaleErrorMessages.Messages[LocaleErrorCode.Timeout].Message;
             }
             catch (ArgumentOutOfRangeException exception)
             {
                 tracer.Error(logSourceType, "Invalid locale id:{0}", exception.Message);
                 localeErrorCode = 2485;
-                localeErrorDetails = LocaleErrorMessages.Messages[ErrorCode2.Timeout].Message;
+                localeErrorDetails = LocaleErrorMessages.Messages[LocaleErrorCode.Timeout].Message;
             }
             catch (CultureNotFoundException exception)
             {
                 tracer.Error(logSourceType, "Cannot find locale for locale id fetched:{0}", exception.Message);
                 localeErrorCode = 2485;
-                localeErrorDetails = LocaleErrorMessages.Messages[ErrorCode2.Timeout].Message;
+                localeErrorDetails = LocaleErrorMessages.Messages[LocaleErrorCode.Timeout].Message;
             }
             catch (ArgumentException exception)
             {
                 tracer.Error(logSourceType, "Failed to parse the locale id:{0}", exception.Message);
                 localeErrorCode = 2485;
-                localeErrorDetails = LocaleErrorMessages.Messages[ErrorCode2.Timeout].Message;
+                localeErrorDetails = LocaleErrorMessages.Messages[LocaleErrorCode.Timeout].Message;
             }
 
             return userLocale;
@@ -593,7 +593,7 @@ namespace Migration
 
             // The mismatch code overwrites any lookup error that GetSystemLocale recorded earlier
             // on this machine.
-            localeErrorDetails = LocaleErrorMessages.Messages[ErrorCode2.Unauthorized].Message;
+            localeErrorDetails = LocaleErrorMessages.Messages[LocaleErrorCode.Unauthorized].Message;
             localeErrorCode = 2486;
             tracer.Warn(logSourceType, "Locales Dont match");
             return false;
@@ -617,7 +617,7 @@ namespace Migration
                 if (string.IsNullOrEmpty(AccountPictureHelper.GetCurrentUserName()))
                 {
                     errorCode = 2487;
-                    errorMessage = LocaleErrorMessages.Messages[ErrorCode2.NotFound].Message;
+                    errorMessage = LocaleErrorMessages.Messages[LocaleErrorCode.NotFound].Message;
                 }
 
                 // Collects every profile user name so that the local-account pass below can skip
@@ -687,7 +687,7 @@ namespace Migration
                 {
                     tracer.Error(logSourceType, "Failed to get the profiles :{0}", exception);
                     errorCode = 2489;
-                    errorMessage = LocaleErrorMessages.Messages[ErrorCode2.Throttled].Message;
+                    errorMessage = LocaleErrorMessages.Messages[LocaleErrorCode.Throttled].Message;
                 }
             }
 

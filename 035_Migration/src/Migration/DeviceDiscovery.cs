@@ -19,7 +19,7 @@ namespace Migration
         private int discoveryPort = ConfigReader.GetInt("DiscoveryPort");
         private readonly SemaphoreSlim knownHostsLock = new SemaphoreSlim(1, 1);
         private ConcurrentDictionary<string, IConnectionSettings> pendingTransports;
-        private List<ITransport2> udpTransports;
+        private List<IListeningTransport> udpTransports;
         private CancellationTokenSource discoveryTokenSource;
         private CancellationToken externalToken;
         private CancellationToken discoveryToken;
@@ -72,7 +72,7 @@ namespace Migration
 
         /// <summary>
         /// Responder role: listens for UDP hellos on every interface, and additionally probes local
-        /// subnets over TCP unless ServiceHolder104 returns true. An already cancelled token leaves
+        /// subnets over TCP unless the setting DisableManualDiscovery is true. An already cancelled token leaves
         /// only the fields set.
         /// </summary>
         public void StartDiscoveryResponder(int port, HostnameFilter hostnameFilter, CancellationToken cancellationToken)
@@ -94,7 +94,7 @@ namespace Migration
 
         /// <summary>
         /// Initiator role: opens UDP and TCP listeners, then broadcasts hellos on a background task
-        /// when SentinelHolder010 returns true. The caller's token is stored for the TCP client
+        /// when the setting EnableUdpBroadcast is true. The caller's token is stored for the TCP client
         /// listeners started later.
         /// </summary>
         public void StartDiscoveryInitiator(int port, int broadcastInterval, HostnameFilter hostnameFilter, CancellationToken cancellationToken)
@@ -103,7 +103,7 @@ namespace Migration
             this.broadcastInterval = broadcastInterval;
             this.hostnameFilter = hostnameFilter;
             pendingTransports = new ConcurrentDictionary<string, IConnectionSettings>();
-            udpTransports = new List<ITransport2>();
+            udpTransports = new List<IListeningTransport>();
             Logger.Debug(logSourceType, "StartDiscoveryInitiator - Cancellation requested: " + cancellationToken.IsCancellationRequested);
             if (!cancellationToken.IsCancellationRequested)
             {
@@ -251,7 +251,7 @@ namespace Migration
                     try
                     {
                         Logger.Info(logSourceType, "ProcessHelloPacket - START: Send welcome packet");
-                        // The welcome is sent to the port from SingletonHolder70, not to the port
+                        // The welcome is sent to the port from the setting DiscoveryPort, not to the port
                         // the hello came from; with a TcpClient from the probe that connection is
                         // reused instead.
                         await SendWelcomePacket(ipAddress, ConfigReader.GetInt("DiscoveryPort"), properties, tcpClient).ConfigureAwait(false);
@@ -377,7 +377,7 @@ namespace Migration
         private void TcpSocketClientDisconnected(string address)
         {
             IConnectionSettings value;
-            var success = pendingTransports.TryRemove(address.Split(new[] { ':' })[0], out value);
+            pendingTransports.TryRemove(address.Split(new[] { ':' })[0], out value);
             if (value != null)
             {
                 Logger.InfoFormat(logSourceType, "TcpSocket_ClientDisconnected - Transport Removed: {0}", value);
@@ -527,7 +527,7 @@ namespace Migration
             Logger.InfoFormat(logSourceType, "SendBroadcastMessages - Cancellation requested = {0}", cancellationToken.IsCancellationRequested);
             while (!cancellationToken.IsCancellationRequested)
             {
-                foreach (ITransport2 elem in udpTransports)
+                foreach (IListeningTransport elem in udpTransports)
                 {
                     Logger.Debug(logSourceType, "SendBroadcastMessages - START: ConstructHelloPacket");
                     var helloPacket = PacketCodec.ConstructHello(ProtocolVersion);

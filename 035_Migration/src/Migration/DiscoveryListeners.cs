@@ -57,15 +57,15 @@ namespace Migration
         /// rejected with InvalidLocalEndPointException are logged and skipped; any other exception
         /// propagates and abandons the remaining endpoints.
         /// </summary>
-        public static List<ITransport2> AddTcpAndUdpListenersToAllAvailableInterfaces(IRecordSource systemInformationHelper, IRouteResolver resolver, string nodeName, int port, CancellationToken token)
+        public static List<IListeningTransport> AddTcpAndUdpListenersToAllAvailableInterfaces(IRecordSource systemInformationHelper, IRouteResolver resolver, string nodeName, int port, CancellationToken token)
         {
             List<string> localEndpoints;
-            List<ITransport2> transports;
+            List<IListeningTransport> transports;
             Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - START: GetAllIPAddresses");
             localEndpoints = systemInformationHelper.GetNames();
             Log.Info(logSourceType, (object)string.Concat("AddTcpAndUdpListenersToAllAvailableInterfaces - Got local endpoints ", string.Join(", ", localEndpoints)));
             Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - END: GetAllIPAddresses");
-            transports = new List<ITransport2>();
+            transports = new List<IListeningTransport>();
             foreach (string endpoint in localEndpoints)
             {
                 // Cancellation is checked only between endpoints, so an endpoint already being
@@ -78,8 +78,8 @@ namespace Migration
                 Log.Debug(logSourceType, (object)string.Concat("AddTcpAndUdpListenersToAllAvailableInterfaces - START: processing ", endpoint));
                 try
                 {
-                    ITransport2 transport;
-                    transport = (ITransport2)resolver.ResolveName("UDP");
+                    IListeningTransport transport;
+                    transport = (IListeningTransport)resolver.ResolveName("UDP");
                     Log.Debug(logSourceType, (object)"AddTcpAndUdpListenersToAllAvailableInterfaces - START: InitializeTransport");
                     transport.Connect(nodeName, port, endpoint, token);
                     // The endpoint is recorded only after InitializeTransport succeeds, so

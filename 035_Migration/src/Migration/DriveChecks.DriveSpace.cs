@@ -176,7 +176,7 @@ namespace Migration {
                     exception.StackTrace);
                 // Every failure inside the try, including the null argument checks, surfaces as
                 // this single error code with the full inner message.
-                throw new CdmException(2601,
+                throw new CdmException((int)ErrorTypes.FetchMigrationInformationFailed,
                     string.Concat("Exception: ", MigrationEvents.GetFullExceptionMessage(exception)),
                     false,
                     new string[0]);

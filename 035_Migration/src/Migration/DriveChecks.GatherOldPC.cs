@@ -178,14 +178,14 @@ namespace Migration
                 {
                     logger.LogError(logSource, "Fetching Old PC drive transfer size information failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(cmex), cmex.StackTrace);
                     logger.LogWarning(logSource, "End Implementation: FetchOldPCDriveSizeInformation");
-                    throw new CdmException(2604, false, new string[0]);
+                    throw new CdmException((int)ErrorTypes.GatherOldPCDriveInformationFailed, false, new string[0]);
                 }
             }
             catch (Exception e)
             {
                 logger.LogError(logSource, "Fetching Old PC drive transfer size information failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(e), e.StackTrace);
                 logger.LogWarning(logSource, "End Implementation: FetchOldPCDriveSizeInformation");
-                throw new CdmException(2604, false, new string[0]);
+                throw new CdmException((int)ErrorTypes.GatherOldPCDriveInformationFailed, false, new string[0]);
             }
         }
     }

@@ -580,7 +580,7 @@ namespace Migration
 
                 // Every failure, including the argument checks, reaches the caller as a
                 // CdmException with code 2602.
-                throw new CdmException(2602, "Exception: " + MigrationEvents.GetFullExceptionMessage(ex), false, new string[0]);
+                throw new CdmException((int)ErrorTypes.DriveMappingFailed, "Exception: " + MigrationEvents.GetFullExceptionMessage(ex), false, new string[0]);
             }
             finally
             {

@@ -109,7 +109,7 @@ namespace Migration
                 logger.Info(logSource, "New pc available space reduced for drive: " + bestMatchingDriveLetter + ". Updated space available = " + newPCAvailableSpace[bestMatchingDriveLetter]);
                 // Removal is by reference, so only the same object instance held in
                 // OldPCDrivesInfo is removed. A copy with equal values stays in the list.
-                var isRemoved = OldPCDrivesInfo.Remove(oldPCDrive);
+                OldPCDrivesInfo.Remove(oldPCDrive);
                 logger.Info(logSource, "Removed old pc drive: " + oldPCDrive.Name + " from old pc drives info");
                 // A null backup mapping is allowed and simply skipped, unlike the other reference
                 // arguments, which throw.
@@ -118,7 +118,7 @@ namespace Migration
                     if (backupDriveMapping.Keys.Contains(oldPCDrive.Name))
                     {
                         logger.Info(logSource, "Removed old pc drive: " + oldPCDrive.Name + " from backup drive mapping");
-                        bool isRemoved_1 = backupDriveMapping.Remove(oldPCDrive.Name);
+                        backupDriveMapping.Remove(oldPCDrive.Name);
                     }
                 }
             }

@@ -115,7 +115,7 @@ namespace Migration
             catch (Exception e)
             {
                 logger.LogExceptionWithCustomMessage(logSource, "Processing drive information request failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(e), e.StackTrace);
-                throw new CdmException(2604, false);
+                throw new CdmException((int)ErrorTypes.GatherOldPCDriveInformationFailed, false);
             }
         }
 
@@ -151,7 +151,7 @@ namespace Migration
             catch (Exception e)
             {
                 logger.LogExceptionWithCustomMessage(logSource, "Processing drive name request failed due to Exception={0}. StackTrace: {1}", MigrationEvents.GetFullExceptionMessage(e), e.StackTrace);
-                throw new CdmException(2604, false);
+                throw new CdmException((int)ErrorTypes.GatherOldPCDriveInformationFailed, false);
             }
         }
         #endregion

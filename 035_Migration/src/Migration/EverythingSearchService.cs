@@ -280,7 +280,7 @@ namespace Migration
                     // This blocks until the worker sets the event. That happens in the worker's
                     // finally block, or in DisposeEverythingThread when pending jobs are released
                     // during a reset.
-                    bool esCompleted = ese.WaitOne();
+                    ese.WaitOne();
                 }
 
                 // After a reset the cache has been cleared, so the lookup below would find
@@ -559,12 +559,12 @@ namespace Migration
                     if (!querySucceeded)
                     {
                         debugLogger.LogException(idType, "Failed to start everything search process.");
-                        throw new CdmException(2604, "Failed to start everything search process.", false, new string[0]);
+                        throw new CdmException((int)ErrorTypes.GatherOldPCDriveInformationFailed, "Failed to start everything search process.", false, new string[0]);
                     }
 
                     List<string> matchedPaths = null;
                     // matchCase does double duty here. It gathers system-attribute paths for
-                    // InstanceHolder202, and it keeps excluded names in the scan so their system
+                    // SystemExcludedPaths, and it keeps excluded names in the scan so their system
                     // bit can still be checked.
                     if (matchCase)
                     {
@@ -612,7 +612,7 @@ namespace Migration
             catch (Exception ex)
             {
                 debugLogger.LogException(idType, "Error while running EverythingSearch.", ex);
-                RoutePolicy.GetInstance()?.ReportError(new CdmException(2604, "Error while running EverythingSearch.", ex, false, new string[0]));
+                RoutePolicy.GetConnection()?.ReportError(new CdmException((int)ErrorTypes.GatherOldPCDriveInformationFailed, "Error while running EverythingSearch.", ex, false, new string[0]));
             }
             finally
             {
@@ -840,7 +840,7 @@ namespace Migration
                     if (string.IsNullOrEmpty(loggedInUserHomeLocation))
                     {
                         debugLogger.LogWarning(idType, "Failed to fetch LoggedInUserHomeLocation=<{0}>", loggedInUserHomeLocation);
-                        throw new CdmException(2604, "Failed to fetch LoggedInUserHomeLocation", false, new string[0]);
+                        throw new CdmException((int)ErrorTypes.GatherOldPCDriveInformationFailed, "Failed to fetch LoggedInUserHomeLocation", false, new string[0]);
                     }
                     debugLogger.LogVerbose(idType, "Fetched LoggedInUserHomeLocation=<{0}>", loggedInUserHomeLocation);
                     // The drive part is dropped, so "C:\Users\Bob" becomes "Users\Bob".

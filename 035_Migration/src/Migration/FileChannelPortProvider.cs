@@ -25,7 +25,7 @@ namespace Migration
                 }
             }
 
-            throw new CdmException(2967, "No free port for the file transfer server", false);
+            throw new CdmException((int)ErrorTypes.FileTransferPc2PcClientOperationFailed, "No free port for the file transfer server", false);
         }
 
         public static void Assign(int value)

@@ -151,7 +151,7 @@ namespace Migration
                             _logger.Error(_class, "Failed to receive Client CA certificate from Newpc");
                             // Code 2970 with retry false is used for every certificate-exchange
                             // failure in this handler.
-                            throw new CdmException(2970,
+                            throw new CdmException((int)ErrorTypes.FileTransferFileDoesNotExist,
                                 "Failed to receive NewPC certificate",
                                 false);
                         }
@@ -184,7 +184,7 @@ namespace Migration
                     else
                     {
                         _logger.Error(_class, "Failed to receive CA certificate from OldPC");
-                        throw new CdmException(2970,
+                        throw new CdmException((int)ErrorTypes.FileTransferFileDoesNotExist,
                              "Failed to receive OldPC certificate",
                              false);
                     }
@@ -232,7 +232,7 @@ namespace Migration
                     else
                     {
                         _logger.Error(_class, "Certificate file doesn't exist");
-                        throw new CdmException(2970,
+                        throw new CdmException((int)ErrorTypes.FileTransferFileDoesNotExist,
                              "NewPC certificate file doesn't exist",
                              false);
                     }
@@ -332,7 +332,7 @@ namespace Migration
                         else
                         {
                             _logger.Error(_class, "Certificate file doesn't exist");
-                            throw new CdmException(2970,
+                            throw new CdmException((int)ErrorTypes.FileTransferFileDoesNotExist,
                                  "OldPC certificate file doesn't exist",
                                  false);
                         }
@@ -369,14 +369,14 @@ namespace Migration
                                 _logger.Error(_class, "New PC certificate did not exist on Old PC: <{0}>", RcloneSettings.ClientCaPath);
                                 // Code 2967 is used for file-channel server failures, as distinct
                                 // from 2970 for the certificate exchange.
-                                throw new CdmException(2967,
+                                throw new CdmException((int)ErrorTypes.FileTransferPc2PcClientOperationFailed,
                                      "NewPC certificate file doesn't exist",
                                      false);
                             }
                             if (!File.Exists(RcloneSettings.ServerCertificatePath))
                             {
                                 _logger.Error(_class, "Old PC certificate did not exist on Old PC: <{0}>", RcloneSettings.ServerCertificatePath);
-                                throw new CdmException(2967,
+                                throw new CdmException((int)ErrorTypes.FileTransferPc2PcClientOperationFailed,
                                      "OldPC certificate file doesn't exist",
                                      false);
                             }
@@ -412,7 +412,7 @@ namespace Migration
                                     _logger.Error(_class, "Failed to start server for DriveLetter: {0}, Reason: {1}",
                                         serverCommandPacket.DriveLetter,
                                         serverCommandPacket.ErrorMessage);
-                                    throw new CdmException(2967,
+                                    throw new CdmException((int)ErrorTypes.FileTransferPc2PcClientOperationFailed,
                                         string.Format("Failed to start server for Drive {0}. Reason: {1}",
                                             serverCommandPacket.DriveLetter,
                                             serverCommandPacket.ErrorMessage), false);

@@ -61,7 +61,7 @@ namespace Migration
                 logger.Debug(_type, "Removing <!{0}!> from registry", oldFilePath);
                 // A sighting from the other PC clears the key, so a later sighting counts as a
                 // first one again; a repeat from the same PC is ignored.
-                bool y = registry.TryRemove(fileName, out temp);
+                registry.TryRemove(fileName, out temp);
             }
             logger.Debug(_type, "End Implementation: Add. FileName = <!{0}!>", oldFilePath);
         }

@@ -36,7 +36,7 @@ namespace Migration
 
             // TryAdd keeps the first value for a key, so a second call with the same old-PC path
             // leaves the earlier entry in place. A null key throws ArgumentNullException.
-            bool bSuccess = m_dicFileCopyRegistry.TryAdd(sKeyValue, sFileRegistryEntry);
+            m_dicFileCopyRegistry.TryAdd(sKeyValue, sFileRegistryEntry);
 
             // This message is written whether or not the add took place, so it does not show that
             // the entry was stored.
@@ -64,7 +64,7 @@ namespace Migration
             string sValue = string.Empty;
             // Removing a key that is not present does nothing and does not throw. A null key
             // throws ArgumentNullException.
-            bool bSuccess = m_dicFileCopyRegistry.TryRemove(sKeyValue, out sValue);
+            m_dicFileCopyRegistry.TryRemove(sKeyValue, out sValue);
         }
     }
 }

@@ -398,7 +398,7 @@ namespace Migration
             if (!this.TryPrivilegedAccessExceptionPath(pathToParentDirectory, out isPathAccessible) && isPathAccessible)
             {
                 Logger.Info(logSourceType, "Do not have access permissions for pathToParentDirectory=<{0}>)", pathToParentDirectory);
-                throw new CdmException(2952, false, new string[0]);
+                throw new CdmException((int)ErrorTypes.FolderAccessDenied, false, new string[0]);
             }
 
             if (!isPathAccessible)
@@ -479,7 +479,7 @@ namespace Migration
             {
                 Logger.Error(logSourceType, "Failed to process path=<{0}> due to exception={1})", pathToParentDirectory, exception);
                 // Any other failure is reported as error 2604, not passed through.
-                throw new CdmException(2604, false, new string[0]);
+                throw new CdmException((int)ErrorTypes.GatherOldPCDriveInformationFailed, false, new string[0]);
             }
 
             isPathAccessible = true;

@@ -40,7 +40,7 @@ namespace Migration
         /// <summary>
         /// Raised when the job has faulted.
         /// </summary>
-        event VoidHandler2 VerificationCodeRequested;
+        event VoidHandler VerificationCodeRequested;
 
         /// <summary>
         /// Raised when the job has progressed.

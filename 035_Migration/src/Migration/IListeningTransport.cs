@@ -7,7 +7,7 @@ namespace Migration
     /// <summary>
     /// 通信路用インターフェイス
     /// </summary>
-    public interface ITransport2 : IMessageChannel, IDisposable
+    public interface IListeningTransport : IMessageChannel, IDisposable
     {
         /// <summary>
         /// 待ち受けを開始する

@@ -164,7 +164,7 @@ namespace Migration
                 var continuation = task.ContinueWith(antecedent => this.RemoveTask(taskId), TaskScheduler.Current);
 
                 Logger.Info(Type, "Adding task to list");
-                bool retVal = this.taskDictionary.TryAdd(taskId, task);
+                this.taskDictionary.TryAdd(taskId, task);
 
                 Logger.Info(Type, "Starting task");
                 task.Start();
@@ -200,12 +200,12 @@ namespace Migration
         /// <summary>
         /// Releases unmanaged and - optionally - managed resources.
         /// </summary>
-        /// <param name="isDisposing">True to release both managed and unmanaged resources; false to release only unmanaged resources.</param>
-        protected void Dispose3(bool isDisposing)
+        /// <param name="disposing">True to release both managed and unmanaged resources; false to release only unmanaged resources.</param>
+        protected void Dispose(bool disposing)
         {
             if (!this.hasBeenDisposed)
             {
-                if (isDisposing)
+                if (disposing)
                 {
                     // Only the semaphore is disposed; tasks still running keep their continuations
                     // and may call into this instance afterwards.
@@ -221,7 +221,7 @@ namespace Migration
         /// </summary>
         public void Dispose()
         {
-            this.Dispose3(true);
+            this.Dispose(true);
             GC.SuppressFinalize(this);
         }
     }

@@ -1,6 +1,6 @@
 namespace Migration
 {
-    public enum ErrorCode2 : int
+    public enum LocaleErrorCode : int
     {
         /// <summary>
         /// Later members count up by one, so Unauthorized is 2486 and Unknown is 2493.

@@ -7,18 +7,18 @@ namespace Migration
 	/// </summary>
 	public interface IMigrationPreCheck
 	{
-		MimeLio.PreCheck.Out.MigrationResponse RunPreCheck2(bool option);
+		MimeLio.PreCheck.Out.MigrationResponse RunAllPreChecks(bool isCommandLineInvoked);
 		/// <summary>
 		/// Takes its dependencies as arguments rather than holding them, so the caller decides
 		/// which service and firewall settings are checked.
 		/// </summary>
-		bool ValidateMigration(bool flag, IPreCheckService preCheckService, FirewallOptions firewallOptions);
+		bool ValidateMigration(bool registerTcp, IPreCheckService preCheckService, FirewallOptions firewallOptions);
 		bool CanMigrate(IPreCheckService preCheckService);
 		/// <summary>
 		/// Returns the messages gathered while checking. The process watcher lets running processes
 		/// contribute to the list.
 		/// </summary>
-		System.Collections.Generic.List<string> GetPreCheckMessages(IProcessWatcher processWatcher, IPreCheckService preCheckService, bool flag);
+		System.Collections.Generic.List<string> GetPreCheckMessages(IProcessWatcher processWatcher, IPreCheckService preCheckService, bool allowIdleProcess);
 	}
 	/// <summary>
 	/// Holds a shared character array for splitting search text. It stays null until something

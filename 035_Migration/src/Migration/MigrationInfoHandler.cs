@@ -128,9 +128,9 @@ namespace Migration
                         TraceLog.Verbose(logSourceType, "Received: ErrorPacket");
                         // Only error code 2952 is acted on; it is copied into the navigation
                         // request state and every other error code is ignored.
-                        if (((ErrorPacket)packet).ErrorCode == 2952)
+                        if (((ErrorPacket)packet).ErrorCode == (int)ErrorTypes.FolderAccessDenied)
                         {
-                            FileNavigationHandler.RequestState = 2952;
+                            FileNavigationHandler.RequestState = (int)ErrorTypes.FolderAccessDenied;
                         }
 
                         break;

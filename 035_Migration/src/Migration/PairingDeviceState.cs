@@ -8,7 +8,7 @@ namespace Migration
     /// Holds the state of a device pairing session.
     /// </summary>
     [ExcludeFromCodeCoverage]
-    internal sealed class PairingSession2
+    internal sealed class PairingDeviceState
     {
         /// <summary>
         /// An enum representing the state of the pairing.
@@ -28,7 +28,7 @@ namespace Migration
             /// <summary>
             /// The code entered state
             /// </summary>
-            CodeEntered2,
+            CodeEntered,
 
             /// <summary>
             /// The paired state

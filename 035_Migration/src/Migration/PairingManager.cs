@@ -1,5 +1,5 @@
 using IxviDex.Exceptions;
-using PairingState = Migration.PairingSession2.PairingState;
+using PairingState = Migration.PairingDeviceState.PairingState;
 using CalvaDex.Exceptions;
 using CalvaDex.Packets.DevicePairing;
 using System;
@@ -54,7 +54,7 @@ namespace Migration
         /// <summary>
         /// Event fired pairing code requested for a device
         /// </summary>
-        public event VoidHandler2 VerificationCodeRequested;
+        public event VoidHandler VerificationCodeRequested;
 
         /// <summary>
         /// Event fired when pairing completes or fails
@@ -129,7 +129,7 @@ namespace Migration
         /// <summary>
         /// Collection for all devices that have indicated some intent to begin pairing (ie were discovered)
         /// </summary>
-        private ConcurrentDictionary<string, PairingSession2> pairingDevices;
+        private ConcurrentDictionary<string, PairingDeviceState> pairingDevices;
 
         /// <summary>
         /// Cancellation token source to cancel discovery
@@ -247,7 +247,7 @@ namespace Migration
 
         private void InitiatorBeginStart()
         {
-            pairingDevices = new ConcurrentDictionary<string, PairingSession2>();
+            pairingDevices = new ConcurrentDictionary<string, PairingDeviceState>();
             pairingFirstPartComplete = false;
             discoveryCancellationTokenSource = new CancellationTokenSource();
             pairingCancellationTokenSource = new CancellationTokenSource();
@@ -330,7 +330,7 @@ namespace Migration
                 {
                     log.TraceFormat(logSourceType, "DeviceDiscovery_DeviceDiscovered - hostname {0} not known", hostname);
                     //It is OK to have multiple accesses to the dictionary
-                    pairingDevices.TryAdd(incomingSessionId, new PairingSession2
+                    pairingDevices.TryAdd(incomingSessionId, new PairingDeviceState
                     {
                         State = PairingState.Idle,
                         ConnectionSettings = connectionSettings,
@@ -390,7 +390,7 @@ namespace Migration
             {
                 log.TraceFormat(logSourceType, "DeviceDiscovery_DeviceDiscovered - hostname {0} not known", hostname);
                 //It is OK to have multiple accesses to the dictionary
-                pairingDevices.TryAdd(incomingSessionId, new PairingSession2
+                pairingDevices.TryAdd(incomingSessionId, new PairingDeviceState
                 {
                     ConnectionSettings = connectionSettings,
                     State = PairingState.Idle,
@@ -451,7 +451,7 @@ namespace Migration
             // The disconnect id may carry a suffix after ':'. Only the part before the first ':'
             // is used as the device key.
             var key = incomingSessionId.Split(':')[0];
-            PairingSession2 pairingSession;
+            PairingDeviceState pairingSession;
             if (pairingDevices.TryGetValue(key, out pairingSession))
             {
                 pairingDevices[key].IsAlive = false;
@@ -609,7 +609,7 @@ namespace Migration
                     peerConnection.ShutDown(welcomePacket, false);
                     try
                     {
-                        pairingDevices[sessionId].State = PairingState.CodeEntered2;
+                        pairingDevices[sessionId].State = PairingState.CodeEntered;
                         pairingDevices[sessionId].DeviceId = deviceId;
                         // The disconnect handler is removed before the connection settings are
                         // disposed, so the disposal is not reported as a lost device.
@@ -620,7 +620,7 @@ namespace Migration
                         latestPairedHostname = sessionId;
                         pairedSession = peerSession;
                         // Removes and disposes every device not marked as paired. It runs after
-                        // the state is set to CodeEntered2, so this device is kept.
+                        // the state is set to CodeEntered, so this device is kept.
                         CancelPairing();
                     }
                     catch (KeyNotFoundException e)
@@ -703,7 +703,7 @@ namespace Migration
             bool isBlocked
         )
         {
-            PairingSession2 device;
+            PairingDeviceState device;
             bool connectionCreated = false;
             if (peerSession != null)
             {
@@ -765,7 +765,7 @@ namespace Migration
 
         private void OnPairingPacketReceived(PacketBase packet)
         {
-            PairingSession2 device;
+            PairingDeviceState device;
             if (packet.Module == "DevicePairing" && packet.Command == "PairingPacket")
             {
                 log.TraceFormat(logSourceType, "NetworkTransport_DataReceived - Pairing success for {0}", latestPairedHostname);
@@ -776,7 +776,7 @@ namespace Migration
                     if (pairingDevices.TryGetValue(latestPairedHostname, out device))
                     {
                         pairingFirstPartComplete = true;
-                        device.State = PairingState.CodeEntered2;
+                        device.State = PairingState.CodeEntered;
                         // The device is marked paired before CancelPairing, so cancelling keeps it
                         // and disposes only the other devices.
                         device.ConnectionSettings.Dispose();
@@ -1084,14 +1084,14 @@ namespace Migration
             log.Trace(logSourceType, "CancelPairing - cancelling pairingCancellationTokenSource");
             pairingCancellationTokenSource.Cancel();
 
-            PairingSession2 removedSession;
+            PairingDeviceState removedSession;
             foreach (var key in pairingDevices.Keys)
             {
                 try
                 {
                     // A paired device is left connected and kept. All others are disposed if still
                     // alive and then removed.
-                    if (pairingDevices[key].State != PairingState.CodeEntered2)
+                    if (pairingDevices[key].State != PairingState.CodeEntered)
                     {
                         if (pairingDevices[key].IsAlive)
                         {
@@ -1103,7 +1103,7 @@ namespace Migration
                         {
                             log.TraceFormat(logSourceType, "CancelPairing - not disposing {0}", pairingDevices[key].Hostname);
                         }
-                        var removePairingStatus = pairingDevices.TryRemove(key, out removedSession);
+                        pairingDevices.TryRemove(key, out removedSession);
                     }
                 }
                 catch (KeyNotFoundException e)
@@ -1204,7 +1204,7 @@ namespace Migration
             bool anyDeviceNotDiscoveredOrPairingOrPaired = !pairingDevices.Values.Any(device =>
                 device.State == PairingState.Idle
                 || device.State == PairingState.AwaitingCode
-                || device.State == PairingState.CodeEntered2);
+                || device.State == PairingState.CodeEntered);
 
             log.TraceFormat(
                 logSourceType,

@@ -82,7 +82,7 @@ namespace Migration
             else
             {
                 TraceLog.ErrorFormat(logSourceType, "Exclusion list Json versions don't match", new object[0]);
-                throw new CdmException(2501, false, new string[] { "Exclusion list JSON version is Invalid" });
+                throw new CdmException((int)ErrorTypes.InvalidJson, false, new string[] { "Exclusion list JSON version is Invalid" });
             }
         }
 

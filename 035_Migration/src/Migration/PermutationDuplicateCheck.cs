@@ -210,7 +210,7 @@ namespace Migration
                 task.DuplicateCheckTimeoutEventImpl(fromDestination);
                 // Sends an abort packet to the other machine after stopping locally, so both sides
                 // end the check.
-                RoutePolicy.GetInstance().ShutDown(new StopDuplicateCheckPacket(this.FileRegistry.PermutationId), false);
+                RoutePolicy.GetConnection().ShutDown(new StopDuplicateCheckPacket(this.FileRegistry.PermutationId), false);
             }
 
             TraceLog.Info(logSourceType, "End Implementation: MigrationInfo_MigrationStopped. PermutationId: " + this.FileRegistry.PermutationId);
@@ -327,7 +327,7 @@ namespace Migration
                     this.RequestForFileSearch(currentSourceAndDestination.Item1, true);
 
                     // Wait for Duplication check to complete.
-                    bool dummyWaitOutput = this.duplicateCheckCompleted.WaitOne();
+                    this.duplicateCheckCompleted.WaitOne();
                     TraceLog.InfoFormat(logSourceType, "Completed duplicate for permuted pair <{0}>, <{1}>.", currentSourceAndDestination.Item2, currentSourceAndDestination.Item1);
                 }
             }
@@ -345,9 +345,9 @@ namespace Migration
         public void Stop()
         {
             TraceLog.Info(logSourceType, "Start Implementation: Stop. PermutationId: " + this.permutationId);
-            bool dummydupCheckCompleted = this.duplicateCheckCompleted.Set();
-            bool dummyOldPCFinished = this.oldPcFinished.Set();
-            bool dummyNewPCFinished = this.newPcFinished.Set();
+            this.duplicateCheckCompleted.Set();
+            this.oldPcFinished.Set();
+            this.newPcFinished.Set();
             lock (this.levelLock)
             {
                 this.stopped = true;
@@ -410,7 +410,7 @@ namespace Migration
                     // The event stays reset until this level's results arrive and
                     // HandleResponseFileSearchPacket sets it again; the new PC side waits for this
                     // side's level, which moves only after those results are recorded.
-                    bool dummy = this.oldPcFinished.Reset();
+                    this.oldPcFinished.Reset();
                     TraceLog.Info(logSourceType, "Requesting for filesearch for depth: " + this.currentOldPCLevel + " on old PC. PermutationId: " + this.permutationId);
 
                     if (this.currentOldPCLevel > 1)
@@ -453,7 +453,7 @@ namespace Migration
                                 // The request goes to the old PC as a packet. Its results come
                                 // back through HandleResponseFileSearchPacket, which records them
                                 // and calls this method again for the next level.
-                                RoutePolicy.GetInstance().ShutDown(requestFileSearchPacket, false);
+                                RoutePolicy.GetConnection().ShutDown(requestFileSearchPacket, false);
                             }
                             else
                             {
@@ -481,7 +481,7 @@ namespace Migration
                             requestFileSearchPacket.InclusionList = this.TakeFromInclusionList(this.currentInclusionListOnOldPC, fromDestination);
                             requestFileSearchPacket.BatchSize = this.fileSearchBatchSize;
                             requestFileSearchPacket.PermutationId = this.permutationId;
-                            RoutePolicy.GetInstance().ShutDown(requestFileSearchPacket, false);
+                            RoutePolicy.GetConnection().ShutDown(requestFileSearchPacket, false);
                         }
                         else
                         {
@@ -493,7 +493,7 @@ namespace Migration
                             requestFileSearchPacket.InclusionList = this.TakeFromInclusionList(this.currentInclusionListOnOldPC, fromDestination);
                             requestFileSearchPacket.BatchSize = this.fileSearchBatchSize;
                             requestFileSearchPacket.PermutationId = this.permutationId;
-                            RoutePolicy.GetInstance().ShutDown(requestFileSearchPacket, false);
+                            RoutePolicy.GetConnection().ShutDown(requestFileSearchPacket, false);
                         }
                     }
                 }
@@ -506,7 +506,7 @@ namespace Migration
 
                     // Reset as on the old PC side. FilesFoundImpl sets this event again once the
                     // local results for the level have been recorded.
-                    bool dummy = this.newPcFinished.Reset();
+                    this.newPcFinished.Reset();
                     TraceLog.Info(logSourceType, "AFTER: Requesting for filesearch for depth: " + this.currentNewPCLevel + " on new PC. PermutationId: " + this.permutationId);
                     if (this.currentNewPCLevel > 1)
                     {
@@ -763,7 +763,7 @@ namespace Migration
                     // The event is set after the files are added to the registry, and the level a
                     // waiting old PC side waits for moves after that too, so it sees this level's
                     // entries before it goes on.
-                    bool dummy = this.newPcFinished.Set();
+                    this.newPcFinished.Set();
                     // This starts the next new PC level on the same thread. It may block there
                     // until the old PC catches up.
                     this.RequestForFileSearch(this.sourceAndDestination.Item1, fromDestination);
@@ -778,7 +778,7 @@ namespace Migration
                     responseFileSearchPacket.FilesInfo = files;
                     responseFileSearchPacket.PermutationId = this.permutationId;
                     responseFileSearchPacket.Level = depth;
-                    RoutePolicy.GetInstance().ShutDown(responseFileSearchPacket, false);
+                    RoutePolicy.GetConnection().ShutDown(responseFileSearchPacket, false);
                 }
             }
 
@@ -805,7 +805,7 @@ namespace Migration
 
                     // Set before requesting the next level, which moves this side's level so a new
                     // PC side waiting for it can continue.
-                    bool dummy = this.oldPcFinished.Set();
+                    this.oldPcFinished.Set();
                     this.RequestForFileSearch(this.sourceAndDestination.Item2, false);
                 }
             }

@@ -107,7 +107,7 @@ namespace Migration {
         /// Runs its cleanup only once; a second call does nothing. The queue and events are
         /// disposed only when disposing is true.
         /// </summary>
-        protected void Dispose10(Boolean disposing)
+        protected void Dispose(bool disposing)
         {
             if (!disposed)
             {
@@ -124,7 +124,7 @@ namespace Migration {
 
         public void Dispose()
         {
-            this.Dispose10(true);
+            this.Dispose(true);
             // Tells the garbage collector that no finalizer call is needed once this object has
             // been disposed.
             GC.SuppressFinalize(this);

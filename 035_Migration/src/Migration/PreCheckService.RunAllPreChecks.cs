@@ -14,7 +14,7 @@ namespace Migration
         /// combined response.
         /// </summary>
         [ExcludeFromCodeCoverage]
-        public MigrationResponse RunPreCheck2(bool isCommandLineInvoked)
+        public MigrationResponse RunAllPreChecks(bool isCommandLineInvoked)
         {
             PreCheckContext context = new PreCheckContext();
             context.Owner = this;

@@ -1,19 +1,9 @@
 namespace Migration
 {
-    /// <summary>Other names the pieces use for the one control channel (<see cref="SecureNetworkTransport.Instance"/>).</summary>
+    /// <summary>Another name the pieces use for the one control channel (<see cref="SecureNetworkTransport.Instance"/>).</summary>
     public static class RoutePolicy
     {
         public static IPeerConnection GetConnection()
-        {
-            return SecureNetworkTransport.Instance;
-        }
-
-        public static IPeerConnection GetInstance()
-        {
-            return SecureNetworkTransport.Instance;
-        }
-
-        public static IPeerConnection Invoke()
         {
             return SecureNetworkTransport.Instance;
         }

@@ -297,7 +297,7 @@ namespace Migration
         /// <param name="connection"></param>
         private void SecureNetworkListener_ClientConnected(IConnectionSettings connection)
         {
-            var clientConnected = m_ConnectedEvent.Set();
+            m_ConnectedEvent.Set();
 
             // Lost-state changes are serialised with the disconnect path, so the "reconnected"
             // event is raised only once after a "lost" event.
@@ -307,7 +307,7 @@ namespace Migration
             {
                 DeviceConnectionReEstablished?.Invoke(m_IsNewCDM);
             }
-            var numberOfReconnections = m_ConnectionStateLock.Release();
+            m_ConnectionStateLock.Release();
 
             // The flag is cleared outside the lock, so a disconnect that takes the lock after its
             // release can still see the old value.
@@ -326,7 +326,7 @@ namespace Migration
             m_AreWeWaitingForReconnect = false;
 
             // Wakes a sender blocked in ShutDown or SendData waiting for a reconnect.
-            var reconnected = m_ReconnectedEvent.Set();
+            m_ReconnectedEvent.Set();
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace Migration
                                 DeviceConnectionLost?.Invoke(m_IsNewCDM);
                                 m_ConnectionLost = true;
                             }
-                            var lockCount = m_ConnectionStateLock.Release();
+                            m_ConnectionStateLock.Release();
                         }
                         else
                         {
@@ -387,11 +387,11 @@ namespace Migration
                             TraceLog.Info(logSourceType, "SecureNetworkTransport_ClientDisconnectedAsync - rasising connect restablished");
                             DeviceConnectionReEstablished?.Invoke(m_IsNewCDM);
                         }
-                        var stateLockCount = m_ConnectionStateLock.Release();
+                        m_ConnectionStateLock.Release();
 
                         m_ConnectionLost = false;
                         ReconnectHolder.Invoke(false);
-                        var signalled = m_ReconnectedEvent.Set();
+                        m_ReconnectedEvent.Set();
                     }
                     catch (Exception ex)
                     {
@@ -465,10 +465,10 @@ namespace Migration
                         DeviceConnectionLost?.Invoke(m_IsNewCDM);
                         m_ConnectionLost = true;
                     }
-                    var lockCount = m_ConnectionStateLock.Release();
+                    m_ConnectionStateLock.Release();
                     // Clearing the connected event marks the peer as gone until
                     // SecureNetworkListener_ClientConnected sets it again.
-                    var reset = m_ConnectedEvent.Reset();
+                    m_ConnectedEvent.Reset();
                 }
             }
         }
@@ -508,7 +508,7 @@ namespace Migration
             {
                 TraceLog.Debug(logSourceType, "SecureNetworkTransport_DataReceived - received ack");
                 PacketBase acknowledgedPacket;
-                var isRemoved = m_PacketsAlreadySent.TryRemove(idempotencyToken, out acknowledgedPacket);
+                m_PacketsAlreadySent.TryRemove(idempotencyToken, out acknowledgedPacket);
                 // When the token is not in the sent map (a second ack, or an ack for a packet
                 // never recorded), acknowledgedPacket stays null and AuditLog returns without
                 // writing.
@@ -550,7 +550,7 @@ namespace Migration
 
                         // The lock is released before callbacks run, so a slow callback does not
                         // hold up duplicate checks for other packets.
-                        var numberOfReceivers = m_RecvMessageLock.Release();
+                        m_RecvMessageLock.Release();
 
                         TraceLog.Debug(logSourceType, "SecureNetworkTransport_DataReceived - executing callbacks");
                         ExecuteCallbacksForModule(module, listOfCallbacks, obj);
@@ -558,7 +558,7 @@ namespace Migration
                     }
 
                     TraceLog.Info(logSourceType, "SecureNetworkTransport_DataReceived - received duplicate packet");
-                    var numberOfDuplicateReceivers = m_RecvMessageLock.Release();
+                    m_RecvMessageLock.Release();
                     return;
                 }
 
@@ -721,7 +721,7 @@ namespace Migration
                 callbackInformation.Add(callbackEntry);
                 // A false result here means another registration created the list first, and this
                 // entry is not stored.
-                var result = m_PacketCallbacks.TryAdd(module, callbackInformation);
+                m_PacketCallbacks.TryAdd(module, callbackInformation);
             }
 
             TraceLog.InfoFormat(logSourceType, "RegisterCallback - registered callback for {0} with id {1}", module, trackingId);
@@ -998,7 +998,7 @@ namespace Migration
             // cancelled.
             m_ResetCancellationTokenSource = new CancellationTokenSource();
             m_Channel.Flush(m_ResetCancellationTokenSource.Token);
-            var lockCount = m_ResetLock.Release();
+            m_ResetLock.Release();
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Migration
       TraceLog.Info(logSourceType, "FetchSystemInfoOfOtherPC - registering callback");
       // The callback must be registered before any packet is sent, or the other PC's reply could
       // arrive with no handler to receive it.
-      callbackId = RoutePolicy.Invoke().RequestValue("FetchSystemInfo", new MigrationCallback(OnPacketReceived));
+      callbackId = RoutePolicy.GetConnection().RequestValue("FetchSystemInfo", new MigrationCallback(OnPacketReceived));
 
       TraceLog.InfoFormat(logSourceType, "FetchSystemInfoOfOtherPC - callback with id {0} registered", callbackId);
 
@@ -77,7 +77,7 @@ namespace Migration
           TraceLog.Info(logSourceType, "Adding SessionId in system information packet");
           systemInfoPacket.SessionId = App.DataTransfer.MigrationInfo.Current.SessionId;
         }
-        RoutePolicy.Invoke().ShutDown(systemInfoPacket, false);
+        RoutePolicy.GetConnection().ShutDown(systemInfoPacket, false);
       }
     }
     /// <summary>
@@ -114,7 +114,7 @@ namespace Migration
               }
               catch (System.Exception e)
               {
-                RoutePolicy.Invoke().ReportError(e);
+                RoutePolicy.GetConnection().ReportError(e);
               }
             });
           }
@@ -124,7 +124,7 @@ namespace Migration
             // kept waiting on local subscribers.
             TraceLog.Info(SystemInfoFetcher.logSourceType, "PacketReceived - Sending system information packet");
             CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket systemInfoPacket = SystemInformationFetcher.FetchSystemInformation(new DeviceInfoProvider());
-            RoutePolicy.Invoke().ShutDown(systemInfoPacket, false);
+            RoutePolicy.GetConnection().ShutDown(systemInfoPacket, false);
 
             CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket packetBack = packet as CalvaDex.Packets.FetchSystemInfo.SystemInformationPacket;
             App.DataTransfer.MigrationStatusHelper.SetSessionIdInOldPC(packetBack.SessionId);
@@ -142,7 +142,7 @@ namespace Migration
               }
               catch (System.Exception e)
               {
-                RoutePolicy.Invoke().ReportError(e);
+                RoutePolicy.GetConnection().ReportError(e);
               }
             });
           }
@@ -161,20 +161,20 @@ namespace Migration
     /// Safe to call more than once, since only the first call unregisters. When disposing is false,
     /// the callback is left registered.
     /// </summary>
-    protected void Dispose6(bool disposing)
+    protected void Dispose(bool disposing)
     { //Implementation for IDisposable
       if (!disposed)
       {
         if (disposing)
         {
-          RoutePolicy.Invoke().SendCommand(callbackId);
+          RoutePolicy.GetConnection().SendCommand(callbackId);
         }
         disposed = true;
       }
     }
     public void Dispose()
     {
-      Dispose6(true);
+      Dispose(true);
       // Runs after the cleanup above, so it happens only once that cleanup has finished.
       GC.SuppressFinalize(this);
     }

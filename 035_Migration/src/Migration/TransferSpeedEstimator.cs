@@ -162,7 +162,7 @@ namespace Migration
                 watcher.Filter = "TestFile.txt";
                 // The signal is cleared before the copy starts. Otherwise a Set left over from an
                 // earlier run would let WaitOne return at once, before this run's file exists.
-                var isReset = FileCreatedSignal.Reset();
+                FileCreatedSignal.Reset();
 
                 Logger.Debug(logSourceType, "Calling Rclone file copy over");
                 Logger.Debug(logSourceType, $"OldPCDrive: <{drivePath}> and File Watcher : <{SupportAssistMigrationInfoPath}\\TestFile.txt>");
@@ -272,7 +272,7 @@ namespace Migration
 
                 // The signal is cleared again so an event raised late by this run cannot release
                 // the next run's wait early.
-                var breakSignal = FileCreatedSignal.Reset();
+                FileCreatedSignal.Reset();
 
                 return transferSpeedInBytesPerSecond;
             }
@@ -285,7 +285,7 @@ namespace Migration
                     exception);
                 // Any failure while measuring surfaces to callers as CdmException 2609, not
                 // as the original exception type.
-                throw new CdmException(2609, false, new string[0]);
+                throw new CdmException((int)ErrorTypes.EstimateTransferTimeFailed, false, new string[0]);
             }
         }
 
@@ -353,7 +353,7 @@ namespace Migration
         private static void FileSystemWatcher_Created(object sender, FileSystemEventArgs e)
         {
             Logger.Debug(logSourceType, "Start Implementation: FileSystemWatcher_Created");
-            var breakSignal = FileCreatedSignal.Set();
+            FileCreatedSignal.Set();
             Logger.Debug(logSourceType, "End Implementation: FileSystemWatcher_Created");
         }
 

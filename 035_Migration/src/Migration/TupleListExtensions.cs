@@ -21,12 +21,12 @@ namespace Migration
         /// example, ("a",5),("b",7) gives "a:5, b:7, ". A null list returns null and an empty list
         /// returns an empty string.
         /// </summary>
-        public static string ToPairString(this List<Tuple<string, long>> list1)
+        public static string ToPairString(this List<Tuple<string, long>> pairs)
         {
-            if (list1 == null) return null;
+            if (pairs == null) return null;
 
             StringBuilder tupleToString = new StringBuilder();
-            foreach (var tup in list1)
+            foreach (var tup in pairs)
             {
                  tupleToString.Append(string.Format("{0}:{1}, ", tup.Item1, tup.Item2));
             }

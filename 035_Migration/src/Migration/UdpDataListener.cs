@@ -15,7 +15,7 @@ namespace Migration
     /// accepted one on a background task. It also sends byte arrays to a fixed remote host and
     /// port.
     /// </summary>
-    public sealed class UdpDataListener : ITransport2, IMessageChannel, IDisposable
+    public sealed class UdpDataListener : IListeningTransport, IMessageChannel, IDisposable
     {
         #region Fields
 
@@ -352,7 +352,7 @@ namespace Migration
             }
         }
 
-        protected void Dispose4(bool disposing)
+        protected void Dispose(bool disposing)
         {
             // The flag ensures that only the first Dispose call closes the socket.
             if (!this.isDisposed)
@@ -367,7 +367,7 @@ namespace Migration
 
         public void Dispose()
         {
-            this.Dispose4(true);
+            this.Dispose(true);
             GC.SuppressFinalize(this);
         }
 
