@@ -5,7 +5,7 @@ using Migration;
 namespace CalvaDexController
 {
     /// <summary>Handler of the device connection lost event (true when the pair is on the target).</summary>
-    public delegate void NewPcHandler2(bool isPairedOnTarget);
+    public delegate void ConnectionLostHandler(bool isPairedOnTarget);
 
     /// <summary>Handler of the CDM closing event.</summary>
     public delegate void CdmClosingEventHandler();
@@ -21,7 +21,7 @@ namespace CalvaDexController
         public static event PcChangedHandler DevicePaired;
         public static event PcChangedHandler MigrationLifecycleEvents_DevicePaired;
         public static event PcChangedHandler NewPcChanged;
-        public static event NewPcHandler2 DeviceConnectionLost;
+        public static event ConnectionLostHandler DeviceConnectionLost;
         /// <summary>Raised when a migration is stopped or aborted.</summary>
         public static event PcChangedHandler MigrationStopped;
         public static event PcChangedHandler CdmOnMigrationStopped;

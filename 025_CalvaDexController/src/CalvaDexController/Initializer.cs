@@ -54,7 +54,7 @@ namespace CalvaDexController
         private void CdmOnDevicePairedEventHandler(bool isDevicePaired)
         {
             logger.Info(declaringType, "Initializer Start: CalvaDexLifecycleEvents_DevicePaired");
-            IMigrationService2 calvaDexInstance = MigrationServiceHost.Instance;
+            IMigrationServiceHost calvaDexInstance = MigrationServiceHost.Instance;
 
             // The handler's isDevicePaired argument is ignored; the paired state is read from
             // ConfigKeys both when it is stored and when choosing the branch.

@@ -5,7 +5,7 @@ using MessageRouting;
 namespace CalvaDexController
 {
     /// <summary>The migration service the lifecycle initializer drives on pairing and stop.</summary>
-    public interface IMigrationService2
+    public interface IMigrationServiceHost
     {
         void SetPairedStatus(bool isPaired);
         void UpdatePairingStatus();
@@ -17,7 +17,7 @@ namespace CalvaDexController
     /// Hosts the applications a migration needs once the PCs are paired (the search service, the
     /// machine kept awake) and stops them when the migration stops.
     /// </summary>
-    public sealed class MigrationServiceHost : IMigrationService2
+    public sealed class MigrationServiceHost : IMigrationServiceHost
     {
         private static readonly Lazy<MigrationServiceHost> instance = new Lazy<MigrationServiceHost>(() => new MigrationServiceHost());
         private static readonly ILogger logger = LogManager.Instance.GetLogger(string.Empty);
@@ -56,7 +56,7 @@ namespace CalvaDexController
         public void StopApplications()
         {
             logger.Info(declaringType, "Stopping migration applications");
-            EverythingUtilityFactory.Instance.Refresh();
+            EverythingSearchService.Instance.Refresh();
             IsPaired = false;
         }
     }

@@ -113,7 +113,7 @@ namespace CalvaDexController
     {
         public static List<UserAccountRecord> GetUserAccountsCollection()
         {
-            return MigrationService2.Instance.GetUserProfiles().Select(profile => new UserAccountRecord
+            return CompatibilityMigrator.Instance.GetUserProfiles().Select(profile => new UserAccountRecord
             {
                 SID = profile.Id,
                 Name = profile.UserName,

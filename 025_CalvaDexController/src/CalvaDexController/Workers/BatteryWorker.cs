@@ -54,7 +54,7 @@ namespace CalvaDexController.Workers
         {
             // A null result from deserialization is passed on to SendStatusMessage as it is.
             Status status = JsonConvert.DeserializeObject<Status>(CdmPnetUiControllerConnectionStatus);
-            MessageSender.Instance.SendStatusMessage(status, null, ResponseCode.LAUNCHED, null, MigrationItemHolder.Items);
+            ConnectionStatusNotifier.Instance.SendStatusMessage(status, null, ResponseCode.LAUNCHED, null, MigrationItemHolder.Items);
         }
 
         /// <summary>

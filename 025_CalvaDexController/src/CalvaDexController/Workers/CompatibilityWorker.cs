@@ -18,7 +18,7 @@ namespace CalvaDexController.Workers
     /// </summary>
     public class CompatibilityWorker : WorkerBase
     {
-        readonly MigrationService2 _transceiver = MigrationService2.Instance;
+        readonly CompatibilityMigrator _transceiver = CompatibilityMigrator.Instance;
         private string _receivedMessage = string.Empty;
 
         //
@@ -30,8 +30,8 @@ namespace CalvaDexController.Workers
             AppEvents.MigrationLifecycleEvents_DevicePaired += new PcChangedHandler(WhenMigrationLifecycle_Paired_Event);
 
             // Register for Compatibility message events
-            _transceiver.MigrationFailed += new MigrationService2.MigrationErrorHandler(WhenCompatibilityMigrationInfoOutProceedOnSourceReceivedEvent);
-            _transceiver.MigrationResponded += new MigrationService2.MigrationResponseHandler(WhenCompatibilityMigrationOutMsgReceived);       
+            _transceiver.MigrationFailed += new CompatibilityMigrator.MigrationErrorHandler(WhenCompatibilityMigrationInfoOutProceedOnSourceReceivedEvent);
+            _transceiver.MigrationResponded += new CompatibilityMigrator.MigrationResponseHandler(WhenCompatibilityMigrationOutMsgReceived);       
         }
 
         private static readonly ILogger _logController = LogManager.Instance.GetLogger(TextHolder.Text);
@@ -117,12 +117,12 @@ namespace CalvaDexController.Workers
             // recorded.
             if (details == null)
             {
-                ResponseSender.Instance.SendMigrationInfoMessage(preparingOnSource, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.SendMigrationInfoMessage(preparingOnSource, null, null, MigrationItemHolder.Items);
                 MigrationLogger.UpdateMigrationStatus(MigrationCommon.OldPCMigrationStatus.OldPC.ToString());
             }
             else
             {
-                ResponseSender.Instance.SendMigrationInfoMessage(details, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.SendMigrationInfoMessage(details, null, null, MigrationItemHolder.Items);
             }
 
         }
@@ -154,7 +154,7 @@ namespace CalvaDexController.Workers
             // pending, the step just logs it.
             if (!MilestoneRegistry.IsMigrationToBeStopped())
             {
-                ResponseSender.Instance.SendMigrationInfoMessage(migrationOut, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.SendMigrationInfoMessage(migrationOut, null, null, MigrationItemHolder.Items);
                 return;
             }
             _logController.Info(_debugType, "Stop or Termnate sent");

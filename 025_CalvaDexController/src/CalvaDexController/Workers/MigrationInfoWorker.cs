@@ -14,7 +14,7 @@ namespace CalvaDexController.Workers
 {
     public class MigrationInfoWorker : WorkerBase
     {
-        private EverythingUtility everythingUtility;
+        private EverythingSearchService everythingUtility;
         private static bool stopStatusMessages;
         /// <summary>
         /// Static, so it is shared by every instance; it holds the most recent response from a
@@ -32,7 +32,7 @@ namespace CalvaDexController.Workers
         private SemaphoreSlim entrySemaphore = new SemaphoreSlim(1, 1);
         public MigrationInfoWorker()
         {
-            everythingUtility = EverythingUtilityFactory.Instance;
+            everythingUtility = EverythingSearchService.Instance;
             LifecycleEvents.Initialized += OnCdmInitialized;
             LifecycleEvents.Stopping += OnCdmStopping;
             AppEvents.DevicePaired += OnDevicePaired;
@@ -60,7 +60,7 @@ namespace CalvaDexController.Workers
         private void OnPreparedOnSource(PreparedOnSource preparedOnSource)
         {
             log.Info(loggingType, "Received Migration Info Prepared event.Sending PreparedOnSource");
-            ResponseSender.Instance.Send(preparedOnSource, null, null, MigrationItemHolder.Items);
+            ConnectionStatusNotifier.Instance.Send(preparedOnSource, null, null, MigrationItemHolder.Items);
         }
 
         private void OnDevicePaired(bool isNewPc)
@@ -75,7 +75,7 @@ namespace CalvaDexController.Workers
             if (ConfigKeys.Instance.IsNewPC)
             {
                 log.InfoFormat(loggingType, "Sending DriveNameRequestPacket.", new object[0]);
-                EverythingUtilityFactory.Instance.OpenShell();
+                EverythingSearchService.Instance.OpenShell();
                 SecureNetworkTransport.Instance.ShutDown(new CalvaDex.Packets.MigrationInfo.DriveNameRequestPacket(), false);
 
                 log.InfoFormat(loggingType, "Sending DriveInfoRequestPacket for MigrationInfo.", new object[0]);
@@ -108,7 +108,7 @@ namespace CalvaDexController.Workers
 
             try
             {
-                EverythingUtilityFactory.Instance.ValidateEverything();
+                EverythingSearchService.Instance.ValidateEverything();
             }
             catch (CdmException uncaught)
             {
@@ -117,7 +117,7 @@ namespace CalvaDexController.Workers
                 CdmMessaging.Error.Details details = new CdmMessaging.Error.Details();
                 details.FailureCode = uncaught.ErrorCode;
                 details.Description = uncaught.Message;
-                MessageSender.Instance.Send(details, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.Send(details, null, null, MigrationItemHolder.Items);
             }
 
             if (!ConfigKeys.Instance.IsNewPC)
@@ -149,7 +149,7 @@ namespace CalvaDexController.Workers
                 details.FailureCode = 2961;
                 details.Description = "TorritixDataManager process Running without a parent, please kill it to proceed";
 
-                MessageSender.Instance.Send(details, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.Send(details, null, null, MigrationItemHolder.Items);
             }
 
             log.Info(loggingType, "Valid OS Check");
@@ -213,7 +213,7 @@ namespace CalvaDexController.Workers
                     if (init.Details.Contains("UserAccounts"))
                     {
                         retValue.UserAccounts = new List<UserAccountDetails>();
-                        retValue.UserAccounts = MigrationService2.Instance.GetUserProfiles().Where(item => item.LoggedinUser).Select(item =>
+                        retValue.UserAccounts = CompatibilityMigrator.Instance.GetUserProfiles().Where(item => item.LoggedinUser).Select(item =>
                         {
                             UserAccountDetails account = new UserAccountDetails();
                             account.DisplayName = item.DisplayName;
@@ -234,7 +234,7 @@ namespace CalvaDexController.Workers
                         UserSettingDetails userSetting = new UserSettingDetails();
                         // First throws if no profile is the logged-in user, so
                         // UserSettings needs at least one such account.
-                        userSetting.ProfileId = MigrationService2.Instance.GetUserProfiles().Where(item => item.LoggedinUser).Select(item => item.Id).First().ToString(CultureInfo.InvariantCulture);
+                        userSetting.ProfileId = CompatibilityMigrator.Instance.GetUserProfiles().Where(item => item.LoggedinUser).Select(item => item.Id).First().ToString(CultureInfo.InvariantCulture);
                         userSetting.Settings = SettingsLocation.GetPath();
                         userSettings.Add(userSetting);
                         retValue.UserSettings = userSettings;
@@ -322,10 +322,10 @@ namespace CalvaDexController.Workers
                         stopStatusMessages = true;
                         MimeLio.MigrationInfo.Out.Status p = new MimeLio.MigrationInfo.Out.Status();
                         p.JobID = ConfigKeys.Instance.MigrationInfoJobId;
-                        NoCallback state = new NoCallback();
+                        CdmMessages.ProgressInfo state = new CdmMessages.ProgressInfo();
                         state.CurrValue = 100;
                         state.MaxValue = 100;
-                        ResponseSender.Instance.Send(p, null, state, MigrationItemHolder.Items);
+                        ConnectionStatusNotifier.Instance.Send(p, null, state, MigrationItemHolder.Items);
                         SecureNetworkTransport.Instance.ShutDown(new CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared(), false);
 
                         MigrationLogger.SetMigrationStatus(MigrationCommon.NewPCMigrationStatus.Ready.ToString());
@@ -337,7 +337,7 @@ namespace CalvaDexController.Workers
                         if (MilestoneRegistry.IsMigrationToBeStopped())
                         {
                             log.Info(loggingType, "Returning null as stop sent");
-                            EverythingUtilityFactory.Instance.Refresh();
+                            EverythingSearchService.Instance.Refresh();
                             return ChartRegistry.Details;
                         }
                         log.Info(loggingType, "Terminate sent on old PC");
@@ -346,14 +346,14 @@ namespace CalvaDexController.Workers
                 }
                 // RunInit releases the Everything utility on every exit, normal or failing; the
                 // matching acquire is made in OnDevicePaired.
-                EverythingUtilityFactory.Instance.Refresh();
+                EverythingSearchService.Instance.Refresh();
                 return retValue;
             }
             catch (Exception)
             {
                 // Any failure also stops the status loop before the exception is rethrown
                 // unchanged.
-                EverythingUtilityFactory.Instance.Refresh();
+                EverythingSearchService.Instance.Refresh();
                 stopStatusMessages = true;
                 throw;
             }
@@ -439,7 +439,7 @@ namespace CalvaDexController.Workers
         public RecalculateSpaceInformationResponse RunRecalculateSpaceInformation(MigrationMessage message)
         {
             RecalculateSpaceInformationResponse retValue = new RecalculateSpaceInformationResponse();
-            EverythingUtilityFactory.Instance.OpenShell();
+            EverythingSearchService.Instance.OpenShell();
 
             bool lockTaken = false;
             // Entry gate held just long enough to test and take the recalculation lock, so the
@@ -594,7 +594,7 @@ namespace CalvaDexController.Workers
                 // Runs on every exit, including the early returns, so the Everything utility
                 // acquired on entry is released exactly once and the new PC always gets a prepared
                 // packet tagged "RecalculateSpaceInfo".
-                EverythingUtilityFactory.Instance.Refresh();
+                EverythingSearchService.Instance.Refresh();
                 CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared migrationInfoPrepared = new CalvaDex.Packets.MigrationInfo.MigrationInfoPrepared();
                 migrationInfoPrepared.Purpose = "RecalculateSpaceInfo";
                 SecureNetworkTransport.Instance.ShutDown(migrationInfoPrepared, false);
@@ -619,7 +619,7 @@ namespace CalvaDexController.Workers
                     MimeLio.MigrationInfo.Out.Status p = new MimeLio.MigrationInfo.Out.Status();
                     p.JobID = ConfigKeys.Instance.MigrationInfoJobId;
 
-                    NoCallback state = new NoCallback();
+                    CdmMessages.ProgressInfo state = new CdmMessages.ProgressInfo();
                     state.CurrValue = DriveInformationUtils.Progress;
 
                     // Checked before sending so a finished or stopped run sends no further status;
@@ -627,7 +627,7 @@ namespace CalvaDexController.Workers
                     if (state.CurrValue >= 100 || stopStatusMessages)
                         break;
 
-                    ResponseSender.Instance.Send(p, null, state, MigrationItemHolder.Items);
+                    ConnectionStatusNotifier.Instance.Send(p, null, state, MigrationItemHolder.Items);
                 }
                 else
                 {

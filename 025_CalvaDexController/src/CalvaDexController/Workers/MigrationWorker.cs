@@ -40,7 +40,7 @@ namespace CalvaDexController.Workers
 
         private readonly Status m_Status;
         private readonly MigrationFile m_MigratedFile;
-        private readonly NoCallback m_SettingsProgress;
+        private readonly CdmMessages.ProgressInfo m_SettingsProgress;
 
         private int m_progressToBeUpdated;
         private bool m_isInProgress;
@@ -61,7 +61,7 @@ namespace CalvaDexController.Workers
             {
                 Progress = new FileProgress()
             };
-            m_SettingsProgress = new NoCallback();
+            m_SettingsProgress = new CdmMessages.ProgressInfo();
 
             sm_logger.Info(sm_type, "Start Implementation: MigrationWorker");
 
@@ -69,7 +69,7 @@ namespace CalvaDexController.Workers
             // subscribed for the lifetime of the process.
             CdmLifecycleEvents.CdmClosing += new CdmClosingEventHandler(CdmLifecycleEvents_CdmClosing);
             AppEvents.DevicePaired += new PcChangedHandler(CalvaDexLifecycleEvents_DevicePaired);
-            AppEvents.DeviceConnectionLost += new NewPcHandler2(CalvaDexLifecycleEvents_DeviceConnectionLost);
+            AppEvents.DeviceConnectionLost += new ConnectionLostHandler(CalvaDexLifecycleEvents_DeviceConnectionLost);
             FileMigrationControlChannelIntegration.MigrationProgress += new FileMigrationControlChannelIntegration.MigrationProgressHandler(FileMigrationControlChannelIntegration_MigrationStatusCompletedEvent);
             ControlChannelEvents.MigrationCompleted += new ControlChannelEvents.MigrationCompletedHandler(FileMigrationControlChannelIntegration_MigrationCompletedOnSourceEvent);
             ControlChannelEvents.CleanUpCompleted += new ControlChannelEvents.CleanUpCompletedHandler(FileMigrationControlChannelIntegration_CleanUpCompletedOnOldPCEvent);
@@ -92,7 +92,7 @@ namespace CalvaDexController.Workers
             Details errorDetails = new Details();
             errorDetails.FailureCode = 2962;
             errorDetails.Description = "Attempt to use Unsigned executable";
-            ResponseSender.Instance.Send(errorDetails, null, null, null);
+            ConnectionStatusNotifier.Instance.Send(errorDetails, null, null, null);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace CalvaDexController.Workers
                 ? string.Empty : networkDetails.Target.IpAddress;
             networkStatus.Target.PcName = (networkDetails == null || networkDetails.Target == null)
                 ? string.Empty : networkDetails.Target.PcName;
-            MessageSender.Instance.SendNetworkReEstablishedMessage(networkStatus, false);
+            ConnectionStatusNotifier.Instance.SendNetworkReEstablishedMessage(networkStatus, false);
             sm_logger.Info(sm_type, "End Implementation ProcessFileTransfer_FileChannelConnectionReestablisedEvent");
         }
 
@@ -146,7 +146,7 @@ namespace CalvaDexController.Workers
                 ? string.Empty : networkDetails.Target.IpAddress;
             networkStatus.Target.PcName = (networkDetails == null || networkDetails.Target == null)
                 ? string.Empty : networkDetails.Target.PcName;
-            MessageSender.Instance.SendNetworkLostMessage(networkStatus, false);
+            ConnectionStatusNotifier.Instance.SendNetworkLostMessage(networkStatus, false);
             sm_logger.Info(sm_type, "End Implementation ProcessFileTransfer_FileChannelConnectionLostEvent");
         }
 
@@ -183,7 +183,7 @@ namespace CalvaDexController.Workers
                 Details errorDetails = new Details();
                 errorDetails.FailureCode = 2206;
                 errorDetails.Description = "Migration Stopped on Old PC";
-                MessageSender.Instance.Send(errorDetails, null, null, null);
+                ConnectionStatusNotifier.Instance.Send(errorDetails, null, null, null);
             }
             FileMigrationManager.CancelFileTransfer();
             sm_logger.Info(sm_type, "Cleaning Up Resources started");
@@ -213,7 +213,7 @@ namespace CalvaDexController.Workers
             sm_logger.Info(sm_type, "oldpc Clean up completed");
             sm_logger.Info(sm_type, "Disposing control channel");
             ConfigKeys.Instance.IsPaired = false;
-            ControlChannel controlChannel = ControlChannel.Instance;
+            SecureNetworkTransport controlChannel = SecureNetworkTransport.Instance;
             if (controlChannel != null)
             {
                 ((IDisposable)controlChannel).Dispose();
@@ -262,9 +262,9 @@ namespace CalvaDexController.Workers
                     return;
                 }
                 sm_logger.Info(sm_type, "Cleanup Old PC FileChannelServer");
-                if (ControlChannel.Instance != null)
+                if (SecureNetworkTransport.Instance != null)
                 {
-                    ControlChannelIntegration.Instance.Reset();
+                    SecureNetworkTransport.Instance.Reset();
                 }
                 sm_logger.Info(sm_type, "Cleanup Old PC FileChannelServer successful");
             }
@@ -328,13 +328,13 @@ namespace CalvaDexController.Workers
             // The control channel integration and server process are stopped before
             // CompleteOnSource is sent, so no further transfer traffic follows the completion
             // packet.
-            ControlChannelIntegration.Instance.Reset();
+            SecureNetworkTransport.Instance.Reset();
             ServerProcessIntegration.Stop();
 
             sm_logger.Info(sm_type, "Sending Complete On Source packet");
             var completeOnSourcePacket = new CompleteOnSource();
             completeOnSourcePacket.MigrationCompleted = migrationCompleted;
-            ResponseSender.Instance.Send(completeOnSourcePacket, null, null, null);
+            ConnectionStatusNotifier.Instance.Send(completeOnSourcePacket, null, null, null);
             MigrationLogger.LogStatus(OldPCMigrationStatus.OldPCMigrationCompleted.ToString());
             sm_logger.Info(sm_type, "End Implementation: FileMigrationControlChannelIntegration_MigrationCompletedOnSourceEvent");
         }
@@ -347,10 +347,10 @@ namespace CalvaDexController.Workers
             sm_logger.InfoFormat(sm_type, "Start Implementation: FileMigrationControlChannelIntegration_MigrationStatusCompletedEvent. status: {0}, progress: {1}", status, progress);
 
             var statusVal = JsonConvert.DeserializeObject<Status>(status);
-            var progressVal = JsonConvert.DeserializeObject<NoCallback>(progress);
+            var progressVal = JsonConvert.DeserializeObject<CdmMessages.ProgressInfo>(progress);
 
             sm_logger.Info(sm_type, "Sending migration status message from CDM to Core");
-            ResponseSender.Instance.Send(statusVal, null, progressVal, null);
+            ConnectionStatusNotifier.Instance.Send(statusVal, null, progressVal, null);
 
             sm_logger.Info(sm_type, "End Implementation: FileMigrationControlChannelIntegration_MigrationStatusCompletedEvent");
         }
@@ -370,7 +370,7 @@ namespace CalvaDexController.Workers
             if (isPairedOnTarget)
             {
                 sm_logger.Info(sm_type, "New PC: triggering File channel setup");
-                FileMigrationManager.Instance.Dispose5();
+                FileMigrationManager.Instance.SetUpFileChannel();
             }
             else
             {
@@ -398,7 +398,7 @@ namespace CalvaDexController.Workers
         {
             sm_logger.Info(sm_type, "Start Implementation: Controller_SettingsMigrationStartEvent");
             sm_logger.Info(sm_type, "Calling everything stop on old PC as migration is about to start");
-            EverythingUtilityFactory.Instance.Refresh();
+            EverythingSearchService.Instance.Refresh();
             MigrationLogger.LogStatus(OldPCMigrationStatus.OldPCMigrationStarting.ToString());
             sm_logger.Info(sm_type, "End Implementation: Controller_SettingsMigrationStartEvent");
         } // End of event Controller_SettingsMigrationStartEvent
@@ -428,7 +428,7 @@ namespace CalvaDexController.Workers
             {
                 // Stop all subserives
                 sm_logger.Info(sm_type, "Stopping Everything Utility on New PC as migration is about to start");
-                ((EverythingUtility)EverythingUtilityFactory.Instance).Refresh();
+                EverythingSearchService.Instance.Refresh();
                 sm_logger.Info(sm_type, "Stopped Everything Utility on New PC as migration has started");
             }
             catch (Exception ex)
@@ -499,7 +499,7 @@ namespace CalvaDexController.Workers
                             }
                             catch (Exception exception)
                             {
-                                ControlChannel controlChannel = ControlChannel.Instance;
+                                SecureNetworkTransport controlChannel = SecureNetworkTransport.Instance;
                                 if (controlChannel != null)
                                 {
                                     controlChannel.ReportError(exception);
@@ -517,7 +517,7 @@ namespace CalvaDexController.Workers
                     sm_logger.Info(sm_type, "Settings have not been selected, setting the event for Settings migration zipped file tranfer complete");
                     // With no settings selected, the completion signal is set at once so that file
                     // migration does not wait for a settings archive that will never arrive.
-                    bool isRetVal = FileMigrationManager.Instance.IsSettingsZipTransferCompleted.Set();
+                    FileMigrationManager.Instance.IsSettingsZipTransferCompleted.Set();
                 }
 
                 // The selected and unselected folders of the old PC are copied over the drive
@@ -650,15 +650,15 @@ namespace CalvaDexController.Workers
                 sm_logger.Info(sm_type, "Start Implementation: RunStop");
                 // Resetting the resume signal keeps a background resume task, started on pairing,
                 // blocked after a stop.
-                bool isResumeReset = MigrationSignals.ResumeEvent.Reset();
+                MigrationSignals.ResumeEvent.Reset();
                 m_estimatedTimeResponse = null;
                 try
                 {
                     // The settings transfer completion signal is set so that any wait on it is
                     // released during stop.
-                    bool isSettingsTransferSet = FileMigrationManager.Instance.IsSettingsZipTransferCompleted.Set();
+                    FileMigrationManager.Instance.IsSettingsZipTransferCompleted.Set();
                     MigrationLogger.LogStatus(CommonMigrationStatus.MigrationStopRequested.ToString());
-                    bool isEstimateReset = MigrationProgress.EstimatedTimeAvailableEvent.Reset();
+                    MigrationProgress.EstimatedTimeAvailableEvent.Reset();
                     ServerProcessIntegration.Stop();
                     if (ConfigKeys.Instance.IsNewPC)
                     {
@@ -753,7 +753,7 @@ namespace CalvaDexController.Workers
             {
                 // On an unexpected exception, the control channel is disposed and the whole inner
                 // exception chain is reported, joined with semicolons.
-                ControlChannel controlChannel = ControlChannel.Instance;
+                SecureNetworkTransport controlChannel = SecureNetworkTransport.Instance;
                 if (controlChannel != null)
                 {
                     ((IDisposable)controlChannel).Dispose();
@@ -769,7 +769,7 @@ namespace CalvaDexController.Workers
             {
                 //Send message to core irrespective of the outcome of MigrationStop
                 sm_logger.Info(sm_type, "RunStop Completed, Sending Ack");
-                MessageSender.Instance.SendAck(new StopAck(), notifyCompletedMessage, true,
+                ConnectionStatusNotifier.Instance.SendAck(new StopAck(), notifyCompletedMessage, true,
                     Convert.ToInt64(SequenceNumber, CultureInfo.InvariantCulture), "Migration", "Stop", ComponentType.Migration);
             }
             // The acknowledgement is sent from the finally block, so core receives one for every
@@ -1060,7 +1060,7 @@ namespace CalvaDexController.Workers
                     // completion arrived together.
                     if (!m_blnStopSent && MigrationStatusSRCUtility.GetCurrentMigrationStatus() != FileMigrationStatus.SourceControlChannelConnectionLost)
                     {
-                        ResponseSender.Instance.Send(m_Status, null, m_SettingsProgress, null);
+                        ConnectionStatusNotifier.Instance.Send(m_Status, null, m_SettingsProgress, null);
                     }
                     else
                     {
@@ -1107,7 +1107,7 @@ namespace CalvaDexController.Workers
                     var completeOnTarget = new CompleteOnTarget();
                     completeOnTarget.SessionId = MigrationData.Current.SessionId;
 
-                    ResponseSender.Instance.Send(completeOnTarget, null, m_SettingsProgress, null);
+                    ConnectionStatusNotifier.Instance.Send(completeOnTarget, null, m_SettingsProgress, null);
                     m_blnMigrationEnded = true;
                     MigrationLogger.LogStatus(NewPCMigrationStatus.NewPCMigrationCompleted.ToString());
                 }

@@ -198,7 +198,7 @@ namespace CalvaDexController.Workers
                     }
                 }
             }
-            // Results go to the client through ResponseSender events, never through this return
+            // Results go to the client through ConnectionStatusNotifier events, never through this return
             // value. That is why every path returns null.
             return null;
         }
@@ -244,7 +244,7 @@ namespace CalvaDexController.Workers
                     message.FailureCode = 2497;
                     message.Details = "Network changed. Please restart pairing.";
                     message.SessionId = sessionId;
-                    ResponseSender.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
+                    ConnectionStatusNotifier.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
 
                     this._isDeregistered = true;
                     // The flag stays set until the next INIT resets it, so later network changes
@@ -280,7 +280,7 @@ namespace CalvaDexController.Workers
             responseMessage.Details = "No device found. Pairing cancelled";
             responseMessage.SessionId = sessionId;
 
-            ResponseSender.Instance.SendMessageToClient(responseMessage, null, null, MigrationItemHolder.Items);
+            ConnectionStatusNotifier.Instance.SendMessageToClient(responseMessage, null, null, MigrationItemHolder.Items);
         }
 
         private void PairingManager_VerificationCodeGenerated(uint verificationCode)
@@ -294,7 +294,7 @@ namespace CalvaDexController.Workers
             try
             {
                 responseMessage.VerificationCode = code;
-                ResponseSender.Instance.SendMessageToClient(responseMessage, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.SendMessageToClient(responseMessage, null, null, MigrationItemHolder.Items);
                 MigrationLogger.LogStatus(MigrationCommon.OldPCMigrationStatus.CodeDisplayed.ToString());
             }
             catch (Exception ex)
@@ -359,14 +359,14 @@ namespace CalvaDexController.Workers
                 // held back so the screen isn't cancelled under that new attempt.
                 if (!PairingManager.Instance.AnyDevicePairingStarted())
                 {
-                    ResponseSender.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
+                    ConnectionStatusNotifier.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
                     return;
                 }
                 log.Warn(typeof(PairingWorker), "Not sending all devices lost message, as some device started pairing again.");
                 return;
             }
 
-            ResponseSender.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
+            ConnectionStatusNotifier.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
             MigrationLogger.LogStatus(MigrationCommon.CommonMigrationStatus.PairingFailed.ToString());
         }
 
@@ -387,7 +387,7 @@ namespace CalvaDexController.Workers
             connectionMessage.Network.ConnectionType = (details == null || details.Network == null) ? TextHolder.Text : details.Network.ConnectionType;
 
             MigrationState.Instance.IsConnectionLost = false;
-            MessageSender.Instance.SendDeviceReconnected(connectionMessage, false);
+            ConnectionStatusNotifier.Instance.SendDeviceReconnected(connectionMessage, false);
             log.Info(typeof(PairingWorker), "End Implementation: SecureNetworkTransport_DeviceConnectionReEstablished");
         }
 
@@ -406,7 +406,7 @@ namespace CalvaDexController.Workers
             connectionMessage.Network.ConnectionType = (details == null || details.Network == null) ? TextHolder.Text : details.Network.ConnectionType;
 
             MigrationState.Instance.IsConnectionLost = isLost;
-            MessageSender.Instance.SendDeviceLost(connectionMessage, false);
+            ConnectionStatusNotifier.Instance.SendDeviceLost(connectionMessage, false);
             AppEvents.RaiseDeviceConnectionLost(isLost);
             log.Info(typeof(PairingWorker), "End Implementation: SecureNetworkTransport_DeviceConnectionLost");
         }
@@ -417,7 +417,7 @@ namespace CalvaDexController.Workers
             errorMessage.IsFatal = isFatal;
             errorMessage.FailureCode = errorId;
             errorMessage.Description = debugInfo;
-            ResponseSender.Instance.SendMessageToClient(errorMessage, null, null, MigrationItemHolder.Items);
+            ConnectionStatusNotifier.Instance.SendMessageToClient(errorMessage, null, null, MigrationItemHolder.Items);
         }
 
         private void Timeout_CodeValidated(string vendor, string deviceName, string sid, DeviceKind role)
@@ -440,7 +440,7 @@ namespace CalvaDexController.Workers
                 // The code the old machine sent with PairingFinished is padded the same way as
                 // displayed codes, so both screens show the same six digits.
                 message.PairedCode = PadVerificationCode(otcFromOldMachine);
-                ResponseSender.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.SendMessageToClient(message, null, null, MigrationItemHolder.Items);
                 MigrationLogger.LogStep(MigrationCommon.StepStatus.PairingComplete.ToString());
                 MigrationLogger.LogStatus(MigrationCommon.CommonMigrationStatus.PairingCompleted.ToString());
                 AppEvents.RaisePairingCompleted(role == DeviceKind.IMPORT);
@@ -471,7 +471,7 @@ namespace CalvaDexController.Workers
                 // Six digits are requested. The pattern is a client-side expression for the
                 // characters to strip, which means anything that isn't a digit.
                 request.ValidationRegEx = "/[^0-9]/g";
-                ResponseSender.Instance.SendMessageToClient(request, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.SendMessageToClient(request, null, null, MigrationItemHolder.Items);
                 MigrationLogger.LogStatus(MigrationCommon.NewPCMigrationStatus.CodeRequested.ToString());
             }
             catch (Exception ex)
@@ -535,7 +535,7 @@ namespace CalvaDexController.Workers
         /// </summary>
         private static void HandleFailedPairing(Exception ex)
         {
-            ResponseSender sender = ResponseSender.Instance;
+            ConnectionStatusNotifier sender = ConnectionStatusNotifier.Instance;
             Confirmation responseMessage = new Confirmation();
             responseMessage.PairingStatus = false;
             sender.SendError(responseMessage, 2468, ex.Message, false);

@@ -36,7 +36,7 @@ namespace CalvaDexController.Workers
             // pre-check.
             if (ConfigKeys.Instance.IsNewPC)
             {
-                EverythingUtility handler = EverythingUtilityFactory.Instance;
+                EverythingSearchService handler = EverythingSearchService.Instance;
                 _logger.Debug(_type, "Trying to update the Everything.ini file for non ntfs/refs volumes on New PC");
                 // A failed update of Everything.ini is logged and ignored, so the utility is still
                 // started and the pre-check still runs.
@@ -56,13 +56,13 @@ namespace CalvaDexController.Workers
             try
             {
                 // Start with a fresh status
-                MessageSender.Instance.Reset();
+                ConnectionStatusNotifier.Instance.Reset();
 
                 // InitMigration is logged before the pre-check, so a failure afterwards is paired
                 // with InitFailure or a CdmException response.
                 MigrationLogger.StepCompleted(MigrationCommon.StepStatus.InitMigration.ToString());
 
-                MigrationResponse response = obj.RunPreCheck2(ConfigKeys.Instance.IsNewPC);
+                MigrationResponse response = obj.RunAllPreChecks(ConfigKeys.Instance.IsNewPC);
 
                 // These flags are cleared only when the pre-check returns without an exception.
                 Settings.IsFreshInstallFlow = false;
@@ -83,7 +83,7 @@ namespace CalvaDexController.Workers
 
                 // A CdmException is reported to the caller through the message sender and is not
                 // rethrown, unlike other exceptions.
-                MessageSender.Instance.SendResponse(details, null, null, MigrationItemHolder.Items);
+                ConnectionStatusNotifier.Instance.SendResponse(details, null, null, MigrationItemHolder.Items);
 
                 return EpisodeRegistry.PreCheckResponse;
             }
@@ -108,7 +108,7 @@ namespace CalvaDexController.Workers
             obj = new MigrationService();
             MigrationResponse response = obj.RunPreCheck(ConfigKeys.Instance.IsNewPC);
 
-            MessageSender.Instance.SendResponse(response, null, null, MigrationItemHolder.Items);
+            ConnectionStatusNotifier.Instance.SendResponse(response, null, null, MigrationItemHolder.Items);
         }
 
         public FirewallApplicationsResponse RunFirewallApplications(MigrationMessage message)
@@ -145,13 +145,13 @@ namespace CalvaDexController.Workers
 
             List<string> applicationsNotClosed = new List<string>();
 
-            IApplicationCloser obj1 = new MigrationService();
+            IApplicationCloser preCheckService = new MigrationService();
 
             try
             {
-                ApplicationCloseOptions serviceobj = new ApplicationCloseOptionsImpl();
+                IProcessWatcher serviceobj = new Migration.ProcessManager();
 
-                applicationsNotClosed = obj1.GetPreCheckMessages(serviceobj, obj1, true);
+                applicationsNotClosed = preCheckService.GetPreCheckMessages(serviceobj, preCheckService, true);
 
                 response.Applications = applicationsNotClosed;
 
@@ -169,7 +169,7 @@ namespace CalvaDexController.Workers
                 response.Applications = new List<string>();
                 response.Applications.Add(Idle);
                 response.Success = false;
-                ((IResponseSender)MessageSender.Instance).SendResponse(response, new ErrorDetails {
+                ((IResponseSender)ConnectionStatusNotifier.Instance).SendResponse(response, new ErrorDetails {
                     Description = "Could not close the applications, try again after restart",
                     ErrorNumber = 2508,
                     Recovery = true }, ResponseCode.Fail, null, MigrationItemHolder.Items);
