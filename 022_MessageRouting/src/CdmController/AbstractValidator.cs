@@ -9,7 +9,7 @@ namespace CdmController
 {
     public abstract class AbstractValidator
     {
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(ComponentName.Label);
 
 
         private readonly static Type mType = typeof(AbstractValidator);

@@ -17,7 +17,7 @@ namespace MessageRouting {
     {
       RegisterProcessors();
     }
-    private static readonly ILogger logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+    private static readonly ILogger logger = LogManager.Instance.GetLogger(ComponentName.Label);
     private static readonly System.Type loggerType = typeof(MessageRouting.ExecutorRegistrarBase);
     private void RegisterProcessors()
     {

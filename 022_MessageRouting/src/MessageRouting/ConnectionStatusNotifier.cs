@@ -14,7 +14,7 @@ namespace MessageRouting
         // Save the client socket in this instance
         private IWebSocketClient _client;
 
-        private readonly ILogger Logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+        private readonly ILogger Logger = LogManager.Instance.GetLogger(ComponentName.Label);
         /// <summary>
         /// Set only by a non-forced lost notice; a forced re-established notice is acted on only
         /// while this is false.
@@ -73,7 +73,7 @@ namespace MessageRouting
         /// <param name="context"></param>
         /// <param name="jobinformation"></param>
         public void SendMessage(
-            CdmMessage message,
+            MessageBase message,
             ErrorInfo errorInfo, RoutingContext context = null,
             List<ErrorDetail> jobinformation = null)
         {
@@ -81,7 +81,7 @@ namespace MessageRouting
             SendMessage(message, errorInfo, ComponentType.None, context, EntryListHolder.Entries);
         }
 
-        public void SendMessage(CdmMessage message, int pCounter, string pString, bool pchangedReadConfig)
+        public void SendMessage(MessageBase message, int pCounter, string pString, bool pchangedReadConfig)
         {
             SendWithHeader(message, pCounter, pString, pchangedReadConfig, ComponentType.None);
         }
@@ -89,49 +89,49 @@ namespace MessageRouting
 
         // 025's sends: its messages belong to the "Migration" component. The header's status
         // follows the error info (none: true), as for every other message.
-        public void SendMessageToClient(CdmMessage message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
+        public void SendMessageToClient(MessageBase message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
         {
             SendMessage(message, errorInfo, ComponentType.Migration, context, details);
         }
 
-        public void SendResponse(CdmMessage message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
+        public void SendResponse(MessageBase message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
         {
             SendMessage(message, errorInfo, ComponentType.Migration, context, details);
         }
 
-        public void SendMigrationInfoMessage(CdmMessage message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
+        public void SendMigrationInfoMessage(MessageBase message, ErrorInfo errorInfo, RoutingContext context, List<ErrorDetail> details)
         {
             SendMessage(message, errorInfo, ComponentType.Migration, context, details);
         }
 
-        public void SendResponse(CdmMessage message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details)
+        public void SendResponse(MessageBase message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details)
         {
             SendMessage(message, errorInfo, ComponentType.Migration, context, details);
         }
 
-        public void SendStatusMessage(CdmMessage message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details)
+        public void SendStatusMessage(MessageBase message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details)
         {
             SendMessage(message, errorInfo, ComponentType.Migration, context, details);
         }
 
         /// <summary>A "Migration" message with its progress (status messages of the migration info and migration workers).</summary>
-        public void Send(CdmMessage message, ErrorInfo errorInfo, ProgressInfo progress, List<ErrorDetail> details)
+        public void Send(MessageBase message, ErrorInfo errorInfo, ProgressInfo progress, List<ErrorDetail> details)
         {
             SendMessage(message, errorInfo, ComponentType.Migration, null, details, progress);
         }
 
-        public void SendError(CdmMessage message, int code, string description, bool recovery)
+        public void SendError(MessageBase message, int code, string description, bool recovery)
         {
             SendWithHeader(message, code, description, recovery, ComponentType.Migration);
         }
 
         /// <summary>The paired device lost (2506) or back (2507), with the device and network of the link.</summary>
-        public void SendDeviceLost(CdmMessage message, bool recovery)
+        public void SendDeviceLost(MessageBase message, bool recovery)
         {
             SendWithHeader(message, 2506, "Device connection lost", recovery, ComponentType.Migration);
         }
 
-        public void SendDeviceReconnected(CdmMessage message, bool recovery)
+        public void SendDeviceReconnected(MessageBase message, bool recovery)
         {
             SendWithHeader(message, 2507, "Device connection re-established", recovery, ComponentType.Migration);
         }

@@ -76,7 +76,7 @@ namespace MessageRouting
         /// <param name="message">The message to process.</param>
         /// <param name="additionalData">The message meta data.</param>
         protected override void RunWorker(string messageId, string command, string componentType,
-            IMessage message, Dictionary<object, object> additionalData)
+            MessageBase message, Dictionary<object, object> additionalData)
         {
 
             Tuple<MessageCallback, List<Type>> messageWorker;
@@ -161,7 +161,7 @@ namespace MessageRouting
                     var t = messageWorker.Item1.Method.ReturnParameter.ParameterType;
 
                     logger.Debug(loggerType, "Creating instance of return type");
-                    var errorMsg = Activator.CreateInstance(t) as IMessage;
+                    var errorMsg = Activator.CreateInstance(t) as MessageBase;
 
                     logger.Debug(loggerType, "Sending error");
                     // A CdmException carries its own error id, text and type into the reply
@@ -176,7 +176,7 @@ namespace MessageRouting
                     var t = messageWorker.Item1.Method.ReturnParameter.ParameterType;
 
                     logger.Debug(loggerType, "Creating instance of return type");
-                    var errorMsg = Activator.CreateInstance(t) as IMessage;
+                    var errorMsg = Activator.CreateInstance(t) as MessageBase;
 
                     logger.Debug(loggerType, "Sending error");
                     ConnectionStatusNotifier.Instance.SendWithHeader(errorMsg, 2468, BuildExceptionText(e), false, inComponentType);
@@ -194,7 +194,7 @@ namespace MessageRouting
         /// </summary>
         /// <param name="responseModel">The response message.</param>
         /// <param name="inComponentType">The component type of the message.</param>
-        private static void MessageDispatcherSend(IMessage responseModel, ComponentType inComponentType)
+        private static void MessageDispatcherSend(MessageBase responseModel, ComponentType inComponentType)
         {
             ConnectionStatusNotifier.Instance.SendMessage(responseModel, null, inComponentType, null, EntryListHolder.Entries);
         }

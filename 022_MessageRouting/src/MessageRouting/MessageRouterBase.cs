@@ -16,7 +16,7 @@ namespace MessageRouting
         /// are caught and reported to the sender's component.
         /// </summary>
         protected abstract void RunWorker(string messageId, string command, string messageType,
-            IMessage model, Dictionary<object, object> requestMessage);
+            MessageBase model, Dictionary<object, object> requestMessage);
 
         protected abstract Type GetComponentType(string messageId, string command, string messageType);
         protected abstract Type GetAckType(string messageId, string command, string messageType);
@@ -116,7 +116,7 @@ namespace MessageRouting
             {
                 logger.Debug(MessageRouterType, "Attributes is not null for messageId: {0}, command: {1}, sequenceNumber: {2}", messageId, command, sequenceNumber);
                 AckResponse response = null;
-                IMessage model = null;
+                MessageBase model = null;
 
                 var validationSucceeded = false;
                 try
@@ -208,7 +208,7 @@ namespace MessageRouting
             }
         }
 
-        protected IMessage ConstructMessageModel(Dictionary<object, object> requestMessage, string messageId, string command,
+        protected MessageBase ConstructMessageModel(Dictionary<object, object> requestMessage, string messageId, string command,
             string messageType)
         {
             // The nested message dictionary is round-tripped through JSON so Json.NET can bind it
@@ -218,13 +218,13 @@ namespace MessageRouting
                 JsonConvert.DeserializeObject(DictionaryExtensions.ToJson((Dictionary<object, object>)requestMessage.GetValue("MessageHeader.Message")));
             var classType = GetComponentType(messageId, command, messageType);
 
-            // The return is dynamic and converts to IMessage at run time. If GetComponentType
-            // returns a type that does not implement IMessage, the conversion throws, and
+            // The return is dynamic and converts to MessageBase at run time. If GetComponentType
+            // returns a type that does not derive from MessageBase, the conversion throws, and
             // RouteNewMessage reports it as a validation failure.
             return serializedObject.ToObject(classType);
         }
 
-        protected IMessage GetMessage(Dictionary<object, object> message, string messageId, string command,
+        protected MessageBase GetMessage(Dictionary<object, object> message, string messageId, string command,
             string messageType)
         {
             logger.Info(MessageRouterType, "Getting message");
@@ -242,7 +242,7 @@ namespace MessageRouting
         }
 
         private AckResponse ExecuteValidator(string messageId, string command,
-            string messageType, IMessage model)
+            string messageType, MessageBase model)
         {
             AckResponse response = null;
             MessageHandler handler = null;

@@ -27,11 +27,11 @@ namespace MessageRouting
 
         }
 
-        private static readonly ILogger Log = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+        private static readonly ILogger Log = LogManager.Instance.GetLogger(ComponentName.Label);
         private static readonly Type ThisType = typeof(MessageSenderBase);
 
         public void SendMessage(
-            CdmMessage message, 
+            MessageBase message, 
                               ErrorInfo errorInfo, 
                               ComponentType componentType, 
                               RoutingContext routingContext = null, 
@@ -55,7 +55,7 @@ namespace MessageRouting
                                               messageRequest.MessageHeader.Command);
         }
 
-        public void SendWithHeader(CdmMessage message, int code, string description, bool isError, ComponentType componentType)
+        public void SendWithHeader(MessageBase message, int code, string description, bool isError, ComponentType componentType)
         {
             var errorInfo = new ErrorInfo
             {
@@ -86,7 +86,7 @@ namespace MessageRouting
             SendJsonMessage(json);
         }
 
-        public void SendAck(CdmMessage message, ErrorInfo errorInfo, bool isValid, long messageId, string messageType, string messageAction, ComponentType componentType)
+        public void SendAck(MessageBase message, ErrorInfo errorInfo, bool isValid, long messageId, string messageType, string messageAction, ComponentType componentType)
         {
             if (message == null)
             {
@@ -100,7 +100,7 @@ namespace MessageRouting
             SendJsonMessage(json);
         }
 
-        private static SerializedRequest CreateMessage(CdmMessage message, 
+        private static SerializedRequest CreateMessage(MessageBase message, 
                                                        ErrorInfo errorInfo, 
                                                        ComponentType componentType, 
                                                        RoutingContext routingContext = null, 
@@ -116,7 +116,7 @@ namespace MessageRouting
             return CreateMessageRequest(message, errorInfo, "New", messageId, true, componentType, routingContext, messageType, messageAction, errorDetails, null, progress);
         }
 
-        private static SerializedRequest CreateMessageRequest(CdmMessage message, 
+        private static SerializedRequest CreateMessageRequest(MessageBase message, 
                                                               ErrorInfo errorInfo, 
                                                               string action, 
                                                               long messageId, 
@@ -155,7 +155,7 @@ namespace MessageRouting
                 MessageID = isTypedMessage || string.IsNullOrEmpty(messageType) ? message.MessageID : messageType,
                 ErrorDetails = errorInfo,
                 Progress = progress,
-                Status = isValidResponse.HasValue ? isValidResponse.GetValueOrDefault() : ReferenceEquals(errorInfo, InstanceHolder135.Content)
+                Status = isValidResponse.HasValue ? isValidResponse.GetValueOrDefault() : ReferenceEquals(errorInfo, NoErrorInfo.Content)
             };
             string messageUid = null;
 
@@ -163,12 +163,12 @@ namespace MessageRouting
             {
                 if (componentType == ComponentType.None)
                 {
-                    message.Component = InstanceHolder101.Label;
+                    message.Component = ComponentName.Label;
                     message.IsValid = null;
                 }
                 else if (componentType == ComponentType.Controller)
                 {
-                    message.Component = InstanceHolder101.Label;
+                    message.Component = ComponentName.Label;
                     message.IsValid = MigrationState.Instance.IsValid;
                 }
                 else
@@ -188,7 +188,7 @@ namespace MessageRouting
             {
                 if (componentType == ComponentType.None)
                 {
-                    message.Component = InstanceHolder101.Label;
+                    message.Component = ComponentName.Label;
                     message.IsValid = null;
                 }
                 else

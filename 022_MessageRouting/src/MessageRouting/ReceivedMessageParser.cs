@@ -32,7 +32,7 @@ namespace MessageRouting
         /// <summary>Converts message into its CDM type.</summary>
         public string ProcessMessage(Dictionary<object, object> responseMessage)
         {
-            CdmMessage message = null;
+            MessageBase message = null;
 
             string messageID = DictionaryExtensions.GetValue(responseMessage, "MessageHeader.MessageID") as string;
             string commandType = DictionaryExtensions.GetValue(responseMessage, "MessageHeader.Command") as string;
@@ -83,16 +83,16 @@ namespace MessageRouting
         /// <param name="apiObject">api object</param>
         /// <param name="msgType">message type</param>
         /// <returns>Instance of the API message.</returns>
-        private CdmMessage ConstructMessageModel(
+        private MessageBase ConstructMessageModel(
             Dictionary<object, object> responseMessage, string apiComponent, string apiCommand, string apiObject, string msgType)
         {
             // The inner message must be a Dictionary<object, object>, or the cast throws. It goes
             // through JSON so the typed object can be filled from a JObject.
             dynamic innerMsg = JObject.Parse(DictionaryExtensions.ToJson((Dictionary<object, object>)DictionaryExtensions.GetValue(responseMessage, "MessageHeader.Message")));
             Type respType = GetComponentType(apiComponent, apiCommand, apiObject, msgType);
-            // This check keeps a resolved type that is not a CdmMessage from being built and
+            // This check keeps a resolved type that is not a MessageBase from being built and
             // returned.
-            if (respType == null || !typeof(CdmMessage).IsAssignableFrom(respType))
+            if (respType == null || !typeof(MessageBase).IsAssignableFrom(respType))
             {
                 throw new TypeLoadException("Message type is not a CDM message: " + respType);
             }

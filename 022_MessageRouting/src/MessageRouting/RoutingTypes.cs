@@ -31,11 +31,11 @@ namespace MessageRouting
     /// <summary>Sends a response with its outcome (025).</summary>
     public interface IResponseSender
     {
-        void SendResponse(CdmMessage message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details);
+        void SendResponse(MessageBase message, ErrorInfo errorInfo, ResponseCode code, RoutingContext context, List<ErrorDetail> details);
     }
 
     /// <summary>Ack processor: checks an incoming ack and gives the reason when it is refused.</summary>
-    public delegate bool MessageValidator(CdmMessage message, out string reason);
+    public delegate bool MessageValidator(MessageBase message, out string reason);
 
     /// <summary>Takes a decoded message from a transport.</summary>
     public interface IRequestHandler
@@ -185,13 +185,13 @@ namespace MessageRouting
     }
 
     /// <summary>Hidden label of the CDM logger and sender; its value is not in the source and stays unset.</summary>
-    internal static class InstanceHolder101
+    internal static class ComponentName
     {
         internal static readonly string Label;
     }
 
     /// <summary>Hidden "no error" instance; its value is not in the source and stays unset.</summary>
-    internal static class InstanceHolder135
+    internal static class NoErrorInfo
     {
         internal static readonly ErrorInfo Content;
     }

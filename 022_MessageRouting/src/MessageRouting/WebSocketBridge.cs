@@ -29,13 +29,13 @@ namespace MessageRouting
 		/// The logger is static but reassigned in every constructor, so all instances share
 		/// whichever one was fetched last.
 		/// </summary>
-		private static ILogger logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+		private static ILogger logger = LogManager.Instance.GetLogger(ComponentName.Label);
 		private static readonly Type pType = typeof(WebSocketBridge);
 
 		public WebSocketBridge(ServerConfig config)
 		{
 			ServerConfig = config;
-			logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+			logger = LogManager.Instance.GetLogger(ComponentName.Label);
 		}
 
 		public event EventHandler<CdmMessaging.Events.ViewModelEventArgs> ViewModelChanged

@@ -40,8 +40,8 @@ namespace MessageRouting
         internal static object Token;
     }
 
-    public delegate CdmMessage MessageCallback(CdmMessage message);
-    public delegate AckResponse MessageHandler(CdmMessage message);
+    public delegate MessageBase MessageCallback(MessageBase message);
+    public delegate AckResponse MessageHandler(MessageBase message);
 
     internal sealed class HandlerStore
     {
@@ -49,6 +49,6 @@ namespace MessageRouting
         /// Static slot holding one message for the whole process; a new assignment replaces the
         /// previous one.
         /// </summary>
-        internal static CdmMessage Handler;
+        internal static MessageBase Handler;
     }
 }

@@ -10,7 +10,7 @@ namespace MessageRouting
     {
       RegisterWorkers();
     }
-    private static readonly ILogger logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+    private static readonly ILogger logger = LogManager.Instance.GetLogger(ComponentName.Label);
     private static readonly System.Type loggerType = typeof(MessageRouting.WorkerRunRegistrar);
     private void RegisterWorkers()
     {

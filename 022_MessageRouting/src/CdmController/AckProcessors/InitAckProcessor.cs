@@ -16,7 +16,7 @@ namespace CdmController.AckProcessors
         /// <param name="message"></param>
         /// <param name="reason"></param>
         /// <returns></returns>
-        public bool ProcessCDM(CdmMessage message, out string reason)
+        public bool ProcessCDM(MessageBase message, out string reason)
         {
             // The dynamic cast yields null when the message is null, which is the only case
             // rejected here; any other type mismatch throws at runtime instead.

@@ -19,7 +19,7 @@ namespace CdmController.Workers
         #region Methods
 
         [Notifiable]
-        public CdmMessage RunGet(CdmMessage message)
+        public MessageBase RunGet(MessageBase message)
         {
             if (message == null)
             {

@@ -20,7 +20,7 @@ namespace CdmController.Workers
     {
           #region Fields
 
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(ComponentName.Label);
         private static readonly Type mType = typeof(TerminateWorker);
         /// <summary>
         /// Set only when cleanup starts and never cleared here, so a later HandleTerminate skips
@@ -102,7 +102,7 @@ namespace CdmController.Workers
         #region Methods
 
         [Notifiable]
-        public CdmMessage RunCDM(CdmMessage message)
+        public MessageBase RunCDM(MessageBase message)
         {
             HandleTerminate();
             return null;
@@ -239,7 +239,7 @@ namespace CdmController.Workers
         public static void RemoveFirewallRules()
         {
             Logger.Debug(mType, "Cdm Exiting. Removing all firewall rules.");
-            IFirewallRules activeActionManager = new FirewallManager();
+            IFirewallRules activeActionManager = new Migration.FirewallManager();
             activeActionManager.RemoveRule("Torritix Data Manager");
             activeActionManager.RemoveRule("Torritix Data Manager Discovery");
             activeActionManager.RemoveRule("Torritix Data Manager File Transfer");

@@ -16,7 +16,7 @@ namespace CdmController.Client.Validators
         /// <summary>
         /// Both validators log under the same label, so their entries share one logger.
         /// </summary>
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(ComponentName.Label);
         private static readonly Type ClassName = typeof(ClientMessageValidator);
         #endregion
 

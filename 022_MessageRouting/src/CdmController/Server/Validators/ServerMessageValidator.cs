@@ -13,7 +13,7 @@ namespace CdmController.Server.Validators
     {
         #region Private Variables
 
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(InstanceHolder101.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(ComponentName.Label);
         private static readonly Type ClassName = typeof(ServerMessageValidator);
         #endregion
 
