@@ -16,11 +16,11 @@ namespace CdmLauncher
         {
             // When the native pointer size is 4, the pointer is read as 32-bit and the sum is
             // computed as int. That arithmetic can wrap when the addition overflows.
-            if (InstanceHolder12.Invoke() == 4)
+            if (IntPtr.Size == 4)
             {
-                return new IntPtr(NativePointerReader32.Invoke(ref ptr) + add);
+                return new IntPtr(ptr.ToInt32() + add);
             }
-            return new IntPtr(NativePointerReader64.Invoke(ref ptr) + add);
+            return new IntPtr(ptr.ToInt64() + add);
         }
 
         /// <summary>
@@ -31,13 +31,13 @@ namespace CdmLauncher
         /// <returns>IntPtr structure that represents incremented pointer</returns>
         public static IntPtr Add(this IntPtr ptr, long add)
         {
-            if (InstanceHolder12.Invoke() == 4)
+            if (IntPtr.Size == 4)
             {
                 // The long offset is added in 64-bit arithmetic and then truncated to int. On a
                 // 32-bit process the result therefore wraps instead of throwing.
-                return new IntPtr((int)(NativePointerReader32.Invoke(ref ptr) + add));
+                return new IntPtr((int)(ptr.ToInt32() + add));
             }
-            return new IntPtr(NativePointerReader64.Invoke(ref ptr) + add);
+            return new IntPtr(ptr.ToInt64() + add);
         }
 
         /// <summary>

@@ -166,12 +166,12 @@ namespace CdmLauncher
     }
 
     /// <summary>BinaryDeployer's six dependencies (035's file store, transfer, stream, text, file-info and locator services): join with them when 035 builds them.</summary>
-    internal sealed class ExtractionDependency1 { }
-    internal sealed class ExtractionDependency2 { }
-    internal sealed class ExtractionDependency3 { }
-    internal sealed class ExtractionDependency4 { }
-    internal sealed class ExtractionDependency5 { }
-    internal sealed class ExtractionDependency6 { }
+    internal sealed class FileStoreDependency { }
+    internal sealed class TransferDependency { }
+    internal sealed class StreamDependency { }
+    internal sealed class TextDependency { }
+    internal sealed class FileInfoDependency { }
+    internal sealed class LocatorDependency { }
 
     /// <summary>022's TerminateWorker.HandleTerminate, found by name (the worker is out of CdmController's build until 035 builds terminate).</summary>
     internal static class TerminateHandler

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Management.Automation;
@@ -17,14 +18,14 @@ namespace CdmLauncher
             // The command is checked before a PowerShell instance is created, so a rejected
             // command allocates nothing that needs disposing.
             ValidateCommand(command);
-            PowerShell powerShell = PowerShellCreator.Invoke();
+            PowerShell powerShell = PowerShell.Create();
             try
             {
                 // The command is added as a script, and the parameters below attach to it. Adding
                 // parameters before the script would leave them with no command to bind to.
-                PowerShell withScript = RelayGateB.Call(powerShell, command, true);
+                powerShell.AddScript(command, true);
                 AddParameters(parameters, powerShell);
-                return PowerShellResultCollector.Call(powerShell);
+                return powerShell.Invoke();
             }
             finally
             {
@@ -32,7 +33,7 @@ namespace CdmLauncher
                 // the try block reaches this finally.
                 if (powerShell != null)
                 {
-                    PowerShellDisposer.Call(powerShell);
+                    powerShell.Dispose();
                 }
             }
         }
@@ -42,16 +43,16 @@ namespace CdmLauncher
             // A null dictionary is allowed and means the script runs without parameters.
             if (parameters != null)
             {
-                Dictionary<string, string>.KeyCollection.Enumerator enumerator = KeyEnumeratorProvider.Call(BucketGate.Call(parameters));
+                Dictionary<string, string>.KeyCollection.Enumerator enumerator = parameters.Keys.GetEnumerator();
                 try
                 {
-                    while (EnumeratorMoveNext.Invoke(ref enumerator))
+                    while (enumerator.MoveNext())
                     {
-                        string key = BucketTag.Invoke(ref enumerator);
+                        string key = enumerator.Current;
                         // Each key becomes a named parameter holding the string value from the
                         // dictionary. The parameters are added in the dictionary's enumeration
                         // order.
-                        PowerShell withParameter = PowerShellParameterAdder.Call(powerShell, key, DictionaryValueGetter.Call(parameters, key));
+                        powerShell.AddParameter(key, parameters[key]);
                     }
                 }
                 finally
@@ -65,7 +66,7 @@ namespace CdmLauncher
         {
             if (StringValidator.Invoke(command))
             {
-                throw InstanceHolder04.Invoke("command");
+                throw new ArgumentNullException("command");
             }
         }
     }

@@ -249,7 +249,7 @@ namespace CdmLauncher
 
             /// Extracting all the required binaries for the CDM
             log.Info(ClassType, "Calling Extract Binaries");
-            BinaryExtractor.ExtractBinaries(new ExtractionDependency1(), new ExtractionDependency2(), new ExtractionDependency3(), new ExtractionDependency4(), new ExtractionDependency5(), new ExtractionDependency6());
+            BinaryExtractor.ExtractBinaries(new FileStoreDependency(), new TransferDependency(), new StreamDependency(), new TextDependency(), new FileInfoDependency(), new LocatorDependency());
 
             /// Add exception storing as a part of the
             /// application log.
@@ -302,7 +302,7 @@ namespace CdmLauncher
                         Description = "Delete SettingsInfo and SettingsExport JSON files",
                         FailureCode = 2977,
                     };
-                    ErrorReporter.Instance.SendMessage(details, 2977, null, false);
+                    MessageRouting.ConnectionStatusNotifier.Instance.SendMessage(details, 2977, null, false);
                 }
             }
             catch (Exception e)
@@ -504,12 +504,12 @@ namespace CdmLauncher
             DatabaseInitializer.Initialize(SessionSettings.Instance.IsDeviceLaunch);
 
             logger.Info(ClassType, "Creating socket client");
-            var socketClient = new CdmSocketClient("wss://" + SessionSettings.Instance.Endpoint + "/", "basic", WebSocketVersion.Rfc6455);
+            var socketClient = new MessageRouting.CdmClient("wss://" + SessionSettings.Instance.Endpoint + "/", "basic", WebSocketVersion.Rfc6455);
             SharedLogger.Initialize(logger);
-            ((IAppCloseNotifier)socketClient).AppClosed += EventHandlers.OnAppClose;
+            ((MessageRouting.IWebSocketClient)socketClient).AppClosed += EventHandlers.OnAppClose;
 
             logger.Info(ClassType, "Creating socket client");
-            ((ISocketConnector)socketClient).Connect();
+            socketClient.Connect();
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace CdmLauncher
             // Environment.Exit then ends the process with code 0 even on failure paths.
             if (currentProcess != null)
             {
-                ProcessTerminator.KillAllProcesses();
+                ProcessManager.KillAllProcesses();
             }
 
             Environment.Exit(0);
