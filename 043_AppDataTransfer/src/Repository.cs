@@ -99,7 +99,7 @@ namespace App.DataTransfer
             return entity;
         }
 
-        protected virtual void Dispose2(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (!disposed)
             {
@@ -115,7 +115,7 @@ namespace App.DataTransfer
 
         public void Dispose()
         {
-            Dispose2(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
     }
