@@ -13,7 +13,7 @@ namespace Shared
         /// Every message from this class goes through this one logger, including the entry,
         /// progress and failure messages of each method.
         /// </summary>
-        private static readonly ILogger logger = LogManager.Instance.GetLogger(Glen.Label);
+        private static readonly ILogger logger = LogManager.Instance.GetLogger(LoggerName.Label);
 
         /// <summary>
         /// Resolves to AppSettingsManager itself and is passed to every log call as the source

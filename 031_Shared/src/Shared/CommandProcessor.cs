@@ -14,7 +14,7 @@ namespace Shared
     public sealed class CommandProcessor : CommandBase, ICommandRunner
     {
 
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(LoggerName.Label);
 
         private static readonly Type LoggerType = typeof(CommandProcessor);
 

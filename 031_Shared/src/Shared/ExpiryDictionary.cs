@@ -94,7 +94,7 @@ namespace Shared
         /// <summary>
         /// Instance of a logger
         /// </summary>
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger (Glen.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger (LoggerName.Label);
 
         /// <summary>
         /// Gets the current time of the dictionary's clock.

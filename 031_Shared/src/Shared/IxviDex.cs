@@ -8,7 +8,7 @@ namespace Shared
     /// <summary>Helpers for locating the system drive</summary>
     public static class SystemDrive
     {
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(LoggerName.Label);
         private static readonly Type Type = typeof(SystemDrive);
 
         /// <summary>Retrieve OS drive</summary>
@@ -32,7 +32,7 @@ namespace Shared
         public PowerShellExecutor ()
         { }
 
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(LoggerName.Label);
         private static readonly Type Type = typeof(PowerShellExecutor);
 
         public System.Collections.ObjectModel.Collection<PSObject> InvokeScript(string command, Dictionary<string, string> parameters)

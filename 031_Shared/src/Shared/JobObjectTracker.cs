@@ -49,7 +49,7 @@ namespace Shared
 		/// <summary>
 		/// Instance of Logger class
 		/// </summary>
-		private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);
+		private static readonly ILogger Logger = LogManager.Instance.GetLogger(LoggerName.Label);
 
 		/// <summary>
 		/// Type passed to the logger

@@ -4,7 +4,7 @@ namespace Shared
     /// Holds the hidden name of the logger the library's classes write to. The value is not in
     /// the source and stays unset: an unset name gives the registry's default logger.
     /// </summary>
-    internal static class Glen
+    internal static class LoggerName
     {
         internal static readonly string Label;
     }

@@ -8,7 +8,7 @@ namespace Shared
     /// </summary>
     public static class PortUtility
     {
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(LoggerName.Label);
         private static readonly Type LoggerType = typeof (PortUtility);
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Shared
     {
         private const string CDpathNotRooted = "Path needs to be rooted";
         private static readonly ConcurrentDictionary<int, System.Diagnostics.Process> ChildProcesses = new ConcurrentDictionary<int, System.Diagnostics.Process>();
-        private static readonly ILogger Log = LogManager.Instance.GetLogger(Glen.Label);
+        private static readonly ILogger Log = LogManager.Instance.GetLogger(LoggerName.Label);
         private static readonly Type LogType = typeof (ProcessManager);
 
         /// <summary>

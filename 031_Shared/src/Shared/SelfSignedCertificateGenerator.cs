@@ -53,9 +53,9 @@ namespace Shared
 			X509Certificate certificate = this.GenerateCertificate(keyPairs.Item1, keyPairs.Item2, this.ServerName, this.serverNameDomain);
 			string file = Path.Combine(certificateDirectory, certificateFileName + ".pfx");
 			this.StoreCertificate(certificate, file, certificatePassw, keyPairs.Item1);
-			string file2 = Path.Combine(certificateDirectory, certificateFileName + ".cer");
-			string file3 = Path.Combine(certificateDirectory, certificateFileName + ".key");
-			this.StoreCertificateAndKeyAsPem(certificate, file2, file3, keyPairs.Item1);
+			string cerFilePath = Path.Combine(certificateDirectory, certificateFileName + ".cer");
+			string keyFilePath = Path.Combine(certificateDirectory, certificateFileName + ".key");
+			this.StoreCertificateAndKeyAsPem(certificate, cerFilePath, keyFilePath, keyPairs.Item1);
 		}
 
 		private void StoreCertificate(X509Certificate bouncyCertificate, string pfxPath, string pfxPassword, RsaKeyParameters privateKeyParameter)

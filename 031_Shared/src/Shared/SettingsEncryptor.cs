@@ -13,7 +13,7 @@ namespace Shared
     [ExcludeFromCodeCoverage]
     public sealed class SettingsEncryptor : SettingsCryptoBase
     {
-        private static readonly ILogger Logger = LogManager.Instance.GetLogger(Glen.Label);
+        private static readonly ILogger Logger = LogManager.Instance.GetLogger(LoggerName.Label);
         private static readonly Type CurrentType = typeof(SettingsEncryptor);
 
         public byte[] CalculateHmac(byte[] key, byte[] data)
