@@ -18,8 +18,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistBrowserHelper
         #endregion
 
         #region AutoResets
-        private static readonly AutoResetEvent Are1 = new AutoResetEvent(false);
-        private static readonly AutoResetEvent Are2 = new AutoResetEvent(false);
+        private static readonly AutoResetEvent inactivityEvent = new AutoResetEvent(false);
+        private static readonly AutoResetEvent parentExitEvent = new AutoResetEvent(false);
         #endregion
 
         #region WaitHandles
@@ -58,13 +58,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistBrowserHelper
                               return null;
                           }).ToDictionary(g => g.Key, g => g.FirstOrDefault());
 
-                    WaitHandle.Add(Are1);
+                    WaitHandle.Add(inactivityEvent);
                     try
                     {
                         processUtil = new ProcessUtil();
                         var parentProcess = processUtil.GetParentProcess(System.Diagnostics.Process.GetCurrentProcess().Handle);
-                        Are2.SafeWaitHandle = new SafeWaitHandle(parentProcess.Handle, false);
-                        WaitHandle.Add(Are2);
+                        parentExitEvent.SafeWaitHandle = new SafeWaitHandle(parentProcess.Handle, false);
+                        WaitHandle.Add(parentExitEvent);
                     }
                     catch(Exception exception)
                     {
@@ -90,7 +90,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistBrowserHelper
         {
             if ((DateTime.Now - _srcInstance.LastActivityTimeStamp).TotalMinutes > 60)
             {
-                Are1.Set();
+                inactivityEvent.Set();
             }
         }
         #endregion

@@ -131,13 +131,13 @@ namespace Torritix.Services.SupportAssist.Bootstrapper
             isUpgrade = false;
             IDataAccess dataAccess = DependencyConfig.UnityContainer.Resolve<IDataAccess>();
             string value = dataAccess.GetAppSettingValue(EAppSetting.IsFirstServiceStart);
-            string value1 = dataAccess.GetAppSettingValue(EAppSetting.IsUpgrade);
+            string isUpgradeSetting = dataAccess.GetAppSettingValue(EAppSetting.IsUpgrade);
             if (!string.IsNullOrEmpty(value))
             {
                 isFirstServiceStart = Convert.ToBoolean(value);
-                if (!string.IsNullOrEmpty(value1))
+                if (!string.IsNullOrEmpty(isUpgradeSetting))
                 {
-                    isUpgrade = Convert.ToBoolean(value1);
+                    isUpgrade = Convert.ToBoolean(isUpgradeSetting);
                 }
             }
         }/// <summary>

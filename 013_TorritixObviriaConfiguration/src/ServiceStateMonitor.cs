@@ -137,7 +137,7 @@ namespace Torritix.Obviria.Configuration
             ExitTest = TEST_CASE_SECTION,
             TestState1,
             TestState2,
-            TestStat33,
+            TestState3,
             TestState4
 
             #endregion

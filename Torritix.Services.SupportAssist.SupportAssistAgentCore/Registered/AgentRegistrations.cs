@@ -16,7 +16,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
     public class NetworkConnectivityProcessor : INetworkConnectivityProcessor
     {
-        public NetworkConnectivityProcessor(string value0)
+        public NetworkConnectivityProcessor(string connectivityTestUrl)
         {
         }
     }
@@ -248,7 +248,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Hotkeys
 {
     public class HotKeyWrapper : IHotkeyWrapper
     {
-        public HotKeyWrapper(string value0)
+        public HotKeyWrapper(string toolKitName)
         {
         }
     }

@@ -77,28 +77,28 @@ namespace App.Markers
 			{
 				return false;
 			}
-			Boolean flag = false;
-			Boolean flag2 = false;
-			Boolean flag3 = false;
-			Boolean flag4 = false;
+			Boolean rootMatches = false;
+			Boolean skippedFilesMatch = false;
+			Boolean successFilesMatch = false;
+			Boolean backedUpFilesMatch = false;
 			FileMigrationReport other = obj as FileMigrationReport;
 			if (other != null)
 			{
-				flag = (this.RootDirectory == other.RootDirectory);
-				// If only one side is null, flag2 stays false and the reports differ.
+				rootMatches = (this.RootDirectory == other.RootDirectory);
+				// If only one side is null, skippedFilesMatch stays false and the reports differ.
 				if (other.SkippedFiles == null && this.SkippedFiles == null)
 				{
-					flag2 = true;
+					skippedFilesMatch = true;
 				}
 				else if (other.SkippedFiles != null && this.SkippedFiles != null)
 				{
 					if (this.SkippedFiles.Count != other.SkippedFiles.Count)
 					{
-						flag2 = false;
+						skippedFilesMatch = false;
 					}
 					else if (this.SkippedFiles.Count == 0 && other.SkippedFiles.Count == 0)
 					{
-						flag2 = true;
+						skippedFilesMatch = true;
 					}
 					else
 					{
@@ -109,7 +109,7 @@ namespace App.Markers
 								FileMigrationReport.SkippedFileMatcher skippedMatcher = new FileMigrationReport.SkippedFileMatcher();
 								skippedMatcher.file = enumerator.Current;
 								// Null entries in the other list are skipped. So a list holding
-								// only nulls leaves flag2 false even when the counts match.
+								// only nulls leaves skippedFilesMatch false even when the counts match.
 								if (skippedMatcher.file != null)
 								{
 									// Each entry of the other list costs a linear scan here, so
@@ -117,10 +117,10 @@ namespace App.Markers
 									// FileEntry.Equals.
 									if (!System.Linq.Enumerable.Any<FileEntry>(this.SkippedFiles, skippedMatcher.MatchesSkippedFile))
 									{
-										flag2 = false;
+										skippedFilesMatch = false;
 										break;
 									}
-									flag2 = true;
+									skippedFilesMatch = true;
 								}
 							}
 						}
@@ -128,17 +128,17 @@ namespace App.Markers
 				}
 				if (other.SuccessFiles == null && this.SuccessFiles == null)
 				{
-					flag3 = true;
+					successFilesMatch = true;
 				}
 				else if (other.SuccessFiles != null && this.SuccessFiles != null)
 				{
 					if (this.SuccessFiles.Count != other.SuccessFiles.Count)
 					{
-						flag3 = false;
+						successFilesMatch = false;
 					}
 					else if (this.SuccessFiles.Count == 0 && other.SuccessFiles.Count == 0)
 					{
-						flag3 = true;
+						successFilesMatch = true;
 					}
 					else
 					{
@@ -152,10 +152,10 @@ namespace App.Markers
 								{
 									if (!System.Linq.Enumerable.Any<FileEntry>(this.SuccessFiles, successMatcher.MatchesSuccessFile))
 									{
-										flag3 = false;
+										successFilesMatch = false;
 										break;
 									}
-									flag3 = true;
+									successFilesMatch = true;
 								}
 							}
 						}
@@ -163,17 +163,17 @@ namespace App.Markers
 				}
 				if (other.BackedUpFiles == null && this.BackedUpFiles == null)
 				{
-					flag4 = true;
+					backedUpFilesMatch = true;
 				}
 				else if (other.BackedUpFiles != null && this.BackedUpFiles != null)
 				{
 					if (this.BackedUpFiles.Count != other.BackedUpFiles.Count)
 					{
-						flag4 = false;
+						backedUpFilesMatch = false;
 					}
 					else if (this.BackedUpFiles.Count == 0 && other.BackedUpFiles.Count == 0)
 					{
-						flag4 = true;
+						backedUpFilesMatch = true;
 					}
 					else
 					{
@@ -187,17 +187,17 @@ namespace App.Markers
 								{
 									if (!System.Linq.Enumerable.Any<FileEntry>(this.BackedUpFiles, backedUpMatcher.MatchesBackedUpFile))
 									{
-										flag4 = false;
+										backedUpFilesMatch = false;
 										break;
 									}
-									flag4 = true;
+									backedUpFilesMatch = true;
 								}
 							}
 						}
 					}
 				}
 			}
-			return flag && flag2 && flag3 && flag4;
+			return rootMatches && skippedFilesMatch && successFilesMatch && backedUpFilesMatch;
 		}
 
 		public override System.Int32 GetHashCode()
