@@ -10,12 +10,12 @@ internal static unsafe class Module1
 {
     private const string Lib = "AluRpcClient";
 
-    /// <summary>Item buffer handed out by the native side; freed with <see cref="ts"/>.</summary>
+    /// <summary>Item buffer handed out by the native side; freed with <see cref="RPCClientFree"/>.</summary>
     internal static IntPtr g_pItems = IntPtr.Zero;
 
     [DllImport(Lib)] internal static extern void RPCClientInit();
     [DllImport(Lib)] internal static extern void RPCClientUnInit();
-    [DllImport(Lib, EntryPoint = "RPCClientFree")] internal static extern void ts(void* p);
+    [DllImport(Lib)] internal static extern void RPCClientFree(void* p);
     [DllImport(Lib)] [return: MarshalAs(UnmanagedType.I1)] internal static extern bool RPCClientIsUpdating();
     [DllImport(Lib)] internal static extern uint RPCClientGetLogCount();
     [DllImport(Lib)] internal static extern void RPCClientClearLogs();

@@ -331,7 +331,7 @@ namespace FensaBex
             // it for all.
             if (Module1.g_pItems != IntPtr.Zero)
             {
-                Module1.ts(Module1.g_pItems.ToPointer());
+                Module1.RPCClientFree(Module1.g_pItems.ToPointer());
                 Module1.g_pItems = IntPtr.Zero;
             }
             GC.KeepAlive(this);
