@@ -46,7 +46,7 @@ namespace Torritix.Services.SupportAssist.FileUpload
             request.Headers.Add("DeviceID", reqParams.DeviceDetails.ServiceTag);
             request.Headers.Add("DeviceIDType", "Servicetag");
 
-            //BUG 184 - During API and IDM based upload, the prefix will change
+            // During API and IDM based upload, the prefix will change
             var authTokenPrefix = reqParams.IsAnonymousUpload ? "API-" : "IDM-";
             request.Headers.Add("AuthToken", authTokenPrefix + reqParams.AccessToken);
             return request;

@@ -38,7 +38,7 @@ namespace Torritix.Services.SupportAssist.FileUpload
         /// </summary>
         /// <param name="isClickFeedUpload"></param>
         /// <returns></returns>
-        public abstract string GetGeneratedKey(bool isClickFeedUpload); //BUG-467933 TO get keys for ClickStream
+        public abstract string GetGeneratedKey(bool isClickFeedUpload); // To get keys for ClickStream
 
         /// <summary>
         /// Used to generate necessary headers and params for each upload type (FUSLite and Azure)
@@ -64,7 +64,7 @@ namespace Torritix.Services.SupportAssist.FileUpload
             request.Timeout = 600000;
 
             var customerContact = reqParams.CustomerContact;
-            // the reference BUG - 467644 \\ for azure and FUSLite. Client will send the Company Name and Actual Customer Name(Contact Name instead of User Name)
+            // For azure and FUSLite. Client will send the Company Name and Actual Customer Name(Contact Name instead of User Name)
             string customerCompanyName = (customerContact != null && !string.IsNullOrEmpty(customerContact.CompanyName)) ?
                 customerContact.CompanyName : reqParams.DeviceDetails.Company;
             // Stays empty when there is no contact, so the ContactName header is still sent, with
@@ -149,10 +149,10 @@ namespace Torritix.Services.SupportAssist.FileUpload
                     uploadInfo.IsAnonymousUpload = true;
                 }
 
-                /* BUG 482075 - FUS should check from request of incoming, if its onDemand then UploadType= SAA/OnDemand
+                /* FUS should check from request of incoming, if its onDemand then UploadType= SAA/OnDemand
                  *  then it should route to SAA backend , else do routing to SAA analytics.*/
 
-                //BUG_470 Common Click Stream Report changes
+                // Common Click Stream Report changes
 
                 if (uploadInfo.IsClickFeedUpload)
                 {
@@ -202,7 +202,7 @@ namespace Torritix.Services.SupportAssist.FileUpload
                                     //FUSLite response changes
                                     fusDetails.FusId = codeValue == 10 ? Convert.ToString(fileUploadResponse.Id) : string.Empty;
 
-                                    //BUG-263, We will hold the response and that will be send for reports and in UI
+                                    // We will hold the response and that will be send for reports and in UI
                                     fusDetails.ResponseStatusCode = fileUploadResponse.Code;
                                     fusDetails.ResponseMessage = fileUploadResponse.Message;
 

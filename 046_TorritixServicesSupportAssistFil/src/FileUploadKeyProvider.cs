@@ -19,7 +19,7 @@ namespace Torritix.Services.SupportAssist.FileUpload
         }
 
         /// <summary>
-        /// For BUG-467933, every day a new click stream file is generated and the total number of files creates
+        /// Every day a new click stream file is generated and the total number of files creates
         /// an impact on the server scan engine, as source ip and port are common across the clickStream for an enterprise.
         /// So a set of access cards is available for the clickstream logs, and the client picks one
         /// from the list at random; anyone can be the candidate.

@@ -41,7 +41,7 @@ namespace BusinessIntelligenceTransfer.Tests
     {
         private const string BIConfigKey = @"SOFTWARE\BRIVERIA\BIConfig";
         private readonly BIServerFixture _fixture;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "bi044-" + Guid.NewGuid().ToString("N"));
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "bi-tests-" + Guid.NewGuid().ToString("N"));
 
         public BIUploadTests(BIServerFixture fixture)
         {

@@ -172,7 +172,7 @@ public class DownloadManagerTests : IDisposable
     }
 
     [Fact]
-    public void TheAgentsRegisteredDownloadManagerDownloadsThrough026()
+    public void TheDownloadManagerResolvedThroughTheAgentsInterfaceDownloadsTheWholeFile()
     {
         byte[] expected = ServedFile("agent.bin", 3 * 1024 * 1024 + 5);
         var container = new UnityContainer();
