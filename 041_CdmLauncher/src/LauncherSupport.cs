@@ -56,20 +56,6 @@ namespace CdmLauncher
         public static string DefaultName;
     }
 
-    /// <summary>String checks used by the launcher.</summary>
-    internal static class StringValidator
-    {
-        public static bool IsNullOrEmpty(string value)
-        {
-            return string.IsNullOrEmpty(value);
-        }
-
-        public static bool Invoke(string value)
-        {
-            return string.IsNullOrEmpty(value);
-        }
-    }
-
     /// <summary>
     /// The launch values. Those the controller reads live in 022's MigrationState (one object);
     /// the launch-only values are kept here.

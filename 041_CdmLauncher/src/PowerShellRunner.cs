@@ -64,7 +64,7 @@ namespace CdmLauncher
 
         private static void ValidateCommand(string command)
         {
-            if (StringValidator.Invoke(command))
+            if (string.IsNullOrEmpty(command))
             {
                 throw new ArgumentNullException("command");
             }

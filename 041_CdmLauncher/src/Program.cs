@@ -586,7 +586,7 @@ namespace CdmLauncher
             // An empty module name maps to assembly "IxviDex" and type
             // "IxviDex.Exceptions.CommonErrorCodes". "Migration" maps to
             // "CalvaDex.Exceptions.MigrationErrorCodes".
-            if (StringValidator.IsNullOrEmpty(moduleName))
+            if (string.IsNullOrEmpty(moduleName))
             {
                 moduleName = "Common";
             }

@@ -10,11 +10,6 @@ namespace Shared
     [ExcludeFromCodeCoverage]
     public static class DictionaryPathExtensions
     {
-        /// <summary>
-        /// Static shared field; SetByPath keeps its own per-call value in a local.
-        /// </summary>
-        private static bool isLastSegment;
-
         public static object GetByPath(this Dictionary<object, object> dictionary, string key)
         {
             if (dictionary == null)
