@@ -56,8 +56,11 @@ namespace Shared
         /// </summary>
         public ExpiryDictionary ()
         {
-            // This constructor creates no cleaning timer, so nothing ever expires, and
-            // PauseExpiry, ResumeExpiry and CheckIntervalMs act on a null timer.
+            // The cleaning timer is created stopped, with the timer's default interval, so nothing
+            // expires until ResumeExpiry starts it (set Expiration and CheckIntervalMs first).
+            _cleaningTimer = new Timer();
+            _cleaningTimer.Elapsed += CleanExpiredItems;
+            _cleaningTimer.AutoReset = true;
             _stopWatch.Start();
         }
 
