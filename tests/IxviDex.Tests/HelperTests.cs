@@ -92,5 +92,34 @@ namespace IxviDex.Tests
                 Assert.True(clock.ElapsedMilliseconds >= 1000);
             }
         }
+
+        [Fact]
+        public void DictionaryWithDefaultValuesCanBePausedResumedAndGivenAnInterval()
+        {
+            Loggers.Ensure();
+            using (var items = new ExpiryDictionary<string, int>())
+            {
+                items.Expiration = System.TimeSpan.FromMinutes(10);
+                items.PauseExpiry();
+                items.CheckIntervalMs = 20;
+                items.ResumeExpiry();
+                Assert.Equal(20, items.CheckIntervalMs);
+            }
+        }
+    }
+}
+
+namespace IxviDex.Tests
+{
+    public class CommandTests
+    {
+        [Fact]
+        public void CommandThatFailsIsNotReportedAsSuccess()
+        {
+            Loggers.Ensure();
+            string output = string.Empty;
+            // cmd.exe exits with 3 where it exists; elsewhere the process cannot start at all.
+            Assert.Equal(1, new CommandProcessor().RunCommandWithOutput("/c exit 3", ref output));
+        }
     }
 }

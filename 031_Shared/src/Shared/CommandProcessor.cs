@@ -102,10 +102,10 @@ namespace Shared
         public int RunCommandWithOutput(string command, ref string output)
         {
             
-            // The return code starts at 0 and every catch block leaves it unchanged, so a failure
-            // to start the process or a timeout still returns 0. When that happens, output keeps
-            // whatever value the caller passed in.
-            var returnCode = 0;
+            // The return code starts at 1 and every catch block leaves it unchanged, so a failure
+            // to start the process or a timeout returns 1, as RunCommand does. When that happens,
+            // output keeps whatever value the caller passed in.
+            var returnCode = 1;
             Logger.FormatError(LoggerType, "Start Implementation: CommandProcess()", new object[] { });
             Logger.FormatDebug(LoggerType, "The command is {0}", command);
 
