@@ -1013,6 +1013,7 @@ namespace CalvaDexController.Workers
                     m_Status.CommonFileProgress.RemainingTimeInSeconds = context.RemainingTime;
                     m_Status.CommonFileProgress.FilesProcessed = context.FilesCopied + context.FilesSkipped;
                     m_Status.CommonFileProgress.TotalDataTransferSize = context.TotalTransferSize;
+                    m_Status.CommonFileProgress.Progress.CurrValue = MigrationDataCollector.GetPercentCompletion();
                     // The file progress is capped at 99 while the loop runs, so 100 is reported
                     // only once IsMigrationEnded has confirmed that both settings and files are
                     // finished.
