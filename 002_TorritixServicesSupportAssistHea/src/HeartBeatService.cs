@@ -93,6 +93,9 @@ namespace Torritix.Services.SupportAssist.HeartBeatService
                 httpWebRequest.Headers.Add(strToken, token);
                 httpWebRequest.UserAgent = ApplicationConstant.UserAgentValue;
 
+                //Adding the Event that gets invoked for remote certificate validations
+                httpWebRequest.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, ".vendor.example");
+
                 using (var stream = httpWebRequest.GetRequestStream())
                 {
                     // ASCII encoding turns every non-ASCII character in the JSON into '?', so
@@ -100,9 +103,6 @@ namespace Torritix.Services.SupportAssist.HeartBeatService
                     byte[] arr = Encoding.ASCII.GetBytes(hbJson);
                     stream.Write(arr, 0, arr.Length);
                     stream.Close();
-
-                    //Adding the Event that gets invoked for remote certificate validations
-                    httpWebRequest.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, ".vendor.example");
 
                     // Any failure from here on, including a non-success HTTP status, throws and is
                     // caught below, so the caller receives null rather than a partly filled

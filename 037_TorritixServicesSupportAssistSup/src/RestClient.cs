@@ -145,6 +145,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistTechDirectService
 
                 TResponseDto destination = default(TResponseDto);
 
+                // The validation callback is added before GetRequestStream opens the connection,
+                // so the TLS handshake runs through it.
+                request.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, CertificateCommonName);
+
                 // The body must be fully written before GetResponse is called, because
                 // HttpWebRequest sends the request only when the response is requested.
                 using (var stream = request.GetRequestStream())
@@ -156,9 +160,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistTechDirectService
 
                     stream.Write(byteArray, 0, byteArray.Length);
 
-                    // The validation callback is added after the body is written but before
-                    // GetResponse, so the TLS handshake still runs through it.
-                    request.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, CertificateCommonName);
                     using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                     {
                         destination = this.GetObjectFromJsonResponse<TRequestDto, TResponseDto>(response);
@@ -199,15 +200,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistTechDirectService
 
                 string jsonResponse;
 
+                // Same ordering as in Put: attach the certificate check, write the body, then
+                // request the response.
+                request.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, CertificateCommonName);
                 using (var stream = request.GetRequestStream())
                 {
                     string requestJson = JsonConvert.SerializeObject(requestDto);
                     byte[] byteArray = Encoding.UTF8.GetBytes(requestJson);
 
                     stream.Write(byteArray, 0, byteArray.Length);
-                    // Same ordering as in Put: write the body, attach the certificate check, then
-                    // request the response.
-                    request.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, CertificateCommonName);
                     using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                     {
                         var responseStream = response.GetResponseStream();

@@ -164,14 +164,15 @@ namespace Torritix.Services.SupportAssist.FileUpload
                 }
 
                 HttpWebRequest request = GetRequest(uploadInfo);
+
+                // client methods for custom validation                   
+                request.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, ".supportvendor.example");
+
                 // Getting the request stream sends the headers, so every header must be added in
                 // GetRequest before this call.
                 var requestStream = request.GetRequestStream();
                 requestStream.Write(bytes, 0, bytes.Length);
                 requestStream.Close();
-
-                // client methods for custom validation                   
-                request.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, ".supportvendor.example");
 
                 // Non-success status codes usually surface from GetResponse as a WebException,
                 // which the catch below only logs.
