@@ -449,10 +449,20 @@ namespace Torritix.Services.SupportAssist.MyAccount
             request.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) =>
                     CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, ".torritix.com");
 
-            using (WebResponse resp = request.GetResponse())
+            try
             {
-                var serializer = new DataContractJsonSerializer(typeof(ClaimsResponse));
-                return (serializer.ReadObject(resp.GetResponseStream()) as ClaimsResponse);
+                using (WebResponse resp = request.GetResponse())
+                {
+                    var serializer = new DataContractJsonSerializer(typeof(ClaimsResponse));
+                    return (serializer.ReadObject(resp.GetResponseStream()) as ClaimsResponse);
+                }
+            }
+            catch (WebException webException)
+            {
+                // A refused token (error status) or a failed call counts as invalid, so the caller
+                // renews it with the refresh token.
+                Logger.Error("Exception in ValidateImpl: ", webException);
+                return new ClaimsResponse { IsSuccess = false };
             }
         }
 

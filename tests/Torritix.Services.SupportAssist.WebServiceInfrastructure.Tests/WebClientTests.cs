@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
+using TssWebServices;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.MyAccount;
@@ -43,6 +45,17 @@ public class WebClientTests
         var stored = _f.Routes.Heartbeats["hb1"];
         Assert.Equal("hb1", (string)stored.SelectToken("MetaData.InstallID"));
         Assert.Equal(100, (int)stored.SelectToken("Information.HighCPUUsage"));
+    }
+
+    [Fact]
+    public void HeartBeat_ServerCertificateIsCheckedByTheRequestsOwnCallback()
+    {
+        var service = _f.Container.Resolve<IHeartBeatService>();
+
+        HBResponseDetails response = WithProcessWideCertificateCheckRefusing(() => service.SendHeartBeat(new HBRequestDetails { DeviceDetails = Device("hb2"), UploadSetting = true, IsRegistered = true }, new DCSA_Summary_Log()));
+
+        Assert.NotNull(response);
+        Assert.True(response.Status);
     }
 
     [Fact]
@@ -90,6 +103,27 @@ public class WebClientTests
     }
 
     [Fact]
+    public void MyAccount_AccessTokenRefusedWithErrorStatusIsRenewed()
+    {
+        MyAccountToken tokens = _f.Container.Resolve<IMyAccount>().GetTokens("eve@example.org", false);
+        string errorCode;
+
+        // a server that answers the validation of an old access token with 401 rather than TokenIsValid false
+        using (var server = new HttpsServer(Program.LoadCertificate(), 0, r => r.Path.TrimEnd('/').EndsWith("/Validate")
+            ? new HttpResponseData { Status = 401, Body = "{\"is_success\":false,\"error_code\":\"INVALID_TOKEN\"}" }
+            : _f.Routes.Handle(r)))
+        {
+            server.Start();
+            var myAccount = new MyAccount(new WebHttpBindingProvider(), _f.Container.Resolve<IWebServiceChannelFactory>(), server.BaseUrl + "/myaccount");
+
+            string fresh = myAccount.GetAccessToken(tokens.RefereshToken, tokens.AccessToken, DateTime.Now.AddMinutes(-20), Device("exp"), false, out errorCode);
+
+            Assert.False(string.IsNullOrEmpty(fresh));
+            Assert.NotEqual(tokens.AccessToken, fresh);
+        }
+    }
+
+    [Fact]
     public void MyAccountService_CreatesAccountOverSoapAndMapsFaults()
     {
         var service = _f.Container.Resolve<IMyAccountService>();
@@ -119,6 +153,16 @@ public class WebClientTests
         RemoteCommandResponse status = service.SendCommandRunStatus(new RemoteCommandStatus { ServiceTag = "RC1", Mode = "Active", AccessToken = "a+b" });
         Assert.NotNull(status);
         Assert.NotEqual(command.Checksum, status.Checksum);
+    }
+
+    [Fact]
+    public void RemoteCommand_StatusPutServerCertificateIsCheckedByTheRequestsOwnCallback()
+    {
+        var service = _f.Container.Resolve<ISupportAssistTechDirectService>();
+
+        RemoteCommandResponse status = WithProcessWideCertificateCheckRefusing(() => service.SendCommandRunStatus(new RemoteCommandStatus { ServiceTag = "RC3", Mode = "Active", AccessToken = "a+b" }));
+
+        Assert.NotNull(status);
     }
 
     [Fact]
@@ -154,6 +198,41 @@ public class WebClientTests
         finally
         {
             File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void FileUpload_ServerCertificateIsCheckedByTheRequestsOwnCallback()
+    {
+        string file = Path.Combine(Path.GetTempPath(), "webclients-upload-" + Guid.NewGuid().ToString("N") + ".zip");
+        File.WriteAllBytes(file, Encoding.ASCII.GetBytes("checked logs"));
+        try
+        {
+            var contact = new CustomerContact { FirstName = "Ann", LastName = "Lee", Email = "ann@example.org" };
+            FusDetails fus = WithProcessWideCertificateCheckRefusing(() => _f.Container.Resolve<IFileUpload>().UploadFile(file, contact, false, "b1", null, Device("up2")));
+
+            Assert.Equal("10", fus.ResponseStatusCode);
+            Assert.Equal("checked logs", Encoding.ASCII.GetString(_f.Routes.Uploads[fus.FusId]));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    // A fresh connection to the stand-in whose certificate only the client's own per-request check accepts.
+    private static T WithProcessWideCertificateCheckRefusing<T>(Func<T> call)
+    {
+        var processWide = ServicePointManager.ServerCertificateValidationCallback;
+        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => false;
+        ServicePointManager.FindServicePoint(new Uri("https://127.0.0.1:" + StandInFixture.Port)).CloseConnectionGroup(null);
+        try
+        {
+            return call();
+        }
+        finally
+        {
+            ServicePointManager.ServerCertificateValidationCallback = processWide;
         }
     }
 
