@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using App.DataTransfer;
+using App.Markers;
 using Migration;
 using MimeLio.PreCheck.Out;
 using Xunit;
@@ -42,6 +44,38 @@ namespace CalvaDex.Tests
             Assert.False(info.OS.Success);
             Assert.Equal(0x9a9, info.OS.FailureCode);
             Assert.False(response.PreCheckSuccess);
+        }
+
+        [Fact]
+        public void RunningApplicationsAreListedByTheirApplicationNames()
+        {
+            ApplicationListResult result = new PreCheckService().CheckRunningApplications(new RunningProcesses("chrome"));
+
+            Assert.False(result.Success);
+            Assert.Equal(new[] { "Google Chrome" }, result.ApplicationsList);
+        }
+
+        /// <summary>Shell output stands empty; the one process found is the given one.</summary>
+        private sealed class RunningProcesses : IPreCheckService
+        {
+            private readonly string name;
+
+            public RunningProcesses(string name) => this.name = name;
+
+            public List<ProcessInfo> QueryRecords(int count, bool flag, string filter, AdminStatus status, IProcessWatcher watcher)
+                => new List<ProcessInfo> { new ProcessInfo { ProcessName = name } };
+
+            public string ResolveAlias(string name, string defaultValue) => string.Empty;
+
+            public bool IsEligible(string id) => throw new NotImplementedException();
+            public bool EvaluateChain(bool value, IPreCheckService service) => throw new NotImplementedException();
+            public AdminStatus CreateCheckResult(IPreCheckService service) => throw new NotImplementedException();
+            public bool HasPendingMigration(string key) => throw new NotImplementedException();
+            public bool IsReady() => throw new NotImplementedException();
+            public List<string> GetPreCheckMessages(IProcessWatcher watcher, IPreCheckService service, bool includeAll = true) => throw new NotImplementedException();
+            public OsInfo GetStatusSummary() => throw new NotImplementedException();
+            public bool ConfirmPcChange(bool confirmed) => throw new NotImplementedException();
+            public MigrationResponse RunPreCheck(bool force) => throw new NotImplementedException();
         }
 
         [Fact]

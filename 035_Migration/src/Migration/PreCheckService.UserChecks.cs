@@ -198,7 +198,7 @@ namespace Migration
                     Success = false,
                     FailureCode = 2481,
                     Details = SystemCheckMessages.Messages[ErrorCode.AppsRequiringClose].ToString(),
-                    ApplicationsList = runningApplications.Select(x => x.MessageId).Distinct().ToList()
+                    ApplicationsList = runningApplications.Select(x => x.Name ?? x.MessageId).Distinct().ToList()
                 };
             }
             return new ApplicationListResult
