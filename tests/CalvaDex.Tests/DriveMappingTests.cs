@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using Migration;
 using Xunit;
 
 namespace CalvaDex.Tests
@@ -9,6 +11,11 @@ namespace CalvaDex.Tests
     /// </summary>
     public sealed class DriveMappingTests
     {
+        public DriveMappingTests()
+        {
+            Loggers.Ensure();
+        }
+
         [Fact]
         public void OldPcDrivesReachTheNewPcWithTheirTransferSizes()
         {
@@ -56,6 +63,19 @@ namespace CalvaDex.Tests
                 Assert.NotNull(pcs.NewPc.WaitForDriveMapping());
                 Assert.Equal(1000, pcs.NewPc.DuplicateSizes()[@"D:\|E:\"]);
             }
+        }
+
+        [Fact]
+        public void ASavedMappingOfADriveTheOldPcNoLongerHasIsSkipped()
+        {
+            var newDrives = new List<DriveData> { new DriveData { Name = @"C:\", AvailableFreeSpace = 100000 } };
+            var oldDrives = new List<DriveData> { new DriveData { Name = @"C:\", TransferSize = 100 } };
+            // D: mapped onto itself was saved earlier; the old PC has no D: now.
+            var saved = new List<App.Markers.DriveMapping> { new App.Markers.DriveMapping { OldPCDriveLetter = @"D:\", NewPCDrivePath = @"D:\" } };
+
+            DriveChecks.MapDrives(newDrives, oldDrives, @"C:\", saved);
+
+            Assert.Equal(new[] { "C=C:\\" }, DriveChecks.DriveList.Select(d => d.OldPCDriveLetter + "=" + d.NewPCDrivePath));
         }
 
         [Fact]

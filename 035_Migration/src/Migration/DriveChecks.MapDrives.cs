@@ -82,10 +82,10 @@ namespace Migration
                         // below.
                         if (string.Equals(pair.NewPCDrivePath, pair.OldPCDriveLetter, StringComparison.OrdinalIgnoreCase))
                         {
-                            // This throws a NullReferenceException when the saved letter isn't
-                            // among the old drives. The outer catch then turns it into a
-                            // CdmException.
+                            // A saved letter that is no longer among the old drives is skipped.
                             var lOldPCDriveInfo = pOldPCDrivesInfo.FirstOrDefault(x => x.Name == pair.NewPCDrivePath);
+                            if (lOldPCDriveInfo == null)
+                                continue;
 
                             lDriveLetterToGuidMap[lOldPCDriveInfo.Name] = pair.NewPCDrivePath;
 
