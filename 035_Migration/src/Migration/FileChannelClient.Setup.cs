@@ -124,9 +124,8 @@ namespace Migration
                 SourceIPAddress = sourceConnection.HostnameOfOtherPc;
             }
 
-            // Unlike the two lookups above, this reads the connection without a null check, so a
-            // null FileMigrationSenderProcess throws here before any packet is sent.
-            AddressKind addressKind = FileMigrationSenderProcess.ConnectionMethod;
+            // Like the two lookups above, a missing connection gives a default; no packet is sent then.
+            AddressKind addressKind = FileMigrationSenderProcess?.ConnectionMethod ?? default(AddressKind);
 
             IPeerConnection senderConnection = FileMigrationSenderProcess;
             if (senderConnection != null)

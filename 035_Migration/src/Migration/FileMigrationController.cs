@@ -276,8 +276,8 @@ namespace Migration
                         string remoteAddress = remoteSource == null ? string.Empty : remoteSource.AddressOfOtherPc;
                         IPeerConnection localSource = RoutePolicy.GetConnection();
                         string localAddress = localSource == null ? string.Empty : localSource.HostnameOfOtherPc;
-                        // Unlike the lines above it, this reads Instance without a null check.
-                        AddressKind addressKind = RoutePolicy.GetConnection().ConnectionMethod;
+                        // Like the lines above it, a missing connection gives a default; no reply is sent then.
+                        AddressKind addressKind = RoutePolicy.GetConnection()?.ConnectionMethod ?? default(AddressKind);
                         IPeerConnection sender = RoutePolicy.GetConnection();
                         if (sender != null)
                         {
