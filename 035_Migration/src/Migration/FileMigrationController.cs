@@ -352,13 +352,19 @@ namespace Migration
                     switch (serverCommandPacket.ServerCommand)
                     {
                         case ServerCommandPacket.CommandKind.Value0:
-                            // Blocks the control-packet handler with no timeout until both
-                            // certificate events have been set. The old-PC event is set only by
-                            // the OldPCIPAddressPacket branch and the new-PC event only by the
-                            // NewPCCertificatePacket branch; a MigrationStoppedPacket sets both,
-                            // so a stop releases this thread if either packet never arrives.
-                            _oldPCCertificateReceivedEvent.WaitOne();
-                            _newPCCertificateReceivedEvent.WaitOne();
+                            // Blocks the control-packet handler until both certificate events
+                            // have been set, each wait for at most FileChannelConnectivityLostInSeconds.
+                            // The old-PC event is set only by the OldPCIPAddressPacket branch and
+                            // the new-PC event only by the NewPCCertificatePacket branch; a
+                            // MigrationStoppedPacket sets both. A certificate that has not arrived
+                            // in time fails the command like a missing certificate file.
+                            TimeSpan certificateWait = TimeSpan.FromSeconds(ConfigReader.GetInt("FileChannelConnectivityLostInSeconds"));
+                            if (!_oldPCCertificateReceivedEvent.WaitOne(certificateWait) || !_newPCCertificateReceivedEvent.WaitOne(certificateWait))
+                            {
+                                throw new CdmException((int)ErrorTypes.FileTransferPc2PcClientOperationFailed,
+                                     "Certificates not received before the server start",
+                                     false);
+                            }
                             if (_receivedMigrationStopped)
                             {
                                 break;
