@@ -110,7 +110,8 @@ namespace Migration
 							// pulses backupToken, so a wake-up does not prove the server started.
 							Monitor.Wait(backupToken);
 						}
-						return true;
+						// True only when ServerStartComplete finished the start (isCleanedUp).
+						return isCleanedUp;
 					}
 					else if (currentDriveLetter == driveName)
 						return true;
@@ -214,9 +215,10 @@ namespace Migration
 					}
 					catch (Exception ex)
 					{
-						// Other exceptions are logged and swallowed, so StartServer still returns
-						// true when the file copy could not start.
+						// Other exceptions are rethrown too, so the control channel reports them;
+						// isCleanedUp stays false and StartServer returns false.
 						logger.Error(logType, "Unknown exception", ex);
+						throw;
 					}
 					finally
 					{
