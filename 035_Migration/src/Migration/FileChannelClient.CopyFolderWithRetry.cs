@@ -118,8 +118,8 @@ public sealed partial class FileChannelClient : IDisposable
                                 {
                                     // backup_dir_str is followed directly by "--bwlimit" with no
                                     // space, so it must end with a space or be empty.
-                                    rclone_command = " --config " + RcloneSettings.ConfigPath + " --size-only copy OldPCHttps_" + drive_letter + @":""" + folderPath + @""" " +
-                                   destination_str + " --client-cert " + RcloneSettings.ClientCertPath + " --client-key " + RcloneSettings.ClientKeyPath + " --ca-cert " + RcloneSettings.CaCertPath + " " + backup_dir_str +
+                                    rclone_command = " --config \"" + RcloneSettings.ConfigPath + "\" --size-only copy OldPCHttps_" + drive_letter + @":""" + folderPath + @""" " +
+                                   destination_str + " --client-cert \"" + RcloneSettings.ClientCertPath + "\" --client-key \"" + RcloneSettings.ClientKeyPath + "\" --ca-cert \"" + RcloneSettings.CaCertPath + "\" " + backup_dir_str +
                                    "--bwlimit " + RcloneSettings.BandwidthLimit + " --transfers " + RcloneSettings.TransferCount + " --multi-thread-streams " + RcloneSettings.MultiThreadStreams +
                                    " --multi-thread-cutoff " + RcloneSettings.MultiThreadCutoff
                                    + " --create-empty-src-dirs --stats " + RcloneSettings.StatsInterval + " --stats-one-line --retries " + RcloneSettings.Retries + " --copy-links --no-traverse --timeout " + RcloneSettings.Timeout
@@ -128,13 +128,13 @@ public sealed partial class FileChannelClient : IDisposable
                                 else
                                 {
                                     // This is the same command as above with "--filter-from"
-                                    // added. filterFilePath is not quoted, so a path that contains
-                                    // spaces would be split into separate arguments.
-                                    rclone_command = " --config " + RcloneSettings.ConfigPath + " --size-only copy OldPCHttps_" + drive_letter + @":""" + folderPath + @""" " +
-                                   destination_str + " --client-cert " + RcloneSettings.ClientCertPath + " --client-key " + RcloneSettings.ClientKeyPath + " --ca-cert " + RcloneSettings.CaCertPath + " " + backup_dir_str +
+                                    // added. filterFilePath is quoted like folderPath, so a path
+                                    // that contains spaces stays one argument.
+                                    rclone_command = " --config \"" + RcloneSettings.ConfigPath + "\" --size-only copy OldPCHttps_" + drive_letter + @":""" + folderPath + @""" " +
+                                   destination_str + " --client-cert \"" + RcloneSettings.ClientCertPath + "\" --client-key \"" + RcloneSettings.ClientKeyPath + "\" --ca-cert \"" + RcloneSettings.CaCertPath + "\" " + backup_dir_str +
                                    "--bwlimit " + RcloneSettings.BandwidthLimit + " --transfers " + RcloneSettings.TransferCount + " --multi-thread-streams " + RcloneSettings.MultiThreadStreams +
                                    " --multi-thread-cutoff " + RcloneSettings.MultiThreadCutoff
-                                   + " --create-empty-src-dirs " + "--filter-from " + filterFilePath + " --stats " + RcloneSettings.StatsInterval + " --stats-one-line --retries " + RcloneSettings.Retries + " --copy-links --no-traverse --timeout " + RcloneSettings.Timeout
+                                   + " --create-empty-src-dirs " + @"--filter-from """ + filterFilePath + @""" --stats " + RcloneSettings.StatsInterval + " --stats-one-line --retries " + RcloneSettings.Retries + " --copy-links --no-traverse --timeout " + RcloneSettings.Timeout
                                    + " --contimeout " + RcloneSettings.ConnectTimeout + " --max-backlog " + RcloneSettings.MaxBacklog + " --low-level-retries " + RcloneSettings.LowLevelRetries + " " + RcloneSettings.ExtraArgsOne + " " + RcloneSettings.ExtraArgsTwo + " " + RcloneSettings.ExtraArgsThree;
                                 }
 

@@ -66,21 +66,21 @@ public sealed partial class FileChannelClient : IDisposable {
                   string driveLetter = context.RemoteName.Substring(0, 1);
                   if (string.IsNullOrEmpty(filterContents)) {
                      string[] args = new string[14];
-                     args[0] = " --config ";
+                     args[0] = " --config \"";
                      args[1] = RcloneSettings.ConfigPath;
-                     args[2] = " lsf OldPCHttps_";
+                     args[2] = "\" lsf OldPCHttps_";
                      args[3] = driveLetter;
                      args[4] = ":\"";
                      // The path sits inside double quotes on the command line, so embedded quotes
                      // are escaped to keep it a single argument.
                      args[5] = relativeRemotePath.Replace("\"", "\\\"") + new string('\\', relativeRemotePath.Length - relativeRemotePath.TrimEnd('\\').Length);
-                     args[6] = "\" --client-cert ";
+                     args[6] = "\" --client-cert \"";
                      args[7] = RcloneSettings.ClientCertPath;
-                     args[8] = " --client-key ";
+                     args[8] = "\" --client-key \"";
                      args[9] = RcloneSettings.ClientKeyPath;
-                     args[10] = " --ca-cert ";
+                     args[10] = "\" --ca-cert \"";
                      args[11] = RcloneSettings.CaCertPath;
-                     args[12] = " -R --files-only --fast-list ";
+                     args[12] = "\" -R --files-only --fast-list ";
                      args[13] = RcloneSettings.ExtraArgsThree;
                      command = string.Concat(args);
                   }
@@ -89,21 +89,21 @@ public sealed partial class FileChannelClient : IDisposable {
                      // finally block deletes that file on every exit path, including exceptions.
                      filterFilePath = GetFilterFilePath(filterContents, false);
                      string[] filterArgs = new string[16];
-                     filterArgs[0] = " --config ";
+                     filterArgs[0] = " --config \"";
                      filterArgs[1] = RcloneSettings.ConfigPath;
-                     filterArgs[2] = " lsf OldPCHttps_";
+                     filterArgs[2] = "\" lsf OldPCHttps_";
                      filterArgs[3] = driveLetter;
                      filterArgs[4] = ":\"";
                      filterArgs[5] = relativeRemotePath.Replace("\"", "\\\"") + new string('\\', relativeRemotePath.Length - relativeRemotePath.TrimEnd('\\').Length);
-                     filterArgs[6] = "\" --client-cert ";
+                     filterArgs[6] = "\" --client-cert \"";
                      filterArgs[7] = RcloneSettings.ClientCertPath;
-                     filterArgs[8] = " --client-key ";
+                     filterArgs[8] = "\" --client-key \"";
                      filterArgs[9] = RcloneSettings.ClientKeyPath;
-                     filterArgs[10] = " --ca-cert ";
+                     filterArgs[10] = "\" --ca-cert \"";
                      filterArgs[11] = RcloneSettings.CaCertPath;
-                     filterArgs[12] = " --filter-from ";
+                     filterArgs[12] = "\" --filter-from \"";
                      filterArgs[13] = filterFilePath;
-                     filterArgs[14] = " -R --files-only --fast-list ";
+                     filterArgs[14] = "\" -R --files-only --fast-list ";
                      filterArgs[15] = RcloneSettings.ExtraArgsThree;
                      command = string.Concat(filterArgs);
                   }

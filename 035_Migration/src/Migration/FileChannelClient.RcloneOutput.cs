@@ -202,11 +202,11 @@ namespace Migration
 
 
 
-                            syncCommand = " --config " + RcloneSettings.ConfigPath + @" copy OldPCHttps_" +
-                                          rcloneConfigName + ": \"" + DriveLetterMap.ToLocalPath(localPath) + "\" --client-cert " +
-                                          RcloneSettings.ClientCertPath + " --client-key " +
-                                          RcloneSettings.ClientKeyPath + " --ca-cert " +
-                                          RcloneSettings.CaCertPath + " --stats  " +
+                            syncCommand = " --config \"" + RcloneSettings.ConfigPath + @""" copy OldPCHttps_" +
+                                          rcloneConfigName + ": \"" + DriveLetterMap.ToLocalPath(localPath) + "\" --client-cert \"" +
+                                          RcloneSettings.ClientCertPath + "\" --client-key \"" +
+                                          RcloneSettings.ClientKeyPath + "\" --ca-cert \"" +
+                                          RcloneSettings.CaCertPath + "\" --stats  " +
                                           RcloneSettings.StatsInterval + " --stats-one-line  " +
                                           RcloneSettings.ExtraArgsOne + " " +
                                           RcloneSettings.ExtraArgsThree + " --stats 5s";
@@ -225,12 +225,12 @@ namespace Migration
                                 "MetaDataTransferResult.txt");
 
 
-                            syncCommand = " --config " + RcloneSettings.ConfigPath + @" copy OldPCHttps_" +
+                            syncCommand = " --config \"" + RcloneSettings.ConfigPath + @""" copy OldPCHttps_" +
                                           rcloneConfigName + @":""" + relativeRemotePath + @""" """ +
-                                          DriveLetterMap.ToLocalPath(localPath) + "\" --client-cert " +
-                                          RcloneSettings.ClientCertPath + " --client-key " +
-                                          RcloneSettings.ClientKeyPath + " --ca-cert " +
-                                          RcloneSettings.CaCertPath + " --stats " +
+                                          DriveLetterMap.ToLocalPath(localPath) + "\" --client-cert \"" +
+                                          RcloneSettings.ClientCertPath + "\" --client-key \"" +
+                                          RcloneSettings.ClientKeyPath + "\" --ca-cert \"" +
+                                          RcloneSettings.CaCertPath + "\" --stats " +
                                           RcloneSettings.StatsInterval + " --stats-one-line  " +
                                           RcloneSettings.ExtraArgsOne +
                                           " " + RcloneSettings.ExtraArgsThree;

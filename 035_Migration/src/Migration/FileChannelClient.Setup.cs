@@ -213,13 +213,13 @@ namespace Migration
                         // replace earlier results.
                         string rcloneLogsPath = Path.Combine(RcloneSettings.ClientFolder, "MetaDataTransferResult.txt");
                         
-                        string strCmd = " --config " + RcloneSettings.ConfigPath;
+                        string strCmd = " --config \"" + RcloneSettings.ConfigPath + "\"";
 
                         strCmd += " copy OldPCHttps_" + newPcMachineName + ":\"" + relativeRemotePath + "\" \"" +
                                   DriveLetterMap.ToLocalPath(localPath) +
-                                  "\"" + " --client-cert " + RcloneSettings.ClientCertPath +
-                                  " --client-key " + RcloneSettings.ClientKeyPath + " --ca-cert " + RcloneSettings.CaCertPath +
-                                  " " + RcloneSettings.ExtraArgsOne + " --log-file=" + rcloneLogsPath;
+                                  "\"" + " --client-cert \"" + RcloneSettings.ClientCertPath +
+                                  "\" --client-key \"" + RcloneSettings.ClientKeyPath + "\" --ca-cert \"" + RcloneSettings.CaCertPath +
+                                  "\" " + RcloneSettings.ExtraArgsOne + " --log-file=\"" + rcloneLogsPath + "\"";
                         logger.Trace(logType, "Settings Migration Folder Copy command: " +
                                                          strCmd);
                         

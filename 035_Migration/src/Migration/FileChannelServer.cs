@@ -88,7 +88,7 @@ namespace Migration {
                 foreach (var letter in DriveLetterMap.Folders) {
                     drives[letter.Key[0]] = DriveInfo.GetDrives().Where(d => letter.Value.StartsWith(d.Name, StringComparison.Ordinal)).OrderBy(d => d.Name.Length).Last();
                 }
-                var arguments = " config create " + oldPcRemote + " local copy_links true --config " + RcloneSettings.ServerConfigPath;
+                var arguments = " config create " + oldPcRemote + " local copy_links true --config \"" + RcloneSettings.ServerConfigPath + "\"";
                 using (var process = RcloneLauncher.Create(arguments)) {
                     RcloneLauncher.Start(process);
                     // Standard output is read to the end before WaitForExit so a full redirected
@@ -398,21 +398,21 @@ namespace Migration {
                     return 1;
                 }
                 var arguments = string.Concat(new string[] {
-                    " serve http --config ",
+                    " serve http --config \"",
                     RcloneSettings.ServerConfigPath,
-                    " ",
+                    "\" ",
                     oldPcRemote,
                     ":",
                     driveEntity,
-                    " --cert ",
+                    " --cert \"",
                     RcloneSettings.ServerCertificatePath,
-                    " --key ",
+                    "\" --key \"",
                     RcloneSettings.ServerKeyPath,
-                    " --client-ca ",
+                    "\" --client-ca \"",
                     RcloneSettings.ClientCaPath,
-                    " --dir-cache-time ",
+                    "\" --dir-cache-time ",
                     !string.IsNullOrEmpty(dirCacheTime) ? dirCacheTime : RcloneSettings.DirCacheTime,
-                    filterRules != null ? " --filter-from " + RcloneSettings.ServerFilterFilePath : "",
+                    filterRules != null ? " --filter-from \"" + RcloneSettings.ServerFilterFilePath + "\"" : "",
                     " --log-file=\"",
                     Path.Combine(RcloneSettings.ServerFolder, string.Format("serverlog{0}.txt", driveLetter)),
                     "\" ",
