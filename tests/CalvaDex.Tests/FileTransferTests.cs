@@ -97,6 +97,33 @@ namespace CalvaDex.Tests
             Assert.DoesNotContain(RunningTools(), line => line.Contains(" copy "));
         }
 
+        [Fact]
+        public void FileChannelIsResetWithoutAConnection()
+        {
+            Assert.Null(Record.Exception(() => newPc.ResetWithoutConnection()));
+        }
+
+        [Fact]
+        public void FailedStartOfTheCopyIsReportedByStartServer()
+        {
+            Assert.False(newPc.StartServerWithoutConfiguration('D'), "the copy's configuration cannot be written");
+        }
+
+        [Fact]
+        public void FilterFileInAFolderWithASpaceFiltersTheCopy()
+        {
+            string a = Write(@"D:\KEEP\a.txt", 100);
+            Write(@"D:\KEEP\SKIP\b.txt", 10);
+            string filter = Path.Combine(root, "filter files", "filter.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(filter));
+            File.WriteAllText(filter, "- SKIP/**\n");
+
+            newPc.CopyFolder(@"D:\", "KEEP", @"E:\KEEP", filter);
+
+            Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(Copied(@"KEEP\a.txt")));
+            Assert.False(File.Exists(Copied(@"KEEP\SKIP\b.txt")), "the filter file leaves SKIP out");
+        }
+
         /// <summary>The old PC keeps a test file it finds (else it writes one of 500 MiB).</summary>
         private void WriteTestFile(int size)
         {
@@ -179,7 +206,7 @@ namespace CalvaDex.Tests
             foreach (var setting in new Dictionary<string, string>
             {
                 { "DriveLetterFolders", drives },
-                { "FileTransferWorkFolder", Path.Combine(Root, pc, "work") },
+                { "FileTransferWorkFolder", Path.Combine(Root, pc, "work folder") },
                 { "ProgramDataFolder", @"C:\ProgramData" },
                 { "TestFileTransferTime", "5" },
             })
@@ -267,6 +294,43 @@ namespace CalvaDex.Tests
         public bool StartServer(char drive) => FileChannelClient.Instance.StartServerIfRequired(drive, @"E:\", "2s");
 
         public bool StopServer() => FileChannelClient.Instance.StopServer();
+
+        /// <summary>The new PC resets its file channel while it has no control channel.</summary>
+        public void ResetWithoutConnection()
+        {
+            FileMigrationController.DeregisterControlChannel();
+            SecureNetworkTransport.Instance = null;
+            try
+            {
+                FileChannelClient.Instance.SetUpFileChannel();
+            }
+            catch (Exception e)
+            {
+                throw new InvalidOperationException(e.ToString());
+            }
+            finally
+            {
+                SecureNetworkTransport.Instance = transport;
+            }
+        }
+
+        /// <summary>Asks for a server of the drive while a folder stands where the copy's configuration goes.</summary>
+        public bool StartServerWithoutConfiguration(char drive)
+        {
+            Directory.CreateDirectory(RcloneSettings.ConfigPath);
+            try
+            {
+                return StartServer(drive);
+            }
+            finally
+            {
+                Directory.Delete(RcloneSettings.ConfigPath);
+            }
+        }
+
+        /// <summary>Copies a first-level folder of an old PC drive to the given new PC folder through a filter file.</summary>
+        public void CopyFolder(string drive, string folder, string destination, string filterFile) =>
+            FileChannelClient.Instance.CopyFolderWithRetry(drive, drive.Substring(0, 2), folder, destination, 0, filterFile, destination.Substring(0, 3));
 
         /// <summary>Copies the selected paths of old drive D (first-level folder given) to new drive E.</summary>
         public void Transfer(string[] selected, string[] unselected, string folder)

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using CalvaDex.Packets.FileMigration;
 using CalvaDex.Packets.MigrationStop;
 using Microsoft.Win32;
@@ -18,7 +19,8 @@ namespace CalvaDex.Tests
     /// <summary>
     /// The TCP listener's stop, the registry export of
     /// multi-strings and non-ASCII expandable strings, the port scan without a process watcher,
-    /// a migration stop while the start-server command waits, and the user-data size.
+    /// a migration stop while the start-server command waits, the end of that wait when no certificate
+    /// comes, and the user-data size.
     /// </summary>
     public sealed class ServerAndExportTests
     {
@@ -110,6 +112,21 @@ namespace CalvaDex.Tests
         }
 
         [Fact]
+        public void StartServerCommandWithoutACertificateFailsAfterTheWait()
+        {
+            // An old PC in a domain of its own, whose file channel counts as lost after one second.
+            XDocument config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            config.Root.Element("appSettings").Add(new XElement("add", new XAttribute("key", "FileChannelConnectivityLostInSeconds"), new XAttribute("value", "1")));
+            string file = Path.Combine(Path.GetTempPath(), "CalvaDexWait-" + Guid.NewGuid().ToString("N") + ".config");
+            config.Save(file);
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = file };
+            AppDomain domain = AppDomain.CreateDomain("CalvaDexWait", null, setup);
+            var oldPc = (StartServerCommand)domain.CreateInstanceAndUnwrap(typeof(StartServerCommand).Assembly.FullName, typeof(StartServerCommand).FullName);
+
+            Assert.Equal(nameof(Shared.CdmException), oldPc.Run(20000));
+        }
+
+        [Fact]
         public void UserDataSizeIsMeasuredAndAnEmptySettingCountsNothing()
         {
             Directory.CreateDirectory("/tmp/calvadex-drives/C/Users");
@@ -121,6 +138,26 @@ namespace CalvaDex.Tests
 
             workspace.Setting = string.Empty;
             Assert.Equal(0L, calculator.SetUsersInclusionSizeAsync2("C:").Result);
+        }
+
+        /// <summary>The start-server command on an old PC that got no certificate.</summary>
+        public sealed class StartServerCommand : MarshalByRefObject
+        {
+            /// <summary>The name of the exception the command ends with ("waiting" while it still waits).</summary>
+            public string Run(int milliseconds)
+            {
+                Loggers.Ensure();
+                new CalvaDex.Exceptions.MigrationErrorCodes();
+                Task start = Task.Run(() => FileMigrationController.HandleControlPacket(new ServerCommandPacket(ServerCommandPacket.CommandKind.Value0)));
+                try
+                {
+                    return start.Wait(milliseconds) ? "completed" : "waiting";
+                }
+                catch (AggregateException e)
+                {
+                    return e.InnerException.GetType().Name;
+                }
+            }
         }
 
         /// <summary>An OS drive C: whose Users folder holds alice (100 bytes, logged in) and bob (50); its root holds 1000 bytes.</summary>
