@@ -1,7 +1,11 @@
 using System;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
+using CdmMessages;
 using IxviDex.Events;
 using MessageRouting;
+using WebSocket4Net;
 using Xunit;
 
 namespace CdmController.Tests
@@ -30,6 +34,18 @@ namespace CdmController.Tests
             public void Close() { }
         }
 
+        /// <summary>Runs what an async void method posts inline and keeps the exception it would throw.</summary>
+        private sealed class TickContext : SynchronizationContext
+        {
+            public Exception Error;
+            public readonly ManualResetEventSlim Completed = new ManualResetEventSlim();
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); } catch (Exception e) { Error = e; }
+            }
+            public override void OperationCompleted() => Completed.Set();
+        }
+
         [Fact]
         public void ALostNoticeWhoseSendFailsDoesNotBlockTheNextNotice()
         {
@@ -46,6 +62,69 @@ namespace CdmController.Tests
             {
                 ConnectionStatusNotifier.Instance.Reset();
                 ConnectionStatusNotifier.Instance.SetClientSocket(core.Client);
+            }
+        }
+
+        [Fact]
+        public void ANetworkChangeWhoseNoticeFailsDoesNotBlockTheNextChange()
+        {
+            var onNetworkChanged = typeof(CdmClient).GetMethod("OnNetworkChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+            var state = NetworkDBOperations.SelectActiveConnection();
+            var lastStatus = NetworkStatusCache.LastStatus;
+            bool paired = MigrationState.Instance.IsPaired;
+            // Paired, and the last status sent names this network: a change sends the re-established notice.
+            NetworkStatusCache.LastStatus = new CdmMessaging.Network.Out.Status { Lan = new LanInfo { LanName = state.NetworkName }, Wifi = new WifiInfo { WifiName = state.WifiName } };
+            MigrationState.Instance.IsPaired = true;
+            using (var client = new CdmClient("wss://127.0.0.1:1/", "basic", WebSocketVersion.Rfc6455))
+            {
+                try
+                {
+                    ConnectionStatusNotifier.Instance.SetClientSocket(new FailingLink());
+                    onNetworkChanged.Invoke(client, new object[] { null, EventArgs.Empty });
+
+                    Task next = Task.Run(() => onNetworkChanged.Invoke(client, new object[] { null, EventArgs.Empty }));
+                    Assert.True(next.Wait(TimeSpan.FromSeconds(20)), "the next network change waits for the failed one");
+                }
+                finally
+                {
+                    NetworkStatusCache.LastStatus = lastStatus;
+                    MigrationState.Instance.IsPaired = paired;
+                    ConnectionStatusNotifier.Instance.Reset();
+                    ConnectionStatusNotifier.Instance.SetClientSocket(core.Client);
+                }
+            }
+        }
+
+        [Fact]
+        public void TimerTicksWhoseBatteryNoticeFailsEndWithoutAnUnhandledException()
+        {
+            var tick = typeof(CdmClient).GetMethod("CheckTimerStatus", BindingFlags.NonPublic | BindingFlags.Instance);
+            int? stored = ClientSettings.Instance.LastBatteryStatus;
+            var testContext = SynchronizationContext.Current;
+            using (var client = new CdmClient("wss://127.0.0.1:1/", "basic", WebSocketVersion.Rfc6455))
+            {
+                try
+                {
+                    ConnectionStatusNotifier.Instance.SetClientSocket(new FailingLink());
+                    for (int i = 0; i < 2; i++)
+                    {
+                        // A battery code other than the stored one: the tick sends it, and the send fails.
+                        ClientSettings.Instance.LastBatteryStatus = NetworkDBOperations.SelectBatteryStatus().Item2 == 0 ? 2465 : 0;
+                        var context = new TickContext();
+                        SynchronizationContext.SetSynchronizationContext(context);
+                        tick.Invoke(client, new object[] { null });
+                        SynchronizationContext.SetSynchronizationContext(testContext);
+                        Assert.True(context.Completed.Wait(TimeSpan.FromSeconds(20)), "timer tick " + i + " did not end");
+                        Assert.Null(context.Error);
+                    }
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(testContext);
+                    ClientSettings.Instance.LastBatteryStatus = stored;
+                    ConnectionStatusNotifier.Instance.Reset();
+                    ConnectionStatusNotifier.Instance.SetClientSocket(core.Client);
+                }
             }
         }
     }

@@ -319,18 +319,28 @@ namespace MessageRouting
         /// <param name="state"></param>
         private async void CheckTimerStatus(object state)
         {
-            await Task.Run(new Action(RaisePowerStatusChange));
+            // An exception must not leave this async void method: it would end the process.
+            try
+            {
+                await Task.Run(new Action(RaisePowerStatusChange));
+            }
+            catch (System.Exception ex)
+            {
+                logger.LogError(logType, "Exception in timer tick", ex);
+            }
         }
 
         private void OnNetworkChanged(object sender, EventArgs e)
         {
+            bool semaphoreHeld = false;
             try
             {
                 logger.LogInfo(logType, "Network Availability Changed Event occured");
                 // The availability and address events both land here and can fire together. This
                 // semaphore lets only one handler at a time compare and update the cached names.
-                // Each branch releases it at its end.
+                // Each branch releases it at its end; the catch releases it when a branch throws.
                 networkStatusSemaphore.Wait();
+                semaphoreHeld = true;
                 
                 NetworkStateEventArgs networkState = NetworkDBOperations.SelectActiveConnection();
                 String networkName = Convert.ToString(networkState.NetworkName);
@@ -379,6 +389,7 @@ namespace MessageRouting
                     }
 
                     int count = networkStatusSemaphore.Release();
+                    semaphoreHeld = false;
                     logger.LogInfo(logType, "NetworkStatus changed");
                 }
                 else
@@ -404,12 +415,16 @@ namespace MessageRouting
                         }
                     }
                     int count = networkStatusSemaphore.Release();
-
+                    semaphoreHeld = false;
                 }
             }
             catch (System.Exception ex)
             {
                 logger.LogError(logType, "Exception Occured:", ex);
+                if (semaphoreHeld)
+                {
+                    networkStatusSemaphore.Release();
+                }
             }
         }
 
@@ -464,35 +479,42 @@ namespace MessageRouting
             bool acPlugged = !(tplBattery.Item2 == 2465);
 
             batteryStatusSemaphore.Wait();
-            // Only codes 2465 and 0 are handled. Any other plug code is dropped without updating
-            // the stored value.
-            if (tplBattery.Item2 == 2465 || tplBattery.Item2 == 0)
+            // Released in the finally block, so a failed send does not block the later ticks.
+            try
             {
-                int? batteryStatus = ClientSettings.Instance.LastBatteryStatus;
-                // Reports when nothing is stored yet and the code is not 0, or when the stored
-                // code differs from the current one. For example, stored 2465 and current 0 sends,
-                // while stored 0 and current 0 does not.
-                if (!(batteryStatus.HasValue || tplBattery.Item2 == 0) || (ClientSettings.Instance.LastBatteryStatus.HasValue && ClientSettings.Instance.LastBatteryStatus.Value != tplBattery.Item2))
+                // Only codes 2465 and 0 are handled. Any other plug code is dropped without updating
+                // the stored value.
+                if (tplBattery.Item2 == 2465 || tplBattery.Item2 == 0)
                 {
-                    // Even when the code has changed, a message is sent only if the device is not
-                    // migrated, CDM is enabled, or the code is 0.
-                    if (!MigrationState.Instance.IsMigrated || MigrationState.Instance.IsCdmEnabled || tplBattery.Item2 == 0)
+                    int? batteryStatus = ClientSettings.Instance.LastBatteryStatus;
+                    // Reports when nothing is stored yet and the code is not 0, or when the stored
+                    // code differs from the current one. For example, stored 2465 and current 0 sends,
+                    // while stored 0 and current 0 does not.
+                    if (!(batteryStatus.HasValue || tplBattery.Item2 == 0) || (ClientSettings.Instance.LastBatteryStatus.HasValue && ClientSettings.Instance.LastBatteryStatus.Value != tplBattery.Item2))
                     {
-                        ConnectionStatusNotifier communicator = ConnectionStatusNotifier.Instance;
-                        var status = new CdmMessaging.Battery.Out.Status();
-                        status.Details = tplBattery.Item1;
-                        status.FailureCode = tplBattery.Item2;
-                        status.BatteryStatus = acPlugged;
-                        communicator.SendMessage(status, null, ComponentType.Device, null, EntryListHolder.Entries);
-                        AppSettings.UpdateAppSetting(ComponentType.Controller.ToString(), (bool?)MigrationState.Instance.IsCdmEnabled);
-                        LogConfigUpdater.UpdatePattern(CdmConstants.CommonMigrationStatus.BATTERY_STATUS.ToString());
+                        // Even when the code has changed, a message is sent only if the device is not
+                        // migrated, CDM is enabled, or the code is 0.
+                        if (!MigrationState.Instance.IsMigrated || MigrationState.Instance.IsCdmEnabled || tplBattery.Item2 == 0)
+                        {
+                            ConnectionStatusNotifier communicator = ConnectionStatusNotifier.Instance;
+                            var status = new CdmMessaging.Battery.Out.Status();
+                            status.Details = tplBattery.Item1;
+                            status.FailureCode = tplBattery.Item2;
+                            status.BatteryStatus = acPlugged;
+                            communicator.SendMessage(status, null, ComponentType.Device, null, EntryListHolder.Entries);
+                            AppSettings.UpdateAppSetting(ComponentType.Controller.ToString(), (bool?)MigrationState.Instance.IsCdmEnabled);
+                            LogConfigUpdater.UpdatePattern(CdmConstants.CommonMigrationStatus.BATTERY_STATUS.ToString());
+                        }
+                        // The code is stored even when the send above was skipped, so a suppressed
+                        // change is not reported on a later tick.
+                        ClientSettings.Instance.LastBatteryStatus = tplBattery.Item2;
                     }
-                    // The code is stored even when the send above was skipped, so a suppressed
-                    // change is not reported on a later tick.
-                    ClientSettings.Instance.LastBatteryStatus = tplBattery.Item2;
                 }
             }
-            int count = batteryStatusSemaphore.Release();
+            finally
+            {
+                int count = batteryStatusSemaphore.Release();
+            }
         }
 
         /// <summary>
