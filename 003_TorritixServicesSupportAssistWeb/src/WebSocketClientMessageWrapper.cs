@@ -54,6 +54,12 @@ namespace Torritix.Services.SupportAssist.WebsocketConnection
 
         private static readonly object _syncLockObj = new object();
 
+        /// <summary>
+        /// Held for a whole SendRequest, so one request at a time uses the shared event and
+        /// response value: a reply wakes the one waiter and fills its response.
+        /// </summary>
+        private static readonly object _requestLock = new object();
+
         private const string MESSAGEID = "ClientRequest";
 
         private const string COMMAND = "GetApiResponse";
@@ -147,13 +153,19 @@ namespace Torritix.Services.SupportAssist.WebsocketConnection
                 _webSocketClientMessageDispatcher.OnMessageReceived += WebSocketClientMessageDispatcher_OnMessageReceived;
             }
 
+            // A previous Dispose closed the shared event; a new one makes the waits work again.
+            if (_autoResetEvent.SafeWaitHandle.IsClosed)
+            {
+                _autoResetEvent = new AutoResetEvent(false);
+            }
+
             _isInitialized = true;
         }
 
         /// <summary>
-        /// Disposes the shared event, after which waits in SendRequest are skipped and requests
-        /// return immediately. The singleton instance stays in place and the constructor does not
-        /// run again, so the event is never recreated.
+        /// Disposes the shared event and marks the instance uninitialized, after which the waits
+        /// in SendRequest are skipped and requests return the initialization timeout at once. The
+        /// singleton instance stays in place; the next Initialize creates a new event.
         /// </summary>
         public void Dispose()
         {
@@ -167,6 +179,7 @@ namespace Torritix.Services.SupportAssist.WebsocketConnection
             }
 
             _webSocketClientMessageDispatcher = null;
+            _isInitialized = false;
             
             if (_autoResetEvent != null)
             {
@@ -181,59 +194,64 @@ namespace Torritix.Services.SupportAssist.WebsocketConnection
         /// <returns>Response from WebSocket client</returns>
         public string SendRequest(ClientRequest clientRequest)
         {
-            try
+            lock (_requestLock)
             {
-                if (!_isInitialized)
+                try
                 {
-                    if (!_autoResetEvent.SafeWaitHandle.IsClosed)
-                    {
-                        _initializedTimer.Start();
-                        // The wait lasts INIT_TIMEOUT seconds, and the timer fires after the same
-                        // 30 seconds to Set the event. Initialize itself never signals, so a
-                        // caller here waits the full period even when initialization completes
-                        // sooner.
-                        _autoResetEvent.WaitOne(new TimeSpan(0, 0, INIT_TIMEOUT));
-                    }
-
-                    // Checked again after waking because the event may have been set by the timer
-                    // or by a message rather than by initialization.
                     if (!_isInitialized)
                     {
-                        return INIT_TIMEOUT_RESPONSE;
+                        if (!_autoResetEvent.SafeWaitHandle.IsClosed)
+                        {
+                            _initializedTimer.Start();
+                            // The wait lasts INIT_TIMEOUT seconds, and the timer fires after the same
+                            // 30 seconds to Set the event. Initialize itself never signals, so a
+                            // caller here waits the full period even when initialization completes
+                            // sooner.
+                            _autoResetEvent.WaitOne(new TimeSpan(0, 0, INIT_TIMEOUT));
+                        }
+
+                        // Checked again after waking because the event may have been set by the timer
+                        // or by a message rather than by initialization.
+                        if (!_isInitialized)
+                        {
+                            return INIT_TIMEOUT_RESPONSE;
+                        }
+                    }
+
+                    string requestData = JsonConvert.SerializeObject(GetRequestModel(clientRequest));
+                
+                    // Cleared before sending so that if no reply arrives within the wait, the caller
+                    // gets an empty string rather than a previous response. The event is reset so a
+                    // signal left by a late reply or the init timer does not end this wait early.
+                    ResponseValue = string.Empty;
+                    _autoResetEvent.Reset();
+
+                    // With a null client nothing is sent, yet the method still waits up to 60 seconds
+                    // below and returns the empty value.
+                    if (_webSocketClient != null)
+                    {
+                        _webSocketClient.SendMessage(requestData);
                     }
                 }
-
-                string requestData = JsonConvert.SerializeObject(GetRequestModel(clientRequest));
-                
-                // Cleared before sending so that if no reply arrives within the wait, the caller
-                // gets an empty string rather than a previous response.
-                ResponseValue = string.Empty;
-
-                // With a null client nothing is sent, yet the method still waits up to 60 seconds
-                // below and returns the empty value.
-                if (_webSocketClient != null)
+                catch (Exception ex)
                 {
-                    _webSocketClient.SendMessage(requestData);
+                    Logger.Error("Exception occured while web socket client sending messge to server : " + ex.Message);
+                    return FAILD_RESPONSE;
                 }
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("Exception occured while web socket client sending messge to server : " + ex.Message);
-                return FAILD_RESPONSE;
-            }
             
-            Logger.Debug("Waiting for the response");
+                Logger.Debug("Waiting for the response");
 
-            // The event may be closed by Dispose; WaitOne on a closed handle would throw outside
-            // the try block, so this check keeps the call from failing here.
-            if (!_autoResetEvent.SafeWaitHandle.IsClosed)
-            {
-                // The result of WaitOne is ignored: after 60 seconds without a reply the method
-                // returns whatever ResponseValue holds, normally empty.
-                _autoResetEvent.WaitOne(new TimeSpan(0, 0, 60));
+                // The event may be closed by Dispose; WaitOne on a closed handle would throw outside
+                // the try block, so this check keeps the call from failing here.
+                if (!_autoResetEvent.SafeWaitHandle.IsClosed)
+                {
+                    // The result of WaitOne is ignored: after 60 seconds without a reply the method
+                    // returns whatever ResponseValue holds, normally empty.
+                    _autoResetEvent.WaitOne(new TimeSpan(0, 0, 60));
+                }
+
+                return ResponseValue;
             }
-
-            return ResponseValue;
         }
 
         /// <summary>
