@@ -79,6 +79,8 @@ namespace CalvaDex.Tests
             {
                 try
                 {
+                    // Until sleep has replaced the forked runtime, the system names the new process otherwise.
+                    Assert.True(SpinWait.SpinUntil(() => Process.GetProcessById(other.Id).ProcessName == "sleep", 20000), "sleep did not start");
                     string netstat = "  TCP    0.0.0.0:5555           0.0.0.0:0              LISTENING       " + other.Id + "\r\n";
 
                     List<ProcessInfo> found = new PreCheckService().QueryRecords(5555, false, netstat, new AdminStatus { IsAdmin = true }, null);
