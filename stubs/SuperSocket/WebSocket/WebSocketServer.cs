@@ -20,8 +20,8 @@ namespace SuperSocket.WebSocket
 {
     public class WebSocketServer : IWebSocketServer, IDisposable
     {
-        /// <summary>Ping period of TLS sessions (see WebSocketSession.StartPings).</summary>
-        private const int TlsPingMilliseconds = 100;
+        /// <summary>Ping periods of TLS sessions: for a few seconds after a message, and otherwise (see WebSocketSession.StartPings).</summary>
+        private const int TlsPingMilliseconds = 10, TlsIdlePingMilliseconds = 100;
         private readonly ConcurrentDictionary<string, WebSocketSession> sessions = new ConcurrentDictionary<string, WebSocketSession>();
         private readonly object stateLock = new object();
         private ServerConfig config;
@@ -202,7 +202,7 @@ namespace SuperSocket.WebSocket
             }
             if (certificate != null)
             {
-                session.StartPings(TlsPingMilliseconds);
+                session.StartPings(TlsPingMilliseconds, TlsIdlePingMilliseconds);
             }
             Raise(() => NewSessionConnected?.Invoke(session));
             session.ReceiveLoop(text => Raise(() => NewMessageReceived?.Invoke(session, text)));

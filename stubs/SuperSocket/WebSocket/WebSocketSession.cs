@@ -17,6 +17,7 @@ namespace SuperSocket.WebSocket
         private const string HandshakeGuid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
         private const int OpContinuation = 0, OpText = 1, OpBinary = 2, OpClose = 8, OpPing = 9, OpPong = 10;
         private const int CloseWaitMilliseconds = 1000;
+        private const int ActiveMilliseconds = 5000;
 
         private readonly SocketSession transport;
         private readonly int maxRequestLength;
@@ -25,6 +26,7 @@ namespace SuperSocket.WebSocket
         private CloseReason pendingReason;
         private Timer closeTimer;
         private Timer pingTimer;
+        private int lastMessage = Environment.TickCount, lastPing;
 
         private WebSocketSession(SocketSession transport, int maxRequestLength, string subProtocol)
         {
@@ -59,6 +61,7 @@ namespace SuperSocket.WebSocket
         {
             if (Connected)
             {
+                lastMessage = Environment.TickCount;
                 WriteFrame(OpText, Encoding.UTF8.GetBytes(message ?? string.Empty));
             }
         }
@@ -85,18 +88,25 @@ namespace SuperSocket.WebSocket
         }
 
         /// <summary>
-        /// Sends a ping every <paramref name="milliseconds"/> (skipped while another frame is being written).
+        /// Sends a ping every <paramref name="milliseconds"/> for a few seconds after a message in or out, and every
+        /// <paramref name="idleMilliseconds"/> otherwise (skipped while another frame is being written).
         /// Under Mono, SslStream has no BeginRead/BeginWrite of its own, so the base Stream lets a client's
         /// BeginWrite start only after its pending BeginRead ends: a WebSocket4Net client over TLS can send
-        /// only after it has received something, and these pings give it that chance.
+        /// only after it has received something, and these pings give it that chance. The client's reader often
+        /// takes the stream again first, most of all on a busy machine, so a reply needs many chances.
         /// </summary>
-        internal void StartPings(int milliseconds)
+        internal void StartPings(int milliseconds, int idleMilliseconds)
         {
             pingTimer = new Timer(_ =>
             {
+                int now = Environment.TickCount;
+                if (now - lastMessage > ActiveMilliseconds && now - lastPing < idleMilliseconds)
+                {
+                    return;
+                }
                 if (Connected && Monitor.TryEnter(writeLock))
                 {
-                    try { WriteFrame(OpPing, new byte[0]); }
+                    try { lastPing = now; WriteFrame(OpPing, new byte[0]); }
                     finally { Monitor.Exit(writeLock); }
                 }
             }, null, milliseconds, milliseconds);
@@ -194,6 +204,7 @@ namespace SuperSocket.WebSocket
                             message.Write(payload, 0, payload.Length);
                             if (fin)
                             {
+                                lastMessage = Environment.TickCount;
                                 // Binary messages have no receiver in this server and are dropped.
                                 if (messageOpcode == OpText) onText(Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
                                 message.SetLength(0);
