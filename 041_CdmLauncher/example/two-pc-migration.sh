@@ -48,8 +48,9 @@ setup() {   # $1 = pc, $2 = troubleshoot site port
     tree "$AGENT" "$d/agent"
     sed -i "s|\"KatanaPort\" value=\"[0-9]*\"|\"KatanaPort\" value=\"$2\"|; s|</appSettings>|  <add key=\"CdmDirectory\" value=\"$d/cdm\" />\n  <add key=\"CertificateFolder\" value=\"$d/certificates\" />\n  <add key=\"AppStateDatabase\" value=\"$d/agent.db\" />\n</appSettings>|" "$d/agent/AppSettings.config"
     tree "$CDM" "$d/cdm"
-    # the file transfer tool under a name of this run (the file channel ends every process of the tool's name)
-    ln -s /usr/bin/rclone "$d/rclone-$1-${RUN##*-}"
+    # the file transfer tool under a name of this run (the file channel ends every process of the tool's name); a hard
+    # link or a copy, as Mono names a process after the file it runs, which for a symbolic link is its target
+    ln /usr/bin/rclone "$d/rclone-$1-${RUN##*-}" 2>/dev/null || cp /usr/bin/rclone "$d/rclone-$1-${RUN##*-}"
     osslsigncode sign -certs "$RUN/signer.pem" -key "$RUN/signer.key" -h sha256 -in "$CDM/log4net.dll" -out "$d/cdm/log4net.signed" >/dev/null
     mv -f "$d/cdm/log4net.signed" "$d/cdm/log4net.dll"
     # the CDM's settings: its config as built, with the locale section 035 reads and this PC's settings

@@ -102,10 +102,12 @@ namespace CalvaDexController.Tests
             config.AppSettings.Settings.Add("DriveLetterFolders", "C=" + Path.Combine(Folder, "C"));
             Directory.CreateDirectory(Path.Combine(Folder, "C", "Data"));
             File.WriteAllBytes(Path.Combine(Folder, "C", "Data", "doc.txt"), new byte[100]);
-            // The file transfer tool (rclone) under a name of this test run: the file channel ends
-            // every process of the tool's name, so other test runs' copies are left alone.
+            // A copy of the file transfer tool (rclone) under a name of this test run: the file channel ends
+            // every process of the tool's name, so other test runs' copies are left alone. Mono names a
+            // process after the file it runs, the target of a link, so the tool is copied, not linked.
             string tool = Path.Combine(Folder, "cdx" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            System.Diagnostics.Process.Start("ln", "-s /usr/bin/rclone " + tool).WaitForExit();
+            File.Copy("/usr/bin/rclone", tool);
+            System.Diagnostics.Process.Start("chmod", "+x " + tool).WaitForExit();
             config.AppSettings.Settings.Add("FileTransferUtilPath", tool);
             config.AppSettings.Settings.Add("FileTransferWorkFolder", Path.Combine(Folder, "work"));
             config.Save();
