@@ -106,8 +106,7 @@ namespace CalvaDexController.Tests
             // every process of the tool's name, so other test runs' copies are left alone. Mono names a
             // process after the file it runs, the target of a link, so the tool is copied, not linked.
             string tool = Path.Combine(Folder, "cdx" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            File.Copy("/usr/bin/rclone", tool);
-            System.Diagnostics.Process.Start("chmod", "+x " + tool).WaitForExit();
+            System.Diagnostics.Process.Start("cp", "/usr/bin/rclone " + tool).WaitForExit();
             config.AppSettings.Settings.Add("FileTransferUtilPath", tool);
             config.AppSettings.Settings.Add("FileTransferWorkFolder", Path.Combine(Folder, "work"));
             config.Save();
