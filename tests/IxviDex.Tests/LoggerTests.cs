@@ -95,6 +95,17 @@ namespace IxviDex.Tests
         }
 
         [Fact]
+        public void LoggerSetNotToCreateItsFileWritesNothingAndDoesNotThrow()
+        {
+            var logger = new ConfiguredLogger(new LoggerSettings { FileName = "Off", LogDirectory = Loggers.Directory, FolderName = "Off", CreateFile = false });
+
+            Assert.False(logger.IsErrorEnabled);
+            logger.LogError(typeof(LoggerTests), "error");
+            logger.FormatInfo(typeof(LoggerTests), "info {0}", 1);
+            Assert.False(Directory.Exists(Path.Combine(Loggers.Directory, "Off")));
+        }
+
+        [Fact]
         public void MaskedLogHidesPrivateValuesAndItsUnmaskedMirrorKeepsThem()
         {
             Loggers.Ensure();

@@ -44,15 +44,15 @@ namespace Shared {
         
         public log4net.ILog Logger { get { return logger; } }
         
-        public bool IsDebugEnabled { get { return logger.IsDebugEnabled; } }
+        public bool IsDebugEnabled { get { return logger != null && logger.IsDebugEnabled; } }
         
-        public bool IsInfoEnabled { get { return logger.IsInfoEnabled; } }
+        public bool IsInfoEnabled { get { return logger != null && logger.IsInfoEnabled; } }
         
-        public bool IsWarnEnabled { get { return logger.IsWarnEnabled; } }
+        public bool IsWarnEnabled { get { return logger != null && logger.IsWarnEnabled; } }
 
-        public bool IsErrorEnabled { get { return logger.IsErrorEnabled; } }
+        public bool IsErrorEnabled { get { return logger != null && logger.IsErrorEnabled; } }
         
-        public bool IsFatalEnabled { get { return logger.IsFatalEnabled; } }
+        public bool IsFatalEnabled { get { return logger != null && logger.IsFatalEnabled; } }
         
         /// <summary>
         /// Each logging method throws only for a null message or an empty format. Message text is
@@ -68,7 +68,7 @@ namespace Shared {
 	        }
 	        
 	        //Debug logging is enabled in log4net config file
-	        if (Logger.IsDebugEnabled) {
+	        if (IsDebugEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
 				WriteLog(type, text, "DEBUG");
 			}
@@ -80,7 +80,7 @@ namespace Shared {
 	        }
 	        
         	//Debug logging is enabled in log4net config file
-	        if (Logger.IsDebugEnabled) {
+	        if (IsDebugEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
 	        	WriteLog(type, text, "DEBUG");
         	}
@@ -94,7 +94,7 @@ namespace Shared {
 	        }
             
             //Debug logging is enabled in log4net config file
-	        if (Logger.IsDebugEnabled) {
+	        if (IsDebugEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
 				WriteLog(type, text, "DEBUG");
 			}            
@@ -106,7 +106,7 @@ namespace Shared {
 	        }
             
             //Debug logging is enabled in log4net config file
-	        if (Logger.IsDebugEnabled) {
+	        if (IsDebugEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
 				WriteLog(type, text, "DEBUG");
 			}
@@ -118,7 +118,7 @@ namespace Shared {
 	        }
             
             //Debug logging is enabled in log4net config file
-	        if (Logger.IsDebugEnabled) {
+	        if (IsDebugEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
 				WriteLog(type, text, "DEBUG");
 	        }
@@ -130,7 +130,7 @@ namespace Shared {
 	        }
             
             //Debug logging is enabled in log4net config file
-	        if (Logger.IsDebugEnabled) {
+	        if (IsDebugEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
 				WriteLog(type, text, "DEBUG");
 			}
@@ -141,7 +141,7 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
             	WriteLog(type, text, "INFO");
 			}
@@ -152,7 +152,7 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
             	WriteLog(type, text, "INFO");
             }
@@ -163,7 +163,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
 				WriteLog(type, text, "INFO");
 			}   
@@ -174,7 +174,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
 				WriteLog(type, text, "INFO");
 			}
@@ -185,7 +185,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
 				WriteLog(type, text, "INFO");
 			}
@@ -196,7 +196,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsInfoEnabled) {
+	        if (IsInfoEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
 				WriteLog(type, text, "INFO");
 			}
@@ -207,7 +207,7 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
 				WriteLog(type, text, "WARN");
 			}
@@ -218,7 +218,7 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
 				WriteLog(type, text, "WARN");
 			}
@@ -229,7 +229,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
 				WriteLog(type, text, "WARN");
 			}   
@@ -240,7 +240,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
 				WriteLog(type, text, "WARN");
 			}
@@ -251,7 +251,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
 				WriteLog(type, text, "WARN");
 	        }
@@ -262,7 +262,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
 				WriteLog(type, text, "WARN");
 			}
@@ -273,7 +273,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsWarnEnabled) {
+	        if (IsWarnEnabled) {
 	        	string text = LogMessageHelper.FormatWithProvider(provider, format, args);
 				WriteLog(type, text, "WARN");
 			}
@@ -284,7 +284,7 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
 				WriteLog(type, text, "ERROR");
 			}
@@ -295,7 +295,7 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
 				WriteLog(type, text, "ERROR");
 			}
@@ -306,7 +306,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
 				WriteLog(type, text, "ERROR");
 			}
@@ -317,7 +317,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
 				WriteLog(type, text, "ERROR");
 			}
@@ -328,7 +328,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
 				WriteLog(type, text, "ERROR");
 	        }
@@ -339,7 +339,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
 				WriteLog(type, text, "ERROR");
 			}
@@ -350,7 +350,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsErrorEnabled) {
+	        if (IsErrorEnabled) {
 	        	string text = LogMessageHelper.FormatWithProvider(provider, format, args);
 				WriteLog(type, text, "ERROR");
 			}
@@ -361,7 +361,7 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatObject(message);
 				WriteLog(type, text, "FATAL");
 			}
@@ -372,7 +372,7 @@ namespace Shared {
 		        throw new ArgumentNullException("message");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatWithException(message, exception);
 				WriteLog(type, text, "FATAL");
 			}
@@ -383,7 +383,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatParams(format, args);
 				WriteLog(type, text, "FATAL");
 			} 
@@ -394,7 +394,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatText(format, arg0);
 				WriteLog(type, text, "FATAL");
 			}
@@ -405,7 +405,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatTwoArgs(format, arg0, arg1);
 				WriteLog(type, text, "FATAL");
 	        }
@@ -416,7 +416,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatThreeArgs(format, arg0, arg1, arg2);
 				WriteLog(type, text, "FATAL");
 			}
@@ -427,7 +427,7 @@ namespace Shared {
 		        throw new ArgumentNullException("format");
 	        }
             
-	        if (Logger.IsFatalEnabled) {
+	        if (IsFatalEnabled) {
 	        	string text = LogMessageHelper.FormatWithProvider(provider, format, args);
 				WriteLog(type, text, "FATAL");
 			}
