@@ -79,6 +79,30 @@ namespace CalvaDex.Tests
         }
 
         [Fact]
+        public void ADriveIsNotMappedOntoItsLetterWhenAnEarlierMappingFilledThatDrive()
+        {
+            var newDrives = new List<DriveData> { new DriveData { Name = @"C:\", AvailableFreeSpace = 100000, DriveType = MimeLio.Common.PCDriveType.Fixed }, new DriveData { Name = @"D:\", AvailableFreeSpace = 1000, DriveType = MimeLio.Common.PCDriveType.Fixed } };
+            var oldDrives = new List<DriveData> { new DriveData { Name = @"C:\", TransferSize = 800 }, new DriveData { Name = @"D:\", TransferSize = 800 } };
+
+            // The old OS drive C: goes onto the new OS drive D:, which leaves 200 bytes there.
+            DriveChecks.MapDrives(newDrives, oldDrives, @"D:\", new List<App.Markers.DriveMapping>());
+
+            Assert.Equal(new[] { "C=D:\\", "D=C:\\" }, DriveChecks.DriveList.Select(d => d.OldPCDriveLetter + "=" + d.NewPCDrivePath.Substring(0, 3)).OrderBy(d => d));
+        }
+
+        [Fact]
+        public void OldPcGathersItsDriveDataWhenItsDriveListWasReadBefore()
+        {
+            using (var pcs = new PairedPcs(new[] { "C" }, new Dictionary<string, long> { { "C", 0 } }))
+            {
+                pcs.Write("old", @"C:\Data\doc.txt", 100);
+                pcs.Pair();
+
+                Assert.True(pcs.OldPc.GatherDriveDataAfterReadingTheDriveList(), "the old PC's drive data was not gathered");
+            }
+        }
+
+        [Fact]
         public void ADriveThatDoesNotFitGoesOntoTheNewPcDriveWithRoom()
         {
             using (var pcs = new PairedPcs(new[] { "C", "D" }, new Dictionary<string, long> { { "C", 100000 }, { "E", 2000 } }))

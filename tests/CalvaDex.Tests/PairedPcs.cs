@@ -177,6 +177,17 @@ namespace CalvaDex.Tests
             MigrationEvents.SetNewPc(isNewPc);
         }
 
+        /// <summary>
+        /// The old PC clears its drive caches and reads its drive list, as a drive-info request without recalculation
+        /// reads it, then gathers its drive data; whether that ended within a minute.
+        /// </summary>
+        public bool GatherDriveDataAfterReadingTheDriveList()
+        {
+            DriveChecks.ClearAllDrives();
+            DriveChecks.FetchDriveInfoList(false);
+            return DriveChecks.GatherDriveDataOldPC(true).Wait(TimeSpan.FromSeconds(60));
+        }
+
         /// <summary>The new PC asks the old PC for its drive names and its drive information (025 OnDevicePaired).</summary>
         public void RequestDriveInformation()
         {

@@ -34,6 +34,7 @@ namespace Migration
                 else
                 {
                     logger.LogWarning(logSource, "allDrives details already set.");
+                    allDrives = cachedDrives.ToList();
                 }
                 // Only one caller at a time may check and fill cachedNetworkDrives and
                 // driveLookup. C# does not allow await inside a lock body, so the tasks below are

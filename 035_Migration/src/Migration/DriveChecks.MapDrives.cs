@@ -330,14 +330,14 @@ namespace Migration
                     #region Map drives according to drives filter earlier
 
                     logger.Info(logSource, "Finding all fixed drives for which name matches and sizes are accomodating");
-                    // Both lists are worked out from the starting FreeSpace, not from lDriveSize.
-                    // Space used by earlier mappings is therefore not counted here.
+                    // Both lists are worked out from the space left in lDriveSize, so space used by
+                    // the mappings above is counted here.
                     var lFixedDrives = pOldPCDrivesInfo.Where(row => pNewPCDrives.Any(newDrive => newDrive.DriveType == PCDriveType.Fixed && newDrive.Name == row.Name
-                        && newDrive.AvailableFreeSpace - Math.Min((long)(newDrive.AvailableFreeSpace * (lPercentDriveSpaceBuffer / 100d)), lMaxDriveSpaceBufferInBytes) >= row.TransferSize)).ToList();
+                        && lDriveSize[newDrive.Name] - Math.Min((long)(lDriveSize[newDrive.Name] * (lPercentDriveSpaceBuffer / 100d)), lMaxDriveSpaceBufferInBytes) >= row.TransferSize)).ToList();
 
                     logger.Info(logSource, "Finding all non-fixed drives for which name matches and sizes are accomodating");
                     var lNonFixedDrives = pOldPCDrivesInfo.Where(row => pNewPCDrives.Any(newDrive => newDrive.DriveType != PCDriveType.Fixed && newDrive.Name == row.Name
-                        && newDrive.AvailableFreeSpace - Math.Min((long)(newDrive.AvailableFreeSpace * (lPercentDriveSpaceBuffer / 100d)), lMaxDriveSpaceBufferInBytes) >= row.TransferSize)).ToList();
+                        && lDriveSize[newDrive.Name] - Math.Min((long)(lDriveSize[newDrive.Name] * (lPercentDriveSpaceBuffer / 100d)), lMaxDriveSpaceBufferInBytes) >= row.TransferSize)).ToList();
 
                     logger.Info(logSource, "Mapping drives where letters match and size is accomodating, Fixed Drives");
                     // Maps same-letter fixed drives that fit within the buffer. Drives already
