@@ -55,6 +55,15 @@ namespace CalvaDex.Tests
             Assert.Equal(new[] { "Google Chrome" }, result.ApplicationsList);
         }
 
+        [Fact]
+        public void WithoutAProcessServiceNoRunningApplicationIsFound()
+        {
+            ApplicationListResult result = new PreCheckService().CheckRunningApplications(null);
+
+            Assert.True(result.Success);
+            Assert.Empty(result.ApplicationsList);
+        }
+
         /// <summary>Shell output stands empty; the one process found is the given one.</summary>
         private sealed class RunningProcesses : IPreCheckService
         {

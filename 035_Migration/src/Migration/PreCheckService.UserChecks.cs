@@ -115,10 +115,9 @@ namespace Migration
                 string output = psUtilities == null ? StringHolder.Text : psUtilities.ResolveAlias(procFileName, " -a -n -o");
                 AdminStatus adminStatus = CreateCheckResult(psUtilities);
 
-                // psUtilities is dereferenced here even though the netstat call above tolerates
-                // null, so a null psUtilities throws here. That exception is not a Win32Exception
-                // and is not caught.
-                foreach (var appName in psUtilities.QueryRecords(MagicStrings.CDMPort, false, output, adminStatus, processWatcher))
+                // Without psUtilities, as for the netstat call above, no running application is
+                // found.
+                foreach (var appName in psUtilities?.QueryRecords(MagicStrings.CDMPort, false, output, adminStatus, processWatcher) ?? new List<ProcessInfo>())
                 {
                     // Comparisons ignore case, so "Chrome" and "chrome" both map to the friendly
                     // name. SystemSettings keeps its script name as shown.
