@@ -32,6 +32,12 @@ namespace Migration
         private BlockingCollection<LogMessage> _queueCollection = new BlockingCollection<LogMessage>();
 
         /// <summary>
+        /// Held while Log adds to the queue and while Start replaces it, so no line is added to a
+        /// disposed queue
+        /// </summary>
+        private readonly object _queueLock = new object();
+
+        /// <summary>
         /// Reset event that starts sending the queued log messages
         /// </summary>
         private AutoResetEvent _resetEvent = new AutoResetEvent(false);
@@ -108,10 +114,13 @@ namespace Migration
                 _cancellationToken.Cancel();
                 // Cancel comes first so the sender leaves its blocking Take before the queue under
                 // it is disposed.
-                _queueCollection.Dispose();
+                lock (_queueLock)
+                {
+                    _queueCollection.Dispose();
 
-                //Creating new queue since tasks are ending
-                _queueCollection = new BlockingCollection<LogMessage>();
+                    //Creating new queue since tasks are ending
+                    _queueCollection = new BlockingCollection<LogMessage>();
+                }
 
                 _resetEvent.Dispose();
                 _resetEvent = new AutoResetEvent(false);
@@ -189,6 +198,7 @@ namespace Migration
         {
             // Caps the buffer at MaxQueueSize; at 100 queued messages further lines are dropped,
             // not blocked, so the logging caller never waits.
+            lock (_queueLock)
             if (_queueCollection.Count < MaxQueueSize)
             {
                 if (!_isLogForwardingSuspended)
