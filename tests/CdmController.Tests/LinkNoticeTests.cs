@@ -1,4 +1,5 @@
 using System;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -69,12 +70,10 @@ namespace CdmController.Tests
         public void ANetworkChangeWhoseNoticeFailsDoesNotBlockTheNextChange()
         {
             var onNetworkChanged = typeof(CdmClient).GetMethod("OnNetworkChanged", BindingFlags.NonPublic | BindingFlags.Instance);
-            var state = NetworkDBOperations.SelectActiveConnection();
             var lastStatus = NetworkStatusCache.LastStatus;
-            bool paired = MigrationState.Instance.IsPaired;
-            // Paired, and the last status sent names this network: a change sends the re-established notice.
-            NetworkStatusCache.LastStatus = new CdmMessaging.Network.Out.Status { Lan = new LanInfo { LanName = state.NetworkName }, Wifi = new WifiInfo { WifiName = state.WifiName } };
-            MigrationState.Instance.IsPaired = true;
+            string lan = ClientSettings.Instance.LanNetworkName, wifi = ClientSettings.Instance.WiFiNetworkName;
+            // No network seen yet: the first change sends the network status (the lost notice where no network is available).
+            ClientSettings.Instance.LanNetworkName = null;
             using (var client = new CdmClient("wss://127.0.0.1:1/", "basic", WebSocketVersion.Rfc6455))
             {
                 try
@@ -88,9 +87,43 @@ namespace CdmController.Tests
                 finally
                 {
                     NetworkStatusCache.LastStatus = lastStatus;
-                    MigrationState.Instance.IsPaired = paired;
+                    ClientSettings.Instance.LanNetworkName = lan;
+                    ClientSettings.Instance.WiFiNetworkName = wifi;
                     ConnectionStatusNotifier.Instance.Reset();
                     ConnectionStatusNotifier.Instance.SetClientSocket(core.Client);
+                }
+            }
+        }
+
+        [Fact]
+        public void ANetworkNameChangeOnAnAvailableNetworkIsReported()
+        {
+            // Only where a network is available: elsewhere a change sends the lost notice.
+            if (!NetworkInterface.GetIsNetworkAvailable())
+            {
+                return;
+            }
+            var onNetworkChanged = typeof(CdmClient).GetMethod("OnNetworkChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+            var state = NetworkDBOperations.SelectActiveConnection();
+            var lastStatus = NetworkStatusCache.LastStatus;
+            string lan = ClientSettings.Instance.LanNetworkName, wifi = ClientSettings.Instance.WiFiNetworkName;
+            ClientSettings.Instance.LanNetworkName = "an earlier network";
+            ClientSettings.Instance.WiFiNetworkName = state.WifiName;
+            using (var client = new CdmClient("wss://127.0.0.1:1/", "basic", WebSocketVersion.Rfc6455))
+            {
+                try
+                {
+                    onNetworkChanged.Invoke(client, new object[] { null, EventArgs.Empty });
+
+                    Assert.Equal(state.NetworkName, ClientSettings.Instance.LanNetworkName);
+                    var status = core.Next(m => (string)m["MessageHeader"]["MessageID"] == "Network");
+                    Assert.Equal(state.NetworkName, (string)status["MessageHeader"]["Message"]["Lan"]["LanName"] ?? "");
+                }
+                finally
+                {
+                    NetworkStatusCache.LastStatus = lastStatus;
+                    ClientSettings.Instance.LanNetworkName = lan;
+                    ClientSettings.Instance.WiFiNetworkName = wifi;
                 }
             }
         }

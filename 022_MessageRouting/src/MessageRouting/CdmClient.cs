@@ -354,7 +354,7 @@ namespace MessageRouting
                 }
 
                 String wifiName = Convert.ToString(networkState.WifiName);
-                if (!NetworkInterface.GetIsNetworkAvailable())
+                if (NetworkInterface.GetIsNetworkAvailable())
                 {
                     // The first observation only seeds the cache and always reports, even if
                     // nothing changed.
@@ -395,7 +395,7 @@ namespace MessageRouting
                 else
                 {
                     logger.LogInfo(logType, "isPaired, Network Availability Changed Event occured");
-                    // Both names empty counts as lost, whatever the availability flag says.
+                    // Both names empty counts as lost.
                     if (String.IsNullOrWhiteSpace(wifiName) && String.IsNullOrWhiteSpace(networkName))
                     {
                         logger.LogInfo(logType, "No Network Available, sending device connection lost");
