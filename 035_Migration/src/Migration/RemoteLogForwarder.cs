@@ -197,7 +197,7 @@ namespace Migration
         private void Log(string messagePattern, string callerMemberName, string logLevel)
         {
             // Caps the buffer at MaxQueueSize; at 100 queued messages further lines are dropped,
-            // not blocked, so the logging caller never waits.
+            // not blocked, so the logging caller waits only for the lock, never for the sender.
             lock (_queueLock)
             if (_queueCollection.Count < MaxQueueSize)
             {
