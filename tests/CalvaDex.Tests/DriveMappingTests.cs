@@ -44,7 +44,7 @@ namespace CalvaDex.Tests
 
                 pcs.NewPc.RequestDriveInformation();
 
-                Assert.Equal(new[] { "C=C:\\", "D=E:\\" }, pcs.NewPc.WaitForDriveMapping());
+                Assert.Equal(new[] { "C=C:\\", "D=E:\\" }, pcs.NewPc.WaitForDriveMapping(2));
             }
         }
 
@@ -60,7 +60,7 @@ namespace CalvaDex.Tests
 
                 pcs.NewPc.RequestDriveInformation();
 
-                Assert.NotNull(pcs.NewPc.WaitForDriveMapping());
+                Assert.NotNull(pcs.NewPc.WaitForDriveMapping(2));
                 Assert.Equal(1000, pcs.NewPc.DuplicateSizes()[@"D:\|E:\"]);
             }
         }
@@ -114,7 +114,7 @@ namespace CalvaDex.Tests
                 pcs.NewPc.RequestDriveInformation();
 
                 // D: (5000 bytes) does not fit on E: (2000 bytes): it goes onto C: next to C:.
-                Assert.Equal(new[] { "C=C:\\", "D=C:\\" }, pcs.NewPc.WaitForDriveMapping());
+                Assert.Equal(new[] { "C=C:\\", "D=C:\\" }, pcs.NewPc.WaitForDriveMapping(2));
             }
         }
     }

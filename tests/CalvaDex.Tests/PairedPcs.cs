@@ -215,8 +215,8 @@ namespace CalvaDex.Tests
                 : null;
         }
 
-        /// <summary>The saved drive mapping, "old letter=new path", once written (null on timeout).</summary>
-        public string[] WaitForDriveMapping()
+        /// <summary>The saved drive mapping, "old letter=new path", once a row for each of the old PC's drives is written (null on timeout).</summary>
+        public string[] WaitForDriveMapping(int drives)
         {
             DateTime until = DateTime.UtcNow.AddSeconds(60);
             while (DateTime.UtcNow < until)
@@ -224,7 +224,7 @@ namespace CalvaDex.Tests
                 using (var repository = new MigrationHistoryRepository())
                 {
                     List<App.DataTransfer.DriveMapping> rows = repository.GetList();
-                    if (rows.Count > 0)
+                    if (rows.Count >= drives)
                     {
                         return rows.Select(r => r.OldPCDrive + "=" + r.NewPCDrive).OrderBy(r => r).ToArray();
                     }
